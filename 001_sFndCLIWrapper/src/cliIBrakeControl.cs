@@ -1,0 +1,19 @@
+using System;
+
+namespace sFndCLIWrapper
+{
+    public interface cliIBrakeControl : System.IDisposable
+    {
+        enum _BrakeControls
+        {
+            BRAKE_AUTOCONTROL,
+            BRAKE_PREVENT_MOTION,
+            BRAKE_ALLOW_MOTION,
+            GPO_ON,
+            GPO_OFF
+        };
+        _BrakeControls BrakeSetting(uint brakeNum);
+        void BrakeSetting(uint brakeNum, _BrakeControls brakeMode);
+        bool BrakeEngaged(uint brakeNum);
+    }
+}

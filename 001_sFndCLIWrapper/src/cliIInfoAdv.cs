@@ -1,0 +1,9 @@
+using System;
+
+namespace sFndCLIWrapper
+{
+    public interface cliIInfoAdv : System.IDisposable
+    {
+        cliINode Node { get; }
+    }
+}

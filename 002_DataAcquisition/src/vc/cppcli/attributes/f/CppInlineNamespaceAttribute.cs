@@ -1,0 +1,12 @@
+using System;
+
+namespace vc.cppcli.attributes.f
+{
+	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+	internal class CppInlineNamespaceAttribute : Attribute
+	{
+		public CppInlineNamespaceAttribute(string name)
+		{
+		}
+	}
+}

@@ -1,0 +1,65 @@
+/*
+ * Holds what the combined torque-limit window needs to know about the active node. The constructor
+ * accepts only three drive IDs and records whether the node is an Ethernet drive. The object holds
+ * no resources and keeps no subscriptions.
+ */
+namespace Syraren.Applications.ClearView.ViewModel
+{
+	using System;
+	using System.Collections.Generic;
+	using Model.Nodes;
+	using CommunityToolkit.Mvvm.ComponentModel;
+	using sFndCLIWrapper;
+
+	public class CombinedTorqueLimitWindowVM : ObservableObject, IRebindToActiveNode, IDisposable
+	{
+		private bool m_disposed;
+		public CombinedTorqueLimitWindowVM() : this(ClearView.Instance.NetworkTree.ActiveNode) { }
+
+		public CombinedTorqueLimitWindowVM(INode node)
+		{
+			if (node == null)
+				throw new ArgumentNullException(nameof(node));
+
+			// A null node fails first with ArgumentNullException, and any other ID fails with
+			// NotSupportedException.
+			if (node.NodeID != cliNodeIds.ClearpathSC && node.NodeID != cliNodeIds.ClearpathSL_EtherNet && node.NodeID != cliNodeIds.ClearpathSL_EtherNet_IP)
+			{
+				throw new NotSupportedException("Window is only supported for ClearPath-IP/EC/IP-Native motors.");
+			}
+
+			// True for the two SL Ethernet IDs and false for ClearpathSC, the only other ID that
+			// gets past the check above.
+			IsEtherDrive = node.NodeID == cliNodeIds.ClearpathSL_EtherNet || node.NodeID == cliNodeIds.ClearpathSL_EtherNet_IP;
+		}
+
+		/// <summary>
+		/// Lists the same three IDs the constructor accepts, as a new list on each read.
+		/// </summary>
+		public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
+		{
+			cliNodeIds.ClearpathSL_EtherNet, 
+			cliNodeIds.ClearpathSC, 
+			cliNodeIds.ClearpathSL_EtherNet_IP
+		};
+
+		public bool IsEtherDrive { get; }
+
+		/// <summary>
+		/// Only sets the flag; there is nothing to release.
+		/// </summary>
+		protected virtual void Dispose(bool disposing)
+		{
+			if (m_disposed)
+				return;
+
+			m_disposed = true;
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

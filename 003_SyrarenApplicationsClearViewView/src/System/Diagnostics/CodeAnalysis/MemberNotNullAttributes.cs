@@ -1,0 +1,52 @@
+/*
+ * Declares the two nullable-flow attributes that the C# compiler recognizes by their full name in
+ * System.Diagnostics.CodeAnalysis, so methods here can promise which members are non-null after
+ * they return. MemberNotNull makes that promise unconditionally. MemberNotNullWhen makes it only
+ * when the method returns the given bool. Both are internal and may be applied several times to
+ * one member.
+ */
+using System;
+using System.Diagnostics;
+
+namespace System.Diagnostics.CodeAnalysis
+{
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property, Inherited = false, AllowMultiple = true)]
+    [ExcludeFromCodeCoverage]
+    [DebuggerNonUserCode]
+    internal sealed class MemberNotNullAttribute : Attribute
+    {
+        public MemberNotNullAttribute(string member)
+        {
+            Members = new[] { member };
+        }
+
+        public MemberNotNullAttribute(params string[] members)
+        {
+            Members = members;
+        }
+
+        public string[] Members { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property, Inherited = false, AllowMultiple = true)]
+    [ExcludeFromCodeCoverage]
+    [DebuggerNonUserCode]
+    internal sealed class MemberNotNullWhenAttribute : Attribute
+    {
+        public MemberNotNullWhenAttribute(bool returnValue, string member)
+        {
+            ReturnValue = returnValue;
+            Members = new[] { member };
+        }
+
+        public MemberNotNullWhenAttribute(bool returnValue, params string[] members)
+        {
+            ReturnValue = returnValue;
+            Members = members;
+        }
+
+        public bool ReturnValue { get; }
+
+        public string[] Members { get; }
+    }
+}

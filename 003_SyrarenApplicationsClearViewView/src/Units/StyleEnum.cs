@@ -1,0 +1,9 @@
+/*
+ * The two unit display styles: encoder counts and RPM.
+ */
+namespace Syraren.Applications.ClearView.ViewModel.Units {
+    public enum StyleEnum {
+        Counts,
+        Rpm,
+    }
+}

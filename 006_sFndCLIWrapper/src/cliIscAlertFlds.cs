@@ -1,0 +1,37 @@
+/*
+ * Wraps a native ISC alert field block and also a common-fields wrapper over the same address.
+ * Dispose(true) runs ReleaseManaged, and Dispose(false) runs ReleaseNative instead.
+ */
+using System;
+using System.Runtime.InteropServices;
+using sFnd;
+namespace sFndCLIWrapper
+{
+  public partial class cliIscAlertFlds : IDisposable
+  {
+    unsafe private _iscAlertFlds* myFlds;
+    cliCommonAlertFlds m_Common;
+    object m_disposeLock;
+    bool m_isDisposed;
+    public unsafe cliIscAlertFlds(_iscAlertFlds* flds)
+    {
+      myFlds = flds;
+      // The same address is cast here, so the common view starts at offset zero of the ISC block.
+      m_Common = new cliCommonAlertFlds((_commonAlertFlds*)flds);
+      m_disposeLock = new object();
+    }
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+        ReleaseManaged();
+      else {
+        ReleaseNative();
+      }
+    }
+    public void Dispose()
+    {
+      Dispose(true);
+      GC.SuppressFinalize(this);
+    }
+  }
+}

@@ -1,0 +1,32 @@
+/*
+ * Holds a native hardware configuration register pointer with CPM and ISC field wrappers.
+ * Dispose(true) runs ReleaseManaged, Dispose(false) runs ReleaseNative, and Dispose() suppresses
+ * finalization.
+ */
+using System;
+using System.Runtime.InteropServices;
+using sFnd;
+namespace sFndCLIWrapper
+{
+  public partial class cliMNHwConfigReg : IDisposable
+  {
+    unsafe private _mnHwConfigReg* myReg;
+    cliCPMHwConfigFlds m_CPM;
+    cliIscHwConfigFlds m_ISC;
+    object m_disposeLock;
+    bool m_isDisposed;
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+        ReleaseManaged();
+      else {
+        ReleaseNative();
+      }
+    }
+    public void Dispose()
+    {
+      Dispose(true);
+      GC.SuppressFinalize(this);
+    }
+  }
+}

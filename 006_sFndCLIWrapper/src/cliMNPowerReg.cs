@@ -1,0 +1,30 @@
+/*
+ * Holds a native power register pointer with one cliMNPowerFlds wrapper. Dispose(true) runs
+ * ReleaseManaged, Dispose(false) runs ReleaseNative, and Dispose() suppresses finalization.
+ */
+using System;
+using System.Runtime.InteropServices;
+using sFnd;
+namespace sFndCLIWrapper
+{
+  public partial class cliMNPowerReg : IDisposable
+  {
+    unsafe private _mnPowerReg* myReg;
+    cliMNPowerFlds m_Fld;
+    object m_disposeLock;
+    bool m_isDisposed;
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+        ReleaseManaged();
+      else {
+        ReleaseNative();
+      }
+    }
+    public void Dispose()
+    {
+      Dispose(true);
+      GC.SuppressFinalize(this);
+    }
+  }
+}

@@ -1,0 +1,16 @@
+/*
+ * Network source values returned by cliIPort.GetNetworkSource, numbered 0 to 2 with UNKNOWN_NET
+ * last.
+ */
+namespace sFndCLIWrapper
+{
+    /// <summary>
+    /// The cliNodeNetSource enumeration contains values that describe the network socket proxy settings.
+    /// </summary>
+    public enum cliNodeNetSource
+    {
+        APP_NET,
+        DIAG_NET,
+        UNKNOWN_NET
+    };
+}

@@ -1,0 +1,29 @@
+/*
+ * Exposes a native ValueAppConfigReg as a cliIValue of cliMNAppConfigReg. Dispose(true) runs
+ * ReleaseManaged, Dispose(false) runs ReleaseNative, and Dispose() suppresses finalization.
+ */
+using System;
+using System.Runtime.InteropServices;
+using sFnd;
+namespace sFndCLIWrapper
+{
+  public partial class cliValueAppConfigReg : cliIValue<cliMNAppConfigReg>, IDisposable
+  {
+    private unsafe ValueAppConfigReg* myVal;
+    object m_disposeLock;
+    bool m_isDisposed;
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+        ReleaseManaged();
+      else {
+        ReleaseNative();
+      }
+    }
+    public void Dispose()
+    {
+      Dispose(true);
+      GC.SuppressFinalize(this);
+    }
+  }
+}

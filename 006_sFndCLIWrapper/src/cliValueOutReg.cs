@@ -1,0 +1,45 @@
+/*
+ * Exposes a native ValueOutReg as a cliIValue of cliMNOutReg, keeping the result of Module1.bpr
+ * applied to a block the constructor allocates. Dispose(true) runs ReleaseManaged, and
+ * Dispose(false) runs ReleaseNative.
+ */
+using System;
+using System.Runtime.InteropServices;
+using sFnd;
+namespace sFndCLIWrapper
+{
+  public partial class cliValueOutReg : cliIValue<cliMNOutReg>, IDisposable
+  {
+    private unsafe ValueOutReg* myVal;
+    object m_disposeLock;
+    bool m_isDisposed;
+    public unsafe cliValueOutReg(ValueOutReg* val)
+    {
+      ValueOutReg* p;
+      ValueOutReg* s = (ValueOutReg*)Module1.@new((uint)sizeof(ValueOutReg));
+      // If the allocation fails, myVal ends up null.
+      if ((IntPtr)s != (IntPtr)0) {
+        p = Module1.bpr(s, val);
+      } else {
+        p = (ValueOutReg*)0;
+      }
+      myVal = p;
+      m_disposeLock = new object();
+      // This keeps the wrapper reachable until its fields are set.
+      GC.KeepAlive(this);
+    }
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+        ReleaseManaged();
+      else {
+        ReleaseNative();
+      }
+    }
+    public void Dispose()
+    {
+      Dispose(true);
+      GC.SuppressFinalize(this);
+    }
+  }
+}

@@ -1,0 +1,29 @@
+/*
+ * Exposes a native ValueSigned as a cliIValue of int. Dispose(true) runs ReleaseManaged,
+ * Dispose(false) runs ReleaseNative, and Dispose() suppresses finalization.
+ */
+using System;
+using System.Runtime.InteropServices;
+using sFnd;
+namespace sFndCLIWrapper
+{
+  public partial class cliValueSigned : cliIValue<int>, IDisposable
+  {
+    private unsafe ValueSigned* myVal;
+    object m_disposeLock;
+    bool m_isDisposed;
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+        ReleaseManaged();
+      else {
+        ReleaseNative();
+      }
+    }
+    public void Dispose()
+    {
+      Dispose(true);
+      GC.SuppressFinalize(this);
+    }
+  }
+}

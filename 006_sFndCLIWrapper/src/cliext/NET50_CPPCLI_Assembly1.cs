@@ -1,0 +1,242 @@
+/*
+ * Provides empty marker classes used as iterator and type tags, a holder for a non-generic
+ * comparer, and wrappers for a node's extended, advanced, motion audit and access-info views. The
+ * advanced wrapper follows two native pointers stored in the node object and wraps each one
+ * separately. The audit wrapper addresses its result data in place. The access-info wrapper copies
+ * three small bit fields out of a network status word once, at construction, so later changes to
+ * that word are not seen by it.
+ */
+using std;
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using cliext;
+
+namespace cliext
+{
+	internal class input_iterator_tag
+	{
+		/// <summary>
+		/// The copy constructor copies nothing, because the tags carry no state.
+		/// </summary>
+		public input_iterator_tag(input_iterator_tag other)
+		{
+		}
+
+		public input_iterator_tag()
+		{
+		}
+	}
+	internal class output_iterator_tag
+	{
+		public output_iterator_tag(output_iterator_tag other)
+		{
+		}
+
+		public output_iterator_tag()
+		{
+		}
+	}
+	internal class _Int_iterator_tag
+	{
+		public _Int_iterator_tag(_Int_iterator_tag other)
+		{
+		}
+
+		public _Int_iterator_tag()
+		{
+		}
+	}
+	internal class empty_tag_a
+	{
+		public empty_tag_a()
+		{
+		}
+	}
+	internal class empty_tag_b
+	{
+		public empty_tag_b()
+		{
+		}
+	}
+	internal class empty_tag_c
+	{
+		public empty_tag_c()
+		{
+		}
+	}
+	internal class empty_tag_d
+	{
+		public empty_tag_d()
+		{
+		}
+	}
+	internal class empty_tag_e
+	{
+		public empty_tag_e()
+		{
+		}
+	}
+	internal class comparer_wrapper
+	{
+		internal System.Collections.IComparer _Mycomp;
+
+		public comparer_wrapper(System.Collections.IComparer _Comp)
+		{
+			this._Mycomp = _Comp;
+		}
+	}
+}
+namespace sFndCLIWrapper
+{
+	public partial class cliNodeEx : cliINodeEx
+	{
+		unsafe private sFnd.INodeEx* myNodeEx;
+
+		unsafe public cliNodeEx(sFnd.INodeEx* val)
+		{
+			myNodeEx = val;
+		}
+
+		private void ReleaseUnmanaged()
+		{
+		}
+
+		/// <summary>
+		/// Only the managed path does any work; with disposing false this returns without touching
+		/// native memory.
+		/// </summary>
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				DisposeManaged();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(disposing: true);
+			GC.SuppressFinalize(this);
+		}
+	}
+	public partial class cliMotionAudit : cliIMotionAudit
+	{
+		unsafe private sFnd.IMotionAudit* myMotionAudit;
+
+		private cliAuditData m_Results;
+
+		private object m_disposeLock;
+
+		private bool m_isDisposed;
+
+		unsafe public cliMotionAudit(sFnd.IMotionAudit* val)
+		{
+			myMotionAudit = val;
+			// Result data is wrapped in place at an address inside the audit object, not through a
+			// stored pointer.
+			m_Results = new cliAuditData((_mnAuditData*)((IntPtr)val + 12));
+			m_disposeLock = new object();
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				DisposeManaged();
+			}
+			else
+			{
+				ReleaseUnmanaged();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(disposing: true);
+			GC.SuppressFinalize(this);
+		}
+	}
+	public partial class cliNodeAdv : cliINodeAdv
+	{
+		unsafe private sFnd.INodeAdv* myNodeAdv;
+
+		private cliIAttnNode m_Attn;
+
+		private cliIMotionAudit m_MotionAudit;
+
+		private object m_disposeLock;
+
+		private bool m_isDisposed;
+
+		unsafe public cliNodeAdv(sFnd.INodeAdv* val)
+		{
+			myNodeAdv = val;
+			// Each of these offsets holds a pointer, so it is dereferenced first, giving wrappers
+			// over separate native objects rather than over this object's own memory.
+			m_Attn = new cliAttnNode(*(sFnd.IAttnNode**)((IntPtr)val + 12));
+			m_MotionAudit = new cliMotionAudit(*(sFnd.IMotionAudit**)((IntPtr)myNodeAdv + 16));
+			m_disposeLock = new object();
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				DisposeManaged();
+			}
+			else
+			{
+				ReleaseUnmanaged();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(disposing: true);
+			GC.SuppressFinalize(this);
+		}
+	}
+	public partial class cliNodeAccessInfo : cliINodeAccessInfo, IDisposable
+	{
+		private Enum m_appAccess;
+
+		private Enum m_diagAccess;
+
+		private Enum m_networkSource;
+
+		private object m_disposeLock;
+
+		private bool m_isDisposed;
+
+		unsafe public cliNodeAccessInfo(_mnNetStatus* netStatus)
+		{
+			// Bits 2–3 give the application access level and bits 4–5 the diagnostic level; a
+			// status word of 0x36 gives 1 and 3.
+			m_appAccess = (Enum)(cliNodeAccessLevel)(*(uint*)netStatus >> 2 & 3);
+			m_diagAccess = (Enum)(cliNodeAccessLevel)(*(uint*)netStatus >> 4 & 3);
+			// Shifting left then arithmetically right by 30 sign-extends bits 0–1, so 0x36, whose
+			// low bits are 10, yields -2 rather than 2.
+			m_networkSource = (Enum)(cliNodeNetSource)((*(int*)netStatus << 30) >> 30);
+			m_disposeLock = new object();
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				DisposeManaged();
+			}
+			else
+			{
+				ReleaseUnmanaged();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(disposing: true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

@@ -1,0 +1,86 @@
+/*
+ * Holds one device data block read over EtherNet/IP as attribute 3 of class 4 on the configured
+ * instance, and passes each changed copy on to the motor tabs. Read fetches the block through the
+ * cache and compares it with the previous bytes. Only when they differ does it give a copy to
+ * every tab and raise T2OChanged. One reader-writer lock guards the cache, so T2O readers never
+ * see the block in the middle of an update.
+ */
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+using System.Threading;
+using Sres.Net.EEIP;
+using Syraren.Applications.IOHubEthernetConfig.Model.EIP;
+using Syraren.Utilities.WeakEvents;
+
+namespace Syraren.IoHub.EthernetComms.EIP;
+
+public class EipAssembly
+{
+    private readonly int                       m_instanceT2O;
+    private readonly EipAttributeCache         m_t2O               = new(3, 4);
+    private readonly WeakEvent<EventArgs>      m_t20Changed        = new();
+    private readonly ReaderWriterLockSlim      m_lock              = new();
+
+    public EipAssembly(string name, int assemblyT2O, 
+        List<EipMotorAssemblyTab> motorAssemblyTabs)
+    {
+        Name             = name;
+        m_instanceT2O    = assemblyT2O;
+        MotorAssemblyTabs = motorAssemblyTabs;
+    }
+
+    public ImmutableArray<byte> T2O
+    {
+        get
+        {
+            m_lock.EnterReadLock();
+            try
+            {
+                return m_t2O.CachedBytes;
+            }
+            finally
+            {
+                m_lock.ExitReadLock();
+            }
+        }
+    }
+
+    public void Read(EEIPClient from)
+    {
+        m_lock.EnterWriteLock();
+        try
+        {
+            // GetValue overwrites the cache, so the old bytes must be captured before it is
+            // called.
+            ImmutableArray<byte> t20Old     = m_t2O.CachedBytes;
+            ImmutableArray<byte> t20New     = m_t2O.GetValue(@from, m_instanceT2O);
+
+            // if they are equal, nothing changed -- we for sure don't need to update.
+            if (t20Old.SequenceEqual(t20New))
+                return;
+
+            // if there are different, interpret, and fire a t2o changed event.
+            byte[] t2O = t20New.ToArray();
+            foreach (EipMotorAssemblyTab assembly in MotorAssemblyTabs)
+                assembly.PopulateSections(t2O);
+            
+            // Listeners run while the write lock is still held, and this lock allows no recursion,
+            // so a handler that reads T2O on the same thread throws.
+            m_t20Changed.Invoke(this, EventArgs.Empty);
+        }
+        finally
+        {
+            m_lock.ExitWriteLock();
+        }
+    }
+
+    public IWeakEvent<EventArgs> T2OChanged => m_t20Changed;
+
+    public List<EipMotorAssemblyTab> MotorAssemblyTabs { get; }
+    public string         Name { get; }
+
+
+
+}

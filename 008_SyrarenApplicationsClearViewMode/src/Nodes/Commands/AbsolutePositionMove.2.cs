@@ -1,0 +1,88 @@
+using System;
+using Syraren.Applications.ClearView.Model.Nodes.AccessLevel;
+using Syraren.Applications.ClearView.Model.Nodes.Commands.SimpleMotions;
+using Syraren.Utilities.WeakEvents;
+
+namespace Syraren.Applications.ClearView.Model.Nodes.Commands
+{
+    internal class AbsolutePositionMove : INodeCommand<int>
+    {
+        private readonly ISimpleMotion m_simpleMotion;
+        private readonly INodeAccessLevel m_nodeAccessLevel;
+        private bool m_disposed;
+        private readonly WeakEvent<EventArgs> m_canExecuteChanged = new WeakEvent<EventArgs>();
+        private readonly WeakEvent<EventArgs> m_executed = new WeakEvent<EventArgs>();
+
+        public AbsolutePositionMove(ISimpleMotion simpleMotion, INodeAccessLevel accessLevel)
+        {
+            m_simpleMotion = simpleMotion;
+            m_nodeAccessLevel = accessLevel;
+
+            m_nodeAccessLevel.AccessLevelChanged.AddHandler((s, e) => OnCanExecuteChanged());
+        }
+
+        #region Implementation of INodeCommand<in int>
+
+        /// <inheritdoc />
+        public IWeakEvent<EventArgs> CanExecuteChanged => m_canExecuteChanged;
+
+        /// <inheritdoc />
+        public IWeakEvent<EventArgs> Executing => throw new NotImplementedException();
+
+        /// <inheritdoc />
+        public IWeakEvent<EventArgs> Executed => m_executed;
+
+        /// <inheritdoc />
+        public bool CanExecute(int distance)
+        {
+            return CanExecute();
+        }
+
+        #endregion
+
+        /// <inheritdoc />
+        public void Dispose()
+        {
+            m_disposed = true;
+        }
+
+        #region Implementation of INodeCommand
+
+        /// <inheritdoc />
+        public bool CanExecute()
+        {
+            return !m_disposed && m_nodeAccessLevel.Current >= AccessLevelsEnum.Operator;
+        }
+
+        /// <inheritdoc />
+        public void Execute(int position)
+        {
+            if (m_disposed)
+            {
+                return;
+            }
+
+            m_simpleMotion.AbsolutePositionMoveRequest(position);
+
+            OnExecuted();
+        }
+
+        /// <inheritdoc />
+        public void Execute()
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        protected virtual void OnCanExecuteChanged()
+        {
+            m_canExecuteChanged.Invoke(this, EventArgs.Empty);
+        }
+
+        protected virtual void OnExecuted()
+        {
+            m_executed.Invoke(this, EventArgs.Empty);
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System.ComponentModel;
+
+namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
+{
+    public enum FieldStatesEnum
+    {
+        OnOff,
+       [Description("No, Yes")]NoYes,
+        DisableEnable,
+        EnableDisable,
+        NormalClamped,
+        MotorType,
+        HeaterDisableEnable,
+        StepDirQuad,
+        ACPower,
+        ACPhase,
+        HomingExtended,
+        NormalLowSpeed,
+        HomingPerformed,
+        InMotion,
+        ZeroOne,
+        QueuedImmediate,
+        TpioPhasePwba,
+        DisableAction,
+        DelaySeed,
+        BasicAdvanced,
+        HwPlatform,
+        Product,
+        Vendor,
+        BitValue,
+        CommutationInitiation,
+        CommutationModes,
+        CommandedMeasured,
+        Oversampling,
+        HomingType,
+        TurnsOffOn,
+        TpioPwba,
+        AppMode,
+        RasMode,
+        InvertDirection,
+        TriggerGroup,
+        LimitMode,
+        LimitStopType,
+        OffsetDirection,
+        HomingDirection,
+        [Description("Homing Direction\nExtended")]HomingStyle,
+        TuneConfigSource,
+        MtrVelEst,
+        StopStyle,
+        [Description("Off, Seeking,\nOn")]AcPhaseActive,
+        [Description("Lead, Lag")]AcPhaseDir,
+        WarningShutdown,
+        Tpio1Sealed,
+        InputOutput
+
+    }
+}

@@ -1,0 +1,19 @@
+using Microsoft.Extensions.Logging;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using Syraren.Applications.ClearView.Model.Networks;
+using Syraren.Utilities.WeakEvents;
+
+namespace Syraren.Applications.ClearView.Model.Ports.Syraren
+{
+    internal interface IPortProvider : IDisposable
+    {
+        IWeakEvent<PortsEventArgs> PortsChanged { get; }
+        IWeakEvent<System.EventArgs> PortsChanging { get; }
+
+        IEnumerable<string> PortsRequested { get; set; }
+
+        IEnumerable<INetwork> GetPorts();
+    }
+}

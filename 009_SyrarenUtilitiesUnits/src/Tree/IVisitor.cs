@@ -1,0 +1,5 @@
+namespace Syraren.Utilities.Units.Tree {
+    interface IVisitor {
+        void Visit(ITree tree);
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+
+namespace Syraren.Proprietary.CommandProtocol
+{
+    /*
+     * Description: Command class for getting the access level
+     */
+    public class GetAccessLevelCommand : CommandBase
+    {
+        /*
+         * Methods
+         */
+        public List<Byte> GetCommand(Byte address)
+        {
+            var cmd = new List<Byte>();
+            CommandFactory.TryFromString(address, String.Format("{0} {1} {2}", CommandFactory.HEADER_FIELD, CommandFactory.LENGTH_FIELD, NET_ACCESS_COMMAND), out cmd);
+
+            return cmd;
+        }
+
+        public GetAccessLevelResponse GetResponse(List<Byte> responseBytes)
+        {
+            var accessLevel = (Byte)responseBytes[2];
+            var diagAccessLevel = (AccessLevel)GetField(accessLevel, NET_DIAGNOSTIC_FIELD_OFFSET, NET_DIAGNOSTIC_FIELD_LENGTH);
+            var appAccesLevel = (AccessLevel)GetField(accessLevel, NET_APPLICATION_FIELD_OFFSET, NET_APPLICATION_FIELD_LENGTH);
+
+            return new GetAccessLevelResponse(appAccesLevel, diagAccessLevel);
+        }
+    }
+}

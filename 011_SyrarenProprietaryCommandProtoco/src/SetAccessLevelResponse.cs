@@ -1,0 +1,12 @@
+namespace Syraren.Proprietary.CommandProtocol
+{
+    public class SetAccessLevelResponse
+    {
+        /*
+         * Methods
+         */
+        internal SetAccessLevelResponse()
+        {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+/*
+ * PersistedLocationWindow whose constructor only loads its markup, an empty grid, and adds no
+ * further logic.
+ */
+using Syraren.Applications.ClearView.View.Bases;
+
+namespace Syraren.Applications.ClearView.View
+{
+	public partial class CombinedTorqueLimitWindow : PersistedLocationWindow
+	{
+		#region Constructors and Destructors
+
+		public CombinedTorqueLimitWindow()
+		{
+			this.InitializeComponent();
+		}
+
+    #endregion
+  }
+}

@@ -1,0 +1,20 @@
+/*
+ * PersistedLocationWindow whose constructor loads markup holding two ToolTipWarning controls; it
+ * has no further logic.
+ */
+using Syraren.Applications.ClearView.View.Bases;
+
+namespace Syraren.Applications.ClearView.View
+{
+	public partial class EtherIOSetupWindow : PersistedLocationWindow
+	{
+		#region Constructors and Destructors
+
+		public EtherIOSetupWindow()
+		{
+			this.InitializeComponent();
+		}
+
+    #endregion
+  }
+}

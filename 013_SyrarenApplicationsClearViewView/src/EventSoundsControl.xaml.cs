@@ -1,0 +1,20 @@
+/*
+ * Loads markup holding five named sample images; the control adds no code-behind logic of its own.
+ */
+using System.Windows.Controls;
+using Syraren.Applications.ClearView.View.Bases;
+
+namespace Syraren.Applications.ClearView.View
+{
+	public partial class EventSoundsControl : UserControl
+	{
+		#region Constructors and Destructors
+
+		public EventSoundsControl()
+		{
+			this.InitializeComponent();
+		}
+
+    #endregion
+  }
+}

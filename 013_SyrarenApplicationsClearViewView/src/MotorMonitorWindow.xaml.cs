@@ -1,0 +1,28 @@
+/*
+ * Code-behind for a window derived from PersistedLocationWindow. Its markup declares only a Grid,
+ * so construction just loads that markup and every other behavior comes from the base class.
+ */
+using System.Windows;
+using Syraren.Applications.ClearView.ViewModel;
+using Syraren.Utilities.MvvmToolKit;
+
+namespace Syraren.Applications.ClearView.View
+{
+    /// <summary>
+    /// Interaction logic for MotorMonitorWindow.xaml
+    /// </summary>
+    public partial class MotorMonitorWindow : PersistedLocationWindow
+    {
+        #region Constructor
+
+        /// <summary>
+        /// Constructor for the MotorMonitorWindow
+        /// </summary>
+        public MotorMonitorWindow()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,21 @@
+/*
+ * The constructor loads the NetworkPollingControl markup, an empty grid; the control has no
+ * code-behind logic.
+ */
+using System.Windows.Controls;
+using Syraren.Applications.ClearView.View.Bases;
+
+namespace Syraren.Applications.ClearView.View
+{
+	public partial class NetworkPollingControl : UserControl
+	{
+		#region Constructors and Destructors
+
+		public NetworkPollingControl()
+		{
+			this.InitializeComponent();
+		}
+
+    #endregion
+  }
+}

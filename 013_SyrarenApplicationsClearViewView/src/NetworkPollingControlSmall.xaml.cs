@@ -1,0 +1,21 @@
+/*
+ * The constructor loads the NetworkPollingControlSmall markup, an empty grid; the control adds no
+ * code-behind logic.
+ */
+using System.Windows.Controls;
+using Syraren.Applications.ClearView.View.Bases;
+
+namespace Syraren.Applications.ClearView.View
+{	
+	public partial class NetworkPollingControlSmall : UserControl
+	{
+	    #region Constructors and Destructors
+
+		public NetworkPollingControlSmall()
+		{
+			this.InitializeComponent();
+		}
+
+        #endregion
+    }
+}

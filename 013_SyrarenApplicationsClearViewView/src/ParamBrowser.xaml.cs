@@ -1,0 +1,20 @@
+/*
+ * Loads the ParamBrowser markup, an empty grid, and adds no behaviour of its own.
+ */
+using System.Windows.Controls;
+using Syraren.Applications.ClearView.View.Bases;
+
+namespace Syraren.Applications.ClearView.View
+{
+	public partial class ParamBrowser : UserControl
+	{
+		#region Constructors and Destructors
+
+		public ParamBrowser()
+		{
+			this.InitializeComponent();
+		}
+
+    #endregion
+  }
+}

@@ -1,0 +1,21 @@
+/*
+ * The constructor loads the PortSelectControl markup, an empty grid; the control has no further
+ * code.
+ */
+using System.Windows.Controls;
+using Syraren.Applications.ClearView.View.Bases;
+
+namespace Syraren.Applications.ClearView.View
+{
+	public partial class PortSelectControl : UserControl
+	{
+		#region Constructors and Destructors
+
+		public PortSelectControl()
+		{
+			this.InitializeComponent();
+		}
+
+    #endregion
+  }
+}

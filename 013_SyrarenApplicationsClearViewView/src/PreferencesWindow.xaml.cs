@@ -1,0 +1,19 @@
+/*
+ * Plain Window whose constructor only loads its markup, an empty grid.
+ */
+using System.Windows;
+
+namespace Syraren.Applications.ClearView.View
+{
+	public partial class PreferencesWindow : Window
+	{
+		#region Constructors and Destructors
+
+		public PreferencesWindow()
+		{
+			this.InitializeComponent();
+		}
+
+    #endregion
+  }
+}

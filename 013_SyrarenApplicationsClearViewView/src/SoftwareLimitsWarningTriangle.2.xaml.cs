@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Syraren.Applications.ClearView.View
+{
+    /// softwarelimitswarningtriangle.xaml에 대한 상호 작용 논리
+    public partial class SoftwareLimitsWarningTriangle : UserControl
+    {
+        public SoftwareLimitsWarningTriangle()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,31 @@
+/*
+ * Code-behind for a PersistedLocationWindow subclass whose markup holds only a Grid. The
+ * constructor loads that markup and nothing else, so all behavior is inherited.
+ */
+using Syraren.Applications.ClearView.ViewModel;
+using Syraren.Utilities.MvvmToolKit;
+using Syraren.Applications.ClearView.Model;
+using CLRAppEngine;
+using Syraren.Utilities.Logging;
+
+namespace Syraren.Applications.ClearView.View
+{
+    /// <summary>
+    /// Interaction logic for TouchProbeWindow.xaml
+    /// </summary>
+    public partial class TouchProbeWindow : PersistedLocationWindow
+    {
+        #region Constructor
+
+        /// <summary>
+        /// Constructor for TouchProbeWindow
+        /// </summary>
+        public TouchProbeWindow()
+        {
+            // Builds the content from the paired XAML.
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * A user control with an empty grid and no code beyond loading its markup.
+ */
+using System.Windows.Controls;
+
+namespace Syraren.Applications.ClearView.View.Tuning.AutoTune
+{
+    /// <summary>
+    /// Interaction logic for AutoTuneAreaProgressBar.xaml
+    /// </summary>
+    public partial class AutoTuneAreaProgressBar : UserControl
+    {
+        public AutoTuneAreaProgressBar()
+        {
+            InitializeComponent();
+        }
+    }
+}
