@@ -32,7 +32,7 @@ namespace Syraren.Utilities.Units
 
         public double Convert(IUnit to, double value, double? additionalValue)
         {
-            ConverterArgumentValidator.AssertTypeAndParam(to, additionalValue, out var toValue, out var prefix, out var parameter);
+            ConverterArgumentValidator.AssertTypeAndParam<Position>(to, additionalValue, out var toValue, out var prefix, out var parameter);
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
             if (m_unit == toValue.m_unit)
