@@ -121,7 +121,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
         }
 
         // IHub bindings
-        public bool CVFullAccess => Hub?.AnyMotorHasWarning(MotorWarningBits.CVLockBitMask) ?? false;
+        public bool CVFullAccess => Hub?.AnyMotorHasWarning(MotorWarningBits.CvFullAccess) ?? false;
 
         // DeviceVM bindings
         public IHub Hub
@@ -142,7 +142,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
         /// False whenever no hub is selected. When false, the header reports the firmware as too
         /// old.
         /// </summary>
-        public bool HasConfigFeature => Hub?.HasFeature(HubFeatures.CONFIG_DEVICE) ?? false;
+        public bool HasConfigFeature => Hub?.HasFeature(HubFeatures.EIP_CONFIG) ?? false;
         public EipDeviceInfo Info
         {
             get { lock (m_fieldLock) return m_info; }
@@ -272,10 +272,10 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                                                              System.Windows.FontStyles.Normal,
                                                              System.Windows.FontWeights.Normal,
                                                              System.Windows.FontStretches.Normal);
-                // While a load runs, the stage label is forced to a width of 14 with the typeface
-                // above, and the percent is appended. For example, stage "Resetting..." at 40%
-                // gives the forced-width label followed by " (40%)".
-                return StringUtils.ForceStringWidth("Config Load - " + ConfigLoadProgressTracker.TrackerStage, 14, font) + $" ({ConfigLoadPercent}%)";
+                // While a load runs, the stage label at font size 14 is padded to a width of 200
+                // with the typeface above, and the percent is appended. For example, stage
+                // "Resetting..." at 40% gives the padded label followed by " (40%)".
+                return StringUtils.ForceStringWidth("Config Load - " + ConfigLoadProgressTracker.TrackerStage, 14, font, 200) + $" ({ConfigLoadPercent}%)";
             }
         }
 
@@ -732,7 +732,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
         }
         /// <summary>
         /// Runs the whole load on the async runner's network category, but only while the hub is
-        /// not disposed, with a 500 ms wait after it. All flag changes and notifications happen
+        /// not disposed, after a 500 ms delay. All flag changes and notifications happen
         /// inside the task.
         /// </summary>
         private void StartConfigLoad(IHub hub, string file)
@@ -822,9 +822,9 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
 
                         // Show error
                         ShowConfigError(exception);
-                    }, condition:() => !hub.Disposed);
+                    }, validStateCheck:() => !hub.Disposed);
                 }
-            }, TaskCategory.NETWORK, condition: () => !hub.Disposed, waitAfter: 500);
+            }, TaskCategory.NETWORK, validStateCheck: () => !hub.Disposed, delay: 500);
         }
         #endregion
 

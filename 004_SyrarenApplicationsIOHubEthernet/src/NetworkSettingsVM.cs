@@ -118,7 +118,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                     {
                         hub = selectedDeviceInfo.Value.Item1;
 
-                        if (hub.GetDhcpUsed(waitForResponse: true).Result == true)
+                        if (hub.GetDhcpUsed(immediate: true).Result == true)
                         {
                             using Lock.Scope s = m_lock.EnterScope();
                             m_dhcpSuccess = true;
@@ -153,7 +153,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                 var deviceInfo = optionalDeviceInfo.Value;
                 var hubs = deviceInfo.Item1;
 
-                IPAddress ipAddress = hubs.GetIpAddress(waitForResponse: true).Result;
+                IPAddress ipAddress = hubs.GetIpAddress(immediate: true).Result;
                 int attemptCounter = 0;
                 // A freshly leased address may not be reported yet. With the counter starting at
                 // 0, the hub is re-read six more times 100 ms apart, seven reads in about 600 ms,
@@ -166,13 +166,13 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                         return;
                     }
                     Task.Delay(100).Wait();
-                    ipAddress = hubs.GetIpAddress(waitForResponse: true).Result;
+                    ipAddress = hubs.GetIpAddress(immediate: true).Result;
                     attemptCounter++;
                 }
 
-                IPAddress networkMask = hubs.GetNetworkMask(waitForResponse: true).Result;
-                IPAddress gatewayAddress = hubs.GetGatewayAddress(waitForResponse: true).Result;
-                bool isDhcpUsed = hubs.GetDhcpUsed(waitForResponse: true).Result;
+                IPAddress networkMask = hubs.GetNetworkMask(immediate: true).Result;
+                IPAddress gatewayAddress = hubs.GetGatewayAddress(immediate: true).Result;
+                bool isDhcpUsed = hubs.GetDhcpUsed(immediate: true).Result;
                 using (Lock.Scope scope = m_lock.EnterScope())
                 {
                     IpAddress = ipAddress.ToString();
@@ -229,7 +229,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
 
         /// <summary>
         /// Saves the hardware address under the lock so a later reconnection targets this hub, then
-        /// reads its settings in a queued task with waitForResponse false. A failure while copying
+        /// reads its settings in a queued task with immediate false. A failure while copying
         /// the values starts ReattemptConnection, while a failure during the reads reaches the
         /// runner's errorHandler, which sets the loading cursor again and returns false.
         /// </summary>
@@ -246,14 +246,14 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
             ConfigApplication.Instance.SetLoadingCursor();
 
             //Requesting these values from the device can take a while. By placing it in a task, the ui won't hang.
-            ConfigApplication.Instance.AsyncTaskRunner.QueueTask(async () =>
+            ConfigApplication.Instance.AsyncTaskRunner.QueueTask(() =>
             {
                 try 
                 {
-                    bool isDhcpUsed = await hub.GetDhcpUsed(false);
-                    IPAddress ipAddress = await hub.GetIpAddress(false);
-                    IPAddress networkMask = await hub.GetNetworkMask(false);
-                    IPAddress gatewayAddress = await hub.GetGatewayAddress(false);
+                    bool isDhcpUsed = hub.GetDhcpUsed(false).Result;
+                    IPAddress ipAddress = hub.GetIpAddress(false).Result;
+                    IPAddress networkMask = hub.GetNetworkMask(false).Result;
+                    IPAddress gatewayAddress = hub.GetGatewayAddress(false).Result;
 
                     using (Lock.Scope scope = m_lock.EnterScope())
                     {
@@ -466,10 +466,10 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
             {
                 try
                 {
-                    bool isCurrentlyDhcpUsed = hub.GetDhcpUsed(waitForResponse: true).Result;
+                    bool isCurrentlyDhcpUsed = hub.GetDhcpUsed(immediate: true).Result;
                     if (isCurrentlyDhcpUsed != m_dhcpUsed)
                     {
-                        hub.SetDhcpUsed(m_dhcpUsed, waitForResponse: true);
+                        hub.SetDhcpUsed(m_dhcpUsed, immediate: true);
                     }
                     bool dhcpIsUsed = m_dhcpUsed;
                     if (!dhcpIsUsed)
@@ -486,7 +486,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                         }
 
                         //Connection succeeded
-                        bool dhcpStillUsed = hub.GetDhcpUsed(waitForResponse: true).Result;
+                        bool dhcpStillUsed = hub.GetDhcpUsed(immediate: true).Result;
                         // The hub still reporting DHCP means the static settings did not take
                         // effect, so the same reconnect path is used.
                         if (dhcpStillUsed)

@@ -366,7 +366,7 @@ public class DeviceManager : IDeviceManager, IDisposable
             return false;
 
         result.Value.hub.SetNetworkSettings(ipAddress, mask, gatewayAddress,
-            true);
+            true).Wait();
 
         return EditSelectedDevice(info => info.With(null, ipAddress.ToString(), null, null,
             null, null, null, null, null), out _);

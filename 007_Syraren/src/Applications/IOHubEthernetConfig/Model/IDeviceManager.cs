@@ -74,7 +74,7 @@ public interface IDeviceManager : IDisposable
 
     Task<bool> DisconnectFromDevice(bool immediate = false);
 
-    bool GetSelectedDevice(out (IHub Hub, EipDeviceInfo Info)? result);
+    bool GetSelectedDevice(out (IHub hub, EipDeviceInfo deviceInfo)? result);
 
     /// <summary>
     /// EipDeviceInfo is immutable, so the editor must return a new record, such as one built with

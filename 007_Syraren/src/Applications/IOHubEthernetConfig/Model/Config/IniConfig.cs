@@ -6,6 +6,7 @@
  * with the default case-sensitive string comparison.
  */
 using System.Collections;
+using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Syraren.Applications.IOHubEthernetConfig.Model.Utils;

@@ -39,10 +39,14 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Threading
             return await m_taskRunner.QueueTask(() => Application.Current.Dispatcher.Invoke(() => action()), category, validStateCheck, delay, taskName, errorHandler, invalidStateAction);
         }
 
-        public async Task<bool> QueueTask(Action action, TaskCategory category, Func<bool> validStateCheck, int delay = 0, string? taskName = null,
+        /// <summary>
+        /// Without a category the work goes on the UI queue, and without a state check it always
+        /// runs.
+        /// </summary>
+        public async Task<bool> QueueTask(Action action, TaskCategory? category = null, Func<bool>? validStateCheck = null, int delay = 0, string? taskName = null,
             Func<Exception, bool>? errorHandler = null, Action? invalidStateAction = null)
         {
-            return await m_taskRunner.QueueTask(() => Application.Current.Dispatcher.Invoke(() => action()), category, validStateCheck, delay, taskName, errorHandler, invalidStateAction);
+            return await m_taskRunner.QueueTask(() => Application.Current.Dispatcher.Invoke(() => action()), category ?? TaskCategory.UI, validStateCheck ?? (() => true), delay, taskName, errorHandler, invalidStateAction);
         }
         public void Shutdown(Action shutdownAction)
         {

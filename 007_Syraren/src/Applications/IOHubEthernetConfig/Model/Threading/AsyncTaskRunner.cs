@@ -127,7 +127,7 @@ public class AsyncTaskRunner : IAsyncTaskRunner, ITaskRunner
     /// validStateCheck rejected it. Example: QueueTask(() =&gt; 42, cat, () =&gt; true) yields
     /// (true, 42); the int travels boxed as object and is unboxed by the type test below.
     /// </summary>
-    public async Task<(bool Ran, R Result)> QueueTask<R>(Func<R> action, TaskCategory category, 
+    public async Task<(bool Valid, R Result)> QueueTask<R>(Func<R> action, TaskCategory category, 
                                                          Func<bool> validStateCheck, int delay = 0, 
                                                          string? taskName = null, Func<Exception, bool>? errorHandler = null, 
                                                          Action? invalidStateAction = null)
@@ -329,7 +329,17 @@ public class AsyncTaskRunner : IAsyncTaskRunner, ITaskRunner
             }
 
             
-            var result = m_func();
+            object? result;
+            try
+            {
+                result = m_func();
+            }
+            catch (Exception e)
+            {
+                // The waiting caller gets the failure too; the error handlers still see it.
+                taskCompletionSource.TrySetException(e);
+                throw;
+            }
             taskCompletionSource.SetResult((true, result));
             m_func = null;
         }

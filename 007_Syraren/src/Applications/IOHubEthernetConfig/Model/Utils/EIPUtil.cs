@@ -8,6 +8,7 @@
  * are also here.
  */
 using Sres.Net.EEIP;
+using Syraren.Applications.IOHubEthernetConfig.Model.Protocol;
 using System.Globalization;
 using System.Text;
 
@@ -233,7 +234,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
 
         /// <summary>
         /// The first request goes out at once, and each repeat waits queryInterval ms. The loop
-        /// ends on an empty reply or on any first byte other than ConfigInProgress, and otherwise
+        /// ends on an empty reply or on any first byte other than RESPV_CFG_RETRY, and otherwise
         /// continues as long as the hub reports progress. RunService itself is synchronous, so only
         /// the delays yield the thread.
         /// </summary>
@@ -252,7 +253,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
                     firstQuery = false;
                 }
                 res = client.RunService((byte)MotorParameterService.SetParameter, 1, 1, 0, paramData);
-            } while (res.Length > 0 && res[0] == (byte)MotorConfigResult.ConfigInProgress);
+            } while (res.Length > 0 && res[0] == (byte)HubResponseCodes.RESPV_CFG_RETRY);
 
             return res;
         }

@@ -1,5 +1,5 @@
 /*
- * Single-byte motor configuration commands: 0xF0, 0xF1 and 0xFF stand alone, and every other group
+ * Single-byte motor configuration commands: 0xF0 to 0xF3 and 0xFF stand alone, and every other group
  * keeps the action in its high nibble and node 0–4 in its low nibble, so SavePartNode3 is 0xA0 + 3
  * = 0xA3.
  */
@@ -9,6 +9,8 @@ public enum MotorConfigCommand : byte
 {
     Prepare = 0xF0,
     LoadFromNvm = 0xF1,
+    ReadConfig = 0xF2,
+    ReadParamStatus = 0xF3,
     End = 0xFF,
     SaveParamNode0 = 0x00,
     SaveParamNode1 = 0x01,

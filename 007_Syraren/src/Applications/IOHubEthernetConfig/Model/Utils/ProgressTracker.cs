@@ -29,7 +29,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
         {
             var oldValue = m_currentProgress;
             m_currentProgress = Math.Max(Math.Min(value, MaxProgress), MinProgress);
-            m_progressChanged.Invoke(this, new ValueChangedEventArgs<int>(oldValue, m_currentProgress));
+            m_progressChanged.Invoke(this, new ValueChangedEventArgs<int>(m_currentProgress, oldValue));
         }
 
         /// <summary>
