@@ -442,13 +442,13 @@ namespace Syraren.Controls.Scope
             // of 20.
             switch (moveState)
             {
-                case MoveStates.PAST_UNQUESTIONABLE: // Fall through
+                case MoveStates.DACQ_MSTATE_NEG_OUT: // Fall through
 
-                case MoveStates.INSIDE_OUTSIDE_VIOLATION: // Fall through
+                case MoveStates.DACQ_MSTATE_NEG_IN: // Fall through
 
-                case MoveStates.MOVING: // Fall through
+                case MoveStates.DACQ_MSTATE_POS_IN: // Fall through
 
-                case MoveStates.REVERSING:
+                case MoveStates.DACQ_MSTATE_POS_OUT:
                     // A start is taken only after an idle sample has been seen and while no start
                     // is recorded yet.
                     if (this.m_wasIdle && this.m_moveStart < this.m_displayPreMax)
@@ -548,12 +548,12 @@ namespace Syraren.Controls.Scope
             // state and we either JUST got a value one above, or a value of zero
             if (this.m_lastExceptionState.HasValue
                     && this.m_lastExceptionState != exceptionState
-                    && exceptionState == ExceptionStates.NONE)
+                    && exceptionState == ExceptionStates.DACQ_EXCP_ENABLED)
             {
-                // When an exception clears, the first NONE sample is drawn at the zero level but
+                // When an exception clears, the first DACQ_EXCP_ENABLED sample is drawn at the zero level but
                 // is tagged with the exception that just ended, so that sample still names it;
-                // every other sample is tagged with its own state. Example: OVERCURRENT_FAULT
-                // followed by NONE gives a point at 11.875 tagged OVERCURRENT_FAULT.
+                // every other sample is tagged with its own state. Example: DACQ_EXCP_LPB
+                // followed by DACQ_EXCP_ENABLED gives a point at 11.875 tagged DACQ_EXCP_LPB.
                 this.m_lineDataIoTraceBuffers[(int)IoTraces.DRIVE].Append(xValue, driveYValue, new DriveStateMetaData(this.m_lastExceptionState.Value));
             }
             else
@@ -643,9 +643,9 @@ namespace Syraren.Controls.Scope
             // state and we either JUST got a value one above, or a value of zero
             if (this.m_lastBufferExceptionState.HasValue
                 && this.m_lastBufferExceptionState != exceptionState
-                && exceptionState == ExceptionStates.NONE)
+                && exceptionState == ExceptionStates.DACQ_EXCP_ENABLED)
             {
-                // The clearing rule matches the live trace: the first NONE after an exception
+                // The clearing rule matches the live trace: the first DACQ_EXCP_ENABLED after an exception
                 // carries the exception that just ended. It uses m_lastBufferExceptionState, which
                 // is tracked apart from the live m_lastExceptionState.
                 this.m_exceptionBuffer.Enqueue(this.m_lastBufferExceptionState.Value);
@@ -733,33 +733,33 @@ namespace Syraren.Controls.Scope
         private double GetDriveStatusYValue(ExceptionStates exception)
         {
             // Each exception maps to one of three levels 0.75 apart. The first listed group goes
-            // to 13.375, the second group and UNKNOWN go to 12.625, and NONE and any unlisted
+            // to 13.375, the second group goes to 12.625, and DACQ_EXCP_ENABLED and any unlisted
             // value go to 11.875. The whole band lies above ENABLE's highest level of 9.25.
             switch (exception)
             {
-                case ExceptionStates.MOTION_ATTEMPTED_PWR_DWN: // Fall through
+                case ExceptionStates.DACQ_EXCP_SHUTDOWN_ENBL: // Fall through
 
-                case ExceptionStates.MOTION_ATTEMPTED_NOT_READY: // Fall through
+                case ExceptionStates.DACQ_EXCP_DISABLE: // Fall through
 
-                case ExceptionStates.HLFB_ASSERTED: // Fall through
+                case ExceptionStates.DACQ_EXCP_HARD_STOP: // Fall through
 
-                case ExceptionStates.OVERCURRENT_FAULT: // Fall through
+                case ExceptionStates.DACQ_EXCP_LPB: // Fall through
 
-                case ExceptionStates.OVERTEMP_FAULT: // Fall through
+                case ExceptionStates.DACQ_EXCP_POS_LIMIT: // Fall through
 
-                case ExceptionStates.MOTOR_FAULTED: // Fall through
+                case ExceptionStates.DACQ_EXCP_NEG_LIMIT: // Fall through
                     return DRIVE_STATE_HIGH;
-                case ExceptionStates.MOTION_ATTEMPTED_BEFORE_ENABLED: // Fall through
+                case ExceptionStates.DACQ_EXCP_VOLT_SAT: // Fall through
 
-                case ExceptionStates.HLFB_DEASSERTED: // Fall through
+                case ExceptionStates.DACQ_EXCP_TRQ_SAT: // Fall through
 
-                case ExceptionStates.MOTION_CMD_DURING_STEP_INPUT: // Fall through
+                case ExceptionStates.DACQ_EXCP_TRQ_VOLT_SAT: // Fall through
 
-                case ExceptionStates.SHAFT_DE_ENGAGED: // Fall through
+                case ExceptionStates.DACQ_EXCP_REGEN_ACTIVE: // Fall through
 
-                case ExceptionStates.UNKNOWN: // Fall through
+                case ExceptionStates.DACQ_EXCP_OVER_SPEED: // Fall through
                     return DRIVE_STATE_MID;
-                case ExceptionStates.NONE: // Fall through
+                case ExceptionStates.DACQ_EXCP_ENABLED: // Fall through
 
                 default:
                     return DRIVE_STATE_ZERO;
@@ -775,18 +775,18 @@ namespace Syraren.Controls.Scope
         /// </returns>
         private double GetMoveStatusYValue(MoveStates moveState)
         {
-            // The two violation states go low (14.625), moving and reversing go high (16.875), and
-            // everything else sits at 15.75, so the MOVE band lies above the drive band. The same
+            // The two negative motion states go low (14.625), the two positive ones go high
+            // (16.875), and everything else sits at 15.75, so the MOVE band lies above the drive band. The same
             // four states count as motion in UpdateMeasureMoveParams.
             switch (moveState)
             {
-                case MoveStates.PAST_UNQUESTIONABLE: // Fall through
+                case MoveStates.DACQ_MSTATE_NEG_OUT: // Fall through
 
-                case MoveStates.INSIDE_OUTSIDE_VIOLATION:
+                case MoveStates.DACQ_MSTATE_NEG_IN:
                     return MOVE_STATE_LOW;
-                case MoveStates.MOVING: // Fall through
+                case MoveStates.DACQ_MSTATE_POS_IN: // Fall through
 
-                case MoveStates.REVERSING:
+                case MoveStates.DACQ_MSTATE_POS_OUT:
                     return MOVE_STATE_HIGH;
                 default:
                     return MOVE_STATE_ZERO;

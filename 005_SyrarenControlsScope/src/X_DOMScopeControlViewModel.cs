@@ -1,7 +1,4 @@
-using Syraren.Utilities.MvvmToolKit.Utilities;
-using Syraren.Utilities.MvvmToolKit.ViewModels;
 using DataAcquisition;
-using ByteArrayListAdapter = DataAcquisition.ByteArrayListAdapter;
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Data.Model;

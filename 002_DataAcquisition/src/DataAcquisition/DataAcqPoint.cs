@@ -5,6 +5,17 @@ namespace DataAcquisition
 {
     public class DataAcqPoint : IDataAcqPoint
     {
+        /// <summary>One captured point, as the node reported it.</summary>
+        internal DataAcqPoint(double timestamp, float[] traceValue, uint moveState, uint exception, ushort sequence)
+        {
+            m_timestamp = timestamp;
+            m_traceValue = traceValue;
+            m_moveState = moveState;
+            m_exception = exception;
+            m_sequence = sequence;
+            m_valid = true;
+        }
+
         public virtual double TimeStamp
         {
             get

@@ -37,17 +37,17 @@ namespace Syraren.Controls.Scope.ExtendedControls
         }
         private readonly Dictionary<ExceptionStates, Color> m_strokeColors = new Dictionary<ExceptionStates, Color>()
         {
-            {ExceptionStates.STATUS_ALERT, Color.FromArgb(255,128, 0, 255) },
-            {ExceptionStates.STATUS_SHUTDOWN,Color.FromArgb(255,0, 255, 255) },
-            {ExceptionStates.STATUS_IN_SYNC,Color.FromArgb(255,128, 128, 0) },
-            {ExceptionStates.STATUS_REFERENCING,Color.FromArgb(255,0, 255, 60) },
-            {ExceptionStates.STATUS_MOVING,Color.FromArgb(255,255, 128, 255) },
-            {ExceptionStates.STATUS_TRACKING,Color.FromArgb(255,128, 0, 128) },
-            {ExceptionStates.STATUS_LIMIT_CCW,Color.FromArgb(255,255, 128, 0) },
-            {ExceptionStates.STATUS_LIMIT_CW,Color.FromArgb(255,0, 0, 255) },
-            {ExceptionStates.STATUS_GPOS_IN_MOTION, Color.FromArgb(255,255,0,0) },
-            {ExceptionStates.STATUS_REF_REQUIRED, Color.FromArgb(255,255,255,0) },
-            {ExceptionStates.STATUS_ESTOP, Color.FromArgb(255,64,128,128) },
+            {ExceptionStates.DACQ_EXCP_DISABLE, Color.FromArgb(255,128, 0, 255) },
+            {ExceptionStates.DACQ_EXCP_SHUTDOWN_ENBL,Color.FromArgb(255,0, 255, 255) },
+            {ExceptionStates.DACQ_EXCP_VOLT_SAT,Color.FromArgb(255,128, 128, 0) },
+            {ExceptionStates.DACQ_EXCP_REGEN_ACTIVE,Color.FromArgb(255,0, 255, 60) },
+            {ExceptionStates.DACQ_EXCP_OVER_SPEED,Color.FromArgb(255,255, 128, 255) },
+            {ExceptionStates.DACQ_EXCP_TRQ_SAT,Color.FromArgb(255,128, 0, 128) },
+            {ExceptionStates.DACQ_EXCP_NEG_LIMIT,Color.FromArgb(255,255, 128, 0) },
+            {ExceptionStates.DACQ_EXCP_POS_LIMIT,Color.FromArgb(255,0, 0, 255) },
+            {ExceptionStates.DACQ_EXCP_TRQ_VOLT_SAT, Color.FromArgb(255,255,0,0) },
+            {ExceptionStates.DACQ_EXCP_LPB, Color.FromArgb(255,255,255,0) },
+            {ExceptionStates.DACQ_EXCP_HARD_STOP, Color.FromArgb(255,64,128,128) },
         };
 
     }
@@ -82,10 +82,10 @@ namespace Syraren.Controls.Scope.ExtendedControls
         }
         private readonly Dictionary<MoveStates, Color> m_strokeColors = new Dictionary<MoveStates, Color>()
         {
-            { MoveStates.MOVE_STATE_MOVE_TRK,Color.FromArgb(255,255,192,128)},
-            { MoveStates.MOVE_STATE_MOVE_SRCH,Color.FromArgb(255,255,192,128)},
-            { MoveStates.MOVE_STATE_MOVE_DIST,Color.FromArgb(255,255,192,128)},
-            { MoveStates.MOVE_STATE_READY,Color.FromArgb(255, 128, 255, 0)},
+            { MoveStates.DACQ_MSTATE_POS_IN,Color.FromArgb(255,255,192,128)},
+            { MoveStates.DACQ_MSTATE_NEG_IN,Color.FromArgb(255,255,192,128)},
+            { MoveStates.DACQ_MSTATE_SETTLING,Color.FromArgb(255,255,192,128)},
+            { MoveStates.DACQ_MSTATE_IDLE_DONE,Color.FromArgb(255, 128, 255, 0)},
         };
     }
 

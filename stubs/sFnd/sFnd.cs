@@ -1,0 +1,1525 @@
+/*
+ * Stand-in for the device maker's native motor library (namespace sFnd), which cannot be had. It is
+ * a plain simulated device: up to three hub ports, each holding a few ClearPath motors whose
+ * parameters, status and alert registers, outputs, motion and scope data live in unmanaged memory
+ * (NativeMemory), so every object keeps a fixed address and the wrapper reaches it by pointer and
+ * at the fixed offsets it uses. Opening the ports fires the network-changed and cache-invalidate
+ * callbacks. No serial port is opened: the port names the program gives (from its port provider)
+ * are simply accepted and kept. Registers and parameters share one table per node, indexed by the
+ * wrapper's parameter numbers, so a section value (e.g. Motion.VelLimit) and the same parameter
+ * read by number are the same storage.
+ */
+using System.Diagnostics;
+using System.Numerics;
+using System.Runtime.InteropServices;
+
+namespace sFnd
+{
+    /// <summary>Error codes; the values match the wrapper's cliCNErrCode.</summary>
+    public enum _cnErrCode
+    {
+        MN_OK = 0,
+        MN_ERR_FAIL = unchecked((int)0x80040001),
+        MN_ERR_TIMEOUT = unchecked((int)0x80040002),
+        MN_ERR_OFFLINE = unchecked((int)0x80040008),
+        MN_ERR_PARAM_RANGE = unchecked((int)0x80040009),
+        MN_ERR_CLOSED = unchecked((int)0x8004000C),
+        MN_ERR_DATAACQ_EMPTY = unchecked((int)0x80040026),
+        MN_ERR_BADARG = unchecked((int)0x80040027),
+        MN_ERR_WRONG_NODE_TYPE = unchecked((int)0x80040028),
+        MN_ERR_FILE_OPEN = unchecked((int)0x80040041),
+        MN_ERR_FILE_WRONG = unchecked((int)0x80040042),
+        MN_ERR_FILE_BAD = unchecked((int)0x80040043),
+        MN_ERR_FILE_ENABLED = unchecked((int)0x80040044),
+        MN_ERR_CMD_ACCESS_LVL = unchecked((int)0x80040105),
+        MN_ERR_CMD_MV_SHUTDOWN = unchecked((int)0x8004010A),
+    }
+
+    /// <summary>Link rates; the values match the wrapper's cliNetworkRates.</summary>
+    public enum _netRates
+    {
+        MN_BAUD_1X = 9600,
+        MN_BAUD_12X = 115200,
+        MN_BAUD_24X = 230400,
+        MN_BAUD_48X = 460800,
+        MN_BAUD_96X = 921600,
+        MN_BAUD_108X = 1036800,
+    }
+
+    /// <summary>Simulation constants and the shared parameter store.</summary>
+    public static unsafe class Sim
+    {
+        public const int PortMax = 3;
+        public const int NodesPerPort = 2;
+        public const int ParamCount = 600;
+        public const int TextLen = 64;
+        public const int ScopeDepth = 4096;
+        public const int UserBankSize = 13;
+        /// <summary>Bytes of the model (part number) text, with its terminating zero.</summary>
+        public const int PartNumSize = 32;
+        /// <summary>Parameter flags.</summary>
+        public const byte ReadOnly = 1, Volatile = 2;
+        /// <summary>Text slots of a node.</summary>
+        public const int TxtFirmware = 0, TxtHardware = 1, TxtModel = 2, TxtMotorFile = 3, TxtUserID = 4, TxtUserDesc = 5, TextCount = 6;
+        /// <summary>Parameter numbers the simulation acts on (the wrapper's ParameterKeys values).</summary>
+        public const int PMonitorAmplitude = 29, PMonitorVariable = 30, PSerialNumber = 59, PHardwareRevision = 64,
+            PPositionCmd = 67, PPositionMeas = 68, PVelocityCmd = 69, PVelocityMeas = 70, PRmsLevel = 71,
+            PBusVoltageMeas = 74, PTorqueMeas = 75, PTorqueCmd = 76, PTemperature = 77, PTrackingErrorLimit = 23,
+            PSpeedLimit = 42, PTorqueLimit = 13, PMonitorFiltered = 52, PEncoderResolution = 19, PPartNumber = 172,
+            PAccelLimit = 159, PDecelLimit = 160, PVelocityLimit = 161, PHeadDx = 162, PTailDx = 163, PHeadTailVel = 164,
+            PAlertRegister = 175, PWarnRt = 176, PStatusAccum = 180, PStatusRt = 181, PStatusRise = 185, PStopType = 186,
+            PWatchdog = 187, PAAfter = 217, PBBefore = 218, PSoftLimit1 = 414, PSoftLimit2 = 415, PMoveDwell = 227,
+            PDelayToDisable = 410, PConfigApp = 171, PConfigHardware = 170, PPowerStatus = 428, POutputRegister = 149,
+            PUserOutRegister = 407, PUserRAM = 58, PFirmwareCode = 173, PPosnTracking = 216, PJerkLimit = 43,
+            PJerkDelay = 55, PStopDecel = 102, PCapturedPos = 416, PCapturedHiRes = 417, PRmsTc = 25,
+            PNegRelaxTc = 83, PNegTrq = 80, PPosRelaxTc = 84, PPosTrq = 81, PStatusFall = 179, PAttnMask = 182,
+            PWarnMask = 177, PAlertMask = 184, PAttnMaskDriver = 411;
+        /// <summary>Status register bits of the simulation.</summary>
+        public const ulong StWarning = 1 << 0, StAlert = 1 << 1, StNotReady = 1 << 2, StMoveDone = 1 << 3,
+            StEnabled = 1 << 4, StInMotion = 1 << 5, StNodeStopped = 1 << 6, StAtTarget = 1 << 7, StTorqueSat = 1 << 8,
+            StVelAtTarget = 1 << 9;
+        /// <summary>Alert register bits of the simulation.</summary>
+        public const ulong AlTrackingShutdown = 1 << 0, AlRmsShutdown = 1 << 1, AlOverTemp = 1 << 2, AlSoftLimit = 1 << 3;
+
+        /// <summary>Allocates zeroed unmanaged memory that never moves.</summary>
+        public static T* Alloc<T>() where T : unmanaged => (T*)NativeMemory.AllocZeroed((nuint)sizeof(T));
+
+        public static double NowMs => Stopwatch.GetTimestamp() * 1000.0 / Stopwatch.Frequency;
+
+        /// <summary>Reads a parameter; the motion values are brought up to date first.</summary>
+        public static double Get(INode* node, int param)
+        {
+            NodeData* d = node->Data;
+            if ((uint)param >= ParamCount) return 0;
+            if (param is PPositionMeas or PPositionCmd or PVelocityMeas or PVelocityCmd or PStatusRt or PPosnTracking) d->Advance();
+            return d->Params[param];
+        }
+
+        /// <summary>Writes a parameter as the node would, refusing read-only ones.</summary>
+        public static _cnErrCode Set(INode* node, int param, double value)
+        {
+            if ((uint)param >= ParamCount) return _cnErrCode.MN_ERR_BADARG;
+            NodeData* d = node->Data;
+            if ((d->Flags[param] & ReadOnly) != 0) return _cnErrCode.MN_ERR_CMD_ACCESS_LVL;
+            d->Params[param] = value;
+            // A written parameter is reported to the registered change handler.
+            SysManager* mgr = node->Port->Mgr;
+            if (mgr->ParamChanged != null)
+            {
+                _mnParamChg chg = new _mnParamChg { newValue = value, node = (int)node->Index, net = (int)node->Port->NetNumber, paramNum = param };
+                mgr->ParamChanged(&chg);
+            }
+            return _cnErrCode.MN_OK;
+        }
+
+        public static ulong Bits(INode* node, int param) => (ulong)Get(node, param);
+        public static void SetBits(INode* node, int param, ulong bits) => node->Data->Params[param] = bits;
+
+        /// <summary>Raises alert bits on a node as the drive would on a fault; it also drops the enable.</summary>
+        public static void RaiseAlert(INode* node, ulong alertBits)
+        {
+            NodeData* d = node->Data;
+            d->Advance();
+            d->Params[PAlertRegister] = (ulong)d->Params[PAlertRegister] | alertBits;
+            d->Params[PStatusAccum] = (ulong)d->Params[PStatusAccum] | StAlert;
+            d->Enabled = 0;
+            d->Moving = 0;
+            d->UpdateStatus();
+        }
+
+        public static sbyte* Text(INode* node, int slot) => node->Data->Text + slot * TextLen;
+
+        public static void SetText(INode* node, int slot, string text)
+        {
+            sbyte* p = Text(node, slot);
+            int n = 0;
+            foreach (char c in text ?? "")
+            {
+                if (n == TextLen - 1) break;
+                p[n++] = (sbyte)(c < 128 ? c : '?');
+            }
+            p[n] = 0;
+        }
+
+        public static string GetText(INode* node, int slot) => new string(Text(node, slot));
+    }
+
+    /// <summary>The simulated drive's memory: parameters, texts, motion and scope state.</summary>
+    public unsafe struct NodeData
+    {
+        public fixed double Params[Sim.ParamCount];
+        public fixed byte Flags[Sim.ParamCount];
+        public fixed sbyte Text[Sim.TextCount * Sim.TextLen];
+        public int Enabled;
+        public int Moving;
+        public int VelMove;
+        public int Stopped;
+        /// <summary>Bits 0-1 net source (1: diagnostic net), 2-3 application access, 4-5 diagnostic access.</summary>
+        public _mnNetStatus NetStatus;
+        public double MoveStartMs, MoveFrom, MoveTo, MoveMs, MoveVel, MoveAcc, MoveDec, DwellMs;
+        /// <summary>Repeat the move (1), or go back and forth (1), until stopped.</summary>
+        public int Repeat, Reciprocate;
+        /// <summary>A triggered move waits here until its trigger.</summary>
+        public int Pending, PendingVelMove;
+        public double PendingTarget, PendingVel;
+        public uint Group;
+        public int Homing, Homed, HomingValid, PosFoldback, NegFoldback;
+        public int StimMode;
+        public double StimAmplitude, StimPeriod;
+        public int AlertLogCount;
+        public fixed uint AlertLogTime[16];
+        public fixed int AlertLogReason[16];
+        public int AlertLogRead;
+        public int MoveCount;
+        // Scope: two channels of monitor state and a capture started at ScopeStartMs.
+        public fixed ushort MonVar[2];
+        public fixed double MonGain[2];
+        public fixed double MonTc[2];
+        public int ScopeRunning, ScopeMode;
+        public double ScopeStartMs, ScopePeriodMs;
+        public uint ScopeTaken;
+        public fixed byte EcEeprom[256];
+        /// <summary>User data: four banks of UserBankSize bytes.</summary>
+        public fixed byte UserData[4 * Sim.UserBankSize];
+
+        /// <summary>Duration in ms of a trapezoidal move (accel acc, decel dec) of the given length.</summary>
+        public static double MoveDuration(double dist, double vel, double acc, double dec)
+        {
+            dist = Math.Abs(dist);
+            if (vel <= 0 || acc <= 0 || dec <= 0 || dist == 0) return 0;
+            double vPeak = Math.Min(vel, Math.Sqrt(2 * dist * acc * dec / (acc + dec)));
+            double ramps = vPeak * vPeak / (2 * acc) + vPeak * vPeak / (2 * dec);
+            return 1000.0 * (vPeak / acc + vPeak / dec + (dist - ramps) / vPeak);
+        }
+
+        /// <summary>Brings position, velocity and status up to the present time.</summary>
+        public void Advance()
+        {
+            if (Moving != 0)
+            {
+                double el = Sim.NowMs - MoveStartMs;
+                if (VelMove != 0)
+                {
+                    Params[Sim.PVelocityCmd] = Params[Sim.PVelocityMeas] = MoveVel;
+                    Params[Sim.PPositionCmd] = Params[Sim.PPositionMeas] = MoveFrom + MoveVel * el / 1000.0;
+                }
+                else
+                {
+                    // Repeated and reciprocating moves chain their segments end to end.
+                    double seg = MoveMs + DwellMs;
+                    while ((Repeat != 0 || Reciprocate != 0) && seg > 0 && el >= seg)
+                    {
+                        double d = MoveTo - MoveFrom;
+                        MoveFrom = MoveTo;
+                        MoveTo = Reciprocate != 0 ? MoveFrom - d : MoveFrom + d;
+                        MoveStartMs += seg;
+                        el -= seg;
+                    }
+                    Profile(el / 1000.0);
+                    if (el >= seg && Repeat == 0 && Reciprocate == 0) Moving = 0;
+                }
+            }
+            UpdateStatus();
+        }
+
+        /// <summary>Position and velocity t seconds into the present move segment.</summary>
+        private void Profile(double t)
+        {
+            double dist = Math.Abs(MoveTo - MoveFrom), sign = Math.Sign(MoveTo - MoveFrom), s, v;
+            double vPeak = Math.Min(MoveVel, Math.Sqrt(2 * dist * MoveAcc * MoveDec / (MoveAcc + MoveDec)));
+            double ta = vPeak / MoveAcc, td = vPeak / MoveDec, T = MoveMs / 1000.0;
+            if (t >= T) { s = dist; v = 0; }
+            else if (t < ta) { s = 0.5 * MoveAcc * t * t; v = MoveAcc * t; }
+            else if (t < T - td) { s = 0.5 * MoveAcc * ta * ta + vPeak * (t - ta); v = vPeak; }
+            else { double r = T - t; s = dist - 0.5 * MoveDec * r * r; v = MoveDec * r; }
+            Params[Sim.PPositionCmd] = Params[Sim.PPositionMeas] = MoveFrom + sign * s;
+            Params[Sim.PVelocityCmd] = Params[Sim.PVelocityMeas] = sign * v;
+        }
+
+        /// <summary>Starts a positional move now; asymmetric moves decelerate at the decel limit.</summary>
+        public void StartPosn(double target, bool absolute, bool dwell, bool asym, bool repeat, bool reciprocate)
+        {
+            MoveFrom = Params[Sim.PPositionCmd];
+            MoveTo = absolute ? target : MoveFrom + target;
+            MoveVel = Params[Sim.PVelocityLimit];
+            MoveAcc = Params[Sim.PAccelLimit];
+            MoveDec = asym ? Params[Sim.PDecelLimit] : MoveAcc;
+            MoveMs = MoveDuration(MoveTo - MoveFrom, MoveVel, MoveAcc, MoveDec);
+            DwellMs = dwell ? Params[Sim.PMoveDwell] : 0;
+            Repeat = repeat ? 1 : 0;
+            Reciprocate = reciprocate ? 1 : 0;
+            MoveStartMs = Sim.NowMs;
+            VelMove = 0;
+            Moving = 1;
+            Params[Sim.PStatusRise] = (ulong)Params[Sim.PStatusRise] & ~Sim.StMoveDone;
+            UpdateStatus();
+        }
+
+        public void StartVel(double velocity)
+        {
+            MoveFrom = Params[Sim.PPositionCmd];
+            MoveVel = velocity;
+            MoveStartMs = Sim.NowMs;
+            VelMove = 1;
+            Moving = 1;
+            Repeat = Reciprocate = 0;
+            UpdateStatus();
+        }
+
+        public void UpdateStatus()
+        {
+            ulong rt = 0;
+            if (Enabled != 0) rt |= Sim.StEnabled; else rt |= Sim.StNotReady;
+            if ((ulong)Params[Sim.PAlertRegister] != 0) rt |= Sim.StAlert | Sim.StNotReady;
+            if ((ulong)Params[Sim.PWarnRt] != 0) rt |= Sim.StWarning;
+            if (Moving != 0) rt |= Sim.StInMotion; else rt |= Sim.StMoveDone;
+            if (Moving == 0 && VelMove == 0 && Params[Sim.PPositionCmd] == MoveTo) rt |= Sim.StAtTarget;
+            if (Stopped != 0) rt |= Sim.StNodeStopped;
+            if (Moving != 0 && VelMove != 0) rt |= Sim.StVelAtTarget;   // velocity moves reach their speed at once
+            ulong old = (ulong)Params[Sim.PStatusRt];
+            Params[Sim.PStatusRise] = (ulong)Params[Sim.PStatusRise] | (rt & ~old);
+            Params[Sim.PStatusFall] = (ulong)Params[Sim.PStatusFall] | (old & ~rt);
+            Params[Sim.PStatusAccum] = (ulong)Params[Sim.PStatusAccum] | rt;
+            Params[Sim.PStatusRt] = rt;
+        }
+    }
+
+    #region Root, ports and nodes
+    /// <summary>The system manager: three port slots and the registered callbacks.</summary>
+    public unsafe struct SysManager
+    {
+        /// <summary>The manager made by the last CreateSysManager; data acquisition finds nodes through it.</summary>
+        public static SysManager* Current;
+        public IPort* Port0, Port1, Port2;
+        public uint PortsOpened;
+        public int UserSettingsLoaded;
+        public delegate* unmanaged<ushort, ushort, void> NetworkChanged;
+        public delegate* unmanaged<ushort, ushort, void> InvalidateCache;
+        public delegate* unmanaged<_mnParamChg*, void> ParamChanged;
+
+        public static SysManager* Create()
+        {
+            SysManager* m = Sim.Alloc<SysManager>();
+            m->Port0 = IPort.Create(m, 0);
+            m->Port1 = IPort.Create(m, 1);
+            m->Port2 = IPort.Create(m, 2);
+            // The user settings file is looked for beside the program, as the library does.
+            m->UserSettingsLoaded = LoadUserSettings() ? 1 : 0;
+            Current = m;
+            return m;
+        }
+
+        public const string UserSettingsFile = "Syraren User Settings.xml";
+
+        /// <summary>True if the user settings file is beside the program and reads as XML.</summary>
+        private static bool LoadUserSettings()
+        {
+            try
+            {
+                System.Xml.Linq.XDocument.Load(Path.Combine(AppContext.BaseDirectory, UserSettingsFile));
+                return true;
+            }
+            catch (Exception ex) when (ex is IOException or System.Xml.XmlException or UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
+        public double TimeStampMsec() => Sim.NowMs;
+
+        /// <summary>The names the ports were given.</summary>
+        public void PortNames(List<string> names)
+        {
+            for (int i = 0; i < Sim.PortMax; i++)
+            {
+                string name = new string(Ports(i)->Spec.PortName);
+                if (name.Length > 0) names.Add(name);
+            }
+        }
+
+        public IPort* Ports(int index) => index switch { 0 => Port0, 1 => Port1, 2 => Port2, _ => null };
+
+        /// <summary>Keeps the name given for a port; any name is accepted (no serial port is touched).</summary>
+        public _cnErrCode ComPortHub(uint netNumber, string portPath, _netRates rate)
+        {
+            IPort* p = Ports((int)netNumber);
+            if (p == null) return _cnErrCode.MN_ERR_BADARG;
+            p->SetName(portPath);
+            p->Spec.PortRate = rate;
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>Opens the first portCount ports and reports each port and node as found.</summary>
+        public _cnErrCode PortsOpen(uint portCount)
+        {
+            if (portCount > Sim.PortMax) return _cnErrCode.MN_ERR_BADARG;
+            PortsOpened = portCount;
+            for (int i = 0; i < portCount; i++) Ports(i)->Open();
+            for (int i = 0; i < portCount; i++)
+            {
+                IPort* p = Ports(i);
+                for (int n = 0; n < p->NodeCount; n++)
+                    if (InvalidateCache != null) InvalidateCache((ushort)i, (ushort)n);
+                if (NetworkChanged != null) NetworkChanged((ushort)i, 1);
+            }
+            return _cnErrCode.MN_OK;
+        }
+
+        public void PortsClose()
+        {
+            for (int i = 0; i < Sim.PortMax; i++) Ports(i)->Close();
+            PortsOpened = 0;
+        }
+
+        public INode* NodeGet(ushort multiAddr)
+        {
+            IPort* p = Ports(multiAddr >> 4);
+            return p == null || (multiAddr & 15) >= p->NodeCount ? null : p->Nodes(multiAddr & 15);
+        }
+
+        public void Restart(bool cold)
+        {
+            for (int i = 0; i < PortsOpened; i++) Ports(i)->Restart(cold);
+        }
+    }
+
+    /// <summary>A hub port with its nodes.</summary>
+    public unsafe struct IPort
+    {
+        public IGrpShutdown* GrpShutdown;
+        public IBrakeControl* BrakeControl;
+        public IPortAdv* Adv;
+        public SysManager* Mgr;
+        public uint NetNumber;
+        public int OpenState;   // 1 closed, 5 online (the wrapper's cliPortOpenStates)
+        public _portSpec Spec;
+        public ushort NodeCount;
+        public INode* Node0, Node1;
+        public int BackgroundPolling;
+        /// <summary>Raw link access: bypass or serial mode, and the characters waiting to be read.</summary>
+        public int Bypass, SerialMode, BootNode;
+        public fixed byte Rx[256];
+        public int RxCount;
+        public fixed ushort NetChanges[8];
+        public int NetChangeCount;
+
+        public static IPort* Create(SysManager* mgr, uint net)
+        {
+            IPort* p = Sim.Alloc<IPort>();
+            p->Mgr = mgr;
+            p->NetNumber = net;
+            p->Spec.PortNumber = net;
+            p->OpenState = 1;
+            p->GrpShutdown = Sim.Alloc<IGrpShutdown>();
+            p->GrpShutdown->Port = p;
+            p->BrakeControl = Sim.Alloc<IBrakeControl>();
+            p->BrakeControl->Port = p;
+            p->Adv = Sim.Alloc<IPortAdv>();
+            p->Adv->Port = p;
+            p->Adv->Attn = Sim.Alloc<IAttnPort>();
+            return p;
+        }
+
+        public void SetName(string name)
+        {
+            fixed (sbyte* n = Spec.PortName)
+            {
+                int i = 0;
+                foreach (char c in name ?? "") { if (i == Sim.TextLen - 1) break; n[i++] = (sbyte)c; }
+                n[i] = 0;
+            }
+        }
+
+        public INode* Nodes(int index) => index switch { 0 => Node0, 1 => Node1, _ => null };
+
+        public void Open()
+        {
+            fixed (IPort* self = &this)
+            {
+                if (Node0 == null)
+                {
+                    Node0 = INode.Create(self, 0, 3);   // ClearPath-SC advanced (the wrapper's _nodeTypes)
+                    Node1 = INode.Create(self, 1, 2);   // ClearPath-SC
+                }
+            }
+            NodeCount = Sim.NodesPerPort;
+            OpenState = 5;
+            BootNode = 0;
+            PostNetChange(NetOnline);
+        }
+
+        public void Close()
+        {
+            if (OpenState != 1) PostNetChange(NetOffline);
+            OpenState = 1;
+            NodeCount = 0;
+        }
+
+        /// <summary>Network change codes: the port went offline, or came online with its nodes found.</summary>
+        public const ushort NetOffline = 0, NetOnline = 1;
+
+        /// <summary>Queues a network change for GetNextNetChange; the oldest is dropped when full.</summary>
+        public void PostNetChange(ushort change)
+        {
+            ushort dropped;
+            if (NetChangeCount == 8) NextNetChange(&dropped);
+            NetChanges[NetChangeCount++] = change;
+        }
+
+        public void Restart(bool cold)
+        {
+            for (int i = 0; i < NodeCount; i++) Nodes(i)->Reset(cold);
+        }
+
+        public bool NextNetChange(ushort* change)
+        {
+            if (NetChangeCount == 0) return false;
+            *change = NetChanges[0];
+            for (int i = 1; i < NetChangeCount; i++) NetChanges[i - 1] = NetChanges[i];
+            NetChangeCount--;
+            return true;
+        }
+
+        /// <summary>Sends raw characters; the simulated link loops them back, as a wire with no node answering.</summary>
+        public _cnErrCode SendChars(byte[] data)
+        {
+            if (Bypass == 0 && SerialMode == 0) return _cnErrCode.MN_ERR_CLOSED;
+            foreach (byte b in data) { if (RxCount == 256) return _cnErrCode.MN_ERR_FAIL; Rx[RxCount++] = b; }
+            return _cnErrCode.MN_OK;
+        }
+
+        public int GetChar()
+        {
+            if (RxCount == 0) return -1;
+            int c = Rx[0];
+            for (int i = 1; i < RxCount; i++) Rx[i - 1] = Rx[i];
+            RxCount--;
+            return c;
+        }
+
+        /// <summary>Puts a node in its boot loader: it leaves the net until the port reopens.</summary>
+        public _cnErrCode StartBootLoader(int node)
+        {
+            if (node >= NodeCount) return _cnErrCode.MN_ERR_OFFLINE;
+            BootNode = node + 1;
+            OpenState = 2;   // flashing
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>The port reaches its nodes over the diagnostic net (the wrapper's cliNodeNetSource 1).</summary>
+        public int NetworkSource => 1;
+
+        /// <summary>
+        /// Runs one raw node command: [0x80 | node, length, command, arguments...]. The node answers
+        /// [0x10 | node, length, data...], or [0x20 | node, 1, error] for a command it does not know.
+        /// The one command it knows is the net access command (5): with an argument byte it sets the
+        /// access levels, and it always answers with the access byte.
+        /// </summary>
+        public _cnErrCode RunCommand(byte[] command, out byte[] response)
+        {
+            response = null;
+            if (command.Length < 3 || (command[0] & 0x80) == 0) return _cnErrCode.MN_ERR_BADARG;
+            int node = command[0] & 0x0F;
+            if (node >= NodeCount) return _cnErrCode.MN_ERR_OFFLINE;
+            NodeData* d = Nodes(node)->Data;
+            if (command[2] != 5)
+            {
+                response = new byte[] { (byte)(0x20 | node), 1, 1 };
+                return _cnErrCode.MN_OK;
+            }
+            if (command.Length > 3) d->NetStatus.Bits = (d->NetStatus.Bits & ~0x3Cu) | (uint)(command[3] & 0x3C);
+            response = new byte[] { (byte)(0x10 | node), 1, (byte)(d->NetStatus.Bits & 0x3C) };
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>Writes the port's trace: its name and the nodes found on it.</summary>
+        public _cnErrCode TraceSave(string filePath, string kind)
+        {
+            try
+            {
+                using StreamWriter w = new StreamWriter(filePath);
+                fixed (sbyte* name = Spec.PortName) w.WriteLine($"{kind} net {NetNumber} port {new string(name)} state {OpenState}");
+                for (int i = 0; i < NodeCount; i++) w.WriteLine($"node {i} address {Nodes(i)->Address} serial {Nodes(i)->Data->Params[Sim.PSerialNumber]}");
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                return _cnErrCode.MN_ERR_FILE_OPEN;
+            }
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>Stops every node on the port.</summary>
+        public void NodeStop(int stopType)
+        {
+            for (int i = 0; i < NodeCount; i++) Nodes(i)->Motion->NodeStop(stopType);
+        }
+    }
+
+    /// <summary>
+    /// A node. Slots 0 to 13 are pointer-sized, as in the library's object: slots 5 to 13 hold the
+    /// port and the section objects, which the wrapper reads by slot.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe struct INode
+    {
+        public void* VTable;
+        public nint Index;
+        public nint NodeType;
+        public nint Reserved;
+        public NodeData* Data;
+        public IPort* Port;
+        public IInfo* Info;
+        public IMotion* Motion;
+        public IStatus* Status;
+        public ILimits* Limits;
+        public IOuts* Outs;
+        public ISetup* Setup;
+        public INodeEx* Ex;
+        public INodeAdv* Adv;
+        public int VelUnit, AccUnit, TrqUnit;
+        /// <summary>Node id (the wrapper's cliNodeIds): 0x0c, a ClearPath-SC.</summary>
+        public int NodeId;
+
+        public ushort Address => (ushort)(Port->NetNumber * 16 + (uint)Index);
+
+        public static INode* Create(IPort* port, int index, int nodeType)
+        {
+            INode* n = Sim.Alloc<INode>();
+            n->Index = index;
+            n->NodeType = nodeType;
+            n->NodeId = 0x0c;
+            n->Port = port;
+            n->Data = Sim.Alloc<NodeData>();
+            n->Info = Sim.Alloc<IInfo>();
+            n->Motion = Sim.Alloc<IMotion>();
+            n->Status = Sim.Alloc<IStatus>();
+            n->Limits = Sim.Alloc<ILimits>();
+            n->Outs = Sim.Alloc<IOuts>();
+            n->Setup = Sim.Alloc<ISetup>();
+            n->Ex = Sim.Alloc<INodeEx>();
+            n->Adv = Sim.Alloc<INodeAdv>();
+            n->Ex->Node = n;
+            n->Adv->Node = n;
+            n->Adv->Attn = Sim.Alloc<IAttnNode>();
+            n->Adv->MotionAudit = Sim.Alloc<IMotionAudit>();
+            n->Adv->Attn->Node = n;
+            n->Adv->MotionAudit->Node = n;
+            n->Adv->Attn->Mask.Bind(n, Sim.PAttnMask);
+            n->Adv->Attn->WarnMask.Bind(n, Sim.PWarnMask);
+            n->Adv->Attn->AlertMask.Bind(n, Sim.PAlertMask);
+            n->Adv->Attn->StatusMask.Bind(n, Sim.PAttnMaskDriver);
+            IInfo* i = n->Info;
+            i->Node = n;
+            i->SerialNumber.Bind(n, Sim.PSerialNumber);
+            i->FirmwareVersionCode.Bind(n, Sim.PFirmwareCode);
+            i->PositioningResolution.Bind(n, Sim.PEncoderResolution);
+            i->UserRAM.Bind(n, Sim.PUserRAM);
+            i->FirmwareVersion = ValueString.Create(n, Sim.TxtFirmware);
+            i->HardwareVersion = ValueString.Create(n, Sim.TxtHardware);
+            i->Model = ValueString.Create(n, Sim.TxtModel);
+            i->MotorFilename = ValueString.Create(n, Sim.TxtMotorFile);
+            i->UserID = ValueString.Create(n, Sim.TxtUserID);
+            i->UserDesc = ValueString.Create(n, Sim.TxtUserDesc);
+            i->Ex = Sim.Alloc<IInfoEx>();
+            i->Ex->Node = n;
+            i->Adv = Sim.Alloc<IInfoAdv>();
+            i->Adv->Node = n;
+            IMotion* m = n->Motion;
+            m->Node = n;
+            m->AccLimit.Bind(n, Sim.PAccelLimit);
+            m->VelLimit.Bind(n, Sim.PVelocityLimit);
+            m->JrkLimit.Bind(n, Sim.PJerkLimit);
+            m->JrkLimitDelay.Bind(n, Sim.PJerkDelay);
+            m->DwellMs.Bind(n, Sim.PMoveDwell);
+            m->NodeStopDecelLim.Bind(n, Sim.PStopDecel);
+            m->PosnMeasured.Bind(n, Sim.PPositionMeas);
+            m->PosnCommanded.Bind(n, Sim.PPositionCmd);
+            m->PosnTracking.Bind(n, Sim.PPosnTracking);
+            m->VelMeasured.Bind(n, Sim.PVelocityMeas);
+            m->VelCommanded.Bind(n, Sim.PVelocityCmd);
+            m->TrqMeasured.Bind(n, Sim.PTorqueMeas);
+            m->TrqCommanded.Bind(n, Sim.PTorqueCmd);
+            m->Adv = Sim.Alloc<IMotionAdv>();
+            m->Adv->Node = n;
+            m->Adv->AAfterStartDistance.Bind(n, Sim.PAAfter);
+            m->Adv->BeforeEndDistance.Bind(n, Sim.PBBefore);
+            m->Adv->HeadDistance.Bind(n, Sim.PHeadDx);
+            m->Adv->TailDistance.Bind(n, Sim.PTailDx);
+            m->Adv->DecelLimit.Bind(n, Sim.PDecelLimit);
+            m->Adv->HeadTailVelLimit.Bind(n, Sim.PHeadTailVel);
+            m->Homing = Sim.Alloc<IHoming>();
+            m->Homing->Node = n;
+            IStatus* s = n->Status;
+            s->Node = n;
+            s->RT.Bind(n, Sim.PStatusRt);
+            s->Rise.Bind(n, Sim.PStatusRise);
+            s->Fall.Bind(n, Sim.PStatusFall);
+            s->Accum.Bind(n, Sim.PStatusAccum);
+            s->Warnings.Bind(n, Sim.PWarnRt);
+            s->Alerts.Bind(n, Sim.PAlertRegister);
+            s->RMSLevel.Bind(n, Sim.PRmsLevel);
+            s->Temperature.Bind(n, Sim.PTemperature);
+            s->Power.Bind(n, Sim.PPowerStatus);
+            s->Adv = Sim.Alloc<IStatusAdv>();
+            s->Adv->Node = n;
+            s->Adv->CapturedHiResPosn.Bind(n, Sim.PCapturedHiRes);
+            s->Adv->CapturedPos.Bind(n, Sim.PCapturedPos);
+            ILimits* l = n->Limits;
+            l->Node = n;
+            l->TrqGlobal.Bind(n, Sim.PTorqueLimit);
+            l->MotorSpeedLimit.Bind(n, Sim.PSpeedLimit);
+            l->SoftLimit1.Bind(n, Sim.PSoftLimit1);
+            l->SoftLimit2.Bind(n, Sim.PSoftLimit2);
+            l->PosnTrackingLimit.Bind(n, Sim.PTrackingErrorLimit);
+            l->Adv = Sim.Alloc<ILimitsAdv>();
+            l->Adv->Node = n;
+            l->Adv->NegativeRelaxTCmsec.Bind(n, Sim.PNegRelaxTc);
+            l->Adv->NegativeTrq.Bind(n, Sim.PNegTrq);
+            l->Adv->PositiveRelaxTCmsec.Bind(n, Sim.PPosRelaxTc);
+            l->Adv->PositiveTrq.Bind(n, Sim.PPosTrq);
+            n->Outs->Node = n;
+            n->Outs->User.Bind(n, Sim.PUserOutRegister);
+            n->Outs->Out.Bind(n, Sim.POutputRegister);
+            n->Setup->Node = n;
+            n->Setup->DelayToDisableMsecs.Bind(n, Sim.PDelayToDisable);
+            n->Setup->Ex.Node = n;
+            n->Setup->Ex.NetWatchdogMsec.Bind(n, Sim.PWatchdog);
+            n->Setup->Ex.App.Bind(n, Sim.PConfigApp);
+            n->Setup->Ex.HW.Bind(n, Sim.PConfigHardware);
+            n->Reset(true);
+            return n;
+        }
+
+        public void Enable(bool on)
+        {
+            Data->Advance();
+            Data->Enabled = on ? 1 : 0;
+            if (!on) { Data->Moving = Data->VelMove = Data->Pending = 0; Data->MoveTo = Data->Params[Sim.PPositionCmd]; }
+            Data->UpdateStatus();
+        }
+
+        /// <summary>EtherNet/IP assemblies: only IP nodes (node id 0x10 to 0x12) hold them, and no simulated node is one.</summary>
+        public _cnErrCode AsmGet(bool getT2O, bool prep, uint chunk, out byte[] data)
+        {
+            data = null;
+            return _cnErrCode.MN_ERR_WRONG_NODE_TYPE;
+        }
+
+        /// <summary>Reads the alert log: restart goes back to the oldest entry; false when no entry is left.</summary>
+        public bool AlertLogGet(bool restart, uint* timestamp, int* reason)
+        {
+            if (restart) Data->AlertLogRead = 0;
+            if (Data->AlertLogRead >= Data->AlertLogCount) return false;
+            *timestamp = Data->AlertLogTime[Data->AlertLogRead];
+            *reason = Data->AlertLogReason[Data->AlertLogRead++];
+            return true;
+        }
+
+        public void AlertLogClear() => Data->AlertLogCount = Data->AlertLogRead = 0;
+
+        /// <summary>The factory tuning: gains (parameters 1 to 12) back to their shipped values.</summary>
+        public void RestoreTuning()
+        {
+            for (int p = 1; p <= 12; p++) Data->Params[p] = 100 * p;
+        }
+
+        /// <summary>Restores the power-up state; a cold reset also restores the factory values.</summary>
+        public void Reset(bool cold)
+        {
+            NodeData* d = Data;
+            d->Enabled = d->Moving = d->VelMove = d->Stopped = d->ScopeRunning = 0;
+            d->Params[Sim.PAlertRegister] = d->Params[Sim.PStatusAccum] = d->Params[Sim.PStatusRise] = d->Params[Sim.PStatusFall] = 0;
+            d->Params[Sim.PVelocityCmd] = d->Params[Sim.PVelocityMeas] = 0;
+            d->Params[Sim.PPositionCmd] = d->Params[Sim.PPositionMeas] = d->MoveTo = 0;
+            if (cold)
+            {
+                for (int p = 0; p < Sim.ParamCount; p++) { d->Params[p] = 0; d->Flags[p] = 0; }
+                foreach (int p in new[] { Sim.PSerialNumber, Sim.PHardwareRevision, Sim.PPartNumber, Sim.PFirmwareCode, Sim.PPositionMeas,
+                    Sim.PVelocityMeas, Sim.PTorqueMeas, Sim.PTemperature, Sim.PRmsLevel, Sim.PBusVoltageMeas, Sim.PStatusRt, Sim.PPosnTracking })
+                    d->Flags[p] = Sim.ReadOnly | Sim.Volatile;
+                d->Params[Sim.PSerialNumber] = 1000 + Port->NetNumber * 16 + (uint)Index;
+                d->Params[Sim.PFirmwareCode] = 0x5C10;
+                d->Params[Sim.PEncoderResolution] = 6400;
+                d->Params[Sim.PAccelLimit] = d->Params[Sim.PDecelLimit] = 100000;
+                d->Params[Sim.PVelocityLimit] = 10000;
+                d->Params[Sim.PSpeedLimit] = 20000;
+                d->Params[Sim.PTorqueLimit] = 100;
+                d->Params[Sim.PTrackingErrorLimit] = 1000;
+                d->Params[Sim.PTemperature] = 35;
+                d->Params[Sim.PBusVoltageMeas] = 75;
+                d->Params[Sim.PMonitorAmplitude] = 1;
+                RestoreTuning();
+                d->Params[Sim.PDelayToDisable] = 0;
+                d->Params[Sim.PWatchdog] = 0;
+                fixed (INode* self = &this)
+                {
+                    Sim.SetText(self, Sim.TxtFirmware, "5.92");
+                    Sim.SetText(self, Sim.TxtHardware, "A1");
+                    Sim.SetText(self, Sim.TxtModel, "CPM-SCSK-2311S-EQNA");
+                    Sim.SetText(self, Sim.TxtMotorFile, "");
+                    Sim.SetText(self, Sim.TxtUserID, $"Axis {Index}");
+                    Sim.SetText(self, Sim.TxtUserDesc, "");
+                }
+                d->NetStatus.Bits = 1 | (2 << 2) | (2 << 4);   // diagnostic net, full access on both nets
+            }
+            d->UpdateStatus();
+        }
+    }
+
+    public unsafe struct IPortAdv { public IAttnPort* Attn; public IPort* Port; public uint GroupTriggered; }
+    /// <summary>Attention requests of a port, raised by its nodes (IAttnNode.SignalAttn).</summary>
+    public unsafe struct IAttnPort
+    {
+        public int Enabled;
+        public delegate* unmanaged<_mnAttnReqReg*, void> Handler;
+        public int Pending;
+        public _mnAttnReqReg Last;
+
+        /// <summary>Takes a node's request: a handler gets it at once, otherwise it waits for WaitForAttn.</summary>
+        public void Raise(ushort multiAddr, ulong bits)
+        {
+            if (Enabled == 0) return;
+            Last = new _mnAttnReqReg { MultiAddr = multiAddr, Bits = bits };
+            fixed (_mnAttnReqReg* req = &Last)
+            {
+                if (Handler != null) Handler(req);
+                else Pending = 1;
+            }
+        }
+
+        /// <summary>Waits for an attention request; 0 got one, 1 timed out, 2 attention is off.</summary>
+        public int WaitForAttn(_mnAttnReqReg* got, int timeoutMs)
+        {
+            long end = Environment.TickCount64 + timeoutMs;
+            while (Pending == 0)
+            {
+                if (Enabled == 0) return 2;
+                if (Environment.TickCount64 >= end) return 1;
+                Thread.Sleep(1);
+            }
+            Pending = 0;
+            *got = Last;
+            return 0;
+        }
+    }
+
+    /// <summary>Two brake outputs of a port; settings are the wrapper's _BrakeControls values.</summary>
+    public unsafe struct IBrakeControl
+    {
+        public IPort* Port;
+        public fixed int Setting[2];
+
+        /// <summary>A brake holds when told to, or under auto control while its node is not enabled.</summary>
+        public bool Engaged(uint brake)
+        {
+            if (brake > 1) return false;
+            int setting = Setting[brake];
+            bool enabled = brake < Port->NodeCount && Port->Nodes((int)brake)->Data->Enabled != 0;
+            return setting == 1 || setting == 4 || (setting == 0 && !enabled);
+        }
+    }
+
+    /// <summary>Group shutdown: per node, when to stop all the port's nodes.</summary>
+    public unsafe struct IGrpShutdown
+    {
+        public IPort* Port;
+        public int GlobalStop;
+        public _ShutdownInfo Info0, Info1;
+
+        public _ShutdownInfo* Info(uint node) { fixed (_ShutdownInfo* p = &Info0) return node < Sim.NodesPerPort ? p + node : null; }
+
+        /// <summary>Stops every node of the port with the stop type of each node's entry.</summary>
+        public void Initiate()
+        {
+            GlobalStop = 1;
+            for (uint i = 0; i < Port->NodeCount; i++) Port->Nodes((int)i)->Motion->NodeStop(Info(i)->StopType.Bits == 0 ? 0x11 : Info(i)->StopType.Bits);
+        }
+    }
+    public unsafe struct IHoming
+    {
+        public INode* Node;
+
+        /// <summary>The simulated node homes where it stands: homing starts and completes at once.</summary>
+        public void Initiate()
+        {
+            Node->Data->Homing = 0;
+            Node->Data->Homed = 1;
+            Node->Data->HomingValid = 1;
+        }
+    }
+    public unsafe struct IInfoAdv { public INode* Node; }
+    public unsafe struct INodeEx { public INode* Node; }
+    #endregion
+
+    #region Sections
+    public unsafe struct IInfo
+    {
+        public INode* Node;
+        public ValueUnsigned SerialNumber, FirmwareVersionCode, PositioningResolution, UserRAM;
+        public ValueString* FirmwareVersion, HardwareVersion, Model, MotorFilename, UserID, UserDesc;
+        public IInfoEx* Ex;
+        public IInfoAdv* Adv;
+    }
+
+    public unsafe struct IInfoEx
+    {
+        public INode* Node;
+        public int EcEepromAccess;
+
+        public double Parameter(uint index) => Sim.Get(Node, (int)index);
+        public _cnErrCode Parameter(uint index, double value) => Sim.Set(Node, (int)index, value);
+
+        /// <summary>The factory value of a parameter is the one a cold reset restores: zero unless set there.</summary>
+        public _cnErrCode ParameterReloadDefault(uint index)
+        {
+            if (index >= Sim.ParamCount) return _cnErrCode.MN_ERR_BADARG;
+            if ((Node->Data->Flags[index] & Sim.ReadOnly) == 0) Node->Data->Params[index] = 0;
+            return _cnErrCode.MN_OK;
+        }
+
+        public bool ParameterIsValid(uint index) => index < Sim.ParamCount;
+
+        /// <summary>EtherCAT object dictionary: only EtherCAT drives (node id 0x0f) hold one, and no simulated node is one.</summary>
+        public uint EtherCatParamCount() => 0;
+
+        public _cnErrCode EtherCatParamValue(ushort index, byte subindex, uint* value)
+        {
+            *value = 0;
+            return _cnErrCode.MN_ERR_WRONG_NODE_TYPE;
+        }
+    }
+
+    public unsafe struct IMotion
+    {
+        public INode* Node;
+        public ValueDouble AccLimit, VelLimit, JrkLimitDelay, NodeStopDecelLim, PosnMeasured, PosnCommanded, PosnTracking,
+            VelMeasured, VelCommanded, TrqMeasured, TrqCommanded;
+        public ValueUnsigned JrkLimit, DwellMs;
+        public IMotionAdv* Adv;
+        public IHoming* Homing;
+
+        /// <summary>
+        /// Starts (or, when triggered, queues) a positional move at the velocity and acceleration
+        /// limits; returns the move's number. A disabled node or one with alerts refuses it.
+        /// </summary>
+        public _cnErrCode MovePosnStart(int target, bool absolute, bool dwell, bool triggered, bool asym, bool repeat, bool reciprocate, uint* moveNum)
+        {
+            NodeData* d = Node->Data;
+            d->Advance();
+            if (d->Enabled == 0 || (ulong)d->Params[Sim.PAlertRegister] != 0 || d->Stopped != 0) return _cnErrCode.MN_ERR_CMD_MV_SHUTDOWN;
+            if (triggered)
+            {
+                d->Pending = 1;
+                d->PendingVelMove = 0;
+                d->PendingTarget = absolute ? target : d->Params[Sim.PPositionCmd] + target;
+            }
+            else
+            {
+                d->StartPosn(target, absolute, dwell, asym, repeat, reciprocate);
+            }
+            *moveNum = (uint)++d->MoveCount;
+            return _cnErrCode.MN_OK;
+        }
+
+        public _cnErrCode MoveVelStart(double velocity, bool triggered, uint* moveNum)
+        {
+            NodeData* d = Node->Data;
+            d->Advance();
+            if (d->Enabled == 0 || (ulong)d->Params[Sim.PAlertRegister] != 0 || d->Stopped != 0) return _cnErrCode.MN_ERR_CMD_MV_SHUTDOWN;
+            if (triggered)
+            {
+                d->Pending = 1;
+                d->PendingVelMove = 1;
+                d->PendingVel = velocity;
+            }
+            else
+            {
+                d->StartVel(velocity);
+            }
+            *moveNum = (uint)++d->MoveCount;
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>Starts the queued move, if any.</summary>
+        public void Trigger()
+        {
+            NodeData* d = Node->Data;
+            if (d->Pending == 0) return;
+            d->Pending = 0;
+            if (d->PendingVelMove != 0) d->StartVel(d->PendingVel);
+            else d->StartPosn(d->PendingTarget, true, false, false, false, false);
+        }
+
+        /// <summary>Triggers the queued moves of every node of the port in the given group.</summary>
+        public void TriggerGroup(uint group)
+        {
+            IPort* port = Node->Port;
+            for (int i = 0; i < port->NodeCount; i++)
+                if (port->Nodes(i)->Data->Group == group) port->Nodes(i)->Motion->Trigger();
+        }
+
+        public double MovePosnDurationMsec(int target, bool absolute, bool asym)
+        {
+            NodeData* d = Node->Data;
+            d->Advance();
+            double from = d->Params[Sim.PPositionCmd];
+            double acc = d->Params[Sim.PAccelLimit];
+            return NodeData.MoveDuration((absolute ? target : from + target) - from, d->Params[Sim.PVelocityLimit], acc, asym ? d->Params[Sim.PDecelLimit] : acc);
+        }
+
+        /// <summary>Time to reach the target velocity from the present one.</summary>
+        public double MoveVelDurationMsec(double target)
+        {
+            NodeData* d = Node->Data;
+            d->Advance();
+            return 1000.0 * Math.Abs(target - d->Params[Sim.PVelocityCmd]) / Math.Max(1, d->Params[Sim.PAccelLimit]);
+        }
+
+        public bool MoveIsDone() { Node->Data->Advance(); return Node->Data->Moving == 0; }
+
+        /// <summary>Reports a finished move once: the rising move-done bit is consumed.</summary>
+        public bool MoveWentDone()
+        {
+            NodeData* d = Node->Data;
+            d->Advance();
+            bool done = ((ulong)d->Params[Sim.PStatusRise] & Sim.StMoveDone) != 0;
+            d->Params[Sim.PStatusRise] = (ulong)d->Params[Sim.PStatusRise] & ~Sim.StMoveDone;
+            return done;
+        }
+
+        /// <summary>Stops the motion; the disable codes (0x80 bit) also drop the enable.</summary>
+        public void NodeStop(int stopType)
+        {
+            NodeData* d = Node->Data;
+            d->Advance();
+            if ((stopType & 0x08) != 0) { d->Stopped = 0; d->UpdateStatus(); return; }   // the clear codes
+            if (stopType == 0x03) return;
+            d->MoveTo = d->Params[Sim.PPositionCmd];
+            d->Moving = d->VelMove = d->Pending = d->Repeat = d->Reciprocate = 0;
+            d->Params[Sim.PVelocityCmd] = d->Params[Sim.PVelocityMeas] = 0;
+            if ((stopType & 0x10) != 0) d->Stopped = 1;
+            if ((stopType & 0x80) != 0) d->Enabled = 0;
+            d->UpdateStatus();
+        }
+
+        public void AddToPosition(double amount)
+        {
+            NodeData* d = Node->Data;
+            d->Advance();
+            d->Params[Sim.PPositionCmd] += amount;
+            d->Params[Sim.PPositionMeas] += amount;
+            d->MoveTo += amount;
+            d->MoveFrom += amount;
+        }
+
+        public void SyncPosition()
+        {
+            NodeData* d = Node->Data;
+            d->Advance();
+            d->Params[Sim.PPositionCmd] = d->Params[Sim.PPositionMeas];
+        }
+
+        public void SetStimulus(int mode, double amplitude, double period)
+        {
+            NodeData* d = Node->Data;
+            d->StimMode = mode;
+            d->StimAmplitude = amplitude;
+            d->StimPeriod = period;
+        }
+    }
+
+    public unsafe struct IMotionAdv
+    {
+        public INode* Node;
+        public ValueUnsigned AAfterStartDistance, BeforeEndDistance, HeadDistance, TailDistance;
+        public ValueDouble DecelLimit, HeadTailVelLimit;
+    }
+
+    public unsafe struct IStatus
+    {
+        public INode* Node;
+        public ValueStatus RT, Rise, Fall, Accum;
+        public ValueAlert Warnings, Alerts;
+        public ValueDouble RMSLevel, Temperature;
+        public ValuePowerReg Power;
+        public IStatusAdv* Adv;
+
+        /// <summary>Clears the alerts and the accumulated status; the node is then ready again once enabled.</summary>
+        public void AlertsClear()
+        {
+            NodeData* d = Node->Data;
+            d->Params[Sim.PAlertRegister] = 0;
+            d->Params[Sim.PWarnRt] = 0;
+            d->Params[Sim.PStatusAccum] = 0;
+            d->Params[Sim.PStatusRise] = d->Params[Sim.PStatusFall] = 0;
+            d->Advance();
+        }
+
+        public bool IsReady() { Node->Data->Advance(); return ((ulong)Node->Data->Params[Sim.PStatusRt] & Sim.StNotReady) == 0; }
+    }
+
+    public unsafe struct IStatusAdv { public INode* Node; public ValueSigned CapturedHiResPosn, CapturedPos; }
+
+    public unsafe struct ILimits
+    {
+        public INode* Node;
+        public ValueDouble TrqGlobal, MotorSpeedLimit;
+        public ValueSigned SoftLimit1, SoftLimit2;
+        public ValueUnsigned PosnTrackingLimit;
+        public ILimitsAdv* Adv;
+    }
+
+    public unsafe struct ILimitsAdv { public INode* Node; public ValueDouble NegativeRelaxTCmsec, NegativeTrq, PositiveRelaxTCmsec, PositiveTrq; }
+
+    /// <summary>Outputs; the wrapper reads User at +0x10 and Out at +0x38.</summary>
+    [StructLayout(LayoutKind.Explicit)]
+    public unsafe struct IOuts
+    {
+        [FieldOffset(0)] public INode* Node;
+        [FieldOffset(0x10)] public ValueOutReg User;
+        [FieldOffset(0x38)] public ValueOutReg Out;
+    }
+
+    /// <summary>Setup; the wrapper reads DelayToDisableMsecs at +0x10 and the extended setup at +0x48.</summary>
+    [StructLayout(LayoutKind.Explicit)]
+    public unsafe struct ISetup
+    {
+        [FieldOffset(0)] public INode* Node;
+        [FieldOffset(0x10)] public ValueDouble DelayToDisableMsecs;
+        [FieldOffset(0x48)] public ISetupEx Ex;
+
+        /// <summary>Saves the node's writable parameters, one "number=value" line each.</summary>
+        public _cnErrCode ConfigSave(string filePath)
+        {
+            NodeData* d = Node->Data;
+            try
+            {
+                using StreamWriter w = new StreamWriter(filePath);
+                w.WriteLine("[sFnd config]");
+                for (int p = 0; p < Sim.ParamCount; p++)
+                    if ((d->Flags[p] & Sim.ReadOnly) == 0) w.WriteLine(p + "=" + d->Params[p].ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                return _cnErrCode.MN_ERR_FILE_OPEN;
+            }
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>Loads a file written by ConfigSave; the node must be disabled.</summary>
+        public _cnErrCode ConfigLoad(string filePath, bool doReset)
+        {
+            NodeData* d = Node->Data;
+            if (d->Enabled != 0) return _cnErrCode.MN_ERR_FILE_ENABLED;
+            string[] lines;
+            try { lines = File.ReadAllLines(filePath); }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { return _cnErrCode.MN_ERR_FILE_OPEN; }
+            if (lines.Length == 0 || lines[0] != "[sFnd config]") return _cnErrCode.MN_ERR_FILE_WRONG;
+            for (int i = 1; i < lines.Length; i++)
+            {
+                string[] kv = lines[i].Split('=');
+                if (kv.Length != 2 || !int.TryParse(kv[0], out int p) || (uint)p >= Sim.ParamCount
+                    || !double.TryParse(kv[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double v))
+                    return _cnErrCode.MN_ERR_FILE_BAD;
+                if ((d->Flags[p] & Sim.ReadOnly) == 0) d->Params[p] = v;
+            }
+            if (doReset) Node->Reset(false);
+            return _cnErrCode.MN_OK;
+        }
+    }
+
+    /// <summary>Extended setup; the wrapper reads +0x10, +0x48 and +0x88.</summary>
+    [StructLayout(LayoutKind.Explicit)]
+    public unsafe struct ISetupEx
+    {
+        [FieldOffset(0)] public INode* Node;
+        [FieldOffset(0x10)] public ValueDouble NetWatchdogMsec;
+        [FieldOffset(0x48)] public ValueAppConfigReg App;
+        [FieldOffset(0x88)] public ValueHwConfigReg HW;
+    }
+
+    /// <summary>Advanced node: slot 3 holds the attention object and slot 4 the motion audit.</summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe struct INodeAdv
+    {
+        public void* VTable;
+        public INode* Node;
+        public void* Reserved;
+        public IAttnNode* Attn;
+        public IMotionAudit* MotionAudit;
+    }
+
+    /// <summary>Attention masks at the offsets the wrapper reads them.</summary>
+    [StructLayout(LayoutKind.Explicit)]
+    public unsafe struct IAttnNode
+    {
+        [FieldOffset(0)] public INode* Node;
+        [FieldOffset(16)] public ValueStatus Mask;
+        [FieldOffset(80)] public ValueAlert WarnMask;
+        [FieldOffset(152)] public ValueAlert AlertMask;
+        [FieldOffset(224)] public ValueStatus StatusMask;
+
+        /// <summary>Clears pending attention bits (of the rise register).</summary>
+        public void ClearAttn(ulong bits) => Node->Data->Params[Sim.PStatusRise] = (ulong)Node->Data->Params[Sim.PStatusRise] & ~bits;
+
+        /// <summary>Raises attention bits as the node would, and requests attention of its port.</summary>
+        public void SignalAttn(ulong bits)
+        {
+            Node->Data->Params[Sim.PStatusRise] = (ulong)Node->Data->Params[Sim.PStatusRise] | bits;
+            Node->Port->Adv->Attn->Raise(Node->Address, bits);
+        }
+
+        /// <summary>Waits until one of the masked attention bits is pending; returns them (0 on timeout).</summary>
+        public ulong WaitForAttn(ulong mask, int timeoutMs, bool autoClear)
+        {
+            long end = Environment.TickCount64 + timeoutMs;
+            while (true)
+            {
+                Node->Data->Advance();
+                ulong got = (ulong)Node->Data->Params[Sim.PStatusRise] & mask;
+                if (got != 0)
+                {
+                    if (autoClear) ClearAttn(got);
+                    return got;
+                }
+                if (Environment.TickCount64 >= end) return 0;
+                Thread.Sleep(1);
+            }
+        }
+    }
+
+    /// <summary>Motion audit; its results sit at +12.</summary>
+    [StructLayout(LayoutKind.Explicit)]
+    public unsafe struct IMotionAudit
+    {
+        [FieldOffset(0)] public INode* Node;
+        [FieldOffset(8)] public int TestPoint;
+        [FieldOffset(12)] public _mnAuditData Results;
+
+        /// <summary>Takes one audit of the last move from the simulated tracking (always on target).</summary>
+        public void Refresh()
+        {
+            NodeData* d = Node->Data;
+            d->Advance();
+            Results = default;
+            Results.DurationMS = d->MoveMs;
+        }
+    }
+    #endregion
+
+    #region Plain data records
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public struct _mnAuditData { public double LowPassRMS, LowPassMaxPos, LowPassMaxNeg, HighPassRMS, DurationMS; public int MaxTrackingPos, MaxTrackingNeg; }
+    [StructLayout(LayoutKind.Sequential)]
+    public struct _mnParamChg { public double newValue; public int node, net, paramNum; }
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe struct _mnErr { public ushort TheAddr; public int ErrCode; public fixed sbyte ErrorMsg[256]; }
+    public struct _mnNetStatus { public uint Bits; }
+    [StructLayout(LayoutKind.Explicit)]
+    public struct _ShutdownInfo { [FieldOffset(0)] public ushort Enabled; [FieldOffset(2)] public _mgNodeStopReg StopType; [FieldOffset(6)] public _mnStatusReg StatusMask; }
+    public struct _mgNodeStopReg { public ushort Bits; public struct _nodeStopFlds { public ushort Bits; } }
+    /// <summary>Register images: the bits of one register, read as 16-bit field groups by the wrapper.</summary>
+    public struct _mnStatusReg { public ulong Bits; }
+    public struct _alertReg { public ulong Bits; }
+    public struct _mnAttnReqReg { public ulong Bits; public ushort MultiAddr; }
+    public struct _mnOutReg { public ulong Bits; }
+    public struct _mnPowerReg { public ulong Bits; }
+    public struct _mnAppConfigReg { public ulong Bits; }
+    public struct _mnHwConfigReg { public ulong Bits; }
+    public struct _optionReg { public ulong Bits; }
+    public struct _commonStatusFlds { public ushort LowAttn, PlaIn, NonAttn; }
+    public struct _iscStatusRegFlds { public ushort LowAttn, PlaIn, NonAttn; }
+    public struct _cpmStatusRegFlds { public ulong Bits; }
+    public struct _lowAttnCommonFlds { public ushort Bits; }
+    public struct _plaInCommonFlds { public ushort Bits; }
+    public struct _nonAttnCommonFlds { public ushort Bits; }
+    public struct _iscLowAttnFlds { public ushort Bits; }
+    public struct _iscPlaInFlds { public ushort Bits; }
+    public struct _drvNonAttnFlds { public ushort Bits; }
+    public struct _commonAlertFlds { public ulong Bits; }
+    public struct _cpmAlertFlds { public _commonAlertFlds Common; }
+    public struct _iscAlertFlds { public _commonAlertFlds Common; }
+    public struct _cpmNodeStopFlds { public ushort Bits; }
+    public struct _iscStopFlds { public ushort Bits; }
+    public struct _cpmAppConfigFlds { public ulong Bits; }
+    public struct _cpmHwConfigFlds { public ulong Bits; }
+    public struct _cpmOutFlds { public ulong Bits; }
+    public struct _iscAppConfigFlds { public ulong Bits; }
+    public struct _iscHwConfigFlds { public ulong Bits; }
+    public struct _mnPowerFlds { public ulong Bits; }
+    public unsafe struct _portSpec { public uint PortNumber; public _netRates PortRate; public fixed sbyte PortName[Sim.TextLen]; }
+    #endregion
+
+    #region Values
+    /// <summary>
+    /// The part every value object shares: the node, the parameter it stands for and its cache.
+    /// Copying a value object (as the wrapper does for output registers) keeps it bound to the node.
+    /// It must stay within 40 bytes: the wrapper reaches value objects at fixed offsets (IOuts +0x10
+    /// and +0x38).
+    /// </summary>
+    public unsafe struct ValueCore
+    {
+        public INode* Node;
+        public int Param;
+        public int AutoRefresh;
+        public int Loaded;
+        public double Cache;
+
+        public void Bind(INode* node, int param) { Node = node; Param = param; }
+        /// <summary>The cached value; the first read, and every read with auto refresh, reads the node.</summary>
+        public double Get() { if (AutoRefresh != 0 || Loaded == 0) Refresh(); return Cache; }
+        public _cnErrCode Set(double v) { _cnErrCode e = Sim.Set(Node, Param, v); if (e == 0) { Cache = v; Loaded = 1; } return e; }
+        public void Refresh() { Cache = Sim.Get(Node, Param); Loaded = 1; }
+        public bool Exists() => Node != null && (uint)Param < Sim.ParamCount;
+        public bool IsVolatile() => (Node->Data->Flags[Param] & Sim.Volatile) != 0;
+    }
+
+    public unsafe struct ValueDouble
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public void Bind(INode* n, int p) => Core.Bind(n, p);
+        public double Value() => Core.Get();
+        public _cnErrCode Value(double v) => Core.Set(v);
+    }
+    public unsafe struct ValueUnsigned
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public void Bind(INode* n, int p) => Core.Bind(n, p);
+        public uint Value() => (uint)Core.Get();
+        public _cnErrCode Value(uint v) => Core.Set(v);
+    }
+    public unsafe struct ValueSigned
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public void Bind(INode* n, int p) => Core.Bind(n, p);
+        public int Value() => (int)Core.Get();
+        public _cnErrCode Value(int v) => Core.Set(v);
+    }
+    /// <summary>A text held in one of the node's text slots.</summary>
+    public unsafe struct ValueString
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public static ValueString* Create(INode* n, int slot) { ValueString* v = Sim.Alloc<ValueString>(); v->Core.Node = n; v->Core.Param = slot; return v; }
+        public string Value() => Sim.GetText(Core.Node, Core.Param);
+        public _cnErrCode Value(string v) { Sim.SetText(Core.Node, Core.Param, v); return 0; }
+    }
+    public unsafe struct ValueStatus
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public void Bind(INode* n, int p) => Core.Bind(n, p);
+        public _mnStatusReg Value() => new _mnStatusReg { Bits = (ulong)Core.Get() };
+        public _cnErrCode Value(_mnStatusReg v) => Core.Set(v.Bits);
+    }
+    public unsafe struct ValueAlert
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public void Bind(INode* n, int p) => Core.Bind(n, p);
+        public _alertReg Value() => new _alertReg { Bits = (ulong)Core.Get() };
+        public _cnErrCode Value(_alertReg v) => Core.Set(v.Bits);
+    }
+    public unsafe struct ValuePowerReg
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public void Bind(INode* n, int p) => Core.Bind(n, p);
+        public _mnPowerReg Value() => new _mnPowerReg { Bits = (ulong)Core.Get() };
+        public _cnErrCode Value(_mnPowerReg v) => Core.Set(v.Bits);
+    }
+    public unsafe struct ValueAppConfigReg
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public void Bind(INode* n, int p) => Core.Bind(n, p);
+        public _mnAppConfigReg Value() => new _mnAppConfigReg { Bits = (ulong)Core.Get() };
+        public _cnErrCode Value(_mnAppConfigReg v) => Core.Set(v.Bits);
+    }
+    public unsafe struct ValueHwConfigReg
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public void Bind(INode* n, int p) => Core.Bind(n, p);
+        public _mnHwConfigReg Value() => new _mnHwConfigReg { Bits = (ulong)Core.Get() };
+        public _cnErrCode Value(_mnHwConfigReg v) => Core.Set(v.Bits);
+    }
+    public unsafe struct ValueOutReg
+    {
+        public ValueCore Core;
+        public bool AutoRefresh() => Core.AutoRefresh != 0;
+        public void AutoRefresh(bool on) => Core.AutoRefresh = on ? 1 : 0;
+        public void Refresh() => Core.Refresh();
+        public bool Exists() => Core.Exists();
+        public bool IsVolatile() => Core.IsVolatile();
+        public void Bind(INode* n, int p) => Core.Bind(n, p);
+        public _mnOutReg Value() => new _mnOutReg { Bits = (ulong)Core.Get() };
+        public _cnErrCode Value(_mnOutReg v) => Core.Set(v.Bits);
+    }
+    #endregion
+
+    /// <summary>Library functions reached without an object.</summary>
+    public static unsafe class Globals
+    {
+        public static INode* NodeOf(IInfoEx* infoEx) => infoEx->Node;
+
+        /// <summary>Loads the EtherCAT EEPROM image from a byte file.</summary>
+        public static _cnErrCode infcLoadECatEepromFromFile(INode* node, sbyte* path)
+        {
+            string file = new string(path);
+            if (!File.Exists(file)) return _cnErrCode.MN_ERR_FILE_OPEN;
+            byte[] data = File.ReadAllBytes(file);
+            if (data.Length > 256) return _cnErrCode.MN_ERR_FILE_WRONG;
+            for (int i = 0; i < 256; i++) node->Data->EcEeprom[i] = i < data.Length ? data[i] : (byte)0;
+            return _cnErrCode.MN_OK;
+        }
+
+        public static _cnErrCode infcSaveECatEepromToFile(INode* node, sbyte* path)
+        {
+            byte[] data = new byte[256];
+            for (int i = 0; i < 256; i++) data[i] = node->Data->EcEeprom[i];
+            try { File.WriteAllBytes(new string(path), data); } catch (IOException) { return _cnErrCode.MN_ERR_FILE_OPEN; }
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>Reads an EtherCAT object dictionary entry of the node at the address.</summary>
+        public static _cnErrCode infcEtherCatParamValue(ushort addr, ushort index, byte subindex, uint* value)
+        {
+            INode* n = SysManager.Current == null ? null : SysManager.Current->NodeGet(addr);
+            if (n == null) return _cnErrCode.MN_ERR_OFFLINE;
+            return n->Info->Ex->EtherCatParamValue(index, subindex, value);
+        }
+
+        #region Data acquisition (scope), by node multi-address
+        private static NodeData* ScopeNode(ushort addr)
+        {
+            INode* n = SysManager.Current == null ? null : SysManager.Current->NodeGet(addr);
+            return n == null ? null : n->Data;
+        }
+
+        public static _cnErrCode infcGetMonitorState(ushort addr, ushort channel, ushort* variable, double* gain, double* filterTc)
+        {
+            NodeData* d = ScopeNode(addr);
+            if (d == null) return _cnErrCode.MN_ERR_OFFLINE;
+            if (channel > 1) return _cnErrCode.MN_ERR_BADARG;
+            *variable = d->MonVar[channel];
+            *gain = d->MonGain[channel];
+            *filterTc = d->MonTc[channel];
+            return _cnErrCode.MN_OK;
+        }
+
+        public static _cnErrCode infcSetMonitorState(ushort addr, ushort channel, ushort variable, double gain, double filterTc)
+        {
+            NodeData* d = ScopeNode(addr);
+            if (d == null) return _cnErrCode.MN_ERR_OFFLINE;
+            if (channel > 1) return _cnErrCode.MN_ERR_BADARG;
+            d->MonVar[channel] = variable;
+            d->MonGain[channel] = gain;
+            d->MonTc[channel] = filterTc;
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>Starts a capture: one sample per millisecond, or four per millisecond in the oversampled mode (5).</summary>
+        public static _cnErrCode infcStartDataAcq(ushort addr, int mode)
+        {
+            NodeData* d = ScopeNode(addr);
+            if (d == null) return _cnErrCode.MN_ERR_OFFLINE;
+            d->ScopeMode = mode;
+            d->ScopePeriodMs = mode == 5 ? 0.25 : 1.0;
+            d->ScopeStartMs = Sim.NowMs;
+            d->ScopeTaken = 0;
+            d->ScopeRunning = 1;
+            return _cnErrCode.MN_OK;
+        }
+
+        public static _cnErrCode infcStopDataAcq(ushort addr)
+        {
+            NodeData* d = ScopeNode(addr);
+            if (d == null) return _cnErrCode.MN_ERR_OFFLINE;
+            d->ScopeRunning = 0;
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>Drops the samples taken so far.</summary>
+        public static _cnErrCode infcFlushDataAcq(ushort addr)
+        {
+            NodeData* d = ScopeNode(addr);
+            if (d == null) return _cnErrCode.MN_ERR_OFFLINE;
+            d->ScopeTaken = SamplesSinceStart(d);
+            return _cnErrCode.MN_OK;
+        }
+
+        private static uint SamplesSinceStart(NodeData* d) => d->ScopeRunning == 0 ? d->ScopeTaken : (uint)((Sim.NowMs - d->ScopeStartMs) / d->ScopePeriodMs);
+
+        public static uint infcDataAcqPointsAvailable(ushort addr)
+        {
+            NodeData* d = ScopeNode(addr);
+            return d == null ? 0 : Math.Min(SamplesSinceStart(d) - d->ScopeTaken, Sim.ScopeDepth);
+        }
+
+        /// <summary>
+        /// Takes the oldest sample: its time in ms from the start, the move state (0 idle, 7 moving
+        /// positive, 5 moving negative), the exception state (0 enabled, 14 disabled), and for both
+        /// channels the monitored parameter (the monitor variable is its number) times the gain.
+        /// </summary>
+        public static _cnErrCode infcGetDataAcqPoint(ushort addr, double* timeStamp, uint* moveState, uint* exception, ushort* sequence, float* values)
+        {
+            NodeData* d = ScopeNode(addr);
+            if (d == null) return _cnErrCode.MN_ERR_OFFLINE;
+            if (infcDataAcqPointsAvailable(addr) == 0) return _cnErrCode.MN_ERR_DATAACQ_EMPTY;
+            uint seq = d->ScopeTaken++;
+            d->Advance();
+            *timeStamp = seq * d->ScopePeriodMs;
+            double vel = d->Params[Sim.PVelocityCmd];
+            *moveState = d->Moving == 0 ? 0u : vel < 0 ? 5u : 7u;
+            *exception = d->Enabled != 0 ? 0u : 14u;
+            *sequence = (ushort)seq;
+            for (int ch = 0; ch < 2; ch++)
+                values[ch] = (float)(d->MonVar[ch] < Sim.ParamCount ? d->Params[d->MonVar[ch]] * d->MonGain[ch] : 0);
+            return _cnErrCode.MN_OK;
+        }
+        #endregion
+    }
+
+    /// <summary>Dialog helpers of the library; the wrapper uses none.</summary>
+    public static class Dialogs { }
+}
