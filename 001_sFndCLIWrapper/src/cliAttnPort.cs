@@ -34,6 +34,14 @@ namespace sFndCLIWrapper
         static cliMNAttnCallback userCallback;
         // Callbacks
         static cliMNAttnReqReg detectedWrap;
+        static cliMNAttnCallbackWrapped wrappedCallback;
+
+        /// <summary>The request is copied before the user handler sees it.</summary>
+        private static unsafe void AttnWrapped(_mnAttnReqReg* detected)
+        {
+            detectedWrap = new cliMNAttnReqReg(detected);
+            userCallback?.Invoke(detectedWrap);
+        }
 
         private void DisposeAllManagedReferences()
         {
@@ -58,5 +66,38 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual unsafe void AttnHandler(cliMNAttnCallback theNewHandler)
+        {
+            // The wrapped delegate stays in a static field while the native side holds its pointer.
+            userCallback = theNewHandler;
+            wrappedCallback = theNewHandler == null ? null : new cliMNAttnCallbackWrapped(AttnWrapped);
+            myAttnPort->Handler = theNewHandler == null ? null : (delegate* unmanaged<_mnAttnReqReg*, void>)Marshal.GetFunctionPointerForDelegate(wrappedCallback);
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe void Enable(bool newState)
+        {
+            myAttnPort->Enabled = newState ? 1 : 0;
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe bool Enabled()
+        {
+            bool enabled = myAttnPort->Enabled != 0;
+            GC.KeepAlive(this);
+            return enabled;
+        }
+
+        public virtual bool HasAttnHandler()
+        {
+            return userCallback != null;
+        }
+
+        public virtual unsafe cliIAttnPort._attnState WaitForAttn(cliMNAttnReqReg attnRecvd)
+        {
+            int state = myAttnPort->WaitForAttn(attnRecvd.Reg, 100);
+            GC.KeepAlive(this);
+            return (cliIAttnPort._attnState)state;
+        }
     };
 }

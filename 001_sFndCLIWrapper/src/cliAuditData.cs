@@ -45,5 +45,15 @@ namespace sFndCLIWrapper
             Dispose(disposing: true);
             GC.SuppressFinalize(this);
         }
+        /// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
+        private void DestroyManaged()
+        {
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DestroyUnmanaged()
+        {
+        }
     }
 }

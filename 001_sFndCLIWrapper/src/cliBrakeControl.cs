@@ -53,5 +53,32 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual unsafe bool BrakeEngaged(uint brakeNum)
+        {
+            bool engaged = myBrakeControl->Engaged(brakeNum);
+            GC.KeepAlive(this);
+            return engaged;
+        }
+
+        public virtual unsafe cliIBrakeControl._BrakeControls BrakeSetting(uint brakeNum)
+        {
+            if (brakeNum > 1)
+            {
+                new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
+            }
+            cliIBrakeControl._BrakeControls setting = (cliIBrakeControl._BrakeControls)myBrakeControl->Setting[brakeNum];
+            GC.KeepAlive(this);
+            return setting;
+        }
+
+        public virtual unsafe void BrakeSetting(uint brakeNum, cliIBrakeControl._BrakeControls brakeMode)
+        {
+            if (brakeNum > 1)
+            {
+                new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
+            }
+            myBrakeControl->Setting[brakeNum] = (int)brakeMode;
+            GC.KeepAlive(this);
+        }
     };
 }

@@ -1481,4 +1481,973 @@ namespace sFndCLIWrapper
         : base(errCode, message)
     { }
   }
+
+  public class cliCNErr24vOff : cnException
+  {
+    public cliCNErr24vOff(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErr24vOff(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErr24vOff(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErr24vOff(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrAppNetOnly : cnException
+  {
+    public cliCNErrAppNetOnly(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrAppNetOnly(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrAppNetOnly(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrAppNetOnly(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdAccessLvl : cnException
+  {
+    public cliCNErrCmdAccessLvl(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdAccessLvl(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdAccessLvl(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdAccessLvl(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdArgs : cnException
+  {
+    public cliCNErrCmdArgs(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdArgs(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdArgs(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdArgs(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdCmdUnk : cnException
+  {
+    public cliCNErrCmdCmdUnk(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdCmdUnk(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdCmdUnk(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdCmdUnk(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdEeHw : cnException
+  {
+    public cliCNErrCmdEeHw(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdEeHw(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdEeHw(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdEeHw(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdIexError : cnException
+  {
+    public cliCNErrCmdIexError(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdIexError(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdIexError(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdIexError(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdInAttn : cnException
+  {
+    public cliCNErrCmdInAttn(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdInAttn(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdInAttn(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdInAttn(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdInternal : cnException
+  {
+    public cliCNErrCmdInternal(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdInternal(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdInternal(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdInternal(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdMvBlocked : cnException
+  {
+    public cliCNErrCmdMvBlocked(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdMvBlocked(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvBlocked(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvBlocked(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdMvEstopped : cnException
+  {
+    public cliCNErrCmdMvEstopped(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdMvEstopped(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvEstopped(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvEstopped(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdMvFull : cnException
+  {
+    public cliCNErrCmdMvFull(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdMvFull(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvFull(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvFull(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdMvRange : cnException
+  {
+    public cliCNErrCmdMvRange(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdMvRange(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvRange(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvRange(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdMvShutdown : cnException
+  {
+    public cliCNErrCmdMvShutdown(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdMvShutdown(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvShutdown(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvShutdown(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdMvSpec : cnException
+  {
+    public cliCNErrCmdMvSpec(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdMvSpec(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvSpec(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdMvSpec(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrCmdWrFail : cnException
+  {
+    public cliCNErrCmdWrFail(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrCmdWrFail(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdWrFail(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrCmdWrFail(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrDictCreation : cnException
+  {
+    public cliCNErrDictCreation(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrDictCreation(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrDictCreation(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrDictCreation(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrFileBad : cnException
+  {
+    public cliCNErrFileBad(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrFileBad(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrFileBad(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrFileBad(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrFileEnabled : cnException
+  {
+    public cliCNErrFileEnabled(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrFileEnabled(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrFileEnabled(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrFileEnabled(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrFileOpen : cnException
+  {
+    public cliCNErrFileOpen(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrFileOpen(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrFileOpen(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrFileOpen(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrFileWrong : cnException
+  {
+    public cliCNErrFileWrong(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrFileWrong(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrFileWrong(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrFileWrong(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrNetChksum : cnException
+  {
+    public cliCNErrNetChksum(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrNetChksum(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNetChksum(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNetChksum(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrNetFrag : cnException
+  {
+    public cliCNErrNetFrag(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrNetFrag(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNetFrag(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNetFrag(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrNetPortOverrun : cnException
+  {
+    public cliCNErrNetPortOverrun(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrNetPortOverrun(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNetPortOverrun(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNetPortOverrun(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrNetStray : cnException
+  {
+    public cliCNErrNetStray(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrNetStray(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNetStray(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNetStray(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrNoSettings : cnException
+  {
+    public cliCNErrNoSettings(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrNoSettings(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNoSettings(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNoSettings(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrNodeAttn : cnException
+  {
+    public cliCNErrNodeAttn(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrNodeAttn(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNodeAttn(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNodeAttn(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrNodeInMotion : cnException
+  {
+    public cliCNErrNodeInMotion(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrNodeInMotion(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNodeInMotion(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrNodeInMotion(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline00 : cnException
+  {
+    public cliCNErrOffline00(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline00(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline00(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline00(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline01 : cnException
+  {
+    public cliCNErrOffline01(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline01(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline01(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline01(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline02 : cnException
+  {
+    public cliCNErrOffline02(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline02(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline02(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline02(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline03 : cnException
+  {
+    public cliCNErrOffline03(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline03(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline03(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline03(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline04 : cnException
+  {
+    public cliCNErrOffline04(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline04(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline04(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline04(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline05 : cnException
+  {
+    public cliCNErrOffline05(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline05(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline05(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline05(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline06 : cnException
+  {
+    public cliCNErrOffline06(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline06(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline06(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline06(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline07 : cnException
+  {
+    public cliCNErrOffline07(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline07(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline07(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline07(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline08 : cnException
+  {
+    public cliCNErrOffline08(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline08(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline08(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline08(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline09 : cnException
+  {
+    public cliCNErrOffline09(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline09(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline09(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline09(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline10 : cnException
+  {
+    public cliCNErrOffline10(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline10(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline10(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline10(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline11 : cnException
+  {
+    public cliCNErrOffline11(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline11(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline11(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline11(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline12 : cnException
+  {
+    public cliCNErrOffline12(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline12(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline12(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline12(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline13 : cnException
+  {
+    public cliCNErrOffline13(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline13(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline13(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline13(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline14 : cnException
+  {
+    public cliCNErrOffline14(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline14(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline14(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline14(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrOffline15 : cnException
+  {
+    public cliCNErrOffline15(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrOffline15(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline15(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrOffline15(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrPortAttn : cnException
+  {
+    public cliCNErrPortAttn(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrPortAttn(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrPortAttn(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrPortAttn(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrXmlAdvCfg : cnException
+  {
+    public cliCNErrXmlAdvCfg(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrXmlAdvCfg(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlAdvCfg(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlAdvCfg(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrXmlCommon : cnException
+  {
+    public cliCNErrXmlCommon(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrXmlCommon(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlCommon(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlCommon(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrXmlCoreCfg : cnException
+  {
+    public cliCNErrXmlCoreCfg(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrXmlCoreCfg(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlCoreCfg(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlCoreCfg(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrXmlEnhCfg : cnException
+  {
+    public cliCNErrXmlEnhCfg(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrXmlEnhCfg(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlEnhCfg(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlEnhCfg(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrXmlModelCfg : cnException
+  {
+    public cliCNErrXmlModelCfg(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrXmlModelCfg(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlModelCfg(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlModelCfg(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
+
+  public class cliCNErrXmlPwrCfg : cnException
+  {
+    public cliCNErrXmlPwrCfg(cliCNErrFail p)
+      : base(p)
+    { }
+
+    public cliCNErrXmlPwrCfg(cliCNErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlPwrCfg(_cnErrCode errCode)
+        : base(errCode)
+    { }
+
+    public cliCNErrXmlPwrCfg(_cnErrCode errCode, string message)
+        : base(errCode, message)
+    { }
+  }
 }

@@ -106,6 +106,17 @@ namespace sFndCLIWrapper
         }
         #endregion
 
+        /// <summary>One entry of a node's object dictionary, read at once.</summary>
+        internal cliEtherCatParameter(ushort addr, ushort index)
+        {
+            m_addr = addr;
+            m_index = index;
+            m_size = sizeof(uint);
+            m_isWriteable = true;
+            m_disposeLock = new object();
+            Refresh();
+        }
+
         #region Dispose Members
         private object m_disposeLock;
         private bool m_isDisposed;
@@ -132,5 +143,69 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual uint Index
+        {
+            get { return m_index; }
+        }
+
+        public virtual bool IsSigned
+        {
+            get { return m_isSigned; }
+        }
+
+        public virtual bool IsString
+        {
+            get { return m_isString; }
+        }
+
+        public virtual unsafe void Refresh()
+        {
+            uint value;
+            _cnErrCode err = infcEtherCatParamValue(m_addr, m_index, m_subindex, &value);
+            if (err != 0)
+            {
+                new cliExceptionForwarder(err);
+            }
+            m_value = BitConverter.GetBytes(value);
+            Array.Resize(ref m_value, m_size);
+            m_valueDouble = m_isSigned ? (double)BitConverter.ToInt32(BitConverter.GetBytes(value), 0) : value;
+        }
+
+        public virtual System.Byte Size
+        {
+            get { return m_size; }
+        }
+
+        public virtual uint Subindex
+        {
+            get { return m_subindex; }
+        }
+
+        public virtual byte[] Value
+        {
+            get { return m_value; }
+            set { m_value = value; }
+        }
+
+        public virtual double ValueDouble
+        {
+            get { return m_valueDouble; }
+            set { m_valueDouble = value; }
+        }
+
+        public virtual string ValueString
+        {
+            get { return m_isString ? System.Text.Encoding.ASCII.GetString(m_value).TrimEnd('\0') : m_valueDouble.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+        }
+        /// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
+        private void DisposeAllManagedReferences()
+        {
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DisposeAllUnManagedReferences()
+        {
+        }
     };
 }

@@ -52,5 +52,39 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual unsafe bool GetGlobalStop()
+        {
+            bool stop = myGrpShutdown->GlobalStop != 0;
+            GC.KeepAlive(this);
+            return stop;
+        }
+
+        public virtual unsafe void ShutdownInitiate()
+        {
+            myGrpShutdown->Initiate();
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe void ShutdownWhen(uint nodeIndex, cliShutdownInfo theInfo)
+        {
+            _ShutdownInfo* entry = myGrpShutdown->Info(nodeIndex);
+            if (entry == null)
+            {
+                new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
+            }
+            *entry = *theInfo.Info;
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe cliShutdownInfo ShutdownWhenGet(uint nodeIndex)
+        {
+            _ShutdownInfo* entry = myGrpShutdown->Info(nodeIndex);
+            if (entry == null)
+            {
+                new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
+            }
+            GC.KeepAlive(this);
+            return new cliShutdownInfo(entry);
+        }
     };
 }

@@ -51,5 +51,50 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual unsafe bool HomingValid()
+        {
+            bool valid = myHoming->Node->Data->HomingValid != 0;
+            GC.KeepAlive(this);
+            return valid;
+        }
+
+        public virtual unsafe void Initiate()
+        {
+            myHoming->Initiate();
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe bool IsHoming()
+        {
+            bool homing = myHoming->Node->Data->Homing != 0;
+            GC.KeepAlive(this);
+            return homing;
+        }
+
+        public virtual unsafe cliINode Node
+        {
+            get { return new cliNode(myHoming->Node); }
+        }
+
+        public virtual unsafe void SignalComplete()
+        {
+            NodeData* d = myHoming->Node->Data;
+            d->Homing = 0;
+            d->Homed = 1;
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe void SignalInvalid()
+        {
+            myHoming->Node->Data->Homed = 0;
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe bool WasHomed()
+        {
+            bool homed = myHoming->Node->Data->Homed != 0;
+            GC.KeepAlive(this);
+            return homed;
+        }
     };
 }

@@ -9,6 +9,8 @@ namespace sFndCLIWrapper
         ValueType Addr                          { get; }
         ValueType NodeIndex                     { get; }
         cliINode Node                           { get; }
+        cliNodeIds NodeID                       { get; }
+        int PartNumSize                         { get; }
         void Parameter(UInt32 index, double newValue);
         double Parameter(UInt32 index);
         void ParameterReloadDefault(UInt32 index);
@@ -21,6 +23,7 @@ namespace sFndCLIWrapper
 
         uint GetEtherCatParamCount();
         cliEtherCatParameter GetEtherCatParameter(UInt16 index);
+        uint GetEtherCatParamValue(UInt16 index, byte subindex);
         ECatEeAccessModes EtherCatEepromAccess { get; set; }
         byte[] GetEtherCatEepromData(UInt16 address, UInt16 length);
         void SetEtherCatEepromData(UInt16 address, byte[] value);

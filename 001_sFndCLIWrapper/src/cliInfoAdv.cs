@@ -52,5 +52,9 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual unsafe cliINode Node
+        {
+            get { return new cliNode(myInfoAdv->Node); }
+        }
     };
 }

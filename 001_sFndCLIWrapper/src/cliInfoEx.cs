@@ -32,6 +32,17 @@ namespace sFndCLIWrapper
         cliMNOptionReg._hwPlatforms m_HardwarePlatform;
         List<cliIParamInfo> m_ParamInfo;
 
+        public unsafe cliInfoEx(IInfoEx* val)
+        {
+            this.myInfoEx = val;
+            INode* node = NodeOf(val);
+            // The address and index are fixed for the life of the node, so they are read once.
+            m_Addr = node->Address;
+            m_NodeIndex = (ushort)node->Index;
+            m_HardwarePlatform = cliMNOptionReg._hwPlatforms.HW_CLEARPATH;
+            m_disposeLock = new object();
+        }
+
         /// <summary>
         /// EtherCat Only. Load EtherCAT's internal memory with data from a byte file.
         /// </summary>
@@ -119,5 +130,195 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual ValueType Addr
+        {
+            get { return m_Addr; }
+        }
+
+        public virtual unsafe ECatEeAccessModes EtherCatEepromAccess
+        {
+            get { return (ECatEeAccessModes)myInfoEx->EcEepromAccess; }
+            set { myInfoEx->EcEepromAccess = (int)value; }
+        }
+
+        public virtual byte[] EtherCatEepromRead()
+        {
+            return GetEtherCatEepromData(0, 256);
+        }
+
+        public virtual unsafe byte[] GetEtherCatEepromData(UInt16 address, UInt16 length)
+        {
+            if (address + length > 256)
+            {
+                new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
+            }
+            byte[] data = new byte[length];
+            byte* src = NodeOf(myInfoEx)->Data->EcEeprom + address;
+            for (int i = 0; i < length; i++)
+            {
+                data[i] = src[i];
+            }
+            GC.KeepAlive(this);
+            return data;
+        }
+
+        public virtual unsafe uint GetEtherCatParamCount()
+        {
+            uint count = myInfoEx->EtherCatParamCount();
+            GC.KeepAlive(this);
+            return count;
+        }
+
+        public virtual cliEtherCatParameter GetEtherCatParameter(UInt16 index)
+        {
+            // Entries are numbered below GetEtherCatParamCount.
+            if (index >= GetEtherCatParamCount())
+            {
+                new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
+            }
+            return new cliEtherCatParameter((ushort)m_Addr, index);
+        }
+
+        public virtual cliMNOptionReg._hwPlatforms HardwarePlatform
+        {
+            get { return m_HardwarePlatform; }
+        }
+
+        public virtual unsafe cliINode Node
+        {
+            get { return new cliNode(NodeOf(myInfoEx)); }
+        }
+
+        public virtual ValueType NodeIndex
+        {
+            get { return m_NodeIndex; }
+        }
+
+        public virtual unsafe List<cliIParamInfo> ParamInfo
+        {
+            get
+            {
+                // Built once: one entry for each parameter number the wrapper names that the node holds.
+                if (m_ParamInfo == null)
+                {
+                    INode* node = NodeOf(myInfoEx);
+                    List<cliIParamInfo> list = new List<cliIParamInfo>();
+                    foreach (ParameterKeys key in Enum.GetValues(typeof(ParameterKeys)))
+                    {
+                        if ((uint)key < Sim.ParamCount && key != ParameterKeys.Null)
+                        {
+                            byte flags = node->Data->Flags[(int)key];
+                            list.Add(new cliParamInfo((ushort)key, (flags & Sim.ReadOnly) != 0, (flags & Sim.Volatile) != 0));
+                        }
+                    }
+                    m_ParamInfo = list;
+                }
+                return m_ParamInfo;
+            }
+        }
+
+        public virtual unsafe double Parameter(UInt32 index)
+        {
+            if (!myInfoEx->ParameterIsValid(index))
+            {
+                new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
+            }
+            double value = myInfoEx->Parameter(index);
+            GC.KeepAlive(this);
+            return value;
+        }
+
+        public virtual unsafe void Parameter(UInt32 index, double newValue)
+        {
+            _cnErrCode err = myInfoEx->Parameter(index, newValue);
+            GC.KeepAlive(this);
+            if (err != 0)
+            {
+                new cliExceptionForwarder(err);
+            }
+        }
+
+        public virtual unsafe bool ParameterIsValid(UInt32 index)
+        {
+            bool valid = myInfoEx->ParameterIsValid(index);
+            GC.KeepAlive(this);
+            return valid;
+        }
+
+        public virtual byte[] ParameterRaw(UInt32 index)
+        {
+            // The raw form is the parameter's register: a little-endian 32-bit integer.
+            return BitConverter.GetBytes((int)(long)Parameter(index));
+        }
+
+        public virtual void ParameterRaw(UInt32 index, byte[] value)
+        {
+            if (value.Length > 4)
+            {
+                new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
+            }
+            byte[] raw = new byte[4];
+            Array.Copy(value, raw, value.Length);
+            Parameter(index, BitConverter.ToInt32(raw, 0));
+        }
+
+        public virtual unsafe void ParameterReloadDefault(UInt32 index)
+        {
+            _cnErrCode err = myInfoEx->ParameterReloadDefault(index);
+            GC.KeepAlive(this);
+            if (err != 0)
+            {
+                new cliExceptionForwarder(err);
+            }
+        }
+
+        public virtual unsafe void SetEtherCatEepromData(UInt16 address, byte[] value)
+        {
+            if (address + value.Length > 256)
+            {
+                new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
+            }
+            byte* dst = NodeOf(myInfoEx)->Data->EcEeprom + address;
+            for (int i = 0; i < value.Length; i++)
+            {
+                dst[i] = value[i];
+            }
+            GC.KeepAlive(this);
+        }
+        /// <summary>Kind of node, from the library's node id.</summary>
+        public virtual unsafe cliNodeIds NodeID
+        {
+            get { return (cliNodeIds)NodeOf(myInfoEx)->NodeId; }
+        }
+
+        /// <summary>Bytes SetModel expects: the model text and its terminating zero.</summary>
+        public virtual int PartNumSize
+        {
+            get { return Sim.PartNumSize; }
+        }
+
+        /// <summary>EtherCAT only: the value of one object dictionary entry.</summary>
+        public virtual unsafe uint GetEtherCatParamValue(UInt16 index, byte subindex)
+        {
+            uint value;
+            _cnErrCode err = myInfoEx->EtherCatParamValue(index, subindex, &value);
+            GC.KeepAlive(this);
+            if (err != 0)
+            {
+                new cliExceptionForwarder(err);
+            }
+            return value;
+        }
+
+        /// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
+        private void DisposeAllManagedReferences()
+        {
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DisposeAllUnManagedReferences()
+        {
+        }
     };
 }

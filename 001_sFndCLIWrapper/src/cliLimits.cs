@@ -71,5 +71,55 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual cliILimitsAdv Adv
+        {
+            get { return m_Adv; }
+        }
+
+        public virtual cliIValue<double> MotorSpeedLimit
+        {
+            get { return m_MotorSpeedLimit; }
+        }
+
+        public virtual unsafe cliINode Node
+        {
+            get { return new cliNode(myLimits->Node); }
+        }
+
+        public virtual cliIValue<UInt32> PosnTrackingLimit
+        {
+            get { return m_PosnTrackingLimit; }
+        }
+
+        public virtual cliIValue<int> SoftLimit1
+        {
+            get { return m_SoftLimit1; }
+        }
+
+        public virtual cliIValue<int> SoftLimit2
+        {
+            get { return m_SoftLimit2; }
+        }
+
+        public virtual cliIValue<double> TrqGlobal
+        {
+            get { return m_TrqGlobal; }
+        }
+        /// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+        private void DisposeAllManagedReferences()
+        {
+            (m_TrqGlobal as IDisposable)?.Dispose();
+            (m_SoftLimit1 as IDisposable)?.Dispose();
+            (m_SoftLimit2 as IDisposable)?.Dispose();
+            (m_PosnTrackingLimit as IDisposable)?.Dispose();
+            (m_MotorSpeedLimit as IDisposable)?.Dispose();
+            m_Adv?.Dispose();
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DisposeAllUnManagedReferences()
+        {
+        }
     };
 }

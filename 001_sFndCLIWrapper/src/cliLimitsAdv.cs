@@ -65,5 +65,69 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual cliIValue<double> NegativeRelaxTCmsec
+        {
+            get { return m_NegativeRelaxTCmsec; }
+        }
+
+        public virtual cliIValue<double> NegativeTrq
+        {
+            get { return m_NegativeTrq; }
+        }
+
+        public virtual unsafe cliINode Node
+        {
+            get { return new cliNode(myLimitsAdv->Node); }
+        }
+
+        public virtual cliIValue<double> PositiveRelaxTCmsec
+        {
+            get { return m_PositiveRelaxTCmsec; }
+        }
+
+        public virtual cliIValue<double> PositiveTrq
+        {
+            get { return m_PositiveTrq; }
+        }
+
+        public virtual unsafe bool StartNegFoldback()
+        {
+            bool on = myLimitsAdv->Node->Data->NegFoldback != 0;
+            GC.KeepAlive(this);
+            return on;
+        }
+
+        public virtual unsafe void StartNegFoldback(bool engage)
+        {
+            myLimitsAdv->Node->Data->NegFoldback = engage ? 1 : 0;
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe bool StartPosFoldback()
+        {
+            bool on = myLimitsAdv->Node->Data->PosFoldback != 0;
+            GC.KeepAlive(this);
+            return on;
+        }
+
+        public virtual unsafe void StartPosFoldback(bool engage)
+        {
+            myLimitsAdv->Node->Data->PosFoldback = engage ? 1 : 0;
+            GC.KeepAlive(this);
+        }
+        /// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+        private void DisposeAllManagedReferences()
+        {
+            (m_NegativeRelaxTCmsec as IDisposable)?.Dispose();
+            (m_NegativeTrq as IDisposable)?.Dispose();
+            (m_PositiveRelaxTCmsec as IDisposable)?.Dispose();
+            (m_PositiveTrq as IDisposable)?.Dispose();
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DisposeAllUnManagedReferences()
+        {
+        }
     };
 }

@@ -53,6 +53,33 @@ namespace sFndCLIWrapper
             Dispose(true);
             GC.SuppressFinalize(this);
         }
+        public virtual unsafe bool EnableReq()
+        {
+            bool enabled = myOuts->Node->Data->Enabled != 0;
+            GC.KeepAlive(this);
+            return enabled;
+        }
+
+        public virtual unsafe void EnableReq(bool newState)
+        {
+            myOuts->Node->Enable(newState);
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe cliINode Node
+        {
+            get { return new cliNode(myOuts->Node); }
+        }
+
+        public virtual cliIValue<cliMNOutReg> Out
+        {
+            get { return m_Out; }
+        }
+
+        public virtual cliIValue<cliMNOutReg> User
+        {
+            get { return m_User; }
+        }
     }
 
 }

@@ -43,6 +43,28 @@ namespace sFndCLIWrapper
         bool m_useBaseMinMax;
         Milestones m_milestone;
 
+        /// <summary>
+        /// Describes one parameter of the node: its number is its key, the library keeps it as a
+        /// double in base units, and read-only parameters can be written only at factory level.
+        /// </summary>
+        internal cliParamInfo(ushort paramNum, bool readOnly, bool isVolatile)
+        {
+            m_paramNum = paramNum;
+            m_key = (ParameterKeys)paramNum;
+            m_paramKey = m_key.ToString();
+            m_scaleFromBase = 1.0;
+            m_units = cliUnitTypes.NO_UNIT;
+            m_writeAccessLevel = readOnly ? cliNodeAccessLevel.FACTORY : cliNodeAccessLevel.FULL;
+            m_paramGroup = ParamGroups.Null;
+            m_paramType = readOnly ? ParamTypes.ReadOnly : isVolatile ? ParamTypes.Volatile : ParamTypes.NonVolatile;
+            m_size = sizeof(double);
+            m_nvm = !isVolatile;
+            m_type = cliParamValueTypes.Double;
+            m_signExtend = cliSignTypes.Signed;
+            m_milestone = Milestones.AllVersions;
+            m_disposeLock = new object();
+        }
+
         #region Dispose Members
         private object m_disposeLock;
         private bool m_isDisposed;
@@ -69,5 +91,94 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual double BaseMaxValue
+        {
+            get { return m_baseMaxValue; }
+        }
+
+        public virtual double BaseMinValue
+        {
+            get { return m_baseMinValue; }
+        }
+
+        public virtual ParameterKeys Key
+        {
+            get { return m_key; }
+        }
+
+        public virtual Milestones Milestone
+        {
+            get { return m_milestone; }
+        }
+
+        public virtual bool NonVolatile
+        {
+            get { return m_nvm; }
+        }
+
+        public virtual ParamGroups ParamGroup
+        {
+            get { return m_paramGroup; }
+        }
+
+        public virtual string ParamKey
+        {
+            get { return m_paramKey; }
+        }
+
+        public virtual ushort ParamNum
+        {
+            get { return m_paramNum; }
+        }
+
+        public virtual ParamTypes ParamType
+        {
+            get { return m_paramType; }
+        }
+
+        public virtual cliParamValueTypes ParamValueType
+        {
+            get { return m_type; }
+        }
+
+        public virtual double ScaleFromBase
+        {
+            get { return m_scaleFromBase; }
+        }
+
+        public virtual cliSignTypes SignExtend
+        {
+            get { return m_signExtend; }
+        }
+
+        public virtual uint Size
+        {
+            get { return m_size; }
+        }
+
+        public virtual cliUnitTypes UnitType
+        {
+            get { return m_units; }
+        }
+
+        public virtual bool UseBaseMinMax
+        {
+            get { return m_useBaseMinMax; }
+        }
+
+        public virtual cliNodeAccessLevel WriteAccessLevel
+        {
+            get { return m_writeAccessLevel; }
+        }
+        /// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
+        private void DisposeAllManagedReferences()
+        {
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DisposeAllUnManagedReferences()
+        {
+        }
     };
 }

@@ -59,5 +59,44 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual cliIAttnPort Attn
+        {
+            get { return m_Attn; }
+        }
+
+        public virtual unsafe bool GetNextNetChange(ref ushort pNetChange)
+        {
+            ushort change;
+            bool got = myPortAdv->Port->NextNetChange(&change);
+            GC.KeepAlive(this);
+            if (got)
+            {
+                pNetChange = change;
+            }
+            return got;
+        }
+
+        public virtual unsafe void SetBackgroundPolling(bool enable)
+        {
+            myPortAdv->Port->BackgroundPolling = enable ? 1 : 0;
+            GC.KeepAlive(this);
+        }
+
+        public virtual unsafe void TriggerMovesInGroup(uint groupNumber)
+        {
+            myPortAdv->GroupTriggered = groupNumber;
+            GC.KeepAlive(this);
+        }
+        /// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+        private void DisposeAllManagedReferences()
+        {
+            m_Attn?.Dispose();
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DisposeAllUnManagedReferences()
+        {
+        }
     };
 }

@@ -18,6 +18,12 @@ namespace sFndCLIWrapper
             m_disposeLock = new object();
         }
 
+        /// <summary>The native entry, for handing it to the group shutdown.</summary>
+        internal unsafe _ShutdownInfo* Info
+        {
+            get { return myInfo; }
+        }
+
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             if (disposing)
@@ -34,6 +40,18 @@ namespace sFndCLIWrapper
         {
             Dispose(disposing: true);
             GC.SuppressFinalize(this);
+        }
+        /// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+        private void DestroyManaged()
+        {
+            m_StopType?.Dispose();
+            m_StatusMask?.Dispose();
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DestroyUnmanaged()
+        {
         }
     }
 }

@@ -77,5 +77,99 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual cliIValue<cliMNStatusReg> Accum
+        {
+            get { return m_Accum; }
+        }
+
+        public virtual cliIStatusAdv Adv
+        {
+            get { return m_Adv; }
+        }
+
+        public virtual cliIValue<cliAlertReg> Alerts
+        {
+            get { return m_Alerts; }
+        }
+
+        public virtual unsafe void AlertsClear()
+        {
+            myStatus->AlertsClear();
+            GC.KeepAlive(this);
+        }
+
+        public virtual cliIValue<cliMNStatusReg> Fall
+        {
+            get { return m_Fall; }
+        }
+
+        public virtual unsafe bool HadTorqueSaturation()
+        {
+            ulong accum = (ulong)Sim.Get(myStatus->Node, Sim.PStatusAccum);
+            GC.KeepAlive(this);
+            return (accum & Sim.StTorqueSat) != 0;
+        }
+
+        public virtual unsafe bool IsReady()
+        {
+            bool ready = myStatus->IsReady();
+            GC.KeepAlive(this);
+            return ready;
+        }
+
+        public virtual unsafe cliINode Node
+        {
+            get { return new cliNode(myStatus->Node); }
+        }
+
+        public virtual cliIValue<cliMNPowerReg> Power
+        {
+            get { return m_Power; }
+        }
+
+        public virtual cliIValue<double> RMSLevel
+        {
+            get { return m_RMSLevel; }
+        }
+
+        public virtual cliIValue<cliMNStatusReg> RT
+        {
+            get { return m_RT; }
+        }
+
+        public virtual cliIValue<cliMNStatusReg> Rise
+        {
+            get { return m_Rise; }
+        }
+
+        public virtual cliIValue<double> Temperature
+        {
+            get { return m_Temperature; }
+        }
+
+        public virtual cliIValue<cliAlertReg> Warnings
+        {
+            get { return m_Warnings; }
+        }
+        /// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+        private void DisposeAllManagedReferences()
+        {
+            (m_RT as IDisposable)?.Dispose();
+            (m_Rise as IDisposable)?.Dispose();
+            (m_Fall as IDisposable)?.Dispose();
+            (m_Accum as IDisposable)?.Dispose();
+            (m_Warnings as IDisposable)?.Dispose();
+            (m_Alerts as IDisposable)?.Dispose();
+            (m_RMSLevel as IDisposable)?.Dispose();
+            (m_Temperature as IDisposable)?.Dispose();
+            (m_Power as IDisposable)?.Dispose();
+            m_Adv?.Dispose();
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DisposeAllUnManagedReferences()
+        {
+        }
     };
 }

@@ -61,5 +61,31 @@ namespace sFndCLIWrapper
             GC.SuppressFinalize(this);
         }
         #endregion
+        public virtual cliIValue<int> CapturedHiResPosn
+        {
+            get { return m_CapturedHiResPosn; }
+        }
+
+        public virtual cliIValue<int> CapturedPos
+        {
+            get { return m_CapturedPos; }
+        }
+
+        public virtual unsafe cliINode Node
+        {
+            get { return new cliNode(myStatusAdv->Node); }
+        }
+        /// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+        private void DisposeAllManagedReferences()
+        {
+            (m_CapturedHiResPosn as IDisposable)?.Dispose();
+            (m_CapturedPos as IDisposable)?.Dispose();
+            m_isDisposed = true;
+        }
+
+        /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+        private void DisposeAllUnManagedReferences()
+        {
+        }
     };
 }

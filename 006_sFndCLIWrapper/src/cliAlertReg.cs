@@ -16,6 +16,26 @@ namespace sFndCLIWrapper
     cliCPMAlertFlds m_CPM;
     object m_disposeLock;
     bool m_isDisposed;
+    /// <summary>
+    /// Keeps its own copy of the register image, so the object stays valid after the value it
+    /// was read from changes; the field views all look at that copy.
+    /// </summary>
+    public unsafe cliAlertReg(_alertReg* reg)
+    {
+      myReg = (_alertReg*)NativeMemory.Alloc((nuint)sizeof(_alertReg));
+      *myReg = *reg;
+      m_Common = new cliCommonAlertFlds((_commonAlertFlds*)myReg);
+      m_DrvFld = new cliIscAlertFlds((_iscAlertFlds*)myReg);
+      m_CPM = new cliCPMAlertFlds((_cpmAlertFlds*)myReg);
+      m_disposeLock = new object();
+    }
+
+    /// <summary>The register image, for writing it back through a value object.</summary>
+    internal unsafe _alertReg* Reg
+    {
+      get { return myReg; }
+    }
+
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
       if (disposing)
@@ -40,5 +60,26 @@ namespace sFndCLIWrapper
       NON_ATTN = 2
     }
 
+    /// <summary>Disposes the field views and frees the register copy.</summary>
+    private void ReleaseManaged()
+    {
+      m_Common?.Dispose();
+      m_DrvFld?.Dispose();
+      m_CPM?.Dispose();
+      m_isDisposed = true;
+      FreeReg();
+    }
+
+    /// <summary>Frees the register copy.</summary>
+    private void ReleaseNative()
+    {
+      FreeReg();
+    }
+
+    private unsafe void FreeReg()
+    {
+      NativeMemory.Free(myReg);
+      myReg = null;
+    }
   }
 }

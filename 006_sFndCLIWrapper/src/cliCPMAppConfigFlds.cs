@@ -53,5 +53,9 @@ namespace sFndCLIWrapper
       MOVE_STEP_DIR = 11,
       IDLE_MODE = 20
     }
+    /// <summary>Nothing to release: the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+    }
   }
 }

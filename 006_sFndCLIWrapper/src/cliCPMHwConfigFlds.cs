@@ -50,5 +50,9 @@ namespace sFndCLIWrapper
       MOTOR_STEPPER = 1,
       MOTOR_BRUSH_ROTARY = 2
     }
+    /// <summary>Nothing to release: the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+    }
   }
 }

@@ -27,5 +27,9 @@ namespace sFndCLIWrapper
       Dispose(true);
       GC.SuppressFinalize(this);
     }
+    /// <summary>Nothing to release: the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+    }
   }
 }

@@ -49,5 +49,9 @@ namespace sFndCLIWrapper
       VEL_NEGATIVE = 2,
       VEL_BOTH = 3
     }
+    /// <summary>Nothing to release: the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+    }
   }
 }

@@ -39,5 +39,18 @@ namespace sFndCLIWrapper
       Dispose(true);
       GC.SuppressFinalize(this);
     }
+    /// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+    private void ReleaseManaged()
+    {
+      m_LowAttn?.Dispose();
+      m_PlaIn?.Dispose();
+      m_NonAttn?.Dispose();
+      m_isDisposed = true;
+    }
+
+    /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+    private void ReleaseNative()
+    {
+    }
   }
 }

@@ -18,6 +18,20 @@ namespace sFndCLIWrapper
 		{
 		}
 
+		/// <summary>
+		/// Applies the network settings of the IP hub at the given address. Only IP hub nodes hold
+		/// such settings; any other node refuses them.
+		/// </summary>
+		public static unsafe cliCNErrCode ApplyNetSettings(ushort addr)
+		{
+			INode* node = SysManager.Current == null ? null : SysManager.Current->NodeGet(addr);
+			if (node == null)
+			{
+				return cliCNErrCode.MN_ERR_OFFLINE;
+			}
+			return node->NodeId == (int)cliNodeIds.NODEID_IP_HUB ? cliCNErrCode.MN_OK : cliCNErrCode.MN_ERR_WRONG_NODE_TYPE;
+		}
+
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			if (disposing)
@@ -34,6 +48,16 @@ namespace sFndCLIWrapper
 		{
 			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
+		}
+		/// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
+		private void DisposeManaged()
+		{
+			m_isDisposed = true;
+		}
+
+		/// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+		private void ReleaseUnmanaged()
+		{
 		}
 	}
 }

@@ -33,5 +33,16 @@ namespace sFndCLIWrapper
       Dispose(true);
       GC.SuppressFinalize(this);
     }
+    /// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+    private void ReleaseManaged()
+    {
+      m_Common?.Dispose();
+      m_isDisposed = true;
+    }
+
+    /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+    private void ReleaseNative()
+    {
+    }
   }
 }

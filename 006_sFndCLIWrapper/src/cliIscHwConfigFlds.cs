@@ -67,5 +67,9 @@ namespace sFndCLIWrapper
       DUAL_LOOP = 3,
       OPEN_LOOP = -4
     }
+    /// <summary>Nothing to release: the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+    }
   }
 }

@@ -28,5 +28,9 @@ namespace sFndCLIWrapper
       GC.SuppressFinalize(this);
     }
 
+    /// <summary>Nothing to release: the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+    }
   }
 }

@@ -39,5 +39,15 @@ namespace sFndCLIWrapper
       HW_ETHERNET_IP_NATIVE = 5,
       HW_IP_HUB = 6
     }
+    /// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+      m_isDisposed = true;
+    }
+
+    /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+    private void ReleaseNative()
+    {
+    }
   }
 }

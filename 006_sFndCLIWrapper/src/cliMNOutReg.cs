@@ -13,6 +13,24 @@ namespace sFndCLIWrapper
     cliCPMOutFlds m_CPM;
     object m_disposeLock;
     bool m_isDisposed;
+    /// <summary>
+    /// Keeps its own copy of the register image, so the object stays valid after the value it
+    /// was read from changes; the field views all look at that copy.
+    /// </summary>
+    public unsafe cliMNOutReg(_mnOutReg* reg)
+    {
+      myReg = (_mnOutReg*)NativeMemory.Alloc((nuint)sizeof(_mnOutReg));
+      *myReg = *reg;
+      m_CPM = new cliCPMOutFlds((_cpmOutFlds*)myReg);
+      m_disposeLock = new object();
+    }
+
+    /// <summary>The register image, for writing it back through a value object.</summary>
+    internal unsafe _mnOutReg* Reg
+    {
+      get { return myReg; }
+    }
+
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
       if (disposing)
@@ -25,6 +43,25 @@ namespace sFndCLIWrapper
     {
       Dispose(true);
       GC.SuppressFinalize(this);
+    }
+    /// <summary>Disposes the field views and frees the register copy.</summary>
+    private void ReleaseManaged()
+    {
+      m_CPM?.Dispose();
+      m_isDisposed = true;
+      FreeReg();
+    }
+
+    /// <summary>Frees the register copy.</summary>
+    private void ReleaseNative()
+    {
+      FreeReg();
+    }
+
+    private unsafe void FreeReg()
+    {
+      NativeMemory.Free(myReg);
+      myReg = null;
     }
   }
 }

@@ -43,5 +43,9 @@ namespace sFndCLIWrapper
       AC_PHASES_XYZ = 7
     }
 
+    /// <summary>Nothing to release: the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+    }
   }
 }

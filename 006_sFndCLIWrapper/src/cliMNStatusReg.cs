@@ -16,6 +16,26 @@ namespace sFndCLIWrapper
     cliCPMStatusRegFlds m_CPM;
     object m_disposeLock;
     bool m_isDisposed;
+    /// <summary>
+    /// Keeps its own copy of the register image, so the object stays valid after the value it
+    /// was read from changes; the field views all look at that copy.
+    /// </summary>
+    public unsafe cliMNStatusReg(_mnStatusReg* reg)
+    {
+      myReg = (_mnStatusReg*)NativeMemory.Alloc((nuint)sizeof(_mnStatusReg));
+      *myReg = *reg;
+      m_Common = new cliCommonStatusFlds((_commonStatusFlds*)myReg);
+      m_Isc = new cliIscStatusRegFlds((_iscStatusRegFlds*)myReg);
+      m_CPM = new cliCPMStatusRegFlds((_cpmStatusRegFlds*)myReg);
+      m_disposeLock = new object();
+    }
+
+    /// <summary>The register image, for writing it back through a value object.</summary>
+    internal unsafe _mnStatusReg* Reg
+    {
+      get { return myReg; }
+    }
+
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
       if (disposing)
@@ -38,6 +58,27 @@ namespace sFndCLIWrapper
       LOW_ATTN = 0,
       IN_REG = 1,
       NON_ATTN = 2
+    }
+    /// <summary>Disposes the field views and frees the register copy.</summary>
+    private void ReleaseManaged()
+    {
+      m_Common?.Dispose();
+      m_Isc?.Dispose();
+      m_CPM?.Dispose();
+      m_isDisposed = true;
+      FreeReg();
+    }
+
+    /// <summary>Frees the register copy.</summary>
+    private void ReleaseNative()
+    {
+      FreeReg();
+    }
+
+    private unsafe void FreeReg()
+    {
+      NativeMemory.Free(myReg);
+      myReg = null;
     }
   }
 }

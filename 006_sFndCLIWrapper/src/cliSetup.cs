@@ -52,6 +52,37 @@ namespace sFndCLIWrapper
 			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
+		public virtual cliIValue<cliMNAppConfigReg> App
+		{
+			get { return m_App; }
+		}
+
+		public virtual cliIValue<cliMNHwConfigReg> HW
+		{
+			get { return m_HW; }
+		}
+
+		public virtual cliIValue<double> NetWatchdogMsec
+		{
+			get { return m_NetWatchdogMsec; }
+		}
+
+		public virtual unsafe cliINode Node
+		{
+			get { return new cliNode(mySetupEx->Node); }
+		}
+		/// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+		private void DisposeManaged()
+		{
+			(m_NetWatchdogMsec as IDisposable)?.Dispose();
+			(m_App as IDisposable)?.Dispose();
+			(m_HW as IDisposable)?.Dispose();
+		}
+
+		/// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+		private void ReleaseUnmanaged()
+		{
+		}
 	}
 	public partial class cliSetup : cliISetup
 	{
@@ -91,6 +122,61 @@ namespace sFndCLIWrapper
 		{
 			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
+		}
+		public virtual unsafe bool AccessLevelIsFull()
+		{
+			// Full access on the net the node is reached through (bits 0-1 of the net status).
+			uint status = mySetup->Node->Data->NetStatus.Bits;
+			int level = (int)((status & 3) == (uint)cliNodeNetSource.APP_NET ? status >> 2 & 3 : status >> 4 & 3);
+			GC.KeepAlive(this);
+			return level >= (int)cliNodeAccessLevel.FULL;
+		}
+
+		public virtual unsafe void ConfigLoad(string filePath, bool doReset)
+		{
+			_cnErrCode err = mySetup->ConfigLoad(filePath, doReset);
+			GC.KeepAlive(this);
+			if (err != 0)
+			{
+				new cliExceptionForwarder(err);
+			}
+		}
+
+		public virtual unsafe void ConfigSave(string filePath)
+		{
+			_cnErrCode err = mySetup->ConfigSave(filePath);
+			GC.KeepAlive(this);
+			if (err != 0)
+			{
+				new cliExceptionForwarder(err);
+			}
+		}
+
+		public virtual cliIValue<double> DelayToDisableMsecs
+		{
+			get { return m_DelayToDisableMsecs; }
+		}
+
+		public virtual cliISetupEx Ex
+		{
+			get { return m_Ex; }
+		}
+
+		public virtual unsafe cliINode Node
+		{
+			get { return new cliNode(mySetup->Node); }
+		}
+		/// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+		private void DisposeManaged()
+		{
+			(m_DelayToDisableMsecs as IDisposable)?.Dispose();
+			m_Ex?.Dispose();
+			m_isDisposed = true;
+		}
+
+		/// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+		private void ReleaseUnmanaged()
+		{
 		}
 	}
 }

@@ -12,6 +12,11 @@ namespace sFndCLIWrapper
     private unsafe ValueDouble* myVal;
     object m_disposeLock;
     bool m_isDisposed;
+    public unsafe cliValueDouble(ValueDouble* val)
+    {
+      myVal = val;
+      m_disposeLock = new object();
+    }
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
       if (disposing)
@@ -24,6 +29,54 @@ namespace sFndCLIWrapper
     {
       Dispose(true);
       GC.SuppressFinalize(this);
+    }
+    public virtual unsafe bool AutoRefresh()
+    {
+      return myVal->AutoRefresh();
+    }
+
+    public virtual unsafe void AutoRefresh(bool newState)
+    {
+      myVal->AutoRefresh(newState);
+    }
+
+    public virtual unsafe bool Exists()
+    {
+      return myVal->Exists();
+    }
+
+    public virtual unsafe bool IsVolatile()
+    {
+      return myVal->IsVolatile();
+    }
+
+    public virtual unsafe void Refresh()
+    {
+      myVal->Refresh();
+    }
+
+    public virtual unsafe double Value()
+    {
+      return myVal->Value();
+    }
+
+    public virtual unsafe void Value(double newValue)
+    {
+      _cnErrCode err = myVal->Value(newValue);
+      if (err != 0)
+      {
+        new cliExceptionForwarder(err);
+      }
+    }
+    /// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+      m_isDisposed = true;
+    }
+
+    /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+    private void ReleaseNative()
+    {
     }
   }
 }

@@ -41,5 +41,57 @@ namespace sFndCLIWrapper
       Dispose(true);
       GC.SuppressFinalize(this);
     }
+    public virtual unsafe bool AutoRefresh()
+    {
+      return myVal->AutoRefresh();
+    }
+
+    public virtual unsafe void AutoRefresh(bool newState)
+    {
+      myVal->AutoRefresh(newState);
+    }
+
+    public virtual unsafe bool Exists()
+    {
+      return myVal->Exists();
+    }
+
+    public virtual unsafe bool IsVolatile()
+    {
+      return myVal->IsVolatile();
+    }
+
+    public virtual unsafe void Refresh()
+    {
+      myVal->Refresh();
+    }
+
+    public virtual unsafe cliMNOutReg Value()
+    {
+      _mnOutReg reg = myVal->Value();
+      return new cliMNOutReg(&reg);
+    }
+
+    public virtual unsafe void Value(cliMNOutReg newValue)
+    {
+      _cnErrCode err = myVal->Value(*newValue.Reg);
+      if (err != 0)
+      {
+        new cliExceptionForwarder(err);
+      }
+    }
+    /// <summary>Marks the wrapper disposed and frees its copy of the register object.</summary>
+    private void ReleaseManaged()
+    {
+      m_isDisposed = true;
+      ReleaseNative();
+    }
+
+    /// <summary>Frees the copy of the register object this wrapper owns.</summary>
+    private unsafe void ReleaseNative()
+    {
+      NativeMemory.Free(myVal);
+      myVal = null;
+    }
   }
 }

@@ -15,6 +15,11 @@ namespace sFndCLIWrapper
     public virtual void Value(cliMNPowerReg newValue)
     {
     }
+    public unsafe cliValuePowerReg(ValuePowerReg* val)
+    {
+      myVal = val;
+      m_disposeLock = new object();
+    }
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
       if (disposing)
@@ -27,6 +32,46 @@ namespace sFndCLIWrapper
     {
       Dispose(true);
       GC.SuppressFinalize(this);
+    }
+    public virtual unsafe bool AutoRefresh()
+    {
+      return myVal->AutoRefresh();
+    }
+
+    public virtual unsafe void AutoRefresh(bool newState)
+    {
+      myVal->AutoRefresh(newState);
+    }
+
+    public virtual unsafe bool Exists()
+    {
+      return myVal->Exists();
+    }
+
+    public virtual unsafe bool IsVolatile()
+    {
+      return myVal->IsVolatile();
+    }
+
+    public virtual unsafe void Refresh()
+    {
+      myVal->Refresh();
+    }
+
+    public virtual unsafe cliMNPowerReg Value()
+    {
+      _mnPowerReg reg = myVal->Value();
+      return new cliMNPowerReg(&reg);
+    }
+    /// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+      m_isDisposed = true;
+    }
+
+    /// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+    private void ReleaseNative()
+    {
     }
   }
 }

@@ -27,5 +27,47 @@ namespace sFndCLIWrapper
       Dispose(true);
       GC.SuppressFinalize(this);
     }
+    public virtual unsafe bool AutoRefresh()
+    {
+      return myVal->AutoRefresh();
+    }
+
+    public virtual unsafe void AutoRefresh(bool newState)
+    {
+      myVal->AutoRefresh(newState);
+    }
+
+    public virtual unsafe bool Exists()
+    {
+      return myVal->Exists();
+    }
+
+    public virtual unsafe bool IsVolatile()
+    {
+      return myVal->IsVolatile();
+    }
+
+    public virtual unsafe void Refresh()
+    {
+      myVal->Refresh();
+    }
+
+    public virtual unsafe string Value()
+    {
+      return myVal->Value();
+    }
+
+    public virtual unsafe void Value(string newValue)
+    {
+      _cnErrCode err = myVal->Value(newValue);
+      if (err != 0)
+      {
+        new cliExceptionForwarder(err);
+      }
+    }
+    /// <summary>Nothing to release: the native object belongs to the library.</summary>
+    private void ReleaseManaged()
+    {
+    }
   }
 }

@@ -123,8 +123,7 @@ namespace sFnd
             d->Params[PAlertRegister] = (ulong)d->Params[PAlertRegister] | alertBits;
             d->Params[PStatusAccum] = (ulong)d->Params[PStatusAccum] | StAlert;
             d->Enabled = 0;
-            d->Moving = 0;
-            d->UpdateStatus();
+            d->Hold();
         }
 
         public static sbyte* Text(INode* node, int slot) => node->Data->Text + slot * TextLen;
@@ -177,7 +176,7 @@ namespace sFnd
         public fixed double MonTc[2];
         public int ScopeRunning, ScopeMode;
         public double ScopeStartMs, ScopePeriodMs;
-        public uint ScopeTaken;
+        public uint ScopeTaken, ScopeEnd;
         public fixed byte EcEeprom[256];
         /// <summary>User data: four banks of UserBankSize bytes.</summary>
         public fixed byte UserData[4 * Sim.UserBankSize];
@@ -197,43 +196,75 @@ namespace sFnd
         {
             if (Moving != 0)
             {
-                double el = Sim.NowMs - MoveStartMs;
-                if (VelMove != 0)
+                // Repeated and reciprocating moves chain their segments end to end.
+                double seg = MoveMs + DwellMs;
+                while (VelMove == 0 && (Repeat != 0 || Reciprocate != 0) && seg > 0 && Sim.NowMs - MoveStartMs >= seg)
                 {
-                    Params[Sim.PVelocityCmd] = Params[Sim.PVelocityMeas] = MoveVel;
-                    Params[Sim.PPositionCmd] = Params[Sim.PPositionMeas] = MoveFrom + MoveVel * el / 1000.0;
+                    double d = MoveTo - MoveFrom;
+                    MoveFrom = MoveTo;
+                    MoveTo = Reciprocate != 0 ? MoveFrom - d : MoveFrom + d;
+                    MoveStartMs += seg;
                 }
-                else
-                {
-                    // Repeated and reciprocating moves chain their segments end to end.
-                    double seg = MoveMs + DwellMs;
-                    while ((Repeat != 0 || Reciprocate != 0) && seg > 0 && el >= seg)
-                    {
-                        double d = MoveTo - MoveFrom;
-                        MoveFrom = MoveTo;
-                        MoveTo = Reciprocate != 0 ? MoveFrom - d : MoveFrom + d;
-                        MoveStartMs += seg;
-                        el -= seg;
-                    }
-                    Profile(el / 1000.0);
-                    if (el >= seg && Repeat == 0 && Reciprocate == 0) Moving = 0;
-                }
+                StateAt(Sim.NowMs, out double pos, out double vel, out bool moving);
+                Params[Sim.PPositionCmd] = Params[Sim.PPositionMeas] = pos;
+                Params[Sim.PVelocityCmd] = Params[Sim.PVelocityMeas] = vel;
+                if (!moving) Moving = 0;
             }
             UpdateStatus();
         }
 
-        /// <summary>Position and velocity t seconds into the present move segment.</summary>
-        private void Profile(double t)
+        /// <summary>
+        /// Position and velocity at a time on the present move (before it started: its start point;
+        /// after it ended: its end point), and whether it is still running then.
+        /// </summary>
+        public void StateAt(double ms, out double pos, out double vel, out bool moving)
         {
-            double dist = Math.Abs(MoveTo - MoveFrom), sign = Math.Sign(MoveTo - MoveFrom), s, v;
-            double vPeak = Math.Min(MoveVel, Math.Sqrt(2 * dist * MoveAcc * MoveDec / (MoveAcc + MoveDec)));
+            double el = ms - MoveStartMs;
+            if (el < 0)
+            {
+                pos = MoveFrom;
+                vel = 0;
+                moving = false;
+                return;
+            }
+            if (VelMove != 0)
+            {
+                pos = MoveFrom + MoveVel * el / 1000.0;
+                vel = MoveVel;
+                moving = true;
+                return;
+            }
+            double from = MoveFrom, to = MoveTo, seg = MoveMs + DwellMs;
+            while ((Repeat != 0 || Reciprocate != 0) && seg > 0 && el >= seg)
+            {
+                double d = to - from;
+                from = to;
+                to = Reciprocate != 0 ? from - d : from + d;
+                el -= seg;
+            }
+            moving = Repeat != 0 || Reciprocate != 0 ? seg > 0 : el < seg;
+            // Trapezoid (or triangle) profile from 'from' to 'to'.
+            double t = el / 1000.0, dist = Math.Abs(to - from), sign = Math.Sign(to - from), s, v;
+            double vPeak = dist == 0 ? 0 : Math.Min(MoveVel, Math.Sqrt(2 * dist * MoveAcc * MoveDec / (MoveAcc + MoveDec)));
             double ta = vPeak / MoveAcc, td = vPeak / MoveDec, T = MoveMs / 1000.0;
-            if (t >= T) { s = dist; v = 0; }
+            if (t >= T || dist == 0) { s = dist; v = 0; }
             else if (t < ta) { s = 0.5 * MoveAcc * t * t; v = MoveAcc * t; }
             else if (t < T - td) { s = 0.5 * MoveAcc * ta * ta + vPeak * (t - ta); v = vPeak; }
             else { double r = T - t; s = dist - 0.5 * MoveDec * r * r; v = MoveDec * r; }
-            Params[Sim.PPositionCmd] = Params[Sim.PPositionMeas] = MoveFrom + sign * s;
-            Params[Sim.PVelocityCmd] = Params[Sim.PVelocityMeas] = sign * v;
+            pos = from + sign * s;
+            vel = sign * v;
+        }
+
+        /// <summary>Holds the node where it is now (a stop or a disable).</summary>
+        public void Hold()
+        {
+            Advance();
+            MoveFrom = MoveTo = Params[Sim.PPositionCmd];
+            MoveStartMs = Sim.NowMs;
+            MoveMs = DwellMs = 0;
+            Moving = VelMove = Pending = Repeat = Reciprocate = 0;
+            Params[Sim.PVelocityCmd] = Params[Sim.PVelocityMeas] = 0;
+            UpdateStatus();
         }
 
         /// <summary>Starts a positional move now; asymmetric moves decelerate at the decel limit.</summary>
@@ -694,7 +725,7 @@ namespace sFnd
         {
             Data->Advance();
             Data->Enabled = on ? 1 : 0;
-            if (!on) { Data->Moving = Data->VelMove = Data->Pending = 0; Data->MoveTo = Data->Params[Sim.PPositionCmd]; }
+            if (!on) Data->Hold();
             Data->UpdateStatus();
         }
 
@@ -727,10 +758,10 @@ namespace sFnd
         public void Reset(bool cold)
         {
             NodeData* d = Data;
-            d->Enabled = d->Moving = d->VelMove = d->Stopped = d->ScopeRunning = 0;
+            d->Enabled = d->Moving = d->VelMove = d->Stopped = d->ScopeRunning = d->Pending = d->Repeat = d->Reciprocate = 0;
             d->Params[Sim.PAlertRegister] = d->Params[Sim.PStatusAccum] = d->Params[Sim.PStatusRise] = d->Params[Sim.PStatusFall] = 0;
             d->Params[Sim.PVelocityCmd] = d->Params[Sim.PVelocityMeas] = 0;
-            d->Params[Sim.PPositionCmd] = d->Params[Sim.PPositionMeas] = d->MoveTo = 0;
+            d->Params[Sim.PPositionCmd] = d->Params[Sim.PPositionMeas] = d->MoveFrom = d->MoveTo = d->MoveMs = d->DwellMs = 0;
             if (cold)
             {
                 for (int p = 0; p < Sim.ParamCount; p++) { d->Params[p] = 0; d->Flags[p] = 0; }
@@ -994,9 +1025,7 @@ namespace sFnd
             d->Advance();
             if ((stopType & 0x08) != 0) { d->Stopped = 0; d->UpdateStatus(); return; }   // the clear codes
             if (stopType == 0x03) return;
-            d->MoveTo = d->Params[Sim.PPositionCmd];
-            d->Moving = d->VelMove = d->Pending = d->Repeat = d->Reciprocate = 0;
-            d->Params[Sim.PVelocityCmd] = d->Params[Sim.PVelocityMeas] = 0;
+            d->Hold();
             if ((stopType & 0x10) != 0) d->Stopped = 1;
             if ((stopType & 0x80) != 0) d->Enabled = 0;
             d->UpdateStatus();
@@ -1447,7 +1476,8 @@ namespace sFnd
             return _cnErrCode.MN_OK;
         }
 
-        public static _cnErrCode infcSetMonitorState(ushort addr, ushort channel, ushort variable, double gain, double filterTc)
+        /// <summary>Sets a channel's monitor; writeEE also keeps the first channel's in the node's monitor parameters.</summary>
+        public static _cnErrCode infcSetMonitorState(ushort addr, ushort channel, ushort variable, double gain, double filterTc, bool writeEE)
         {
             NodeData* d = ScopeNode(addr);
             if (d == null) return _cnErrCode.MN_ERR_OFFLINE;
@@ -1455,6 +1485,11 @@ namespace sFnd
             d->MonVar[channel] = variable;
             d->MonGain[channel] = gain;
             d->MonTc[channel] = filterTc;
+            if (writeEE && channel == 0)
+            {
+                d->Params[Sim.PMonitorVariable] = variable;
+                d->Params[Sim.PMonitorAmplitude] = gain;
+            }
             return _cnErrCode.MN_OK;
         }
 
@@ -1466,7 +1501,7 @@ namespace sFnd
             d->ScopeMode = mode;
             d->ScopePeriodMs = mode == 5 ? 0.25 : 1.0;
             d->ScopeStartMs = Sim.NowMs;
-            d->ScopeTaken = 0;
+            d->ScopeTaken = d->ScopeEnd = 0;
             d->ScopeRunning = 1;
             return _cnErrCode.MN_OK;
         }
@@ -1475,6 +1510,7 @@ namespace sFnd
         {
             NodeData* d = ScopeNode(addr);
             if (d == null) return _cnErrCode.MN_ERR_OFFLINE;
+            d->ScopeEnd = SamplesSinceStart(d);   // the samples taken so far stay readable
             d->ScopeRunning = 0;
             return _cnErrCode.MN_OK;
         }
@@ -1488,7 +1524,7 @@ namespace sFnd
             return _cnErrCode.MN_OK;
         }
 
-        private static uint SamplesSinceStart(NodeData* d) => d->ScopeRunning == 0 ? d->ScopeTaken : (uint)((Sim.NowMs - d->ScopeStartMs) / d->ScopePeriodMs);
+        private static uint SamplesSinceStart(NodeData* d) => d->ScopeRunning == 0 ? d->ScopeEnd : (uint)((Sim.NowMs - d->ScopeStartMs) / d->ScopePeriodMs);
 
         public static uint infcDataAcqPointsAvailable(ushort addr)
         {
@@ -1499,23 +1535,42 @@ namespace sFnd
         /// <summary>
         /// Takes the oldest sample: its time in ms from the start, the move state (0 idle, 7 moving
         /// positive, 5 moving negative), the exception state (0 enabled, 14 disabled), and for both
-        /// channels the monitored parameter (the monitor variable is its number) times the gain.
+        /// channels the monitored quantity times the gain, as they were at the sample's time.
         /// </summary>
         public static _cnErrCode infcGetDataAcqPoint(ushort addr, double* timeStamp, uint* moveState, uint* exception, ushort* sequence, float* values)
         {
             NodeData* d = ScopeNode(addr);
             if (d == null) return _cnErrCode.MN_ERR_OFFLINE;
             if (infcDataAcqPointsAvailable(addr) == 0) return _cnErrCode.MN_ERR_DATAACQ_EMPTY;
+            uint total = SamplesSinceStart(d);
+            if (total - d->ScopeTaken > Sim.ScopeDepth) d->ScopeTaken = total - Sim.ScopeDepth;   // the oldest were overwritten
             uint seq = d->ScopeTaken++;
             d->Advance();
             *timeStamp = seq * d->ScopePeriodMs;
-            double vel = d->Params[Sim.PVelocityCmd];
-            *moveState = d->Moving == 0 ? 0u : vel < 0 ? 5u : 7u;
+            d->StateAt(d->ScopeStartMs + *timeStamp, out double pos, out double vel, out bool moving);
+            *moveState = !moving ? 0u : vel < 0 ? 5u : 7u;
             *exception = d->Enabled != 0 ? 0u : 14u;
             *sequence = (ushort)seq;
             for (int ch = 0; ch < 2; ch++)
-                values[ch] = (float)(d->MonVar[ch] < Sim.ParamCount ? d->Params[d->MonVar[ch]] * d->MonGain[ch] : 0);
+                values[ch] = (float)(MonitorValue(d, d->MonVar[ch], pos, vel) * d->MonGain[ch]);
             return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>
+        /// The quantity a monitor variable names: 2 measured and 3 commanded velocity, 5 velocity
+        /// error, 8 commanded torque, 18 measured position, 36 bus volts; the others read 0 here.
+        /// </summary>
+        private static double MonitorValue(NodeData* d, ushort variable, double pos, double vel)
+        {
+            return variable switch
+            {
+                2 or 3 => vel,
+                5 => 0,   // the simulated motor follows its command exactly
+                8 => d->Params[Sim.PTorqueCmd],
+                18 => pos,
+                36 => d->Params[Sim.PBusVoltageMeas],
+                _ => 0,
+            };
         }
         #endregion
     }

@@ -51,13 +51,7 @@ namespace DataAcquisition
         /// </summary>
         public virtual unsafe void SetMonitorState(ushort channel, IMonitorState pState, bool writeEE)
         {
-            Check(Globals.infcSetMonitorState(m_addr, channel, pState.MonitorVariable, pState.Gain, pState.FilterTC));
-            if (writeEE && channel == 0)
-            {
-                INode* node = SysManager.Current->NodeGet(m_addr);
-                Check(Sim.Set(node, Sim.PMonitorVariable, pState.MonitorVariable));
-                Check(Sim.Set(node, Sim.PMonitorAmplitude, pState.Gain));
-            }
+            Check(Globals.infcSetMonitorState(m_addr, channel, pState.MonitorVariable, pState.Gain, pState.FilterTC, writeEE));
         }
 
         /// <summary>Starts (or restarts) the capture in the present mode.</summary>

@@ -6,7 +6,6 @@
  * three small bit fields out of a network status word once, at construction, so later changes to
  * that word are not seen by it.
  */
-using std;
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -119,6 +118,14 @@ namespace sFndCLIWrapper
 			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
+		public virtual unsafe cliINode Node
+		{
+			get { return new cliNode(myNodeEx->Node); }
+		}
+		/// <summary>Nothing to release: the native object belongs to the library.</summary>
+		private void DisposeManaged()
+		{
+		}
 	}
 	public partial class cliMotionAudit : cliIMotionAudit
 	{
@@ -156,6 +163,40 @@ namespace sFndCLIWrapper
 			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
+		public virtual unsafe cliINode Node
+		{
+			get { return new cliNode(myMotionAudit->Node); }
+		}
+
+		public virtual unsafe void Refresh()
+		{
+			myMotionAudit->Refresh();
+			// The results object copies the figures once, so a fresh one is made over the new data.
+			m_Results = new cliAuditData((_mnAuditData*)((IntPtr)myMotionAudit + 12));
+			GC.KeepAlive(this);
+		}
+
+		public virtual cliAuditData Results
+		{
+			get { return m_Results; }
+		}
+
+		public virtual unsafe void SelectTestPoint(cliIMotionAudit._testPoints testPoint, double fullScale, double filterTCmsec)
+		{
+			myMotionAudit->TestPoint = (int)testPoint;
+			GC.KeepAlive(this);
+		}
+		/// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+		private void DisposeManaged()
+		{
+			m_Results?.Dispose();
+			m_isDisposed = true;
+		}
+
+		/// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+		private void ReleaseUnmanaged()
+		{
+		}
 	}
 	public partial class cliNodeAdv : cliINodeAdv
 	{
@@ -174,8 +215,8 @@ namespace sFndCLIWrapper
 			myNodeAdv = val;
 			// Each of these offsets holds a pointer, so it is dereferenced first, giving wrappers
 			// over separate native objects rather than over this object's own memory.
-			m_Attn = new cliAttnNode(*(sFnd.IAttnNode**)((IntPtr)val + 12));
-			m_MotionAudit = new cliMotionAudit(*(sFnd.IMotionAudit**)((IntPtr)myNodeAdv + 16));
+			m_Attn = new cliAttnNode(*(sFnd.IAttnNode**)((IntPtr)val + 3 * IntPtr.Size));
+			m_MotionAudit = new cliMotionAudit(*(sFnd.IMotionAudit**)((IntPtr)myNodeAdv + 4 * IntPtr.Size));
 			m_disposeLock = new object();
 		}
 
@@ -195,6 +236,32 @@ namespace sFndCLIWrapper
 		{
 			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
+		}
+		public virtual cliIAttnNode Attn
+		{
+			get { return m_Attn; }
+		}
+
+		public virtual cliIMotionAudit MotionAudit
+		{
+			get { return m_MotionAudit; }
+		}
+
+		public virtual unsafe cliINode Node
+		{
+			get { return new cliNode(myNodeAdv->Node); }
+		}
+		/// <summary>Disposes the child wrappers; the native objects belong to the library.</summary>
+		private void DisposeManaged()
+		{
+			m_Attn?.Dispose();
+			m_MotionAudit?.Dispose();
+			m_isDisposed = true;
+		}
+
+		/// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+		private void ReleaseUnmanaged()
+		{
 		}
 	}
 	public partial class cliNodeAccessInfo : cliINodeAccessInfo, IDisposable
@@ -237,6 +304,30 @@ namespace sFndCLIWrapper
 		{
 			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
+		}
+		public virtual System.Enum AppAccess
+		{
+			get { return m_appAccess; }
+		}
+
+		public virtual System.Enum DiagAccess
+		{
+			get { return m_diagAccess; }
+		}
+
+		public virtual System.Enum NetSource
+		{
+			get { return m_networkSource; }
+		}
+		/// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
+		private void DisposeManaged()
+		{
+			m_isDisposed = true;
+		}
+
+		/// <summary>Nothing native is owned here: the library owns the objects this wrapper points at.</summary>
+		private void ReleaseUnmanaged()
+		{
 		}
 	}
 }
