@@ -496,6 +496,10 @@ EsmState = 523,
 MaxTrqDisplay = 524,
 PosTrqDisplay = 525,
 NegTrqDisplay = 526,
-StatuswordOverride = 527
+StatuswordOverride = 527,
+IP_ADDRESS_DFU = 531,
+NETWORK_MASK_DFU = 532,
+GATEWAY_ADDRESS_DFU = 533,
+EN_DHCP_MODE_DFU = 558
 }
 }

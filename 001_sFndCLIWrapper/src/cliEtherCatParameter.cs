@@ -45,8 +45,8 @@ namespace sFndCLIWrapper
         bool m_isHexDisplay;
         ushort m_paramNum;
         /// <summary>
-        /// The raw bytes and the double are independent fields, so code that changes one must keep
-        /// the other consistent.
+        /// The raw bytes and the double are both read back from the node by Refresh; setting either
+        /// writes the entry on the node first.
         /// </summary>
         byte[] m_value;
         double m_valueDouble;
@@ -106,14 +106,38 @@ namespace sFndCLIWrapper
         }
         #endregion
 
-        /// <summary>One entry of a node's object dictionary, read at once.</summary>
-        internal cliEtherCatParameter(ushort addr, ushort index)
+        /// <summary>The entry at a position of a node's object dictionary, described and read at once.</summary>
+        internal unsafe cliEtherCatParameter(ushort addr, ushort position)
         {
+            EcEntry entry;
+            _cnErrCode err = infcEtherCatParamEntry(addr, position, &entry);
+            if (err != 0)
+            {
+                new cliExceptionForwarder(err);
+            }
             m_addr = addr;
-            m_index = index;
-            m_size = sizeof(uint);
-            m_isWriteable = true;
+            m_index = entry.Index;
+            m_subindex = entry.Subindex;
+            m_size = entry.Size;
+            m_isSigned = (entry.Flags & Sim.EcSigned) != 0;
+            m_isString = (entry.Flags & Sim.EcString) != 0;
+            m_isHexDisplay = (entry.Flags & Sim.EcHex) != 0;
+            m_isWriteablePreOp = (entry.Flags & Sim.EcWritePreOp) != 0;
+            m_isWriteableSafeOp = (entry.Flags & Sim.EcWriteSafeOp) != 0;
+            m_isWriteableOp = (entry.Flags & Sim.EcWriteOp) != 0;
+            m_isWriteable = m_isWriteablePreOp || m_isWriteableSafeOp || m_isWriteableOp;
             m_disposeLock = new object();
+            Refresh();
+        }
+
+        /// <summary>Writes the entry on the node, then reads it back.</summary>
+        private unsafe void Write(uint value)
+        {
+            _cnErrCode err = infcEtherCatParamSet(m_addr, m_index, m_subindex, value);
+            if (err != 0)
+            {
+                new cliExceptionForwarder(err);
+            }
             Refresh();
         }
 
@@ -168,7 +192,9 @@ namespace sFndCLIWrapper
             }
             m_value = BitConverter.GetBytes(value);
             Array.Resize(ref m_value, m_size);
-            m_valueDouble = m_isSigned ? (double)BitConverter.ToInt32(BitConverter.GetBytes(value), 0) : value;
+            // A signed entry shorter than 4 bytes is sign-extended from its own size.
+            int shift = 32 - 8 * Math.Min((int)m_size, 4);
+            m_valueDouble = m_isSigned ? (double)(((int)value << shift) >> shift) : value;
         }
 
         public virtual System.Byte Size
@@ -184,13 +210,18 @@ namespace sFndCLIWrapper
         public virtual byte[] Value
         {
             get { return m_value; }
-            set { m_value = value; }
+            set
+            {
+                byte[] raw = new byte[sizeof(uint)];
+                Array.Copy(value, raw, Math.Min(value.Length, raw.Length));
+                Write(BitConverter.ToUInt32(raw, 0));
+            }
         }
 
         public virtual double ValueDouble
         {
             get { return m_valueDouble; }
-            set { m_valueDouble = value; }
+            set { Write(m_isSigned ? (uint)(int)value : (uint)value); }
         }
 
         public virtual string ValueString

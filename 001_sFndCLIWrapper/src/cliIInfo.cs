@@ -11,7 +11,9 @@ namespace sFndCLIWrapper
             UNKNOWN = 0,
             MERIDIAN_ISC,
             CLEARPATH_SC,
-            CLEARPATH_SC_ADV
+            CLEARPATH_SC_ADV,
+            /// <summary>EtherNet/IP nodes: hubs and drives.</summary>
+            ntIP
         };
 
         cliIValue<UInt32> SerialNumber { get; }

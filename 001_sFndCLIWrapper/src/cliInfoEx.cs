@@ -39,7 +39,7 @@ namespace sFndCLIWrapper
             // The address and index are fixed for the life of the node, so they are read once.
             m_Addr = node->Address;
             m_NodeIndex = (ushort)node->Index;
-            m_HardwarePlatform = cliMNOptionReg._hwPlatforms.HW_CLEARPATH;
+            m_HardwarePlatform = (cliMNOptionReg._hwPlatforms)node->HwPlatform;
             m_disposeLock = new object();
         }
 

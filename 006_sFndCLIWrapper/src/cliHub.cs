@@ -29,7 +29,7 @@ namespace sFndCLIWrapper
 			{
 				return cliCNErrCode.MN_ERR_OFFLINE;
 			}
-			return node->NodeId == (int)cliNodeIds.NODEID_IP_HUB ? cliCNErrCode.MN_OK : cliCNErrCode.MN_ERR_WRONG_NODE_TYPE;
+			return (cliCNErrCode)node->ApplyNetSettings();
 		}
 
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

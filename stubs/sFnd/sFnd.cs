@@ -1,7 +1,10 @@
 /*
  * Stand-in for the device maker's native motor library (namespace sFnd), which cannot be had. It is
- * a plain simulated device: up to three hub ports, each holding a few ClearPath motors whose
- * parameters, status and alert registers, outputs, motion and scope data live in unmanaged memory
+ * a plain simulated device: up to three hub ports, the first two each holding two ClearPath-SC
+ * motors and the third one node of each other kind the program knows (an EtherNet/IP hub, an
+ * EtherCAT drive, an EtherNet/IP native drive and an EtherNet/IP drive), whose parameters, status
+ * and alert registers, outputs, motion, scope data, EtherNet/IP assemblies and EtherCAT object
+ * dictionary live in unmanaged memory
  * (NativeMemory), so every object keeps a fixed address and the wrapper reaches it by pointer and
  * at the fixed offsets it uses. Opening the ports fires the network-changed and cache-invalidate
  * callbacks. No serial port is opened: the port names the program gives (from its port provider)
@@ -51,12 +54,25 @@ namespace sFnd
     {
         public const int PortMax = 3;
         public const int NodesPerPort = 2;
+        /// <summary>Nodes of the third port, which holds one node of each other kind.</summary>
+        public const int NodesOnMixedPort = 4;
         public const int ParamCount = 600;
         public const int TextLen = 64;
         public const int ScopeDepth = 4096;
         public const int UserBankSize = 13;
         /// <summary>Bytes of the model (part number) text, with its terminating zero.</summary>
         public const int PartNumSize = 32;
+        /// <summary>Node types (the wrapper's cliIInfo._nodeTypes): ClearPath-SC, ClearPath-SC advanced, EtherNet/IP.</summary>
+        public const int NtSc = 2, NtScAdv = 3, NtIp = 4;
+        /// <summary>Node ids (the wrapper's cliNodeIds).</summary>
+        public const int IdSc = 0x0c, IdEc = 0x0f, IdIpNative = 0x10, IdIpHub = 0x11, IdIp = 0x12;
+        /// <summary>Hardware platforms (the wrapper's cliMNOptionReg._hwPlatforms).</summary>
+        public const int HwClearPath = 0, HwEtherCat = 3, HwIpNative = 5, HwIpHub = 6;
+        /// <summary>EtherNet/IP assemblies: bytes from the target (run) and to it (idle), read in chunks.</summary>
+        public const int AsmT2OSize = 288, AsmO2TSize = 192, AsmChunk = 32;
+        /// <summary>EtherCAT object dictionary entry flags.</summary>
+        public const byte EcSigned = 1, EcString = 2, EcHex = 4, EcWritePreOp = 8, EcWriteSafeOp = 16, EcWriteOp = 32,
+            EcWrite = EcWritePreOp | EcWriteSafeOp | EcWriteOp;
         /// <summary>Parameter flags.</summary>
         public const byte ReadOnly = 1, Volatile = 2;
         /// <summary>Text slots of a node.</summary>
@@ -73,7 +89,8 @@ namespace sFnd
             PUserOutRegister = 407, PUserRAM = 58, PFirmwareCode = 173, PPosnTracking = 216, PJerkLimit = 43,
             PJerkDelay = 55, PStopDecel = 102, PCapturedPos = 416, PCapturedHiRes = 417, PRmsTc = 25,
             PNegRelaxTc = 83, PNegTrq = 80, PPosRelaxTc = 84, PPosTrq = 81, PStatusFall = 179, PAttnMask = 182,
-            PWarnMask = 177, PAlertMask = 184, PAttnMaskDriver = 411;
+            PWarnMask = 177, PAlertMask = 184, PAttnMaskDriver = 411, PFirmwareId = 0,
+            PEsmState = 523, PIpAddressDfu = 531, PNetMaskDfu = 532, PGatewayDfu = 533, PDhcpDfu = 558;
         /// <summary>Status register bits of the simulation.</summary>
         public const ulong StWarning = 1 << 0, StAlert = 1 << 1, StNotReady = 1 << 2, StMoveDone = 1 << 3,
             StEnabled = 1 << 4, StInMotion = 1 << 5, StNodeStopped = 1 << 6, StAtTarget = 1 << 7, StTorqueSat = 1 << 8,
@@ -180,6 +197,12 @@ namespace sFnd
         public fixed byte EcEeprom[256];
         /// <summary>User data: four banks of UserBankSize bytes.</summary>
         public fixed byte UserData[4 * Sim.UserBankSize];
+        /// <summary>EtherNet/IP assemblies: the live ones and the run assembly taken by the last prepare.</summary>
+        public fixed byte AsmT2O[Sim.AsmT2OSize];
+        public fixed byte AsmO2T[Sim.AsmO2TSize];
+        public fixed byte AsmT2OTaken[Sim.AsmT2OSize];
+        /// <summary>An IP hub's network settings in force: address, gateway, mask and DHCP (the stored ones are parameters).</summary>
+        public uint NetAddress, NetGateway, NetMask, NetDhcp;
 
         /// <summary>Duration in ms of a trapezoidal move (accel acc, decel dec) of the given length.</summary>
         public static double MoveDuration(double dist, double vel, double acc, double dec)
@@ -425,7 +448,7 @@ namespace sFnd
         public int OpenState;   // 1 closed, 5 online (the wrapper's cliPortOpenStates)
         public _portSpec Spec;
         public ushort NodeCount;
-        public INode* Node0, Node1;
+        public INode* Node0, Node1, Node2, Node3;
         public int BackgroundPolling;
         /// <summary>Raw link access: bypass or serial mode, and the characters waiting to be read.</summary>
         public int Bypass, SerialMode, BootNode;
@@ -461,19 +484,27 @@ namespace sFnd
             }
         }
 
-        public INode* Nodes(int index) => index switch { 0 => Node0, 1 => Node1, _ => null };
+        public INode* Nodes(int index) => index switch { 0 => Node0, 1 => Node1, 2 => Node2, 3 => Node3, _ => null };
 
         public void Open()
         {
             fixed (IPort* self = &this)
             {
-                if (Node0 == null)
+                if (Node0 == null && NetNumber == 2)
                 {
-                    Node0 = INode.Create(self, 0, 3);   // ClearPath-SC advanced (the wrapper's _nodeTypes)
-                    Node1 = INode.Create(self, 1, 2);   // ClearPath-SC
+                    // The third port: one node of each other kind.
+                    Node0 = INode.Create(self, 0, Sim.NtIp, Sim.IdIpHub, Sim.HwIpHub);
+                    Node1 = INode.Create(self, 1, Sim.NtScAdv, Sim.IdEc, Sim.HwEtherCat);
+                    Node2 = INode.Create(self, 2, Sim.NtIp, Sim.IdIpNative, Sim.HwIpNative);
+                    Node3 = INode.Create(self, 3, Sim.NtIp, Sim.IdIp, Sim.HwClearPath);
+                }
+                else if (Node0 == null)
+                {
+                    Node0 = INode.Create(self, 0, Sim.NtScAdv, Sim.IdSc, Sim.HwClearPath);
+                    Node1 = INode.Create(self, 1, Sim.NtSc, Sim.IdSc, Sim.HwClearPath);
                 }
             }
-            NodeCount = Sim.NodesPerPort;
+            NodeCount = NetNumber == 2 ? (ushort)Sim.NodesOnMixedPort : (ushort)Sim.NodesPerPort;
             OpenState = 5;
             BootNode = 0;
             PostNetChange(NetOnline);
@@ -608,17 +639,22 @@ namespace sFnd
         public INodeEx* Ex;
         public INodeAdv* Adv;
         public int VelUnit, AccUnit, TrqUnit;
-        /// <summary>Node id (the wrapper's cliNodeIds): 0x0c, a ClearPath-SC.</summary>
+        /// <summary>Node id (the wrapper's cliNodeIds), e.g. 0x0c a ClearPath-SC, 0x11 an IP hub.</summary>
         public int NodeId;
+        /// <summary>Hardware platform (the wrapper's cliMNOptionReg._hwPlatforms).</summary>
+        public int HwPlatform;
+
+        public bool IsIp => NodeId is Sim.IdIpNative or Sim.IdIpHub or Sim.IdIp;
 
         public ushort Address => (ushort)(Port->NetNumber * 16 + (uint)Index);
 
-        public static INode* Create(IPort* port, int index, int nodeType)
+        public static INode* Create(IPort* port, int index, int nodeType, int nodeId, int hwPlatform)
         {
             INode* n = Sim.Alloc<INode>();
             n->Index = index;
             n->NodeType = nodeType;
-            n->NodeId = 0x0c;
+            n->NodeId = nodeId;
+            n->HwPlatform = hwPlatform;
             n->Port = port;
             n->Data = Sim.Alloc<NodeData>();
             n->Info = Sim.Alloc<IInfo>();
@@ -653,6 +689,7 @@ namespace sFnd
             i->UserDesc = ValueString.Create(n, Sim.TxtUserDesc);
             i->Ex = Sim.Alloc<IInfoEx>();
             i->Ex->Node = n;
+            if (nodeId == Sim.IdEc) i->Ex->EcDict = (EcEntry*)NativeMemory.AllocZeroed((nuint)(EcEntry.DefaultCount * sizeof(EcEntry)));
             i->Adv = Sim.Alloc<IInfoAdv>();
             i->Adv->Node = n;
             IMotion* m = n->Motion;
@@ -729,11 +766,40 @@ namespace sFnd
             Data->UpdateStatus();
         }
 
-        /// <summary>EtherNet/IP assemblies: only IP nodes (node id 0x10 to 0x12) hold them, and no simulated node is one.</summary>
+        /// <summary>
+        /// EtherNet/IP assemblies, held by IP nodes only (node id 0x10 to 0x12). A prepare takes the
+        /// run (target to originator) assembly as it is now and returns no data; a get returns one
+        /// chunk: of the run assembly taken by the last prepare, or of the live idle assembly.
+        /// </summary>
         public _cnErrCode AsmGet(bool getT2O, bool prep, uint chunk, out byte[] data)
         {
             data = null;
-            return _cnErrCode.MN_ERR_WRONG_NODE_TYPE;
+            if (!IsIp) return _cnErrCode.MN_ERR_WRONG_NODE_TYPE;
+            NodeData* d = Data;
+            if (prep)
+            {
+                for (int i = 0; i < Sim.AsmT2OSize; i++) d->AsmT2OTaken[i] = d->AsmT2O[i];
+                data = Array.Empty<byte>();
+                return _cnErrCode.MN_OK;
+            }
+            int size = getT2O ? Sim.AsmT2OSize : Sim.AsmO2TSize;
+            if ((chunk + 1) * Sim.AsmChunk > size) return _cnErrCode.MN_ERR_BADARG;
+            byte* src = (getT2O ? d->AsmT2OTaken : d->AsmO2T) + chunk * Sim.AsmChunk;
+            data = new byte[Sim.AsmChunk];
+            for (int i = 0; i < Sim.AsmChunk; i++) data[i] = src[i];
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>An IP hub puts its stored network settings (parameters) in force; other nodes hold none.</summary>
+        public _cnErrCode ApplyNetSettings()
+        {
+            if (NodeId != Sim.IdIpHub) return _cnErrCode.MN_ERR_WRONG_NODE_TYPE;
+            NodeData* d = Data;
+            d->NetAddress = (uint)d->Params[Sim.PIpAddressDfu];
+            d->NetGateway = (uint)d->Params[Sim.PGatewayDfu];
+            d->NetMask = (uint)d->Params[Sim.PNetMaskDfu];
+            d->NetDhcp = (uint)d->Params[Sim.PDhcpDfu];
+            return _cnErrCode.MN_OK;
         }
 
         /// <summary>Reads the alert log: restart goes back to the oldest entry; false when no entry is left.</summary>
@@ -765,9 +831,10 @@ namespace sFnd
             if (cold)
             {
                 for (int p = 0; p < Sim.ParamCount; p++) { d->Params[p] = 0; d->Flags[p] = 0; }
-                foreach (int p in new[] { Sim.PSerialNumber, Sim.PHardwareRevision, Sim.PPartNumber, Sim.PFirmwareCode, Sim.PPositionMeas,
+                foreach (int p in new[] { Sim.PFirmwareId, Sim.PEsmState, Sim.PSerialNumber, Sim.PHardwareRevision, Sim.PPartNumber, Sim.PFirmwareCode, Sim.PPositionMeas,
                     Sim.PVelocityMeas, Sim.PTorqueMeas, Sim.PTemperature, Sim.PRmsLevel, Sim.PBusVoltageMeas, Sim.PStatusRt, Sim.PPosnTracking })
                     d->Flags[p] = Sim.ReadOnly | Sim.Volatile;
+                d->Params[Sim.PFirmwareId] = (NodeId << 8) | 1;   // device id and firmware model
                 d->Params[Sim.PSerialNumber] = 1000 + Port->NetNumber * 16 + (uint)Index;
                 d->Params[Sim.PFirmwareCode] = 0x5C10;
                 d->Params[Sim.PEncoderResolution] = 6400;
@@ -786,12 +853,28 @@ namespace sFnd
                 {
                     Sim.SetText(self, Sim.TxtFirmware, "5.92");
                     Sim.SetText(self, Sim.TxtHardware, "A1");
-                    Sim.SetText(self, Sim.TxtModel, "CPM-SCSK-2311S-EQNA");
+                    Sim.SetText(self, Sim.TxtModel, NodeId switch
+                    {
+                        Sim.IdIpHub => "HUB-IP4",
+                        Sim.IdEc => "CPM-ECSK-2311S-EQNA",
+                        Sim.IdIpNative => "CPM-IPSK-2311S-EQNA",
+                        Sim.IdIp => "CPM-IPSK-2311S-EQNB",
+                        _ => "CPM-SCSK-2311S-EQNA",
+                    });
                     Sim.SetText(self, Sim.TxtMotorFile, "");
                     Sim.SetText(self, Sim.TxtUserID, $"Axis {Index}");
                     Sim.SetText(self, Sim.TxtUserDesc, "");
                 }
                 d->NetStatus.Bits = 1 | (2 << 2) | (2 << 4);   // diagnostic net, full access on both nets
+                for (int i = 0; i < Sim.AsmT2OSize; i++) d->AsmT2O[i] = d->AsmT2OTaken[i] = 0;
+                for (int i = 0; i < Sim.AsmO2TSize; i++) d->AsmO2T[i] = 0;
+                // An IP hub ships taking its address by DHCP; nothing else is set until the user stores it.
+                d->Params[Sim.PDhcpDfu] = NodeId == Sim.IdIpHub ? 1 : 0;
+                // The EtherCAT drive reports pre-operational (2), where its dictionary can be written.
+                d->Params[Sim.PEsmState] = NodeId == Sim.IdEc ? 2 : 0;
+                d->NetAddress = d->NetGateway = d->NetMask = 0;
+                d->NetDhcp = (uint)d->Params[Sim.PDhcpDfu];
+                if (Info->Ex->EcDict != null) Info->Ex->EcReset();
             }
             d->UpdateStatus();
         }
@@ -855,9 +938,9 @@ namespace sFnd
     {
         public IPort* Port;
         public int GlobalStop;
-        public _ShutdownInfo Info0, Info1;
+        public _ShutdownInfo Info0, Info1, Info2, Info3;
 
-        public _ShutdownInfo* Info(uint node) { fixed (_ShutdownInfo* p = &Info0) return node < Sim.NodesPerPort ? p + node : null; }
+        public _ShutdownInfo* Info(uint node) { fixed (_ShutdownInfo* p = &Info0) return node < Sim.NodesOnMixedPort ? p + node : null; }
 
         /// <summary>Stops every node of the port with the stop type of each node's entry.</summary>
         public void Initiate()
@@ -910,14 +993,94 @@ namespace sFnd
 
         public bool ParameterIsValid(uint index) => index < Sim.ParamCount;
 
-        /// <summary>EtherCAT object dictionary: only EtherCAT drives (node id 0x0f) hold one, and no simulated node is one.</summary>
-        public uint EtherCatParamCount() => 0;
+        /// <summary>The EtherCAT object dictionary: EtherCAT drives (node id 0x0f) hold one, other nodes none.</summary>
+        public EcEntry* EcDict;
+        public uint EcCount;
+
+        public uint EtherCatParamCount() => EcCount;
+
+        /// <summary>The entry at a position of the dictionary (entries run by index, then subindex), or null.</summary>
+        public EcEntry* EtherCatEntry(uint position) => position < EcCount ? EcDict + position : null;
+
+        private EcEntry* Find(ushort index, byte subindex)
+        {
+            for (uint i = 0; i < EcCount; i++)
+                if (EcDict[i].Index == index && EcDict[i].Subindex == subindex) return EcDict + i;
+            return null;
+        }
 
         public _cnErrCode EtherCatParamValue(ushort index, byte subindex, uint* value)
         {
             *value = 0;
-            return _cnErrCode.MN_ERR_WRONG_NODE_TYPE;
+            if (EcDict == null) return _cnErrCode.MN_ERR_WRONG_NODE_TYPE;
+            EcEntry* e = Find(index, subindex);
+            if (e == null) return _cnErrCode.MN_ERR_BADARG;
+            *value = e->Value;
+            return _cnErrCode.MN_OK;
         }
+
+        /// <summary>Writes an entry, cut to its size; read-only entries refuse.</summary>
+        public _cnErrCode EtherCatParamSet(ushort index, byte subindex, uint value)
+        {
+            if (EcDict == null) return _cnErrCode.MN_ERR_WRONG_NODE_TYPE;
+            EcEntry* e = Find(index, subindex);
+            if (e == null) return _cnErrCode.MN_ERR_BADARG;
+            if ((e->Flags & Sim.EcWrite) == 0) return _cnErrCode.MN_ERR_CMD_ACCESS_LVL;
+            e->Value = e->Size >= 4 ? value : value & ((1u << (8 * e->Size)) - 1);
+            return _cnErrCode.MN_OK;
+        }
+
+        /// <summary>Puts the dictionary back to its factory values.</summary>
+        public void EcReset()
+        {
+            uint serial = (uint)Node->Data->Params[Sim.PSerialNumber];
+            EcEntry[] entries = EcEntry.Defaults(serial);
+            for (int i = 0; i < entries.Length; i++) EcDict[i] = entries[i];
+            EcCount = (uint)entries.Length;
+        }
+    }
+
+    /// <summary>One entry of an EtherCAT object dictionary: its address, size in bytes, flags (Sim.Ec*) and value.</summary>
+    public struct EcEntry
+    {
+        public ushort Index;
+        public byte Subindex, Size, Flags;
+        public uint Value;
+
+        private static EcEntry E(ushort index, byte sub, byte size, byte flags, uint value) =>
+            new EcEntry { Index = index, Subindex = sub, Size = size, Flags = flags, Value = value };
+
+        public static readonly int DefaultCount = Defaults(0).Length;
+
+        /// <summary>
+        /// The simulated drive's dictionary: identity, one receive PDO (0x1600, assigned in 0x1C12)
+        /// mapping the control word, and a few drive profile objects. Each object's subindex 0 comes first.
+        /// </summary>
+        public static EcEntry[] Defaults(uint serial) => new[]
+        {
+            E(0x1000, 0, 4, Sim.EcHex, 0x00020192),                         // device type: servo drive profile
+            E(0x1018, 0, 1, 0, 4),                                           // identity: entries
+            E(0x1018, 1, 4, Sim.EcHex, 1),                                   // vendor id
+            E(0x1018, 2, 4, Sim.EcHex, 1),                                   // product code
+            E(0x1018, 3, 4, Sim.EcHex, 1),                                   // revision
+            E(0x1018, 4, 4, 0, serial),                                      // serial number
+            E(0x1600, 0, 1, Sim.EcWritePreOp, 1),                            // receive PDO mapping: entries
+            E(0x1600, 1, 4, Sim.EcHex | Sim.EcWritePreOp, 0x60400010),       // control word, 16 bits
+            E(0x1C12, 0, 1, Sim.EcWritePreOp, 1),                            // receive PDO assignment: entries
+            E(0x1C12, 1, 2, Sim.EcHex | Sim.EcWritePreOp, 0x1600),
+            E(0x6040, 0, 2, Sim.EcWrite, 0),                                 // control word
+            E(0x6041, 0, 2, 0, 0x0250),                                      // status word: switch on disabled
+            E(0x6060, 0, 1, Sim.EcSigned | Sim.EcWrite, 8),                  // mode of operation: cyclic position
+            E(0x6062, 0, 4, Sim.EcSigned, 0),                                // position demand
+            E(0x607A, 0, 4, Sim.EcSigned | Sim.EcWrite, 0),                  // target position
+            E(0x6080, 0, 4, Sim.EcWrite, 20000),                             // max motor speed
+            E(0x6098, 0, 1, Sim.EcSigned | Sim.EcWritePreOp | Sim.EcWriteSafeOp, 0),  // homing method
+            E(0x60E0, 0, 2, Sim.EcWrite, 1000),                              // positive torque limit
+            E(0x60E1, 0, 2, Sim.EcWrite, 1000),                              // negative torque limit
+            E(0x60FE, 0, 1, 0, 2),                                           // digital outputs: entries
+            E(0x60FE, 1, 4, Sim.EcHex | Sim.EcWrite, 0),                     // physical outputs
+            E(0x60FE, 2, 4, Sim.EcHex | Sim.EcWrite, 0),                     // bit mask
+        };
     }
 
     public unsafe struct IMotion
@@ -1456,6 +1619,26 @@ namespace sFnd
             INode* n = SysManager.Current == null ? null : SysManager.Current->NodeGet(addr);
             if (n == null) return _cnErrCode.MN_ERR_OFFLINE;
             return n->Info->Ex->EtherCatParamValue(index, subindex, value);
+        }
+
+        /// <summary>Writes an EtherCAT object dictionary entry of the node at the address.</summary>
+        public static _cnErrCode infcEtherCatParamSet(ushort addr, ushort index, byte subindex, uint value)
+        {
+            INode* n = SysManager.Current == null ? null : SysManager.Current->NodeGet(addr);
+            if (n == null) return _cnErrCode.MN_ERR_OFFLINE;
+            return n->Info->Ex->EtherCatParamSet(index, subindex, value);
+        }
+
+        /// <summary>Copies the entry at a position of the dictionary of the node at the address.</summary>
+        public static _cnErrCode infcEtherCatParamEntry(ushort addr, uint position, EcEntry* entry)
+        {
+            INode* n = SysManager.Current == null ? null : SysManager.Current->NodeGet(addr);
+            if (n == null) return _cnErrCode.MN_ERR_OFFLINE;
+            if (n->Info->Ex->EcDict == null) return _cnErrCode.MN_ERR_WRONG_NODE_TYPE;
+            EcEntry* e = n->Info->Ex->EtherCatEntry(position);
+            if (e == null) return _cnErrCode.MN_ERR_BADARG;
+            *entry = *e;
+            return _cnErrCode.MN_OK;
         }
 
         #region Data acquisition (scope), by node multi-address

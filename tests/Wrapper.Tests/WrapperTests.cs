@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Wrapper.Tests
 {
+    [Collection("Device")]
     public class WrapperTests : IDisposable
     {
         private readonly cliSystemManager m_mgr;
