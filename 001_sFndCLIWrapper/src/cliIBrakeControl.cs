@@ -10,7 +10,11 @@ namespace sFndCLIWrapper
             BRAKE_PREVENT_MOTION,
             BRAKE_ALLOW_MOTION,
             GPO_ON,
-            GPO_OFF
+            GPO_OFF,
+            HOLDING_BRAKE_ENGAGED,
+            HOLDING_BRAKE_OUTOFSYNC,
+            HOLDING_BRAKE_RELEASED,
+            Undefined,
         };
         _BrakeControls BrakeSetting(uint brakeNum);
         void BrakeSetting(uint brakeNum, _BrakeControls brakeMode);

@@ -1,6 +1,6 @@
 /*
  * Network source values returned by cliIPort.GetNetworkSource, numbered 0 to 2 with UNKNOWN_NET
- * last.
+ * last of those; the further sources the program names follow from 3.
  */
 namespace sFndCLIWrapper
 {
@@ -11,6 +11,15 @@ namespace sFndCLIWrapper
     {
         APP_NET,
         DIAG_NET,
-        UNKNOWN_NET
+        UNKNOWN_NET,
+        ADDRESSING_GLOBALSET,
+        CLI_NET_SOURCE_SERIAL,
+        DRIVE,
+        DriveBus,
+        FpgaGeneral,
+        IpBus,
+        LocalSource,
+        NET_NODE_NET_SRC_ETHERCAT_SERVO,
+        nnsNETWORK_TYPE_CNT,
     };
 }

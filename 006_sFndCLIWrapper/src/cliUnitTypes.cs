@@ -2,7 +2,8 @@
  * Unit tags reported by cliIParamInfo.UnitType, all with explicit values. The groups follow
  * meaning rather than number, so values within a group jump: CURRENT is 7 but CURRENT_2 is 39, and
  * TIME_MIN is 35 while the other time units sit at 8 to 11. The values run from 0 to 47 with 45
- * unused, and the largest, U_AMP, is not the last one declared.
+ * unused, and U_AMP is not the last one declared; the further unit tags the program names follow
+ * from 48.
  */
 using System;
 
@@ -95,7 +96,26 @@ namespace sFndCLIWrapper
         CNTS_PER_REV = 43,      // counts per revolution
 
         //Percent of shutdown
-        PCNT_SHUTDOWN = 44
+        PCNT_SHUTDOWN = 44,
+        Accel = 48,
+        COUNTS_PER_S_3 = 49,
+        CPU_CLICON_NUM_NA = 50,
+        CPU_CLICON_NUM_NUL = 51,
+        DISTANCE = 52,
+        INERTIA = 53,
+        PERCENT_SIX_4 = 54,
+        PER_MILLISECOND = 55,
+        Ratio = 56,
+        SERVO = 57,
+        SHIFTED_32 = 58,
+        TIME = 59,
+        TORQUE = 60,
+        TORQUECONST = 61,
+        UNIT_RPM_SEC = 62,
+        UNIT_TIME_SQUARE = 63,
+        VELOCITY = 64,
+        VOLTAGE_PER_S = 65,
+        cli_ML_CurrentPeak = 66,
     }
     //---------------------------------------------------------------------------
 }

@@ -56,7 +56,7 @@ namespace sFnd
         public const int NodesPerPort = 2;
         /// <summary>Nodes of the third port, which holds one node of each other kind.</summary>
         public const int NodesOnMixedPort = 4;
-        public const int ParamCount = 600;
+        public const int ParamCount = 1536;
         public const int TextLen = 64;
         public const int ScopeDepth = 4096;
         public const int UserBankSize = 13;
