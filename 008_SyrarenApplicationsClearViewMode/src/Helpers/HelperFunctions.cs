@@ -163,7 +163,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
 
             string minHwRevision = GetIpSyncMinHwRev(node);
 
-            node.TryGetParam( ParameterKeys.HardwareVersion, out IParameter<string>? nodeHwRevision);
+            node.TryGetParam( ParameterKeys.HardwareRevision, out IParameter<string>? nodeHwRevision);
 
             int minHwRevisionAsInt = HwRevStringToCode(minHwRevision);
             int hwRevisionAsInt = HwRevStringToCode(nodeHwRevision?.Value);
@@ -293,7 +293,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         {
             // True for every node that is not a Hub, and for a Hub only when its node type is
             // Multisync.
-            return nodeId != cliNodeIds.Hub || nodeType == cliIInfo._nodeTypes.Multisync;
+            return nodeId != cliNodeIds.NODEID_IP_HUB || nodeType == cliIInfo._nodeTypes.Multisync;
         }
     }
 }

@@ -92,16 +92,16 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
         internal MotionGenerator(INodeAccessLevel accessLevel, IParameterTable paramTable, ISimpleMotion simpleMotion)
         {
             // Confirm required parameters are not null
-            if (!paramTable.TryGetParam(ParameterKeys.VEL_LIMIT, out INodeParameter<double> paramVelLimit) ||
-                !paramTable.TryGetParam(ParameterKeys.ACCEL_LIMIT, out INodeParameter<double> paramAccelLimit) ||
-                !paramTable.TryGetParam(ParameterKeys.PARAM_DWELL, out INodeParameter<double> paramDwell) ||
-                !paramTable.TryGetParam(ParameterKeys.VEL_CMD, out IParameter<double> paramVelCmd) ||
-                !paramTable.TryGetParam(ParameterKeys.TRACKING_ERR_LIM, out IParameter<int> paramTrackingErrLimit) ||
+            if (!paramTable.TryGetParam(ParameterKeys.VelocityLimit, out INodeParameter<double> paramVelLimit) ||
+                !paramTable.TryGetParam(ParameterKeys.AccelLimit, out INodeParameter<double> paramAccelLimit) ||
+                !paramTable.TryGetParam(ParameterKeys.MoveDwell, out INodeParameter<double> paramDwell) ||
+                !paramTable.TryGetParam(ParameterKeys.VelocityCmd, out IParameter<double> paramVelCmd) ||
+                !paramTable.TryGetParam(ParameterKeys.TrackingErrorLimit, out IParameter<int> paramTrackingErrLimit) ||
                 !paramTable.TryGetParam(ParameterKeys.HLFB_SCALED_ENCODERS_PER_REV, out IParameter<int> paramHlfbScaledEncPerRev) ||
                 !paramTable.TryGetParam(ParameterKeys.HLFB_LOAD_EFFECTIVE_ENCODERS_PER_REV, out IParameter<int> paramHlfbLoadEffEncPerRev) ||
-                !paramTable.TryGetParam(ParameterKeys.CMD_TUNE_DELAY, out IParameter<double> paramCmdTuneDelay) ||
-                !paramTable.TryGetBitFieldParam(ParameterKeys.ALERT_REG, out IBitFieldParam paramAlertReg) ||
-                !paramTable.TryGetBitFieldParam(ParameterKeys.STATUS_RT, out IBitFieldParam paramStatusRT) ||
+                !paramTable.TryGetParam(ParameterKeys.CmdTuneDelay, out IParameter<double> paramCmdTuneDelay) ||
+                !paramTable.TryGetBitFieldParam(ParameterKeys.AlertRegister, out IBitFieldParam paramAlertReg) ||
+                !paramTable.TryGetBitFieldParam(ParameterKeys.Status1Rt, out IBitFieldParam paramStatusRT) ||
                 !paramTable.TryGetBitFieldParam(ParameterKeys.CMD_STATUS_RT, out IBitFieldParam cmdStatusParam) ||
                 !paramTable.TryGetParam(ParameterKeys.DEV_ID, out IParameter<double> devIDParam) ||
                 !paramStatusRT.TryGetField("MoveBufAvail", out IParamField moveBufAvailable) ||
@@ -137,7 +137,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
             // others m_opMode stays null, and Execute then skips writing it.
             if (((uint)m_devID.Value >> 8) == (double)NetworkNodeModels.HLFBNetNodeModel)
             {
-                paramTable.TryGetParam(ParameterKeys.HOMING_MODE, out m_opMode);
+                paramTable.TryGetParam(ParameterKeys.iHomingMethod, out m_opMode);
             }
             else if (((uint)m_devID.Value >> 8) == (double)NetworkNodeModels.HLFB2NetNodeModel)
             {
@@ -146,7 +146,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
 
             // A missing shutdown mask leaves the field null. NonLimitAlertsPresent then never
             // reports an alert.
-            paramTable.TryGetBitFieldParam(ParameterKeys.EVENT_SHUTDOWN_MASK, out m_paramEventShutdownMask);
+            paramTable.TryGetBitFieldParam(ParameterKeys.EventShutdownMask, out m_paramEventShutdownMask);
             m_moveBufAvailable = moveBufAvailable;
             m_commandGenDone = commandGenDone;
             m_ready = ready;
@@ -167,7 +167,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
             m_initialTrackingErrLimit = m_paramTrackingErrLimit.Value;
 
             // A local setting, not a node parameter, capped at MAX_DISTANCE_LIMIT.
-            m_distance = new ParamApplication<int>("Distance", 4, cliUnitTypes.DISTANCE, true)
+            m_distance = new ParamApplication<int>("Distance", 4, cliUnitTypes.DX_TICK, true)
             {
                 MaxValue = MAX_DISTANCE_LIMIT,
                 UseMinMax = true
@@ -185,37 +185,37 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
             // Velocity and position amplitudes are limited to the signed 16-bit range. Negative
             // entries are still turned positive by their change handlers, and the sign comes only
             // from the direction at Execute time.
-            m_velAmplitude = new ParamApplication<double>("VelAmplitude", 8, cliUnitTypes.VELOCITY, true)
+            m_velAmplitude = new ParamApplication<double>("VelAmplitude", 8, cliUnitTypes.VEL_RPM, true)
             {
                 MinValue = short.MinValue,
                 MaxValue = short.MaxValue,
                 UseMinMax = true
             };
-            m_velPeriod = new ParamApplication<double>("VelPeriod", 8, cliUnitTypes.TIME, true)
+            m_velPeriod = new ParamApplication<double>("VelPeriod", 8, cliUnitTypes.TIME_MSEC, true)
             {
                 MaxValue = MAX_DWELL_TIME,
                 UseMinMax = true
             };
-            m_posnAmplitude = new ParamApplication<int>("PosnAmplitude", 4, cliUnitTypes.DISTANCE, true)
+            m_posnAmplitude = new ParamApplication<int>("PosnAmplitude", 4, cliUnitTypes.DX_TICK, true)
             {
                 MinValue = short.MinValue ,
                 MaxValue = short.MaxValue,
                 UseMinMax = true
             };
-            m_posnPeriod = new ParamApplication<double>("PosnPeriod", 8, cliUnitTypes.TIME, true)
+            m_posnPeriod = new ParamApplication<double>("PosnPeriod", 8, cliUnitTypes.TIME_MSEC, true)
             {
                 MaxValue = MAX_DWELL_TIME ,
                 UseMinMax = true
             };
             // Torque amplitude is limited to ±100, with the same sign handling as the other
             // amplitudes.
-            m_trqAmplitude = new ParamApplication<double>("TrqAmplitude", 8, cliUnitTypes.TORQUE, true)
+            m_trqAmplitude = new ParamApplication<double>("TrqAmplitude", 8, cliUnitTypes.PERCENT_MAX, true)
             {
                 MinValue = -100,
                 MaxValue = 100,
                 UseMinMax = true
             };
-            m_trqPeriod = new ParamApplication<double>("TrqPeriod", 8, cliUnitTypes.TIME, true)
+            m_trqPeriod = new ParamApplication<double>("TrqPeriod", 8, cliUnitTypes.TIME_MSEC, true)
             {
                 MaxValue = 9000,
                 UseMinMax = true
@@ -471,7 +471,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
         /// <summary>
         /// Editing requires at least Configurator access, the same threshold that CanExecute uses.
         /// </summary>
-        public bool MotionTypeWriteAccess => (int)m_accessLevel.Current >= (int)AccessLevels.Configurator;
+        public bool MotionTypeWriteAccess => (int)m_accessLevel.Current >= (int)sFndCLIWrapper.cliNodeAccessLevel.TUNE;
 
         #endregion // Methods
 
@@ -505,20 +505,20 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
 
             if (m_motionType == MotionTypes.Position)
             {
-                UpdateStimulus(cliStimModes.STIM_MODE_OFF, m_posnAmplitude.Value, m_posnPeriod.Value);
+                UpdateStimulus(cliStimModes.STIM_OFF, m_posnAmplitude.Value, m_posnPeriod.Value);
                 // Puts back the tracking error limit that Execute saved before the position or
                 // velocity stimulus changed it.
                 m_paramTrackingErrLimit.ValueSetRequest(m_initialTrackingErrLimit);
             }
             else if (m_motionType == MotionTypes.Velocity)
             {
-                UpdateStimulus(cliStimModes.STIM_MODE_OFF, m_velAmplitude.Value, m_velPeriod.Value);
+                UpdateStimulus(cliStimModes.STIM_OFF, m_velAmplitude.Value, m_velPeriod.Value);
                 m_paramTrackingErrLimit.ValueSetRequest(m_initialTrackingErrLimit);
             }
             else if (m_motionType == MotionTypes.Torque)
             {
                 // Torque never changes the tracking error limit, so nothing is restored here.
-                UpdateStimulus(cliStimModes.STIM_MODE_OFF, m_trqAmplitude.Value, m_trqPeriod.Value);
+                UpdateStimulus(cliStimModes.STIM_OFF, m_trqAmplitude.Value, m_trqPeriod.Value);
             }
         }
 
@@ -591,7 +591,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
                     if (m_motionType == MotionTypes.SingleProfiled || m_motionType == MotionTypes.ConstantVelocityProfiled)
                     {
                         m_stopping = true;
-                        m_motion.StopRequest(NodeStopType.Harsh);
+                        m_motion.StopRequest(NodeStopType.Abrupt);
                     }
                     else
                     {
@@ -601,11 +601,11 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
                         if (!m_stopping)
                         {
                             m_stopping = true;
-                            m_motion.StopRequest(NodeStopType.Soft);
+                            m_motion.StopRequest(NodeStopType.Ramp);
                         }
                         else
                         {
-                            m_motion.StopRequest(NodeStopType.Harsh);
+                            m_motion.StopRequest(NodeStopType.Abrupt);
                         }
                     }
                     
@@ -660,7 +660,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
                     // Must run before the stimulus starts, so the widened limit is already in
                     // place when motion begins.
                     CalculateAndSetPosnTrkErrLimit();
-                    UpdateStimulus(cliStimModes.STIM_MODE_POSN, amplitude, m_posnPeriod.Value);
+                    UpdateStimulus(cliStimModes.STIM_POSN, amplitude, m_posnPeriod.Value);
                     m_executed.Invoke(this, EventArgs.Empty);
                     break;
                 }
@@ -673,7 +673,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
                     // model and 0 on all others, and SetStimStateOff later writes the saved value
                     // back.
                     m_paramTrackingErrLimit.ValueSetRequest((((uint)m_devID.Value) >> 8) == (double)NetworkNodeModels.HLFBNetNodeModel ? -1 : 0);
-                    UpdateStimulus(cliStimModes.STIM_MODE_VELOCITY, amplitude, m_velPeriod.Value);
+                    UpdateStimulus(cliStimModes.STIM_VEL, amplitude, m_velPeriod.Value);
                     m_executed.Invoke(this, EventArgs.Empty);
                     break;
                 }
@@ -682,7 +682,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
                     // Torque skips the tracking error limit entirely, and SetStimStateOff likewise
                     // restores nothing for it.
                     double amplitude = m_trqAmplitude.Value * directionModifier;
-                    UpdateStimulus(cliStimModes.STIM_MODE_TORQUE, amplitude, m_trqPeriod.Value);
+                    UpdateStimulus(cliStimModes.STIM_TRQ, amplitude, m_trqPeriod.Value);
                     m_executed.Invoke(this, EventArgs.Empty);
                     break;
                 }
@@ -790,7 +790,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
                     try
                     {
                         cliStimModes mode = m_motion.GetStimMode();
-                        return !mode.Equals(cliStimModes.STIM_MODE_OFF);
+                        return !mode.Equals(cliStimModes.STIM_OFF);
                     }
                     catch
                     {
@@ -905,7 +905,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
             }
             catch (Exception ex)
             {
-                BeltaraLogger.LogWarn($"{nameof(MotionGenerator)}: Failed to set stimulus state to stimulus mode {mode}.");
+                TekLogger.LogWarn($"{nameof(MotionGenerator)}: Failed to set stimulus state to stimulus mode {mode}.");
                 MessageWindowLogger.LogMessage(ex);
                 throw;
             }
@@ -997,7 +997,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
         public bool CanExecute(int input)
         {
             // no access, disposed, or moving (can't change stim types)
-            if (m_disposed || (int)m_accessLevel.Current < (int)AccessLevels.Configurator)
+            if (m_disposed || (int)m_accessLevel.Current < (int)sFndCLIWrapper.cliNodeAccessLevel.TUNE)
             {
                 return false;
             }

@@ -20,18 +20,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Syraren.Applications.ClearView.Model.Devices;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Nodes;
-using Syraren.Applications.ClearView.Model.Ports.Serial;
 using Syraren.Applications.ClearView.Model.Ports.Syraren;
 using Syraren.Proprietary.CommandProtocol;
-using Syraren.Proprietary.CommandProtocol.Flex;
-using Syraren.Proprietary.CommandProtocol.Flex.FilterTypes;
 using Syraren.Utilities.DisposableLocks;
 using Syraren.Utilities.Logging;
 using Syraren.Utilities.WeakEvents;
-using Syraren.Utilities.WeakEvents.EventEnumerators;
 
 namespace Syraren.Applications.ClearView.Model.Networks
 {

@@ -292,7 +292,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 		{
 			List<IEcParameterBase> ecParams = new List<IEcParameterBase>();
 
-			if (node.Info.Ex.NodeID == cliNodeIds.ClearLinkNode)
+			if (node.Info.Ex.NodeID == cliNodeIds.NODEID_EC)
 			{
 				EcParamGenerator ecGenerator = new EcParamGenerator(node);
 
@@ -318,17 +318,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 			// The double is cast to uint (dropping any fraction) before the shift removes the low
 			// byte. Because of the short-circuit, fwVersion is only dereferenced when the lookup
 			// succeeded.
-			if (!paramTable.TryGetParam<double>(ParameterKeys.FwVersion, out IParameter<double>? fwVersion) ||
-				((uint)fwVersion.Value >> (8 * 1)) == (uint)cliNodeIds.ClearLinkNode)
+			if (!paramTable.TryGetParam<double>(ParameterKeys.FirmwareVersion, out IParameter<double>? fwVersion) ||
+				((uint)fwVersion.Value >> (8 * 1)) == (uint)cliNodeIds.NODEID_EC)
 			{
 				paramTable.Add(new EcHomeSensorInverted(ecParams));
 				paramTable.Add(new DistIntoSwitch(paramTable.NodeParameters, ecParams));
 				// Each call is silently skipped if no matching EtherCAT entry exists, so the keyed
 				// table may lack some of these keys.
-				TryAddScaledEcParam(paramTable, ecParams, 0x6062, 0, 0.1, ParameterKeys.PositionCommand, cliUnitTypes.EncoderCounts);
-				TryAddScaledEcParam(paramTable, ecParams, 0x60E0, 0, 0.1, ParameterKeys.VelocityCommand, cliUnitTypes.EncoderCounts);
-				TryAddScaledEcParam(paramTable, ecParams, 0x60E1, 0, 0.1, ParameterKeys.PositionError, cliUnitTypes.EncoderCounts);
-				TryAddScaledEcParam(paramTable, ecParams, 0x6080, 0, 1.0, ParameterKeys.MaxVelocity, cliUnitTypes.EncoderCountsPerSec);
+				TryAddScaledEcParam(paramTable, ecParams, 0x6062, 0, 0.1, ParameterKeys.PositionCmd, cliUnitTypes.DX_TICK);
+				TryAddScaledEcParam(paramTable, ecParams, 0x60E0, 0, 0.1, ParameterKeys.VelocityCmd, cliUnitTypes.DX_TICK);
+				TryAddScaledEcParam(paramTable, ecParams, 0x60E1, 0, 0.1, ParameterKeys.TrackingError, cliUnitTypes.DX_TICK);
+				TryAddScaledEcParam(paramTable, ecParams, 0x6080, 0, 1.0, ParameterKeys.VelocityLimit, cliUnitTypes.VEL_TICKS_S);
 			}
 		}
 
@@ -338,7 +338,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 		/// entry is a double-typed parameter, otherwise nothing is added. Units default to Raw when
 		/// not given.
 		/// </summary>
-		private static void TryAddScaledEcParam(IParameterTable parameters, ICollection<IEcParameterBase> ecParams, uint index, uint subIndex, double scale, ParameterKeys key, cliUnitTypes units = cliUnitTypes.Raw)
+		private static void TryAddScaledEcParam(IParameterTable parameters, ICollection<IEcParameterBase> ecParams, uint index, uint subIndex, double scale, ParameterKeys key, cliUnitTypes units = cliUnitTypes.NO_UNIT)
 		{
 			if (ecParams.FirstOrDefault(param => param.Index == index && param.SubIndex == subIndex) is IEcParameter<double> ecParam)
 			{

@@ -79,10 +79,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 			AlertStrings alertStrings = node.NodeID switch
 			{
 				sFndCLIWrapper.cliNodeIds.MicroLoopNode => MlAlertStrings.Instance,
-				sFndCLIWrapper.cliNodeIds.ClearLinkNode => EcAlertStrings.Instance,
-				sFndCLIWrapper.cliNodeIds.ClearPathSC => IpNativeAlertStrings.Instance,
-				sFndCLIWrapper.cliNodeIds.ClearPathMC => IpAlertStrings.Instance,
-				sFndCLIWrapper.cliNodeIds.ClearPathHUB => IpHubAlertStrings.Instance,
+				sFndCLIWrapper.cliNodeIds.NODEID_EC => EcAlertStrings.Instance,
+				sFndCLIWrapper.cliNodeIds.NODEID_CS => IpNativeAlertStrings.Instance,
+				sFndCLIWrapper.cliNodeIds.NODEID_CP => IpAlertStrings.Instance,
+				sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB => IpHubAlertStrings.Instance,
 				_ => AlertStrings.Instance
 			};
 
@@ -90,7 +90,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 			FullDescription = alertStrings.TryGetValue(alertBit, out var retMessage) ? retMessage : $"Unknown #{alertBit}";
 
 			if (alertBit == (int)sFndCLIWrapper.cliAlert.UmlSummary &&
-				node.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.MicroLoopStatus, out var mlStatus))
+				node.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.MlMotorStatusRegister, out INodeBitFieldParam mlStatus))
 			{
 				var mlStatusStrings = MLStatusStrings.Instance;
 

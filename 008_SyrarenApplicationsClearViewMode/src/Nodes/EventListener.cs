@@ -43,7 +43,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 			AlertReg_ValueChanged(this, EventArgs.Empty); // handle case where the value has already been updated
 
 			// Move Cancelled
-			paramTable.TryGetField(ParameterKeys.StatusSwAccum, MOVE_CANCELLED_KEY, out m_moveCanceledField);
+			paramTable.TryGetField(ParameterKeys.Status1SwAccum, MOVE_CANCELLED_KEY, out m_moveCanceledField);
 			m_moveCanceledField?.ValueChanged.AddHandler(MoveCancelled_ValueChanged);
 		}
 
@@ -68,10 +68,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 				AlertStrings alertStrings = m_nodeID switch
 				{
 					cliNodeIds.MicroLoopNode => MlAlertStrings.Instance,
-					cliNodeIds.ClearLinkNode => EcAlertStrings.Instance,
-					cliNodeIds.ClearPathSC => IpNativeAlertStrings.Instance,
-					cliNodeIds.ClearPathMC => IpAlertStrings.Instance,
-					cliNodeIds.ClearPathHUB => IpHubAlertStrings.Instance,
+					cliNodeIds.NODEID_EC => EcAlertStrings.Instance,
+					cliNodeIds.NODEID_CS => IpNativeAlertStrings.Instance,
+					cliNodeIds.NODEID_CP => IpAlertStrings.Instance,
+					cliNodeIds.NODEID_IP_HUB => IpHubAlertStrings.Instance,
 					_ => AlertStrings.Instance
 				};
 

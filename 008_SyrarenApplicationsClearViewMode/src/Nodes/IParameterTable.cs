@@ -24,5 +24,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         bool TryGetBitFieldParam (ParameterKeys key, [NotNullWhen(true)]out IBitFieldParam bitField);
         bool TryGetBitFieldParam (ParameterKeys key, [NotNullWhen(true)]out INodeBitFieldParam bitField);
         bool TryGetField(ParameterKeys key, string fieldKey, [NotNullWhen(true)]out IParamField field);
+        void Add(INodeParameterBase parameter);
     }
 }

@@ -116,7 +116,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 
 			// For example, a high byte equal to the HUB ID and a low byte of 3 produce
 			// "TEK32HU03"; any other ID returns the fallback name.
-			if (deviceID == (ushort)sFndCLIWrapper.cliNodeIds.ClearPathHUB)
+			if (deviceID == (ushort)sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB)
 			{
 				return $"TEK32HU{deviceModel:00}";
 			}
@@ -137,28 +137,28 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 		public (List<byte>, List<byte>) GetAssemblies()
 		{
 			// We should get the PREVIOUS "run" assembly.
-			m_node.AsmGet(forRun: true, preEnableValue: true, parameters: 0);
+			m_node.AsmGet(true, true, 0);
 
 			// Run blocks 0 through 8 are appended in order into one list, so a block's position
 			// depends on the lengths of the blocks before it.
-			List<byte> runAsm = new List<byte>(m_node.AsmGet(forRun: true, preEnableValue: false, parameters: 0));
-			runAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: true, preEnableValue: false, parameters: 1)));
-			runAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: true, preEnableValue: false, parameters: 2)));
-			runAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: true, preEnableValue: false, parameters: 3)));
-			runAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: true, preEnableValue: false, parameters: 4)));
-			runAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: true, preEnableValue: false, parameters: 5)));
-			runAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: true, preEnableValue: false, parameters: 6)));
-			runAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: true, preEnableValue: false, parameters: 7)));
-			runAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: true, preEnableValue: false, parameters: 8)));
+			List<byte> runAsm = new List<byte>(m_node.AsmGet(true, false, 0));
+			runAsm.AddRange(new List<byte>(m_node.AsmGet(true, false, 1)));
+			runAsm.AddRange(new List<byte>(m_node.AsmGet(true, false, 2)));
+			runAsm.AddRange(new List<byte>(m_node.AsmGet(true, false, 3)));
+			runAsm.AddRange(new List<byte>(m_node.AsmGet(true, false, 4)));
+			runAsm.AddRange(new List<byte>(m_node.AsmGet(true, false, 5)));
+			runAsm.AddRange(new List<byte>(m_node.AsmGet(true, false, 6)));
+			runAsm.AddRange(new List<byte>(m_node.AsmGet(true, false, 7)));
+			runAsm.AddRange(new List<byte>(m_node.AsmGet(true, false, 8)));
 
 
 			// Idle data uses blocks 0 through 5 only, concatenated in the same way.
-			List<byte> idleAsm = new List<byte>(m_node.AsmGet(forRun: false, preEnableValue: false, parameters: 0));
-			idleAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: false, preEnableValue: false, parameters: 1)));
-			idleAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: false, preEnableValue: false, parameters: 2)));
-			idleAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: false, preEnableValue: false, parameters: 3)));
-			idleAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: false, preEnableValue: false, parameters: 4)));
-			idleAsm.AddRange(new List<byte>(m_node.AsmGet(forRun: false, preEnableValue: false, parameters: 5)));
+			List<byte> idleAsm = new List<byte>(m_node.AsmGet(false, false, 0));
+			idleAsm.AddRange(new List<byte>(m_node.AsmGet(false, false, 1)));
+			idleAsm.AddRange(new List<byte>(m_node.AsmGet(false, false, 2)));
+			idleAsm.AddRange(new List<byte>(m_node.AsmGet(false, false, 3)));
+			idleAsm.AddRange(new List<byte>(m_node.AsmGet(false, false, 4)));
+			idleAsm.AddRange(new List<byte>(m_node.AsmGet(false, false, 5)));
 
 			return (runAsm, idleAsm);
 		}
@@ -167,7 +167,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 		public bool ApplyNetSettings()
 		{
 			// True only when the hub reports Success; every other error code maps to false.
-			if (cliHub.ApplyNetSettings((ushort)m_node.Info.Ex.Addr)== cliCNErrCode.Success)
+			if (cliHub.ApplyNetSettings((ushort)m_node.Info.Ex.Addr)== cliCNErrCode.MN_OK)
 				return true;
 			return false;
 		}
@@ -182,7 +182,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 		protected override void AddApplicationParams(cliINode node, IList<INodeParameterBase> parameters)
 		{
 			// current StatusSwAccum will only be present in firmware 9.5.0.x, which predates clearlink support
-			if (parameters.FirstOrDefault(x => x.ParamKey == sFndCLIWrapper.ParameterKeys.StatusSwAccum) != null)
+			if (parameters.FirstOrDefault(x => x.ParamKey == sFndCLIWrapper.ParameterKeys.Status1SwAccum) != null)
 			{
 				// The wrapper is added after the existing StatusSwAccum entry, which it receives
 				// through the same list.

@@ -14,7 +14,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using Syraren.Applications.ClearView.Model.Config;
 using Syraren.Applications.ClearView.Model.Helpers;
 using Syraren.Applications.ClearView.Model.MotionGen;
 using Syraren.Applications.ClearView.Model.Nodes.AccessLevel;
@@ -107,7 +106,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             
             // Runs last, once m_paramTable is set; a drive whose table lacks the node-filename
             // string parameter fails construction with DriveNotFoundException.
-            if (!this.TryGetParam<string>(ParameterKeys.HubParam_NodeFilename, out m_nodeFilename))
+            if (!this.TryGetParam<string>(ParameterKeys.MotorFilename, out m_nodeFilename))
             {
                 throw new DriveNotFoundException();
             }
@@ -271,6 +270,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         /// <param name="fieldKey"></param>
         /// <param name="field"></param>
         /// <returns></returns>
+        public void Add(INodeParameterBase parameter) => m_paramTable.Add(parameter);
+
         public bool TryGetField(ParameterKeys key, string fieldKey, [NotNullWhen(true)] out IParamField? field)
         {
             if (IsDisposed)
@@ -298,7 +299,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             {
                 if (IsDisposed)
                 {
-                    return cliIInfo._nodeTypes.ntUNKNOWN;
+                    return cliIInfo._nodeTypes.UNKNOWN;
                 }
 
                 return this.m_node.Info.NodeType();
@@ -370,7 +371,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             if (m_paramTable.TryGetParam<double>(ParameterKeys.Exceptions_RunTimePerHour, out IParameter<double> runTimePerHourParam))
             {
                 runTimePerHourParam.Refresh();
-                runTimePerHour = NodeID == cliNodeIds.ndId_IP_HUB ? 
+                runTimePerHour = NodeID == cliNodeIds.NODEID_IP_HUB ? 
                     runTimePerHourParam.Value : 
                     runTimePerHourParam.Value * 60.0 /*60 mintues*/ * 60 /*60 seconds*/ * 10/*Every 0.1s*/;
             }
@@ -381,7 +382,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // error code is returned.
             int logRetryUser = 3;
 
-            cliCNErrCode error = cliCNErrCode.NO_ERROR;
+            cliCNErrCode error = cliCNErrCode.MN_OK;
             while (isReadingLogs)
             {
                 if (logRetryUser <= 0) //Report as error and return
@@ -396,14 +397,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 // after an E_BUSY clears the list. isReadingLogs comes back false once the log is
                 // exhausted, which ends the loop, and that final call adds no entry.
                 error = m_node.AlertLogGet(exceptions.Count == 0, ref isReadingLogs, ref time, ref num);
-                if (error == cliCNErrCode.E_BUSY) //Log changed while reading break out and start over
+                if (error == cliCNErrCode.MN_ERR_RESOURCE_BUSY) //Log changed while reading break out and start over
                 {
                     isReadingLogs = true;
                     exceptions.Clear();
                     logRetryUser--;
                     continue;
                 }
-                if (error != cliCNErrCode.NO_ERROR)
+                if (error != cliCNErrCode.MN_OK)
                 {
                     cliExceptionForwarder exp = new cliExceptionForwarder(error);
                     continue;
@@ -485,9 +486,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         /// </summary>
         public virtual bool GetKeyAndSerialNumber([NotNullWhen(true)] out string key, [NotNullWhen(true)] out int? serialNum)
         {
-            if (this.TryGetParam<double>(ParameterKeys.Node_HardwareRevium, out IParameter<double> node_hardware_revision) &&
-                this.TryGetParam<int>(ParameterKeys.OtherParams_SerialNumber, out IParameter<int> node_serial_number) &&
-                this.TryGetField(ParameterKeys.ProductInformation_PartNumber, "PWBA", out IParamField PWBA))
+            if (this.TryGetParam<double>(ParameterKeys.HardwareRevision, out IParameter<double> node_hardware_revision) &&
+                this.TryGetParam<int>(ParameterKeys.SerialNumber, out IParameter<int> node_serial_number) &&
+                this.TryGetField(ParameterKeys.PartNumber, "PWBA", out IParamField PWBA))
             {
                 string nodeName = GetFirmwareNameString();
                 key = $"{nodeName}-{Math.Round(node_hardware_revision.Value, 0, MidpointRounding.AwayFromZero)}-{PWBA.Value}";
@@ -504,7 +505,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         /// </summary>
         public void SetPartNumber(string newPN)
         {
-            if (!this.TryGetParam<string>(ParameterKeys.Node_Model, out INodeParameter<string>? model))
+            if (!this.TryGetParam<string>(ParameterKeys.PartNumber, out INodeParameter<string>? model))
             {
                 return;
             }
@@ -526,7 +527,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // A failed write throws IOException carrying the driver's error message; the model
             // parameter is refreshed only after a successful write.
             cliCNErrCode err = m_node.Info.SetModel(bytes);
-            if (err != cliCNErrCode.NO_ERROR)
+            if (err != cliCNErrCode.MN_OK)
                 throw new IOException("SetPartNumber Failed P/N write. err: " +
                                       new cnException(err).Message);
             model.Refresh();
@@ -543,7 +544,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         /// </summary>
         public void ResetNode()
         {
-            if (IsDisposed || NodeAccessLevel.Current < AccessLevel.AccessLevel.EXPERT)
+            if (IsDisposed || NodeAccessLevel.Current < sFndCLIWrapper.cliNodeAccessLevel.FULL)
             {
                 HelperFunctions.RaiseCommandFailedError("ResetNode command cannot execute.");
                 return;
@@ -638,7 +639,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         private IParameterTable CreatNodeParamCollection(cliINode node, INodeAccessLevel nodeAccessLevel)
         {
             cliIInfo._nodeTypes type = node.Info.NodeType();
-            if (type == cliIInfo._nodeTypes.ntSTEP || type == cliIInfo._nodeTypes.ntIP)
+            if (type == cliIInfo._nodeTypes.CLEARPATH_SC || type == cliIInfo._nodeTypes.CLEARPATH_SC_ADV || type == cliIInfo._nodeTypes.ntIP)
             {
                 List<cliIParamInfo> paramsInfo = node.Info.Ex.ParamInfo;
 

@@ -25,21 +25,22 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             cliIInfo._nodeTypes type = node.Info.NodeType();
             switch (type)
             {
-                case cliIInfo._nodeTypes.ntSTEP:
+                case cliIInfo._nodeTypes.CLEARPATH_SC:
+                case cliIInfo._nodeTypes.CLEARPATH_SC_ADV:
                 case cliIInfo._nodeTypes.ntIP:
                     // CL_SV and CL_MV share ScNode; each other supported ID maps to its own class.
                     switch (node.Info.Ex.NodeID)
                     {
-                        case cliNodeIds.ndId_CL_SV:
-                        case cliNodeIds.ndId_CL_MV:
+                        case cliNodeIds.NODEID_CS:
+                        case cliNodeIds.NODEID_CP:
                             return ConfigureNodeBounds(new ScNode(node));
-                        case cliNodeIds.ndId_IP_EC:
+                        case cliNodeIds.NODEID_IP:
                             return ConfigureNodeBounds(new IpNode(node));
-                        case cliNodeIds.ndId_EC_Node:
+                        case cliNodeIds.NODEID_EC:
                             return ConfigureNodeBounds(new EcNode(node));
-                        case cliNodeIds.ndId_IP_NATIVE:
+                        case cliNodeIds.NODEID_IP_NATIVE:
                             return ConfigureNodeBounds(new IpNativeNode(node));
-                        case cliNodeIds.ndId_IP_HUB:
+                        case cliNodeIds.NODEID_IP_HUB:
                             return ConfigureNodeBounds(new IpHubNode(node));
                     }
                     // Reached when a STEP or IP node carries an ID not listed above.

@@ -10,7 +10,8 @@
  */
 using System;
 using System.Collections.Generic;
-using sFndCLIWrapper = Syraren.Application.Wrapper.CLIWrapperInternal;
+using sFndCLIWrapper;
+using FieldDefinitions = Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Parameters.WriteAccess;
 using Syraren.Utilities.Logging;
@@ -56,39 +57,39 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // caught at this level.
             switch (paramInfo.ParamValueType)
             {
-                case sFndCLIWrapper.cliParamValueTypes.cvtDouble:
+                case sFndCLIWrapper.cliParamValueTypes.Double:
                     // The three numeric branches differ only in the T given to the generic
                     // builder. Each of double, int and uint meets its IConvertible and IComparable
                     // constraint.
                     return CreateParam<double>(node, paramInfo, writeAccessProvider);
 
-                case sFndCLIWrapper.cliParamValueTypes.cvtInt:
+                case sFndCLIWrapper.cliParamValueTypes.Integer:
                     return CreateParam<int>(node, paramInfo, writeAccessProvider);
 
-                case sFndCLIWrapper.cliParamValueTypes.cvtUint:
+                case sFndCLIWrapper.cliParamValueTypes.UnsignedInteger:
                     return CreateParam<uint>(node, paramInfo, writeAccessProvider);
 
-                case sFndCLIWrapper.cliParamValueTypes.cvtString:
+                case sFndCLIWrapper.cliParamValueTypes.String:
                     // String parameters are then told apart by parameter key rather than by value
                     // type. A cvtString parameter whose key is not listed in CreateStringParam
                     // makes this call throw ArgumentException.
                     return CreateStringParam(node, paramInfo, writeAccessProvider);
 
-                case sFndCLIWrapper.cliParamValueTypes.cvtBitField:
+                case sFndCLIWrapper.cliParamValueTypes.BitField:
                     // Bit-field parameters get a field layout chosen by key. A key with no layout
                     // still yields a parameter, just one with no fields.
                     return CreateBitFieldParam(node, paramInfo, writeAccessProvider);
 
-                case sFndCLIWrapper.cliParamValueTypes.cvtFirmwareCode:
+                case sFndCLIWrapper.cliParamValueTypes.FirmwareVersion:
                     // The three version codes each have a class of their own built over
                     // node.Info.Ex. Unlike the numeric and string builders, these builders do not
                     // call Refresh.
                     return CreateFirmwareVersionParam(node, paramInfo, writeAccessProvider);
 
-                case sFndCLIWrapper.cliParamValueTypes.cvtHardwareCode:
+                case sFndCLIWrapper.cliParamValueTypes.HardwareVersion:
                     return CreateHardwareVersionParam(node, paramInfo, writeAccessProvider);
 
-                case sFndCLIWrapper.cliParamValueTypes.cvtShipVersionCode:
+                case sFndCLIWrapper.cliParamValueTypes.ShipoutVersion:
                     return CreateShipoutVersionParam(node, paramInfo, writeAccessProvider);
 
                 default:
@@ -141,7 +142,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 // other cnException keeps its type.
                 switch (cnEx.ErrorCode)
                 {
-                    case sFndCLIWrapper.cliCNErrCode.ecCmdOutOfRange:
+                    case sFndCLIWrapper.cliCNErrCode.MN_ERR_PARAM_RANGE:
                     case sFndCLIWrapper.cliCNErrCode.ecParamNotSupported:
                         throw new ArgumentException(string.Format("Parameter #{0} creation failed.",
                             paramInfo.ParamNum), "paramInfo", cnEx);
@@ -174,13 +175,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 case sFndCLIWrapper.ParameterKeys.kMotorModel:
                     stringParam = new NodeParameterString(node.Info.Model, paramInfo, writeAccessProvider);
                     break;
-                case sFndCLIWrapper.ParameterKeys.kUserDescription:
+                case sFndCLIWrapper.ParameterKeys.UserDesc:
                     stringParam = new NodeParameterString(node.Info.UserDesc, paramInfo, writeAccessProvider);
                     break;
                 case sFndCLIWrapper.ParameterKeys.kUserID:
                     stringParam = new NodeParameterString(node.Info.UserID, paramInfo, writeAccessProvider);
                     break;
-                case sFndCLIWrapper.ParameterKeys.kMotorFilename:
+                case sFndCLIWrapper.ParameterKeys.MotorFilename:
                     stringParam = new NodeParameterString(node.Info.MotorFilename, paramInfo, writeAccessProvider);
                     break;
                 case sFndCLIWrapper.ParameterKeys.kDomainName:
@@ -358,12 +359,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.CpmTuneConfigRegFields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kAppConfig:
+                case sFndCLIWrapper.ParameterKeys.ConfigApp:
                     {
                         fields = new FieldDefinitions.CpmAppConfigFields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kOption_Register:
+                case sFndCLIWrapper.ParameterKeys.OptionRegister:
                     {
                         fields = new FieldDefinitions.CpmOptionFields(node);
                         break;
@@ -386,12 +387,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.RASConFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kPowerStatus:
+                case sFndCLIWrapper.ParameterKeys.PowerStatus:
                     {
                         fields = new FieldDefinitions.PowerStatusFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kEventShutdownMask:
+                case sFndCLIWrapper.ParameterKeys.EventShutdownMask:
                     {
                         fields = new FieldDefinitions.EventShutdownMaskFields(node);
                         break;
@@ -407,19 +408,19 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.AlertRegFields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kInputActionsBits:
+                case sFndCLIWrapper.ParameterKeys.InputActions:
                     {
                         fields = new FieldDefinitions.InputActionsFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kSetFlagsBits:
+                case sFndCLIWrapper.ParameterKeys.SetFlags:
                     {
                         // SetFlagsFields and RuntimeFlagsFields below are both built from the
                         // node, unlike InputActionsFields just above.
                         fields = new FieldDefinitions.SetFlagsFields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kRuntimeFlags:
+                case sFndCLIWrapper.ParameterKeys.RuntimeFlags:
                     {
                         fields = new FieldDefinitions.RuntimeFlagsFields(node);
                         break;
@@ -432,17 +433,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 #endregion Runtime Flags Setting / Viewing
 
                 #region IO
-                case sFndCLIWrapper.ParameterKeys.kTestPointIO:
+                case sFndCLIWrapper.ParameterKeys.TestPointIo:
                     {
                         fields = new FieldDefinitions.TestPointIoFields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kTestPointIO1:
+                case sFndCLIWrapper.ParameterKeys.TestPointIo1:
                     {
                         fields = new FieldDefinitions.TestPointIo1Fields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kMoveOptions:
+                case sFndCLIWrapper.ParameterKeys.ParamMoveOptions:
                     {
                         fields = new FieldDefinitions.MoveOptionsFields(node);
                         break;
@@ -452,7 +453,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.MLMotorStatusRegFields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kInputMapRegister:
+                case sFndCLIWrapper.ParameterKeys.InputMapReg:
                     {
                         fields = new FieldDefinitions.InputMapRegisterFields();
                         break;
@@ -462,32 +463,32 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.EcControlWordFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIpNativeControlword:
+                case sFndCLIWrapper.ParameterKeys.PNID_IP_CONTROLWORD:
                     {
                         fields = new FieldDefinitions.IpNativeControlwordFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIpNativeStatusword:
+                case sFndCLIWrapper.ParameterKeys.PNID_IP_STATUSWORD:
                     {
                         fields = new FieldDefinitions.IpNativeStatuswordFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kInputStim:
+                case sFndCLIWrapper.ParameterKeys.InputStim:
                     {
                         fields = new FieldDefinitions.InputStimFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kTouchProbeFunction:
+                case sFndCLIWrapper.ParameterKeys.TouchProbeFunction:
                     {
                         fields = new FieldDefinitions.TouchProbeFunctionFields();
 					    break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kTouchProbeStatus:
+                case sFndCLIWrapper.ParameterKeys.TouchProbeStatus:
                     {
                         fields = new FieldDefinitions.TouchProbeStatusFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIpNativeAsmOverride:
+                case sFndCLIWrapper.ParameterKeys.IP_ASM_OVERRIDE_CONTROL:
                     {
                         fields = new FieldDefinitions.IpNativeAsmOverrideFields();
                         break;
@@ -561,55 +562,55 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.IpMotorErrHistoryFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kMotorStatusword0:
-                case sFndCLIWrapper.ParameterKeys.kMotorStatusword1:
-                case sFndCLIWrapper.ParameterKeys.kMotorStatusword2:
-                case sFndCLIWrapper.ParameterKeys.kMotorStatusword3:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M0STATUSWORD:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M1STATUSWORD:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M2STATUSWORD:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M3STATUSWORD:
                     {
                         // The four numbered statusword keys share one layout.
                         fields = new FieldDefinitions.IpMotorStatuswordFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIpHubCommunicationError:
-                case sFndCLIWrapper.ParameterKeys.kIpHubCommunicationError1:
-                case sFndCLIWrapper.ParameterKeys.kIpHubCommunicationError2:
-                case sFndCLIWrapper.ParameterKeys.kIpHubCommunicationError3:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M0COMMERRINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M1COMMERRINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M2COMMERRINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M3COMMERRINFO:
                     {
                         // For each of the four hub groups here and below, the unnumbered key and
                         // the keys numbered 1 to 3 share one layout.
                         fields = new FieldDefinitions.IpHubCommunicationErrorFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIpHubSerialErrors:
-                case sFndCLIWrapper.ParameterKeys.kIpHubSerialErrors1:
-                case sFndCLIWrapper.ParameterKeys.kIpHubSerialErrors2:
-                case sFndCLIWrapper.ParameterKeys.kIpHubSerialErrors3:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M0SERIALERRINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M1SERIALERRINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M2SERIALERRINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M3SERIALERRINFO:
                     {
                         fields = new FieldDefinitions.IpHubSerialErrorFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIpHubRecvQueueInfo:
-                case sFndCLIWrapper.ParameterKeys.kIpHubRecvQueueInfo1:
-                case sFndCLIWrapper.ParameterKeys.kIpHubRecvQueueInfo2:
-                case sFndCLIWrapper.ParameterKeys.kIpHubRecvQueueInfo3:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M0RECVINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M1RECVINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M2RECVINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M3RECVINFO:
                     {
                         fields = new FieldDefinitions.IpHubRecvQueueInfoFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIpHubSendQueueInfo:
-                case sFndCLIWrapper.ParameterKeys.kIpHubSendQueueInfo1:
-                case sFndCLIWrapper.ParameterKeys.kIpHubSendQueueInfo2:
-                case sFndCLIWrapper.ParameterKeys.kIpHubSendQueueInfo3:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M0SENDINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M1SENDINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M2SENDINFO:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_M3SENDINFO:
                     {
                         fields = new FieldDefinitions.IpHubSendQueueInfoFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kEthernetPacketDebugInfo:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_PKTINFO:
                     {
                         fields = new FieldDefinitions.IpHubPacketInfoFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kEthernetError:
+                case sFndCLIWrapper.ParameterKeys.PK_IPHUB_ETHERNETERRINFO:
                     {
                         fields = new FieldDefinitions.EthernetErrorFields();
                         break;
@@ -619,12 +620,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.EcStatuswordFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIoOverloads:
+                case sFndCLIWrapper.ParameterKeys.kParamIoOvrldStatus:
                     {
                         fields = new FieldDefinitions.IoOverloadsFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIoOvervoltage:
+                case sFndCLIWrapper.ParameterKeys.kParamIoOvtStatus:
                     {
                         fields = new FieldDefinitions.IoOvervoltageFields();
                         break;

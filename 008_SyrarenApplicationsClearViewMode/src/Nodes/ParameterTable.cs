@@ -53,7 +53,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                             GetTrackGainsField(parameters)));
                         break;
                     // Skips to the next parameter, so UNKNOWN entries never reach the table.
-                    case ParameterKeys.UNKNOWN: continue;
+                    case ParameterKeys.Null: continue;
                     default:
                         m_parameterTable.Add(parameter.ParamKey, parameter);
                         break;
@@ -63,7 +63,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         #endregion
 
         #region Internal Methods
-        internal void Add(INodeParameterBase parameter)
+        public void Add(INodeParameterBase parameter)
         {
             m_parameterTable.Add(parameter.ParamKey, parameter);
         }

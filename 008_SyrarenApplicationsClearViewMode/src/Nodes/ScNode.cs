@@ -200,7 +200,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         void INode.ConfigureBounds()
         {
             // Min and Max Velocity -> Max Accel
-            this.TrySetMax((ParameterKeys)ParameterKeys.MOVE_VELMAX, out INodeParameter<double>? _, NodeID == cliNodeIds.ClearPathMC ? 2000000 : 13_000_000);
+            this.TrySetMax((ParameterKeys)ParameterKeys.VelocityLimit, out INodeParameter<double>? _, NodeID == cliNodeIds.NODEID_CP ? 2000000 : 13_000_000);
             // Everything that depends on VELOCITY_MAX is hooked only when that parameter exists.
             // Each Update method runs once here to set the first bounds, and its handler is
             // attached only if that run bounded something. The MOVE_VELMAX cap set just above is
@@ -216,7 +216,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 }
                 // The velocity bounds depend on both VELOCITY_MAX and MOVE_VELMAX, so both get the
                 // handler and both pairs are recorded.
-                if (UpdateVelocityParameters() && this.TryGetParam((ParameterKeys)ParameterKeys.MOVE_VELMAX, out IParameter<double>? moveVelMax))
+                if (UpdateVelocityParameters() && this.TryGetParam((ParameterKeys)ParameterKeys.VelocityLimit, out IParameter<double>? moveVelMax))
                 {
                     moveVelMax.ValueChanged.AddHandler(UpdateVelParams_ValueChanged);
                     velMax.ValueChanged.AddHandler(UpdateVelParams_ValueChanged);
@@ -237,7 +237,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 }
                 // The distance limits and the in-range window both need COUNTS_PER_REV as well as
                 // VELOCITY_MAX, so they are set up only when the drive has that parameter.
-                if (this.TryGetParam((ParameterKeys)ParameterKeys.COUNTS_PER_REV, out IParameter<int>? cpr))
+                if (this.TryGetParam((ParameterKeys)ParameterKeys.EncoderResolution, out IParameter<int>? cpr))
                 {
                     if (UpdateDistanceParameters())
                     {
@@ -263,7 +263,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 
             // I^2T -> Demand Filt
             if (UpdateRMSinteractions()
-                && this.TryGetParam(ParameterKeys.CURRENT_RMS, out IParameter<double>? rmsCurrent)
+                && this.TryGetParam(ParameterKeys.RmsLevel, out IParameter<double>? rmsCurrent)
                 && this.TryGetParam(ParameterKeys.PEAK_CURRENT_LIMIT, out IParameter<double>? maxCurrent))
             {
                 // Changing either the RMS current or the peak current limit re-caps CURRENT_RMS
@@ -300,7 +300,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 // is.
                 this.TrySetMax((ParameterKeys)ParameterKeys.ILIMIT_SETTING, out INodeParameter<double>? _, cLimit.Value - 5);
             }
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.IMAX, out IParameter<double>? iMax))
+            if (this.TryGetParam((ParameterKeys)ParameterKeys.IMax, out IParameter<double>? iMax))
             {
                 // Unlike the Update methods, these handlers return nothing, so they are called
                 // directly once to set the first bounds and then always hooked.
@@ -309,7 +309,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 m_hookedParams.Add((iMax, IMax_ValueChanged));
             }
             if (this.TryGetParam((ParameterKeys)ParameterKeys.TRIP_LEVEL, out IParameter<double>? tripLevel)
-                && TryGetParamBase((ParameterKeys)ParameterKeys.ITRIP_SETTING, out IParameterBase? iTrip))
+                && TryGetParamBase((ParameterKeys)ParameterKeys.ITrip, out IParameterBase? iTrip))
             {
                 // iTrip is checked only as an IParameterBase here. IbTrip_ValueChanged fetches it
                 // again as INodeParameter<double> and does nothing if that lookup fails.
@@ -334,11 +334,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 return false;
             }
             ParameterKeys[] accelKeys = new[] {
-                ParameterKeys.ACCEL_MAX,
-                ParameterKeys.ACCEL_LIMIT,
+                ParameterKeys.AccelLimit,
+                ParameterKeys.AccelLimit,
                 ParameterKeys.CPA_ACCEL,
                 ParameterKeys.STEP_ACCEL,
-                ParameterKeys.HOMING_ACCEL,
+                ParameterKeys.HomingAccel,
                 ParameterKeys.CASCADED_ACCEL,
                 ParameterKeys.INRANGE_ACCEL,
                 ParameterKeys.INTORQUE_ACCEL,
@@ -352,7 +352,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             {
                 retVal |= this.TrySetMinMax(accelKey, out _, minAccel, maxAccel);
             }
-            if (NodeID == cliNodeIds.ClearPathEC)
+            if (NodeID == cliNodeIds.NODEID_EC)
             {
                 // The homing accel object on EC nodes gets the same minimum but a lower maximum.
                 // For VELOCITY_MAX 6 this is 6 × 60,000,000 / 720 = 500,000.
@@ -372,7 +372,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // moveToJogRounding. Returns true if any velocity-type parameter or homing object was
             // bounded.
             if (!this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax)
-                || !this.TryGetParam(ParameterKeys.MOVE_VELMAX, out IParameter<double>? moveVelMax))
+                || !this.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double>? moveVelMax))
             {
                 return false;
             }
@@ -433,12 +433,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // These keys get the final [velocityMin, velocityMax] range after any cycle-time limit
             // has been applied. Keys the drive does not have are skipped by TrySetMinMax.
             ParameterKeys[] keys = new[] {
-                ParameterKeys.VELOCITY_JOG,
-                ParameterKeys.JOG_VELMAX,
+                ParameterKeys.JogVelocityLimit,
+                ParameterKeys.JogVelocityLimit,
                 ParameterKeys.JOG_VELNLINIT,
                 ParameterKeys.CPA_VELMAX,
                 ParameterKeys.STEP_VELMAX,
-                ParameterKeys.HOMING_VELMAX,
+                ParameterKeys.AbsolutePositionHomingVelocity,
                 ParameterKeys.INTORQUE_JOG_VEL,
                 ParameterKeys.H_BREAK_POINT_VEL,
             };
@@ -459,7 +459,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // Bounds the position and error parameters so they stay within the distance the drive
             // can represent for the current counts-per-rev and VELOCITY_MAX.
-            if (!this.TryGetParam(ParameterKeys.COUNTS_PER_REV, out IParameter<int>? cpr)
+            if (!this.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? cpr)
                 || !this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
             {
                 return false;
@@ -518,7 +518,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                     param.MaxValue = distanceMax;
                     // Parameters in the summary group get only the upper bound, so their existing
                     // minimum is kept.
-                    if (param.ParamGroup != ParamGroups.eSummary)
+                    if (param.ParamGroup != ParamGroups.DriveInfo)
                     {
                         param.MinValue = distanceMin;
                     }
@@ -538,7 +538,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // Needs COUNTS_PER_REV, VELOCITY_MAX and INPOS_BAND_TOPLEVEL. If any is missing,
             // nothing is bounded and the handlers are never hooked.
-            if (!this.TryGetParam(ParameterKeys.COUNTS_PER_REV, out IParameter<int>? cpr)
+            if (!this.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? cpr)
                 || !this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax)
                 || !TryGetParamBase(ParameterKeys.INPOS_BAND_TOPLEVEL, out IParameterBase? topLevel))
             {
@@ -547,7 +547,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             bool retVal = false;
             // With COUNTS_PER_REV at 0, the window gets the fixed cap 32767. The early return
             // below then skips the firmware-dependent cap.
-            if (this.TryGetParam(ParameterKeys.INRANGE_WINDOW, out INodeParameter<int>? inRangeWindow)
+            if (this.TryGetParam(ParameterKeys.InRangeWindow, out INodeParameter<int>? inRangeWindow)
                 && cpr.Value == 0)
             {
                 inRangeWindow.MaxValue = 32767;
@@ -584,7 +584,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 }
 
                 // CPA_POSERRMAX gets the same cap except on EC nodes.
-                if (NodeID != cliNodeIds.ClearPathEC)
+                if (NodeID != cliNodeIds.NODEID_EC)
                 {
                     retVal |= this.TrySetMax((ParameterKeys)ParameterKeys.CPA_POSERRMAX, out _, maxTravel);
                 }
@@ -608,7 +608,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // The CURRENT_RMS parameter is named demandFilt here. It is capped at the current
             // PEAK_CURRENT_LIMIT value.
-            if (!this.TryGetParam(ParameterKeys.CURRENT_RMS, out INodeParameter<double>? demandFilt)
+            if (!this.TryGetParam(ParameterKeys.RmsLevel, out INodeParameter<double>? demandFilt)
                 || !this.TryGetParam(ParameterKeys.PEAK_CURRENT_LIMIT, out IParameter<double>? maxCurrent))
             {
                 return false;
@@ -619,7 +619,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 
             // ECMODE_CURREF is capped only on nodes that are not MC nodes and that have
             // ECCONTROL_MODE; ecMode is used only to check that it exists.
-            if (NodeID != cliNodeIds.ClearPathMC
+            if (NodeID != cliNodeIds.NODEID_CP
                 && TryGetParamBase(ParameterKeys.ECCONTROL_MODE, out IParameterBase? ecMode)
                 && this.TryGetParam(ParameterKeys.ECMODE_CURREF, out INodeParameter<double>? ecCurref))
             {
@@ -640,7 +640,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // Both the user value and THERMISTOR_TRIP must exist. Otherwise nothing is bounded and
             // ConfigureBounds hooks neither handler.
-            if (!this.TryGetParam((ParameterKeys)ParameterKeys.USER_OVER_TEMP_VALUE, out INodeParameter<double>? textOverTempValue))
+            if (!this.TryGetParam((ParameterKeys)ParameterKeys.TempLimitUser, out INodeParameter<double>? textOverTempValue))
             {
                 return false;
             }
@@ -683,7 +683,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // Keeps break current, break dead time and several current limits within IMAX. It runs
             // once from ConfigureBounds and again on each IMAX change.
-            if (!this.TryGetParam((ParameterKeys)ParameterKeys.IMAX, out IParameter<double>? iMax))
+            if (!this.TryGetParam((ParameterKeys)ParameterKeys.IMax, out IParameter<double>? iMax))
             {
                 return;
             }
@@ -714,7 +714,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // ITRIP_SETTING is capped at the current TRIP_LEVEL value. If either parameter is
             // missing or has another value type, nothing changes.
             if (this.TryGetParam((ParameterKeys)ParameterKeys.TRIP_LEVEL, out IParameter<double>? tripLevel)
-                && this.TryGetParam((ParameterKeys)ParameterKeys.ITRIP_SETTING, out INodeParameter<double>? iTrip))
+                && this.TryGetParam((ParameterKeys)ParameterKeys.ITrip, out INodeParameter<double>? iTrip))
             {
                 iTrip.MaxValue = tripLevel.Value;
                 iTrip.UseMinMax = true;
@@ -800,24 +800,24 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Several of the added parameters receive the parameter list itself, so they can see
             // every entry added before them. StatusSwAccumReg is added only when the drive already
             // provides STATUS_SW_ACCUM.
-            if (parameters.FirstOrDefault(x => x.ParamKey == (ParameterKeys)ParameterKeys.STATUS_SW_ACCUM) != null)
+            if (parameters.FirstOrDefault(x => x.ParamKey == (ParameterKeys)ParameterKeys.Status1SwAccum) != null)
             {
                 parameters.Add(new StatusSwAccumReg(node, parameters));
             }
 
             // RecommendedSpeedLimit is added only on MC nodes.
-            if (NodeID == cliNodeIds.ClearPathMC)
+            if (NodeID == cliNodeIds.NODEID_CP)
             {
                 parameters.Add(new RecommendedSpeedLimit(parameters));
             }
 
             // DistIntoSwitch is built with true on SC nodes and with false on every other node
             // except EC nodes, which get none.
-            if (NodeID == cliNodeIds.ClearPathSC)
+            if (NodeID == cliNodeIds.NODEID_CS)
             {
                 parameters.Add(new DistIntoSwitch(parameters, true));
             }
-            else if (NodeID != cliNodeIds.ClearPathEC)
+            else if (NodeID != cliNodeIds.NODEID_EC)
             {
                 parameters.Add(new DistIntoSwitch(parameters, false));
             }
@@ -828,48 +828,48 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             parameters.Add(new VelMeasFilt(parameters));
 
             #region Application View
-            parameters.Add(new ParamApplication<double>(ParameterKeys.INERTIA_RATIO, 8, cliUnitTypes.Ratio, ParamGroups.eApp));
+            parameters.Add(new ParamApplication<double>(ParameterKeys.INERTIA_RATIO, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
 
-            var profileMoveAccel = new ParamApplication<int>(ParameterKeys.U_PROFILE_MOVE_ACCEL, 4, cliUnitTypes.Accel, ParamGroups.eApp, null, false);
+            var profileMoveAccel = new ParamApplication<int>(ParameterKeys.U_PROFILE_MOVE_ACCEL, 4, cliUnitTypes.VEL_TICKS_S2, ParamGroups.ConfigurationInfo, null, false);
             // Starts the profile move accel application setting at 700000 rather than leaving it
             // unset.
             profileMoveAccel.ValueInitialize(700000);
             parameters.Add(profileMoveAccel);
 
-            parameters.Add(new ParamApplication<double>(ParameterKeys.KE, 8, cliUnitTypes.None, ParamGroups.eAppAdvanced));
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MotorKe, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
 
-            parameters.Add(new ParamApplication<double>(ParameterKeys.FORCE_CONSTANT, 8, cliUnitTypes.Velocity, ParamGroups.eAppAdvanced));
-            parameters.Add(new ParamApplication<ushort>(ParameterKeys.INDEX_MOVE_VELOCITY, 2, cliUnitTypes.None, ParamGroups.eAppAdvanced, null));
+            parameters.Add(new ParamApplication<double>(ParameterKeys.FORCE_CONSTANT, 8, cliUnitTypes.VEL_RPM, ParamGroups.ConfigurationInfo));
+            parameters.Add(new ParamApplication<ushort>(ParameterKeys.INDEX_MOVE_VELOCITY, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
             // Firmware version codes at or above 0x2000 add the velocity-threshold, profile move
             // velocity and accel-type settings.
             if (node.Info.FirmwareVersionCode.Value() >= 0x2000u) // PROFILE_VELMIN_THRESH supported
             {
-                parameters.Add(new ParamApplication<double>(ParameterKeys.PROFILE_VELMIN_THRESH, 8, cliUnitTypes.None, ParamGroups.eAppAdvanced));
+                parameters.Add(new ParamApplication<double>(ParameterKeys.PROFILE_VELMIN_THRESH, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
 
-                parameters.Add(new ParamApplication<double>(ParameterKeys.U_PROFILE_MOVE_VELMAX, 8, cliUnitTypes.Velocity, ParamGroups.eAppAdvanced));
+                parameters.Add(new ParamApplication<double>(ParameterKeys.U_PROFILE_MOVE_VELMAX, 8, cliUnitTypes.VEL_RPM, ParamGroups.ConfigurationInfo));
 
-                parameters.Add(new ParamApplication<ushort>(ParameterKeys.PROFILE_ACCEL_TYPE, 2, cliUnitTypes.None, ParamGroups.eAppAdvanced, null));
+                parameters.Add(new ParamApplication<ushort>(ParameterKeys.PROFILE_ACCEL_TYPE, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
             }
             #endregion
 
             #region Servo View
             // Each outer-loop gain is exposed under its own display name in the PID group.
-            parameters.Add(new ParamApplication<int>(ParameterKeys.OUTER_KPOUT, 4, cliUnitTypes.None, ParamGroups.ePid,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.KpOut, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff KpOut", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.OUTER_KPZERO, 4, cliUnitTypes.None, ParamGroups.ePid,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.KpZero, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff KpZero", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.OUTER_KIOUT, 4, cliUnitTypes.None, ParamGroups.ePid,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.KiOut, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff KiOut", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.OUTER_KIZERO, 4, cliUnitTypes.None, ParamGroups.ePid,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.KiZero, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff KiZero", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.OUTER_KII, 4, cliUnitTypes.None, ParamGroups.ePid,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.Kii, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff Kii", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.OUTER_KIP, 4, cliUnitTypes.None, ParamGroups.ePid,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.Kip, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff Kip", false));
             #endregion
         }

@@ -22,7 +22,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         private readonly IParameter<double>? m_rasDelayTime;
         private readonly WeakEventWrapper<ValueChangedEventArgs<byte[]>> m_valueChanged;
         public DistIntoSwitch(IEnumerable<INodeParameterBase> parameters, IEnumerable<IEcParameterBase> ecParams)
-            : base(ParameterKeys.Homing_DistIntoSwitch, 8, cliUnitTypes.cliUnitsPosition, ParamGroups.ScalingRulesAndHoming, "Homing DistIntoSwitch", false)
+            : base(ParameterKeys.DistanceIntoSwitch, 8, cliUnitTypes.DX_TICK, ParamGroups.Homing, "Homing DistIntoSwitch", false)
         {
             // FirstOrDefault gives null when nothing matches, and the cast passes null through; a
             // match that does not implement IParameter<double> throws InvalidCastException here.
@@ -36,21 +36,21 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             // The value is computed immediately, so it holds a result before anyone subscribes.
             Refresh();
         }
-        public DistIntoSwitch(IReadOnlyCollection<INodeParameterBase> parameters, bool isIp)
-            : base(ParameterKeys.Homing_DistIntoSwitch, 8, cliUnitTypes.cliUnitsPosition, ParamGroups.ScalingRulesAndHoming, "Homing DistIntoSwitch", false)
+        public DistIntoSwitch(IEnumerable<INodeParameterBase> parameters, bool isIp)
+            : base(ParameterKeys.DistanceIntoSwitch, 8, cliUnitTypes.DX_TICK, ParamGroups.Homing, "Homing DistIntoSwitch", false)
         {
             if (isIp)
             {
-                m_homingAccel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.Homing_Acceleration_Cnts_Sec_Sec);
-                m_homingVel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.Homing_Velocity_Cnts_Sec);
+                m_homingAccel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.HomingAccel);
+                m_homingVel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.AbsolutePositionHomingVelocity);
                 // The rise delay uses the same key in both branches; only the acceleration and
                 // velocity keys differ.
                 m_rasDelayTime = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.HomingOutputRise_Ms);
             }
             else
             {
-                m_homingAccel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.Ehoming_Acceleration_Cnts_Sec_Sec);
-                m_homingVel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.Ehoming_Velocity_Cnts_Sec);
+                m_homingAccel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.HomingAccel);
+                m_homingVel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.AbsolutePositionHomingVelocity);
                 m_rasDelayTime = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.HomingOutputRise_Ms);
             }
 

@@ -17,7 +17,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
     internal class EcHomeSensorInverted : ParamApplication<uint>
     {
         private readonly IParameter<double>? m_homingMethod;
-        public EcHomeSensorInverted(IList<IEcParameterBase> ecParams) : base(ParameterKeys.NodeSetup_HomeSensorInverted, 4, cliUnitTypes.cliUnitsNone, ParamGroups.General, "HomeSensorInverted", true)
+        public EcHomeSensorInverted(IList<IEcParameterBase> ecParams) : base(ParameterKeys.uHomeSensorInverted, 4, cliUnitTypes.NO_UNIT, ParamGroups.DriveInfo, "HomeSensorInverted", true)
         {
             ValueInitialize(0);
             MinValue = 0;

@@ -41,7 +41,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 section: BitVector32.CreateSection(short.MaxValue),
                 visibility: value => false, // Not displayed to user
                 wordIndex: 0,
-                states: FieldStatesMapping.FieldStatesDictionary[FieldState.BitValue]);
+                fieldStates: FieldStatesMapping.FieldStatesDictionary[FieldState.BitValue]);
         }
 
         private readonly IParamField m_buildParam;

@@ -89,8 +89,8 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 // ArgumentException; every other drive error is rethrown as is.
                 switch (e.ErrorCode)
                 {
-                    case cliCNErrCode.CNET_OUT_OF_RANGE:
-                    case cliCNErrCode.CNET_INVALID_NODE_PARAM:
+                    case cliCNErrCode.MN_ERR_PARAM_RANGE:
+                    case cliCNErrCode.MN_ERR_PARAM_NOT_INIT:
                         throw new ArgumentException(string.Format(
                             "Unsupported parameter {0}[{1}]",
                             m_paramInfo.Key, m_paramInfo.ParamNum), this.GetType().Name, e);

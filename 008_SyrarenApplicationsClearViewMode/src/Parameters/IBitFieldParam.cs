@@ -19,8 +19,6 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         uint ReadField(ushort wordIndex, BitVector32.Section section);
         /// <summary>   Refreshes the our local parameter value from drive. </summary>
         void Refresh();
-        /// <summary>   Load the default stored parameter setting. </summary>
-        void ReloadDefault();
         /// <summary>   Attempts to get a field from the given key. </summary>
         /// <param name="key">      Key string identifying the field. </param>
         /// <param name="field">    [out] Fields. </param>
@@ -37,9 +35,6 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// <param name="section">      The section. </param>
         /// <param name="value">        The value. </param>
         void WriteField(ushort wordIndex, BitVector32.Section section, uint value);
-        /// <summary>   Issues a request to set a specific value. </summary>
-        /// <param name="value">    The value. </param>
-        void ValueSetRequest(string value);
         /// <summary>   Gets all fields in this parameter. </summary>
         /// <returns>   all fields. </returns>
         IReadOnlyCollection<IParamField> GetAllFields();

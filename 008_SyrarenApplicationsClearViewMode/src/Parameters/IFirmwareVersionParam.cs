@@ -10,5 +10,6 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         uint Minor { get; }
         uint Build { get; }
         uint Complete { get; }
+        string Value { get; }
     }
 }

@@ -10,7 +10,6 @@ namespace Syraren.Applications.ClearView.Model.Parameters
     {
         T Value { [return: MaybeNull] get; }
 
-        IWeakEvent<ValueChangedEventArgs<T>> ValueChanged { get; }
         IWeakEvent<ValueChangedEventArgs<T>> MinValueChanged { get; }
         IWeakEvent<ValueChangedEventArgs<T>> MaxValueChanged { get; }
 
@@ -25,8 +24,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// When true, uses the set <see cref="MinValue"/> and <see cref="MaxValue"/>.
         /// Must be reset by the client, because it is not reset by reversion.
         /// </summary>
-        bool UseMinMax { get; set; }
-        double ScaleFromBase { get; }
+        bool UseMinMax { get; }
 
         void ValueSetRequest(T value);
 

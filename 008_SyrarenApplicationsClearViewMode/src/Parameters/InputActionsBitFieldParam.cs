@@ -37,7 +37,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 		/// </summary>
 		private readonly IDictionary<string, IParamField> m_fieldDictionary = new Dictionary<string, IParamField>();
 
-		public InputActionsBitFieldParam(IReadOnlyCollection<INodeParameterBase> parameters)
+		public InputActionsBitFieldParam(IEnumerable<INodeParameterBase> parameters)
 		{
 			m_value = new byte[4];
 			// Must finish before any handler below is called, because CheckFeatureRegister indexes
@@ -50,18 +50,18 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 			// A missing parameter leaves the member null, and every later use is null-conditional.
 			// A parameter with the key that is not an IBitFieldParam makes the explicit cast throw
 			// InvalidCastException.
-			m_enable = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionEnable);
-			m_trigger = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionTrigger);
-			m_nodeStop = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionNodeStop);
-			m_resetTimer = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionResetTimer);
-			m_attn0 = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionAttn0);
-			m_attn1 = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionAttn1);
-			m_atHome = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionAtHome);
-			m_posTorqueFoldback = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionPosTrqFoldback );
-			m_negTorqueFoldback = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionNegTrqFoldback );
-			m_posLimitHit = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionPosLimitHit );
-			m_negLimitHit = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_InputActionNegLimitHit);
-			var
+			m_enable = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatEnable);
+			m_trigger = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatTrigger);
+			m_nodeStop = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatNodeStop);
+			m_resetTimer = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatResetTimer);
+			m_attn0 = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatAttn0);
+			m_attn1 = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatAttn1);
+			m_atHome = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatAtHome);
+			m_posTorqueFoldback = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatPosTorqueFoldback );
+			m_negTorqueFoldback = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatNegTorqueFoldback );
+			m_posLimitHit = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatInPosLimit );
+			m_negLimitHit = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatInNegLimit);
+			IBitFieldParam
 				enableFeature = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_FeatureStateFlag1 ),
 				triggerFeature = enableFeature; // The trigger feature is also enabled by ParamID_FeatureStateFlag1
 			// With no flag register the call is skipped, and a missing name makes TryGetField
@@ -271,19 +271,19 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
 		public sFndCLIWrapper.ParameterKeys ParamKey => (sFndCLIWrapper.ParameterKeys)413;
 
-		public sFndCLIWrapper.ParamGroups ParamGroup => sFndCLIWrapper.ParamGroups.paramGroupIOPT;
+		public sFndCLIWrapper.ParamGroups ParamGroup => sFndCLIWrapper.ParamGroups.IOInfo;
 
 		public sFndCLIWrapper.ParamTypes ParamType => sFndCLIWrapper.ParamTypes.paramTypeBytes;
 
 		public uint Size => 4;
 
-		public sFndCLIWrapper.cliNodeAccessLevel AccessLevel => sFndCLIWrapper.cliNodeAccessLevel.cliNodeEveryone;
+		public sFndCLIWrapper.cliNodeAccessLevel AccessLevel => sFndCLIWrapper.cliNodeAccessLevel.READ_ONLY;
 
 		public bool NonVolatile => true;
 
 		public bool WriteNonVolatile { get; set; }
 
-		public sFndCLIWrapper.cliUnitTypes CliUnitTypes => sFndCLIWrapper.cliUnitTypes.cliUnitsNone;
+		public sFndCLIWrapper.cliUnitTypes CliUnitTypes => sFndCLIWrapper.cliUnitTypes.NO_UNIT;
 
 		public ushort DriveParamIndex() => ushort.MaxValue;
 
@@ -379,7 +379,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 			OnValueChanged(newValueRaw);
 		}
 
-		public IReadOnlyCollection<IParamField> GetAllFields() => m_fieldDictionary.Values;
+		public IReadOnlyCollection<IParamField> GetAllFields() => (IReadOnlyCollection<IParamField>)m_fieldDictionary.Values;
 
 		/// <summary>
 		/// Word 0 is the only word in this 4-byte register; any other index throws

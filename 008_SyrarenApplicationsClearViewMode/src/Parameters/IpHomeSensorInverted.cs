@@ -19,7 +19,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
     internal class IpHomeSensorInverted : ParamApplication<uint>
     {
         public IpHomeSensorInverted(IParameterTable ipParams)
-            : base(ParameterKeys.uHomeSensorInverted, 4, cliUnitTypes.cli_none, ParamGroups.none, "IpHomeSensorInverted")
+            : base(ParameterKeys.uHomeSensorInverted, 4, cliUnitTypes.NO_UNIT, ParamGroups.Null, "IpHomeSensorInverted")
         {
             // The starting value is 0, set through ValueInitialize, which skips the write-access
             // check and the bounds.
@@ -38,8 +38,8 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             ValueChanged.AddHandler(HomeSensorInverted_ValueChanged);
         }
 
-        public IpHomeSensorInverted(IReadOnlyCollection<INodeParameterBase> parameters)
-            : base(ParameterKeys.uHomeSensorInverted, 4, cliUnitTypes.cli_none, ParamGroups.none, "IpHomeSensorInverted")
+        public IpHomeSensorInverted(IEnumerable<INodeParameterBase> parameters)
+            : base(ParameterKeys.uHomeSensorInverted, 4, cliUnitTypes.NO_UNIT, ParamGroups.Null, "IpHomeSensorInverted")
         {
             ValueInitialize(0);
 

@@ -79,8 +79,8 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 // ArgumentOutOfRangeException and is not caught here.
                 switch (e.ErrorCode)
                 {
-                    case cliCNErrCode.CNET_OUT_OF_RANGE:
-                    case cliCNErrCode.CNET_INVALID_NODE_PARAM:
+                    case cliCNErrCode.MN_ERR_PARAM_RANGE:
+                    case cliCNErrCode.MN_ERR_PARAM_NOT_INIT:
                         throw new ArgumentException(string.Format("Unsupported parameter #{0}",
                             m_paramIndex), this.GetType().Name, e);
                 }

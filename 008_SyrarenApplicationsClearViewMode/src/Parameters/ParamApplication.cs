@@ -67,7 +67,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// Without an explicit key, the enum name becomes the Description used in log messages.
         /// </summary>
         internal ParamApplication(ParameterKeys paramKey, uint size, cliUnitTypes unitType,
-            ParamGroups group = ParamGroups.none, string key = null, bool writeAccess = true)
+            ParamGroups group = ParamGroups.Null, string key = null, bool writeAccess = true)
             : this(key ?? paramKey.ToString(), size, unitType, writeAccess)
         {
             ParamKey = paramKey;
@@ -83,7 +83,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// MaxValueChanged fires; the value itself is not copied.
         /// </summary>
         internal ParamApplication(INodeParameter<T> param, string key = null)
-            : this(param.ParamKey, param.Size, param.CliUnitTypes, ParamGroups.none, key)
+            : this(param.ParamKey, param.Size, param.CliUnitTypes, ParamGroups.Null, key)
         {
             m_param = param;
 
@@ -203,11 +203,11 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         public virtual ParamGroups ParamGroup { get; }
 
-        public virtual ParamTypes ParamType => ParamTypes.gen_param;
+        public virtual ParamTypes ParamType => ParamTypes.None;
 
         public uint Size { get; }
 
-        public virtual cliNodeAccessLevel AccessLevel => cliNodeAccessLevel.CNA_ALL;
+        public virtual cliNodeAccessLevel AccessLevel => cliNodeAccessLevel.READ_ONLY;
 
         public bool NonVolatile => false;
 

@@ -77,11 +77,11 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// </summary>
         private static bool SetBounds(INodeParameter<Int32> parameter)
         {
-            (Int32? min, Int32? max) = ((sFndCLIWrapper.ParameterKeys)parameter.ParamKey) switch 
+            (Int32? min, Int32? max) = ((Int32?, Int32?))(((sFndCLIWrapper.ParameterKeys)parameter.ParamKey) switch
             {
                 sFndCLIWrapper.ParameterKeys.CP_AMP_VOLTAGE => (min: 200, null),
                 sFndCLIWrapper.ParameterKeys.CP_PWM_DT => (min: 12, null),
-                sFndCLIWrapper.ParameterKeys.CP_MTR_POLE => (min: CP_MTR_POLE_MIN_U, max: CP_MTR_POLE_MAX),
+                sFndCLIWrapper.ParameterKeys.Poles => (min: CP_MTR_POLE_MIN_U, max: CP_MTR_POLE_MAX),
                 sFndCLIWrapper.ParameterKeys.MN_DRV_ABORT => (min: 0, null),
                 sFndCLIWrapper.ParameterKeys.MN_DRV_STATUS2 => (min: 0, null),
 
@@ -93,7 +93,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
 
                 sFndCLIWrapper.ParameterKeys.CP_MTR_IRATED => (null, 30),
-                sFndCLIWrapper.ParameterKeys.CP_MTR_IMAX => (null, 30),
+                sFndCLIWrapper.ParameterKeys.IMax => (null, 30),
 
                 sFndCLIWrapper.ParameterKeys.MN_MOVE_LIMIT_POS => (null, 31),
                 sFndCLIWrapper.ParameterKeys.CP_HW_TEMP_OVERLIMIT => (min: 3, max: 100),
@@ -102,7 +102,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 
 
                 _ => default
-            };
+            });
 
             // No entry means the parameter is left untouched, and the false result leaves
             // UseMinMax as the base limits set it.
@@ -135,11 +135,11 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// </summary>
         private static bool SetBounds(INodeParameter<double> parameter)
         {
-            (double? min, double? max) = ((sFndCLIWrapper.ParameterKeys)parameter.ParamKey) switch 
+            (double? min, double? max) = ((double?, double?))(((sFndCLIWrapper.ParameterKeys)parameter.ParamKey) switch
             {
-                sFndCLIWrapper.ParameterKeys.CP_MTR_PARAM_RMS_TC => (min: CP_RMS_TC_MIN, max: CP_RMS_TC_MAX),
+                sFndCLIWrapper.ParameterKeys.RmsTc => (min: CP_RMS_TC_MIN, max: CP_RMS_TC_MAX),
                 sFndCLIWrapper.ParameterKeys.DF_GTG_MOVE_VMIN => (min:1, null),
-                sFndCLIWrapper.ParameterKeys.MN_MOVE_VCOAST or sFndCLIWrapper.ParameterKeys.MN_DRV_VEL_CMD or sFndCLIWrapper.ParameterKeys.MN_DRV_VEL_CMD2 => (null, max: CP_SPEED_MAX_J),
+                sFndCLIWrapper.ParameterKeys.MN_MOVE_VCOAST or sFndCLIWrapper.ParameterKeys.VelocityCmd or sFndCLIWrapper.ParameterKeys.MN_DRV_VEL_CMD2 => (null, max: CP_SPEED_MAX_J),
                 
 
                 sFndCLIWrapper.ParameterKeys.MN_MOVE_ACC or sFndCLIWrapper.ParameterKeys.MN_MOVE_DEC or
@@ -148,29 +148,29 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                     sFndCLIWrapper.ParameterKeys.MN_DRV_ACC_CMD or sFndCLIWrapper.ParameterKeys.MN_DRV_ACC_CMD2
                    => (min: null, max: 9699.032),
                 
-                sFndCLIWrapper.ParameterKeys.CP_SEEK_MAXACCEL or sFndCLIWrapper.ParameterKeys.CP_SEEK_MAXDECEL or 
-                    sFndCLIWrapper.ParameterKeys.CP_SEEK_ACCLIM or sFndCLIWrapper.ParameterKeys.CP_SEEK_DECLIM or sFndCLIWrapper.ParameterKeys.MN_SEEK_DEC_RATE 
+                sFndCLIWrapper.ParameterKeys.HomingAccel or sFndCLIWrapper.ParameterKeys.HomingDecel or 
+                    sFndCLIWrapper.ParameterKeys.HomingAccel or sFndCLIWrapper.ParameterKeys.HomingDecel or sFndCLIWrapper.ParameterKeys.MN_SEEK_DEC_RATE 
                     => (min: MN_DRV_ACC_MIN, max: MN_DRV_ACC_MAX),
                 
-                sFndCLIWrapper.ParameterKeys.CP_SEEK_SPEED or sFndCLIWrapper.ParameterKeys.CP_SEEK_BRAKE_SPEED or
-                    sFndCLIWrapper.ParameterKeys.CP_SEEK_HOME_MAX_VEL or sFndCLIWrapper.ParameterKeys.CP_SEEK_MAXVEL or
+                sFndCLIWrapper.ParameterKeys.AbsolutePositionHomingVelocity or sFndCLIWrapper.ParameterKeys.CP_SEEK_BRAKE_SPEED or
+                    sFndCLIWrapper.ParameterKeys.AbsolutePositionHomingVelocity or sFndCLIWrapper.ParameterKeys.AbsolutePositionHomingVelocity or
                     sFndCLIWrapper.ParameterKeys.CP_MTR_PARAM_VMAX or sFndCLIWrapper.ParameterKeys.CP_FB_CALC_DELTA_VEL
                     => (min: CP_DRV_VEL_MIN, max: CP_DRV_VEL_MAX),
 
                 sFndCLIWrapper.ParameterKeys.CP_IDENT_MIN_MAX_ANGLE or sFndCLIWrapper.ParameterKeys.MN_MOUT_OFFSET => (min: null, max: 16382),
 
                 sFndCLIWrapper.ParameterKeys.CP_AMP_CURRENT => (min: null, max: 30),
-                sFndCLIWrapper.ParameterKeys.MN_CUR_COMMAND or sFndCLIWrapper.ParameterKeys.MN_CUR_COMMAND2 or sFndCLIWrapper.ParameterKeys.MN_CUR_COMMAND3 => (null, 10000),
+                sFndCLIWrapper.ParameterKeys.TorqueCmd or sFndCLIWrapper.ParameterKeys.MN_CUR_COMMAND2 or sFndCLIWrapper.ParameterKeys.MN_CUR_COMMAND3 => (null, 10000),
                 
                 
-                sFndCLIWrapper.ParameterKeys.MN_POS_COMMAND or sFndCLIWrapper.ParameterKeys.DF_GTG_MOVE_POSOFFSET => (null, 4849.516),
+                sFndCLIWrapper.ParameterKeys.PositionCmd or sFndCLIWrapper.ParameterKeys.DF_GTG_MOVE_POSOFFSET => (null, 4849.516),
                 
                 sFndCLIWrapper.ParameterKeys.MN_DRV_PVT_TIME_PVTEXE_ADVANCE => (min: -511, max: 511),
 
                 sFndCLIWrapper.ParameterKeys.CP_DRV_VEL_PVT_FF 
                     => (min: null, max: CP_DRV_VEL_MAX),
                 
-                sFndCLIWrapper.ParameterKeys.CP_MTR_PARAM_RMS_TC_SLOW => (CP_RMS_SLOW_TC_MIN, CP_RMS_SLOW_TC_MAX),
+                sFndCLIWrapper.ParameterKeys.RmsSlowTc => (CP_RMS_SLOW_TC_MIN, CP_RMS_SLOW_TC_MAX),
                 sFndCLIWrapper.ParameterKeys.CP_MTR_PARAM_TMAX => (min: null, max: 83),
                 sFndCLIWrapper.ParameterKeys.MN_MOVE_RES_TRIGORIGIDX => (min: 1, max: 10),
                 sFndCLIWrapper.ParameterKeys.CP_MOVE_TOLERANCE => (min: MN_DRV_DX_MIN, max: MN_DRV_DX_MAX),
@@ -200,7 +200,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 => (0.0, 20000.0),
 
                 _ => default
-            };
+            });
 
             if (min == null && max == null)
             {
@@ -227,12 +227,12 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// </summary>
         private static bool SetBounds(INodeParameter<UInt32> parameter)
         {
-            (UInt32? min, UInt32? max) = ((sFndCLIWrapper.ParameterKeys)parameter.ParamKey) switch 
+            (UInt32? min, UInt32? max) = ((UInt32?, UInt32?))(((sFndCLIWrapper.ParameterKeys)parameter.ParamKey) switch
             {
                 sFndCLIWrapper.ParameterKeys.EX_DEVICE_TYPE => (1, null),
                 
                 _ => default
-            };
+            });
 
             if (min == null && max == null)
             {

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Specialized;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions;
-using Syraren.Applications.ClearView.Utilities;
 using Syraren.Applications.ClearView.Model.Parameters.WriteAccess;
 using Syraren.Utilities.Logging;
 using Syraren.Utilities.WeakEvents;
@@ -127,7 +126,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         {
             // Uses the owner's own access level when the owner is a node parameter. Otherwise the
             // level is full access or read-only, following the owner's current write access.
-            get { return m_baseParam is INodeParameterBase param ? param.AccessLevel : (m_baseParam.WriteAccess ? cliNodeAccessLevel.FULL_ACCESS : cliNodeAccessLevel.READ_ONLY); }
+            get { return m_baseParam is INodeParameterBase param ? param.AccessLevel : (m_baseParam.WriteAccess ? cliNodeAccessLevel.FULL : cliNodeAccessLevel.READ_ONLY); }
         }
 
         public bool NonVolatile

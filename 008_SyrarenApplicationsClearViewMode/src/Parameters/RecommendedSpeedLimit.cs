@@ -23,15 +23,15 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         private readonly IParameter<int> m_encoderDensity;
         private readonly IParameter<int> m_poles;
 
-        public RecommendedSpeedLimit(IReadOnlyCollection<INodeParameterBase> parameters)
-            : base("MlRecSpeedLimit", 8, cliUnitTypes.cli_ML_RPM, true)
+        public RecommendedSpeedLimit(IEnumerable<INodeParameterBase> parameters)
+            : base("MlRecSpeedLimit", 8, cliUnitTypes.VEL_RPM, true)
         {
             // The base constructor was given true, so this change raises WriteAccessChanged once.
             WriteAccess = false;
 
             m_speedLimit = (IParameter<double>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.pSafetyLimit);
-            m_encoderDensity = (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.wEncoderDensity);
-            m_poles = (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.wPoles);
+            m_encoderDensity = (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.EncoderDensity);
+            m_poles = (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.Poles);
 
             m_speedLimit?.ValueChanged.AddHandler(SpeedLimit_ValueChanged);
             m_encoderDensity?.ValueChanged.AddHandler(RecommendedSpeedLimitCalc_ValueChanged);
@@ -64,8 +64,8 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             }
         }
 
-        public override ParameterKeys ParamKey => ParameterKeys.pRecommendedSpeedLimit;
+        public override ParameterKeys ParamKey => ParameterKeys.MlRecSpeedLimit;
 
-        public override ParamGroups ParamGroup => ParamGroups.motorConfig;
+        public override ParamGroups ParamGroup => ParamGroups.MotorInfo;
     }
 }

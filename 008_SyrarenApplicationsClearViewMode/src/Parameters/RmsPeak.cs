@@ -24,11 +24,11 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// </summary>
         private readonly WeakEventWrapper<ValueChangedEventArgs<byte[]>> m_valueChanged;
 
-        public RmsPeak(IReadOnlyCollection<INodeParameterBase> parameters)
-            : base(ParameterKeys.dPeakAmp, 8, cliUnitTypes.cli_ML_CurrentPeak, ParamGroups.graphs, "RmsPeak")
+        public RmsPeak(IEnumerable<INodeParameterBase> parameters)
+            : base(ParameterKeys.dPeakAmp, 8, cliUnitTypes.CURRENT, ParamGroups.MonitorInfo, "RmsPeak")
         {
-            m_rmsLevel = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.dRmsCurrent);
-            m_rmsSlowLevel = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.dRmsSlowLimit);
+            m_rmsLevel = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.RmsLevel);
+            m_rmsSlowLevel = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.RmsSlowLimit);
 
             m_valueChanged = new WeakEventWrapper<ValueChangedEventArgs<byte[]>>(ValueChangedHandlers_Changed);
 
@@ -69,7 +69,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         public override bool UseMinMax { get => false; set { } }
 
-        public override cliNodeAccessLevel AccessLevel => cliNodeAccessLevel.CNA_USER0;
+        public override cliNodeAccessLevel AccessLevel => cliNodeAccessLevel.READ_ONLY;
 
         public override ushort DriveParamIndex()
         {

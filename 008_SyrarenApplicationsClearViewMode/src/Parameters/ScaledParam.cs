@@ -17,7 +17,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         private readonly IParameter<double> m_baseEcParam;
         private readonly double m_scale;
 
-        public ScaledParam(IParameter<double> baseEcParam, double scale, ParameterKeys key, cliUnitTypes units = cliUnitTypes.cli_none)
+        public ScaledParam(IParameter<double> baseEcParam, double scale, ParameterKeys key, cliUnitTypes units = cliUnitTypes.NO_UNIT)
             : base(key, 8, units)
         {
             m_baseEcParam = baseEcParam;

@@ -30,7 +30,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         {
             // Read as start bit and width, the pairs sit end to end: bits 0–7, 8–11, 12–15 and
             // 16–30.
-            var section = CreateInitialField(out FwBuildFieldDefinition, "FwBuild", 0, 8);
+            FwBuildFieldDefinition = CreateInitialField(out var section, "FwBuild", 0, 8);
             FwMinorFieldDefinition = CreateField(ref section, "FwMinor", 8, 4);
             FwMajorFieldDefinition = CreateField(ref section, "FwMajor", 12, 4);
             SettingsVersionFieldDefinition = CreateField(ref section, "SettingsVersion", 16, 15);

@@ -51,18 +51,18 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// <summary>
         /// The node's register whose bits are accumulated; null when the parameter set lacks it.
         /// </summary>
-        private readonly IBitFieldParam m_statusAccumReg;
+        private readonly INodeBitFieldParam m_statusAccumReg;
         #endregion
         /// <summary>
         /// Initializes a new instance of the <see cref="StatusSwAccumReg"/> class.
         /// </summary>
         /// <param name="node">The node to which the parameter belongs</param>
         /// <param name="parameters">The set of parameters for the parent node</param>
-        public StatusSwAccumReg(cliINode node, IReadOnlyCollection<INodeParameterBase> parameters)
+        public StatusSwAccumReg(cliINode node, IEnumerable<INodeParameterBase> parameters)
         {
             // Takes the first parameter with the accumulating key; one that exists but is not an
-            // IBitFieldParam makes the cast throw InvalidCastException.
-            m_statusAccumReg = (IBitFieldParam) parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.PK_StatusSwAccumReg);
+            // INodeBitFieldParam makes the cast throw InvalidCastException.
+            m_statusAccumReg = (INodeBitFieldParam) parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.Status1SwAccum);
             Size = (uint)(m_statusAccumReg?.Size ?? 0);
             m_valueRaw = new byte[Size];
 
@@ -261,16 +261,16 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         public ParameterKeys ParamKey => ParameterKeys.PK_StatusSwClearReg;
 
         /// <inheritdoc cref="INodeParameterBase" />
-        public ParamGroups ParamGroup => ParamGroups.StatusRegs;
+        public ParamGroups ParamGroup => ParamGroups.StatusInfo;
 
         /// <inheritdoc cref="INodeParameterBase.ParamType" />
-        public ParamTypes ParamType => ParamTypes.PT_None;
+        public ParamTypes ParamType => ParamTypes.None;
 
         /// <inheritdoc cref="INodeParameterBase.Size" />
         public uint Size { get; }
 
         /// <inheritdoc cref="INodeParameterBase.AccessLevel" />
-        public cliNodeAccessLevel AccessLevel => cliNodeAccessLevel.CLI_FULL;
+        public cliNodeAccessLevel AccessLevel => cliNodeAccessLevel.FULL;
 
         /// <inheritdoc cref="INodeParameterBase.NonVolatile" />
         public bool NonVolatile => false;
@@ -279,7 +279,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         public bool WriteNonVolatile { get; set; }
 
         /// <inheritdoc cref="INodeParameterBase.CliUnitTypes"/>
-        public cliUnitTypes CliUnitTypes => cliUnitTypes.CLI_UNITS_NONE;
+        public cliUnitTypes CliUnitTypes => cliUnitTypes.NO_UNIT;
 
         /// <inheritdoc cref="INodeParameterBase.DriveParamIndex" />
         public ushort DriveParamIndex()

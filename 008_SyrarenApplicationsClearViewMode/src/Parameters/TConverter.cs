@@ -91,6 +91,30 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             // Any other T, such as float or byte, ends here.
             throw new NotSupportedException($"Can't convert from byte[] to {typeof(T)}.");
         }
+
+        /// <summary>
+        /// Returns the value as its raw bytes, the reverse of <see cref="GetAsT{T}(byte[])"/>: the
+        /// numeric types give their little-endian BitConverter bytes and a string its ASCII bytes.
+        /// </summary>
+        /// <typeparam name="T">the type of the value</typeparam>
+        /// <param name="value">The current value</param>
+        /// <returns></returns>
+        public static byte[] GetAsBytes<T>(T value) where T : IConvertible
+        {
+            switch (value)
+            {
+                case int i: return BitConverter.GetBytes(i);
+                case uint u: return BitConverter.GetBytes(u);
+                case short s: return BitConverter.GetBytes(s);
+                case ushort us: return BitConverter.GetBytes(us);
+                case long l: return BitConverter.GetBytes(l);
+                case ulong ul: return BitConverter.GetBytes(ul);
+                case double d: return BitConverter.GetBytes(d);
+                case string str: return System.Text.Encoding.ASCII.GetBytes(str);
+                case null: return Array.Empty<byte>();
+            }
+            throw new NotSupportedException($"Can't convert from {typeof(T)} to byte[].");
+        }
         
     }
 }

@@ -103,17 +103,17 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         public ParameterKeys ParamKey
         {
-            get { return ParameterKeys.TUNE_GSTOP; }
+            get { return ParameterKeys.CmdTuneGstop; }
         }
 
         public ParamGroups ParamGroup
         {
-            get { return ParamGroups.TUNING; }
+            get { return ParamGroups.TuningInfo; }
         }
 
         public ParamTypes ParamType
         {
-            get { return ParamTypes.NATIVE; }
+            get { return ParamTypes.None; }
         }
 
         public uint Size
@@ -125,7 +125,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         public cliNodeAccessLevel AccessLevel
         {
-            get { return cliNodeAccessLevel.ERR; }
+            get { return cliNodeAccessLevel.FULL; }
         }
 
         public bool NonVolatile
@@ -137,7 +137,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         public cliUnitTypes CliUnitTypes
         {
-            get { return cliUnitTypes.CPU_CLICON_NUM_NUL; }
+            get { return cliUnitTypes.NO_UNIT; }
         }
 
         public ushort DriveParamIndex()

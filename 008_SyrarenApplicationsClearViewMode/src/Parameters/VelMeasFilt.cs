@@ -29,14 +29,14 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         private readonly double[] m_vels = new double[NumValsToWatch];
         private readonly object m_valueLock = new object();
 
-        public VelMeasFilt(IReadOnlyCollection<INodeParameterBase> parameters)
-            : base(ParameterKeys.VEL_MEAS_FILT, sizeof(double), cliUnitTypes.CPU_CLICON_NUM_NA, ParamGroups.NONE)
+        public VelMeasFilt(IEnumerable<INodeParameterBase> parameters)
+            : base(ParameterKeys.VelocityMeasFiltered, sizeof(double), cliUnitTypes.NO_UNIT, ParamGroups.Null)
         {
             // FirstOrDefault leaves a field null when its key is absent. A parameter found under
             // the right key but of another type throws InvalidCastException at the cast.
-            m_velMeas = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.RT_VEL_MEASURED);
-            m_velCmd = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.RT_VEL_COMMANDED);
-            m_activeCmdRes = (IParameter<int>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.ACTIVE_CMD_RESOLUTION);
+            m_velMeas = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.VelocityMeas);
+            m_velCmd = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.VelocityCmd);
+            m_activeCmdRes = (IParameter<int>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.StepResActive);
             Refresh();
         }
 

@@ -41,15 +41,15 @@ namespace Syraren.Applications.ClearView.Model.Polling
 					// && binds tighter than ||: a parameter is kept if it has the READ_THREAD
 					// flag, or if its type is not exactly PARAM_INTERNAL_USE and it lacks the
 					// EZIQ_PORT_QUERYABLE flag.
-					if ((parameter.ParamType & sFnd.ParamTypes.READ_THREAD) != 0
-					    || parameter.ParamType != sFnd.ParamTypes.PARAM_INTERNAL_USE
+					if ((parameter.ParamType & sFnd.ParamTypes.RealTime) != 0
+					    || parameter.ParamType != sFnd.ParamTypes.Advanced
 					    && (parameter.ParamType & sFnd.ParamTypes.EZIQ_PORT_QUERYABLE) == 0)
 					{
 						var nopr = new NodeParamRefresher(Node, parameter, cancellationToken);
 						list.Add(nopr);
 						// Only READ_THREAD parameters are also polled on normal passes; the rest
 						// are read only on full passes.
-						if ((parameter.ParamType & sFnd.ParamTypes.READ_THREAD) != 0)
+						if ((parameter.ParamType & sFnd.ParamTypes.RealTime) != 0)
 						{
 							rtList.Add(nopr);
 						}

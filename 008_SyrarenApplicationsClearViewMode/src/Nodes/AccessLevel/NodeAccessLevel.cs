@@ -34,7 +34,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.AccessLevel
         {
             m_node = node;
             m_address = address;
-            m_networkSource = cliNodeNetSource.NET_SOURCE_NONE;
+            m_networkSource = cliNodeNetSource.UNKNOWN_NET;
 
             // This first read runs before any handler can subscribe, so a change it detects
             // reaches no listener.
@@ -58,12 +58,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.AccessLevel
             {
                 switch (m_networkSource)
                 {
-                    case cliNodeNetSource.NET_SOURCE_APP:
+                    case cliNodeNetSource.APP_NET:
                         return Application;
-                    case cliNodeNetSource.NET_SOURCE_DIAG:
+                    case cliNodeNetSource.DIAG_NET:
                         return Diagnostic;
                     default:
-                        return cliNodeAccessLevel.ACCESS_NONE;
+                        return cliNodeAccessLevel.READ_ONLY;
                 }
             }
         }
@@ -75,20 +75,20 @@ namespace Syraren.Applications.ClearView.Model.Nodes.AccessLevel
 
             // Every requested level becomes an application and diagnostic pair; any level other
             // than ACCESS_NONE and Application falls into the last branch.
-            if (accessLevel == cliNodeAccessLevel.ACCESS_NONE)
+            if (accessLevel == cliNodeAccessLevel.READ_ONLY)
             {
-                app = CommandAccessLevel.Diagnostic;
-                diag = CommandAccessLevel.None;
+                app = CommandAccessLevel.TUNE;
+                diag = CommandAccessLevel.READ_ONLY;
             }
-            else if (accessLevel == cliNodeAccessLevel.Application)
+            else if (accessLevel == cliNodeAccessLevel.FULL)
             {
-                app = CommandAccessLevel.Diagnostic;
-                diag = CommandAccessLevel.Application;
+                app = CommandAccessLevel.TUNE;
+                diag = CommandAccessLevel.FULL;
             }
             else
             {
-                app = CommandAccessLevel.None;
-                diag = CommandAccessLevel.Diagnostic;
+                app = CommandAccessLevel.READ_ONLY;
+                diag = CommandAccessLevel.TUNE;
             }
 
             return new SetAccessLevelCommand(app, diag);
@@ -98,7 +98,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.AccessLevel
         {
             // Requests are refused while the node is reached over the application network; the
             // attempt is only logged.
-            if (m_networkSource == cliNodeNetSource.NET_SOURCE_APP)
+            if (m_networkSource == cliNodeNetSource.APP_NET)
             {
                 TekLogger.LogWarn($"{nameof(NodeAccessLevel)}: Ignored trying to set the access level to {accessLevel} from the application net.");
                 return;
@@ -152,9 +152,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.AccessLevel
                 // A failed read clears all three values, so Current drops to ACCESS_NONE and the
                 // event fires if it held any other level before.
                 MessageWindowLogger.LogMessage(ex, m_address);
-                m_networkSource = cliNodeNetSource.NET_SOURCE_NONE;
-                Application     = cliNodeAccessLevel.ACCESS_NONE;
-                Diagnostic = cliNodeAccessLevel.ACCESS_NONE; 
+                m_networkSource = cliNodeNetSource.UNKNOWN_NET;
+                Application     = cliNodeAccessLevel.READ_ONLY;
+                Diagnostic = cliNodeAccessLevel.READ_ONLY; 
             }
 
             cliNodeAccessLevel nowAccessLevel = Current;

@@ -41,7 +41,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Brakes
             // Availability is worked out once, and only a local network source on a platform other
             // than MN_STD_EC gives true. Later changes to either value are never seen by this
             // instance.
-            Available = networkSource == cliNodeNetSource.LocalSource && hwPlatform != cliMNOptionReg._hwPlatforms.MN_STD_EC;
+            Available = networkSource == cliNodeNetSource.LocalSource && hwPlatform != cliMNOptionReg._hwPlatforms.HW_ETHERCAT;
         }
         #endregion
 

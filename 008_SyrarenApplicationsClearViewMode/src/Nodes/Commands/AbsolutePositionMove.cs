@@ -49,7 +49,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 		/// Depends on the enum's ordering: any level ranked below Admin gives false, and a disposed
 		/// command gives false at every level.
 		/// </summary>
-		public bool CanExecute() => !this.m_disposed && this.m_accessLevel.Current >= AccessLevelEnum.Admin;
+		public bool CanExecute() => !this.m_disposed && this.m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
 
 		public void Execute(int position)
 		{

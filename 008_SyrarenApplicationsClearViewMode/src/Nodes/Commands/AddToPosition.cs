@@ -65,7 +65,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 		public bool CanExecute(double distance) => this.CanExecute();
 
 		/// <inheritdoc />
-		public bool CanExecute() => !this.m_disposed && this.m_accessLevel.Current >= AccessLevelEnum.Admin;
+		public bool CanExecute() => !this.m_disposed && this.m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
 
 		/// <inheritdoc />
 		public void Execute(double distance)

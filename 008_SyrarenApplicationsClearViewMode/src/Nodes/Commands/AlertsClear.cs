@@ -59,7 +59,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 		public IWeakEvent<EventArgs> Executed => this.m_executed;
 
 		/// <inheritdoc />
-		public bool CanExecute() => !this.m_disposed && this.m_accessLevel.Current >= AccessLevelEnum.Admin;
+		public bool CanExecute() => !this.m_disposed && this.m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
 
 		/// <inheritdoc />
 		public void Execute()

@@ -84,19 +84,19 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 					// The EtherCAT drive keeps the enable request in its settings-flags register
 					// and builds the toggle with the TUNING restriction; other drives use the
 					// priority enable register with no restriction.
-					return nodeIsEtherCAT ? FieldToggleGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNING) : FieldToggleGenerate(this.m_paramTable, ParameterKeys.ENABLE_REQUEST_WITH_PRIORITY, "EnableReq");
+					return nodeIsEtherCAT ? FieldToggleGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldToggleGenerate(this.m_paramTable, ParameterKeys.ENABLE_REQUEST_WITH_PRIORITY, "EnableReq");
 				case CommandKey.EnableRequestSet:
 					if (nodeIsPower)
 					{
 						return new EmptyCommand(this.m_node, false);
 					}
-					return nodeIsEtherCAT ? FieldSetGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNING) : FieldSetGenerate(this.m_paramTable, ParameterKeys.ENABLE_REQUEST_WITH_PRIORITY, "EnableReq");
+					return nodeIsEtherCAT ? FieldSetGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldSetGenerate(this.m_paramTable, ParameterKeys.ENABLE_REQUEST_WITH_PRIORITY, "EnableReq");
 				case CommandKey.EnableRequestClear:
 					if (nodeIsPower)
 					{
 						return new EmptyCommand(this.m_node, false);
 					}
-					return nodeIsEtherCAT ? FieldClearGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNING) : FieldClearGenerate(this.m_paramTable, ParameterKeys.ENABLE_REQUEST_WITH_PRIORITY, "EnableReq");
+					return nodeIsEtherCAT ? FieldClearGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldClearGenerate(this.m_paramTable, ParameterKeys.ENABLE_REQUEST_WITH_PRIORITY, "EnableReq");
 				case CommandKey.CmdTool:
 					return new CmdTool(this.m_node);
 				case CommandKey.PositionZero:
@@ -122,13 +122,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 				case CommandKey.ReadEeprom:
 					// EEPROM commands are built only for the EClass50 EtherCAT node ID; any other
 					// drive gets null, while a power supply still gets a placeholder.
-					return nodeIsPower ? new EmptyCommand(this.m_node, false) : (this.m_node.Info.Ex.NodeID == cliNodeIds.NODE_ECLASS50_ETHERCAT ? new ReadEeprom(this.m_node, this.m_accessLevel) : null);
+					return nodeIsPower ? new EmptyCommand(this.m_node, false) : (this.m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC ? new ReadEeprom(this.m_node, this.m_accessLevel) : null);
 				case CommandKey.WriteEeprom:
-					return nodeIsPower ? new EmptyCommand(this.m_node, false) : (this.m_node.Info.Ex.NodeID == cliNodeIds.NODE_ECLASS50_ETHERCAT ? new WriteEeprom(this.m_node, this.m_accessLevel) : null);
+					return nodeIsPower ? new EmptyCommand(this.m_node, false) : (this.m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC ? new WriteEeprom(this.m_node, this.m_accessLevel) : null);
 				case CommandKey.SetRuntimeFlags:
 					// Uses the caller's mode with the runtime-flags bit field; a table lacking
 					// that parameter gives null.
-					if (this.m_paramTable.TryGetBitFieldParam(ParameterKeys.RUNTIME_FLAGS, out IBitFieldParam? bitFieldParam))
+					if (this.m_paramTable.TryGetBitFieldParam(ParameterKeys.RuntimeFlags, out IBitFieldParam? bitFieldParam))
 					{
 						return new ParameterSet(bitFieldParam, mode);
 					}
@@ -156,11 +156,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 		{
 			// All eight lookups must succeed for a jog command; the first missing parameter or
 			// status field ends the chain and the method returns null.
-			if (paramTable.TryGetParam<double>(ParameterKeys.LOAD_INERTIA, out IParameter<double>? loadInertiaParam)
+			if (paramTable.TryGetParam<double>(ParameterKeys.Inertia, out IParameter<double>? loadInertiaParam)
 				&& paramTable.TryGetParam<double>(ParameterKeys.STEP_TIME, out IParameter<double>? stepTimeParam)
 				&& paramTable.TryGetParam<double>(ParameterKeys.SCAN_RATE, out IParameter<double>? scanRateParam)
 				&& paramTable.TryGetParam<double>(ParameterKeys.SYSTEM_VOLTAGE, out IParameter<double>? systemVoltageParam)
-				&& paramTable.TryGetBitFieldParam(ParameterKeys.STATUS_RT, out IBitFieldParam? statusRTParam)
+				&& paramTable.TryGetBitFieldParam(ParameterKeys.Status1Rt, out IBitFieldParam? statusRTParam)
 				&& statusRTParam.TryGetField("Ready", out IParamField? readyField)
 				&& statusRTParam.TryGetField("Homing", out IParamField? homingField)
 				&& statusRTParam.TryGetField("MoveBufAvail", out IParamField? moveBufAvailField))
@@ -168,7 +168,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 				// JogStart receives null for this register on any node ID other than the two
 				// EtherCAT ones checked below.
 				IParameter<uint>? eCATStatusReg = null;
-				if (nodeID == cliNodeIds.NODE_ECLASS50_ETHERCAT)
+				if (nodeID == cliNodeIds.NODEID_EC)
 				{
 					paramTable.TryGetParam<uint>(ParameterKeys.STATUS_PPLUS, out eCATStatusReg);
 				} else if (nodeID == cliNodeIds.NODE_ELITE_CAPABLE_LEAN_CORE_55_ETHERCAT)

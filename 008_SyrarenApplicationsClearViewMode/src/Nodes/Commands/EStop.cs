@@ -56,6 +56,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
         private readonly WeakEvent<EventArgs> m_canExecuteChanged = new WeakEvent<EventArgs>();
         
+        public IWeakEvent<EventArgs> Executing => throw new NotImplementedException();
+
         /// <summary>
         /// Occurs when some aspect of the comand's ability to execute changes. 
         /// </summary>

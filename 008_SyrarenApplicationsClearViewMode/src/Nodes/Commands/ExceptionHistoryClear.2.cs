@@ -26,7 +26,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         public IWeakEvent<EventArgs> CanExecuteChanged => m_canExecuteChanged;
 
         /// <inheritdoc />
-        public IWeakEvent<EventArgs> Executing => throw new NotImplementedException();
 
         /// <inheritdoc />
         public IWeakEvent<EventArgs> Executed => m_executed;

@@ -42,6 +42,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         #region Events
         private readonly WeakEvent<EventArgs> m_canExecuteChanged = new WeakEvent<EventArgs>();
 
+        public IWeakEvent<EventArgs> Executing => throw new NotImplementedException();
+
         /// <summary>
         /// Occurs when some aspect of the command's ability to execute changes. 
         /// </summary>
@@ -93,7 +95,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             // Both conditions must hold. A disposed command stays refused even at Msp or above,
             // and any level below Msp refuses it.
             return !m_disposed
-                   && m_accessLevel.Current >= cliNodeAccessLevel.Msp;
+                   && m_accessLevel.Current >= cliNodeAccessLevel.TUNE;
         }
         
         /// <summary>

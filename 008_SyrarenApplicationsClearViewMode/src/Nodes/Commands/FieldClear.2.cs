@@ -23,7 +23,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 		public IWeakEvent<EventArgs> CanExecuteChanged => m_canExecuteChanged;
 
 		/// <inheritdoc />
-		public IWeakEvent<EventArgs> Executing => throw new NotImplementedException();
 
 		private readonly WeakEvent<EventArgs> m_executed = new WeakEvent<EventArgs>();
 		public IWeakEvent<EventArgs> Executed => m_executed;

@@ -13,7 +13,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
 		public IWeakEvent<EventArgs> CanExecuteChanged => m_canExecuteChanged;
 
-		public IWeakEvent<EventArgs> Executing { get; } = new WeakEvent<EventArgs>();
 
 		public IWeakEvent<EventArgs> Executed => m_executed;
 

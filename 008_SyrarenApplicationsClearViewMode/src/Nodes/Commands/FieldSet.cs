@@ -42,6 +42,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         #region Events
         private readonly WeakEvent<EventArgs> m_canExecuteChanged = new WeakEvent<EventArgs>();
 
+        public IWeakEvent<EventArgs> Executing { get; } = new WeakEvent<EventArgs>();
+
         /// <summary>
         /// Occurs when some aspect of the command's ability to execute changes. 
         /// </summary>

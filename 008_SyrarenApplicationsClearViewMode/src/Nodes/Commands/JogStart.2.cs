@@ -75,7 +75,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 			}
 		}
 
-		public IWeakEvent<EventArgs> Executing { get; } = new WeakEvent<EventArgs>();
 
 		public IWeakEvent<EventArgs> Executed => m_executed;
 

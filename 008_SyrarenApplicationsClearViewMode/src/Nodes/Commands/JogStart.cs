@@ -86,6 +86,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         // Public Members
         #region Events
 
+        public IWeakEvent<EventArgs> Executing { get; } = new WeakEvent<EventArgs>();
+
         /// <summary>
         /// Occurs when some aspect of the command's ability to execute changes. 
         /// </summary>
@@ -194,7 +196,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             return !m_disposed 
                    && m_ready.Value != 0u 
                    && m_homingActive.Value != 1u
-                   && m_accessLevel.Current >= cliNodeAccessLevel.Msp;
+                   && m_accessLevel.Current >= cliNodeAccessLevel.TUNE;
         }
         
         /// <summary>

@@ -1,5 +1,5 @@
 /*
- * Ends a jog by asking ISimpleMotion for a stop of type NodeStopType.H, provided the command is
+ * Ends a jog by asking ISimpleMotion for a stop of type NodeStopType.Abrupt, provided the command is
  * not disposed and the node's access level is Msp or above. It listens to access-level changes
  * from construction until Dispose and re-raises them as CanExecuteChanged so bound controls query
  * CanExecute again. A refused Execute reports a command failure and sends no request.
@@ -42,6 +42,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
         private readonly WeakEvent<EventArgs> m_canExecuteChanged = new WeakEvent<EventArgs>();
 
+        public IWeakEvent<EventArgs> Executing { get; } = new WeakEvent<EventArgs>();
+
         /// <summary>
         /// Occurs when some aspect of the command's ability to execute changes. 
         /// </summary>
@@ -83,7 +85,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         {
             // Only disposal and access level are checked, and any level below Msp refuses the
             // command.
-            return !m_disposed && m_accessLevel.Current >= cliNodeAccessLevel.Msp;
+            return !m_disposed && m_accessLevel.Current >= cliNodeAccessLevel.TUNE;
         }
 
         /// <summary>
@@ -99,7 +101,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             }
 
             // Stop the node's motion.
-            m_simpleMotion.StopRequest(NodeStopType.H);
+            m_simpleMotion.StopRequest(NodeStopType.Abrupt);
 
             // Signals that the request went out, not that motion has ended.
             OnExecuted();

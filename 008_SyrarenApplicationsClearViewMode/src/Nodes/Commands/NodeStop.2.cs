@@ -38,10 +38,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             get { return m_canExecuteChanged; }
         }
 
-        public IWeakEvent<EventArgs> Executing
-        {
-            get { throw new NotImplementedException(); }
-        }
 
         public IWeakEvent<EventArgs> Executed
         {

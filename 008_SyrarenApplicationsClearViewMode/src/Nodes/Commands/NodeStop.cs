@@ -61,6 +61,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         /// </summary>
         private readonly WeakEvent<EventArgs> m_canExecuteChanged = new WeakEvent<EventArgs>();
         
+        public IWeakEvent<EventArgs> Executing
+        {
+            get { throw new NotImplementedException(); }
+        }
+
         /// <summary>
         /// Occurs when some aspect of the command's ability to execute changes. 
         /// </summary>
@@ -116,7 +121,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         {
             // Example: a level below Msp gives false, and Msp or higher gives true until Dispose
             // runs.
-            return !m_disposed && m_accessLevel.Current >= cliNodeAccessLevel.Msp;
+            return !m_disposed && m_accessLevel.Current >= cliNodeAccessLevel.TUNE;
         }
 
         /// <summary>

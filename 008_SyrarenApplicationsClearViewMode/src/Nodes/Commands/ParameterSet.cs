@@ -34,7 +34,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         /// Minimum level compared against m_access.Current; it is consulted only when an access
         /// object was supplied.
         /// </summary>
-        private readonly sFnd.cliNodeAccessLevel m_requiredAccess = sFnd.cliNodeAccessLevel.ACCESS_LEVEL_2_COMPROMISED;
+        private readonly sFnd.cliNodeAccessLevel m_requiredAccess = sFnd.cliNodeAccessLevel.FULL;
 
         internal ParameterSet(IParameter<double> parameter, double value)
         {

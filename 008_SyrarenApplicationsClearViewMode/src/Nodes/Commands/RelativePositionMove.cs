@@ -81,7 +81,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         {
             // Passes only at ACCESS_LEVEL_2_COMPROMISED or above, judged by the enum's underlying
             // order; disposal overrides any level.
-            return !m_disposed && m_accessLevel.Current >= sFnd.cliNodeAccessLevel.ACCESS_LEVEL_2_COMPROMISED;
+            return !m_disposed && m_accessLevel.Current >= sFnd.cliNodeAccessLevel.FULL;
         }
 
         /// <inheritdoc/>
@@ -98,7 +98,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             }
 
             // Forwarded exactly as given; for example, -200 stays -200.
-            m_simpleMotion.RelativePositionMoveRequest(distance);
+            m_simpleMotion.RelativePositionMoveRequest(distance, false);
             OnExecuted();
 
         }

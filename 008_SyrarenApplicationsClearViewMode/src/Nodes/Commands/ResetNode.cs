@@ -53,7 +53,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         public bool	CanExecute()
         {
             return !m_disposed
-                   && m_accessLevel.Current >= cliNodeAccessLevel.AssemblyMode;
+                   && m_accessLevel.Current >= cliNodeAccessLevel.FACTORY;
         }
 
         public void Dispose()

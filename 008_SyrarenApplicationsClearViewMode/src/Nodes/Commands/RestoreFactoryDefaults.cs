@@ -64,15 +64,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
                 paramTable.TryGetParamBase(sFnd.ParameterKeys.Knv, out m_knv);
                 paramTable.TryGetParamBase(sFnd.ParameterKeys.Kii, out m_kii);
             }
-            paramTable.TryGetBitFieldParam(sFnd.ParameterKeys.StatusReg, out m_statusReg);
+            paramTable.TryGetBitFieldParam(sFnd.ParameterKeys.StatusRegister, out m_statusReg);
             // Each field lookup leaves its target null when the named field is absent, and the
             // later comparisons against such a field then evaluate to false.
-            paramTable.TryGetField(sFnd.ParameterKeys.StatusReg, "Enabled", out m_enabled);
+            paramTable.TryGetField(sFnd.ParameterKeys.StatusRegister, "Enabled", out m_enabled);
 
-            paramTable.TryGetField(sFnd.ParameterKeys.StatusReg, "Mtr0Status", out m_mtr0Status);
-            paramTable.TryGetField(sFnd.ParameterKeys.StatusReg, "Mtr1Status", out m_mtr1Status);
-            paramTable.TryGetField(sFnd.ParameterKeys.StatusReg, "Mtr2Status", out m_mtr2Status);
-            paramTable.TryGetField(sFnd.ParameterKeys.StatusReg, "Mtr3Status", out m_mtr3Status);
+            paramTable.TryGetField(sFnd.ParameterKeys.StatusRegister, "Mtr0Status", out m_mtr0Status);
+            paramTable.TryGetField(sFnd.ParameterKeys.StatusRegister, "Mtr1Status", out m_mtr1Status);
+            paramTable.TryGetField(sFnd.ParameterKeys.StatusRegister, "Mtr2Status", out m_mtr2Status);
+            paramTable.TryGetField(sFnd.ParameterKeys.StatusRegister, "Mtr3Status", out m_mtr3Status);
 
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
         }
@@ -112,7 +112,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
                 analogExists &= m_kv is not null && m_kfv is not null && m_knv is not null && m_kii is not null;
             }
             // Disposal and the access level are checked for every node type.
-            return (!m_disposed && m_accessLevel.Current >= sFnd.cliNodeAccessLevel.ACCESS_LEVEL_2_COMPROMISED) && analogExists;
+            return (!m_disposed && m_accessLevel.Current >= sFnd.cliNodeAccessLevel.FULL) && analogExists;
         }
 
         public void Execute()
@@ -154,7 +154,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             // A non-success code is turned into a message and shown; execution continues either
             // way.
             sFnd.cliCNErrCode err = m_cliNode.RestoreFactoryDefaults();
-            if (err != sFnd.cliCNErrCode.CN_SUCCESS)
+            if (err != sFnd.cliCNErrCode.MN_OK)
             {
                 errorMessage = new sFnd.cnException(err).Message;
                 // Dispatcher.CurrentDispatcher is the calling thread's dispatcher, and Invoke runs

@@ -65,7 +65,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         public bool CanExecute()
         {
             // Compares by the access enum's underlying order; disposal overrides any level.
-            return !m_disposed && m_accessLevel.Current >= sFnd.cliNodeAccessLevel.ACCESS_LEVEL_2_COMPROMISED;
+            return !m_disposed && m_accessLevel.Current >= sFnd.cliNodeAccessLevel.FULL;
         }
 
         /// <summary>

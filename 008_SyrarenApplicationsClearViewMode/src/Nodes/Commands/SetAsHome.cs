@@ -39,7 +39,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             m_simpleMotion = simpleMotion;
             m_accessLevel = accessLevel;
             // The lookup result is discarded; CanExecute tests the field for null instead.
-            paramTable.TryGetParam(sFnd.ParameterKeys.PosnMeasured, out m_posnMeasured);
+            paramTable.TryGetParam(sFnd.ParameterKeys.PositionMeas, out m_posnMeasured);
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
         }
 

@@ -52,7 +52,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         {
             // Compares by the enum's underlying order; once the object is disposed, this is false
             // at any level.
-            return !m_disposed && m_accessLevel.Current >= sFnd.cliNodeAccessLevel.ACCESS_LEVEL_2_COMPROMISED;
+            return !m_disposed && m_accessLevel.Current >= sFnd.cliNodeAccessLevel.FULL;
         }
 
         public void Execute()

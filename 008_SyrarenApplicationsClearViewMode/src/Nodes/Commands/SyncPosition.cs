@@ -42,7 +42,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
                 // flip CanExecute.
                 m_opMode.ValueChanged.AddHandler(Node_AccessLevelChanged);
             }
-            paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PosnMeasured, out m_posnMeasured);
+            paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PositionMeas, out m_posnMeasured);
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
             if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.AboutMotorType, out IParameter<double> motorTypeParam))
             {
@@ -66,7 +66,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         /// flag is set the mode value does not matter.
         /// </summary>
         public bool CanExecute() =>
-            !m_disposed && m_posnMeasured != null && m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.Diagnostic &&
+            !m_disposed && m_posnMeasured != null && m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.TUNE &&
             (m_opMode != null || m_isEtherDrive) &&
             (m_opMode?.Value == (uint)sFndCLIWrapper.cliMotorModes.Disabled || m_isEtherDrive);
 

@@ -38,7 +38,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             {
                 m_opMode.ValueChanged.AddHandler(Node_AccessLevelChanged);
             }
-            paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PosnMeasured, out m_posnMeasured);
+            paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PositionMeas, out m_posnMeasured);
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
             if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.AboutMotorType, out IParameter<double> motorTypeParam))
             {
@@ -70,7 +70,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         [System.Diagnostics.CodeAnalysis.MemberNotNullWhen(true, nameof(m_posnMeasured))]
         public bool CanExecute() =>
             !m_disposed && m_posnMeasured != null 
-                        && m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.Diagnostic &&
+                        && m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.TUNE &&
             (m_opMode != null || m_isEtherDrive || m_isIpDrive) &&
             (m_opMode?.Value == (int)sFndCLIWrapper.cliMotorModes.Disabled || m_isEtherDrive || m_isIpDrive);
 

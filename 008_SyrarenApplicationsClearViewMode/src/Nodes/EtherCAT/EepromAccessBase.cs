@@ -30,7 +30,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT
 		protected bool NodeHasFullAccess()
 		{
 			// Requires full access or any level above it; after Dispose it always returns false.
-			return !m_disposed && m_accessLevel.Current >= NodeAccessLevel.Full;
+			return !m_disposed && m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
 		}
 
 		public IWeakEvent<EventArgs> Executing => m_executing;

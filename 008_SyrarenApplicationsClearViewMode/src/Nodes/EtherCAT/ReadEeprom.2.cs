@@ -52,15 +52,5 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT {
 		/// </summary>
 		/// <param name="value"></param>
 		protected virtual void OnResponse(List<byte> value) => m_response.Invoke(this, value);
-
-		#region INodeCommand<object> implementation
-		public void Execute(object input) {
-			throw new NotSupportedException();
-		}
-
-		public bool CanExecute(object input) {
-			throw new NotSupportedException();
-		}
-		#endregion
 	}
 }

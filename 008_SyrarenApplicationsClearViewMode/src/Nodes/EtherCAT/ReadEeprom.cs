@@ -48,5 +48,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT
 		{
 			m_response.Invoke(this, value);
 		}
+
+		#region INodeCommand<object> implementation
+		public void Execute(object input) {
+			throw new NotSupportedException();
+		}
+
+		public bool CanExecute(object input) {
+			throw new NotSupportedException();
+		}
+		#endregion
 	}
 }

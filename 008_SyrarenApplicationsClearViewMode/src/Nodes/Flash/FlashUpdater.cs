@@ -87,7 +87,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
 
                     break;
 
-                case sFndCLIWrapper.cliNodeIds.eHlxIOHub:
+                case sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB:
                     if (!File.Exists(INSTALLED_IO_HUB_FLASH_PROGRAMMER) &&
                         !File.Exists(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_IO_HUB_FLASH_PROGRAMMER))))
                     {
@@ -183,7 +183,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
                     DoFwFlash(networkTree, nodeAddress, imageLocation, flashUtilityPath, deviceArgs);
                     break;
 
-                case sFndCLIWrapper.cliNodeIds.eHlxIOHub:
+                case sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB:
                     flashUtilityPath = INSTALLED_IO_HUB_FLASH_PROGRAMMER;
                     if (!File.Exists(flashUtilityPath))
                     {
@@ -214,7 +214,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
                     // The tool runs only when StartBootLoader returns eCliSuccess. Any other code
                     // skips the flash with no failure report and falls through to resuming
                     // keep-alive polling.
-                    if (cliNetAccess.StartBootLoader() == sFndCLIWrapper.cliCNErrCode.eCliSuccess)
+                    if (cliNetAccess.StartBootLoader() == sFndCLIWrapper.cliCNErrCode.MN_OK)
                     {
                         deviceArgs = ""; // Start bootloader puts Node 1 in the flash mode
 
@@ -230,7 +230,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             }
 
             // Only need the node not in alert to start polling, because it will already be stopped polling for the EF2
-            if (node.NodeID != sFndCLIWrapper.cliNodeIds.eHlxIOHub)
+            if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB)
             {
                 // Keep-alive polling is switched back on for every family except eHlxIOHub.
                 OnProgress(null, RESUME_KEEP_ALIVE_POLLING_PERCENT);

@@ -19,8 +19,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
     {
         // Read-only member containing the list of supported brake values
         private readonly IReadOnlyList<cliIBrakeControl._BrakeControls> m_supportedControls = new List<cliIBrakeControl._BrakeControls> {
-            cliIBrakeControl._BrakeControls.HOLDING_BRAKE_RELEASED ,
-            cliIBrakeControl._BrakeControls.HOLDING_BRAKE_ENGAGED ,
+            cliIBrakeControl._BrakeControls.BRAKE_ALLOW_MOTION ,
+            cliIBrakeControl._BrakeControls.BRAKE_PREVENT_MOTION ,
             cliIBrakeControl._BrakeControls.HOLDING_BRAKE_OUTOFSYNC };
 
         /// <summary>

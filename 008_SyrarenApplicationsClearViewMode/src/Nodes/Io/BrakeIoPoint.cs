@@ -61,7 +61,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
             else
             {
                 // Unavailable or disposed brakes read as released.
-                return cliIBrakeControl._BrakeControls.HOLDING_BRAKE_RELEASED;
+                return cliIBrakeControl._BrakeControls.BRAKE_ALLOW_MOTION;
             }
         }
 

@@ -78,7 +78,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                                             && m_digitalOutputA != null && m_digitalOutputA.WriteAccess
                                             && m_digitalOutputB != null && m_digitalOutputB.WriteAccess
                                             && m_autoBrakeField != null && m_autoBrakeField.WriteAccess
-                                            && m_accessLevel.Current >= AccessLevelTier.Service;
+                                            && m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
         }
 
         /// <summary>

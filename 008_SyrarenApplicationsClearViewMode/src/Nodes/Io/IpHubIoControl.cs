@@ -64,9 +64,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
         {
             // Availability depends only on the node type; points are still built for other node
             // types when their parameters exist.
-            Available = nodeID == cliNodeIds.kNodeIpHubIo;
-            if (paramTable.TryGetBitFieldParam(ParameterKeys.kParamDigitalInputFilter, out var digiInParam) &&
-                paramTable.TryGetBitFieldParam(ParameterKeys.kParamDigitalOutputPWM, out var pwmOutParam))
+            Available = nodeID == cliNodeIds.NODEID_IP_HUB;
+            if (paramTable.TryGetBitFieldParam(ParameterKeys.kParamDigitalInputFilter, out INodeBitFieldParam digiInParam) &&
+                paramTable.TryGetBitFieldParam(ParameterKeys.kParamDigitalOutputPWM, out INodeBitFieldParam pwmOutParam))
             {
                 var restrictedIoFeature = false;
                 // The flag becomes true only when the RestrictedIO field exists and reads 0, and
@@ -111,7 +111,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                             // The digital-in filter key is tried first and the analog-in filter
                             // key second, so pin 4 tries 597 and then 636. Without either, the pin
                             // gets no digital-in configs even though its bit exists.
-                            if (paramTable.TryGetParam<double>((ParameterKeys)(DIG_IN_FILT_FIRST_KEY + i), out var digiInFiltParam) ||
+                            if (paramTable.TryGetParam<double>((ParameterKeys)(DIG_IN_FILT_FIRST_KEY + i), out INodeParameter<double> digiInFiltParam) ||
                                 paramTable.TryGetParam<double>((ParameterKeys)(AN_IN_FILT_FIRST_KEY + i), out digiInFiltParam))
                             {
                                 // npn, pnp use the same bit in this parameter.
@@ -129,8 +129,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                         if (restrictedIoFeature)
                         {
                             // Analog is only supported without restricted IO.
-                            if (!paramTable.TryGetParam<double>((ParameterKeys)(AN_IN_FIRST_KEY + i), out var analogParam) ||
-                                !paramTable.TryGetParam<double>((ParameterKeys)(AN_IN_FILT_FIRST_KEY + i), out var anFiltParam))
+                            if (!paramTable.TryGetParam<double>((ParameterKeys)(AN_IN_FIRST_KEY + i), out INodeParameter<double> analogParam) ||
+                                !paramTable.TryGetParam<double>((ParameterKeys)(AN_IN_FILT_FIRST_KEY + i), out INodeParameter<double> anFiltParam))
                                 continue;
 
                             // since analog and analog out only use 1 pin, these do not have a configBit and only exist as supporting params. 
@@ -166,7 +166,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                             {
                                 // With the flag set, a missing PWM parameter (607 + i) drops the
                                 // whole pin.
-                                if (!paramTable.TryGetParam<uint>((ParameterKeys)(PWM_OUT_FIRST_KEY + i), out var pwmParam))
+                                if (!paramTable.TryGetParam<uint>((ParameterKeys)(PWM_OUT_FIRST_KEY + i), out INodeParameter<uint> pwmParam))
                                     continue;
 
                                 supportedConfigs.Add(IoPointConfig.PushPullPwmDigitalOut, pwmParam);
@@ -200,7 +200,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                                 // With the flag set, the analog-output pin is dropped when its
                                 // filter parameter is missing; otherwise the filter is stored as
                                 // the AnalogOut config's parameter.
-                                if (!paramTable.TryGetParam<double>(ParameterKeys.kParamAOut0Filter, out var anOut0Filter))
+                                if (!paramTable.TryGetParam<double>(ParameterKeys.kParamAOut0Filter, out INodeParameter<double> anOut0Filter))
                                     continue;
 
                                 supportedConfigs.Add(IoPointConfig.AnalogOut, anOut0Filter);
@@ -211,8 +211,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                         // These lookups are optional: each out variable stays null when its
                         // parameter is missing and is passed to the point as it is.
                         paramTable.TryGetField(ParameterKeys.kParamOutputDriverOverload, "OutputOverloaded", out var dioOverloadField); 
-                        paramTable.TryGetParam<double>((ParameterKeys)(DIGILOG_LOW_FIRST_KEY + i * 2), out var digiLogLowParam);
-                        paramTable.TryGetParam<double>((ParameterKeys)(DIGILOG_HIGH_FIRST_KEY + i * 2), out var digiLogHighParam);
+                        paramTable.TryGetParam<double>((ParameterKeys)(DIGILOG_LOW_FIRST_KEY + i * 2), out INodeParameter<double> digiLogLowParam);
+                        paramTable.TryGetParam<double>((ParameterKeys)(DIGILOG_HIGH_FIRST_KEY + i * 2), out INodeParameter<double> digiLogHighParam);
                         paramTable.TryGetField(ParameterKeys.kParamIoOvtStatus, $"I/O {i} Overvoltage", out var overvoltageParam);
 
                         var ioPointName = (IoPointName)(IO_POINT_FIRST_NAME + i);

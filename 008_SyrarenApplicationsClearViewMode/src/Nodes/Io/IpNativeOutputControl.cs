@@ -23,13 +23,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
         public IpNativeOutputControl(IParameterTable paramTable, INodeAccessLevel accessLevel)
         {
             // Instantiate the param bitfield and field class members
-            paramTable.TryGetBitFieldParam((sFndCLIWrapper.ParameterKeys)BitFieldParamKey.DigitalOutputMode, out m_controlWord);
+            paramTable.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.DigitalOutputMode, out m_controlWord);
             m_controlWord?.TryGetField("GPOA", out m_digitalOutputA);
             m_controlWord?.TryGetField("GPOB", out m_digitalOutputB);
             // Get the auto brake field for brake B control
-            paramTable.TryGetField((sFndCLIWrapper.ParameterKeys)ParameterKeys.DigitalOutputs, "AutoBrake", out m_autoBrakeField);
+            paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.DigitalOutputs, "AutoBrake", out m_autoBrakeField);
             // Get the io B state field for brake B control
-            paramTable.TryGetField((sFndCLIWrapper.ParameterKeys)ParameterKeys.DigitalOutputs, "IO B State", out m_ioBState);
+            paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.DigitalOutputs, "IO B State", out m_ioBState);
 
             m_accessLevel = accessLevel;
 
@@ -66,7 +66,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                     && (m_digitalOutputA != null && m_digitalOutputA.WriteAccess)
                     && m_digitalOutputB != null && m_digitalOutputB.WriteAccess
                     && m_autoBrakeField != null && m_autoBrakeField.WriteAccess
-                    && m_accessLevel.Current >= AccessLevel.Advanced;
+                    && m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
             }
         }
 

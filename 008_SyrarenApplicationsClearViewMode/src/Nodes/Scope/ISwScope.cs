@@ -11,14 +11,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 {
     public interface ISwScope : IDisposable
     {
-        event EventHandler DataPointEvent;
+        event EventHandler DataPointReceived;
         bool DataPointEventHasHandlers { get; }
         /// <summary>
         /// true if Data Acquisition is running; otherwise false
         /// </summary>
         bool DataAcqRunning { get; }
         ParamApplication<double>[] MonitorAmplPerDiv { get; }
-        IDictionary<ScopeVariablesEnum, cliUnitTypes> ScopeVariableUnits { get; }
+        IDictionary<ScopeVariable, cliUnitTypes> ScopeVariableUnits { get; }
         ParamApplication<double> TriggerLevel { get; }
         /// <summary>
         /// Starts Data Acquisition. No-op if Data Acquisition is already running.
@@ -44,7 +44,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
         void CancelDataAcqTask();
         internal Task<List<IDataAcqPoint>> StartDataAcqTask(double captureTimeMs, IProgress<bool> readyToTrigger, bool waitForMotion = true);
 
-        void ChangeMonState(ushort index, ScopeVariablesEnum newVar, double fullScale, double filterTC = 0);
+        void ChangeMonState(ushort index, ScopeVariable newVar, double fullScale, double filterTC = 0);
         void ReloadMonState();
+        IMonitorState GetMonitorState(ushort index);
     }
 }

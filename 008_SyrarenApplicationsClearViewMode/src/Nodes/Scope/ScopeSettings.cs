@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 
-using Syraren.Utilities.MvvmToolKit;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Syraren.Utilities.Persistence;
 
 namespace Syraren.Applications.ClearView.Model.Nodes.Scope

@@ -1,4 +1,4 @@
-using Syraren.Utilities.MvvmToolKit;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Syraren.Utilities.Persistence;
 
 namespace Syraren.Applications.ClearView.Model.Nodes.Scope

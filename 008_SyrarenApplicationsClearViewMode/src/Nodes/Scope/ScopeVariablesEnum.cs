@@ -7,7 +7,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
     /// <summary>
     /// The ScopeVariable IDs
     /// </summary>
-    public enum ScopeVariablesEnum
+    public enum ScopeVariable
     {
         [Description("Measured Velocity")]
         VelMeas = 2,

@@ -135,47 +135,47 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 		public IDictionary<ScopeVariable, cliUnitTypes> ScopeVariableUnits { get; } = new Dictionary<ScopeVariable, cliUnitTypes>{
 			{
 				ScopeVariable.DirectionalTracking,
-				cliUnitTypes.UNIT_COUNTS
+				cliUnitTypes.DX_TICK
 			},
 			{
 				ScopeVariable.VelCmd,
-				cliUnitTypes.UNIT_VEL_RPM
+				cliUnitTypes.VEL_RPM
 			},
 			{
 				ScopeVariable.TrqMeasPeak,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.TrqCmdUtil,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.VelErrGated,
-				cliUnitTypes.UNIT_VEL_RPM
+				cliUnitTypes.VEL_RPM
 			},
 			{
 				ScopeVariable.VelErr,
-				cliUnitTypes.UNIT_VEL_RPM
+				cliUnitTypes.VEL_RPM
 			},
 			{
 				ScopeVariable.BusVolts,
-				cliUnitTypes.UNIT_VOLTS
+				cliUnitTypes.VOLT
 			},
 			{
 				ScopeVariable.MaxPhaseVolts,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.TrqCmd,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.PosnMeas,
-				cliUnitTypes.UNIT_COUNTS
+				cliUnitTypes.DX_TICK
 			},
 			{
 				ScopeVariable.AccCmd,
-				cliUnitTypes.UNIT_RPM_SEC
+				cliUnitTypes.VEL_TICKS_S2
 			},
 			{
 				ScopeVariable.JrkCmd,
@@ -183,51 +183,51 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			},
 			{
 				ScopeVariable.TrqTrackingPeak,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.TrqErr,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.VelMeas,
-				cliUnitTypes.UNIT_VEL_RPM
+				cliUnitTypes.VEL_RPM
 			},
 			{
 				ScopeVariable.Integrator,
-				cliUnitTypes.UNIT_NONE
+				cliUnitTypes.NO_UNIT
 			},
 			{
 				ScopeVariable.DCurrentMeas,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.SineR,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.VoltsD,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.VoltsQ,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.CmdVel,
-				cliUnitTypes.UNIT_VEL_RPM
+				cliUnitTypes.VEL_RPM
 			},
 			{
 				ScopeVariable.TrqMeas,
-				cliUnitTypes.UNIT_TRQ_AMPS
+				cliUnitTypes.CURRENT
 			},
 			{
 				ScopeVariable.PreRASCmdVel,
-				cliUnitTypes.UNIT_VEL_RPM
+				cliUnitTypes.VEL_RPM
 			},
 			{
 				ScopeVariable.ECatTargetPosition,
-				cliUnitTypes.UNIT_COUNTS
+				cliUnitTypes.DX_TICK
 			}
 		};
 
@@ -262,18 +262,18 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			m_dataAcquisition = new DataAcquisition.DataAcquisition((ushort)m_nodeAddress.MultiAddress);
 			// Each TryGet leaves its field null when the table lacks the entry. The limit
 			// calculations then fall back to fixed defaults rather than failing.
-			paramTable.TryGetParam(ParameterKeys.SYS_SAMPLE_RATE, out m_sampleRate);
-			paramTable.TryGetParam(ParameterKeys.LIM_SPEED, out m_speedLim);
+			paramTable.TryGetParam(ParameterKeys.SampleRate, out m_sampleRate);
+			paramTable.TryGetParam(ParameterKeys.SpeedLimit, out m_speedLim);
 			paramTable.TryGetField(ParameterKeys.PLNT_FLAG, "Scope Sampling", out m_overSamplingFld);
-			paramTable.TryGetParam(ParameterKeys.MTR_ENC_DENSITY, out m_encDens);
-			paramTable.TryGetParam(ParameterKeys.MTR_RESOLUTION_ACTIVE, out m_stepResActive);
-			paramTable.TryGetParam(ParameterKeys.LIM_BUS_V_MAX, out m_busVMax);
+			paramTable.TryGetParam(ParameterKeys.EncoderDensity, out m_encDens);
+			paramTable.TryGetParam(ParameterKeys.StepResActive, out m_stepResActive);
+			paramTable.TryGetParam(ParameterKeys.BusVoltageMax, out m_busVMax);
 			paramTable.TryGetParam(ParameterKeys.MTR_ILIMIT, out m_iMax);
 			paramTable.TryGetParam(ParameterKeys.MTR_ADC_SAT, out m_adcMax);
-			paramTable.TryGetParam(ParameterKeys.SYS_SERIAL, out m_devID);
+			paramTable.TryGetParam(ParameterKeys.SerialNumber, out m_devID);
 			paramTable.TryGetField(ParameterKeys.SYS_VERSION, "Product", out m_firmwareType);
 			paramTable.TryGetField(ParameterKeys.SYS_VERSION, "HwPlatform", out m_hwPlatform);
-			if (paramTable.TryGetParamBase(ParameterKeys.SYS_VER_FWREV, out var paramBase) && paramBase is IFirmwareVersionParam firmwareVersion)
+			if (paramTable.TryGetParamBase(ParameterKeys.SYS_VER_FWREV, out INodeParameterBase paramBase) && paramBase is IFirmwareVersionParam firmwareVersion)
 			{
 				m_firmwareVersion = firmwareVersion;
 			}
@@ -324,7 +324,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			IParameterBase paramBase4;
 			// All three channel 0 parameters must exist with the expected types; if any is missing
 			// or of another type, construction fails with ArgumentNullException.
-			if (!paramTable.TryGetParamBase(ParameterKeys.MON_AMPL, out paramBase2) || !(paramBase2 is ParamApplication<double> monAmplitude0) || !paramTable.TryGetParamBase(ParameterKeys.MON_FILT_TC, out paramBase3) || !(paramBase3 is ParamApplication<double> monFilter0) || !paramTable.TryGetParamBase(ParameterKeys.MON_VARIABLE, out paramBase4) || !(paramBase4 is ParamApplication<ushort> monVariable0))
+			if (!paramTable.TryGetParamBase(ParameterKeys.MonitorAmplitude, out paramBase2) || !(paramBase2 is ParamApplication<double> monAmplitude0) || !paramTable.TryGetParamBase(ParameterKeys.MonitorFiltered, out paramBase3) || !(paramBase3 is ParamApplication<double> monFilter0) || !paramTable.TryGetParamBase(ParameterKeys.MonitorVariable, out paramBase4) || !(paramBase4 is ParamApplication<ushort> monVariable0))
 			{
 				throw new ArgumentNullException("paramTable", "No available monitor channels");
 			}
@@ -337,7 +337,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			// Per-division mirror of the amplitude under the same key; UseMinMax makes it honour
 			// the limits copied from the amplitude through the MinChanged and MaxChanged handlers
 			// above.
-			MonitorAmplPerDiv[0] = new ParamApplication<double>(ParameterKeys.MON_AMPL, monAmplitude0.Size, monAmplitude0.CliUnitTypes, ParamGroups.ALWAYS, null, usesPersistedValue: true)
+			MonitorAmplPerDiv[0] = new ParamApplication<double>(ParameterKeys.MonitorAmplitude, monAmplitude0.Size, monAmplitude0.CliUnitTypes, ParamGroups.MiscellaneousInfo, null, writeAccess: true)
 			{
 				UseMinMax = true
 			};
@@ -351,7 +351,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			IParameterBase paramBase5;
 			IParameterBase paramBase6;
 			IParameterBase paramBase7;
-			if (paramTable.TryGetParamBase(ParameterKeys.MON_AMPL_SLAVE, out paramBase5) && paramBase5 is ParamApplication<double> monAmplitude1 && paramTable.TryGetParamBase(ParameterKeys.MON_FILT_TC_SLAVE, out paramBase6) && paramBase6 is ParamApplication<double> monFilter1 && paramTable.TryGetParamBase(ParameterKeys.MON_VARIABLE_SLAVE, out paramBase7) && paramBase7 is ParamApplication<ushort> monVariable)
+			if (paramTable.TryGetParamBase(ParameterKeys.MonitorAmplitude1, out paramBase5) && paramBase5 is ParamApplication<double> monAmplitude1 && paramTable.TryGetParamBase(ParameterKeys.MonitorFiltered1, out paramBase6) && paramBase6 is ParamApplication<double> monFilter1 && paramTable.TryGetParamBase(ParameterKeys.MonitorVariable1, out paramBase7) && paramBase7 is ParamApplication<ushort> monVariable)
 			{
 				m_monState[1] = new MonitorState();
 				m_monAmplitude[1] = monAmplitude1;
@@ -359,14 +359,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 				m_monVariable[1] = monVariable;
 				m_monAmplitude[1].MinValueChanged.AddHandler(MonitorAmplitude1_MinChanged);
 				m_monAmplitude[1].MaxValueChanged.AddHandler(MonitorAmplitude1_MaxChanged);
-				MonitorAmplPerDiv[1] = new ParamApplication<double>(ParameterKeys.MON_AMPL_SLAVE, monAmplitude1.Size, monAmplitude1.CliUnitTypes, ParamGroups.ALWAYS, null, usesPersistedValue: true)
+				MonitorAmplPerDiv[1] = new ParamApplication<double>(ParameterKeys.MonitorAmplitude1, monAmplitude1.Size, monAmplitude1.CliUnitTypes, ParamGroups.MiscellaneousInfo, null, writeAccess: true)
 				{
 					UseMinMax = true
 				};
 				InitializeMonitor(1);
 				// The trigger level uses channel 1 units; UpdateMonVarUnits keeps it in step when
 				// the channel 1 variable changes.
-				TriggerLevel = new ParamApplication<double>(ParameterKeys.MON_AMPL_SLAVE, monAmplitude0.Size, monAmplitude1.CliUnitTypes, ParamGroups.ALWAYS, null, usesPersistedValue: true)
+				TriggerLevel = new ParamApplication<double>(ParameterKeys.MonitorAmplitude1, monAmplitude0.Size, monAmplitude1.CliUnitTypes, ParamGroups.MiscellaneousInfo, null, writeAccess: true)
 				{
 					UseMinMax = false
 				};
@@ -379,11 +379,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 				m_monFilter[1]?.ValueChanged.AddHandler(Monitor1Filter_Changed);
 				// Four-signal mode is chosen only when a second channel exists; otherwise the
 				// device runs in two-signal mode.
-				m_dataAcquisition.AcquisitionMode = AcqMode.AM_4SIGNAL_4US;
+				m_dataAcquisition.AcquisitionMode = AcqMode.DualChannel;
 			}
 			else
 			{
-				m_dataAcquisition.AcquisitionMode = AcqMode.AM_2SIGNAL;
+				m_dataAcquisition.AcquisitionMode = AcqMode.SingleChannel;
 			}
 			m_acquisitionModeChanged = new WeakEvent<EventArgs>();
 			m_notifyCancellationTokenSource = new CancellationTokenSource();
@@ -535,11 +535,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 				}
 				else
 				{
-					monAmplitude.CliUnitTypes = cliUnitTypes.UNIT_NONE;
-					monAmplPerDiv.CliUnitTypes = cliUnitTypes.UNIT_NONE;
+					monAmplitude.CliUnitTypes = cliUnitTypes.NO_UNIT;
+					monAmplPerDiv.CliUnitTypes = cliUnitTypes.NO_UNIT;
 					if (index == 1 && TriggerLevel != null)
 					{
-						TriggerLevel.CliUnitTypes = cliUnitTypes.UNIT_NONE;
+						TriggerLevel.CliUnitTypes = cliUnitTypes.NO_UNIT;
 					}
 				}
 			}
@@ -1039,10 +1039,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 							MoveStates moveState = newPoint.MoveState;
 							switch (moveState)
 							{
-							case MoveStates.MOVE_STATE_MOVING:
-							case MoveStates.MOVE_STATE_ACCELERATING:
-							case MoveStates.MOVE_STATE_DECELERATING:
-							case MoveStates.MOVE_STATE_SETTLING:
+							case MoveStates.DACQ_MSTATE_OUT_RANGE:
+							case MoveStates.DACQ_MSTATE_POS_OUT:
+							case MoveStates.DACQ_MSTATE_NEG_OUT:
+							case MoveStates.DACQ_MSTATE_SETTLING:
 								if (triggerArmed)
 								{
 									triggerDetected = triggerArmed;
@@ -1177,7 +1177,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 						{
 							if (!item.Valid)
 							{
-								MessageWindowLogger.LogMessage("Data acquisition gap in the stream due to invalid sequence.", m_nodeAddress, disableOverwrite: false);
+								MessageWindowLogger.LogMessage("Data acquisition gap in the stream due to invalid sequence.", m_nodeAddress, isError: false);
 								item = new EmptyDataAcqPoint(item);
 							}
 							this.DataPointReceived?.Invoke(item, EventArgs.Empty);
@@ -1233,9 +1233,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 		{
 			get
 			{
-				if (m_overSamplingFld != null && m_overSamplingFld.Value == 1 && m_dataAcquisition.AcquisitionMode == AcqMode.AM_2SIGNAL)
+				if (m_overSamplingFld != null && m_overSamplingFld.Value == 1 && m_dataAcquisition.AcquisitionMode == AcqMode.SingleChannel)
 				{
-					return AcqMode.AM_4SIGNAL_2US;
+					return AcqMode.SingleChannelOversampled;
 				}
 				return m_dataAcquisition.AcquisitionMode;
 			}
@@ -1244,9 +1244,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 				AcqMode acqMode = value;
 				if (m_overSamplingFld != null)
 				{
-					if (value == AcqMode.AM_4SIGNAL_2US)
+					if (value == AcqMode.SingleChannelOversampled)
 					{
-						acqMode = AcqMode.AM_2SIGNAL;
+						acqMode = AcqMode.SingleChannel;
 						m_overSamplingFld.ValueSetRequest(1u);
 					}
 					else
@@ -1257,9 +1257,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 				// Four-signal 4 µs mode needs firmware major version 2 or above; otherwise it
 				// becomes two-signal. With no firmware version parameter the comparison is false
 				// and the mode is kept.
-				if (acqMode == AcqMode.AM_4SIGNAL_4US && m_firmwareVersion?.Major < 2)
+				if (acqMode == AcqMode.DualChannel && m_firmwareVersion?.Major < 2)
 				{
-					acqMode = AcqMode.AM_2SIGNAL;
+					acqMode = AcqMode.SingleChannel;
 				}
 				try
 				{
@@ -1290,13 +1290,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 				int num;
 				switch (AcquisitionMode)
 				{
-				case AcqMode.AM_4SIGNAL_4US:
+				case AcqMode.DualChannel:
 					num = 4;
 					break;
 				default:
 					num = 1;
 					break;
-				case AcqMode.AM_2SIGNAL:
+				case AcqMode.SingleChannel:
 					num = ((m_overSamplingFld != null && m_overSamplingFld.Value == 1) ? 1 : 2);
 					break;
 				}
@@ -1321,7 +1321,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 		/// </summary>
 		public bool IsBelowTriggerLevel(IDataAcqPoint point)
 		{
-			double trace1Value = point.get_TraceValue(2);
+			double trace1Value = point[2];
 			double? num = TriggerLevel?.Value;
 			double? num2 = m_monAmplitude[1]?.Value;
 			double? normalizedTriggerLevel;
@@ -1347,7 +1347,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 		/// </summary>
 		public bool IsAboveTriggerLevel(IDataAcqPoint point)
 		{
-			double trace1Value = point.get_TraceValue(2);
+			double trace1Value = point[2];
 			double? num = TriggerLevel?.Value;
 			double? num2 = m_monAmplitude[1]?.Value;
 			double? normalizedTriggerLevel;

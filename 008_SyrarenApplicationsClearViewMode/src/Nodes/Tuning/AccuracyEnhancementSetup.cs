@@ -17,7 +17,6 @@ using DataAcquisition;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Data.Model;
 using Syraren.Applications.ClearView.Model.Events;
-using Syraren.Applications.ClearView.Model.Nodes.Commands.V2;
 using Syraren.Applications.ClearView.Model.Nodes.Scope;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Controls.Scope;
@@ -336,7 +335,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             m_taskReadyToTrigger = new Progress<bool>();
 
             // fill in parameter pointers to member variables
-            m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.ENCODER_RESOLUTION_CU, out IParameter<int>? encRes);
+            m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.EncoderResolution, out IParameter<int>? encRes);
 
             /////For P-E/DS stage
             if ((m_node.Info.NodeType() == cliIInfo._nodeTypes.NODE_TYPE_STEPPER_P_E) || ((m_node.Info.NodeType() == cliIInfo._nodeTypes.NODE_TYPE_STEPPER_DS)))
@@ -346,7 +345,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 {
                     // A missing resolution falls back to encoder density only on stepper P-E and
                     // DS nodes; on other nodes it makes the check below throw.
-                    m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.ENCODER_DENSITY_CU, out encRes);
+                    m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.EncoderDensity, out encRes);
                 }
             }
 
@@ -362,9 +361,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             INodeCommand? alertsClear = m_commandFactory.TryGetCommand(CommandKey.AlertsClear);
             // AlertPresent is tried first and MotionBlocked second; if both are absent, the field
             // stays null.
-            if (!m_paramTable.TryGetField((ParameterKeys)ParameterKeys.STATUS, "AlertPresent", out m_alertPresentField))
+            if (!m_paramTable.TryGetField((ParameterKeys)ParameterKeys.Status1Rt, "AlertPresent", out m_alertPresentField))
             {
-                m_paramTable.TryGetField((ParameterKeys)ParameterKeys.STATUS, "MotionBlocked", out m_alertPresentField);
+                m_paramTable.TryGetField((ParameterKeys)ParameterKeys.Status1Rt, "MotionBlocked", out m_alertPresentField);
             }
             // check for NULL before setting class variables to retrieved values
             if (scope != null &&
@@ -374,22 +373,22 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 exceptionsClear != null &&
                 alertsClear != null &&
                 encRes != null &&
-                m_paramTable.TryGetParam(ParameterKeys.VELCMD_RPM, out IParameter<double>? cmdVel) && // velocity command (RPM)
-                m_paramTable.TryGetParam(ParameterKeys.ACCLIM_RPS, out IParameter<double>? accelLimit) && // acceleration limit (RPS/SEC)
-                m_paramTable.TryGetParam(ParameterKeys.ACCENH_EN_AMPL, out IParameter<int>? accEnhAmpl) && // accuracy enhancement amplitude parameter
-                m_paramTable.TryGetParam(ParameterKeys.ACCENH_EN_PHASE, out IParameter<int>? accEnhPhase) && // accuracy enhancement phase parameter
-                m_paramTable.TryGetParam(ParameterKeys.ENCODER_DENSITY_CU, out IParameter<int>? encoderDensity) &&  // mBlanket only
+                m_paramTable.TryGetParam(ParameterKeys.VelocityCmd, out IParameter<double>? cmdVel) && // velocity command (RPM)
+                m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out IParameter<double>? accelLimit) && // acceleration limit (RPS/SEC)
+                m_paramTable.TryGetParam(ParameterKeys.AccEnhAmpl, out IParameter<int>? accEnhAmpl) && // accuracy enhancement amplitude parameter
+                m_paramTable.TryGetParam(ParameterKeys.AccEnhPhase, out IParameter<int>? accEnhPhase) && // accuracy enhancement phase parameter
+                m_paramTable.TryGetParam(ParameterKeys.EncoderDensity, out IParameter<int>? encoderDensity) &&  // mBlanket only
                 m_paramTable.TryGetParam(ParameterKeys.PLANNER_PERIOD_US, out IParameter<double>? sampleRate) && // sample rate parameter
-                m_paramTable.TryGetParam(ParameterKeys.SPEEDLIMIT_RPM, out IParameter<double>? speedLimit) && // speed limit parameter
-                m_paramTable.TryGetParam(ParameterKeys.MOTOR_KE_VS_PK, out IParameter<double>? motorKe) && // motor KE parameter
-                m_paramTable.TryGetParam(ParameterKeys.BUS_VOLTAGE_AT_ENABLE_V, out IParameter<double>? busAtEnable) && // bus voltage at enable parameter
-                m_paramTable.TryGetParam(ParameterKeys.MOTOR_POLES, out IParameter<int>? poles) && // motor POLES... can be 0?
+                m_paramTable.TryGetParam(ParameterKeys.SpeedLimit, out IParameter<double>? speedLimit) && // speed limit parameter
+                m_paramTable.TryGetParam(ParameterKeys.MotorKe, out IParameter<double>? motorKe) && // motor KE parameter
+                m_paramTable.TryGetParam(ParameterKeys.BusAtEnable, out IParameter<double>? busAtEnable) && // bus voltage at enable parameter
+                m_paramTable.TryGetParam(ParameterKeys.Poles, out IParameter<int>? poles) && // motor POLES... can be 0?
                 m_paramTable.TryGetParam(ParameterKeys.VAR_APT_ID, out IParameter<ushort>? monVar) && // select scope variable
                 m_paramTable.TryGetParam(ParameterKeys.VAR_APT_AIN_CORRELATION, out IParameter<double>? monAmpl) && // select scope variable
                 m_paramTable.TryGetParam(ParameterKeys.VAR_APT_CUTOFF_FREQUENCY_HZ, out IParameter<double>? monFilter) && // select scope variable
-                m_paramTable.TryGetBitFieldParam(ParameterKeys.STATUS_ATTN_RISE, out IBitFieldParam? statusAttnRiseReg) && // at target vel
-                m_paramTable.TryGetField(ParameterKeys.STATUS, "ShutdownState", out IParamField? shutdownState) && // shut down state mBlanket only
-                m_paramTable.TryGetField(ParameterKeys.STATUS_ATTN_RISE, "AtTargetVel", out IParamField? atVelocity)) // at velocity in velocity control mBlanket only
+                m_paramTable.TryGetBitFieldParam(ParameterKeys.Status1AttnRise, out IBitFieldParam? statusAttnRiseReg) && // at target vel
+                m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ShutdownState", out IParamField? shutdownState) && // shut down state mBlanket only
+                m_paramTable.TryGetField(ParameterKeys.Status1AttnRise, "AtTargetVel", out IParamField? atVelocity)) // at velocity in velocity control mBlanket only
             {
                 // Reached only when every item above was found, which lets the readonly members be
                 // non-null from here on.
@@ -661,7 +660,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             TekLogger.LogInfo(" ----- Accuracy Enhancement Start ---- ");
 
             // The earlier mode was saved by SaveScopeState and comes back in RestoreScopeState.
-            m_scope.AcquisitionMode = AcqMode.ACQ_MODE_DIRECT;
+            m_scope.AcquisitionMode = AcqMode.SingleChannel;
 
             ClearLastMove();
 
@@ -805,7 +804,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             // FFT of trace 0 over the whole capture; an empty capture gives an empty magnitude
             // array.
             m_fftMagPts = m_varPts.Count > 0 ?
-                          FFT.CalcMagnitude(m_varPts.Select(x => x.get_TraceValue(0)).ToList(), 0, (uint)(m_varPts.Count - 1), true) :
+                          FFT.CalcMagnitude(m_varPts.Select(x => (double)x[0]).ToList(), 0, (uint)(m_varPts.Count - 1), true) :
                           Array.Empty<double>();
 
             m_fftComplete.Invoke(m_fftMagPts, m_scopeFftMaxFreq);
@@ -818,7 +817,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             var scopeData = new XyDataSeries<double, double>();
             for (var i = 0; i < points.Count; i++)
             {
-                scopeData.Append(i * sampleTime, points[i].get_TraceValue(0));
+                scopeData.Append(i * sampleTime, points[i][0]);
             }
 
             m_updateScopeDataPlotEvent.Invoke(

@@ -317,10 +317,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 && m_paramTable.TryGetParam(ParameterKeys.PO, out IParameter<int> motorIndexParam)
                 && m_paramTable.TryGetParam<int>(ParameterKeys.ED, out IParameter<int> encDensParam)
                 && m_paramTable.TryGetParam<int>(ParameterKeys.MP, out IParameter<int> polesParam)
-                && m_paramTable.TryGetParam<double>(ParameterKeys.RO, out IParameter<double> roParam)
-                && m_paramTable.TryGetBitFieldParam(ParameterKeys.CFG1, out IBitFieldParam config1Param)
-                && m_paramTable.TryGetBitFieldParam(ParameterKeys.CFG0, out IBitFieldParam configParam)
-                && m_paramTable.TryGetParam<double>(ParameterKeys.KE, out IParameter<double> keParam)
+                && m_paramTable.TryGetParam<double>(ParameterKeys.Ro, out IParameter<double> roParam)
+                && m_paramTable.TryGetBitFieldParam(ParameterKeys.Config1Register, out IBitFieldParam config1Param)
+                && m_paramTable.TryGetBitFieldParam(ParameterKeys.ConfigRegister, out IBitFieldParam configParam)
+                && m_paramTable.TryGetParam<double>(ParameterKeys.MotorKe, out IParameter<double> keParam)
                 && m_paramTable.TryGetParam<double>(ParameterKeys.BAE, out IParameter<double> baeParam)
                 && m_paramTable.TryGetParam<double>(ParameterKeys.CTD, out IParameter<double> tuneDelayParam)
                 && m_paramTable.TryGetParam<double>(ParameterKeys.MA, out IParameter<double> angleParam)
@@ -425,7 +425,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         {
             // Update runs state steps only while this holds; with lower access the loop keeps
             // ticking without progressing.
-            if (m_accessLevel.Current >= Nodes.AccessLevel.AccessLevel.Tuning)
+            if (m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.TUNE)
             {
                 return true;
             }
@@ -474,10 +474,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             int satCount = 0;
             foreach (var dataAcqPoint in points)
             {
-                if (dataAcqPoint.Exception == ExceptionStates.PostSat
-                   || dataAcqPoint.Exception == ExceptionStates.NegSat
-                   || dataAcqPoint.Exception == ExceptionStates.PosVeloSat
-                   || dataAcqPoint.Exception == ExceptionStates.NegVeloSat)
+                if (dataAcqPoint.Exception == ExceptionStates.DACQ_EXCP_POS_LIMIT
+                   || dataAcqPoint.Exception == ExceptionStates.DACQ_EXCP_NEG_LIMIT
+                   || dataAcqPoint.Exception == ExceptionStates.DACQ_EXCP_OVER_SPEED
+                   || dataAcqPoint.Exception == ExceptionStates.DACQ_EXCP_OVER_SPEED)
                 {
                     satCount++;
                     if (satCount >= ACCEL_DIVS)
@@ -513,7 +513,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             double count = 0;
             for (int i = minIndex; i <= maxIndex; i++)
             {
-                sum += points[i].GetTraceValue(TraceKeys.TraceA);
+                sum += points[i][0];
                 count++;
             }
 
@@ -608,7 +608,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         {
             // Single-shot capture at TARGET_TIMEBASE with trigger position 0%; channel 0 is
             // switched to VoltsD, the trace GetDataAverage reads as TraceA.
-            m_scope.AcquisitionMode = AcqMode.Single;
+            m_scope.AcquisitionMode = AcqMode.SingleChannel;
             Settings.TimeBase = TARGET_TIMEBASE;
             Settings.TriggerPosnPercent = 0;
             Settings.TriggerMode = 0; //hold off

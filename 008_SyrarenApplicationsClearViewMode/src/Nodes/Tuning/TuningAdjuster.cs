@@ -132,29 +132,29 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
             m_node = node;
 
-            IBitFieldParam misc = TestAndGetBitFieldParam(paramTable, ParameterKeys.MNP_MISC_HW_CONFIG);
+            IBitFieldParam misc = TestAndGetBitFieldParam(paramTable, ParameterKeys.ConfigHardware);
             m_hwPlatform = TestAndGetField(misc, "HwPlatform");
 
             // The flag passed is true only for ClearView or ClearLink node IDs.
-            m_trqTunings = new TorqueTuningDB((m_node.Info.Ex.NodeID == cliNodeIds.ClearView) || (m_node.Info.Ex.NodeID == cliNodeIds.ClearLink));
+            m_trqTunings = new TorqueTuningDB((m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC) || (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP));
 
             IBitFieldParam trackingControl = TestAndGetBitFieldParam(paramTable, ParameterKeys.MNP_DRIVE_MOTOR_TRACK_CNTL);
             m_fineTuneFld = TestAndGetField(trackingControl, "EnableFineTuning");
             m_disableNonLinearFld = TestAndGetField(trackingControl, "DisableNonLinearGains");
 
-            m_driveFineTune = TestAndGetParam<uint>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE);
-            m_kp = TestAndGetParam<int>(paramTable, ParameterKeys.MNP_TRACK_KP);
-            m_kpZero = TestAndGetParam<int>(paramTable, ParameterKeys.MNP_TRACK_KPZERO);
-            m_ki = TestAndGetParam<int>(paramTable, ParameterKeys.MNP_TRACK_KI);
-            m_kiZero = TestAndGetParam<int>(paramTable, ParameterKeys.MNP_TRACK_KIZERO);
-            m_kpFactor = TestAndGetParam<double>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE_KP_FACTOR);
-            m_kpzFactor = TestAndGetParam<double>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE_KPZ_FACTOR);
-            m_kiFactor = TestAndGetParam<double>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE_KI_FACTOR);
-            m_targetWindow = TestAndGetParam<int>(paramTable, ParameterKeys.MNP_MOTION_TARGET_WINDOW);
-            m_kip = TestAndGetParam<int>(paramTable, ParameterKeys.MNP_TORQ_KIP);
-            m_kipAdj = TestAndGetParam<int>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE_KIP_ADJ);
-            m_kii = TestAndGetParam<int>(paramTable, ParameterKeys.MNP_TORQ_KII);
-            m_kiiAdj = TestAndGetParam<int>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE_KII_ADJ);
+            m_driveFineTune = TestAndGetParam<uint>(paramTable, ParameterKeys.DriveFineTune);
+            m_kp = TestAndGetParam<int>(paramTable, ParameterKeys.Kp);
+            m_kpZero = TestAndGetParam<int>(paramTable, ParameterKeys.KpZero);
+            m_ki = TestAndGetParam<int>(paramTable, ParameterKeys.Ki);
+            m_kiZero = TestAndGetParam<int>(paramTable, ParameterKeys.KiZero);
+            m_kpFactor = TestAndGetParam<double>(paramTable, ParameterKeys.DriveKpFactor);
+            m_kpzFactor = TestAndGetParam<double>(paramTable, ParameterKeys.DriveKpzFactor);
+            m_kiFactor = TestAndGetParam<double>(paramTable, ParameterKeys.DriveKiFactor);
+            m_targetWindow = TestAndGetParam<int>(paramTable, ParameterKeys.TargetWin);
+            m_kip = TestAndGetParam<int>(paramTable, ParameterKeys.Kip);
+            m_kipAdj = TestAndGetParam<int>(paramTable, ParameterKeys.KipAdj);
+            m_kii = TestAndGetParam<int>(paramTable, ParameterKeys.Kii);
+            m_kiiAdj = TestAndGetParam<int>(paramTable, ParameterKeys.KiiAdj);
 
 
             // Set event handlers, then call them to do initial calculation and setting
@@ -173,12 +173,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             // Each effective gain is fetched, computed once by calling its handler directly
             // because no change event has fired yet, then subscribed to every input it reads. The
             // cast needs the table to return a ParamApplication<int> for these keys.
-            m_effKpOut = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE_KP_OUT);
+            m_effKpOut = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.EffKpout);
             EffKpOut_ValueChanged(this, EventArgs.Empty);
             m_kp.ValueChanged.AddHandler(EffKpOut_ValueChanged);
             m_kpFactor.ValueChanged.AddHandler(EffKpOut_ValueChanged);
 
-            m_effKpZero = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE_KP_ZERO);
+            m_effKpZero = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.EffKpzero);
             EffKpZero_ValueChanged(this, EventArgs.Empty);
             m_disableNonLinearFld.ValueChanged.AddHandler(EffKpZero_ValueChanged);
             m_kp.ValueChanged.AddHandler(EffKpZero_ValueChanged);
@@ -186,24 +186,24 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             m_kpZero.ValueChanged.AddHandler(EffKpZero_ValueChanged);
             m_kpzFactor.ValueChanged.AddHandler(EffKpZero_ValueChanged);
 
-            m_effKiOut = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE_KI_OUT);
+            m_effKiOut = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.EffKiout);
             EffKiOut_ValueChanged(this, EventArgs.Empty);
             m_ki.ValueChanged.AddHandler(EffKiOut_ValueChanged);
             m_kiFactor.ValueChanged.AddHandler(EffKiOut_ValueChanged);
 
-            m_effKiZero = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.MNP_DRIVE_FINE_TUNE_KI_ZERO);
+            m_effKiZero = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.EffKizero);
             EffKiZero_ValueChanged(this, EventArgs.Empty);
             m_disableNonLinearFld.ValueChanged.AddHandler(EffKiZero_ValueChanged);
             m_ki.ValueChanged.AddHandler(EffKiZero_ValueChanged);
             m_kiFactor.ValueChanged.AddHandler(EffKiZero_ValueChanged);
             m_kiZero.ValueChanged.AddHandler(EffKiZero_ValueChanged);
 
-            m_effKii = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.MNP_DRIVE_EFFECTIVE_GAIN_TORQ_KII);
+            m_effKii = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.EffKii);
             EffKii_ValueChanged(this, EventArgs.Empty);
             m_kii.ValueChanged.AddHandler(EffKii_ValueChanged);
             m_kiiAdj.ValueChanged.AddHandler(EffKii_ValueChanged);
 
-            m_effKip = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.MNP_DRIVE_EFFECTIVE_GAIN_TORQ_KIP);
+            m_effKip = (ParamApplication<int>)TestAndGetParam<int>(paramTable, ParameterKeys.EffKip);
             EffKip_ValueChanged(this, EventArgs.Empty);
             m_kip.ValueChanged.AddHandler(EffKip_ValueChanged);  // must know about torq_kip as part of loop
             m_kipAdj.ValueChanged.AddHandler(EffKip_ValueChanged);
@@ -355,8 +355,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             string[] toks;
             switch (m_node.Info.NodeType())
             {
-                case cliIInfo._nodeTypes.ClearView:
-                case cliIInfo._nodeTypes.ClearLink:
+                case cliIInfo._nodeTypes.CLEARPATH_SC:
+                case cliIInfo._nodeTypes.CLEARPATH_SC_ADV:
                     {
                         toks = m_node.Info.Model.Value().Split("-");
                         if (toks.Length >= 3)

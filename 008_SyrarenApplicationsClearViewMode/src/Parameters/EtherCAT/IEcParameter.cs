@@ -5,7 +5,7 @@ using Syraren.Utilities.WeakEvents;
 
 namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
 {
-    public interface IEcParameter<T> : IEcParameterBase
+    public interface IEcParameter<T> : IEcParameterBase, IParameter<T>
         where T : System.IConvertible, System.IComparable
     {
         /// <summary>

@@ -5,7 +5,7 @@ using sFndCLIWrapper;
 
 namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
 {
-    public interface IEcParameterBase
+    public interface IEcParameterBase : IParameterBase
     {
         IWeakEvent<ValueChangedEventArgs<byte[]>> ValueChanged { get; }
         byte[] ValueRaw { get; }
@@ -47,5 +47,10 @@ namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
         IUnit? UnitType { get; }
 
         bool HasValueWatchers { get;  }
+
+        /// <summary>   True while the object is mapped into running process data. </summary>
+        bool IsStreaming { get; set; }
+        /// <summary>   Raised when IsStreaming changes. </summary>
+        IWeakEvent<ValueChangedEventArgs<bool>> IsStreamingChanged { get; }
     }
 }

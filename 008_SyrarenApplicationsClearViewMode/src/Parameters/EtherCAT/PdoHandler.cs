@@ -44,7 +44,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
                 throw new ArgumentNullException(nameof(node), "EC Master Connected or 1C12:0 (RxPDO Assignment) not found.");
             }
 
-            m_node.TryGetParam(ParameterKeys.EcEsmState, out m_esmState);
+            m_node.TryGetParam(ParameterKeys.EsmState, out m_esmState);
             m_esmState?.ValueChanged.AddHandler(Connection_ValueChanged);
 
             m_masterConnected = masterconn;

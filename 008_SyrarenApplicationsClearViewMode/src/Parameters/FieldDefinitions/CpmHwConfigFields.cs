@@ -36,7 +36,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
             // Read once, when the predicate is built during GetFields. The returned lambda keeps
             // this result even if the node's info changes afterwards, and each of bits 16 and 17
             // gets its own capture.
-            bool isAcGreen = m_node.Info.Ex.HardwarePlatform == cliMNOptionReg._hwPlatforms.ACGreen;
+            bool isAcGreen = m_node.Info.Ex.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_AC_GREEN;
             // On AC Green hardware the test holds for any value, 0 included. Elsewhere it holds
             // only for a nonzero value, so a bit read as 0 fails and a bit read as 1 passes.
             return (value => isAcGreen || value != 0);

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using Syraren.Applications.ClearView.Model.Helpers;
 using sFndCLIWrapper;
+using static Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions.IRegisterFields;
 
 namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 {

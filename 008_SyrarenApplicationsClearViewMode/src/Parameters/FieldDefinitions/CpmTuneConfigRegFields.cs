@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using Syraren.Applications.ClearView.Model.Helpers;
 using sFndCLIWrapper;
+using static Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions.IRegisterFields;
 
 namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 {
@@ -27,7 +28,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         {
             // Both tests must hold: a ClearPath node with version code 9735 gets the name, while
             // code 9734, or any other node ID, leaves it null; both values are read on each call.
-            var isHomingStatus = (m_node.Info.Ex.NodeID == cliNodeIds.cliNodeIdClearPath && m_node.Info.FirmwareVersionCode.Value() >= 9735);
+            var isHomingStatus = (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_CP && m_node.Info.FirmwareVersionCode.Value() >= 9735);
             // Each CreateField works from the section the previous call left in temp; the widths
             // add up to 32, with the last field running from 24 to 31.
             BitVector32.Section temp;

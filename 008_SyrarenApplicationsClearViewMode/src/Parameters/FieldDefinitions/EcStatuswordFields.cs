@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Helpers;
+using static Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions.IRegisterFields;
 
 namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 {

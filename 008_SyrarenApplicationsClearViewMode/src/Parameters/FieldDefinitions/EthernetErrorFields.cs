@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using static Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions.IRegisterFields;
 
 namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 {

@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 {
-    public enum FieldStatesEnum
+    public enum FieldState
     {
         OnOff,
        [Description("No, Yes")]NoYes,
@@ -51,7 +51,16 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         [Description("Lead, Lag")]AcPhaseDir,
         WarningShutdown,
         Tpio1Sealed,
-        InputOutput
+        InputOutput,
+        InputOverride,
+        IoMode,
+        IoSelection,
+        MotorStatus,
+        MotorsAvailable,
+        PwmCarrier,
+        RelativePosn,
+        RestrictedIO,
+        MicroLoopMotorType
 
     }
 }

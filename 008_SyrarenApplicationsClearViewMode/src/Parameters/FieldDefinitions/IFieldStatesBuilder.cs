@@ -8,6 +8,6 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         public string DefaultFieldStateFormat { get; }
         public IFieldStatesBuilder AddState(uint bit, string state);
         public IFieldStatesBuilder SetDefaultStateFormat(string defaultState);
-        public IFieldStates build();
+        public IFieldStates Build();
     }
 }

@@ -23,7 +23,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         {
             // Read from the node on each call, so the names follow the node ID at the time
             // GetFields runs.
-            bool isIpNative = m_node.Info.Ex.NodeID == cliNodeIds.IPNATIVE;
+            bool isIpNative = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
             // The unnamed multi-bit entries cover bits 5 to 7, 18 to 19 and 22 to 31, so each
             // following flag lands on its stated lsb. The last span ends exactly at bit 32,
             // filling the word.

@@ -21,7 +21,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 
         public IReadOnlyList<FieldDefinition> GetFields()
         {
-            bool isAdvanced = m_node.Info.Ex.NodeID.IsAdvanced(m_node.Info.NodeType());
+            bool isAdvanced = HelperFunctions.IsAdvanced(m_node.Info.Ex.NodeID, m_node.Info.NodeType());
             return new List<FieldDefinition>
             {
                 CreateInitialField(out var section, isAdvanced ? "Move Dispatching" : null, 0, 1, null, FieldState.QueuedImmediate),

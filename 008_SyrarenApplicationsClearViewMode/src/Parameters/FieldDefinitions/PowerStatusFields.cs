@@ -16,16 +16,16 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
             // expects lsb 3, and after the direction bit it expects 4.
             return new List<FieldDefinition>
             {
-                CreateInitialField(out var section, "AcPhaseActive", 0, 3, fieldStatesEnum: FieldState.AcPhaseActive),
-                CreateField(ref section, "AcPhaseDir", 3, fieldStatesEnum: FieldState.AcPhaseDir),
-                CreateField(ref section, "AcPhaseActiveLast", 4, 3, fieldStatesEnum: FieldState.AcPhaseActive),
-                CreateField(ref section, "AcPhaseDirLast", 7, fieldStatesEnum: FieldState.AcPhaseDir),
-                CreateField(ref section, "AcPhaseActiveAccum", 8, 3, fieldStatesEnum: FieldState.AcPhaseActive),
-                CreateField(ref section, "AcPhaseDirAccum", 11, fieldStatesEnum: FieldState.AcPhaseDir),
-                CreateField(ref section, "InBusLoss", 12, fieldStatesEnum: FieldState.NoYes),
-                CreateField(ref section, "InWiringError", 13, fieldStatesEnum: FieldState.NoYes),
-                CreateField(ref section, "LogicPwrSupply", 14, fieldStatesEnum: FieldState.NoYes),
-                CreateField(ref section, "InUnderOperV", 15, fieldStatesEnum: FieldState.NoYes),
+                CreateInitialField(out var section, "AcPhaseActive", 0, 3, state: FieldState.AcPhaseActive),
+                CreateField(ref section, "AcPhaseDir", 3, state: FieldState.AcPhaseDir),
+                CreateField(ref section, "AcPhaseActiveLast", 4, 3, state: FieldState.AcPhaseActive),
+                CreateField(ref section, "AcPhaseDirLast", 7, state: FieldState.AcPhaseDir),
+                CreateField(ref section, "AcPhaseActiveAccum", 8, 3, state: FieldState.AcPhaseActive),
+                CreateField(ref section, "AcPhaseDirAccum", 11, state: FieldState.AcPhaseDir),
+                CreateField(ref section, "InBusLoss", 12, state: FieldState.NoYes),
+                CreateField(ref section, "InWiringError", 13, state: FieldState.NoYes),
+                CreateField(ref section, "LogicPwrSupply", 14, state: FieldState.NoYes),
+                CreateField(ref section, "InUnderOperV", 15, state: FieldState.NoYes),
             };
         }
     }

@@ -15,11 +15,11 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
             // offset 4 plus log2(16) gives 8.
             return new List<FieldDefinition>
             {
-                CreateInitialField(out var section, "PWM Carrier 0", 0, 4, fieldStatesEnum: FieldState.PwmCarrier),
-                CreateField(ref section, "PWM Carrier 1", 4, 4, fieldStatesEnum: FieldState.PwmCarrier),
-                CreateField(ref section, "PWM Carrier 2", 8, 4, fieldStatesEnum: FieldState.PwmCarrier),
-                CreateField(ref section, "PWM Carrier 3", 12, 4, fieldStatesEnum: FieldState.PwmCarrier),
-                CreateField(ref section, "PWM Carrier 4", 16, 4, fieldStatesEnum: FieldState.PwmCarrier),
+                CreateInitialField(out var section, "PWM Carrier 0", 0, 4, state: FieldState.PwmCarrier),
+                CreateField(ref section, "PWM Carrier 1", 4, 4, state: FieldState.PwmCarrier),
+                CreateField(ref section, "PWM Carrier 2", 8, 4, state: FieldState.PwmCarrier),
+                CreateField(ref section, "PWM Carrier 3", 12, 4, state: FieldState.PwmCarrier),
+                CreateField(ref section, "PWM Carrier 4", 16, 4, state: FieldState.PwmCarrier),
             };
         }
     }

@@ -26,7 +26,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         public IReadOnlyList<FieldDefinition> GetFields()
         {
             bool isPulseInOut = m_node.Info.Ex.HardwarePlatform == cliMNOptionReg._hwPlatforms.PULSE_IN_OUT;
-            bool isIpNative = m_node.Info.Ex.NodeID == cliNodeIds.IPNATIVE;
+            bool isIpNative = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
             bool isEcM = m_node.Info.Ex.NodeID == cliNodeIds.ECM;
             // Where the name depends on platform or node ID, ShowIfNonZero is still passed, so a
             // null name there does not fall back to the always-hidden default. The unnamed 3-bit

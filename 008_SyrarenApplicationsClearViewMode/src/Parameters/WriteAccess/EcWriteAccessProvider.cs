@@ -56,7 +56,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.WriteAccess
                 // needs CLI_USER, and the rest need CLI_FULL.
                 if (!m_parameter.IsWriteablePreOp)
                 {
-                    m_paramAccessLevel = cliNodeAccessLevel.CLI_NONE;
+                    m_paramAccessLevel = cliNodeAccessLevel.READ_ONLY;
                 }
                 else
                 {
@@ -66,11 +66,11 @@ namespace Syraren.Applications.ClearView.Model.Parameters.WriteAccess
                         m_parameter.Index != 0x607A &&
                         m_parameter.Index != 0x60FF)
                     {
-                        m_paramAccessLevel = cliNodeAccessLevel.CLI_USER;
+                        m_paramAccessLevel = cliNodeAccessLevel.READ_ONLY;
                     }
                     else
                     {
-                        m_paramAccessLevel = cliNodeAccessLevel.CLI_FULL;
+                        m_paramAccessLevel = cliNodeAccessLevel.FULL;
                     }
                 }
             }
@@ -115,7 +115,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.WriteAccess
             // IsWriteable, values 0 and 1 need no phase flag, while 2, 4 and 8 need
             // IsWriteablePreOp, IsWriteableSafeOp or IsWriteableOp respectively; with value 4 and
             // IsWriteableSafeOp false the result is false, as for any other value.
-            WriteAccess = m_paramAccessLevel != cliNodeAccessLevel.CLI_NONE && 
+            WriteAccess = m_paramAccessLevel != cliNodeAccessLevel.READ_ONLY && 
                           curAccessLevel >= m_paramAccessLevel &&
                           m_parameter.IsWriteable &&
                           m_esmState != null && (

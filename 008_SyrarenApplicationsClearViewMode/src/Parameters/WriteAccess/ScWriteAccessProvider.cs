@@ -78,7 +78,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.WriteAccess
             var curAccessLevel = m_accessLevel.Current;
             // Compares enum values, so a required CLI_USER is met by CLI_USER or any greater
             // level, while a CLI_NONE requirement denies every level.
-            WriteAccess = m_paramAccessLevel != cliNodeAccessLevel.CLI_NONE && curAccessLevel >= m_paramAccessLevel;
+            WriteAccess = m_paramAccessLevel != cliNodeAccessLevel.READ_ONLY && curAccessLevel >= m_paramAccessLevel;
         }
 
         #endregion

@@ -40,7 +40,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.WriteAccess
         private void NodeAccessLevelChanged(object sender, EventArgs e)
         {
             cliNodeAccessLevel accessLevel = m_nodeAccessLevel.Current;
-            WriteAccess =   (m_paramAccessLevel != cliNodeAccessLevel.None) && 
+            WriteAccess =   (m_paramAccessLevel != cliNodeAccessLevel.READ_ONLY) && 
                             ((int)accessLevel >= (int)m_paramAccessLevel);
         }
     }

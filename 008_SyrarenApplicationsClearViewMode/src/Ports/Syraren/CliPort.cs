@@ -40,8 +40,8 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
 
         // Velocity/Accel/Torque unit preferences to put directly on nodes
         private const cliNodeVelocityUnits DEFAULT_VELOCITY_UNITS = cliNodeVelocityUnits.COUNTS_PER_SEC;
-        private const cliNodeAccelerationUnits DEFAULT_ACCELERATION_UNITS = cliNodeAccelerationUnits.COUNTS_PER_SEC_SEC;
-        private const cliNodeTorqueUnits DEFAULT_TORQUE_UNITS = cliNodeTorqueUnits.PER_UNIT;
+        private const cliNodeAccelerationUnits DEFAULT_ACCELERATION_UNITS = cliNodeAccelerationUnits.COUNTS_PER_SEC2;
+        private const cliNodeTorqueUnits DEFAULT_TORQUE_UNITS = cliNodeTorqueUnits.PCT_MAX;
 
         private readonly cliIPort m_cliPort;
 
@@ -136,7 +136,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
             for (int i = 0; i < m_cliPort.NodeCount(); i++)
             {
                 _nodeTypes nodeType = m_cliPort.Nodes(i).Info.NodeType();
-                if (nodeType == _nodeTypes.NODE_CLEARPATH_EC || nodeType == _nodeTypes.NODE_CLEARPATH_SC)
+                if (nodeType == _nodeTypes.CLEARPATH_SC_ADV || nodeType == _nodeTypes.CLEARPATH_SC)
                 {
                     return true;
                 }
@@ -152,7 +152,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
         private bool IsIPHub()
         {
             return m_cliPort.NodeCount() > 0 &&
-                m_cliPort.Nodes(0).Info.Ex.NodeID == cliNodeIds.NODE_IP_HUB;
+                m_cliPort.Nodes(0).Info.Ex.NodeID == cliNodeIds.NODEID_IP_HUB;
         }
 
         public void SignalNetChanging()
@@ -193,7 +193,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                     {
                         NetState = NetworkState.NetOverload;
                     }
-                    else if (postBuffer == (ushort)NetworkState.NetInitComplete &&
+                    else if (postBuffer == (ushort)NetworkState.Online &&
                         (ContainsClearPathMotor() || IsIPHub()))
                     {
                         // As of v3.0, cliMSP sends NODES_FOUND even if no ClearPath found on network, so additionally check if ClearPath exists
@@ -204,7 +204,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                         netStateChanged = true;
                     }
                     else if (oldNetState != NetworkState.ChangingNetController ||
-                        postBuffer != (ushort)NetworkState.Unknown)
+                        postBuffer != unchecked((ushort)NetworkState.Unknown))
                     {
                         // Ignore unknown net state during net changing sequence
                         NetState = (NetworkState)postBuffer;
@@ -281,7 +281,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
 
                     // An unidentified node leaves a null slot, which is filtered out after the
                     // loop.
-                    if (cliNode.Info.NodeType() == _nodeTypes.NODE_NONE)
+                    if (cliNode.Info.NodeType() == _nodeTypes.UNKNOWN)
                     {
                         // Unidentified device
                         MessageWindowLogger.LogMessage($"Node type unknown; Failed to create node " +
@@ -293,7 +293,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                         return;
                     }
 
-                    if (value.cliNode.Info.Ex.NodeID != cliNodeIds.NODE_IP_HUB)
+                    if (value.cliNode.Info.Ex.NodeID != cliNodeIds.NODEID_IP_HUB)
                     {
                         // Setup default velocity/acceleration/torque unit preferences
                         // We don't want to do this for Ethernet Hubs - it does not support units

@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Logging;
 using sFndCLIWrapper;
 using System;
 using System.Collections.Generic;
@@ -16,7 +15,8 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
 
         void SignalNetChanging();
 
-        void CloseAll();
+        void CloseAllPorts();
+        bool NetEventsPresent { get; }
         IEnumerable<INetwork> GetPorts();
     }
 }

@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -10,7 +9,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
     internal interface IPortProvider : IDisposable
     {
         IWeakEvent<PortsEventArgs> PortsChanged { get; }
-        IWeakEvent<System.EventArgs> PortsChanging { get; }
+        bool NoPorts { get; }
 
         IEnumerable<string> PortsRequested { get; set; }
 

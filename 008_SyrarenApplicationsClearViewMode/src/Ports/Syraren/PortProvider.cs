@@ -43,7 +43,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
 		/// m_portsRequested or m_autoDetectPorts.
 		/// </summary>
 		private IList<string> m_isOnlinePorts = new List<string>();
-		internal const sFnd.cliNetworkRates DEFAULT_NETWORK_RATE = sFnd.cliNetworkRates.CLINET_BAUD_RATE_230400;
+		internal const sFnd.cliNetworkRates DEFAULT_NETWORK_RATE = sFnd.cliNetworkRates.MN_BAUD_24X;
 
 		public PortProvider() : this(CliSystemManager.Instance)
 		{
@@ -53,10 +53,10 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
 		{
 			m_cliSystemManager = cliSystemManager;
 
-			m_scHubSystemPorts = new SystemPorts(PortStringDictionary.PortStrings[PortStringKey.SyrarenScHubDeviceSearch],
-												 PortStringDictionary.PortStrings[PortStringKey.SyrarenSCHubRegistrySearch]);
-			m_diagnosticSystemPorts = new SystemPorts(PortStringDictionary.PortStrings[PortStringKey.SyrarenDiagnosticComDeviceSearch],
-													  PortStringDictionary.PortStrings[PortStringKey.SyrarenDiagnosticPortRegistrySearch]);
+			m_scHubSystemPorts = new SystemPorts(PortStringDictionary.PortStrings[PortStringKey.SYRAREN_SC_HUB_COM_DEVICE_SEARCH],
+												 PortStringDictionary.PortStrings[PortStringKey.SYRAREN_SC_HUB_REGISTRY_SEARCH]);
+			m_diagnosticSystemPorts = new SystemPorts(PortStringDictionary.PortStrings[PortStringKey.SYRAREN_DIAGNOSTIC_COM_DEVICE_SEARCH],
+													  PortStringDictionary.PortStrings[PortStringKey.SYRAREN_DIAGNOSTIC_PORT_REGISTRY_SEARCH]);
 
 			// Handlers are attached before the watchers start, so change events raised once
 			// watching begins have a subscriber; the constructor only detects ports and does not

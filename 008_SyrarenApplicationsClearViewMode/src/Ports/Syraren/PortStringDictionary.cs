@@ -31,19 +31,19 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
 		/// </summary>
 		public static readonly Dictionary<PortStringKey, string> PortStrings = new()
 		{
-			{ PortStringKey.VidPidRegex, "VID_(\\d\\d\\d\\d)&PID_(\\d\\d\\d\\d)" },
-			{ PortStringKey.ComRegex, "\\((COM\\d+)\\)" },
+			{ PortStringKey.VID_PID_REGEX, "VID_(\\d\\d\\d\\d)&PID_(\\d\\d\\d\\d)" },
+			{ PortStringKey.COM_REGEX, "\\((COM\\d+)\\)" },
 
-			{ PortStringKey.SyrarenDeviceRegistrySearch, "SELECT Name, DeviceID FROM Win32_PnPEntity " +
+			{ PortStringKey.SYRAREN_DEVICE_REGISTRY_SEARCH, "SELECT Name, DeviceID FROM Win32_PnPEntity " +
 			                                            "WHERE DeviceID LIKE '%VID_2890%' " +
 			                                            "AND ClassGuid = \"{4d36e978-e325-11ce-bfc1-08002be10318}\"" },
 
-			{ PortStringKey.SyrarenSCHubRegistrySearch, "SELECT Name, DeviceID FROM Win32_PnPEntity " +
+			{ PortStringKey.SYRAREN_SC_HUB_REGISTRY_SEARCH, "SELECT Name, DeviceID FROM Win32_PnPEntity " +
 			                                           "WHERE DeviceID LIKE '%VID_2890%' " +
 			                                           "AND ClassGuid = \"{4d36e978-e325-11ce-bfc1-08002be10318}\" " +
 			                                           "AND DeviceID LIKE '%PID_0213%'" },
 
-			{ PortStringKey.SyrarenDiagnosticPortRegistrySearch, "SELECT Name, DeviceID FROM Win32_PnPEntity " +
+			{ PortStringKey.SYRAREN_DIAGNOSTIC_PORT_REGISTRY_SEARCH, "SELECT Name, DeviceID FROM Win32_PnPEntity " +
 			                                                    "WHERE DeviceID LIKE '%VID_2890%' " +
 			                                                    "AND ClassGuid = \"{4d36e978-e325-11ce-bfc1-08002be10318}\" " +
 			                                                    "AND (DeviceID LIKE '%PID_0201%' " +
@@ -51,14 +51,14 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
 			                                                    "OR DeviceID LIKE '%PID_8023%')"},
 
 
-			{ PortStringKey.SyrarenComDeviceSearch, "System.Devices.InterfaceClassGuid:=\"{4d36e978-e325-11ce-bfc1-08002be10318}\" " +
+			{ PortStringKey.SYRAREN_COM_DEVICE_SEARCH, "System.Devices.InterfaceClassGuid:=\"{4d36e978-e325-11ce-bfc1-08002be10318}\" " +
 			                                       "AND System.Devices.DeviceInstanceId:~=VID_2890" },
 
-			{ PortStringKey.SyrarenScHubDeviceSearch, "System.Devices.InterfaceClassGuid:=\"{4d36e978-e325-11ce-bfc1-08002be10318}\" " +
+			{ PortStringKey.SYRAREN_SC_HUB_COM_DEVICE_SEARCH, "System.Devices.InterfaceClassGuid:=\"{4d36e978-e325-11ce-bfc1-08002be10318}\" " +
 			                                         "AND System.Devices.DeviceInstanceId:~=VID_2890 " +
 			                                         "AND System.Devices.DeviceInstanceId:~=PID_0213" },
 
-			{ PortStringKey.SyrarenDiagnosticComDeviceSearch, "System.Devices.DeviceInstanceId:~=VID_2890 " +
+			{ PortStringKey.SYRAREN_DIAGNOSTIC_COM_DEVICE_SEARCH, "System.Devices.DeviceInstanceId:~=VID_2890 " +
 			                                                 "AND (System.Devices.DeviceInstanceId:~=PID_0201 " +
 			                                                 "OR System.Devices.DeviceInstanceId:~=PID_0401 " +
 			                                                 "OR System.Devices.DeviceInstanceId:~=PID_8023)" },

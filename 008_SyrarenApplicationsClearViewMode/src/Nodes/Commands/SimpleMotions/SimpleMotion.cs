@@ -28,14 +28,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands.SimpleMotions
         public void EStop(EStopType eStopType)
         {
             // The casts convert by underlying value, so EStopType and NodeStopType must keep the
-            // same numeric values as the library's stop enums. The cast type also picks which
-            // NodeStop overload runs.
-            m_cliMotion.NodeStop((cliEStopType)eStopType);
+            // same numeric values as the library's stop codes.
+            m_cliMotion.NodeStop((cliNodeStopCodes)eStopType);
         }
 
         public void StopRequest(NodeStopType nodeStopType)
         {
-            m_cliMotion.NodeStop((cliStopType)nodeStopType);
+            m_cliMotion.NodeStop((cliNodeStopCodes)nodeStopType);
         }
 
         public void VelocityMoveRequest(double velocity)

@@ -53,7 +53,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands.SimpleMotions
         {
             if (m_posnMeasured == null ||
                 m_disposed ||
-                m_nodeAccessLevel.Current < cliNodeAccessLevel.Diag ||
+                m_nodeAccessLevel.Current < cliNodeAccessLevel.TUNE ||
                 (m_opMode == null && !m_isEc))
             {
                 return false;

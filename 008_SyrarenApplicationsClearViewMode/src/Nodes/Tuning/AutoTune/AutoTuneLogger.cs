@@ -80,33 +80,33 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_paramTable = paramTable;
             m_inputs = inputs;
             m_paramTable.TryGetParam(ParameterKeys.ClearViewStateUserID, out m_userId);
-            m_paramTable.TryGetParam(ParameterKeys.ClearViewStateMotorFile, out m_motorFileName);
+            m_paramTable.TryGetParam(ParameterKeys.MotorFilename, out m_motorFileName);
             // The firmware version is kept only if the table entry implements
             // IFirmwareVersionParam; otherwise that field stays null.
-            if (m_paramTable.TryGetParamBase(ParameterKeys.ClearViewStateFWVersion,
+            if (m_paramTable.TryGetParamBase(ParameterKeys.FirmwareVersion,
                 out IParameterBase fwBase))
                 if (fwBase is IFirmwareVersionParam fw)
                     m_firmwareVersion = fw;
             m_paramTable.TryGetParam(ParameterKeys.PMC_ModelID, out m_modelString);
             m_paramTable.TryGetParam(ParameterKeys.MON_InputVoltageRatio7, out m_rmsLevel);
-            m_paramTable.TryGetParam(ParameterKeys.VLCTY_GAINS1_Velocity_Kv, out m_kv);
+            m_paramTable.TryGetParam(ParameterKeys.Kv, out m_kv);
             // If the primary position-gain key is missing, the client-view key is tried instead.
             // The same fallback is applied to Ki below.
-            if (!m_paramTable.TryGetParam(ParameterKeys.PSTN_GAINS1_Position_Kp, out m_kp))
-                m_paramTable.TryGetParam(ParameterKeys.CLIENT_VIEW_GAINS1_Position_Kp, out m_kp);
-            if (!m_paramTable.TryGetParam(ParameterKeys.PSTN_GAINS1_Position_Ki, out m_ki))
-                m_paramTable.TryGetParam(ParameterKeys.CLIENT_VIEW_GAINS1_Position_Ki, out m_ki);
+            if (!m_paramTable.TryGetParam(ParameterKeys.Kp, out m_kp))
+                m_paramTable.TryGetParam(ParameterKeys.Kp, out m_kp);
+            if (!m_paramTable.TryGetParam(ParameterKeys.Ki, out m_ki))
+                m_paramTable.TryGetParam(ParameterKeys.Ki, out m_ki);
 
-            m_paramTable.TryGetParam(ParameterKeys.CLIENT_VIEW_GAINS1_Position_Kp_Zero, out m_kpZero);
-            m_paramTable.TryGetParam(ParameterKeys.CLIENT_VIEW_GAINS1_Position_Ki_Zero, out m_kiZero);
+            m_paramTable.TryGetParam(ParameterKeys.KpZero, out m_kpZero);
+            m_paramTable.TryGetParam(ParameterKeys.KiZero, out m_kiZero);
 
-            m_paramTable.TryGetParam(ParameterKeys.VLCTY_GAINS1_Velocity_Negative_Kv, out m_knv);
+            m_paramTable.TryGetParam(ParameterKeys.Knv, out m_knv);
             m_paramTable.TryGetParam(ParameterKeys.VLCTY_GAINS1_Velocity_Feed_Forward, out m_kfv);
             m_paramTable.TryGetParam(ParameterKeys.PSTN_GAINS1_Position_Feed_Forward, out m_kfa);
-            m_paramTable.TryGetParam(ParameterKeys.PSTN_GAINS1_Position_Velocity_Feed_Forward, out m_kfj);
+            m_paramTable.TryGetParam(ParameterKeys.Kfv, out m_kfj);
 
-            m_paramTable.TryGetParam(ParameterKeys.PSTN_LIMITS_Kpi, out m_kip);
-            m_paramTable.TryGetParam(ParameterKeys.PSTN_LIMITS_Kii, out m_kii);
+            m_paramTable.TryGetParam(ParameterKeys.Kip, out m_kip);
+            m_paramTable.TryGetParam(ParameterKeys.Kii, out m_kii);
 
             m_paramTable.TryGetParam(ParameterKeys.ACCEL_FILTER_Bandwidth, out m_kr);
 
@@ -114,7 +114,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             m_paramTable.TryGetParam(ParameterKeys.TRQ_LIMIT_Positive, out m_trqLim);
             m_paramTable.TryGetParam(ParameterKeys.KI_Imax, out m_imax);
-            m_paramTable.TryGetParam(ParameterKeys.TRQ_LIMIT_Bias, out m_trqBias);
+            m_paramTable.TryGetParam(ParameterKeys.TorqueBias, out m_trqBias);
         }
 
         private static int AutoTuneLog

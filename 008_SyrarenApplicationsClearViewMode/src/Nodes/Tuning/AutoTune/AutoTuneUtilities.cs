@@ -282,52 +282,52 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_filteredFftPts = Array.Empty<double>();
             
             // Initialize node parameter table values
-            if (!m_paramTable.TryGetField(ParameterKeys.StatusRT, "AlertPresent", out m_alertPresentField))
+            if (!m_paramTable.TryGetField(ParameterKeys.Status1Rt, "AlertPresent", out m_alertPresentField))
             {
                 // Falls back to MotionBlocked when the node has no AlertPresent field. If neither
                 // exists, the field stays null.
-                m_paramTable.TryGetField(ParameterKeys.StatusRT, "MotionBlocked", out m_alertPresentField);
+                m_paramTable.TryGetField(ParameterKeys.Status1Rt, "MotionBlocked", out m_alertPresentField);
             }
-            m_paramTable.TryGetParam(ParameterKeys.MaxSpeed, out m_atMaxVel);
+            m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out m_atMaxVel);
             m_paramTable.TryGetParam(ParameterKeys.OutRmsCallibrated, out m_rmsLevel);
-            m_paramTable.TryGetParam(ParameterKeys.KConVelocity, out m_kv);
+            m_paramTable.TryGetParam(ParameterKeys.Kv, out m_kv);
             // Kp and Ki each try the primary key first and then the Out variant, so nodes with
             // either naming work.
-            if (!m_paramTable.TryGetParam(ParameterKeys.KConProportional, out m_kp))
+            if (!m_paramTable.TryGetParam(ParameterKeys.Kp, out m_kp))
             {
-                m_paramTable.TryGetParam(ParameterKeys.KConProportionalOut, out m_kp);
+                m_paramTable.TryGetParam(ParameterKeys.KpOut, out m_kp);
             }
-            m_paramTable.TryGetParam(ParameterKeys.KConProportionalZero, out m_kpZero);
-            if (!m_paramTable.TryGetParam(ParameterKeys.KConIntegral, out m_ki))
+            m_paramTable.TryGetParam(ParameterKeys.KpZero, out m_kpZero);
+            if (!m_paramTable.TryGetParam(ParameterKeys.Ki, out m_ki))
             {
-                m_paramTable.TryGetParam(ParameterKeys.KConIntegralOut, out m_ki);
+                m_paramTable.TryGetParam(ParameterKeys.KiOut, out m_ki);
             }
-            m_paramTable.TryGetParam(ParameterKeys.KConIntegralZero, out m_kiZero);
-            m_paramTable.TryGetParam(ParameterKeys.KConNotVelocity, out m_knv);
-            m_paramTable.TryGetParam(ParameterKeys.KConFeedFwdAcc, out m_kfa);
-            m_paramTable.TryGetParam(ParameterKeys.KConFeedFwdVel, out m_kfv);
-            m_paramTable.TryGetParam(ParameterKeys.KConFeedFwdJerk, out m_kfj);
+            m_paramTable.TryGetParam(ParameterKeys.KiZero, out m_kiZero);
+            m_paramTable.TryGetParam(ParameterKeys.Knv, out m_knv);
+            m_paramTable.TryGetParam(ParameterKeys.Kfa, out m_kfa);
+            m_paramTable.TryGetParam(ParameterKeys.Kfv, out m_kfv);
+            m_paramTable.TryGetParam(ParameterKeys.Kfj, out m_kfj);
             m_paramTable.TryGetParam(ParameterKeys.KIPrescaler, out m_kip);
             m_paramTable.TryGetParam(ParameterKeys.KIIntegral, out m_kii);
             m_paramTable.TryGetParam(ParameterKeys.KReaction, out m_kr);
-            m_paramTable.TryGetParam(ParameterKeys.TrackingErrorLim, out m_trackingErrLim);
+            m_paramTable.TryGetParam(ParameterKeys.TrackingErrorLimit, out m_trackingErrLim);
             m_paramTable.TryGetField(ParameterKeys.MiscConfig, "AntiHunt", out m_fldCfgAntiHunt);
-            m_paramTable.TryGetField(ParameterKeys.StatusRT, "ShutdownState", out m_statusShutdownField);
-            m_paramTable.TryGetBitFieldParam(ParameterKeys.TaskCmdTuneReg, out m_cmdTuneReg);
-			m_paramTable.TryGetParam(ParameterKeys.StepResonActive, out m_stepResActive);
+            m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ShutdownState", out m_statusShutdownField);
+            m_paramTable.TryGetBitFieldParam(ParameterKeys.CmdTuneRegister, out m_cmdTuneReg);
+			m_paramTable.TryGetParam(ParameterKeys.StepResActive, out m_stepResActive);
             m_paramTable.TryGetParam(ParameterKeys.PostMove, out m_posnCmd);
-            m_paramTable.TryGetParam(ParameterKeys.MovePosnVelMax, out m_velLim);
-            m_paramTable.TryGetParam(ParameterKeys.MovePosnAccelMax, out m_accLim);
-            m_paramTable.TryGetParam(ParameterKeys.MaxAccel, out m_speedLim);
-            m_paramTable.TryGetParam(ParameterKeys.MonitorVar, out m_monVar);
-            m_paramTable.TryGetParam(ParameterKeys.MonitorAmp, out m_monAmp);
+            m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out m_velLim);
+            m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out m_accLim);
+            m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out m_speedLim);
+            m_paramTable.TryGetParam(ParameterKeys.MonitorVariable, out m_monVar);
+            m_paramTable.TryGetParam(ParameterKeys.MonitorAmplitude, out m_monAmp);
             m_paramTable.TryGetParam(ParameterKeys.MotorKv, out m_ke);
             m_paramTable.TryGetParam(ParameterKeys.MotorOhms, out m_motorOhms);
             m_paramTable.TryGetParam(ParameterKeys.RMSCurrentLimit, out m_rmsLimit);
             m_paramTable.TryGetParam(ParameterKeys.AssumedBusVoltage, out m_busAtEnable);
             m_paramTable.TryGetParam(ParameterKeys.EncoderPosnScaleNum, out m_encoderDensity);
-            m_paramTable.TryGetField(ParameterKeys.StatusRT, "MoveCmdComplete", out m_statusRtMoveCmdComplete);
-            m_paramTable.TryGetBitFieldParam(ParameterKeys.StatusRtAttn, out m_statusAttnRiseReg);
+            m_paramTable.TryGetField(ParameterKeys.Status1Rt, "MoveCmdComplete", out m_statusRtMoveCmdComplete);
+            m_paramTable.TryGetBitFieldParam(ParameterKeys.Status1AttnMask, out m_statusAttnRiseReg);
             // Both move trackers are fields of the StatusRtAttn bit-field register; ClearLastMove
             // refreshes the whole register to update them.
             if (m_statusAttnRiseReg != null)
@@ -336,7 +336,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_statusAttnRiseReg.TryGetField("MoveCmdComplete", out m_moveCmdComplete);
             }
             m_paramTable.TryGetField(ParameterKeys.MiscConfig, "OptimizerRunning", out m_inOptFld);
-            m_paramTable.TryGetField(ParameterKeys.StatusRT, "Enabled", out m_enabledFld);
+            m_paramTable.TryGetField(ParameterKeys.Status1Rt, "Enabled", out m_enabledFld);
             m_paramTable.TryGetField(ParameterKeys.MiscConfig, "TrackGains", out m_trackGainsFld);
             m_paramTable.TryGetField(ParameterKeys.MiscConfig, "EnableFineTuning", out m_fineTuneField);
             m_paramTable.TryGetField(ParameterKeys.MiscConfig, "DisableNonLinearGains", out m_disableNonLinear);
@@ -442,7 +442,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         /// of every PosnStep.
         /// </summary>
         public void SetupOverSampleMode(bool useOverSampling) {
-            m_scope.AcquisitionMode = useOverSampling? AcqMode.Oversample : AcqMode.Normal;
+            m_scope.AcquisitionMode = useOverSampling? AcqMode.SingleChannelOversampled : AcqMode.SingleChannel;
         }
         public bool RmsLevelTooHigh()
         {
@@ -798,14 +798,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 return 0;
             }
 
-            double minVal = points[minIndex].TraceValue[0];
+            double minVal = points[minIndex][0];
             double maxVal = minVal;
             for (int i = minIndex; i <= maxIndex; i++) {
-                if (points[i].TraceValue[0] > minVal) {
-                    minVal = points[i].TraceValue[0];
+                if (points[i][0] > minVal) {
+                    minVal = points[i][0];
                 }
-                else if (points[i].TraceValue[0] < maxVal) {
-                    maxVal = points[i].TraceValue[0];
+                else if (points[i][0] < maxVal) {
+                    maxVal = points[i][0];
                 }
             }
 
@@ -860,7 +860,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             double tot = 0.0;
             double count = 0.0;
             for (int i = minIndex; i <= maxIndex; i++) {
-                tot += points[i].TraceValue[0];
+                tot += points[i][0];
                 count++;
             }
 
@@ -878,10 +878,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         public static bool GetDataSaturated(IList<IDataAcqPoint> points) {
             int saturatedCount = 0;
             foreach (IDataAcqPoint point in points) {
-                if (point.Exception == ExceptionStates.ExtTrqSat
-                    || point.Exception == ExceptionStates.TrqSat
-                    || point.Exception == ExceptionStates.CmdSat
-                    || point.Exception == ExceptionStates.Clip) {
+                if (point.Exception == ExceptionStates.DACQ_EXCP_TRQ_VOLT_SAT
+                    || point.Exception == ExceptionStates.DACQ_EXCP_TRQ_SAT
+                    || point.Exception == ExceptionStates.DACQ_EXCP_VOLT_SAT
+                    || point.Exception == ExceptionStates.DACQ_EXCP_VOLT_SAT) {
                     ++saturatedCount;
                     if (saturatedCount >= 4) {
                         return true;
@@ -901,7 +901,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         public static double GetMaxValue(IList<IDataAcqPoint> points) {
             double maxVal = 0;
             foreach (IDataAcqPoint dataPt in points) {
-                double val = Math.Abs(dataPt.TraceValue[0]);
+                double val = Math.Abs(dataPt[0]);
                 if (val > maxVal) {
                     maxVal = val;
                 }
@@ -1133,11 +1133,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             bool firstEntryIn = true;
             m_inputs.TrqSatAtRefCross = false;
             // Needs at least two samples, because index 0 is used only as the time origin.
-            m_inputs.TrqSatAtStimStart = scopeData[1].Exception == ExceptionStates.ExtTrqSat ||
-                                         scopeData[1].Exception == ExceptionStates.TrqSat;
+            m_inputs.TrqSatAtStimStart = scopeData[1].Exception == ExceptionStates.DACQ_EXCP_TRQ_VOLT_SAT ||
+                                         scopeData[1].Exception == ExceptionStates.DACQ_EXCP_TRQ_SAT;
             int settleState = 0;
             for (int i = 1; i < scopeData.Count; ++i) {
-                double val = scopeData[i].TraceValue[0] * m_monAmp.Value / Math.Abs(m_inputs.PosnStepSize);
+                double val = scopeData[i][0] * m_monAmp.Value / Math.Abs(m_inputs.PosnStepSize);
                 switch (settleState) {
                     case 0: {
                         // The reference crossing is the first sample at or below the reference,
@@ -1145,8 +1145,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                         if (firstEntryIn && val <= m_inputs.RefPosition) {
                             firstEntryIn = false;
                             m_inputs.RefCrossTime = scopeData[i].TimeStamp - scopeData[0].TimeStamp;
-                            m_inputs.TrqSatAtRefCross = scopeData[i].Exception == ExceptionStates.ExtTrqSat ||
-                                                        scopeData[i].Exception == ExceptionStates.TrqSat;
+                            m_inputs.TrqSatAtRefCross = scopeData[i].Exception == ExceptionStates.DACQ_EXCP_TRQ_VOLT_SAT ||
+                                                        scopeData[i].Exception == ExceptionStates.DACQ_EXCP_TRQ_SAT;
                         }
                         m_inputs.Os1Ampl = Math.Max(m_inputs.Os1Ampl, m_inputs.RefPosition - val);
                         if (val < os) {
@@ -1259,7 +1259,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             }
 
             // The FFT covers only the second half of the capture, from Count/2 to the end.
-            m_fftMagPts = FFT.CalcMagnitude(scopeData.Select(x => x.TraceValue[0]).ToList(), (uint)scopeData.Count / 2,
+            m_fftMagPts = FFT.CalcMagnitude(scopeData.Select(x => (double)x[0]).ToList(), (uint)scopeData.Count / 2,
                 (uint)scopeData.Count - 1, true);
             m_refreshFft = true;
 
@@ -1304,7 +1304,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         /// </summary>
         internal void DetectResonance(IList<IDataAcqPoint> scopeData) {
             m_fftMagPts = scopeData.Count <= 0 ? Array.Empty<double>() : 
-                FFT.CalcMagnitude(scopeData.Select(x => x.TraceValue[0]).ToList(), 0, (uint)(scopeData.Count - 1), true);
+                FFT.CalcMagnitude(scopeData.Select(x => (double)x[0]).ToList(), 0, (uint)(scopeData.Count - 1), true);
 
             if (m_monVar.Value == (int)ScopeVariable.DirectionalTracking) {
                 // For step response, calculate the magnitude assuming the amplitude displayed refers to a single 
@@ -1600,7 +1600,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             IList<CursorSettings> cursorList = new List<CursorSettings>();
             for (int i = 0; i < points.Count; i++) {
-                double val = Map(points[i].TraceValue[0], -1, 1, minY, maxY);
+                double val = Map(points[i][0], -1, 1, minY, maxY);
                 data.Append(i * dX, val);
 
                 // The settle cursors go at the first sample whose time plus OS_EXIT_LEVEL passes
@@ -1670,10 +1670,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             double[] dstPts = new double[srcPts.Count];
             double avg = 0;
             for (int i = 0; i < srcPts.Count; ++i) {
-                avg += srcPts[i].TraceValue[0];
+                avg += srcPts[i][0];
                 if (i >= filtLen - 1) {
                     dstPts[i] = avg / filtLen;
-                    avg -= srcPts[i - filtLen + 1].TraceValue[0]; // Drop the oldest sample from the window
+                    avg -= srcPts[i - filtLen + 1][0]; // Drop the oldest sample from the window
                 }
             }
 
@@ -1725,9 +1725,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 // Find avg over the step response wst when we started
                 // Start at index 2 to eliminate bad data - CW-2239
                 double dataAvg = GetDataAverage(points, 2, points.Count) / m_monAmp.Value;
-                double searchDiff = points[2].TraceValue[0] - dataAvg;
+                double searchDiff = points[2][0] - dataAvg;
                 for (int i = 2; i < points.Count; ++i) {
-                    if ((searchDiff < 0) != (points[i].TraceValue[0] < (dataAvg + searchDiff) / 2)) {
+                    if ((searchDiff < 0) != (points[i][0] < (dataAvg + searchDiff) / 2)) {
                         minResonFreqHz = Math.Max(MIN_RESON_FREQ, 
                                                   8000.0 / ((i + 1) * m_scope.SampleTimeMs * 6.0));
                         break;

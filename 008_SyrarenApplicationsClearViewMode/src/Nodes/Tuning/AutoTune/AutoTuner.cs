@@ -21,6 +21,8 @@ using Syraren.Applications.ClearView.Model.MotionGen;
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
 using Syraren.Applications.ClearView.Model.Nodes.EtherCAT;
 using Syraren.Applications.ClearView.Model.Nodes.Scope;
+using Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune.States;
+using EStop = Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune.States.EStop;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Utilities.Logging;
 using Syraren.Utilities.MvvmToolKit;
@@ -203,7 +205,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             TestAndSetParam<double>(ParameterKeys.AutoTuneJerkLimit);
             TestAndSetParam<int>(ParameterKeys.AutoTuneMinSearchBw);
             TestAndSetParam<int>(ParameterKeys.AutoTuneMaxSearchBw);
-            TestAndSetParam<int>(ParameterKeys.StrokeMin);
+            TestAndSetParam<int>(ParameterKeys.AutoTuneStrokeMin);
             TestAndSetParam<int>(ParameterKeys.KnvFilterBw);
             TestAndSetParam<double>(ParameterKeys.KfaFilterInertiaCutoffPcnt);
             TestAndSetParam<double>(ParameterKeys.KfaFilterGainCutoffPcnt);
@@ -218,18 +220,18 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             TestAndSetParam<int>(ParameterKeys.KfaFilterDepth);
             TestAndSetParam<int>(ParameterKeys.KfaFilterNotchFreqHz);
             TestAndSetParam<int>(ParameterKeys.KfaFilterNotchDepth);
-            TestAndSetParam<double>(ParameterKeys.VelLimit);
+            TestAndSetParam<double>(ParameterKeys.VelocityLimit);
             TestAndSetParam<double>(ParameterKeys.AccelLimit);
             // Required parameters throw ArgumentNullException naming paramTable when absent; for
             // EthernetServo and SI4Servo node ids the message calls the tracking limit
             // FollowingErrorWindow.
-            m_cmdTuneReg = TestAndSetParam(ParameterKeys.CommandTuneReg) ?? throw new ArgumentNullException(nameof(paramTable), $"Could not find parameter CmdTuneReg");
+            m_cmdTuneReg = TestAndSetParam(ParameterKeys.CmdTuneRegister) ?? throw new ArgumentNullException(nameof(paramTable), $"Could not find parameter CmdTuneReg");
             m_trackingErrLim = TestAndSetParam<int>(ParameterKeys.TrackingErrorLimit) ??
                 throw new ArgumentNullException(nameof(paramTable),
-                    $"Could not find parameter {((node.Info.Ex.NodeID == cliNodeIds.EthernetServo) || (node.Info.Ex.NodeID == cliNodeIds.SI4Servo) ? "FollowingErrorWindow" : "TrackingErrorLimit")}");
+                    $"Could not find parameter {((node.Info.Ex.NodeID == cliNodeIds.NODEID_IP) || (node.Info.Ex.NodeID == cliNodeIds.SI4Servo) ? "FollowingErrorWindow" : "TrackingErrorLimit")}");
             m_trqLim = TestAndSetParam<double>(ParameterKeys.TorqueLimit) ?? throw new ArgumentNullException(nameof(paramTable), "Could not find parameter TorqueLimit");
             _ = TestAndSetParam<double>(ParameterKeys.TorqueLimitCurrentSrc);
-            m_velLimit = TestAndSetParam<double>(ParameterKeys.VelLimit) ?? throw new ArgumentNullException(nameof(paramTable), "Could not find parameter VelLimit");
+            m_velLimit = TestAndSetParam<double>(ParameterKeys.VelocityLimit) ?? throw new ArgumentNullException(nameof(paramTable), "Could not find parameter VelLimit");
             m_accelLimit = TestAndSetParam<double>(ParameterKeys.AccelLimit) ?? throw new ArgumentNullException(nameof(paramTable), "Could not find parameter AccelLimit");
             // m_initVrs is captured here and again in SetupForAutoTune, where a missing field
             // yields 0 instead of null.
@@ -252,12 +254,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             {
                 Inputs.ServoCntsPerCmdCnt = 0;
             }
-            m_statusRtReg = TestAndSetParam(ParameterKeys.Status_RT);
+            m_statusRtReg = TestAndSetParam(ParameterKeys.Status1Rt);
             // If NotReady cannot be found, m_fldNotReady stays null and IsDriveNotReady always
             // reports not ready, so any run that gets past Init stops with MSG_SHUTDOWN.
             m_statusRtReg?.TryGetField("NotReady", out m_fldNotReady);
-            _ = m_paramTable.TryGetParam(ParameterKeys.ScopeVariable, out m_monVar);
-            _ = m_paramTable.TryGetParam(ParameterKeys.ScopeAmplitude, out m_monAmp);
+            _ = m_paramTable.TryGetParam(ParameterKeys.MonitorVariable, out m_monVar);
+            _ = m_paramTable.TryGetParam(ParameterKeys.MonitorAmplitude, out m_monAmp);
             _ = m_paramTable.TryGetParam(ParameterKeys.ScopeDataAcqRate, out m_monFilt);
             _ = m_paramTable.TryGetField(ParameterKeys.ExpertFlags, "ExpertRAS", out m_expertRas);
             // Without an EtherCAT table this stays null, and every later use is skipped through ?.
@@ -282,7 +284,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             // Dispose removes this handler.
             m_autoTuneUtils.AutoTunePaused.AddHandler(Utils_AutoTunePaused);
 
-            _ = m_paramTable.TryGetParam(ParameterKeys.StrokeMin, out IParameter<int> strokeMin);
+            _ = m_paramTable.TryGetParam(ParameterKeys.AutoTuneStrokeMin, out IParameter<int> strokeMin);
             // Stroke window derived from the step resolution: with StrokeMin 0 and StepResActive
             // 6400, StrokeMin becomes 0 - 8000 = -8000 and StrokeMax -8000 + 176000 = 168000. A
             // missing StrokeMin counts as 0.
@@ -1273,7 +1275,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         public void PerformResonMove(MessageBoxCreator msgBoxCreator)
         {
             // Checked only when the Enabled field exists; the dialog result is ignored.
-            if (m_paramTable.TryGetField(ParameterKeys.Status_RT, "Enabled", out IParamField enabled) && enabled.Value == 0)
+            if (m_paramTable.TryGetField(ParameterKeys.Status1Rt, "Enabled", out IParamField enabled) && enabled.Value == 0)
             {
                 _ = msgBoxCreator(new MessageBoxParamGroup("Please Enable your motor before trying this.", "Motor Disabled", MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.OK));
                 return;
@@ -1296,13 +1298,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             m_autoTuneUtils.ChangeMonState(ScopeVariable.TrqMeas, 25.0, 0);
             int fftTimeBase = m_autoTuneUtils.CalculateFftTimebase(250.0);
-            ((INodeBitFieldParam)m_paramTable[ParameterKeys.CommandTuneReg]).ValueSetRequest(new byte[] { 0x04 });
+            ((INodeBitFieldParam)m_paramTable[ParameterKeys.CmdTuneRegister]).ValueSetRequest(new byte[] { 0x04 });
             // Velocity that covers the step within the FFT time base less the filter settling
             // time, raised by 1/0.9 and capped at 75 percent of VelMax: step 533,
             // ScaleVelAccFactor 1, time base 250 and settling 50 give 533 / 200 * 1000 / 0.9 ≈
             // 2961.
             double maxResoVel = Math.Abs(Inputs.PosnStepSize) * Inputs.ScaleVelAccFactor / (fftTimeBase - ((INodeParameter<double>)m_paramTable[ParameterKeys.Fltr2SettlingTime]).Value) * 1000.0 / 0.9;
-            maxResoVel = Math.Min(maxResoVel, ((INodeParameter<double>)m_paramTable[ParameterKeys.VelMax]).Value * 0.75);
+            maxResoVel = Math.Min(maxResoVel, ((INodeParameter<double>)m_paramTable[ParameterKeys.VelocityLimit]).Value * 0.75);
 
             m_velLimit.ValueSetRequest(maxResoVel);
             // fftTimeBase / 10 is integer division: a time base of 250 gives 25, so 2961 / 25 *
@@ -1402,7 +1404,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         /// </summary>
         public double DefaultMaxSpeed()
         {
-            INodeParameter<double> velMax = (INodeParameter<double>)m_paramTable[ParameterKeys.VelMax];
+            INodeParameter<double> velMax = (INodeParameter<double>)m_paramTable[ParameterKeys.VelocityLimit];
             return velMax.Value;
         }
 

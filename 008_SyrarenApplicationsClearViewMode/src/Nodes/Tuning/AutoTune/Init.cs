@@ -119,31 +119,31 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
 			if (motionGen != null && absoluteMove != null && enableCommand != null && syncPosition != null
 				// Get parameters
-				&& m_paramTable.TryGetParam(ParameterKeys.BUS_VOLTAGE_MEAS, out IParameter<double> busVoltMeas)
-				&& m_paramTable.TryGetParam(ParameterKeys.TORQUE_LIM, out IParameter<double> trqLim)
+				&& m_paramTable.TryGetParam(ParameterKeys.BusVoltageMeas, out IParameter<double> busVoltMeas)
+				&& m_paramTable.TryGetParam(ParameterKeys.TorqueLimit, out IParameter<double> trqLim)
 				&& m_paramTable.TryGetParam(ParameterKeys.MOTOR_IMAX_THEORETICAL, out IParameter<double> imax)
-				&& m_paramTable.TryGetParam(ParameterKeys.POSN_MEAS, out IParameter<int> posnMeas)
-				&& m_paramTable.TryGetParam(ParameterKeys.POSN_ERR_LIM, out IParameter<int> trackingErrLim)
-				&& m_paramTable.TryGetParam(ParameterKeys.STEP_RESOLUTION_ACTIVE, out IParameter<int> stepResActive)
-				&& m_paramTable.TryGetParam(ParameterKeys.VEL_OP_LIMIT, out IParameter<double> speedLimit)
-				&& m_paramTable.TryGetParam(ParameterKeys.FILTER_KFA, out IParameter<int> kfa)
-				&& m_paramTable.TryGetParam(ParameterKeys.FILTER_KFV, out IParameter<int> kfv)
-				&& m_paramTable.TryGetParam(ParameterKeys.FILTER_KFJ, out IParameter<int> kfj)
-				&& m_paramTable.TryGetParam(ParameterKeys.WATCHDOG_SET_TIME, out IParameter<double> watchdogTime)
-				&& m_paramTable.TryGetParam(ParameterKeys.MOTOR_CURRENT_RMS_PEAK, out INodeParameter<double> rmsPeak)
-				&& m_paramTable.TryGetField(ParameterKeys.STATUS_REPORT_RT_1, "OptimizerRunning", out IParamField inOptFld)
-				&& m_paramTable.TryGetField(ParameterKeys.STATUS_RT, "Enabled", out IParamField enabledFld)
-				&& m_paramTable.TryGetField(ParameterKeys.STATUS_RT, "ShutdownState", out IParamField statusShutdownFld)
-				&& m_paramTable.TryGetField(ParameterKeys.STATUS_RT, "NotReady", out IParamField notReadyFld)
+				&& m_paramTable.TryGetParam(ParameterKeys.PositionMeas, out IParameter<int> posnMeas)
+				&& m_paramTable.TryGetParam(ParameterKeys.TrackingErrorLimit, out IParameter<int> trackingErrLim)
+				&& m_paramTable.TryGetParam(ParameterKeys.StepResActive, out IParameter<int> stepResActive)
+				&& m_paramTable.TryGetParam(ParameterKeys.SpeedLimit, out IParameter<double> speedLimit)
+				&& m_paramTable.TryGetParam(ParameterKeys.Kfa, out IParameter<int> kfa)
+				&& m_paramTable.TryGetParam(ParameterKeys.Kfv, out IParameter<int> kfv)
+				&& m_paramTable.TryGetParam(ParameterKeys.Kfj, out IParameter<int> kfj)
+				&& m_paramTable.TryGetParam(ParameterKeys.WatchdogTime, out IParameter<double> watchdogTime)
+				&& m_paramTable.TryGetParam(ParameterKeys.RmsPeak, out INodeParameter<double> rmsPeak)
+				&& m_paramTable.TryGetField(ParameterKeys.Status1Rt, "OptimizerRunning", out IParamField inOptFld)
+				&& m_paramTable.TryGetField(ParameterKeys.Status1Rt, "Enabled", out IParamField enabledFld)
+				&& m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ShutdownState", out IParamField statusShutdownFld)
+				&& m_paramTable.TryGetField(ParameterKeys.Status1Rt, "NotReady", out IParamField notReadyFld)
 				&& m_paramTable.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<double> velLimit)
-				&& m_paramTable.TryGetParam(ParameterKeys.ACCEL_MAX, out IParameter<double> accelLimit)
-				&& m_paramTable.TryGetParamBase(ParameterKeys.PARAM_FIRMWARE_VERSION, out IParameterBase paramFirmwareVersion)
+				&& m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out IParameter<double> accelLimit)
+				&& m_paramTable.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase paramFirmwareVersion)
 				&& paramFirmwareVersion is IFirmwareVersionParam firmwareVersion
 				)
 			{
 				// The mode field is optional, so the result of this lookup is ignored and
 				// m_opModeFld stays null if the field is absent.
-				m_paramTable.TryGetField(ParameterKeys.STATUS_RT_1, "Mode", out m_opModeFld);
+				m_paramTable.TryGetField(ParameterKeys.Status1Rt, "Mode", out m_opModeFld);
 
 				// Save references to inputs that won't change
 				m_motionGen = motionGen;
@@ -220,7 +220,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			inputs.DetuneTorque = false;
 
 			// Store ExpertRAS setting so other tasks can decide whether to use their own RAS settings or Autotune's
-			if (m_paramTable.TryGetField(ParameterKeys.STATUS_REPORT_RT_1, "ExpertRAS", out IParamField statusReportRT1ExpertRAS))
+			if (m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ExpertRAS", out IParamField statusReportRT1ExpertRAS))
 			{
 				// Keeps the prior ExpertRAS value before forcing it to 1, so later states can tell
 				// what the value was originally.
@@ -228,7 +228,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 				statusReportRT1ExpertRAS.ValueSetRequest(1);
 			}
 
-			if (m_paramTable.TryGetField(ParameterKeys.STATUS_REPORT_RT_1, "UseVelocityController", out IParamField statusReportRT1UseVelocityController))
+			if (m_paramTable.TryGetField(ParameterKeys.Status1Rt, "UseVelocityController", out IParamField statusReportRT1UseVelocityController))
 			{
 				statusReportRT1UseVelocityController.ValueSetRequest(0);
 			}
@@ -254,7 +254,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			//
 			// Constrain torque lim to autotune max (not factory max) if necessary
 			//
-            if (m_paramTable.TryGetParam(ParameterKeys.AUTOTUNE_TORQUE_LIM_MAX, out IParameter<double> atMaxParam))
+            if (m_paramTable.TryGetParam(ParameterKeys.AutoTuneMaxTorque, out IParameter<double> atMaxParam))
             {
 				// A non-positive autotune maximum counts as unset; otherwise the lower of it and
 				// the voltage-derived limit wins.
@@ -290,7 +290,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			//
 			// Select scope mode - has to happen early in order for the sample rates to be set at start up
 			//
-			m_scope.AcquisitionMode = AcqMode.ContinuousFreqResponse;
+			m_scope.AcquisitionMode = AcqMode.DualChannel;
 
 			// Set speed and accel limit to be higher than default but still within safe movement range.
 			// (These are autotune-only settings -- not written as permanent parameters unless the user approves)
@@ -420,7 +420,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
 			// Bit 0x04 of LimitMode is recorded in SoftLimAtStart and then cleared for the run;
 			// without the field, SoftLimAtStart is reported false.
-			if (m_paramTable.TryGetField(ParameterKeys.STATUS_RT_1, "LimitMode", out IParamField cfgLimLimitMode))
+			if (m_paramTable.TryGetField(ParameterKeys.Status1Rt, "LimitMode", out IParamField cfgLimLimitMode))
 			{
 				// Check if SLPE currently set
 				outputs.SoftLimAtStart = (cfgLimLimitMode.Value & 0x04) != 0;

@@ -112,18 +112,18 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             // accept either of two parameter keys.
             var tempRelativeMove = commandFactory.TryGetCommand<int>(CommandKey.RelativePositionMove);
             if ((tempRelativeMove != null) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.kEncoderResolution, out IParameter<double> tempEncRes) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.kMotorTorqueCurrentLimit, out IParameter<int> tempPeakTorqCur) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.EncoderResolution, out IParameter<double> tempEncRes) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.TorqueLimit, out IParameter<int> tempPeakTorqCur) &&
                 m_paramTable.TryGetField(sFnd.ParameterKeys.kAdvancedTuning, "EnableFineTuning", out IParamField tempFineTune) &&
                 m_paramTable.TryGetField(sFnd.ParameterKeys.kAdvancedTuning, "AntiHunt", out IParamField tempAH) &&
                 m_paramTable.TryGetField(sFnd.ParameterKeys.kAdvancedTuning, "DisableNonLinearGains", out IParamField tempDNLG) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.kTrackingErrLimit, out IParameter<int> tempTrckngLim) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.TrackingErrorLimit, out IParameter<int> tempTrckngLim) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.kStepResponseActiveTime, out IParameter<int> tempSresActiveTime) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.kProfileVel, out IParameter<double> tempMaxVelocity) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.kProfileAccel, out IParameter<double> tempMaxAccel) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.kCmdTuningDelay, out IParameter<double> tempTuneReg) &&
-                m_paramTable.TryGetParam((uint)tempEncRes.Value >> 8 == 16 ? sFnd.ParameterKeys.kEStopProfileDecel : sFnd.ParameterKeys.kEStopProfileDecelRev, out IParameter<double> tempEStopDecel) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.kRollingAntiHuntGain, out IParameter<int> tempRohAntiHunt) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.U_PROFILE_MOVE_VELMAX, out IParameter<double> tempMaxVelocity) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.U_PROFILE_MOVE_ACCEL, out IParameter<double> tempMaxAccel) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.CmdTuneDelay, out IParameter<double> tempTuneReg) &&
+                m_paramTable.TryGetParam((uint)tempEncRes.Value >> 8 == 16 ? sFnd.ParameterKeys.EstopDecel : sFnd.ParameterKeys.kEStopProfileDecelRev, out IParameter<double> tempEStopDecel) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.AntiHuntGain, out IParameter<int> tempRohAntiHunt) &&
                 (m_paramTable.TryGetParam(sFnd.ParameterKeys.kKvEstimator, out IParameter<int> tempKv) || m_paramTable.TryGetParam(sFnd.ParameterKeys.kEstimatedKv, out tempKv)) &&
                 (m_paramTable.TryGetParam(sFnd.ParameterKeys.kKiScale, out IParameter<int> tempKi) || m_paramTable.TryGetParam(sFnd.ParameterKeys.kKiAdaptiveTuningScale, out tempKi)) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.kDeviceEventsMask, out IParameter<double> tempSampleRate) &&

@@ -9,7 +9,6 @@
  * move command is missing.
  */
 #nullable disable
-using Syraren.Applications.ClearView.Interfaces;
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
 using Syraren.Applications.ClearView.Model.Nodes.Scope;
 using Syraren.Applications.ClearView.Model.Parameters;
@@ -107,17 +106,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             bool success = posnMoveCommand != null;
 
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.KinematicLimitVelocity, out var param);
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.KinematicLimitAcceleration, out var param1);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.VelocityLimit, out INodeParameter<Int32> param);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.AccelLimit, out INodeParameter<Int32> param1);
             success &= m_paramTable.TryGetField(ParameterKeys.HiddenTuningSetup, "EnableFineTuning", out var param2);
             success &= m_paramTable.TryGetField(ParameterKeys.HiddenTuningSetup, "AntiHunt", out var param3);
             success &= m_paramTable.TryGetField(ParameterKeys.HiddenTuningSetup, "DisableNonLinearGains", out var param4);
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.TrackingErrorLimit, out var param5);
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.StepResponseActivateValue, out var param6);
-            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.VelocityLimitTorqueCmdTuning, out var param7);
-            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.AccelerationLimitTorqueCmdTuning, out var param8);
-            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.DelayTorqueCmdTuning, out var param9);
-            success &= m_paramTable.TryGetBitFieldParam(ParameterKeys.SetupTuningReg, out var param10);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.TrackingErrorLimit, out INodeParameter<Int32> param5);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.StepResponseActivateValue, out INodeParameter<Int32> param6);
+            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.VelocityLimitTorqueCmdTuning, out INodeParameter<Double> param7);
+            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.AccelerationLimitTorqueCmdTuning, out INodeParameter<Double> param8);
+            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.CmdTuneDelay, out INodeParameter<Double> param9);
+            success &= m_paramTable.TryGetBitFieldParam(ParameterKeys.SetupTuningReg, out INodeBitFieldParam param10);
 
             // Assigns the fields only when every lookup succeeded; otherwise it throws, so an
             // instance never exists partly wired.

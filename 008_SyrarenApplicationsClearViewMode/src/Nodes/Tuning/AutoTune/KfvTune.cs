@@ -219,21 +219,21 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             //Dependent on relative move command
             if (
                 relativeMove != null &&
-                m_paramTable.TryGetParam(ParameterKeys.kKfv, out IParameter<int> kfv) &&
+                m_paramTable.TryGetParam(ParameterKeys.Kfv, out IParameter<int> kfv) &&
                 m_paramTable.TryGetField(ParameterKeys.kFEAdvanced_1, "EnableFineTuning", out IParamField enableFineTuningField) &&
                 m_paramTable.TryGetField(ParameterKeys.kFEAdvanced_1, "AntiHunt", out IParamField antiHuntField) &&
                 m_paramTable.TryGetField(ParameterKeys.kFEAdvanced_1, "DisableNonLinearGains", out IParamField disableNonlinearField) &&
-                m_paramTable.TryGetParam(ParameterKeys.kPositionTrackingLimit, out IParameter<int> trackingErrLim) &&
+                m_paramTable.TryGetParam(ParameterKeys.TrackingErrorLimit, out IParameter<int> trackingErrLim) &&
                 m_paramTable.TryGetParam(ParameterKeys.kTuningLimitPositionErrAfterCmdMove, out IParameter<int> stepResActive) &&
-                m_paramTable.TryGetParam(ParameterKeys.kVelocityLimit, out IParameter<double> velLim) &&
-                m_paramTable.TryGetParam(ParameterKeys.kAccelLimit, out IParameter<double> accLim) &&
-                m_paramTable.TryGetParam(ParameterKeys.kCmdTuneDelay, out IParameter<double> cmdTuneDelay) &&
-                m_paramTable.TryGetParam(ParameterKeys.kKv, out IParameter<int> kv) &&
-                (m_paramTable.TryGetParam(ParameterKeys.kKp, out IParameter<int> kp) ||
+                m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double> velLim) &&
+                m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out IParameter<double> accLim) &&
+                m_paramTable.TryGetParam(ParameterKeys.CmdTuneDelay, out IParameter<double> cmdTuneDelay) &&
+                m_paramTable.TryGetParam(ParameterKeys.Kv, out IParameter<int> kv) &&
+                (m_paramTable.TryGetParam(ParameterKeys.Kp, out IParameter<int> kp) ||
                 m_paramTable.TryGetParam(ParameterKeys.kKpScaled, out kp)) &&
-                (m_paramTable.TryGetParam(ParameterKeys.kKi, out IParameter<int> ki) ||
+                (m_paramTable.TryGetParam(ParameterKeys.Ki, out IParameter<int> ki) ||
                 m_paramTable.TryGetParam(ParameterKeys.kKiScaled, out ki)) &&
-                m_paramTable.TryGetParam(ParameterKeys.kServoSampleRate, out IParameter<double> sampleRate) &&
+                m_paramTable.TryGetParam(ParameterKeys.SampleRate, out IParameter<double> sampleRate) &&
                 m_paramTable.TryGetBitFieldParam(ParameterKeys.kFBTuneCmdTune1, out IBitFieldParam cmdTuneReg))
             {
                 //assign local node commands

@@ -95,16 +95,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             // For kp and ki the plain key is tried first, then the Tuning_DX key. The && chain
             // stops at the first lookup that fails, and the constructor then throws, so a
             // constructed instance always has every field bound.
-            if ((m_paramTable.TryGetParam(ParameterKeys.kp, out m_kp)
-                || m_paramTable.TryGetParam(ParameterKeys.Tuning_DX_kp, out m_kp))
-                && m_paramTable.TryGetParam(ParameterKeys.Tuning_DX_kpZero, out m_kpZero)
+            if ((m_paramTable.TryGetParam(ParameterKeys.Kp, out m_kp)
+                || m_paramTable.TryGetParam(ParameterKeys.Kp, out m_kp))
+                && m_paramTable.TryGetParam(ParameterKeys.KpZero, out m_kpZero)
                 && m_paramTable.TryGetField(ParameterKeys.Tuning_DX_TangoTuneParams, "EnableFineTuning", out m_fineTuneField)
                 && m_paramTable.TryGetField(ParameterKeys.Tuning_DX_TangoTuneParams, "DisableNonLinearGains", out m_disableNonLinear)
                 && m_paramTable.TryGetField(ParameterKeys.Tuning_DX_TangoTuneParams, "TrackGains", out m_trackGainsFld)
-                && m_paramTable.TryGetParam(ParameterKeys.Tuning_DX_FineTunePosn, out m_fineTunePosn)
-                && (m_paramTable.TryGetParam(ParameterKeys.ki, out m_ki)
-                || m_paramTable.TryGetParam(ParameterKeys.Tuning_DX_ki, out m_ki))
-                && m_paramTable.TryGetParam(ParameterKeys.Tuning_DX_kiZero, out m_kiZero)
+                && m_paramTable.TryGetParam(ParameterKeys.DriveFineTune, out m_fineTunePosn)
+                && (m_paramTable.TryGetParam(ParameterKeys.Ki, out m_ki)
+                || m_paramTable.TryGetParam(ParameterKeys.Ki, out m_ki))
+                && m_paramTable.TryGetParam(ParameterKeys.KiZero, out m_kiZero)
                 && m_paramTable.TryGetParam(ParameterKeys.kvi, out m_knv))
             {
                 return;

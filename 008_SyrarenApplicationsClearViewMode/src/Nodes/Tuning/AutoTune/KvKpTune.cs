@@ -192,24 +192,24 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             // short-circuits, the first lookup that fails stops evaluation and sends control to
             // the else branch, so the out variables are assigned only when all lookups succeed.
             if (absoluteMove != null &&
-                (m_paramTable.TryGetParam(ParameterKeys.GainKp, out IParameter<int> gainKp) ||
-                 m_paramTable.TryGetParam(ParameterKeys.PosRegGainKpPos, out gainKp)) &&
+                (m_paramTable.TryGetParam(ParameterKeys.Kp, out IParameter<int> gainKp) ||
+                 m_paramTable.TryGetParam(ParameterKeys.Kp, out gainKp)) &&
                 m_paramTable.TryGetParam(ParameterKeys.KvBase, out IParameter<int> kv) &&
-                m_paramTable.TryGetParam(ParameterKeys.GainKip, out IParameter<int> gainKip) &&
-                m_paramTable.TryGetParam(ParameterKeys.PosRegGainKiiPos, out IParameter<int> gainKiiPos) &&
-                m_paramTable.TryGetParam(ParameterKeys.PosRegKrPos, out IParameter<double> kr) &&
-                m_paramTable.TryGetParam(ParameterKeys.PosRegGainKpZeroPos, out IParameter<int> kpZero) &&
-                m_paramTable.TryGetParam(ParameterKeys.TrqBiasPos, out IParameter<double> trqBias) &&
+                m_paramTable.TryGetParam(ParameterKeys.Kip, out IParameter<int> gainKip) &&
+                m_paramTable.TryGetParam(ParameterKeys.Kii, out IParameter<int> gainKiiPos) &&
+                m_paramTable.TryGetParam(ParameterKeys.Kr, out IParameter<double> kr) &&
+                m_paramTable.TryGetParam(ParameterKeys.KpZero, out IParameter<int> kpZero) &&
+                m_paramTable.TryGetParam(ParameterKeys.TorqueBias, out IParameter<double> trqBias) &&
                 m_paramTable.TryGetParam(ParameterKeys.ILimit, out IParameter<double> iMax) &&
                 m_paramTable.TryGetField(ParameterKeys.SettlingConfig, "EnableFineTuning", out IParamField hsTuning) &&
                 m_paramTable.TryGetField(ParameterKeys.SettlingConfig, "DisableNonLinearGains", out IParamField disableNonLinear) &&
                 m_paramTable.TryGetField(ParameterKeys.SettlingConfig, "TrackGains", out IParamField trackGains) &&
-                m_paramTable.TryGetParam(ParameterKeys.FineTuningPosnBias, out IParameter<uint> fineTunePosn) &&
-                (m_paramTable.TryGetParam(ParameterKeys.GainKiPos, out IParameter<int> gainKi) ||
-                 m_paramTable.TryGetParam(ParameterKeys.PosRegGainKiPos, out gainKi)) &&
-                m_paramTable.TryGetParam(ParameterKeys.PosRegGainKiZeroPos, out IParameter<int> gainKiZero) &&
+                m_paramTable.TryGetParam(ParameterKeys.DriveFineTune, out IParameter<uint> fineTunePosn) &&
+                (m_paramTable.TryGetParam(ParameterKeys.Ki, out IParameter<int> gainKi) ||
+                 m_paramTable.TryGetParam(ParameterKeys.Ki, out gainKi)) &&
+                m_paramTable.TryGetParam(ParameterKeys.KiZero, out IParameter<int> gainKiZero) &&
                 m_paramTable.TryGetParam(ParameterKeys.FeedForwardVelCmdGainPos, out IParameter<int> ffVel) &&
-                m_paramTable.TryGetBitFieldParam(ParameterKeys.CommandTuneRegister, out IBitFieldParam tuneReg))
+                m_paramTable.TryGetBitFieldParam(ParameterKeys.CmdTuneRegister, out IBitFieldParam tuneReg))
             {
                 m_absoluteMove = absoluteMove;
                 m_kv = kv;
@@ -1394,9 +1394,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 var syncPosn = commandFactory.TryGetCommand(CommandKey.SyncPosition);
                 if (relativeMove != null && syncPosn != null &&
                     m_paramTable.TryGetParam(ParameterKeys.KvBase, out IParameter<int> kv) &&
-                    m_paramTable.TryGetParam(ParameterKeys.GainKip, out IParameter<int> ki) &&
+                    m_paramTable.TryGetParam(ParameterKeys.Kip, out IParameter<int> ki) &&
                     m_paramTable.TryGetParam(ParameterKeys.ILimit, out IParameter<double> iMax) &&
-                    m_paramTable.TryGetParam(ParameterKeys.CommandTuningDelay, out IParameter<double> cmdTuneDelay) &&
+                    m_paramTable.TryGetParam(ParameterKeys.CmdTuneDelay, out IParameter<double> cmdTuneDelay) &&
                     m_paramTable.TryGetParam(ParameterKeys.SpeedLimit, out IParameter<double> speedLimit) &&
                     m_paramTable.TryGetParam(ParameterKeys.PosRegVelocityCmdLimitPos, out IParameter<double> vel) &&
                     m_paramTable.TryGetParam(ParameterKeys.PosRegVelocityCmdLimitAccPos, out IParameter<double> acc))

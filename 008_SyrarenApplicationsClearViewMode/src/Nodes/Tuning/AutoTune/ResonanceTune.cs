@@ -61,21 +61,21 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         private bool m_triedRefresh;
 
         // Parameter Interfaces
-        private readonly Parameters.IParameter<int> m_ki;
+        private readonly Model.Parameters.IParameter<int> m_ki;
         /// <summary>
         /// Zeroed together with m_ki before the TuneKpZero minor state.
         /// </summary>
-        private readonly Parameters.IParameter<int> m_knv;
+        private readonly Model.Parameters.IParameter<int> m_knv;
 
-        private readonly Parameters.IParamField m_disableNonLinear;
-        private readonly Parameters.IBitFieldParam m_cmdTuneReg;
-        private readonly Parameters.IParameter<int> m_stepResActive;
-        private readonly Parameters.IParameter<double> m_speedLim;
-        private readonly Parameters.IParameter<int> m_posnCmd;
-        private readonly Parameters.IParamField m_configAntiHunt;
-        private readonly Parameters.IParameter<double> m_cmdTuneDelay;
-        private readonly Parameters.IParameter<double> m_velLimit;
-        private readonly Parameters.IParameter<double> m_accelLimit;
+        private readonly Model.Parameters.IParamField m_disableNonLinear;
+        private readonly Model.Parameters.IBitFieldParam m_cmdTuneReg;
+        private readonly Model.Parameters.IParameter<int> m_stepResActive;
+        private readonly Model.Parameters.IParameter<double> m_speedLim;
+        private readonly Model.Parameters.IParameter<int> m_posnCmd;
+        private readonly Model.Parameters.IParamField m_configAntiHunt;
+        private readonly Model.Parameters.IParameter<double> m_cmdTuneDelay;
+        private readonly Model.Parameters.IParameter<double> m_velLimit;
+        private readonly Model.Parameters.IParameter<double> m_accelLimit;
 
         /// <summary>
         /// Number of equal relative moves that make up one sweep across the stroke. It is always at
@@ -137,19 +137,19 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             if (absoluteMove != null && relativeMove != null)
             {
                 // Kp is tried first and KpHR is the fallback; either one fills m_ki.
-                if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kp, out Parameters.IParameter<int>? ki) ||
+                if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kp, out Model.Parameters.IParameter<int>? ki) ||
                     paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.KpHR, out ki))
                 {
-                    if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kvff, out Parameters.IParameter<int>? knv) &&
-                        paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigDword, "DisableNonLinearGains", out Parameters.IParamField? disableNonLinear) &&
-                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.RefStep, out Parameters.IParameter<int>? stepResActive) &&
-                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.VelLimit, out Parameters.IParameter<double>? speedLim) &&
-                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PosnCmd, out Parameters.IParameter<int>? posnCmd) &&
-                        paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigDword, "AntiHunt", out Parameters.IParamField? configAntiHunt) &&
-                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.CmdTuneDelay, out Parameters.IParameter<double>? cmdTuneDelay) &&
-                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.VelMax, out Parameters.IParameter<double>? velLimit) &&
-                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.AccMax, out Parameters.IParameter<double>? accelLimit) &&
-                        paramTable.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.GenericCmdReg, out Parameters.IBitFieldParam? cmdTuneReg))
+                    if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kvff, out Model.Parameters.IParameter<int>? knv) &&
+                        paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigDword, "DisableNonLinearGains", out Model.Parameters.IParamField? disableNonLinear) &&
+                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.RefStep, out Model.Parameters.IParameter<int>? stepResActive) &&
+                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.VelocityLimit, out Model.Parameters.IParameter<double>? speedLim) &&
+                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PositionCmd, out Model.Parameters.IParameter<int>? posnCmd) &&
+                        paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigDword, "AntiHunt", out Model.Parameters.IParamField? configAntiHunt) &&
+                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.CmdTuneDelay, out Model.Parameters.IParameter<double>? cmdTuneDelay) &&
+                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.VelocityLimit, out Model.Parameters.IParameter<double>? velLimit) &&
+                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.AccelLimit, out Model.Parameters.IParameter<double>? accelLimit) &&
+                        paramTable.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.GenericCmdReg, out Model.Parameters.IBitFieldParam? cmdTuneReg))
                     {
                         m_absoluteMove = absoluteMove;
                         m_relativeMove = relativeMove;

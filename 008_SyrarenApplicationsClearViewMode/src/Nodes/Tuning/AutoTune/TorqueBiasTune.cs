@@ -23,9 +23,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
         #region Parameter Interfaces
 
-        private readonly Parameters.IParameter<int> m_ki;
-        private readonly Parameters.IParameter<double> m_trqBias;
-        private readonly Parameters.IParameter<double> m_iMax;
+        private readonly Model.Parameters.IParameter<int> m_ki;
+        private readonly Model.Parameters.IParameter<double> m_trqBias;
+        private readonly Model.Parameters.IParameter<double> m_iMax;
         #endregion
 
         /// <summary>
@@ -47,11 +47,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             // m_ki comes from Kp, or from KpHR when Kp is absent. TorqueBias and Imax are
             // required, and anything missing throws.
-            if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kp, out Parameters.IParameter<int>? ki) ||
+            if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kp, out Model.Parameters.IParameter<int>? ki) ||
                 paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.KpHR, out ki))
             {
-                if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.TorqueBias, out Parameters.IParameter<double>? trqBias) &&
-                    paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Imax, out Parameters.IParameter<double>? iMax))
+                if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.TorqueBias, out Model.Parameters.IParameter<double>? trqBias) &&
+                    paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.IMax, out Model.Parameters.IParameter<double>? iMax))
                 {
                     m_ki = ki;
                     m_iMax = iMax;

@@ -162,7 +162,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
 
         private static IBitFieldParam TestAndGetBitFieldParam(IParameterTable paramTable, ParameterKeys key)
         {
-            if (paramTable.TryGetBitFieldParam(key, out var param))
+            if (paramTable.TryGetBitFieldParam(key, out INodeBitFieldParam param))
             {
                 return param;
             }

@@ -1,0 +1,185 @@
+/*
+ * Tests of the model's main jobs on the device stand-in. The program reaches the ports through
+ * CliSystemManager, whose constructor names WPF types, so each test starts one class down, as
+ * ConfigureNetworkPorts does it: every named port is hubbed on the wrapper's system manager and
+ * wrapped in a CliPort, the ports are opened, and each port then handles its network change as
+ * the manager's network-changed handler makes it do, which builds the nodes through NodeFactory.
+ * The stand-in's first port holds two ClearPath-SC motors; its third port holds an I/O hub, an
+ * EtherCAT drive, an EtherNet/IP native drive and an EtherNet/IP drive. On the nodes built: a
+ * parameter write and read-back, enable, a relative move, a node reset, configuration save and
+ * load, and the hub's net settings and assemblies. The port also writes its trace and hub dump
+ * files, and the message window log is saved as text.
+ */
+using sFndCLIWrapper;
+using Syraren.Applications.ClearView.Model.Helpers;
+using Syraren.Applications.ClearView.Model.Nodes;
+using Syraren.Applications.ClearView.Model.Nodes.Commands;
+using Syraren.Applications.ClearView.Model.Parameters;
+using Syraren.Applications.ClearView.Model.Ports.Syraren;
+using Xunit;
+
+namespace Model.Tests
+{
+    [Collection("Device")]
+    public class NetworkJobsTests : IDisposable
+    {
+        private readonly cliSystemManager m_mgr = new cliSystemManager();
+        private readonly CancellationTokenSource m_polling = new CancellationTokenSource();
+        private readonly List<CliPort> m_ports = new List<CliPort>();
+
+        public NetworkJobsTests()
+        {
+            for (uint i = 0; i < 3; i++)
+            {
+                string name = "COM" + (3 + i);
+                m_mgr.ComPortHub(i, name, PortProvider.DEFAULT_NETWORK_RATE);
+                m_ports.Add(new CliPort(name, m_mgr.Ports((int)i), m_polling.Token));
+            }
+            m_mgr.PortsOpen(3);
+            foreach (CliPort port in m_ports)
+            {
+                port.ProcessNetChangedEvent();
+            }
+        }
+
+        public void Dispose()
+        {
+            m_polling.Cancel();
+            foreach (CliPort port in m_ports)
+            {
+                port.Dispose();
+            }
+            m_mgr.PortsClose();
+            m_mgr.Dispose();
+        }
+
+        [Fact]
+        public void Ports_GoOnline_AndBuildOneNodeClassPerNodeKind()
+        {
+            Assert.All(m_ports, p => Assert.True(p.Online));
+            Assert.All(m_ports[0].Nodes, n => Assert.IsAssignableFrom<IScNode>(n));
+
+            INode[] mixed = m_ports[2].Nodes.ToArray();
+            Assert.IsAssignableFrom<IIpHubNode>(mixed[0]);
+            Assert.IsAssignableFrom<IEcNode>(mixed[1]);
+            Assert.IsAssignableFrom<IIpNativeNode>(mixed[2]);
+            Assert.IsAssignableFrom<IIpNode>(mixed[3]);
+        }
+
+        [Fact]
+        public void Parameter_WrittenThroughTheModel_ReadsBackFromTheNode()
+        {
+            INode node = m_ports[0].Nodes.First();
+            Assert.True(node.TryGetParam(ParameterKeys.VelocityLimit, out INodeParameter<double> velocityLimit));
+
+            velocityLimit.ValueSetRequest(1500);
+            velocityLimit.Refresh();
+
+            Assert.Equal(1500, velocityLimit.Value, 3);
+        }
+
+        [Fact]
+        public void EnableRequestSet_EnablesTheDrive()
+        {
+            INode node = m_ports[0].Nodes.First();
+            INodeCommand enable = node.CommandFactory.TryGetCommand(CommandKey.EnableRequestSet);
+
+            Assert.True(enable.CanExecute());
+            enable.Execute();
+
+            Assert.True(m_mgr.Ports(0).Nodes(0).EnableReq());
+        }
+
+        [Fact]
+        public void RelativePositionMove_MovesTheCommandedPositionByTheDistance()
+        {
+            INode node = m_ports[0].Nodes.First();
+            node.CommandFactory.TryGetCommand(CommandKey.EnableRequestSet).Execute();
+            cliIValue<double> commanded = m_mgr.Ports(0).Nodes(0).Motion.PosnCommanded;
+            double before = commanded.Value();
+
+            INodeCommand<int> move = node.CommandFactory.TryGetCommand<int>(CommandKey.RelativePositionMove);
+            Assert.True(move.CanExecute(1000));
+            move.Execute(1000);
+
+            Assert.Equal(before + 1000, commanded.Value(), 3);
+        }
+            [Fact]
+        public void TraceAndHubDumpFiles_AreWrittenForThePort()
+        {
+            string trace = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".trace.txt");
+            string hub = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".hub.txt");
+            try
+            {
+                m_ports[0].CreateTraceDumpFile(trace);
+                m_ports[0].CreateHubDumpFile(hub);
+
+                Assert.True(new FileInfo(trace).Length > 0);
+                Assert.True(new FileInfo(hub).Length > 0);
+            }
+            finally
+            {
+                File.Delete(trace);
+                File.Delete(hub);
+            }
+        }
+
+        [Fact]
+        public void MessageLog_IsSavedAsText()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
+            try
+            {
+                MessageWindowLogger.LogMessage("message log test line", m_ports[0].Name);
+                MessageWindowLogger.Save(path);
+
+                Assert.Contains("message log test line", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+            [Fact]
+        public void ResetNode_ResetsTheDriveBetweenItsEvents()
+        {
+            INode node = m_ports[0].Nodes.First();
+            var events = new List<string>();
+            node.ResetExecuting.AddHandler((s, e) => events.Add("executing"));
+            node.ResetExecuted.AddHandler((s, e) => events.Add("executed"));
+
+            node.ResetNode();
+
+            Assert.Equal(new[] { "executing", "executed" }, events);
+        }
+
+        [Fact]
+        public void Configuration_SavedToFile_LoadsBack()
+        {
+            INode node = m_ports[0].Nodes.First();
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mtr");
+            try
+            {
+                node.ConfigurationSave(path);
+                Assert.True(new FileInfo(path).Length > 0);
+
+                node.ConfigurationLoad(path);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void IpHub_AppliesNetSettings_AndGivesItsAssemblies()
+        {
+            IIpHubNode hub = Assert.IsAssignableFrom<IIpHubNode>(m_ports[2].Nodes.First());
+
+            Assert.True(hub.ApplyNetSettings());
+            (List<byte> run, List<byte> idle) = hub.GetAssemblies();
+            Assert.NotEmpty(run);
+            Assert.NotEmpty(idle);
+        }
+    }
+}
