@@ -1256,5 +1256,7 @@ sdRtDisabled = 1481,
 sdRtShutdown = 1482,
 sdRtWasHomed = 1483,
 tpioUnitPortSum = 1484,
+VoltsQMaxRms = 1485,
+PositionMaxMeasuredCountsPerSec = 1486,
 }
 }

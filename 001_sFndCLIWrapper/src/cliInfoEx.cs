@@ -205,10 +205,11 @@ namespace sFndCLIWrapper
                     List<cliIParamInfo> list = new List<cliIParamInfo>();
                     foreach (ParameterKeys key in Enum.GetValues(typeof(ParameterKeys)))
                     {
-                        if ((uint)key < Sim.ParamCount && key != ParameterKeys.Null)
+                        ParamDesc* desc = myInfoEx->ParameterDesc((uint)key);
+                        if (desc != null && desc->Held != 0 && key != ParameterKeys.Null)
                         {
                             byte flags = node->Data->Flags[(int)key];
-                            list.Add(new cliParamInfo((ushort)key, (flags & Sim.ReadOnly) != 0, (flags & Sim.Volatile) != 0));
+                            list.Add(new cliParamInfo((ushort)key, desc, (flags & Sim.ReadOnly) != 0, (flags & Sim.Volatile) != 0));
                         }
                     }
                     m_ParamInfo = list;
@@ -245,21 +246,24 @@ namespace sFndCLIWrapper
             return valid;
         }
 
-        public virtual byte[] ParameterRaw(UInt32 index)
+        public virtual unsafe byte[] ParameterRaw(UInt32 index)
         {
-            // The raw form is the parameter's register: a little-endian 32-bit integer.
-            return BitConverter.GetBytes((int)(long)Parameter(index));
+            // The raw form is the parameter's register: a little-endian integer of the size the
+            // node reports for it, at most 8 bytes (4 for a parameter it does not describe).
+            double value = Parameter(index);
+            ParamDesc* desc = myInfoEx->ParameterDesc(index);
+            return BitConverter.GetBytes((long)value).AsSpan(0, desc == null ? 4 : Math.Min((int)desc->Size, 8)).ToArray();
         }
 
         public virtual void ParameterRaw(UInt32 index, byte[] value)
         {
-            if (value.Length > 4)
+            if (value.Length > 8)
             {
                 new cliExceptionForwarder(_cnErrCode.MN_ERR_BADARG);
             }
-            byte[] raw = new byte[4];
+            byte[] raw = new byte[8];
             Array.Copy(value, raw, value.Length);
-            Parameter(index, BitConverter.ToInt32(raw, 0));
+            Parameter(index, BitConverter.ToInt64(raw, 0));
         }
 
         public virtual unsafe void ParameterReloadDefault(UInt32 index)

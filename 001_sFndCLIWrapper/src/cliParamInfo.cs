@@ -1,7 +1,7 @@
 /*
- * Holds a node parameter's descriptive data as plain managed fields: number, key, units, write
- * access level, group, type, size, storage flag, sign handling, base range and milestone. No
- * native pointer is held here, so disposal only chooses between managed and unmanaged cleanup
+ * Holds a node parameter's descriptive data, copied from what the node reports, as plain managed
+ * fields: number, key, units, write access level, group, type, size, storage flag, sign handling,
+ * base range and milestone. No native pointer is held here, so disposal only chooses between managed and unmanaged cleanup
  * methods.
  */
 using System;
@@ -44,23 +44,27 @@ namespace sFndCLIWrapper
         Milestones m_milestone;
 
         /// <summary>
-        /// Describes one parameter of the node: its number is its key, the library keeps it as a
-        /// double in base units, and read-only parameters can be written only at factory level.
+        /// Describes one parameter of the node from what the node reports about it: value type,
+        /// sign, size, unit, group, write access level, scale and base range. Read-only
+        /// parameters can be written only at factory level.
         /// </summary>
-        internal cliParamInfo(ushort paramNum, bool readOnly, bool isVolatile)
+        internal unsafe cliParamInfo(ushort paramNum, ParamDesc* desc, bool readOnly, bool isVolatile)
         {
             m_paramNum = paramNum;
             m_key = (ParameterKeys)paramNum;
             m_paramKey = m_key.ToString();
-            m_scaleFromBase = 1.0;
-            m_units = cliUnitTypes.NO_UNIT;
-            m_writeAccessLevel = readOnly ? cliNodeAccessLevel.FACTORY : cliNodeAccessLevel.FULL;
-            m_paramGroup = ParamGroups.Null;
+            m_scaleFromBase = desc->Scale;
+            m_units = (cliUnitTypes)desc->Units;
+            m_writeAccessLevel = readOnly ? cliNodeAccessLevel.FACTORY : (cliNodeAccessLevel)desc->WriteAccess;
+            m_paramGroup = (ParamGroups)desc->Group;
             m_paramType = readOnly ? ParamTypes.ReadOnly : isVolatile ? ParamTypes.Volatile : ParamTypes.NonVolatile;
-            m_size = sizeof(double);
+            m_size = desc->Size;
             m_nvm = !isVolatile;
-            m_type = cliParamValueTypes.Double;
-            m_signExtend = cliSignTypes.Signed;
+            m_type = (cliParamValueTypes)desc->ValueType;
+            m_signExtend = (cliSignTypes)desc->Sign;
+            m_baseMinValue = desc->Min;
+            m_baseMaxValue = desc->Max;
+            m_useBaseMinMax = desc->UseMinMax != 0;
             m_milestone = Milestones.AllVersions;
             m_disposeLock = new object();
         }

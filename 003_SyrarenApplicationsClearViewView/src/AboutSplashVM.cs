@@ -39,17 +39,17 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public AboutSplashVM(INode? node, IParamVMFactory paramVmFactory)
         {
-            IsIpHub = node?.NodeID == cliNodeIds.IpHub;
+            IsIpHub = node?.NodeID == cliNodeIds.NODEID_IP_HUB;
             m_cancelCmd = new RelayCommandWrapper(() =>
             {
                 DialogResult = false;
             });
             // TryCreate returns a tuple, and only its paramVM member is kept; the null checks in
             // Dispose reflect that it may be null.
-            Hardware = paramVmFactory.TryCreate(node, ParameterKeys.SWVersionInfoStr, ParamNameFormat.DisplayLong).paramVM;
-            SerialNumber = paramVmFactory.TryCreate(node, ParameterKeys.SerialNum, ParamNameFormat.DisplayLong).paramVM;
-            MacAddress = paramVmFactory.TryCreate(node, ParameterKeys.MacAddress, ParamNameFormat.DisplayLong).paramVM;
-            Model = paramVmFactory.TryCreate(node, ParameterKeys.Description, ParamNameFormat.DisplayLong).paramVM;
+            Hardware = paramVmFactory.TryCreate(node, ParameterKeys.SWVersionInfoStr, ParamNameFormat.DisplayLong).vm;
+            SerialNumber = paramVmFactory.TryCreate(node, ParameterKeys.SerialNumber, ParamNameFormat.DisplayLong).vm;
+            MacAddress = paramVmFactory.TryCreate(node, ParameterKeys.MAC_ADDRESS_STR, ParamNameFormat.DisplayLong).vm;
+            Model = paramVmFactory.TryCreate(node, ParameterKeys.Description, ParamNameFormat.DisplayLong).vm;
             // Always built, unlike the TryCreate results, which is why Dispose calls it without a
             // null check.
             Firmware = new FirmwareStringVM(node, paramVmFactory, "Firmware");

@@ -105,10 +105,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // The success flag is not checked, and each property takes whatever the factory
             // returns; Dispose guards both with null checks.
-            var (success, paramVM) = paramFactory.TryCreate( node, ParameterKeys.CL_PARAM_ACC_ENH_AMP );
+            var (success, paramVM) = paramFactory.TryCreate( node, ParameterKeys.AccEnhAmpl );
             AccEnhAmpl = paramVM;
 
-            (success, paramVM) = paramFactory.TryCreate( node, ParameterKeys.CL_PARAM_ACC_ENH_PHASE );
+            (success, paramVM) = paramFactory.TryCreate( node, ParameterKeys.AccEnhPhase );
             AccEnhPhase = paramVM;
 
             // PeakFreq is a plain auto-property, so this value reaches the view only through the

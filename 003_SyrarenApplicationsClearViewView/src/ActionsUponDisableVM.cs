@@ -14,7 +14,6 @@ using Syraren.Applications.ClearView.Model.Nodes.AccessLevel;
 using Syraren.Applications.ClearView.ViewModel.Field;
 using Syraren.Applications.ClearView.ViewModel.Parameter;
 using Syraren.Utilities.WeakEvents;
-using Syraren.Utilities.WeakEvents.Handlers;
 
 namespace Syraren.Applications.ClearView.ViewModel
 {
@@ -119,7 +118,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// This is true at Advanced or any higher level and false for every lower level.
         /// </summary>
-        public bool HasFullAccess => m_accessLevel.Current >= AccessLevel.Advanced;
+        public bool HasFullAccess => m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
         #endregion Node access level change
         #endregion Model Events
 

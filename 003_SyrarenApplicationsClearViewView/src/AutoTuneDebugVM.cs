@@ -13,8 +13,8 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using DataAcquisition;
 using Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune;
-using Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune.AxisTuning;
 using Syraren.Controls.Scope;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Syraren.Utilities.MvvmToolKit;
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Networks;
@@ -22,7 +22,6 @@ using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.Scope;
 using Syraren.Applications.ClearView.ViewModel.Field;
 using Syraren.Applications.ClearView.ViewModel.Node;
-using Syraren.Applications.ClearView.ViewModel.Notify;
 using Syraren.Applications.ClearView.ViewModel.Parameter;
 using Syraren.Utilities.WeakEvents;
 
@@ -127,11 +126,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 						AutoTuner.PauseTuning();
 						break;
 					case AutoTuneRunState.Idle:
-					// A pending pause or stop does not block a press: StartTuning is called for
-					// these states as well.
-					case AutoTuneRunState.PauseRequested:
 					case AutoTuneRunState.Paused:
-					case AutoTuneRunState.StopRequested:
 						// Start or Resume Autotuning
 						AutoTuner.StartTuning();
 						break;
@@ -141,7 +136,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			StopAutoTuneCommand = new RelayCommandWrapper(() => Task.Run(AutoTuner.StopTuning));
 
 			// This monitor has plenty of other things on it, but these are the ones relevant to autotuning
-			var kpKvResult = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPid1Kp, ParamNameFormat.DisplayShort);
+			var kpKvResult = paramFactory.TryCreate(node, ParameterKeys.Kp, ParamNameFormat.DisplayShort);
 			// TryCreate returns a pair: Item1 reports success and Item2 is the view model. If the
 			// first key fails, the second key is tried, and its Item2 is kept whether or not that
 			// second attempt succeeded.
@@ -149,17 +144,17 @@ namespace Syraren.Applications.ClearView.ViewModel
 			KpOut = kpKvResult.Item2;
 			if (!kpKvSuccess)
 			{
-				kpKvResult = paramFactory.TryCreate(node, ParameterKeys.kMotorControlKpu_SC, ParamNameFormat.DisplayShort);
+				kpKvResult = paramFactory.TryCreate(node, ParameterKeys.KpOut, ParamNameFormat.DisplayShort);
 				KpOut = kpKvResult.Item2;
 			}
 
 			// Same fallback as for KpOut: the Pid1Ki key first, then the Kiu_SC key.
-			var kiResult = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPid1Ki, ParamNameFormat.DisplayShort);
+			var kiResult = paramFactory.TryCreate(node, ParameterKeys.Ki, ParamNameFormat.DisplayShort);
 			var kiSuccess = kiResult.Item1;
 			KiOut = kiResult.Item2;
 			if (!kiSuccess)
 			{
-				kiResult = paramFactory.TryCreate(node, ParameterKeys.kMotorControlKiu_SC, ParamNameFormat.DisplayShort);
+				kiResult = paramFactory.TryCreate(node, ParameterKeys.KiOut, ParamNameFormat.DisplayShort);
 				KiOut = kiResult.Item2;
 			}
 
@@ -167,19 +162,19 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Kfv, Kfa and Kfj use the long display format with explicit labels; the rest use the
 			// short format.
 			Kv = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPidKvKp, ParamNameFormat.DisplayLong, null, "Velocity [Kv]").Item2;
-			KpZero = paramFactory.TryCreate(node, ParameterKeys.kMotorControlKpz_SC, ParamNameFormat.DisplayShort).Item2;
-			KiZero = paramFactory.TryCreate(node, ParameterKeys.kMotorControlKiz_SC, ParamNameFormat.DisplayShort).Item2;
-			Knv = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPid1Knv, ParamNameFormat.DisplayShort).Item2;
-			Kfv = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPidKfv, ParamNameFormat.DisplayLong, null, "Vel. FF [Kfv]").Item2;
-			Kfa = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPidKfa, ParamNameFormat.DisplayLong, null, "Accel. FF [Kfa]").Item2;
-			Kfj = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPidKfj, ParamNameFormat.DisplayLong, null, "Jerk FF [Kfj]").Item2;
-			Kip = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPidKip, ParamNameFormat.DisplayShort).Item2;
-			Kii = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPidKii, ParamNameFormat.DisplayShort).Item2;
-			TrqBias = paramFactory.TryCreate(node, ParameterKeys.kMotorControlTrqBias, ParamNameFormat.DisplayShort).Item2;
+			KpZero = paramFactory.TryCreate(node, ParameterKeys.KpZero, ParamNameFormat.DisplayShort).Item2;
+			KiZero = paramFactory.TryCreate(node, ParameterKeys.KiZero, ParamNameFormat.DisplayShort).Item2;
+			Knv = paramFactory.TryCreate(node, ParameterKeys.Knv, ParamNameFormat.DisplayShort).Item2;
+			Kfv = paramFactory.TryCreate(node, ParameterKeys.Kfv, ParamNameFormat.DisplayLong, null, "Vel. FF [Kfv]").Item2;
+			Kfa = paramFactory.TryCreate(node, ParameterKeys.Kfa, ParamNameFormat.DisplayLong, null, "Accel. FF [Kfa]").Item2;
+			Kfj = paramFactory.TryCreate(node, ParameterKeys.Kfj, ParamNameFormat.DisplayLong, null, "Jerk FF [Kfj]").Item2;
+			Kip = paramFactory.TryCreate(node, ParameterKeys.Kip, ParamNameFormat.DisplayShort).Item2;
+			Kii = paramFactory.TryCreate(node, ParameterKeys.Kii, ParamNameFormat.DisplayShort).Item2;
+			TrqBias = paramFactory.TryCreate(node, ParameterKeys.TorqueBias, ParamNameFormat.DisplayShort).Item2;
 			// The monitor plot parameters are not exposed. They only feed the title properties
 			// read after each plot update.
-			m_monAmp = paramFactory.TryCreate(node, ParameterKeys.kMonitorPlotAmp, ParamNameFormat.DisplayLong).Item2;
-			m_monVar = paramFactory.TryCreate(node, ParameterKeys.kMonitorPlotVar, ParamNameFormat.DisplayLong).Item2;
+			m_monAmp = paramFactory.TryCreate(node, ParameterKeys.MonitorAmplitude, ParamNameFormat.DisplayLong).Item2;
+			m_monVar = paramFactory.TryCreate(node, ParameterKeys.MonitorVariable, ParamNameFormat.DisplayLong).Item2;
 
 			m_trackingGainsEnabled = fieldFactory.Create(node, ParameterKeys.kPidAutoTrackingGains, "TrackGains");
 			// Removed again in Dispose before the field view model itself is disposed.
@@ -299,9 +294,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 			});
 
 			// Initial sync of the oversampling input. It is true only for
-			// OverSampleAt2MSamplesPerSecond and false for every other mode. The AcquisitionMode
+			// SingleChannelOversampled and false for every other mode. The AcquisitionMode
 			// setter repeats this rule.
-			AutoTuner.Inputs.UseOverSampling = m_scope.AcquisitionMode == AcqMode.OverSampleAt2MSamplesPerSecond;
+			AutoTuner.Inputs.UseOverSampling = m_scope.AcquisitionMode == AcqMode.SingleChannelOversampled;
 		}
 
 		/// <summary>
@@ -445,7 +440,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// The scope is written first and then read back, so UseOverSampling follows the
 				// mode the scope actually holds rather than the requested value.
 				m_scope.AcquisitionMode = value;
-				AutoTuner.Inputs.UseOverSampling = m_scope.AcquisitionMode == AcqMode.OverSampleAt2MSamplesPerSecond;
+				AutoTuner.Inputs.UseOverSampling = m_scope.AcquisitionMode == AcqMode.SingleChannelOversampled;
 			}
 		}
 

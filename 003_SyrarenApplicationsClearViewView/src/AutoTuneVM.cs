@@ -91,24 +91,24 @@ namespace Syraren.Applications.ClearView.ViewModel {
             // Encoder resolution, both jog limits and the max velocity are optional; whatever the
             // lookups give is stored as is, and the Progress step null-checks these fields before
             // use.
-            node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.FW_PARAM_CNFG_ENC_RESOLUTION, out var encDensityParam);
+            node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.EncoderResolution, out IParameter<int> encDensityParam);
             IParamField enableReqParam = null;
             IParameter<double> eStopDecelParam;
             // IP-native nodes keep the enable request and e-stop deceleration under different
             // register keys and field names than other nodes.
             if(node is IIpNativeNode) {
                 node.TryGetField(sFndCLIWrapper.ParameterKeys.FW_PARAM_IP_PROPERTIES_REG, "Enable Request", out enableReqParam);
-                node.TryGetParam(sFndCLIWrapper.ParameterKeys.FW_PARAM_IP_ESTOP_DECEL, out eStopDecelParam);
+                node.TryGetParam(sFndCLIWrapper.ParameterKeys.EstopDecel, out eStopDecelParam);
             } else {
                 node.TryGetField(sFndCLIWrapper.ParameterKeys.FW_PARAM_PROPERTIES_ONE_REG, "EnableReq", out enableReqParam);
-                node.TryGetParam(sFndCLIWrapper.ParameterKeys.FW_PARAM_CNFG_ESTOP_DECEL, out eStopDecelParam);
+                node.TryGetParam(sFndCLIWrapper.ParameterKeys.EstopDecel, out eStopDecelParam);
             }
-            node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.FW_PARAM_IP_VEL_LIMIT, out var jogVelLimit);
-            node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.FW_PARAM_IP_ACCEL_LIMIT, out var jogAccelLimit);
-            node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.FW_PARAM_RAM_MAX_VELOCITY, out var maxVelocityParam);
+            node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.VelocityLimit, out IParameter<double> jogVelLimit);
+            node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.AccelLimit, out IParameter<double> jogAccelLimit);
+            node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.FW_PARAM_RAM_MAX_VELOCITY, out IParameter<double> maxVelocityParam);
             // These six lookups are required: if any field or parameter is missing, or no enable
             // request was found above, construction fails with InvalidOperationException.
-            if(node.TryGetField(sFndCLIWrapper.ParameterKeys.FW_PARAM_ALERT_REG, "AlertPresent", out var alertsPresentField) && node.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.FW_PARAM_ALERT_REG_EN, out var alertRegister) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.FW_PARAM_RAM_POS_MEAS, out var positionMeasured) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.FW_PARAM_CNFG_STEPS_PER_REV, out var stepsPerRevolution) && node.TryGetField(sFndCLIWrapper.ParameterKeys.FW_PARAM_STATUS_RT_REG, "Disabled", out var disabledField) && enableReqParam != null) {
+            if(node.TryGetField(sFndCLIWrapper.ParameterKeys.AlertRegister, "AlertPresent", out var alertsPresentField) && node.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.AlertRegisterMask, out IBitFieldParam alertRegister) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.PositionMeas, out IParameter<int> positionMeasured) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.FW_PARAM_CNFG_STEPS_PER_REV, out IParameter<int> stepsPerRevolution) && node.TryGetField(sFndCLIWrapper.ParameterKeys.Status1Rt, "Disabled", out var disabledField) && enableReqParam != null) {
                 m_alertsPresentField = alertsPresentField;
                 m_alertRegisterParam = alertRegister;
                 m_positionMeas = positionMeasured;
@@ -138,8 +138,8 @@ namespace Syraren.Applications.ClearView.ViewModel {
             // change to either re-checks whether Shutdown must be entered or left.
             m_alertRegisterParam.ValueChanged.AddHandler(AlertRegister_ValueChanged);
             m_alertsPresentField.ValueChanged.AddHandler(AlertRegister_ValueChanged);
-            m_clearExceptionsCommand = new NodeCommand(node, CommandKey.ClearAlerts);
-            m_resetNodeCommand = new ResetNode(node);
+            m_clearExceptionsCommand = new NodeCommand(node, CommandKey.AlertsClear);
+            m_resetNodeCommand = new ViewModel.Node.Commands.ResetNode(node);
             DriveStatusViewModel = new DriveStatusVM(node, FieldVMFactory.Instance);
             DetailedExceptionsVM = new DetailedExceptionsVM(node, paramFactory);
             SafetyWarningVM = new SafetyWarningVM();
@@ -459,7 +459,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
                 case AutoTuneStates.Progress:
                     // A run still in progress is e-stopped before returning, then progress is
                     // reset so AboutToBegin starts clean.
-                    if(m_autoTuner.State == AutoTuneRunState.Tuning) {
+                    if(m_autoTuner.State == AutoTuneRunState.Running) {
                         ProgressVM.EStopAutoTune.Execute(this);
                     }
                     priorState = AutoTuneStates.AboutToBegin;

@@ -15,7 +15,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 	using System.Globalization;
 	using Model.Nodes;
 	using Model.Nodes.AccessLevel;
-	using MvvmToolKit;
+	using Syraren.Utilities.MvvmToolKit;
 	using CommunityToolkit.Mvvm.ComponentModel;
 	using CommunityToolkit.Mvvm.Input;
 	using Field;
@@ -54,7 +54,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_node = node;
 
 			// Picks the device wording: "blower" on this hardware platform, "fan" on any other.
-			m_isAcGreen = m_node?.HardwarePlatform == cliMNOptionReg._hwPlatforms.hwPlatformClearpathServo;
+			m_isAcGreen = m_node?.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_CLEARPATH;
 
 			if (m_isAcGreen)
 			{
@@ -90,7 +90,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_rmsSlowLim = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.PROP_MREG_ABSOLUTE_MAX_MOTOR_CURRENT_MA).Item2; // Absolute max motor current [mA] property register
 			m_rmsSlowTC  = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.PROP_MREG_THERMAL_CONSTANT_MS).Item2; // Thermal time constant of motor [ms] property register
 			m_fldBlower  = fieldVmFactory.CreateShadow(m_node,    ParameterKeys.PROP_MREG_MOTOR_COOLING,          "UsingBlower");
-			m_enabled    = fieldVmFactory.Create(m_node,          ParameterKeys.PROP_ALERT_REG,                   "Enabled");
+			m_enabled    = fieldVmFactory.Create(m_node,          ParameterKeys.AlertRegister,                   "Enabled");
 
 			m_fldBlower.ValueChanged.AddHandler(BlowerSelection_ValueChanged);
 			// Runs the handler once by hand so BlowerEnabled starts from the field's current value
@@ -114,7 +114,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
 		{
 			cliNodeIds.AllSD_OEM_C,
-			cliNodeIds.ClearpathSC 
+			cliNodeIds.NODEID_CS 
 		};
 
 		public bool EditEnabled
@@ -127,7 +127,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			// For example, engineering access with the motor enabled gives false, because settings
 			// are only editable while the motor is disabled.
-			EditEnabled = m_accessLevel.Current >= NodeAccessLevelTypes.EngineeringAccess && !m_enabled.ValueBool;
+			EditEnabled = m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FACTORY && !m_enabled.ValueBool;
 		}
 
 		public bool BlowerEnabled
@@ -192,8 +192,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			}
 			else
 			{
-				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.PROP_MREG_ABSOLUTE_MAX_MOTOR_CURRENT_MA, out var param1);
-				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.PROP_MREG_THERMAL_CONSTANT_MS,            out var param2);
+				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.PROP_MREG_ABSOLUTE_MAX_MOTOR_CURRENT_MA, out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase param1);
+				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.PROP_MREG_THERMAL_CONSTANT_MS,            out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase param2);
 
 				// The null-conditional skips any parameter the node's table does not contain.
 				param1?.ReloadDefault();

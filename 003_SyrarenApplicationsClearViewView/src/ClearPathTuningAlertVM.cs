@@ -56,7 +56,7 @@ public class ClearPathTuningAlertVM : ObservableObject, IRebindToActiveNode, IDi
             // Current tuning is preselected when the config source is nonzero or the firmware
             // major is below 2. For example, source 0 with major 1 still selects RunCurrentTuning,
             // while source 0 with major 2 or no firmware parameter falls to the else branch.
-            if( configSource.Value != 0 || (node.TryGetParamBase( sFndCLIWrapper.ParameterKeys.PARAM_FIRMWARE_VERSION, out var paramBase )
+            if( configSource.Value != 0 || (node.TryGetParamBase( sFndCLIWrapper.ParameterKeys.FirmwareVersion, out IParameterBase paramBase )
                                             && paramBase is IFirmwareVersionParam fwVer && fwVer.Major < 2) )
             {
                 TuningOption        = TuningOptions.RunCurrentTuning;

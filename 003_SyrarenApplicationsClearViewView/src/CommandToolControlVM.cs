@@ -93,7 +93,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             CommandToolCommand = string.Empty;
 
             // Get the command that will be shared with the 'NodeCommand<string>'
-            m_cmdTool = node.CommandFactory.TryGetCommand<string, string>(CommandKey.kCommandCmdTool) ??
+            m_cmdTool = node.CommandFactory.TryGetCommand<string, string>(CommandKey.CmdTool) ??
                         throw new InvalidOperationException("Command Tool command must exist!");
 
             // Create a 'NodeCommand<string>' for access via the view

@@ -279,7 +279,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     ParameterKeys key = nodeParameterBase.ParamKey;
                     if (IGNORED_PARAMS.Contains(key)) continue;
                     ParamGroups group = nodeParameterBase.ParamGroup;
-                    if (group == ParamGroups.ParameterListUnknown) continue;
+                    if (group == ParamGroups.Null) continue;
                     // A group gets a list only when its first parameter appears.
                     // FillDictionaryWithParamGroup relies on this: a group the node lacks has no
                     // entry and so yields no items.
@@ -426,8 +426,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // The Model line needs both the model-number and drive-model parameters. If either
                 // is missing, the section simply has no Model item.
-                if (m_node.TryGetParamBase(ParameterKeys.ModelNumber, out var modelParam)
-                    && m_node.TryGetParamBase(ParameterKeys.ModelDrive, out var driveModelParam))
+                if (m_node.TryGetParamBase(ParameterKeys.ModelNumber, out INodeParameterBase modelParam)
+                    && m_node.TryGetParamBase(ParameterKeys.ModelDrive, out INodeParameterBase driveModelParam))
                 {
                     // The `using` declarations dispose both view models when this if-block ends.
                     // That is after the field loop below has read them.
@@ -530,7 +530,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupMotorInfo()
         {
             IReportSection sec = new ReportSection("Motor Information:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListMotorInfo);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.MotorInfo);
             // Only the AS servo node gets a Motor Type line. The MotorType field's numeric value
             // is looked up in its own states dictionary, and a value with no entry adds nothing.
             if (this.m_node != null && this.m_node.NodeID == cliNodeIds.cliNodeIds_AS_Servo &&
@@ -553,7 +553,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Enum arithmetic picks the group whose underlying value is ParameterListMotor0 plus
             // motor, so motor 2 selects the value two past Motor0. If the node has no parameters
             // in that group, the section stays empty and is left out of the saved file.
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListMotor0 + motor);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.Motor0Info + motor);
 
             return sec;
         }
@@ -565,7 +565,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupNetworkSettings()
         {
             IReportSection sec = new ReportSection("Network Settings:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListNetwork);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.NetworkSettings);
             return sec;
         }
 
@@ -576,7 +576,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupCommutationSetup()
         {
             IReportSection sec = new ReportSection("Commutation Startup:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListCommutationSetup);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.CommutationInfo);
             return sec;
         }
 
@@ -587,7 +587,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupTuningInfo()
         {
             IReportSection sec = new ReportSection("Tuning Information:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListTuning);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.TuningInfo);
             return sec;
         }
 
@@ -598,7 +598,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupFoldbackInfo()
         {
             IReportSection sec = new ReportSection("Foldback Information:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListFoldback);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.FoldbackInfo);
             return sec;
         }
 
@@ -616,9 +616,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // The bus-voltage monitor lines appear only when all three PFBK parameters exist.
                 // The monitor option contributes its view model Label, while the amplitude and
                 // filter lines use their Value, with Units in the label text.
-                if (m_node.TryGetParamBase(ParameterKeys.PFBKMonitorBusVoltageOptions, out var busMonitor)
-                    && m_node.TryGetParamBase(ParameterKeys.PFBKMonitoringBusVoltageAmplitude, out var busVoltAmpParam)
-                    && m_node.TryGetParamBase(ParameterKeys.PFBKMonitoringBusVoltageFilterFreq, out var busVoltFiltParam))
+                if (m_node.TryGetParamBase(ParameterKeys.PFBKMonitorBusVoltageOptions, out INodeParameterBase busMonitor)
+                    && m_node.TryGetParamBase(ParameterKeys.PFBKMonitoringBusVoltageAmplitude, out INodeParameterBase busVoltAmpParam)
+                    && m_node.TryGetParamBase(ParameterKeys.PFBKMonitoringBusVoltageFilterFreq, out INodeParameterBase busVoltFiltParam))
                 {
                     using var monitorOption = m_paramViewModelFactory.Create(m_node, busMonitor, null, null, null, null,
                         ParamNameFormat.ConfigReport);
@@ -642,9 +642,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (m_nodeViewModel.NodeType == cliIInfo._nodeTypes.CPX_EtherCAT_Hub ||
                     m_nodeViewModel.NodeType == cliIInfo._nodeTypes.CPX_EtherNetIp_Hub)
                 {
-                    if (m_node.TryGetParamBase(ParameterKeys.PMONVariable01, out var variableParam)
-                    && m_node.TryGetParamBase(ParameterKeys.PMONMonitorAmplitude01, out var ampParam)
-                    && m_node.TryGetParamBase(ParameterKeys.PMONMonitorFilterFreq01, out var filtParam))
+                    if (m_node.TryGetParamBase(ParameterKeys.MonitorVariable, out INodeParameterBase variableParam)
+                    && m_node.TryGetParamBase(ParameterKeys.MonitorAmplitude, out INodeParameterBase ampParam)
+                    && m_node.TryGetParamBase(ParameterKeys.MonitorFiltered, out INodeParameterBase filtParam))
                     {
                         using var monitorVarX1 = m_paramViewModelFactory.Create(m_node, variableParam, null, null, null, null,
                             ParamNameFormat.ConfigReport);
@@ -749,7 +749,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupSpecialFunctionInfo()
         {
             IReportSection sec = new ReportSection("Special Functions:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListSpecial);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.SpecialFunctions);
             return sec;
         }
 
@@ -770,7 +770,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     && m_node.TryGetField(ParameterKeys.ModelNumber, "LPB Enabled", out IParamField logicPowerBackupEnabled)
                     && logicPowerBackupEnabled.Value != 0)
                 {
-                    FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListLogicPowerBackup);
+                    FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.LogicPowerBack);
                 }
             }
             else
@@ -788,7 +788,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupSafetyInfo()
         {
             IReportSection sec = new ReportSection("Safety Setup:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListSafety);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.SafetyInfo);
             return sec;
         }
 
@@ -799,7 +799,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupConfigurationInfo()
         {
             IReportSection sec = new ReportSection("Configuration Settings:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListConfiguration);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ConfigurationInfo);
             return sec;
         }
 
@@ -810,7 +810,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupMotionConstraintsInfo()
         {
             IReportSection sec = new ReportSection("Motion Constraints:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListMotionConstraints);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.MotionConstraints);
             return sec;
         }
 
@@ -821,7 +821,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupHomingInfo()
         {
             IReportSection sec = new ReportSection("Homing Information:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListHoming);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.Homing);
             return sec;
         }
 
@@ -836,7 +836,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // The XPS display item is appended only when the I/O group produced at least one item
             // and the node has an XPSDisplay parameter. BuildReportItemsText recognises it by its
             // XPS_DISPLAY_LABEL label and prints its value on the following lines.
-            if (m_node != null && FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListIo))
+            if (m_node != null && FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.IOInfo))
             {
                 if (m_node.NodeParameters.Any(x => x.ParamKey == ParameterKeys.XPSDisplay))
                 {
@@ -857,7 +857,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 new ReportSection(this.m_node?.NodeID == cliNodeIds.cliNodeIds_InPlace_Hub
                     ? "Hub Status Information:"
                     : "Status Information:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListStatus);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.StatusInfo);
             return sec;
         }
 
@@ -868,7 +868,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupModeInfo()
         {
             IReportSection sec = new ReportSection("Mode Information:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListMode);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ModeInfo);
             return sec;
         }
 
@@ -879,7 +879,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupMiscellaneousInfo()
         {
             IReportSection sec = new ReportSection("Miscellaneous:");
-            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListMisc);
+            FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.MiscellaneousInfo);
             return sec;
         }
 
@@ -892,9 +892,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             IReportSection sec = new ReportSection("Factory Settings:");
             // Factory settings are listed only when the node's current access level is factory, so
             // the same node can produce different reports at different access levels.
-            if (m_node?.NodeAccessLevel.Current == cliNodeAccessLevel.cliNodeAccessLevel_factory)
+            if (m_node?.NodeAccessLevel.Current == cliNodeAccessLevel.FACTORY)
             {
-                FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListFactory);
+                FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.FactorySettings);
             }
 
 
@@ -908,9 +908,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupNonDisplayInfo()
         {
             IReportSection sec = new ReportSection("Not For Display:");
-            if (m_node?.NodeAccessLevel.Current == cliNodeAccessLevel.cliNodeAccessLevel_factory)
+            if (m_node?.NodeAccessLevel.Current == cliNodeAccessLevel.FACTORY)
             {
-                FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListNonDisplay);
+                FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.NonDisplay);
             }
 
             return sec;
@@ -1138,12 +1138,12 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // Drv#=12 P#=300 R/W=RW AcsLvl=2". Key, Drv# and P# are left out when the
                         // description is empty, the drive index is ushort.MaxValue, or the key is
                         // Invalid.
-                        if (m_node.NodeAccessLevel.Current == cliNodeAccessLevel.cliNodeAccessLevel_factory)
+                        if (m_node.NodeAccessLevel.Current == cliNodeAccessLevel.FACTORY)
                         {
                             advancedInfo =
                                 $"{(!string.IsNullOrEmpty(param.Description) ? $"Key={param.Description} " : string.Empty)}" +
                                 $"{(param.DriveParamIndex() != ushort.MaxValue ? $"Drv#={param.DriveParamIndex()} " : string.Empty)}" +
-                                $"{(param.ParamKey != ParameterKeys.Invalid ? $"P#={(ushort) param.ParamKey} " : string.Empty)}" +
+                                $"{(param.ParamKey != ParameterKeys.Null ? $"P#={(ushort) param.ParamKey} " : string.Empty)}" +
                                 $"R/W={(paramViewModel.CanModify ? "RW" : "RO")} " +
                                 $"{$"AcsLvl={(ushort) param.AccessLevel}"}";
                         }
@@ -1375,7 +1375,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // parameter, the generic text is used.
                 case ParameterKeys.PMovementCurrentLimitable:
                     string pcurrentdesc = "Max Time @ 3x RMS Current Limit";
-                    if (m_node.TryGetParam(ParameterKeys.CurrentLimit, out IParameter<double> currentLimit))
+                    if (m_node.TryGetParam(ParameterKeys.CURRENT_LIMIT, out IParameter<double> currentLimit))
                     {
                         pcurrentdesc = $"Max. Time @ {(3 * currentLimit.Value):0.#} amperes";
                     }

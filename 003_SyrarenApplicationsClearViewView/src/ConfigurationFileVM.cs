@@ -24,6 +24,7 @@ using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Helpers;
 using Syraren.Applications.ClearView.Model.Networks;
 using Syraren.Applications.ClearView.Model.Nodes;
+using Syraren.Applications.ClearView.Model.Nodes.EtherCAT;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Utilities.MvvmToolKit;
 using Syraren.Utilities.RecentFiles;
@@ -127,8 +128,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
 
             // With a null node the ?. skips the lookups and the parameter fields stay null.
-            m_node?.TryGetParam(ParameterKeys.CONFIG_NV_MODIFIED, out m_nvModified);
-            m_node?.TryGetParam(ParameterKeys.PART_NUMBER, out m_partNumber);
+            m_node?.TryGetParam(ParameterKeys.NvModified, out m_nvModified);
+            m_node?.TryGetParam(ParameterKeys.PartNumber, out m_partNumber);
             m_node?.TryGetField(ParameterKeys.PARAMETER_SYSTEM_CONTROL, "SkipConfigErrorLogging", out m_skipErrorLogging);
             m_nvModified?.ValueChanged.AddHandler(NvModified_ValueChanged);
 
@@ -200,15 +201,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_node.NodeAccessLevel.Refresh();
             // The level is refreshed before comparing, and a node below Locked is refused without
             // a message.
-            if (m_node.NodeAccessLevel.Current < AccessLevel.Locked) return false;
+            if (m_node.NodeAccessLevel.Current < cliNodeAccessLevel.READ_ONLY) return false;
 
             // For this node ID the load is refused with a message unless the ESM status is one of
             // the three listed states; if the node lacks the ESM parameter, the check is skipped.
             if (m_node.NodeID == cliNodeIds.CPM_MN_EIP
-                && m_node.TryGetParam(ParameterKeys.ESM_STATUS, out IParameter<uint> esmStatus)
-                && esmStatus.Value != (uint)cliCnESMStatus.ESM_STATE_INITIALIZATION
-                && esmStatus.Value != (uint)cliCnESMStatus.ESM_STATE_PRE_OPERATIONAL
-                && esmStatus.Value != (uint)cliCnESMStatus.ESM_STATE_OPERATIONAL)
+                && m_node.TryGetParam(ParameterKeys.EsmState, out IParameter<uint> esmStatus)
+                && esmStatus.Value != (uint)EsmState.Init
+                && esmStatus.Value != (uint)EsmState.PreOp
+                && esmStatus.Value != (uint)EsmState.Op)
             {
                 App.ShowMessageBox(new MessageBoxParamGroup(
                     "Configuration file load is only available in INIT and PREOP ESM states.",
@@ -244,10 +245,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (m_node == null) return;
 
             if (m_node.NodeID == cliNodeIds.CPM_MN_EIP
-                && m_node.TryGetParam(ParameterKeys.ESM_STATUS, out IParameter<uint> esmStatus)
-                && esmStatus.Value != (uint)cliCnESMStatus.ESM_STATE_INITIALIZATION
-                && esmStatus.Value != (uint)cliCnESMStatus.ESM_STATE_PRE_OPERATIONAL
-                && esmStatus.Value != (uint)cliCnESMStatus.ESM_STATE_OPERATIONAL)
+                && m_node.TryGetParam(ParameterKeys.EsmState, out IParameter<uint> esmStatus)
+                && esmStatus.Value != (uint)EsmState.Init
+                && esmStatus.Value != (uint)EsmState.PreOp
+                && esmStatus.Value != (uint)EsmState.Op)
             {
                 App.ShowMessageBox(new MessageBoxParamGroup(
                     "Configuration file load is only available in INIT and PREOP ESM states.",
@@ -306,7 +307,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     }
                     catch
                     {
-                        throw new cnException(cliCNErrCode.CN_CONFIG_FILE_OPEN_ERROR);
+                        throw new cnException(cliCNErrCode.MN_ERR_FILE_OPEN);
                     }
 
                     foreach (string line in lines)
@@ -384,15 +385,15 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     switch (cnEx.ErrorCode)
                     {
-                        case cliCNErrCode.CN_INSUFFICIENT_ACCESS_LEVEL:
+                        case cliCNErrCode.MN_ERR_CMD_ACCESS_LVL:
                             message = "Insufficient access level.";
                             break;
 
-                        case cliCNErrCode.CN_CONFIG_STORE_FAIL:
+                        case cliCNErrCode.MN_ERR_FILE_WRITE:
                             message = "Configuration failed to write.";
                             break;
 
-                        case cliCNErrCode.CN_CONFIG_FILE_OPEN_ERROR:
+                        case cliCNErrCode.MN_ERR_FILE_OPEN:
                             message = "Configuration file failed to open.";
                             break;
 
@@ -400,7 +401,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                             message = "Configuration file is not valid or is for the wrong node type.";
                             break;
 
-                        case cliCNErrCode.CN_CONFIG_INVALID_FILE:
+                        case cliCNErrCode.MN_ERR_FILE_BAD:
                             message = "Configuration file corrupt";
                             break;
 

@@ -114,19 +114,19 @@ namespace Syraren.Applications.ClearView.ViewModel
             MessageWindowLogger.NewDriveMessageEvent.AddHandler(MessageLogger_NewDriveMessage);
 
             // Accel Alert register
-            (_, m_alertRegisterParam) = parameterFactory.TryCreate(m_node, ParameterKeys.ALERTREG, ParamNameFormat.DisplayLong);
+            (_, m_alertRegisterParam) = parameterFactory.TryCreate(m_node, ParameterKeys.AlertRegister, ParamNameFormat.DisplayLong);
 
             // Accel Warning Accum register
-            (_, m_warningAccumReg) = parameterFactory.TryCreate(m_node, ParameterKeys.WARNINGACCUM, ParamNameFormat.DisplayLong);
+            (_, m_warningAccumReg) = parameterFactory.TryCreate(m_node, ParameterKeys.WarnAccumRegister, ParamNameFormat.DisplayLong);
 
             // Accel Warning Accum fields
-            m_torqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.WARNINGACCUM, "TrqSat");
+            m_torqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.WarnAccumRegister, "TrqSat");
             // All five warning fields are bits of the WARNINGACCUM register that SkipWarning
             // filters out of the lists, so they surface only through their own flags.
-            m_voltSatWarnField = fieldFactory.Create(m_node, ParameterKeys.WARNINGACCUM, "BusVoltSat");
-            m_driveOverTempWarnField = fieldFactory.Create(m_node, ParameterKeys.WARNINGACCUM, "DriveTempHigh");
-            m_statorOverTempWarnField = fieldFactory.Create(m_node, ParameterKeys.WARNINGACCUM, "StatorTempHigh");
-            m_encoderOverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.WARNINGACCUM, "MtrEncOverspeed");            
+            m_voltSatWarnField = fieldFactory.Create(m_node, ParameterKeys.WarnAccumRegister, "BusVoltSat");
+            m_driveOverTempWarnField = fieldFactory.Create(m_node, ParameterKeys.WarnAccumRegister, "DriveTempHigh");
+            m_statorOverTempWarnField = fieldFactory.Create(m_node, ParameterKeys.WarnAccumRegister, "StatorTempHigh");
+            m_encoderOverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.WarnAccumRegister, "MtrEncOverspeed");            
             
             // Events
             m_alertRegisterParam.ValueChanged.AddHandler(AlertReg_ValueChanged);
@@ -169,7 +169,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // Only SD3Axis nodes get the undervoltage field and timer. On other nodes both
                 // stay null, which is why VoltLow_ValueChanged and Dispose check for null.
-                m_voltLowWarnField = fieldFactory.Create(m_node, ParameterKeys.WARNINGACCUM, "BusVoltageUnderOperatingV");
+                m_voltLowWarnField = fieldFactory.Create(m_node, ParameterKeys.WarnAccumRegister, "BusVoltageUnderOperatingV");
                 m_voltLowWarnField.ValueChanged.AddHandler(VoltLow_ValueChanged);
                 m_voltLowTimer = new System.Timers.Timer { Interval = 4000.0, Enabled = true, AutoReset = false };
                 m_voltLowTimer.Elapsed += HideVoltLow;
@@ -477,9 +477,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                         shortMessage = m_driveMessageDisplay.Exception.Message;
                     }
 
-                    // The message counts as critical only while its decay stage is below Shading
+                    // The message counts as critical only while its decay stage is below HalfLife
                     // in the enum order.
-                    isCritical = m_driveMessageDisplay.Decay < EventDecay.Shading;
+                    isCritical = m_driveMessageDisplay.Decay < EventDecay.HalfLife;
                 }
                 else
                 {
@@ -556,7 +556,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         fullMessage = m_driveMessageDisplay.Exception.Message;
                     }
 
-                    isCritical = m_driveMessageDisplay.Decay < EventDecay.Shading;
+                    isCritical = m_driveMessageDisplay.Decay < EventDecay.HalfLife;
                 }
                 else
                 {

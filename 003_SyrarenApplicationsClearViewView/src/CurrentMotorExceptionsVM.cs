@@ -12,6 +12,7 @@ using sFndCLIWrapper;
 using System;
 using System.Collections.Generic;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Helpers;
 using Syraren.Applications.ClearView.Model.Nodes;

@@ -92,12 +92,12 @@ namespace Syraren.Applications.ClearView.ViewModel
                 ExceptionsViewModel = IoHubExceptionManager.GetExceptionsVM(node);
             }
 
-            (_, m_alertRegisterParam) = paramFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.kParmAlertReg, ParamNameFormat.DisplayLong);
+            (_, m_alertRegisterParam) = paramFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.AlertRegister, ParamNameFormat.DisplayLong);
             // Both register parameters share one handler, because any change in either register
             // needs the same full rebuild.
             m_alertRegisterParam.ValueChanged.AddHandler(AlertReg_ValueChanged);
 
-            (_, m_warningAccumReg) = paramFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.kParmWarningAccumReg, ParamNameFormat.DisplayLong);
+            (_, m_warningAccumReg) = paramFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.WarnAccumRegister, ParamNameFormat.DisplayLong);
             m_warningAccumReg.ValueChanged.AddHandler(AlertReg_ValueChanged);
 
             MessageWindowLogger.NewDriveMessageEvent.AddHandler(MessageLogger_NewDriveMessage);

@@ -121,11 +121,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 				{
 					case cliNodeNetSource.DriveBus:
 						ShowAccessWarning =
-							m_node.NodeAccessLevel.Current == cliNodeAccessLevel.Disable;
+							m_node.NodeAccessLevel.Current == cliNodeAccessLevel.READ_ONLY;
 						break;
 					case cliNodeNetSource.IpBus:
 						ShowAccessWarning =
-							m_node.NodeAccessLevel.Current >= cliNodeAccessLevel.Full;
+							m_node.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL;
 						break;
 				}
 

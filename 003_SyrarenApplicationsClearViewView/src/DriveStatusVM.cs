@@ -110,22 +110,22 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // Each field is looked up by its bit name within the parameter. The trailing null
                 // is passed the same way for every field.
-                m_hwFailureStatusField       = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmOpState, nameof(OpState.HwFailure),       null);
-                m_disableStopStatusField     = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmOpState, nameof(OpState.InDisableStop),   null);
-                m_shutdownAccumStatusField   = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmOpState, nameof(OpState.ShutdownState),   null);
-                m_motionBlockStatusField     = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmOpState, nameof(OpState.MotionBlocked),   null);
-                m_notReadyStatusField        = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmOpState, nameof(OpState.NotReady),        null);
-                m_disabledStatusField        = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmOpState, nameof(OpState.Disabled),        null);
-                m_enabledStatusField         = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmOpState, nameof(OpState.Enabled),         null);
-                m_disablingStatusField       = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmOpState, nameof(OpState.GoingDisabled),   null);
+                m_hwFailureStatusField       = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.Status1Rt, nameof(OpState.HwFailure),       null);
+                m_disableStopStatusField     = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.Status1Rt, nameof(OpState.InDisableStop),   null);
+                m_shutdownAccumStatusField   = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.Status1Rt, nameof(OpState.ShutdownState),   null);
+                m_motionBlockStatusField     = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.Status1Rt, nameof(OpState.MotionBlocked),   null);
+                m_notReadyStatusField        = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.Status1Rt, nameof(OpState.NotReady),        null);
+                m_disabledStatusField        = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.Status1Rt, nameof(OpState.Disabled),        null);
+                m_enabledStatusField         = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.Status1Rt, nameof(OpState.Enabled),         null);
+                m_disablingStatusField       = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.Status1Rt, nameof(OpState.GoingDisabled),   null);
 
                 // Alert register bits are named by string literals; each must match a field name
                 // the factory knows for kParmAlertReg.
-                m_estopAlertField              = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmAlertReg, "EStopped",              null);
-                m_homeLockdownAlertField       = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmAlertReg, "HomeLimLockdown",        null);
-                m_limitLockdownAlertField      = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmAlertReg, "TravelLimLockdown",      null);
-                m_ioInvalidLockdownAlertField  = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmAlertReg, "IoInvalidInputsLkdn",    null);
-                m_mvBufOverrunLockdownAlertField = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParmAlertReg, "FwMoveBufOverrunLockdown", null);
+                m_estopAlertField              = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "EStopped",              null);
+                m_homeLockdownAlertField       = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "HomeLimLockdown",        null);
+                m_limitLockdownAlertField      = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "TravelLimLockdown",      null);
+                m_ioInvalidLockdownAlertField  = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "IoInvalidInputsLkdn",    null);
+                m_mvBufOverrunLockdownAlertField = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "FwMoveBufOverrunLockdown", null);
 
                 // Every field, whether status or alert, gets the same handler, because any change
                 // can alter which rule in the priority chain wins.

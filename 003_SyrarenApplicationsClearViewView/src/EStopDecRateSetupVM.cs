@@ -19,7 +19,6 @@ using Syraren.Applications.ClearView.ViewModel.Parameter;
 using Syraren.Applications.ClearView.ViewModel.Units;
 using Syraren.Utilities.MvvmToolKit;
 using Syraren.Utilities.WeakEvents;
-using Syraren.Utilities.WeakEvents.Handlers;
 
 namespace Syraren.Applications.ClearView.ViewModel
 {
@@ -229,7 +228,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// This is true at Advanced or above and is re-announced by the handler when the level
         /// changes.
         /// </summary>
-        public bool HasFullAccess => m_accessLevel.Current >= AccessLevel.Advanced;
+        public bool HasFullAccess => m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
         #endregion Node access level change
 
         #endregion Node Connection Management

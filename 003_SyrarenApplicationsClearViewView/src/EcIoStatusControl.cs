@@ -97,7 +97,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // some information is specific to the EC node
                 if (m_node is IEcNode ecNode)
                 {
-                    if (m_node.TryGetParamBase(ParameterKeys.kNode_Firmware_Version, out var paramBase)
+                    if (m_node.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase paramBase)
                         && paramBase is IFirmwareVersionParam version)
                     {
                         // Chooses how InA and InB are read. For example, Complete of 9474 gives
@@ -133,8 +133,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                 // Created for every non-null node whatever its type, so the status-register
                 // fallback used by InA and InB is always subscribed.
-                m_inAViewModel = fieldVmFactory.Create(m_node, ParameterKeys.kInput_Status_Register, "InA");
-                m_inBViewModel = fieldVmFactory.Create(m_node, ParameterKeys.kInput_Status_Register, "InB");
+                m_inAViewModel = fieldVmFactory.Create(m_node, ParameterKeys.InputRegister, "InA");
+                m_inBViewModel = fieldVmFactory.Create(m_node, ParameterKeys.InputRegister, "InB");
 
                 m_inAViewModel.ValueChanged.AddHandler(OutputA_ValueChanged);
                 m_inBViewModel.ValueChanged.AddHandler(OutputB_ValueChanged);
@@ -158,22 +158,22 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_inputBOverride?.ValueChanged.AddHandler(InputBOverride_ValueChanged);
 
                 // grab fields for setup messages
-                m_node.TryGetBitFieldParam(ParameterKeys.kUser_Config_Register, out m_inputMapReg);
-                m_node.TryGetField(ParameterKeys.kUser_Config_Register, "NegLimSwitchSrc", out m_negLimSwitchSrcField);
-                m_node.TryGetField(ParameterKeys.kUser_Config_Register, "NegLimSwitchSrcIsInverted", out m_negLimSwitchInvertedField);
-                m_node.TryGetField(ParameterKeys.kUser_Config_Register, "PosLimSwitchSrc", out m_posLimSwitchSrcField);
-                m_node.TryGetField(ParameterKeys.kUser_Config_Register, "PosLimSwitchSrcIsInverted", out m_posLimSwitchInvertedField);
-                m_node.TryGetField(ParameterKeys.kUser_Config_Register, "HomeSensorSrc", out m_homeSensorSrcField);
-                m_node.TryGetField(ParameterKeys.kUser_Config_Register, "InterlockSrc", out m_interlockSrcField);
-                m_node.TryGetField(ParameterKeys.kUser_Config_Register, "InterlockSrcIsInverted", out m_interlockInvertedField);
-                m_node.TryGetParam(ParameterKeys.kHoming_Method, out m_homingMethod);
+                m_node.TryGetBitFieldParam(ParameterKeys.InputMapReg, out m_inputMapReg);
+                m_node.TryGetField(ParameterKeys.InputMapReg, "NegLimSwitchSrc", out m_negLimSwitchSrcField);
+                m_node.TryGetField(ParameterKeys.InputMapReg, "NegLimSwitchSrcIsInverted", out m_negLimSwitchInvertedField);
+                m_node.TryGetField(ParameterKeys.InputMapReg, "PosLimSwitchSrc", out m_posLimSwitchSrcField);
+                m_node.TryGetField(ParameterKeys.InputMapReg, "PosLimSwitchSrcIsInverted", out m_posLimSwitchInvertedField);
+                m_node.TryGetField(ParameterKeys.InputMapReg, "HomeSensorSrc", out m_homeSensorSrcField);
+                m_node.TryGetField(ParameterKeys.InputMapReg, "InterlockSrc", out m_interlockSrcField);
+                m_node.TryGetField(ParameterKeys.InputMapReg, "InterlockSrcIsInverted", out m_interlockInvertedField);
+                m_node.TryGetParam(ParameterKeys.iHomingMethod, out m_homingMethod);
                 // Feeds both the flag and the message, because the message warns when an input is
                 // the home switch but the homing method is not a sensor method.
                 m_homingMethod?.ValueChanged.AddHandler(Setup_ValueChanged);
                 m_homingMethod?.ValueChanged.AddHandler(SetupMessage_ValueChanged);
                 m_inputMapReg?.ValueChanged.AddHandler(Setup_ValueChanged);
                 m_inputMapReg?.ValueChanged.AddHandler(SetupMessage_ValueChanged);
-                m_node.TryGetField(ParameterKeys.kUser_Config_Register, "AutoBrake", out m_autoBrakeField);
+                m_node.TryGetField(ParameterKeys.InputMapReg, "AutoBrake", out m_autoBrakeField);
                 // AutoBrake changes OutB, IoBIsSetUp and IoBMessage, so it is hooked to all three
                 // handlers.
                 m_autoBrakeField?.ValueChanged.AddHandler(OutputB_ValueChanged);
@@ -191,7 +191,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// Builds a new list on every read.
         /// </summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.AllNodes, cliNodeIds.EthercatDrive };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.AllNodes, cliNodeIds.NODEID_EC };
 
         //
         // IO-A VALUES

@@ -22,7 +22,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             NegLimSwitchInverted = fieldViewModelFactory.CreateShadow(node, sFndCLIWrapper.ParameterKeys.ecatInputCapture, nameof(IEtherCATInputCapture.NegLimSwitchSrcIsInverted));
             PosLimSwitch        = fieldViewModelFactory.CreateShadow(node, sFndCLIWrapper.ParameterKeys.ecatInputCapture, nameof(IEtherCATInputCapture.PosLimSwitchSrc));
             PosLimSwitchInverted = fieldViewModelFactory.CreateShadow(node, sFndCLIWrapper.ParameterKeys.ecatInputCapture, nameof(IEtherCATInputCapture.PosLimSwitchSrcIsInverted));
-            m_homeSwitchSrc     = fieldViewModelFactory.Create(node,       sFndCLIWrapper.ParameterKeys.ecatInputCapture, nameof(IEtherCATInputCapture.HomeSwitchSrc));
+            m_homeSwitchSrc     = fieldViewModelFactory.Create(node,       sFndCLIWrapper.ParameterKeys.ecatInputCapture, nameof(IEtherCATInputCapture.HomeSensorSrc));
             m_interlockSrc      = fieldViewModelFactory.Create(node,       sFndCLIWrapper.ParameterKeys.ecatInputCapture, nameof(IEtherCATInputCapture.InterlockSrc));
 
             NegLimSwitch.ValueChanged.AddHandler(UpdateDualUseWarnings);

@@ -72,7 +72,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_ecParamReportSavePrompt = new RelayCommandWrapper(SavePromptCmd, () => m_node.NodeParameters.Any());
         }
 
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.ECATDevice };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.NODEID_EC };
 
         public string? NodeLabel => m_nodeViewModel?.NodeLabel;
 

@@ -55,7 +55,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_node.TryGetParam(24673u, 0u, out m_opModeDisplay);
                 m_opModeDisplay?.ValueChanged.AddHandler(EcOpMode_ValueChanged);
 
-                (bool, IParameterVM) result = paramVmFactory.TryCreate(m_node, ParameterKeys.esmState, ParamNameFormat.DisplayLong);
+                (bool, IParameterVM) result = paramVmFactory.TryCreate(m_node, ParameterKeys.EsmState, ParamNameFormat.DisplayLong);
                 EsmState = result.Item2;
                 EsmState.ValueChanged.AddHandler(EsmState_ValueChanged);
 

@@ -71,7 +71,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 throw new ArgumentNullException(nameof(node));
             }
             //Setup command for reading eeprom
-            m_readEeprom = new NodeCommand(node, CommandKey.ZDYReadEEPROM);
+            m_readEeprom = new NodeCommand(node, CommandKey.ReadEeprom);
             m_readCommand = m_readEeprom.Command as ICommand<object, List<byte>>;
             // Every read, whether from the constructor, ReadEeprom or after a write, replaces Data
             // through this handler.
@@ -80,7 +80,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_readCommand?.Executed.AddHandler(ReadCmd_Executed);
 
             //Setup command for writing eeprom
-            m_writeCommand = node.CommandFactory.TryGetCommand<string>(CommandKey.ZDYWriteEEPROM);
+            m_writeCommand = node.CommandFactory.TryGetCommand<string>(CommandKey.WriteEeprom);
             // Forwards the node command's CanExecuteChanged to WriteEeprom, so the bound control
             // re-checks CanWriteEE whenever the drive's write availability changes.
             m_writeCommand?.CanExecuteChanged.AddHandler(WriteCmd_CanExecuteChanged);
@@ -107,7 +107,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
             new List<cliNodeIds>
             {
-                cliNodeIds.cliNodeCPEC,
+                cliNodeIds.NODEID_EC,
             };
 
         public ICommand SavePrompt => m_saveCommand;

@@ -20,7 +20,6 @@ using System;
 using System.Collections.Generic;
 using sFndCLIWrapper;
 using Syraren.Utilities.WeakEvents;
-using sFndCLIWrapper.Models;
 
 namespace Syraren.Applications.ClearView.ViewModel
 {
@@ -38,11 +37,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // The command is bound to the node here. ToggleEnable exposes it, and Dispose releases
             // it.
-            m_toggleEnableCommand = new NodeCommand(node, CommandKey.CS_AND_MO_REG_DRIVE_RESET_ALERTS);
+            m_toggleEnableCommand = new NodeCommand(node, CommandKey.AlertsClear);
 
             // ClearPath EC nodes take the request from the CpmHoningOutputEnable parameter. Every
             // other model uses the enable-request bit of the output register.
-            if (node.NodeID == cliNodeIds.CLI_MODEL_CLEARPATH_EC)
+            if (node.NodeID == cliNodeIds.NODEID_EC)
             {
                 (_, m_enableRequest) = fieldVmFactory.TryCreate(node, ParameterKeys.CpmHoningOutputEnable, "Enable Request");
             }

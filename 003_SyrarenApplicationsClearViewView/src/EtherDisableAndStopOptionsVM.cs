@@ -99,8 +99,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             else if (node is IIpNativeNode ipNativeNode)
             {
                 // We need all required parameters
-                if (!ipNativeNode.TryGetParam(ParameterKeys.kMpParamDelayToDisableMSec, out INodeParameter <double> delayDisableParam) ||
-                    !ipNativeNode.TryGetParam(ParameterKeys.kMpParamQuickStopDecelAmax, out INodeParameter<double> quickStopParam) ||
+                if (!ipNativeNode.TryGetParam(ParameterKeys.DelayToDisable, out INodeParameter <double> delayDisableParam) ||
+                    !ipNativeNode.TryGetParam(ParameterKeys.EstopDecel, out INodeParameter<double> quickStopParam) ||
                     !ipNativeNode.TryGetParamBase(ParameterKeys.kMpParamDisableActionCode, out m_disableOperationOptionCode) ||
                     !ipNativeNode.TryGetParamBase(ParameterKeys.kMpParamHaltActionCode, out m_haltOptionCode) ||
                     !ipNativeNode.TryGetParamBase(ParameterKeys.kMpParamFaultConnActionCode, out m_abortConnOptionCode))
@@ -113,9 +113,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // The DisplayLong name format is requested only here; the EtherCAT wrappers use
                 // the factory's default format.
                 DelayToDisable = paramVmFactory.Create(ipNativeNode, delayDisableParam, 
-                    paramNameFormat: ParamNameFormat.DisplayLong);
+                    nameFormat: ParamNameFormat.DisplayLong);
                 QuickStopDecel = paramVmFactory.Create(ipNativeNode, quickStopParam, 
-                    paramNameFormat: ParamNameFormat.DisplayLong);
+                    nameFormat: ParamNameFormat.DisplayLong);
 
                 // Optional param
                 FaultReactionAvailable = ipNativeNode.TryGetParamBase(ParameterKeys.kMpParamFaultReactionOptionCode, out m_faultReactionOptionCode);

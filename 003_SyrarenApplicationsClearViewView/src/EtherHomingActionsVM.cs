@@ -164,10 +164,10 @@ namespace Syraren.Applications.ClearView.ViewModel
                      ecNode.TryGetParam<double>(0x6099u, 2u, out homingVel) &&
                      ecNode.TryGetParam<double>(0x609Au, 0u, out homingAccel) &&
                      ecNode.TryGetField(0x6041u, 0u, "Operating Mode Specific Bit 13", out homingError) &&
-                     ecNode.TryGetField(ParameterKeys.AMCI_CONTROL_WORD, "operating mode specific bit 4", out homeBit) &&
-                     ecNode.TryGetField(ParameterKeys.AMCI_CONTROL_WORD, "halt", out halt) &&
+                     ecNode.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "operating mode specific bit 4", out homeBit) &&
+                     ecNode.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "halt", out halt) &&
                      ecNode.TryGetParam(ParameterKeys.AMCI_OPERATING_MODE_NATIVE, out opMode) &&
-                     ecNode.TryGetParam<double>(ParameterKeys.VELOCITY_COMMANDED_FBK, out velCmd)))
+                     ecNode.TryGetParam<double>(ParameterKeys.VelocityCmd, out velCmd)))
                 {
                     // Thrown before any handler is attached, so a failed construction leaves no
                     // subscriptions on the node.
@@ -179,15 +179,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             else if (node is IIpNativeNode motionNode)
             {
                 // confirm all parameters exist
-                if(!(motionNode.TryGetParamBase(ParameterKeys.AMCI_MOTION_HOMING_METHOD_V2, out homingMethod) &&
+                if(!(motionNode.TryGetParamBase(ParameterKeys.iHomingMethod, out homingMethod) &&
                      motionNode.TryGetParamBase(ParameterKeys.AMCI_MOTION_HOME_OFFSET_V2, out homingOffset) &&
                      motionNode.TryGetParam<double>(ParameterKeys.AMCI_MOTION_HOMING_HSPEED_V2, out homingVel) &&
-                     motionNode.TryGetParam<double>(ParameterKeys.AMCI_MOTION_HOMING_ACCEL_V2, out homingAccel) &&
+                     motionNode.TryGetParam<double>(ParameterKeys.HomingAccel, out homingAccel) &&
                      motionNode.TryGetField(ParameterKeys.AMCI_MOTION_ERROR_CODE_V2, "HomingError", out homingError) &&
                      motionNode.TryGetParam(ParameterKeys.AMCI_MOTION_OPERATING_MODE_NATIVE_V2, out opMode) &&
-                     motionNode.TryGetParam<double>(ParameterKeys.VELOCITY_COMMANDED_FBK, out velCmd) &&
-                     motionNode.TryGetField(ParameterKeys.AMCI_MOTION_CONTROL_WORD_V2, "Start Homing", out homeBit) &&
-                     motionNode.TryGetField(ParameterKeys.AMCI_MOTION_CONTROL_WORD_V2, "Halt Request", out halt)))
+                     motionNode.TryGetParam<double>(ParameterKeys.VelocityCmd, out velCmd) &&
+                     motionNode.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "Start Homing", out homeBit) &&
+                     motionNode.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "Halt Request", out halt)))
                 {
                     throw new InvalidOperationException("Required parameters are not present");
                 }
@@ -238,15 +238,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_inB = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InB");
             m_invInA = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InvInA");
             m_invInB = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InvInB");
-            m_simulateHomeTarget = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_MOTION_CONTROL_WORD, "Simulate Home Target");
+            m_simulateHomeTarget = fieldVmFactory.Create(m_node, ParameterKeys.PNID_IP_CONTROLWORD, "Simulate Home Target");
             // The boolean result is ignored on purpose of the null handling below: a missing
             // target leaves the field null, which the ?. subscriptions and HomingValid account
             // for.
-            m_node.TryGetParam(ParameterKeys.SHAFT_REG_HOMING_TARGET, out m_shaftHomeTarget);
+            m_node.TryGetParam(ParameterKeys.ShaftHomeTarget, out m_shaftHomeTarget);
             // A missing limit leaves the field null, and GoToHomePosition returns early in that
             // case.
-            node.TryGetParam(ParameterKeys.PARAM_VELOCITY_LIMIT, out m_velLimit);
-            node.TryGetParam(ParameterKeys.PARAM_ACCEL_LIMIT, out m_accelLimit);
+            node.TryGetParam(ParameterKeys.VelocityLimit, out m_velLimit);
+            node.TryGetParam(ParameterKeys.AccelLimit, out m_accelLimit);
 
             // Public field VMs exposed for binding; only HomingActive and HomingComplete are also
             // used by the commands here.
@@ -254,7 +254,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             MotorEStopped = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_FAULT_INDICATION_SETTINGS, "EStopped");
             MoveBufAvail = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "MoveBufAvail");
             MoveCmdComplete = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "MoveCmdComplete");
-            HomingComplete = fieldVmFactory.Create(node, ParameterKeys.AMCI_MOTION_CONTROL_WORD, "Homing Complete");
+            HomingComplete = fieldVmFactory.Create(node, ParameterKeys.PNID_IP_CONTROLWORD, "Homing Complete");
             WasHomed = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "WasHomed");
             HomingActive = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "Homing");
 
@@ -295,9 +295,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Looked up after the field VMs and handlers; any of these may come back null and is
             // checked again at the point of use.
-            m_setAsHome = m_node.CommandFactory.TryGetCommand(CommandKey.SET_AS_HOME);
+            m_setAsHome = m_node.CommandFactory.TryGetCommand(CommandKey.SetAsHome);
             m_addToPosition = m_node.CommandFactory.TryGetCommand<double>(CommandKey.QUEUE_CLEARING_MOUVEMENT);
-            m_absolutePosition = m_node.CommandFactory.TryGetCommand<int>(CommandKey.MOVE_PA);
+            m_absolutePosition = m_node.CommandFactory.TryGetCommand<int>(CommandKey.AbsolutePositionMove);
         }
         
         #endregion
@@ -305,7 +305,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// A list of the nodes that the view can be bound to.
         /// </summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.cliNodeIdEtherCatDrive, cliNodeIds.cliNodeIdEtherCatIpDrive };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.NODEID_EC, cliNodeIds.cliNodeIdEtherCatIpDrive };
 
         /// <summary>
         /// Event handler for the node access changed (so we can update our access UI).
@@ -317,7 +317,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// true if the UI has full access to manipulate the individual node parameters
         /// </summary>
-        public bool HasFullAccess => m_accessLevel?.Current >= EcathAccessLevel.FullAccess;
+        public bool HasFullAccess => m_accessLevel?.Current >= cliNodeAccessLevel.FULL;
 
         /// <summary>
         /// Event handler for the homing method changed (so we can update our homing valid property).
@@ -366,7 +366,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 return (SupportedEcHomingMethods)dHomeMethod.Value;
             }
 
-            return SupportedEcHomingMethods.Unknown;
+            return SupportedEcHomingMethods.NoMethod;
         }
 
         /// <summary>
@@ -380,22 +380,22 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // home signal.
                 switch (GetHomingMethod())
                 {
-                    case SupportedEcHomingMethods.HomingOnPositiveHardStop:
-                    case SupportedEcHomingMethods.HomingOnNegativeHardStop:
+                    case SupportedEcHomingMethods.PosHardStop:
+                    case SupportedEcHomingMethods.NegHardStop:
                         return EcHomingMethod.HardStop;
 
-                    case SupportedEcHomingMethods.HomingOnNegativeLimitSwitch:
-                    case SupportedEcHomingMethods.HomingOnPositiveLimitSwitch:
+                    case SupportedEcHomingMethods.NegLimitSwitch:
+                    case SupportedEcHomingMethods.PosLimitSwitch:
                         return EcHomingMethod.LimitSwitch;
 
-                    case SupportedEcHomingMethods.HomingOnNegativeHomeSensor:
-                    case SupportedEcHomingMethods.HomingOnNegativeHomeSensorWithHome:
-                    case SupportedEcHomingMethods.HomingOnPositiveHomeSensor:
-                    case SupportedEcHomingMethods.HomingOnPositiveHomeSensorWithHome:
+                    case SupportedEcHomingMethods.NegHighHomeSensor:
+                    case SupportedEcHomingMethods.NegLowHomeSensor:
+                    case SupportedEcHomingMethods.PosHighHomeSensor:
+                    case SupportedEcHomingMethods.PosLowHomeSensor:
                         return EcHomingMethod.HomeSensor;
 
-                    case SupportedEcHomingMethods.OnShaftMotorTarget:
-                    case SupportedEcHomingMethods.OnShaftMotorTargetWithHome:
+                    case SupportedEcHomingMethods.NegShaftAngle:
+                    case SupportedEcHomingMethods.PosShaftAngle:
                         return EcHomingMethod.ShaftAngle;
 
                     case SupportedEcHomingMethods.CurrentPosition:
@@ -428,27 +428,27 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // is nonzero.
                 switch (GetHomingMethod())
                 {
-                    case SupportedEcHomingMethods.HomingOnNegativeHardStop:
-                    case SupportedEcHomingMethods.HomingOnPositiveHardStop:
+                    case SupportedEcHomingMethods.NegHardStop:
+                    case SupportedEcHomingMethods.PosHardStop:
                     case SupportedEcHomingMethods.CurrentPosition:
                         return true;
 
-                    case SupportedEcHomingMethods.HomingOnPositiveHomeSensor:
-                    case SupportedEcHomingMethods.HomingOnNegativeHomeSensor:
-                    case SupportedEcHomingMethods.HomingOnPositiveHomeSensorWithHome:
-                    case SupportedEcHomingMethods.HomingOnNegativeHomeSensorWithHome:
+                    case SupportedEcHomingMethods.PosHighHomeSensor:
+                    case SupportedEcHomingMethods.NegHighHomeSensor:
+                    case SupportedEcHomingMethods.PosLowHomeSensor:
+                    case SupportedEcHomingMethods.NegLowHomeSensor:
                         // All four home-sensor variants share the single home-sensor source
                         // selector.
                         return m_homeSensor.ValueUInt != 0;
 
-                    case SupportedEcHomingMethods.HomingOnPositiveLimitSwitch:
+                    case SupportedEcHomingMethods.PosLimitSwitch:
                         return m_posLimSwitch.ValueUInt != 0;
 
-                    case SupportedEcHomingMethods.HomingOnNegativeLimitSwitch:
+                    case SupportedEcHomingMethods.NegLimitSwitch:
                         return m_negLimSwitch.ValueUInt != 0;
 
-                    case SupportedEcHomingMethods.OnShaftMotorTarget:
-                    case SupportedEcHomingMethods.OnShaftMotorTargetWithHome:
+                    case SupportedEcHomingMethods.NegShaftAngle:
+                    case SupportedEcHomingMethods.PosShaftAngle:
                         // m_shaftHomeTarget is readonly and set once in the constructor, so this
                         // result is fixed for the life of the VM even though its handler still
                         // fires.
@@ -481,8 +481,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // plain or inverted by their own inversion flag.
                 switch (GetHomingMethod())
                 {
-                    case SupportedEcHomingMethods.HomingOnPositiveHomeSensor:
-                    case SupportedEcHomingMethods.HomingOnPositiveHomeSensorWithHome:
+                    case SupportedEcHomingMethods.PosHighHomeSensor:
+                    case SupportedEcHomingMethods.PosLowHomeSensor:
                         // A source value other than InputA or InputB matches no case and breaks
                         // out to the final false.
                         switch ((InputMapRegSrc)m_homeSensor.ValueUInt)
@@ -496,8 +496,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // end.
                         break;
 
-                    case SupportedEcHomingMethods.HomingOnNegativeHomeSensor:
-                    case SupportedEcHomingMethods.HomingOnNegativeHomeSensorWithHome:
+                    case SupportedEcHomingMethods.NegHighHomeSensor:
+                    case SupportedEcHomingMethods.NegLowHomeSensor:
                         switch ((InputMapRegSrc)m_homeSensor.ValueUInt)
                         {
                             case InputMapRegSrc.InputA:
@@ -507,7 +507,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         }
                         break;
 
-                    case SupportedEcHomingMethods.HomingOnPositiveLimitSwitch:
+                    case SupportedEcHomingMethods.PosLimitSwitch:
                         switch ((InputMapRegSrc)m_posLimSwitch.ValueUInt)
                         {
                             case InputMapRegSrc.InputA:
@@ -520,7 +520,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         }
                         break;
 
-                    case SupportedEcHomingMethods.HomingOnNegativeLimitSwitch:
+                    case SupportedEcHomingMethods.NegLimitSwitch:
                         switch ((InputMapRegSrc)m_negLimSwitch.ValueUInt)
                         {
                             case InputMapRegSrc.InputA:
@@ -556,7 +556,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// Flag for if the homing has auto-canceled due to encoder feedback error.
         /// </summary>
-        public bool HomingError => (m_homingError.Value == 1) && (m_opMode.Value == (byte)EcOperatingMode.HomingMode);
+        public bool HomingError => (m_homingError.Value == 1) && (m_opMode.Value == (byte)EcOperatingMode.Homing);
 
         /// <summary>
         /// Field VM for if the drive is disabled.
@@ -638,7 +638,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     HomingActive.ValueChanged.AddHandler(HomingActive_ValueChanged);
                     // The mode is written before the bit pulse, so the drive is already in homing
                     // mode when the rising edge arrives.
-                    m_opMode.ValueSetRequest((uint)EcOperatingMode.HomingMode);
+                    m_opMode.ValueSetRequest((uint)EcOperatingMode.Homing);
                     // Writing 0 first guarantees a 0-to-1 edge even if the bit was left at 1.
                     // Returning it to 0 afterwards lets the next start make a new edge.
                     m_homeBit.ValueSetRequest((uint)0);

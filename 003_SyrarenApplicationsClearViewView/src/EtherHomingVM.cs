@@ -15,13 +15,11 @@ using CommunityToolkit.Mvvm.Input;
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model;
 using Syraren.Applications.ClearView.Model.Nodes;
-using Syraren.Applications.ClearView.Model.Nodes.Ecat1G;
 using Syraren.Applications.ClearView.Model.Nodes.EtherCAT;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Parameters.EtherCAT;
 using Syraren.Applications.ClearView.ViewModel.Field;
 using Syraren.Applications.ClearView.ViewModel.Parameter;
-using Syraren.Applications.ClearView.ViewModel.TabStateSaver;
 using Syraren.Applications.ClearView.ViewModel.Units;
 using Syraren.Utilities.MvvmToolKit;
 
@@ -105,17 +103,17 @@ namespace Syraren.Applications.ClearView.ViewModel
         private readonly IDictionary<SupportedEcHomingMethods, string> m_homingMethodToNameDict =
             new Dictionary<SupportedEcHomingMethods, string>
             {
-                { SupportedEcHomingMethods.HardStopCwPlus, "Hard Stop, CW(-)" },
-                { SupportedEcHomingMethods.HardStopCcwMinus, "Hard Stop, CCW(+)" },
+                { SupportedEcHomingMethods.PosHardStop, "Hard Stop, CW(-)" },
+                { SupportedEcHomingMethods.NegHardStop, "Hard Stop, CCW(+)" },
                 { SupportedEcHomingMethods.NoMethod, "No Method" },
-                { SupportedEcHomingMethods.NegLimitSwitchCcwPlus, "Limit Switch, CCW(+)" },
-                { SupportedEcHomingMethods.NegLimitSwitchCwMinus, "Limit Switch, CW(-)" },
-                { SupportedEcHomingMethods.HomeSensorOnCcwPlus, "Home Sensor (Turns On), CCW(+)" },
-                { SupportedEcHomingMethods.HomeSensorOnCwMinus, "Home Sensor (Turns On), CW(-)" },
-                { SupportedEcHomingMethods.HomeSensorOffCcwPlus, "Home Sensor (Turns Off), CCW(+)" },
-                { SupportedEcHomingMethods.HomeSensorOffCwMinus, "Home Sensor (Turns Off), CW(-)" },
-                { SupportedEcHomingMethods.ShaftAngleCwMinus, "Shaft Angle, CW(-)" },
-                { SupportedEcHomingMethods.ShaftAngleCcwPlus, "Shaft Angle, CCW(+)" },
+                { SupportedEcHomingMethods.PosLimitSwitch, "Limit Switch, CCW(+)" },
+                { SupportedEcHomingMethods.NegLimitSwitch, "Limit Switch, CW(-)" },
+                { SupportedEcHomingMethods.PosHighHomeSensor, "Home Sensor (Turns On), CCW(+)" },
+                { SupportedEcHomingMethods.NegHighHomeSensor, "Home Sensor (Turns On), CW(-)" },
+                { SupportedEcHomingMethods.PosLowHomeSensor, "Home Sensor (Turns Off), CCW(+)" },
+                { SupportedEcHomingMethods.NegLowHomeSensor, "Home Sensor (Turns Off), CW(-)" },
+                { SupportedEcHomingMethods.NegShaftAngle, "Shaft Angle, CW(-)" },
+                { SupportedEcHomingMethods.PosShaftAngle, "Shaft Angle, CCW(+)" },
                 { SupportedEcHomingMethods.CurrentPosition, "Current Position" }
             };
 
@@ -234,8 +232,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                     IsScIp = true;
                     // Removes both limit-switch methods from this instance's name table. On this
                     // node family HomingMethodName therefore shows those codes as Unsupported.
-                    m_homingMethodToNameDict.Remove(SupportedEcHomingMethods.NegLimitSwitchCcwPlus);
-                    m_homingMethodToNameDict.Remove(SupportedEcHomingMethods.NegLimitSwitchCwMinus);
+                    m_homingMethodToNameDict.Remove(SupportedEcHomingMethods.PosLimitSwitch);
+                    m_homingMethodToNameDict.Remove(SupportedEcHomingMethods.NegLimitSwitch);
                     hasHomingClearance = false;
                 }
                 else
@@ -561,11 +559,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                     {
                         if (m_homeSensorInverted.Value == 1u)
                         {
-                            SetHomingMethod(SupportedEcHomingMethods.HomeSensorOffCcwPlus);
+                            SetHomingMethod(SupportedEcHomingMethods.PosLowHomeSensor);
                         }
                         else
                         {
-                            SetHomingMethod(SupportedEcHomingMethods.HomeSensorOnCcwPlus);
+                            SetHomingMethod(SupportedEcHomingMethods.PosHighHomeSensor);
                         }
                     }
 
@@ -573,11 +571,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                     {
                         if (m_homeSensorInverted.Value == 1u)
                         {
-                            SetHomingMethod(SupportedEcHomingMethods.HomeSensorOffCwMinus);
+                            SetHomingMethod(SupportedEcHomingMethods.NegLowHomeSensor);
                         }
                         else
                         {
-                            SetHomingMethod(SupportedEcHomingMethods.HomeSensorOnCwMinus);
+                            SetHomingMethod(SupportedEcHomingMethods.NegHighHomeSensor);
                         }
                     }
 
@@ -587,11 +585,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     if (HomingDirection == HomingDirection.Ccw)
                     {
-                        SetHomingMethod(SupportedEcHomingMethods.HardStopCcwMinus);
+                        SetHomingMethod(SupportedEcHomingMethods.NegHardStop);
                     }
                     else
                     {
-                        SetHomingMethod(SupportedEcHomingMethods.HardStopCwPlus);
+                        SetHomingMethod(SupportedEcHomingMethods.PosHardStop);
                     }
 
                     // TorqueWarning picks the positive or negative limit by direction, so a change
@@ -603,11 +601,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     if (HomingDirection == HomingDirection.Ccw)
                     {
-                        SetHomingMethod(SupportedEcHomingMethods.NegLimitSwitchCcwPlus);
+                        SetHomingMethod(SupportedEcHomingMethods.PosLimitSwitch);
                     }
                     else
                     {
-                        SetHomingMethod(SupportedEcHomingMethods.NegLimitSwitchCwMinus);
+                        SetHomingMethod(SupportedEcHomingMethods.NegLimitSwitch);
                     }
 
                     break;
@@ -616,11 +614,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                     if (HomingDirection == HomingDirection.Ccw)
                     {
-                        SetHomingMethod(SupportedEcHomingMethods.ShaftAngleCcwPlus);
+                        SetHomingMethod(SupportedEcHomingMethods.PosShaftAngle);
                     }
                     else
                     {
-                        SetHomingMethod(SupportedEcHomingMethods.ShaftAngleCwMinus);
+                        SetHomingMethod(SupportedEcHomingMethods.NegShaftAngle);
                     }
 
                     break;
@@ -629,7 +627,6 @@ namespace Syraren.Applications.ClearView.ViewModel
                     SetHomingMethod(SupportedEcHomingMethods.CurrentPosition);
                     break;
                 case EcHomingMethod.Unknown:
-                case EcHomingMethod.Reserved:
                 default:
                     break;
             }
@@ -646,43 +643,43 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             switch (GetHomingMethod())
             {
-                case SupportedEcHomingMethods.HardStopCcwMinus:
+                case SupportedEcHomingMethods.NegHardStop:
                     m_homingDir = HomingDirection.Ccw;
                     m_homingMethodEnum = EcHomingMethod.HardStop;
                     break;
-                case SupportedEcHomingMethods.HardStopCwPlus:
+                case SupportedEcHomingMethods.PosHardStop:
                     m_homingDir = HomingDirection.Cw;
                     m_homingMethodEnum = EcHomingMethod.HardStop;
                     break;
-                case SupportedEcHomingMethods.NegLimitSwitchCcwPlus:
+                case SupportedEcHomingMethods.PosLimitSwitch:
                     m_homingDir = HomingDirection.Ccw;
                     m_homingMethodEnum = EcHomingMethod.LimitSwitch;
                     break;
-                case SupportedEcHomingMethods.NegLimitSwitchCwMinus:
+                case SupportedEcHomingMethods.NegLimitSwitch:
                     m_homingDir = HomingDirection.Cw;
                     m_homingMethodEnum = EcHomingMethod.LimitSwitch;
                     break;
-                case SupportedEcHomingMethods.HomeSensorOnCcwPlus:
+                case SupportedEcHomingMethods.PosHighHomeSensor:
                     m_homingDir = HomingDirection.Ccw;
                     m_homingMethodEnum = EcHomingMethod.HomeSensor;
                     break;
-                case SupportedEcHomingMethods.HomeSensorOnCwMinus:
+                case SupportedEcHomingMethods.NegHighHomeSensor:
                     m_homingDir = HomingDirection.Cw;
                     m_homingMethodEnum = EcHomingMethod.HomeSensor;
                     break;
-                case SupportedEcHomingMethods.HomeSensorOffCwMinus:
+                case SupportedEcHomingMethods.NegLowHomeSensor:
                     m_homingDir = HomingDirection.Cw;
                     m_homingMethodEnum = EcHomingMethod.HomeSensor;
                     break;
-                case SupportedEcHomingMethods.HomeSensorOffCcwPlus:
+                case SupportedEcHomingMethods.PosLowHomeSensor:
                     m_homingDir = HomingDirection.Ccw;
                     m_homingMethodEnum = EcHomingMethod.HomeSensor;
                     break;
-                case SupportedEcHomingMethods.ShaftAngleCwMinus:
+                case SupportedEcHomingMethods.NegShaftAngle:
                     m_homingDir = HomingDirection.Cw;
                     m_homingMethodEnum = EcHomingMethod.ShaftAngle;
                     break;
-                case SupportedEcHomingMethods.ShaftAngleCcwPlus:
+                case SupportedEcHomingMethods.PosShaftAngle:
                     m_homingDir = HomingDirection.Ccw;
                     m_homingMethodEnum = EcHomingMethod.ShaftAngle;
                     break;
@@ -690,10 +687,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 case SupportedEcHomingMethods.CurrentPosition:
                     m_homingMethodEnum = EcHomingMethod.CurrentPosition;
                     break;
-                // NoMethod, NonStandard and any unlisted code all show as Unknown, and the
-                // direction keeps its previous value.
+                // NoMethod and any unlisted code show as Unknown, and the direction keeps its
+                // previous value.
                 case SupportedEcHomingMethods.NoMethod:
-                case SupportedEcHomingMethods.NonStandard:
                 default:
                     m_homingMethodEnum = EcHomingMethod.Unknown;
                     break;
@@ -716,10 +712,10 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             switch (GetHomingMethod())
             {
-                case SupportedEcHomingMethods.HomeSensorOnCcwPlus:
-                case SupportedEcHomingMethods.HomeSensorOnCwMinus:
-                case SupportedEcHomingMethods.HomeSensorOffCwMinus:
-                case SupportedEcHomingMethods.HomeSensorOffCcwPlus:
+                case SupportedEcHomingMethods.PosHighHomeSensor:
+                case SupportedEcHomingMethods.NegHighHomeSensor:
+                case SupportedEcHomingMethods.NegLowHomeSensor:
+                case SupportedEcHomingMethods.PosLowHomeSensor:
                     // Every home-sensor variant needs a home sensor source, and a value of 0 shows
                     // the warning.
                     ShowHomeSensorWarning = m_homeSensor.ValueUInt == 0u;
@@ -727,11 +723,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                     break;
                 // NegLimitSwitchCcwPlus checks the positive limit source, and
                 // NegLimitSwitchCwMinus checks the negative one.
-                case SupportedEcHomingMethods.NegLimitSwitchCcwPlus:
+                case SupportedEcHomingMethods.PosLimitSwitch:
                     ShowHomeSensorWarning = false;
                     ShowLimitSwitchWarning = m_posLimSwitch.ValueUInt == 0u;
                     break;
-                case SupportedEcHomingMethods.NegLimitSwitchCwMinus:
+                case SupportedEcHomingMethods.NegLimitSwitch:
                     ShowHomeSensorWarning = false;
                     ShowLimitSwitchWarning = m_negLimSwitch.ValueUInt == 0u;
                     break;

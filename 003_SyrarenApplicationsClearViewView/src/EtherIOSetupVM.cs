@@ -55,11 +55,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 			PosLimSwitchInverted = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "PosLimSwitchSrcIsInverted");
 			HomeSensor = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "HomeSensorSrc");
 			// Item2 is the parameter object from the factory's returned pair.
-			m_homeSensorInverted = paramVMFactory.TryCreate(node, ParameterKeys.PROP_HREG_HOMING_HOME_SWITCH_INVERTED, ParamNameFormat.DisplayLong).Item2;
+			m_homeSensorInverted = paramVMFactory.TryCreate(node, ParameterKeys.uHomeSensorInverted, ParamNameFormat.DisplayLong).Item2;
 			Interlock = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "InterlockSrc");
 			InterlockInverted = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "InterlockSrcIsInverted");
 			AutoBrake = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "AutoBrake");
-			HomingActive = fieldVMFactory.Create(node, ParameterKeys.PROP_ALERT_REG, "Homing");
+			HomingActive = fieldVMFactory.Create(node, ParameterKeys.AlertRegister, "Homing");
 
 			// Only the four source fields feed the warnings. Inversion flags and AutoBrake are not
 			// subscribed because they do not affect them.
@@ -73,7 +73,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
 		{
 			cliNodeIds.ClearpathSL_EtherNet,
-			cliNodeIds.ClearpathSL_EtherNet_IP,
+			cliNodeIds.NODEID_IP,
 		};
 
 		public IFieldVM NegLimSwitch { get; }

@@ -81,8 +81,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_brakeControl?.IoControlChanged.AddHandler(Control_BrakeControlChanged);
             // The boolean result of TryGetIoPoint is ignored; a missing point leaves the field
             // null, which the output properties handle.
-            m_brakeControl?.TryGetIoPoint(IoPointName.IoA3, out m_outputA);
-            m_brakeControl?.TryGetIoPoint(IoPointName.IoA4, out m_outputB);
+            m_brakeControl?.TryGetIoPoint(IoPointName.Brake0, out m_outputA);
+            m_brakeControl?.TryGetIoPoint(IoPointName.Brake1, out m_outputB);
 
             // Unlike the I/O control, the access level is used without null checks, so the node
             // must supply one.
@@ -106,9 +106,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             OnPropertyChanged(nameof(OutputsAvailable));
         }
 
-        public bool HasTuneAccess => m_accessLevel.Current >= AccessLevelTypes.accessLevelTune;
+        public bool HasTuneAccess => m_accessLevel.Current >= cliNodeAccessLevel.TUNE;
 
-        public bool HasFullAccess => m_accessLevel.Current >= AccessLevelTypes.accessLevelFull;
+        public bool HasFullAccess => m_accessLevel.Current >= cliNodeAccessLevel.FULL;
 
         public IFieldVM NegLimSwitch { get; }
 

@@ -67,8 +67,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (node is IEcNode ecNode)
             {
                 // Positions as int
-                ecNode.TryGetParamBase(0x607D, 1, out var param1);
-                ecNode.TryGetParamBase(0x607D, 2, out var param2);
+                ecNode.TryGetParamBase(0x607D, 1, out IParameterBase param1);
+                ecNode.TryGetParamBase(0x607D, 2, out IParameterBase param2);
 
                 // use to validate soft limits (and show warnings, if any)
                 ecNode.TryGetParamBase(0x607C, 0, out m_homingOffset);
@@ -86,11 +86,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             else if (node is IIpNativeNode ipNode)
             {
                 // Positions as int
-                ipNode.TryGetParamBase(ParameterKeys.nmtPositionLimit1Counts, out var param1);
-                ipNode.TryGetParamBase(ParameterKeys.nmtPositionLimit2Counts, out var param2);
+                ipNode.TryGetParamBase(ParameterKeys.SoftLimitPosition1, out IParameterBase param1);
+                ipNode.TryGetParamBase(ParameterKeys.SoftLimitPosition2, out IParameterBase param2);
 
                 // use to validate soft limits (and show warnings, if any)
-                ipNode.TryGetParamBase(ParameterKeys.HomingOffsetDistanceCounts, out m_homingOffset);
+                ipNode.TryGetParamBase(ParameterKeys.HomingOffset, out m_homingOffset);
 
                 // The same placeholder rule applies here, but the parameter view-models are
                 // created with the long display name format.
@@ -106,7 +106,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // Only argument null exceptions should come from trying to get an EtherSoftLimitsVM for an actual null or native IP node
                 // That throw should come from the HardwareVMFactory but this serves as a failsafe
-                if (node != null && node.NodeID == cliNodeIds.NativeIp)
+                if (node != null && node.NodeID == cliNodeIds.NODEID_IP_NATIVE)
                 {
                     // Reached only by a node that is neither an EtherCAT node nor an IIpNativeNode
                     // but whose ID is NativeIp.
@@ -137,7 +137,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
-            cliNodeIds.ClearPathSC, cliNodeIds.ClearPathMC
+            cliNodeIds.NODEID_CS, cliNodeIds.NODEID_CP
         };
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// True if the node has Full access
         /// </summary>
-        public bool HasFullAccess => m_accessLevel.Current >= AccessLevels.Full;
+        public bool HasFullAccess => m_accessLevel.Current >= cliNodeAccessLevel.FULL;
 
         /// <summary>
         /// Soft Limit 1 as IParameterVM

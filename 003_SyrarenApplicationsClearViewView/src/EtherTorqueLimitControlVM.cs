@@ -86,7 +86,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // Torque Rules Form Neg (526)
                 negTorqueLimitKey = (sFndCLIWrapper.ParameterKeys)526;
                 // Max Motor Speed (529)
-                maxMotorSpeedKey = sFndCLIWrapper.ParameterKeys.MaxSpeed;
+                maxMotorSpeedKey = sFndCLIWrapper.ParameterKeys.VelocityLimit;
 
                 // Each handler only raises PropertyChanged for its own streaming flag.
                 maxTorqueEc.IsStreamingChanged.AddHandler(MaxTorqueStreamingChanged_Handler);
@@ -97,13 +97,13 @@ namespace Syraren.Applications.ClearView.ViewModel
             else if (node is IIpNativeNode)
             {
                 // Max Torque = 0x0000_000D (13)
-                maxTorqueKey = sFndCLIWrapper.ParameterKeys.MaxTrq;
+                maxTorqueKey = sFndCLIWrapper.ParameterKeys.TorqueLimit;
                 // Torque Rules Form Pos = 0x0000_0221 (545)
-                posTorqueLimitKey = sFndCLIWrapper.ParameterKeys.TrqPosLimit;
+                posTorqueLimitKey = sFndCLIWrapper.ParameterKeys.TRQ_LIMIT_Positive;
                 // Torque Rules Form Neg = 0x0000_0222 (546)
-                negTorqueLimitKey = sFndCLIWrapper.ParameterKeys.TrqNegLimit;
+                negTorqueLimitKey = sFndCLIWrapper.ParameterKeys.CS_NEG_TORQ_LIMIT;
                 // Max Motor Speed = 0x0000_0211 (529)
-                maxMotorSpeedKey = sFndCLIWrapper.ParameterKeys.MaxSpeed;
+                maxMotorSpeedKey = sFndCLIWrapper.ParameterKeys.VelocityLimit;
             }
             else
             {

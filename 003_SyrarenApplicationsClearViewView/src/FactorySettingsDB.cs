@@ -359,7 +359,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // and goes to the numeric branch instead.
                         if (par is IBitFieldParam bfParH)
                         {
-                            bfParH.ValueSetRequest(valStr.HexToByteArray());
+                            bfParH.ValueSetRequest(HexHelper.HexToByteArray(valStr));
                         }
                         else if (par is IParameter<string> stringParam)
                         {
@@ -395,7 +395,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                                 // gives 60. Without that parameter nothing is written, and the
                                 // message box is shown.
                                 if (node.TryGetParam(
-                                    ParameterKeys.kParamGenMaxMotorSpeed,
+                                    ParameterKeys.SpeedLimit,
                                     out IParameter<int> parCy1))
                                 {
                                     var tmp = (double)(newDbl * parCy1.Value / 60);

@@ -20,7 +20,6 @@ using Syraren.Applications.ClearView.Model;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Helpers;
 using Syraren.Applications.ClearView.Model.Nodes.AccessLevel;
-using Syraren.Applications.ClearView.Model.Nodes.Types;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Networks;
 using Syraren.Applications.ClearView.Model.Nodes;
@@ -82,12 +81,12 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
             // The field may be missing, leaving m_enabledField null; IsEnabled then reads false
             // and the command is not blocked by enable state.
-            m_node.TryGetField(ParameterKeys.PK_STATUS_RT, "Enabled", out m_enabledField);
+            m_node.TryGetField(ParameterKeys.Status1Rt, "Enabled", out m_enabledField);
             m_enabledField?.ValueChanged.AddHandler(Enabled_ValueChanged);
 
             // The stored part number seeds the editable PartNumber; if the parameter or its value
             // is missing, PartNumber stays null.
-            node.TryGetParam(sFndCLIWrapper.ParameterKeys.PK_PART_NUMBER, out m_partNumber);
+            node.TryGetParam(sFndCLIWrapper.ParameterKeys.PartNumber, out m_partNumber);
             if (m_partNumber?.Value is not null)
             {
                 var parts = m_partNumber.Value.Split("-");
@@ -190,7 +189,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 }
 
                 // Collect HW platform
-                if (!m_node.TryGetBitFieldParam(ParameterKeys.PK_NODE_OPTION_REG, out IBitFieldParam? regFld) ||
+                if (!m_node.TryGetBitFieldParam(ParameterKeys.OptionRegister, out IBitFieldParam? regFld) ||
                     !regFld.TryGetField("HwPlatform", out IParamField? hwPlatFld))
                 {
                     stage = $"Missing HW Platform field!";
@@ -198,13 +197,13 @@ namespace Syraren.Applications.ClearView.ViewModel
                 }
 
                 // Ask for the existing part number
-                if (!m_node.TryGetParam(ParameterKeys.PK_PART_NUMBER, out IParameter<string?>? pnFld))
+                if (!m_node.TryGetParam(ParameterKeys.PartNumber, out IParameter<string?>? pnFld))
                 {
-                    throw new InvalidOperationException($"FactorySetupShipOut: Node did not contain {ParameterKeys.PK_PART_NUMBER} param!");
+                    throw new InvalidOperationException($"FactorySetupShipOut: Node did not contain {ParameterKeys.PartNumber} param!");
                 }
                 if (pnFld.Value is null)
                 {
-                    throw new System.IO.FileLoadException($"FactorySetupShipOut: Node's {ParameterKeys.PK_PART_NUMBER} param was null!");
+                    throw new System.IO.FileLoadException($"FactorySetupShipOut: Node's {ParameterKeys.PartNumber} param was null!");
                 }
 
                 // Open factory settings XML file
@@ -228,16 +227,16 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // isHV is true only when the node's hardware platform is HV_ML308; on
                         // failure the loader has already left the failing lookup's description in
                         // stage.
-                        if (!LoadCPMParamsFromXML(m_node, xml, hwPlatFld, finalParts, ref stage, m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HV_ML308))
+                        if (!LoadCPMParamsFromXML(m_node, xml, hwPlatFld, finalParts, ref stage, m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_MICROLOOP))
                             throw new System.IO.FileFormatException($"FactorySetupShipOut: {stage}");
-                        if (m_node.TryGetParamBase(ParameterKeys.PK_NODE_FW_VER, out IParameterBase? readFW))
+                        if (m_node.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase? readFW))
                             if (readFW is IFirmwareVersionParam fw_ver)
                                 if (hwPlatFld.Value == 4 && fw_ver.Complete < 8199)
                                     hwPlatFld.ValueSetRequest(0);
                         break;
                     case cliNodeIds.CLI_NODE_CPM_TIC3:
                         CheckCPMPartCompatible(m_node, pnFld.Value, finalPartNumber);
-                        if (!LoadCPMParamsFromXML(m_node, xml, hwPlatFld, finalParts, ref stage, m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HV_ML308))
+                        if (!LoadCPMParamsFromXML(m_node, xml, hwPlatFld, finalParts, ref stage, m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_MICROLOOP))
                             throw new System.IO.FileFormatException($"FactorySetupShipOut: {stage}");
                         break;
                     case cliNodeIds.CLI_NODE_ML3PM:
@@ -287,14 +286,14 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // All four ship-out fields must exist and the version parameter must be a firmware
                 // version parameter; otherwise shipoutSet stays false and the fallback below
                 // records ShipVerSet as 0.
-                if (m_node.TryGetParamBase(ParameterKeys.PK_NODE_FW_VER, out IParameterBase? fwVal))
+                if (m_node.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase? fwVal))
                 {
                     if (fwVal is IFirmwareVersionParam fwVer)
                     {
-                        if (m_node.TryGetField(ParameterKeys.PK_SHIPOUT_VERSION_INFO, "FwMajor", out IParamField? shipFwMajor) &&
-                            m_node.TryGetField(ParameterKeys.PK_SHIPOUT_VERSION_INFO, "FwMinor", out IParamField? shipFwMinor) &&
-                            m_node.TryGetField(ParameterKeys.PK_SHIPOUT_VERSION_INFO, "FwBuild", out IParamField? shipFwBuild) &&
-                            m_node.TryGetField(ParameterKeys.PK_SHIPOUT_VERSION_INFO, "SettingsVersion", out IParamField? shipSettingsVer))
+                        if (m_node.TryGetField(ParameterKeys.ShipoutVersion, "FwMajor", out IParamField? shipFwMajor) &&
+                            m_node.TryGetField(ParameterKeys.ShipoutVersion, "FwMinor", out IParamField? shipFwMinor) &&
+                            m_node.TryGetField(ParameterKeys.ShipoutVersion, "FwBuild", out IParamField? shipFwBuild) &&
+                            m_node.TryGetField(ParameterKeys.ShipoutVersion, "SettingsVersion", out IParamField? shipSettingsVer))
                         {
                             stage = $"Setting shipout FW version: {fwVer.Value}";
                             // Copies the running firmware's major, minor and build numbers into
@@ -438,7 +437,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (newParts.Length != 4)
                 throw new FormatException($"Part number format: {CPM_PART_NUMBER_FMT} bad: {finalPartNumber}");
 
-            var isHV = node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HV_ML308;
+            var isHV = node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_MICROLOOP;
 
             if (oldParts.Length >= 3)
             {
@@ -622,7 +621,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             xml.LoadNodeFromElement(node, xml.ModelItemsElement);
 
             // Look up firmware-specific settings (if available). This must happen after general and specific settings are loaded.
-            if (m_node.TryGetParamBase(ParameterKeys.PK_SHIPOUT_VERSION_INFO, out IParameterBase? readFW))
+            if (m_node.TryGetParamBase(ParameterKeys.ShipoutVersion, out IParameterBase? readFW))
             {
                 if (readFW is IShipoutVersionParam fwVer)
                 {

@@ -112,7 +112,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
 
             // Initialize hardware code
-            if (m_node.TryGetField(ParameterKeys.OPT_REG, "HwPlatform", out IParamField hardwarePlatformField))
+            if (m_node.TryGetField(ParameterKeys.OptionRegister, "HwPlatform", out IParamField hardwarePlatformField))
             {
                 // Seeds the selection with the node's current platform. If the field is absent,
                 // HardwareCode stays 0, the CP code.
@@ -138,7 +138,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// Any level at or above Factory enables the command, while FactorySetupUca itself requires
         /// the level to equal Factory exactly.
         /// </summary>
-        public bool HasFactoryAccess => m_accessLevel.Current >= cliNodeAccessLevel.Factory;
+        public bool HasFactoryAccess => m_accessLevel.Current >= cliNodeAccessLevel.FACTORY;
 
         private void Enabled_ValueChanged(object s, EventArgs e)
         {
@@ -150,13 +150,13 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             get
             {
-                var field = m_enabledField;
-                if (field == null)
+                var @field = m_enabledField;
+                if (@field == null)
                     return false;
 
                 // Only a raw value of 1 counts as enabled. Any other value, or a missing field,
                 // reports false.
-                return field.Value == 1;
+                return @field.Value == 1;
             }
         }
 
@@ -191,7 +191,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     throw new InvalidOperationException($"{nameof(FactorySetupUca)}: MicroLoop can't be setup as a UCA!");
 
                 // Make sure we're factory accessible:
-                if (m_accessLevel.Current != cliNodeAccessLevel.Factory)
+                if (m_accessLevel.Current != cliNodeAccessLevel.FACTORY)
                 {
                     errMsg = "Cannot set model options without factory access.";
                     throw new NotSupportedException(nameof(FactorySetupUca) + ": " + errMsg);
@@ -324,7 +324,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // node gives CPM-NULL-342XF-RxxB. The model items always come from the
                         // SCNULL section.
                         default: // CPM or ACG
-                            if (m_node.NodeID == cliNodeIds.SC_IP)
+                            if (m_node.NodeID == cliNodeIds.NODEID_IP)
                             {
                                 moType = "IPNA";
                             }
@@ -349,7 +349,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                 // set the model hardware to UCA
                 errMsg = "Hardware Platform field is missing from OptionReg";
-                if (!m_node.TryGetField(ParameterKeys.OPT_REG, "HwPlatform", out IParamField hardwarePlatformField))
+                if (!m_node.TryGetField(ParameterKeys.OptionRegister, "HwPlatform", out IParamField hardwarePlatformField))
                     throw new InvalidOperationException(nameof(FactorySetupUca) + ": " + errMsg);
 
                 errMsg = "Setting Hardware Platform field";

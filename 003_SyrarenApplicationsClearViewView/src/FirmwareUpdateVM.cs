@@ -15,7 +15,6 @@ using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
 using Syraren.Applications.ClearView.Model.Nodes.Flash;
 using Syraren.Applications.ClearView.Model.Nodes.Tuning;
-using Syraren.Applications.ClearView.Model.Nodes.Wizards;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Polling;
 using Syraren.Applications.ClearView.ViewModel.Node.Commands;
@@ -452,7 +451,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Regains PASSWORD1 diagnostic access on the reselected node, as the restore steps and
             // Dispose also do.
-            theNode?.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.PASSWORD1);
+            theNode?.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FACTORY);
 
             FlashIdle = true;
             // Re-queries CanExecute, which reruns CanFlash and so refreshes Messages for the
@@ -932,7 +931,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                                     // anywhere in it, since the regex is unanchored. Sealed parts
                                     // skip the revision gate below.
                                     bool sealedPn = false;
-                                    if( node.TryGetParam( ParameterKeys.NVM_MASTER_PART_NUMBER, out IParameter<string> partNumObj ) && partNumObj.Value != null )
+                                    if( node.TryGetParam( ParameterKeys.PartNumber, out IParameter<string> partNumObj ) && partNumObj.Value != null )
                                     {
                                         string[] strArray = partNumObj.Value.Split( '-' );
                                         if( PartNumberParser.IsSealed( strArray ) && !Regex.IsMatch( strArray[ 1 ], @"(EC|IN)..") )
@@ -944,7 +943,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                                     // field can be read. PWBA 0 needs revision G2 or later and
                                     // PWBA 1 needs K2 or later, compared as codes from
                                     // HwRevStringToCode; other PWBA values pass.
-                                    if( !sealedPn && !fileInfo.FileChipType.Equals( "F28062", StringComparison.OrdinalIgnoreCase ) && node.TryGetParam( ParameterKeys.PWA_REV, out IParameter<string> hardwareRevObj ) && node.TryGetField( ParameterKeys.INFO_REG, "PWBA", out IParamField partStatusObj ) )
+                                    if( !sealedPn && !fileInfo.FileChipType.Equals( "F28062", StringComparison.OrdinalIgnoreCase ) && node.TryGetParam( ParameterKeys.HardwareRevision, out IParameter<string> hardwareRevObj ) && node.TryGetField( ParameterKeys.INFO_REG, "PWBA", out IParamField partStatusObj ) )
                                     {
                                         int target = HelperFunctions.HwRevStringToCode( hardwareRevObj.Value );
 
@@ -995,7 +994,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // node is flashed only when factory unlocked.
                         case cliNodeIds.IP_BRD_C:
                             shouldFlashNode = false;
-                            if (node.TryGetParamBase(ParameterKeys.CORE_FIRMWARE, out IParameterBase partFwRaw))
+                            if (node.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase partFwRaw))
                             {
                                 if (partFwRaw is IFirmwareVersionParam fwParam)
                                 {
@@ -1056,7 +1055,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         private static bool FirmwareDoesNotMatch(INode node, FileInfoUDT fwInfo)
         {
             bool allowFlash = true;
-            allowFlash &= node.TryGetParamBase(ParameterKeys.CORE_FIRMWARE, out IParameterBase partFwRaw);
+            allowFlash &= node.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase partFwRaw);
             allowFlash &= node.TryGetParam(ParameterKeys.CM_FW_CHECK_TOTAL_LEN, out IParameter<uint> halFwChecksum);
             if (partFwRaw is IFirmwareVersionParam partFw && halFwChecksum != null)
             {
@@ -1337,9 +1336,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // Diagnostic access is requested and the scope stopped before
                 // RestoreFactoryDefaults runs; the command is disposed right after it executes.
-                node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.PASSWORD1);
+                node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FACTORY);
                 node?.Scope?.StopDataAcquisition();
-                RestoreFactoryDefaults restoreFactoryDefaults = new RestoreFactoryDefaults(node, m_networkTree, true);
+                ViewModel.Node.Commands.RestoreFactoryDefaults restoreFactoryDefaults = new ViewModel.Node.Commands.RestoreFactoryDefaults(node, m_networkTree, true);
                 restoreFactoryDefaults.Execute(App.ShowMessageBox);
                 restoreFactoryDefaults.Dispose();
 
@@ -1348,7 +1347,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     MessagesAdd(string.Format("Could not find node with serial number {0} after flash!", nodeInfo.SerialNumber));
                     return false;
                 }
-                node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.PASSWORD1);
+                node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FACTORY);
                 node?.Scope?.StopDataAcquisition();
 
                 // Hack for EC
@@ -1374,10 +1373,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                 // Home references are written back on every node type. A missing parameter is
                 // skipped, while a -1 from GetPersistedSettings is written as is.
-                node.TryGetParam(ParameterKeys.CM_HOME_REFERENCE_SHAFT, out IParameter<double> shaftHome);
+                node.TryGetParam(ParameterKeys.ShaftHomeTarget, out IParameter<double> shaftHome);
                 shaftHome?.ValueSetRequest(nodeInfo.ShaftHome);
 
-                node.TryGetParam(ParameterKeys.CM_HOME_REFERENCE_PRECISION, out IParameter<double> precisionHome);
+                node.TryGetParam(ParameterKeys.PrecisionHomePosition, out IParameter<double> precisionHome);
                 precisionHome?.ValueSetRequest(nodeInfo.PrecisionHome);
 
                 // The full configuration restore runs only for non-hub nodes whose firmware name
@@ -1386,7 +1385,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (node.NodeID != cliNodeIds.SIG_CTNR && node.GetFirmwareNameString() == initialFW)
                 {
                     Updater_Progress(this, new ProgressEventArgs("Restoring Original Config", 98, false));
-                    node.TryGetField(ParameterKeys.STATUS_REG, "Disabled", out IParamField motorDisabled);
+                    node.TryGetField(ParameterKeys.StatusReg, "Disabled", out IParamField motorDisabled);
                     node.TryGetField(ParameterKeys.MN_ENABLE, "EnableReq", out IParamField motorEnableReq);
                     // The motor is asked to disable and polled for up to NODE_READY_TIMEOUT ms
                     // until Disabled reads 1. On timeout the restore carries on, and a missing
@@ -1417,7 +1416,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     // Name, creator, file name, config source and modification count come from
                     // PersistedData. Null name and creator are skipped, while a null file name is
                     // written as empty.
-                    if (node.TryGetParam(ParameterKeys.CFG_MOTOR_NAME, out IParameter<string> motorName) && nodeInfo.MotorName != null)
+                    if (node.TryGetParam(ParameterKeys.MotorName, out IParameter<string> motorName) && nodeInfo.MotorName != null)
                     {
                         motorName.ValueSetRequest(nodeInfo.MotorName);
                     }
@@ -1431,7 +1430,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     {
                         motorFilename.ValueSetRequest(nodeInfo.MotorFilename ?? string.Empty);
                     }
-                    if (node.TryGetField(ParameterKeys.CONFIG_REG, "ConfigFileSource", out IParamField configSource))
+                    if (node.TryGetField(ParameterKeys.ConfigRegister, "ConfigFileSource", out IParamField configSource))
                     {
                         configSource.ValueSetRequest((uint)nodeInfo.TuningConfigSource);
                     }
@@ -1450,7 +1449,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     do
                     {
 
-                    } while (node.NodeAccessLevel.Diagnostic < cliNodeAccessLevel.PASSWORD1 && m_waitTimeout.ElapsedMilliseconds < 5000);
+                    } while (node.NodeAccessLevel.Diagnostic < cliNodeAccessLevel.FACTORY && m_waitTimeout.ElapsedMilliseconds < 5000);
                     m_waitTimeout.Stop();
                     Updater_Progress(this, new ProgressEventArgs("Restoring Original Config", 95, false));
                     node?.ConfigurationLoad(configPath, false);
@@ -1477,7 +1476,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_waitTimeout.Restart();
                     while (m_waitTimeout.ElapsedMilliseconds < HUB_READY_TIMEOUT)
                     {
-                        if (node?.NodeAccessLevel.Diagnostic >= cliNodeAccessLevel.PASSWORD1)
+                        if (node?.NodeAccessLevel.Diagnostic >= cliNodeAccessLevel.FACTORY)
                             break;
                     }
                     m_waitTimeout.Stop();
@@ -1486,7 +1485,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     {
                         moduleName.ValueSetRequest(nodeInfo.MotorFilename ?? string.Empty);
                     }
-                    if (node.TryGetParam(ParameterKeys.CFG_MOTOR_NAME, out IParameter<string> aliasName) && nodeInfo.MotorName != null)
+                    if (node.TryGetParam(ParameterKeys.MotorName, out IParameter<string> aliasName) && nodeInfo.MotorName != null)
                     {
                         aliasName.ValueSetRequest(nodeInfo.MotorName);
                     }
@@ -1509,7 +1508,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 //wait for node to settle after reset
                 while (m_waitTimeout.ElapsedMilliseconds < 5000) // ~5 seconds
                 {
-                    if (node.NodeAccessLevel.Diagnostic >= cliNodeAccessLevel.PASSWORD1) break;
+                    if (node.NodeAccessLevel.Diagnostic >= cliNodeAccessLevel.FACTORY) break;
                 }
                 m_waitTimeout.Stop();
                 Updater_Progress(this, new ProgressEventArgs("Check for Node Online", 99, false));
@@ -1519,7 +1518,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     return false;
                 }
 
-                node?.NodeAccessLevel?.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.PASSWORD1);
+                node?.NodeAccessLevel?.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FACTORY);
                 node?.Scope?.StopDataAcquisition();
 
                 // Clears all exceptions across the tree with this view model as the command
@@ -1624,16 +1623,16 @@ namespace Syraren.Applications.ClearView.ViewModel
             node.TryGetParam(ParameterKeys.MN_CURRENT_CFG_FILENAME, out IParameter<string> motorFilename);
             persistedData.MotorFilename = motorFilename?.Value;
 
-            node.TryGetParam(ParameterKeys.CFG_MOTOR_NAME, out IParameter<string> motorName);
+            node.TryGetParam(ParameterKeys.MotorName, out IParameter<string> motorName);
             persistedData.MotorName = motorName?.Value;
 
             if (node.NodeID != cliNodeIds.SIG_CTNR)
             {
-                persistedData.TuningConfigSource = (TuningConfigSource)(node.TryGetField(ParameterKeys.CONFIG_REG, "ConfigFileSource", out IParamField configSource) ? configSource.Value : 0);
-                persistedData.ShaftHome = node.TryGetParam(ParameterKeys.CM_HOME_REFERENCE_SHAFT, out IParameter<double> shaftHome)
+                persistedData.TuningConfigSource = (TuningConfigSourceEnum)(node.TryGetField(ParameterKeys.ConfigRegister, "ConfigFileSource", out IParamField configSource) ? configSource.Value : 0);
+                persistedData.ShaftHome = node.TryGetParam(ParameterKeys.ShaftHomeTarget, out IParameter<double> shaftHome)
                     ? shaftHome.Value
                     : -1;
-                persistedData.PrecisionHome = node.TryGetParam(ParameterKeys.CM_HOME_REFERENCE_PRECISION, out IParameter<double> precisionHome)
+                persistedData.PrecisionHome = node.TryGetParam(ParameterKeys.PrecisionHomePosition, out IParameter<double> precisionHome)
                     ? precisionHome.Value
                     : -1;
 
@@ -1644,7 +1643,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
             persistedData.AccessLevel = node.NodeAccessLevel.Current;
 
-            node.TryGetParam(ParameterKeys.CFG_NUM_ENCODER_LINES, out IParameter<int> serialNum);
+            node.TryGetParam(ParameterKeys.EncoderDensity, out IParameter<int> serialNum);
             persistedData.SerialNumber = serialNum?.Value;
 
             persistedData.Address = node.Address;
@@ -1666,10 +1665,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             if (node.NodeID == cliNodeIds.SIG_CTNR)
             {
-                node.TryGetField(ParameterKeys.STATUS_REG, "Mtr0Status", out IParamField Mtr0Status);
-                node.TryGetField(ParameterKeys.STATUS_REG, "Mtr1Status", out IParamField Mtr1Status);
-                node.TryGetField(ParameterKeys.STATUS_REG, "Mtr2Status", out IParamField Mtr2Status);
-                node.TryGetField(ParameterKeys.STATUS_REG, "Mtr3Status", out IParamField Mtr3Status);
+                node.TryGetField(ParameterKeys.StatusReg, "Mtr0Status", out IParamField Mtr0Status);
+                node.TryGetField(ParameterKeys.StatusReg, "Mtr1Status", out IParamField Mtr1Status);
+                node.TryGetField(ParameterKeys.StatusReg, "Mtr2Status", out IParamField Mtr2Status);
+                node.TryGetField(ParameterKeys.StatusReg, "Mtr3Status", out IParamField Mtr3Status);
 
                 if ((Mtr0Status != null && Mtr0Status.Value == 2) || (Mtr1Status != null && Mtr1Status.Value == 2) || (Mtr2Status != null && Mtr2Status.Value == 2) || (Mtr3Status != null && Mtr3Status.Value == 2))
                 {
@@ -1946,7 +1945,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private struct PersistedData
         {
-            public TuningConfigSource TuningConfigSource;
+            public TuningConfigSourceEnum TuningConfigSource;
             public double ShaftHome;
             public double PrecisionHome;
             public string MotorName;
@@ -1974,7 +1973,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     {
                         m_networkTree.ActiveNodeChanged.RemoveHandler(NetworkTree_ActiveNodeChanged);
                         m_networkTree.ActiveNetwork?.Poller.Restart();
-                        m_networkTree.ActiveNode?.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.PASSWORD1);
+                        m_networkTree.ActiveNode?.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FACTORY);
                     }
                     m_fileManager.ActiveFileChanged.RemoveHandler(FileManager_ActiveFileChanged);
 

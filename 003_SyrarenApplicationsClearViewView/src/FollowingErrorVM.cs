@@ -94,7 +94,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 throw new ArgumentNullException(nameof(node));
             }
 
-            node.TryGetParam(ParameterKeys.ActiveCmdRes, out m_activeCmdRes);
+            node.TryGetParam(ParameterKeys.StepResActive, out m_activeCmdRes);
             // Seeds the remembered window with a quarter of the command resolution, using integer
             // division before conversion to double. With no resolution parameter this gives 51200
             // / 4 = 12800 counts.
@@ -114,8 +114,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // A new list is built on every read.
                 return new List<cliNodeIds>
                 {
-                    cliNodeIds.CLI_NODE_ROOT_ProTrac_SC_EtherCAT,
-                    cliNodeIds.CLI_NODE_ROOT_ProTrac_SC_Ip,
+                    cliNodeIds.NODEID_EC,
+                    cliNodeIds.NODEID_IP,
                 };
             }
         }

@@ -121,7 +121,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         { 
             cliNodeIds.NODE_AMP,
             cliNodeIds.NODE_STEP_ADV,
-            cliNodeIds.NODE_IP
+            cliNodeIds.NODEID_IP
         };
 
         /// <summary> Create HomingActionsVM for <see cref="ClearView.Instance"/>'s <see cref="INetworkTree.ActiveNode"/>. </summary>
@@ -152,32 +152,32 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             #region Parameter VM's
 
-            (_, m_homingVelocity)         = paramVmFactory.TryCreate(node, ParameterKeys.HOMING_VELOCITY, ParamNameFormat.DisplayLong);
-            (_, m_velocityLimit)          = paramVmFactory.TryCreate(node, ParameterKeys.DEFAULT_MAX_PROFILE_VEL, ParamNameFormat.DisplayLong);
-            (_, m_accelerationLimit)      = paramVmFactory.TryCreate(node, ParameterKeys.DEFAULT_MAX_PROFILE_ACCEL, ParamNameFormat.DisplayLong);
+            (_, m_homingVelocity)         = paramVmFactory.TryCreate(node, ParameterKeys.AbsolutePositionHomingVelocity, ParamNameFormat.DisplayLong);
+            (_, m_velocityLimit)          = paramVmFactory.TryCreate(node, ParameterKeys.VelocityLimit, ParamNameFormat.DisplayLong);
+            (_, m_accelerationLimit)      = paramVmFactory.TryCreate(node, ParameterKeys.AccelLimit, ParamNameFormat.DisplayLong);
 
             m_node.TryGetParam(ParameterKeys.VL_FEEDBACK_POS,  out m_measuredPosition);
-            m_node.TryGetParam(ParameterKeys.HOME_SHAFT_TARGET,out m_shaftHomeTarget);
+            m_node.TryGetParam(ParameterKeys.ShaftHomeTarget,out m_shaftHomeTarget);
 
             // IP nodes take acceleration and offset from different parameter keys than other
             // nodes, and also get the homing method parameter and the simulate-home field.
             // IsIpNode records this choice for the getters and commands.
-            if(node.NodeID == cliNodeIds.NODE_IP)
+            if(node.NodeID == cliNodeIds.NODEID_IP)
             {
                 IsIpNode      = true;
 
                 m_simulateHomeTarget = fieldVmFactory.Create(m_node, ParameterKeys.HOMED, "Simulate Home Target");
 
-                m_node.TryGetParamBase(ParameterKeys.HOMING_METHOD, out m_homingMethod);
+                m_node.TryGetParamBase(ParameterKeys.iHomingMethod, out m_homingMethod);
 
-                (_, m_homingAcceleration) = paramVmFactory.TryCreate(node, ParameterKeys.EC_HOMING_ACCELERATION, ParamNameFormat.DisplayLong);
-                (_, m_homingOffset)       = paramVmFactory.TryCreate(node, ParameterKeys.HOMING_OFFSET, ParamNameFormat.DisplayLong);
+                (_, m_homingAcceleration) = paramVmFactory.TryCreate(node, ParameterKeys.HomingAccel, ParamNameFormat.DisplayLong);
+                (_, m_homingOffset)       = paramVmFactory.TryCreate(node, ParameterKeys.HomingOffset, ParamNameFormat.DisplayLong);
             }
             else 
             {
                 IsIpNode = false;
 
-                (_, m_homingAcceleration) = paramVmFactory.TryCreate(node, ParameterKeys.HOMING_ACCELERATION, ParamNameFormat.DisplayLong);
+                (_, m_homingAcceleration) = paramVmFactory.TryCreate(node, ParameterKeys.HomingAccel, ParamNameFormat.DisplayLong);
                 (_, m_homingOffset)       = paramVmFactory.TryCreate(node, ParameterKeys.CHA_LIMIT_OFFSET, ParamNameFormat.DisplayLong);
 
             }
@@ -194,25 +194,25 @@ namespace Syraren.Applications.ClearView.ViewModel
             // HomingComplete, m_homingRequest and m_simulateHardStop are separate named fields of
             // the HOMED parameter. Writes to them go to the device through that parameter.
             HomingComplete                = fieldVmFactory.Create(node, ParameterKeys.HOMED,                 "Homing Complete");
-            HomingActive                  = fieldVmFactory.Create(node, ParameterKeys.HOMING_0,              "Homing");
-            WasHomed                      = fieldVmFactory.Create(node, ParameterKeys.HOMING_0,              "WasHomed"); ;
+            HomingActive                  = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "Homing");
+            WasHomed                      = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "WasHomed"); ;
             m_homingType                  = fieldVmFactory.Create(node, ParameterKeys.ENABLE_STATES,         "HomingType");
             
             m_simulateHardStop            = fieldVmFactory.Create(node, ParameterKeys.HOMED,                 "Set Hard Stopped");
-            MotorDisabled                 = fieldVmFactory.Create(node, ParameterKeys.HOMING_0,              "Disabled");
+            MotorDisabled                 = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "Disabled");
             MotorEStopped                 = fieldVmFactory.Create(node, ParameterKeys.EXECUTING_ADVANCED,    "EStopped");
             AtHome                        = fieldVmFactory.Create(node, ParameterKeys.TERMINATE_HOMING,      "TerminateHomeMove");
             HomingExtended                = fieldVmFactory.Create(node, ParameterKeys.ENABLE_STATES,         "HomingExtended");
 
             // The four input selections share POWER_STATES; only their field names differ.
-            m_xpsInputA                   = fieldVmFactory.Create(node, ParameterKeys.POWER_STATES,          "Input A");
-            m_xpsInputANot                = fieldVmFactory.Create(node, ParameterKeys.POWER_STATES,          "Not Input A");
-            m_xpsInputB                   = fieldVmFactory.Create(node, ParameterKeys.POWER_STATES,          "Input B");
-            m_xpsInputBNot                = fieldVmFactory.Create(node, ParameterKeys.POWER_STATES,          "Not Input B");
+            m_xpsInputA                   = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Input A");
+            m_xpsInputANot                = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Not Input A");
+            m_xpsInputB                   = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Input B");
+            m_xpsInputBNot                = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Not Input B");
 
-            MoveBufAvail                  = fieldVmFactory.Create(node, ParameterKeys.HOMING_0,              "MoveBufAvail");
-            MoveCmdComplete               = fieldVmFactory.Create(node, ParameterKeys.HOMING_0,              "MoveCmdComplete");
-            m_inBViewModel                = fieldVmFactory.Create(m_node, ParameterKeys.HOMING_0,            "InB");
+            MoveBufAvail                  = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "MoveBufAvail");
+            MoveCmdComplete               = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "MoveCmdComplete");
+            m_inBViewModel                = fieldVmFactory.Create(m_node, ParameterKeys.Status1Rt,            "InB");
 
             #endregion Field VM's
 
@@ -232,9 +232,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Looked up after the field view models. Nothing in the constructor executes these
             // commands, so their order relative to the subscriptions below does not matter.
-            m_nodeStop                    = m_node.CommandFactory.TryGetCommand<NodeStopType>(CommandKey.NODE_STOP);
-            m_addToPosition               = m_node.CommandFactory.TryGetCommand<double>(CommandKey.ADD_TO_POSITION);
-            m_absolutePosition            = m_node.CommandFactory.TryGetCommand<int>(CommandKey.ABSOLUTE_POSITION);
+            m_nodeStop                    = m_node.CommandFactory.TryGetCommand<NodeStopType>(CommandKey.NodeStop);
+            m_addToPosition               = m_node.CommandFactory.TryGetCommand<double>(CommandKey.AddToPosition);
+            m_absolutePosition            = m_node.CommandFactory.TryGetCommand<int>(CommandKey.AbsolutePositionMove);
 
             #endregion Node Commands
             
@@ -376,7 +376,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// Compares access levels as integers, so any level numerically at or above Privileged
         /// counts as full access. A null access level yields false.
         /// </summary>
-        public bool HasFullAccess => m_accessLevel != null && (int)m_accessLevel.Current >= (int)AccessLevel.Privileged;
+        public bool HasFullAccess => m_accessLevel != null && (int)m_accessLevel.Current >= (int)cliNodeAccessLevel.FULL;
 
         private void HomingValid_ValueChanged(object sender, System.EventArgs e)
         {
@@ -413,11 +413,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // here. Every other method, including unlisted values, is valid.
                 var homingMethod = GetHomingMethod();
 
-                if((homingMethod == SupportedEcHomingMethods.NegativeLimitSwitch) || (homingMethod == SupportedEcHomingMethods.PositiveLimitSwitch))
+                if((homingMethod == SupportedEcHomingMethods.NegLimitSwitch) || (homingMethod == SupportedEcHomingMethods.PosLimitSwitch))
                 {
                     return false;
                 }
-                else if((homingMethod == SupportedEcHomingMethods.ShaftAngleAndIndex)  || (homingMethod == SupportedEcHomingMethods.ShaftAngle))
+                else if((homingMethod == SupportedEcHomingMethods.PosShaftAngle)  || (homingMethod == SupportedEcHomingMethods.NegShaftAngle))
                 {
                     return m_shaftHomeTarget != null;
                 }
@@ -450,8 +450,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                 switch (method)
                 {
-                    case SupportedEcHomingMethods.ClockwiseTorqueLimit:
-                    case SupportedEcHomingMethods.CounterclockwiseTorqueLimit:
+                    case SupportedEcHomingMethods.PosHardStop:
+                    case SupportedEcHomingMethods.NegHardStop:
                         return EcHomingMethod.HardStop;
 
                     case SupportedEcHomingMethods.LimitSwitch:
@@ -460,11 +460,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                     case SupportedEcHomingMethods.HomeSensorAndLimit_6:
                         return EcHomingMethod.HomeSensor;
 
-                    case SupportedEcHomingMethods.ShaftAngleAndIndex:
-                    case SupportedEcHomingMethods.ShaftAngle:
+                    case SupportedEcHomingMethods.PosShaftAngle:
+                    case SupportedEcHomingMethods.NegShaftAngle:
                         return EcHomingMethod.ShaftAngle;
 
-                    case SupportedEcHomingMethods.CurrentPositionAsHome:
+                    case SupportedEcHomingMethods.CurrentPosition:
                         return EcHomingMethod.CurrentPosition;
 
                     default:
@@ -597,8 +597,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     var homingMethod = GetHomingMethod();
                     // dont simulate for shaft angle
-                    if(homingMethod == SupportedEcHomingMethods.ShaftAngleAndIndex ||
-                        homingMethod == SupportedEcHomingMethods.ShaftAngle)
+                    if(homingMethod == SupportedEcHomingMethods.PosShaftAngle ||
+                        homingMethod == SupportedEcHomingMethods.NegShaftAngle)
                     {
                         return;
                     }
@@ -623,8 +623,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                     // The order is fixed: shift the position, hard-stop the node, move to absolute
                     // 0 with the homing limits, then mark homing complete.
-                    if (m_nodeStop.CanExecute(NodeStopType.HardStop))
-                        m_nodeStop.Execute(NodeStopType.HardStop);
+                    if (m_nodeStop.CanExecute(NodeStopType.Abrupt))
+                        m_nodeStop.Execute(NodeStopType.Abrupt);
 
                     GoToHomePosition();
 
@@ -647,11 +647,11 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             // Does nothing when the command is missing or the node reports that a homing cancel
             // cannot run now.
-            if(m_nodeStop != null  && m_nodeStop.CanExecute(NodeStopType.HomingCancel))
+            if(m_nodeStop != null  && m_nodeStop.CanExecute(NodeStopType.Ramp))
             {
                 try // I assume these can throw exceptions, using the logger out of caution
                 {
-                    m_nodeStop.Execute(NodeStopType.HomingCancel);
+                    m_nodeStop.Execute(NodeStopType.Ramp);
                 }
                 catch (sFndCLIWrapper.cnException ex) { TekLogger.LogWarn($"There was an issue when attempting to stop homing. Most likely a command is already active. ErrCode: {ex.ErrorCode} / Message: {ex.Message}"); }
                 catch (Exception ex) { TekLogger.LogWarn($"There was an issue when attempting to stop homing. Most likely a command is already active. ErrCode: Generic Message: {ex.Message}"); }

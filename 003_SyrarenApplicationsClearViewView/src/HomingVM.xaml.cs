@@ -129,31 +129,31 @@ namespace Syraren.Applications.ClearView.ViewModel
             node.NodeAccessLevel.AccessLevelChanged.AddHandler(UpdateEnabledState);
 
             (_, HomingVelocity) =
-                paramVmFactory.TryCreate(node, ParameterKeys.kMoveVelPositive, ParamNameFormat.DisplayLong,
-                    displayNameOverride: "Max Velocity During Home Moves");
+                paramVmFactory.TryCreate(node, ParameterKeys.VelocityLimit, ParamNameFormat.DisplayLong,
+                    nameOverride: "Max Velocity During Home Moves");
             (_, HomingAcceleration) =
-                paramVmFactory.TryCreate(node, ParameterKeys.kMoveAccelPositive, ParamNameFormat.DisplayLong,
-                    displayNameOverride: "Max Accel. During Home Moves");
+                paramVmFactory.TryCreate(node, ParameterKeys.AccelLimit, ParamNameFormat.DisplayLong,
+                    nameOverride: "Max Accel. During Home Moves");
             (_, HomingTorque) =
-                paramVmFactory.TryCreate(node, ParameterKeys.kHomingTorque, ParamNameFormat.DisplayLong);
+                paramVmFactory.TryCreate(node, ParameterKeys.HomingTorqueLimit, ParamNameFormat.DisplayLong);
             (_, HomingOffset) =
-                paramVmFactory.TryCreate(node, ParameterKeys.kHomeOffset, ParamNameFormat.DisplayLong);
-            ((IParameterTable)node).TryGetParam(ParameterKeys.kStepResActive, out m_stepResActive);
-            ((IParameterTable)node).TryGetParamBase(ParameterKeys.kFirmwareVersion, out m_fwVersionBase);
+                paramVmFactory.TryCreate(node, ParameterKeys.HomingOffset, ParamNameFormat.DisplayLong);
+            ((IParameterTable)node).TryGetParam(ParameterKeys.StepResActive, out m_stepResActive);
+            ((IParameterTable)node).TryGetParamBase(ParameterKeys.FirmwareVersion, out m_fwVersionBase);
             (_, ShaftHomeTarget) =
-                paramVmFactory.TryCreate(node, ParameterKeys.kIndexShaftHomePosition, ParamNameFormat.DisplayLong);
+                paramVmFactory.TryCreate(node, ParameterKeys.ShaftHomeTarget, ParamNameFormat.DisplayLong);
             (_, m_mechanicalPosition) =
-                paramVmFactory.TryCreate(node, ParameterKeys.kMechanicalPosition, ParamNameFormat.DisplayLong);
+                paramVmFactory.TryCreate(node, ParameterKeys.MechPosition, ParamNameFormat.DisplayLong);
             (_, m_indexCount) =
-                paramVmFactory.TryCreate(node, ParameterKeys.kIndexCount, ParamNameFormat.DisplayLong);
-            ((IParameterTable)node).TryGetParam(ParameterKeys.kPrecisionHomingEncoderIndexPosition,
+                paramVmFactory.TryCreate(node, ParameterKeys.IndexCount, ParamNameFormat.DisplayLong);
+            ((IParameterTable)node).TryGetParam(ParameterKeys.PrecisionHomePosition,
                 out m_precisionHomeTarget);
             
             // Several fields share one parameter key: each named field wraps a separate bit of the
             // same parameter value.
             HomingDirection = fieldVmFactory.Create(node, ParameterKeys.kMoveModes, "HomingDirection");
             HomingOffsetDirection = fieldVmFactory.Create(node, ParameterKeys.kMoveModes, "OffsetMoveInHomeDir");
-            HomingType = fieldVmFactory.Create(node, ParameterKeys.kHomingModes, "HomingType");
+            HomingType = fieldVmFactory.Create(node, ParameterKeys.iHomingMethod, "HomingType");
             m_aIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input A as Home Sensor");
             m_bIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input B as Home Sensor");
             XpsInputA = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Input A");
@@ -167,7 +167,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 fieldVmFactory.TryCreate(node, ParameterKeys.kMoveModes, "DisablePrecisionHoming");
             // Shaft-angle homing flag; turning it on overrides precision homing in
             // PrecisionHomingEnabled and PrecisionHomingAllowed.
-            HomingExtended = fieldVmFactory.Create(node, ParameterKeys.kHomingModes, "HomingExtended");
+            HomingExtended = fieldVmFactory.Create(node, ParameterKeys.iHomingMethod, "HomingExtended");
 
             // Live status bit that is set while a homing move runs; Enabled turns false for as
             // long as it is set.
@@ -281,7 +281,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
             cliNodeIds.CLI_AMP,
-            cliNodeIds.CLI_HUB
+            cliNodeIds.NODEID_IP_HUB
         };
 
         #region Style
@@ -327,7 +327,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// Compares the access-level enum values as integers, so any level at or above Tuning
         /// qualifies, provided no homing move is running.
         /// </summary>
-        public bool Enabled => (int)m_accessLevel.Current >= (int)AccessLevel.Tuning && !m_isHoming.ValueBool;
+        public bool Enabled => (int)m_accessLevel.Current >= (int)cliNodeAccessLevel.TUNE && !m_isHoming.ValueBool;
         /// <summary>
         /// Compares the raw Mode field against fixed codes; these three flags are re-raised
         /// together by OpMode_ValueChanged.

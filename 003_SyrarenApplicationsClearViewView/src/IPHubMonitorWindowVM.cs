@@ -76,7 +76,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				(_, OptionReg) =
 					paramVmFactory.TryCreate(
 						node: ipHubNode,
-						key: ParameterKeys.PK_IPHUB_OPTIONREG,
+						key: ParameterKeys.OptionRegister,
 						nameFormat: ParamNameFormat.DisplayLong);
 
 				// [Info] Motor RPI
@@ -104,14 +104,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 				(_, CyclesPerInterrupt) =
 					paramVmFactory.TryCreate(
 						node: ipHubNode,
-						key: ParameterKeys.PK_IPHUB_CYCLESPERINT,
+						key: ParameterKeys.PNID_MONITOR__CYCLESPERINT,
 						nameFormat: ParamNameFormat.DisplayLong);
 
 				// Isr Overruns
 				(_, IsrOverruns) =
 					paramVmFactory.TryCreate(
 						node: ipHubNode,
-						key: ParameterKeys.PK_IPHUB_ISROVERRUNS,
+						key: ParameterKeys.PNID_MONITOR__ISR_OVERRUN_COUNTER,
 						nameFormat: ParamNameFormat.DisplayLong);
 
 				// Packet Info
@@ -125,13 +125,13 @@ namespace Syraren.Applications.ClearView.ViewModel
 				IsrMaxCycles = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_ISRMAXCYCLES,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// FG Time
 				FgTime = new ParamStatsVM(
 					node: ipHubNode,
-					key: ParameterKeys.PK_IPHUB_FGTIME,
-					displayName: string.Empty);
+					key: ParameterKeys.PNID_MONITOR__FG_TIME,
+					label: string.Empty);
 
 				// IO MPI Avg
 				(_, IoMpiMeas) =
@@ -168,8 +168,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// it without a null check. In this block no whole-parameter view model is made for
 				// the Ethernet error info, only the per-bit list.
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_ETHERNETERRINFO,
-					field: out IBitFieldParam ethernetStatusBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_ETHERNETERRINFO,
+					bitField: out IBitFieldParam ethernetStatusBitFieldParam))
 				{
 					// Fields are taken in the order GetAllFields returns them, and that order is
 					// the display order of the bits.
@@ -194,8 +194,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// same parameter is split into its visible bits. This lets the window show the raw
 				// value and the individual flags side by side, and Dispose releases both.
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_PKTINFO,
-					field: out IBitFieldParam ipHubPktInfoBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_PKTINFO,
+					bitField: out IBitFieldParam ipHubPktInfoBitFieldParam))
 				{
 					foreach (IParamField field in ipHubPktInfoBitFieldParam.GetAllFields())
 					{
@@ -298,8 +298,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				
 				// Error Recovery Enabled
 				if(node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_ERRRECLOOPCONFIG,
-					field: out IBitFieldParam errorRecoveryLoopConfigParam)
+					key: ParameterKeys.PK_IPHUB_ERRRECLOOPCONFIG,
+					bitField: out IBitFieldParam errorRecoveryLoopConfigParam)
 					&& errorRecoveryLoopConfigParam.TryGetField("M0RecoveryEnabled",
 						   out IParamField m0ErrorRecoveryEnabledField)
 					&& errorRecoveryLoopConfigParam.TryGetField("M1RecoveryEnabled",
@@ -378,37 +378,37 @@ namespace Syraren.Applications.ClearView.ViewModel
 				M0TxUtilization = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M0TXUTIL_MAX,
-					displayName: "Tx Max Channel Utilization (%)");
+					label: "Tx Max Channel Utilization (%)");
 
 				//Motor 0 Rx Utilization
 				M0RxUtilization = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M0RXUTIL_MAX,
-					displayName: "Rx Max Channel Utilization (%)");
+					label: "Rx Max Channel Utilization (%)");
 
 				// Motor 0 Update Time
 				M0UpdateTime = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M0UPDATETIME,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 0 Send Q Max
 				M0SendQueueMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M0SENDQMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 0 Recv Q Low Max
 				M0RecvQueueLowMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M0RECVQLOWMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 0 Recv Q High Max
 				M0RecvQueueHighMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M0RECVQHIGHMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 0 Comm Error Info bits
 				M0CommErrInfoFields = new List<IFieldVM>();
@@ -416,8 +416,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// once as a whole-parameter view model (M0CommErrInfo) and once as the list of its
 				// visible bits built from the same key.
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M0COMMERRINFO,
-					field: out IBitFieldParam m0CommErroringBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M0COMMERRINFO,
+					bitField: out IBitFieldParam m0CommErroringBitFieldParam))
 				{
 					foreach (IParamField field in m0CommErroringBitFieldParam.GetAllFields())
 					{
@@ -433,8 +433,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Receive info bits for motor 0; the list stays empty when the parameter is
 				// absent.
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M0RECVINFO,
-					field: out IBitFieldParam m0RecvBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M0RECVINFO,
+					bitField: out IBitFieldParam m0RecvBitFieldParam))
 				{
 					foreach (IParamField field in m0RecvBitFieldParam.GetAllFields())
 					{
@@ -449,8 +449,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				M0SendInfoFields = new List<IFieldVM>();
 				// Send info bits for motor 0, built the same way.
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M0SENDINFO,
-					field: out IBitFieldParam m0SendBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M0SENDINFO,
+					bitField: out IBitFieldParam m0SendBitFieldParam))
 				{
 					foreach (IParamField field in m0SendBitFieldParam.GetAllFields())
 					{
@@ -465,8 +465,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				M0SerialErrInfoFields = new List<IFieldVM>();
 				// Serial error info bits for motor 0, the last of its four bit lists.
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M0SERIALERRINFO,
-					field: out IBitFieldParam m0SerialBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M0SERIALERRINFO,
+					bitField: out IBitFieldParam m0SerialBitFieldParam))
 				{
 					foreach (IParamField field in m0SerialBitFieldParam.GetAllFields())
 					{
@@ -534,37 +534,37 @@ namespace Syraren.Applications.ClearView.ViewModel
 				M1TxUtilization = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M1TXUTIL_MAX,
-					displayName: "Tx Max Channel Utilization (%)");
+					label: "Tx Max Channel Utilization (%)");
 
 				//Motor 1 Rx Utilization
 				M1RxUtilization = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M1RXUTIL_MAX,
-					displayName: "Rx Max Channel Utilization (%)");
+					label: "Rx Max Channel Utilization (%)");
 
 				// Motor 1 Update Time
 				M1UpdateTime = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M1UPDATETIME,
-					displayName: "Maximum RPI Time (us)");
+					label: "Maximum RPI Time (us)");
 
 				// Motor 1 Send Q Max
 				M1SendQueueMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M1SENDQMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 1 Recv Q Low Max
 				M1RecvQueueLowMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M1RECVQLOWMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 1 Recv Q High Max
 				M1RecvQueueHighMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M1RECVQHIGHMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 1 Comm Error Info bits
 				M1CommErrInfoFields = new List<IFieldVM>();
@@ -574,8 +574,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// When adding a value for one motor, the matching lines in all four blocks and in
 				// all four Dispose blocks need the same change.
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M1COMMERRINFO,
-					field: out IBitFieldParam m1CommErroringBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M1COMMERRINFO,
+					bitField: out IBitFieldParam m1CommErroringBitFieldParam))
 				{
 					foreach (IParamField field in m1CommErroringBitFieldParam.GetAllFields())
 					{
@@ -589,8 +589,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Motor 1 Recv Info bits
 				M1RecvInfoFields = new List<IFieldVM>();
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M1RECVINFO,
-					field: out IBitFieldParam m1RecvBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M1RECVINFO,
+					bitField: out IBitFieldParam m1RecvBitFieldParam))
 				{
 					foreach (IParamField field in m1RecvBitFieldParam.GetAllFields())
 					{
@@ -604,8 +604,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Motor 1 Send Info bits
 				M1SendInfoFields = new List<IFieldVM>();
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M1SENDINFO,
-					field: out IBitFieldParam m1SendBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M1SENDINFO,
+					bitField: out IBitFieldParam m1SendBitFieldParam))
 				{
 					foreach (IParamField field in m1SendBitFieldParam.GetAllFields())
 					{
@@ -619,8 +619,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Motor 1 Serial Error Info bits
 				M1SerialErrInfoFields = new List<IFieldVM>();
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M1SERIALERRINFO,
-					field: out IBitFieldParam m1SerialBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M1SERIALERRINFO,
+					bitField: out IBitFieldParam m1SerialBitFieldParam))
 				{
 					foreach (IParamField field in m1SerialBitFieldParam.GetAllFields())
 					{
@@ -687,45 +687,45 @@ namespace Syraren.Applications.ClearView.ViewModel
 				M2TxUtilization = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M2TXUTIL_MAX,
-					displayName: "Tx Max Channel Utilization (%)");
+					label: "Tx Max Channel Utilization (%)");
 
 				//Motor 2 Rx Utilization
 				M2RxUtilization = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M2RXUTIL_MAX,
-					displayName: "Rx Max Channel Utilization (%)");
+					label: "Rx Max Channel Utilization (%)");
 
 				// Motor 2 Update Time
 				M2UpdateTime = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M2UPDATETIME,
-					displayName: "Maximum RPI Time (us)");
+					label: "Maximum RPI Time (us)");
 
 				// Motor 2 Send Q Max
 				M2SendQueueMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M2SENDQMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 2 Recv Q Low Max
 				M2RecvQueueLowMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M2RECVQLOWMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 2 Recv Q High Max
 				M2RecvQueueHighMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M2RECVQHIGHMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 2 Comm Error Info bits
 				M2CommErrInfoFields = new List<IFieldVM>();
 				// Motor 2 follows the Motor 1 layout with the M2 keys, including the named
 				// update-time statistic.
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M2COMMERRINFO,
-					field: out IBitFieldParam m2CommErroringBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M2COMMERRINFO,
+					bitField: out IBitFieldParam m2CommErroringBitFieldParam))
 				{
 					foreach (IParamField field in m2CommErroringBitFieldParam.GetAllFields())
 					{
@@ -739,8 +739,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Motor 2 Recv Info bits
 				M2RecvInfoFields = new List<IFieldVM>();
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M2RECVINFO,
-					field: out IBitFieldParam m2RecvBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M2RECVINFO,
+					bitField: out IBitFieldParam m2RecvBitFieldParam))
 				{
 					foreach (IParamField field in m2RecvBitFieldParam.GetAllFields())
 					{
@@ -754,8 +754,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Motor 2 Send Info bits
 				M2SendInfoFields = new List<IFieldVM>();
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M2SENDINFO,
-					field: out IBitFieldParam m2SendBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M2SENDINFO,
+					bitField: out IBitFieldParam m2SendBitFieldParam))
 				{
 					foreach (IParamField field in m2SendBitFieldParam.GetAllFields())
 					{
@@ -769,8 +769,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Motor 2 Serial Error Info bits
 				M2SerialErrInfoFields = new List<IFieldVM>();
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M2SERIALERRINFO,
-					field: out IBitFieldParam m2SerialBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M2SERIALERRINFO,
+					bitField: out IBitFieldParam m2SerialBitFieldParam))
 				{
 					foreach (IParamField field in m2SerialBitFieldParam.GetAllFields())
 					{
@@ -838,44 +838,44 @@ namespace Syraren.Applications.ClearView.ViewModel
 				M3TxUtilization = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M3TXUTIL_MAX,
-					displayName: "Tx Max Channel Utilization (%)");
+					label: "Tx Max Channel Utilization (%)");
 
 				//Motor 3 Rx Utilization
 				M3RxUtilization = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M3RXUTIL_MAX,
-					displayName: "Rx Max Channel Utilization (%)");
+					label: "Rx Max Channel Utilization (%)");
 
 				// Motor 3 Update Time
 				M3UpdateTime = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M3UPDATETIME,
-					displayName: "Maximum RPI Time (us)");
+					label: "Maximum RPI Time (us)");
 
 				// Motor 3 Send Q Max
 				M3SendQueueMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M3SENDQMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 3 Recv Q Low Max
 				M3RecvQueueLowMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M3RECVQLOWMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 3 Recv Q High Max
 				M3RecvQueueHighMax = new ParamStatsVM(
 					node: ipHubNode,
 					key: ParameterKeys.PK_IPHUB_M3RECVQHIGHMAX,
-					displayName: string.Empty);
+					label: string.Empty);
 
 				// Motor 3 Comm Error Info bits
 				M3CommErrInfoFields = new List<IFieldVM>();
 				// Motor 3 follows the same layout with the M3 keys, ending the per-motor blocks.
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M3COMMERRINFO,
-					field: out IBitFieldParam m3CommErroringBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M3COMMERRINFO,
+					bitField: out IBitFieldParam m3CommErroringBitFieldParam))
 				{
 					foreach (IParamField field in m3CommErroringBitFieldParam.GetAllFields())
 					{
@@ -889,8 +889,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Motor 3 Recv Info bits
 				M3RecvInfoFields = new List<IFieldVM>();
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M3RECVINFO,
-					field: out IBitFieldParam m3RecvBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M3RECVINFO,
+					bitField: out IBitFieldParam m3RecvBitFieldParam))
 				{
 					foreach (IParamField field in m3RecvBitFieldParam.GetAllFields())
 					{
@@ -904,8 +904,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Motor 3 Send Info bits
 				M3SendInfoFields = new List<IFieldVM>();
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M3SENDINFO,
-					field: out IBitFieldParam m3SendBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M3SENDINFO,
+					bitField: out IBitFieldParam m3SendBitFieldParam))
 				{
 					foreach (IParamField field in m3SendBitFieldParam.GetAllFields())
 					{
@@ -919,8 +919,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Motor 3 Serial Error Info bits
 				M3SerialErrInfoFields = new List<IFieldVM>();
 				if (node.TryGetBitFieldParam(
-					paramKey: ParameterKeys.PK_IPHUB_M3SERIALERRINFO,
-					field: out IBitFieldParam m3SerialBitFieldParam))
+					key: ParameterKeys.PK_IPHUB_M3SERIALERRINFO,
+					bitField: out IBitFieldParam m3SerialBitFieldParam))
 				{
 					foreach (IParamField field in m3SerialBitFieldParam.GetAllFields())
 					{
@@ -937,8 +937,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// parameter is missing.
 			M0Statusword = new List<IFieldVM>();
 			if (node.TryGetBitFieldParam(
-				    paramKey: ParameterKeys.PK_IPHUB_M0STATUSWORD,
-				    field: out IBitFieldParam m0StatuswordBitFieldParam))
+				    key: ParameterKeys.PK_IPHUB_M0STATUSWORD,
+				    bitField: out IBitFieldParam m0StatuswordBitFieldParam))
 			{
 				foreach (IParamField field in m0StatuswordBitFieldParam.GetAllFields())
 				{
@@ -951,8 +951,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Motor 1 status-word bits, built the same way.
 			M1Statusword = new List<IFieldVM>();
 			if (node.TryGetBitFieldParam(
-				    paramKey: ParameterKeys.PK_IPHUB_M1STATUSWORD,
-				    field: out IBitFieldParam m1StatuswordBitFieldParam))
+				    key: ParameterKeys.PK_IPHUB_M1STATUSWORD,
+				    bitField: out IBitFieldParam m1StatuswordBitFieldParam))
 			{
 				foreach (IParamField field in m1StatuswordBitFieldParam.GetAllFields())
 				{
@@ -965,8 +965,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Motor 2 status-word bits.
 			M2Statusword = new List<IFieldVM>();
 			if (node.TryGetBitFieldParam(
-				    paramKey: ParameterKeys.PK_IPHUB_M2STATUSWORD,
-				    field: out IBitFieldParam m2StatuswordBitFieldParam))
+				    key: ParameterKeys.PK_IPHUB_M2STATUSWORD,
+				    bitField: out IBitFieldParam m2StatuswordBitFieldParam))
 			{
 				foreach (IParamField field in m2StatuswordBitFieldParam.GetAllFields())
 				{
@@ -979,8 +979,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Motor 3 status-word bits.
 			M3Statusword = new List<IFieldVM>();
 			if (node.TryGetBitFieldParam(
-				    paramKey: ParameterKeys.PK_IPHUB_M3STATUSWORD,
-				    field: out IBitFieldParam m3StatuswordBitFieldParam))
+				    key: ParameterKeys.PK_IPHUB_M3STATUSWORD,
+				    bitField: out IBitFieldParam m3StatuswordBitFieldParam))
 			{
 				foreach (IParamField field in m3StatuswordBitFieldParam.GetAllFields())
 				{
@@ -997,7 +997,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// model accepts.
 		/// </summary>
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
-			new List<cliNodeIds> { cliNodeIds.CN_IPHUB1 };
+			new List<cliNodeIds> { cliNodeIds.NODEID_IP_HUB };
 		
 		/// <summary>
 		/// Filled once in the constructor; Dispose releases every item in these lists inside its
@@ -1012,7 +1012,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// level that compares above it. The view re-reads it only when the handler below raises a
 		/// change notification.
 		/// </summary>
-		public bool HasFullAccess => m_node?.NodeAccessLevel.Current >= AccessLevel.FullControl;
+		public bool HasFullAccess => m_node?.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL;
 
 		/// <summary>
 		/// Ignores its arguments and only raises the change notification for HasFullAccess, which

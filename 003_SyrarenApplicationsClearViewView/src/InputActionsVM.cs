@@ -96,27 +96,27 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Populate InputActions
             m_inputActions =
-                paramVmFactory.TryCreate(node, ParameterKeys.peX_cfg_INPUTACT, ParamNameFormat.DisplayLong).Item2;
+                paramVmFactory.TryCreate(node, ParameterKeys.InputActions, ParamNameFormat.DisplayLong).Item2;
             // Snapshot of the input-action parameter taken before the dialog can change it. The
             // cancel command writes this value back.
             m_inputActionsStartingValue = m_inputActions.Value;
 
             // Populate feats
-            m_featNodeStop = paramVmFactory.TryCreate(node, ParameterKeys.peFeatNodeStop, ParamNameFormat.DisplayLong)
+            m_featNodeStop = paramVmFactory.TryCreate(node, ParameterKeys.XpsFeatNodeStop, ParamNameFormat.DisplayLong)
                 .Item2;
             // Feature parameters for torque feedback, limits and trigger, read as whole values.
             // AdjustXPSFeats parses them as hexadecimal to decide whether an output source stays
             // on after single bits are cleared.
-            m_featPosTrqFldbk = paramVmFactory.TryCreate(node, ParameterKeys.peFeatPosTrqFnBk,
+            m_featPosTrqFldbk = paramVmFactory.TryCreate(node, ParameterKeys.XpsFeatPosTorqueFoldback,
                 ParamNameFormat.DisplayLong).Item2;
-            m_featNegTrqFldbk = paramVmFactory.TryCreate(node, ParameterKeys.peFeatNegTrqFnBk,
+            m_featNegTrqFldbk = paramVmFactory.TryCreate(node, ParameterKeys.XpsFeatNegTorqueFoldback,
                 ParamNameFormat.DisplayLong).Item2;
             m_featPosLim = paramVmFactory
-                .TryCreate(node, ParameterKeys.peX_peFeatPosLim, ParamNameFormat.DisplayLong).Item2;
+                .TryCreate(node, ParameterKeys.XpsFeatInPosLimit, ParamNameFormat.DisplayLong).Item2;
             m_featNegLim = paramVmFactory
-                .TryCreate(node, ParameterKeys.peX_peFeatNegLim, ParamNameFormat.DisplayLong).Item2;
+                .TryCreate(node, ParameterKeys.XpsFeatInNegLimit, ParamNameFormat.DisplayLong).Item2;
             m_featTrigger = paramVmFactory
-                .TryCreate(node, ParameterKeys.peFeatTrigger, ParamNameFormat.DisplayLong).Item2;
+                .TryCreate(node, ParameterKeys.XpsFeatTrigger, ParamNameFormat.DisplayLong).Item2;
             // When editing is disabled, OK closes with true and neither validates nor writes
             // anything. Otherwise any failed check returns early and leaves DialogResult
             // unchanged, so the dialog stays open for corrections. Bits are written only after
@@ -162,10 +162,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Two shadow fields on the same capture parameter with different captions.
             // AdjustXPSFeats commits them, but only inside its advanced-node block.
             InputACapturePosition =
-                fieldVmFactory.CreateShadow(node, ParameterKeys.peX_peInputCapture,
+                fieldVmFactory.CreateShadow(node, ParameterKeys.XpsFeatCapture,
                     "Capture position when Input A...");
             InputBCapturePosition =
-                fieldVmFactory.CreateShadow(node, ParameterKeys.peX_peInputCapture,
+                fieldVmFactory.CreateShadow(node, ParameterKeys.XpsFeatCapture,
                     "Capture position when Input B...");
 
             // Limit Switch
@@ -178,56 +178,56 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Per-input bits of the positive and negative limit features, in plain and Not form.
             // IsLimitSwitchSetup needs at least one of the four bits for each input used as a
             // limit sensor. AdjustXPSFeats clears all four for an unused input.
-            m_featPosLimInANot = fieldVmFactory.Create(node, ParameterKeys.peX_peFeatPosLim, "Not Input A");
-            m_featPosLimInA = fieldVmFactory.Create(node, ParameterKeys.peX_peFeatPosLim, "Input A");
-            m_featNegLimInANot = fieldVmFactory.Create(node, ParameterKeys.peX_peFeatNegLim, "Not Input A");
-            m_featNegLimInA = fieldVmFactory.Create(node, ParameterKeys.peX_peFeatNegLim, "Input A");
-            m_featPosLimInBNot = fieldVmFactory.Create(node, ParameterKeys.peX_peFeatPosLim, "Not Input B");
-            m_featPosLimInB = fieldVmFactory.Create(node, ParameterKeys.peX_peFeatPosLim, "Input B");
-            m_featNegLimInBNot = fieldVmFactory.Create(node, ParameterKeys.peX_peFeatNegLim, "Not Input B");
-            m_featNegLimInB = fieldVmFactory.Create(node, ParameterKeys.peX_peFeatNegLim, "Input B");
+            m_featPosLimInANot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatInPosLimit, "Not Input A");
+            m_featPosLimInA = fieldVmFactory.Create(node, ParameterKeys.XpsFeatInPosLimit, "Input A");
+            m_featNegLimInANot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatInNegLimit, "Not Input A");
+            m_featNegLimInA = fieldVmFactory.Create(node, ParameterKeys.XpsFeatInNegLimit, "Input A");
+            m_featPosLimInBNot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatInPosLimit, "Not Input B");
+            m_featPosLimInB = fieldVmFactory.Create(node, ParameterKeys.XpsFeatInPosLimit, "Input B");
+            m_featNegLimInBNot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatInNegLimit, "Not Input B");
+            m_featNegLimInB = fieldVmFactory.Create(node, ParameterKeys.XpsFeatInNegLimit, "Input B");
 
             // NodeStop
-            m_featNodeStopInANot = fieldVmFactory.Create(node, ParameterKeys.peFeatNodeStop, "Not Input A");
+            m_featNodeStopInANot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNodeStop, "Not Input A");
             // Node stop is wired only through the Not-input bits. AdjustXPSFeats sets each of them
             // to match whether its input is chosen as node stop.
-            m_featNodeStopInBNot = fieldVmFactory.Create(node, ParameterKeys.peFeatNodeStop, "Not Input B");
+            m_featNodeStopInBNot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNodeStop, "Not Input B");
 
             // These public check boxes are the ones the view binds to for configurable actions.
             // Each is a field of the input-action parameter whose starting value cancel restores.
-            InputANodeStop = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input A as Node Stop");
-            InputBNodeStop = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input B as Node Stop");
+            InputANodeStop = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Node Stop");
+            InputBNodeStop = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Node Stop");
 
             // Torque Limiter
-            InputATrqLim = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input A as Torque Limiter");
-            InputBTrqLim = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input B as Torque Limiter");
+            InputATrqLim = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Torque Limiter");
+            InputBTrqLim = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Torque Limiter");
 
             // Trigger
-            InputATrigger = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input A as Trigger");
-            InputBTrigger = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input B as Trigger");
+            InputATrigger = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Trigger");
+            InputBTrigger = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Trigger");
 
             // Limit
-            InputALimit = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input A as Limit Sensor");
-            InputBLimit = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input B as Limit Sensor");
+            InputALimit = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Limit Sensor");
+            InputBLimit = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Limit Sensor");
 
             // HomeSensor
-            m_inputAHomeSensor = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input A as Home Sensor");
+            m_inputAHomeSensor = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Home Sensor");
             // Home sensor, enable, timer reset and attention are never configured in this class.
             // They only feed the warning-triangle expressions in InputA_ValueChanged and
             // InputB_ValueChanged.
-            m_inputBHomeSensor = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input B as Home Sensor");
+            m_inputBHomeSensor = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Home Sensor");
 
             // Enable
-            m_inputAEnable = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input A as Enable");
-            m_inputBEnable = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input B as Enable");
+            m_inputAEnable = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Enable");
+            m_inputBEnable = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Enable");
 
             // Timer Reset
-            m_inputATimerReset = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input A as Timer Reset");
-            m_inputBTimerReset = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input B as Timer Reset");
+            m_inputATimerReset = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Timer Reset");
+            m_inputBTimerReset = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Timer Reset");
 
             // Attention
-            m_inputAAttention = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input A as Attention");
-            m_inputBAttention = fieldVmFactory.Create(node, ParameterKeys.peX_cfg_INPUTACT, "Input B as Attention");
+            m_inputAAttention = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Attention");
+            m_inputBAttention = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Attention");
 
 
             // Create these only for advanced nodes
@@ -237,24 +237,24 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_outSrcPosTrqFldbk = fieldVmFactory.Create(node, ParameterKeys.peFeatActOutput, "StartPosTrqFldBk");
                 // On non-advanced nodes these torque-feedback and trigger fields stay null.
                 // IsTorqueLimitSetup, AdjustXPSFeats and Dispose all test for that.
-                m_featPosTrqFldbkInA = fieldVmFactory.Create(node, ParameterKeys.peFeatPosTrqFnBk, "Input A");
-                m_featPosTrqFldbkInANot = fieldVmFactory.Create(node, ParameterKeys.peFeatPosTrqFnBk, "Not Input A");
-                m_featPosTrqFldbkInB = fieldVmFactory.Create(node, ParameterKeys.peFeatPosTrqFnBk, "Input B");
-                m_featPosTrqFldbkInBNot = fieldVmFactory.Create(node, ParameterKeys.peFeatPosTrqFnBk, "Not Input B");
+                m_featPosTrqFldbkInA = fieldVmFactory.Create(node, ParameterKeys.XpsFeatPosTorqueFoldback, "Input A");
+                m_featPosTrqFldbkInANot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatPosTorqueFoldback, "Not Input A");
+                m_featPosTrqFldbkInB = fieldVmFactory.Create(node, ParameterKeys.XpsFeatPosTorqueFoldback, "Input B");
+                m_featPosTrqFldbkInBNot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatPosTorqueFoldback, "Not Input B");
 
 
                 // Negative Torque Feedback Field VMs (Includes Torque Limiter)
                 m_outSrcNegTrqFldbk = fieldVmFactory.Create(node, ParameterKeys.peFeatActOutput, "StartNegTrqFldBk");
-                m_featNegTrqFldbkInA = fieldVmFactory.Create(node, ParameterKeys.peFeatNegTrqFnBk, "Input A");
-                m_featNegTrqFldbkInANot = fieldVmFactory.Create(node, ParameterKeys.peFeatNegTrqFnBk, "Not Input A");
-                m_featNegTrqFldbkInB = fieldVmFactory.Create(node, ParameterKeys.peFeatNegTrqFnBk, "Input B");
-                m_featNegTrqFldbkInBNot = fieldVmFactory.Create(node, ParameterKeys.peFeatNegTrqFnBk, "Not Input B");
+                m_featNegTrqFldbkInA = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNegTorqueFoldback, "Input A");
+                m_featNegTrqFldbkInANot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNegTorqueFoldback, "Not Input A");
+                m_featNegTrqFldbkInB = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNegTorqueFoldback, "Input B");
+                m_featNegTrqFldbkInBNot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNegTorqueFoldback, "Not Input B");
 
                 // Trigger Feature Field VMs
                 m_outSrcTrig = fieldVmFactory.Create(node, ParameterKeys.peFeatActOutput, "Trigger");
                 // The trigger uses only direct input bits; it has no Not variant.
-                m_featTrigInA = fieldVmFactory.Create(node, ParameterKeys.peFeatTrigger, "Input A");
-                m_featTrigInB = fieldVmFactory.Create(node, ParameterKeys.peFeatTrigger, "Input B");
+                m_featTrigInA = fieldVmFactory.Create(node, ParameterKeys.XpsFeatTrigger, "Input A");
+                m_featTrigInB = fieldVmFactory.Create(node, ParameterKeys.XpsFeatTrigger, "Input B");
             }
 
 
@@ -632,12 +632,12 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         /// <summary>
         /// Enabled needs an access level of Operator or higher and an operating mode equal to
-        /// StandardVelocity. A null mode field makes the lifted comparison false, so Enabled is
+        /// SoftwareCommand. A null mode field makes the lifted comparison false, so Enabled is
         /// false then.
         /// </summary>
         private void UpdateWindowEnabled(object s, EventArgs e) =>
-            Enabled = (m_accessLevel.Current >= AccessLevel.Operator &&
-                       m_currentOpMode?.ValueUInt == (uint)OperatingMode.StandardVelocity);
+            Enabled = (m_accessLevel.Current >= cliNodeAccessLevel.READ_ONLY &&
+                       m_currentOpMode?.ValueUInt == (uint)OperatingMode.SoftwareCommand);
 
         /// Indicates whether the user is allowed to edit data in this window.
         /// <see cref="UpdateWindowEnabled"/>

@@ -37,7 +37,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // A plain IP root node is rejected even though null was already handled above; only
             // the SC node kinds listed in AllowedNodes are meant for this window.
-            if (node.NodeID == cliNodeIds.CLI_NODE_ROOT_Ip)
+            if (node.NodeID == cliNodeIds.NODEID_IP)
                 throw new NotSupportedException("Window not supported for non-SC motors.");
 
             m_okCmd = new RelayCommandWrapper(() =>
@@ -51,11 +51,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                 this.DialogResult = false;
             });
 
-            (_, InputA) = paramVmFactory.TryCreateShadow(node, ParameterKeys.InputAFilterTime, 
-                ParamNameFormat.DisplayLong, commitOnChange: false);
+            (_, InputA) = paramVmFactory.TryCreateShadow(node, ParameterKeys.In1Tc, 
+                ParamNameFormat.DisplayLong);
 
-            (_, InputB) = paramVmFactory.TryCreateShadow(node, ParameterKeys.InputBFilterTime, 
-                ParamNameFormat.DisplayLong, commitOnChange: false);
+            (_, InputB) = paramVmFactory.TryCreateShadow(node, ParameterKeys.In1In2Tc, 
+                ParamNameFormat.DisplayLong);
 
             m_accessLevel = node.NodeAccessLevel;
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
@@ -67,15 +67,15 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
             new List<cliNodeIds>()
             {
-                cliNodeIds.CLI_NODE_ROOT_ProTrac_SC_Serial,
+                cliNodeIds.NODEID_CS,
                 cliNodeIds.CLI_NODE_ROOT_ProTrac_SC_IOnly,
-                cliNodeIds.CLI_NODE_ROOT_ProTrac_SC_EtherCAT,
-                cliNodeIds.CLI_NODE_ROOT_ProTrac_SC_Ip,
+                cliNodeIds.NODEID_EC,
+                cliNodeIds.NODEID_IP,
             };
 
         private void Node_AccessLevelChanged(object s, EventArgs e) => this.OnPropertyChanged(nameof(HasFullAccess));
 
-        public bool HasFullAccess => m_accessLevel.Current >= AccessLevel.Full;
+        public bool HasFullAccess => m_accessLevel.Current >= cliNodeAccessLevel.FULL;
 
         public IParamShadowVM InputA { get; }
 

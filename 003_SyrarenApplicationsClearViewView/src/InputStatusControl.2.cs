@@ -425,26 +425,6 @@ namespace Syraren.Applications.ClearView.ViewModel
     }
 
     #region Supporting Enums
-    internal enum InputFunctionBits
-    {
-        InputNotUsed = 0,
-        ClearAlerts = 1,
-        DisableOnInput = 2,
-        EnableOnInput = 3,
-        StepMoveRequest = 4,
-        ClearMove = 5,
-        UserProgram1 = 6,
-        UserProgram2 = 7,
-        UserProgram3 = 8,
-        MotionComplete = 9,
-        OutputATripLimitLatch = 10,
-        AtHome = 11,
-        TorqueLimitedByInput = 12,
-        HomePositionSignal = 13, // aka TouchProbeSignal in Homing mode
-        LimitMotionByInput = 14,
-        OutputASetByPreDisableState = 15
-    }
-
     public enum HomingModeEnum
     {
         DirAndStep = 11,

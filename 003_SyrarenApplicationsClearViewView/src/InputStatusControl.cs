@@ -401,30 +401,30 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// Treats the bit index as an InputActions value and maps it to a sentence. Indexes with no
+        /// Treats the bit index as an InputFunctionBits value and maps it to a sentence. Indexes with no
         /// case return an empty string, which BuildIoMessage skips. Only the homing and limit cases
         /// read the per-input fields that forInputA selects.
         /// </summary>
         private string GetInputWarning(bool forInputA, int bitNum)
         {
-            switch ((sFndCLIWrapper.InputActions)bitNum)
+            switch ((InputFunctionBits)bitNum)
             {
-                case sFndCLIWrapper.InputActions.NO_ACTION:
-                case sFndCLIWrapper.InputActions.CONDITIONAL_ACCESS_STATION:
-                case sFndCLIWrapper.InputActions.INTERLOCKED_SIGNAL:
+                case InputFunctionBits.DisableOnInput:
+                case InputFunctionBits.UserProgram1:
+                case InputFunctionBits.UserProgram2:
                     return "The effect of this input has been user-programmed";
-                case sFndCLIWrapper.InputActions.MOVE_TRIGGER_START:
+                case InputFunctionBits.StepMoveRequest:
                     return "Start a triggered-type move when Input turns on";
-                case sFndCLIWrapper.InputActions.MOVE_STOP:
+                case InputFunctionBits.ClearMove:
                     return "Stop motor when Input turns off";
-                case sFndCLIWrapper.InputActions.SIGNAL_HOME:
+                case InputFunctionBits.AtHome:
                     // The wording follows the chosen input's homing field: on when true, off when
                     // false.
                     return $"Signal home position when Input turns {(forInputA ? m_atHomeInInputA : m_atHomeInInputB).ValueBool switch { true => ON_STR, false => OFF_STR }}";
                 // Each input has its own four torque fields. They are passed as positive,
                 // negative, Not positive and Not negative, in that order, because
                 // GetDirectionAndPolarity relies on that order.
-                case sFndCLIWrapper.InputActions.TRQ_LIMIT:
+                case InputFunctionBits.TorqueLimitedByInput:
                     {
                         (string direction, string polarity) = forInputA
                             ? GetDirectionAndPolarity(m_trqLimPosInInputA, m_trqLimNegInInputA,
@@ -434,7 +434,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                         return $"Limit {direction} torque when Input turns {polarity}";
                     }
-                case sFndCLIWrapper.InputActions.MOTION_END_LIMIT:
+                case InputFunctionBits.LimitMotionByInput:
                     {
                         (string direction, string polarity) = forInputA
                             ? GetDirectionAndPolarity(m_inLimPosInInputA, m_inLimNegInInputA,
@@ -502,7 +502,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (m_node is not null)
             {
                 // Mode Pulse
-                if (m_opMode?.Value == (uint)OperatingMode.ClockAndDirection)
+                if (m_opMode?.Value == (uint)OperatingMode.StepAndDirection)
                 {
                     IoALabel = "Quad-A";
                     IoBLabel = "Quad-B";
@@ -634,5 +634,25 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         #endregion IDisposable Members
+    }
+
+    internal enum InputFunctionBits
+    {
+        InputNotUsed = 0,
+        ClearAlerts = 1,
+        DisableOnInput = 2,
+        EnableOnInput = 3,
+        StepMoveRequest = 4,
+        ClearMove = 5,
+        UserProgram1 = 6,
+        UserProgram2 = 7,
+        UserProgram3 = 8,
+        MotionComplete = 9,
+        OutputATripLimitLatch = 10,
+        AtHome = 11,
+        TorqueLimitedByInput = 12,
+        HomePositionSignal = 13, // aka TouchProbeSignal in Homing mode
+        LimitMotionByInput = 14,
+        OutputASetByPreDisableState = 15
     }
 }

@@ -92,27 +92,27 @@ namespace Syraren.Applications.ClearView.ViewModel
         //do not want SelectedIoPoint to be settable upon construction,
         //because we need to know which motor we're dealing with before
         //anything about the ioPoints become known
-        private IoPointName m_selectedIoPoint = IoPointName.None;
+        private IoPointName m_selectedIoPoint = IoPointName.Unknown;
         /// <summary>
         /// Display text for every point; the constructor filters it down to the points that exist
         /// in m_ioPoints.
         /// </summary>
         private readonly IReadOnlyDictionary<IoPointName, string> m_ioPointNames = new Dictionary<IoPointName, string>
         {
-            {IoPointName.None, "None" },
-            {IoPointName.IO_0, "I/O 0" },
-            {IoPointName.IO_1, "I/O 1" },
-            {IoPointName.IO_2, "I/O 2" },
-            {IoPointName.IO_3, "I/O 3" },
-            {IoPointName.IO_4, "I/O 4" },
-            {IoPointName.IO_5, "I/O 5" },
-            {IoPointName.IO_6, "I/O 6" },
-            {IoPointName.IO_7, "I/O 7" },
-            {IoPointName.IO_8, "I/O 8" },
-            {IoPointName.IO_9, "I/O 9" },
-            {IoPointName.IO_10, "I/O 10" },
-            {IoPointName.IO_11, "I/O 11" },
-            {IoPointName.IO_12, "I/O 12" },
+            {IoPointName.Unknown, "None" },
+            {IoPointName.Io0, "I/O 0" },
+            {IoPointName.Io1, "I/O 1" },
+            {IoPointName.Io2, "I/O 2" },
+            {IoPointName.Io3, "I/O 3" },
+            {IoPointName.Io4, "I/O 4" },
+            {IoPointName.Io5, "I/O 5" },
+            {IoPointName.Io6, "I/O 6" },
+            {IoPointName.Io7, "I/O 7" },
+            {IoPointName.Io8, "I/O 8" },
+            {IoPointName.Io9, "I/O 9" },
+            {IoPointName.Io10, "I/O 10" },
+            {IoPointName.Io11, "I/O 11" },
+            {IoPointName.Io12, "I/O 12" },
         };
         /// <summary>
         /// Holds only the names that have an entry in m_ioPoints, so a brake item never lists
@@ -125,7 +125,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private readonly IReadOnlyDictionary<IoPointConfig, string> m_invalidConfigOptions = new Dictionary<IoPointConfig, string>
         {
-            {IoPointConfig.Unavailable, "N/A" }
+            {IoPointConfig.Unknown, "N/A" }
         };
         /// <summary>
         /// Configurations accepted for a non-brake point; both match the target pair set in the
@@ -133,8 +133,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private readonly IReadOnlyDictionary<IoPointConfig, string> m_digInOptions = new Dictionary<IoPointConfig, string>
         {
-            {IoPointConfig.SwitchOrNpn, "Switch or NPN" },
-            {IoPointConfig.Pnp, "PNP" },
+            {IoPointConfig.NpnDigitalIn, "Switch or NPN" },
+            {IoPointConfig.PnpDigitalIn, "PNP" },
         };
         /// <summary>
         /// Configurations accepted for a brake point; both match the target pair set in the
@@ -142,8 +142,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private readonly IReadOnlyDictionary<IoPointConfig, string> m_digOutOptions = new Dictionary<IoPointConfig, string>
         {
-            {IoPointConfig.PushPull24V, "24V Push-Pull" },
-            {IoPointConfig.OpenCollectorPull, "3.3/5V Open-Collector" }
+            {IoPointConfig.PushPullDigitalOut, "24V Push-Pull" },
+            {IoPointConfig.OpenDigitalOut, "3.3/5V Open-Collector" }
         };
 
         /// <summary>
@@ -177,11 +177,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (node.IoControl == null) throw new ArgumentException("Problem getting node's IoControl", nameof(node));
             var ioPoints = new Dictionary<IoPointName, IIoPointVM>
             {
-                {IoPointName.None, new EmptyIoPointVM() }
+                {IoPointName.Unknown, new EmptyIoPointVM() }
             };
             // The loop walks the point names as consecutive integers; brake items stop at IO_11,
             // all others include IO_12.
-            for (var ioPointNameAsInt = (int)IoPointName.IO_0; ioPointNameAsInt <= (isBrake ? (int)IoPointName.IO_11 : (int)IoPointName.IO_12); ioPointNameAsInt++)
+            for (var ioPointNameAsInt = (int)IoPointName.Io0; ioPointNameAsInt <= (isBrake ? (int)IoPointName.Io11 : (int)IoPointName.Io12); ioPointNameAsInt++)
             {
                 var ioPointName = (IoPointName)ioPointNameAsInt;
                 // When the node has no such point, the name stays selectable but is backed by an
@@ -204,8 +204,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_usageManager = usageManager;
             m_usageManager.IoPointConflictsChanged.AddHandler(IoPointConflicts_Changed);
             m_isBrake = isBrake;
-            m_targetConfig = m_isBrake ? IoPointConfig.PushPull24V : IoPointConfig.SwitchOrNpn;
-            m_targetConfigAlt = m_isBrake ? IoPointConfig.OpenCollectorPull : IoPointConfig.Pnp;
+            m_targetConfig = m_isBrake ? IoPointConfig.PushPullDigitalOut : IoPointConfig.NpnDigitalIn;
+            m_targetConfigAlt = m_isBrake ? IoPointConfig.OpenDigitalOut : IoPointConfig.PnpDigitalIn;
 
             // Placeholders are needed because UpdateIoPoint removes handlers from IoPoint before
             // replacing it, and ConfigValid reads Options.
@@ -224,14 +224,14 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Values above the IO_12 - IO_0 span map to None: 15 gives None and 3 gives IO_0 + 3.
             // A brake item whose field holds 12 gets IO_12, which UpdateIoPoint then turns into
             // None because the brake table lacks it.
-            return MotorConfigIoPoint.ValueUInt > (uint)(IoPointName.IO_12 - IoPointName.IO_0)
-                ? IoPointName.None
-                : IoPointName.IO_0 + (int)MotorConfigIoPoint.ValueUInt;
+            return MotorConfigIoPoint.ValueUInt > (uint)(IoPointName.Io12 - IoPointName.Io0)
+                ? IoPointName.Unknown
+                : IoPointName.Io0 + (int)MotorConfigIoPoint.ValueUInt;
         }
         /// <summary>
         /// Limits rebinding to IP hub nodes.
         /// </summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.CPM_NODE_TYPE_IP_HUB };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.NODEID_IP_HUB };
         public IoPointName SelectedIoPoint
         {
             get => m_selectedIoPoint;
@@ -246,9 +246,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 }
 
                 // Choosing None clears the motor field with IoNoneValue and needs no config check.
-                if (value == IoPointName.None || !m_ioPoints.TryGetValue(value, out var selectedIoPoint))
+                if (value == IoPointName.Unknown || !m_ioPoints.TryGetValue(value, out var selectedIoPoint))
                 {
-                    m_selectedIoPoint = IoPointName.None;
+                    m_selectedIoPoint = IoPointName.Unknown;
                     MotorConfigIoPoint.ValueUInt = IoNoneValue;
                     UpdateIoPoint();
                     return;
@@ -259,7 +259,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (selectedIoPoint.Config == m_targetConfig || selectedIoPoint.Config == m_targetConfigAlt)
                 {
                     m_selectedIoPoint = value;
-                    MotorConfigIoPoint.ValueUInt = (uint)m_selectedIoPoint - (uint)IoPointName.IO_0;
+                    MotorConfigIoPoint.ValueUInt = (uint)m_selectedIoPoint - (uint)IoPointName.Io0;
                     UpdateIoPoint();
                     return;
                 }
@@ -269,7 +269,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (selectedIoPoint.ConfigWriteAccess && TryUpdateIoPointConfig(selectedIoPoint, m_targetConfig))
                 {
                     m_selectedIoPoint = value;
-                    MotorConfigIoPoint.ValueUInt = (uint)m_selectedIoPoint - (uint)IoPointName.IO_0;
+                    MotorConfigIoPoint.ValueUInt = (uint)m_selectedIoPoint - (uint)IoPointName.Io0;
                     UpdateIoPoint();
                     return;
                 }
@@ -294,7 +294,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
             else
             {
-                m_selectedIoPoint = IoPointName.None;
+                m_selectedIoPoint = IoPointName.Unknown;
                 IoPoint = new EmptyIoPointVM();
             }
             //adding new event handlers to the current ioPoint
@@ -397,7 +397,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             // With no point selected, only the "N/A" set is offered, which makes ConfigValid
             // false.
-            if (SelectedIoPoint == IoPointName.None)
+            if (SelectedIoPoint == IoPointName.Unknown)
                 Options = m_invalidConfigOptions;
             else
                 Options = m_isBrake ? m_digOutOptions : m_digInOptions;

@@ -52,7 +52,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             this.m_hubNode = hubNode;
 
             // We need to enumerate over the standard IoPoints 100 to 112 in x64 hubs
-            for (int i = (int)IoPointName.IN_A; i <= (int)IoPointName.OUT_F; i++)
+            for (int i = (int)IoPointName.Io0; i <= (int)IoPointName.Io12; i++)
             {
                 var name = (IoPointName)i;
                 // A point the hub doesn't report gets no view model and no map entries. m_ioPoints
@@ -73,7 +73,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             int motorLimit;
             // The return value is ignored; the null check below covers a lookup that yields no
             // parameter, and that case falls through to the single-motor range.
-            hubNode.TryGetBitFieldParam((sFndCLIWrapper.ParameterKeys)MotorConnectionsParamKey, out var motorConnectedParam);
+            hubNode.TryGetBitFieldParam((sFndCLIWrapper.ParameterKeys)MotorConnectionsParamKey, out IBitFieldParam motorConnectedParam);
             if (!(motorConnectedParam is null)
                 && motorConnectedParam.TryGetField("MotorsAvail", out var field)
                 && field.Value == 3)
@@ -321,7 +321,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 string usageStr = kvp.Key.Field.Key;
                 // The point number is its offset from IN_A, so IN_A reads as I/O 0 and the next
                 // point as I/O 1.
-                int pointIdx = (int)kvp.Key.Point - (int)IoPointName.IN_A;
+                int pointIdx = (int)kvp.Key.Point - (int)IoPointName.Io0;
 
                 if (kvp.Value.ConfigConflict)
                 {
@@ -381,7 +381,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     if (this.m_hubNode.TryGetField((sFndCLIWrapper.ParameterKeys)(MotorConnectedParamKeyBase + (int)usage.Motor), "MotorModelType", out var motorModelTypeParam)
                         && !(motorModelTypeParam is null)
                         && motorModelTypeParam.Value == 0
-                        && config != IoPointConfig.None
+                        && config != IoPointConfig.Unknown
                         && config != IoPointConfig.DigitalIn
                         && config != IoPointConfig.DigitalInInvert)
                     {
@@ -414,14 +414,14 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     if (usage.Field.Key == "Home Switch")
                     {
-                        // The field is sent the Disabled point as a set request, which moves the
+                        // The field is sent its Not Configured value as a set request, which moves the
                         // motor's function off this point.
-                        this.m_motorIoConfigs[(int)usage.Motor].HomeSwitch.ValueSetRequest((uint)IoPointName.Disabled);
+                        this.m_motorIoConfigs[(int)usage.Motor].HomeSwitch.ValueSetRequest((uint)ResetVariable.DefaultVariable);
                     }
 
                     if (usage.Field.Key == "Position Capture")
                     {
-                        this.m_motorIoConfigs[(int)usage.Motor].PosnCapture.ValueSetRequest((uint)IoPointName.Disabled);
+                        this.m_motorIoConfigs[(int)usage.Motor].PosnCapture.ValueSetRequest((uint)ResetVariable.DefaultVariable);
                     }
 
                     // Removing the usage also drops its conflict entries and raises both conflict
@@ -545,7 +545,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // None never conflicts. Otherwise a brake output needs Digital Out or its inverse, and
             // every other field needs Digital In or its inverse; DigitalOut with a home switch
             // usage therefore gives true.
-            bool configConflict = config != IoPointConfig.None &&
+            bool configConflict = config != IoPointConfig.Unknown &&
                                   (usage.Field.Key == "Brake Output" ?
                                   (config != IoPointConfig.DigitalOut && config != IoPointConfig.DigitalOutInvert) :
                                   (config != IoPointConfig.DigitalIn && config != IoPointConfig.DigitalInInvert));

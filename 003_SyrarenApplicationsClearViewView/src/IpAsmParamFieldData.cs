@@ -96,7 +96,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     return false;
                 }
-                else if (m_access.Current == cliNodeAccessLevel.cliNodeReadWrite)
+                else if (m_access.Current == cliNodeAccessLevel.FULL)
                 {
                     return false;
                 }
@@ -111,7 +111,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// Whether the node is in tune mode
         /// </summary>
-        public bool IsInTuneMode => m_access.Current == cliNodeAccessLevel.cliNodeTuning;
+        public bool IsInTuneMode => m_access.Current == cliNodeAccessLevel.TUNE;
         /// <summary>
         /// Whether the UI is enabled for the IP address assembly parameter for viewing/overriding
         /// </summary>

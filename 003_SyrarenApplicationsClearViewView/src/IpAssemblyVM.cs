@@ -10,7 +10,6 @@ using sFndCLIWrapper;
 using System;
 using System.Collections.Generic;
 using Syraren.Applications.ClearView.Model.Nodes;
-using Syraren.Applications.ClearView.Model.Nodes.EtherNetIP;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.ViewModel.Parameter;
 
@@ -43,7 +42,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             Node = ipNode;
         }
 
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.IPNative };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.NODEID_IP_NATIVE };
 
         /// <summary>
         /// displayParams maps each key to whether it is shown as bit fields and to its label. Keys
@@ -64,7 +63,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // When the node has no such bit field, overrideBitField stays null. The
             // null-conditional lookups below then find no overrides, and every row becomes
             // read-only.
-            _ = Node.TryGetBitFieldParam(ParameterKeys.IPAddressT2oOverride, out var overrideBitField);
+            _ = Node.TryGetBitFieldParam(ParameterKeys.IPAddressT2oOverride, out IBitFieldParam overrideBitField);
 
             // Create the front-end data.
             foreach (var item in displayParams)
@@ -120,7 +119,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public static IReadOnlyCollection<IParamField> GetFields(ParameterKeys key, INode node)
         {
-            if (node.TryGetBitFieldParam(key, out var bitField))
+            if (node.TryGetBitFieldParam(key, out IBitFieldParam bitField))
             {
                 return bitField.GetAllFields();
             }

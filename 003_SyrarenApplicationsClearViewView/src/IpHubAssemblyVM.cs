@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using Syraren.Applications.ClearView.Model;
 using Syraren.Applications.ClearView.Model.Nodes;
-using Syraren.Applications.ClearView.Model.Nodes.EtherNetIP;
 using Syraren.Applications.ClearView.Model.Nodes.Scope;
 using Syraren.Applications.ClearView.ViewModel.Settings;
 using Syraren.Utilities.Logging;
@@ -165,7 +164,20 @@ namespace Syraren.Applications.ClearView.ViewModel
             return (displayT2O, displayO2T);
         }
 
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.IPHubNode };
+        /// <summary>
+        /// Checks one entry's slice of the assembly against the entry. The entry has no member that
+        /// holds a value, so nothing is stored; a slice shorter than the entry's size throws, and
+        /// the caller's catch then clears that direction's list.
+        /// </summary>
+        private static void ParseAttribute(int size, ReadOnlySpan<byte> data, ref AssemblyEntry entry)
+        {
+            if (data.Length < size)
+            {
+                throw new ArgumentException($"Assembly entry '{entry.Label}' needs {size} bytes, {data.Length} received.", nameof(data));
+            }
+        }
+
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.NODEID_IP_HUB };
 
         /// <summary>
         /// Get the node that the view model is bound to.

@@ -24,7 +24,6 @@ using Syraren.Applications.ClearView.ViewModel.Field;
 using Syraren.Applications.ClearView.ViewModel.Node.Io;
 using Syraren.Applications.ClearView.ViewModel.Parameter;
 using Syraren.Utilities.MvvmToolKit;
-using IntermediateLangugageToCLIConverter;
 using sFndCLIWrapper;
 
 namespace Syraren.Applications.ClearView.ViewModel
@@ -123,7 +122,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             #endregion Set Num Vars
 
             #region Setup motorsAvail property
-            if (node.TryGetBitFieldParam(ParameterKeys.MOTOR_AVAIL_MASK, out var motorsAvailParam))
+            if (node.TryGetBitFieldParam(ParameterKeys.MOTOR_AVAIL_MASK, out IBitFieldParam motorsAvailParam))
             {
                 motorsAvailParam.TryGetField("MotorsAvail", out m_motorsAvail);
             }
@@ -356,7 +355,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         private void Update_ShowAccessWarning(object? sender, EventArgs args)
         {
             // Set for the Service level and any level ranked above it.
-            ShowAccessWarning = m_accessLevel.Current >= NodeAccessLevel.Service;
+            ShowAccessWarning = m_accessLevel.Current >= cliNodeAccessLevel.FULL;
             OnPropertyChanged(nameof(ShowAccessWarning));
         }
 

@@ -18,11 +18,9 @@ using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.Io;
 using Syraren.Applications.ClearView.Model.Parameters;
-using Syraren.Applications.ClearView.Model.Parameters.Fields;
 using Syraren.Applications.ClearView.ViewModel.Field;
 using Syraren.Applications.ClearView.ViewModel.Node.Io;
 using Syraren.Utilities.WeakEvents;
-using ClearView = Syraren.Applications.ClearView.Model.ClearView;
 using Syraren.Utilities.MvvmToolKit;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -144,15 +142,15 @@ namespace Syraren.Applications.ClearView.ViewModel
 			{
 				// Each mode is offered when the point supports one representative variant of it,
 				// the NPN input or the push-pull output, not every variant.
-				if (SelectedIoPoint.SupportsConfig(IoPointConfig.DigIn_NPN))
+				if (SelectedIoPoint.SupportsConfig(IoPointConfig.NpnDigitalIn))
 				{
 					configDict.Add(CONFIG_DIGITAL_IN, CONFIG_DIGITAL_IN);
 				}
-				if (SelectedIoPoint.SupportsConfig(IoPointConfig.DigOut_PushPull))
+				if (SelectedIoPoint.SupportsConfig(IoPointConfig.PushPullDigitalOut))
 				{
 					configDict.Add(CONFIG_DIGITAL_OUT, CONFIG_DIGITAL_OUT);
 				}
-				if (SelectedIoPoint.SupportsConfig(IoPointConfig.PwmOut_PushPull))
+				if (SelectedIoPoint.SupportsConfig(IoPointConfig.PushPullPwmDigitalOut))
 				{
 					configDict.Add(CONFIG_PWM_OUT, CONFIG_PWM_OUT);
 				}
@@ -522,32 +520,32 @@ namespace Syraren.Applications.ClearView.ViewModel
 				case CONFIG_DIGITAL_IN:
 					if (option == OPTION_DIGITAL_IN_PNP)
 					{
-						return IoPointConfig.DigIn_PNP;
+						return IoPointConfig.PnpDigitalIn;
 					}
 					else
 					{
 						option = OPTION_DIGITAL_IN_NPN;
-						return IoPointConfig.DigIn_NPN;
+						return IoPointConfig.NpnDigitalIn;
 					}
 				case CONFIG_DIGITAL_OUT:
 					if (option == OPTION_DIGITAL_OUT_OPEN_COLLECTOR)
 					{
-						return IoPointConfig.DigOut_OpenColl;
+						return IoPointConfig.OpenDigitalOut;
 					}
 					else
 					{
 						option = OPTION_DIGITAL_OUT_PUSH_PULL;
-						return IoPointConfig.DigOut_PushPull;
+						return IoPointConfig.PushPullDigitalOut;
 					}
 				case CONFIG_PWM_OUT:
 					if (option == OPTION_DIGITAL_OUT_OPEN_COLLECTOR)
 					{
-						return IoPointConfig.PwmOut_OpenColl;
+						return IoPointConfig.OpenPwmDigitalOut;
 					}
 					else
 					{
 						option = OPTION_DIGITAL_OUT_PUSH_PULL;
-						return IoPointConfig.PwmOut_PushPull;
+						return IoPointConfig.PushPullPwmDigitalOut;
 					}
 				case CONFIG_ANALOG_IN:
 					return IoPointConfig.AnalogIn;
@@ -568,17 +566,17 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			switch (driveConfig)
 			{
-				case IoPointConfig.DigIn_NPN:
+				case IoPointConfig.NpnDigitalIn:
 					return (CONFIG_DIGITAL_IN, OPTION_DIGITAL_IN_NPN);
-				case IoPointConfig.DigIn_PNP:
+				case IoPointConfig.PnpDigitalIn:
 					return (CONFIG_DIGITAL_IN, OPTION_DIGITAL_IN_PNP);
-				case IoPointConfig.DigOut_PushPull:
+				case IoPointConfig.PushPullDigitalOut:
 					return (CONFIG_DIGITAL_OUT, OPTION_DIGITAL_OUT_PUSH_PULL);
-				case IoPointConfig.DigOut_OpenColl:
+				case IoPointConfig.OpenDigitalOut:
 					return (CONFIG_DIGITAL_OUT, OPTION_DIGITAL_OUT_OPEN_COLLECTOR);
-				case IoPointConfig.PwmOut_PushPull:
+				case IoPointConfig.PushPullPwmDigitalOut:
 					return (CONFIG_PWM_OUT, OPTION_DIGITAL_OUT_PUSH_PULL);
-				case IoPointConfig.PwmOut_OpenColl:
+				case IoPointConfig.OpenPwmDigitalOut:
 					return (CONFIG_PWM_OUT, OPTION_DIGITAL_OUT_OPEN_COLLECTOR);
 				case IoPointConfig.AnalogIn:
 					return (CONFIG_ANALOG_IN, null);
@@ -601,22 +599,22 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// gives an empty string.
 				switch (SelectedIoPoint?.Name)
 				{
-					case IoPointName.NineteenZero:
-					case IoPointName.NineteenOne:
+					case IoPointName.Io0:
+					case IoPointName.Io1:
 						return joinedMessage + "0 and 1.";
-					case IoPointName.NineteenTwo:
-					case IoPointName.NineteenThree:
+					case IoPointName.Io2:
+					case IoPointName.Io3:
 						return joinedMessage + "2 and 3.";
-					case IoPointName.NineteenFour:
-					case IoPointName.NineteenFive:
+					case IoPointName.Io4:
+					case IoPointName.Io5:
 						return joinedMessage + "4 and 5.";
-					case IoPointName.NineteenSix:
-					case IoPointName.NineteenSeven:
+					case IoPointName.Io6:
+					case IoPointName.Io7:
 						return joinedMessage + "6 and 7.";
-					case IoPointName.NineteenEight:
-					case IoPointName.NineteenNine:
-					case IoPointName.TwentyZero:
-					case IoPointName.TwentyOne:
+					case IoPointName.Io8:
+					case IoPointName.Io9:
+					case IoPointName.Io10:
+					case IoPointName.Io11:
 						return joinedMessage + "8, 9, 10, and 11.";
 					default:
 						return string.Empty;

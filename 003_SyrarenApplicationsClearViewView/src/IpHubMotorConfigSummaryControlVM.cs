@@ -43,19 +43,19 @@ namespace Syraren.Applications.ClearView.ViewModel
 		private readonly IReadOnlyDictionary<IoPointName, string> m_allIoPoints = new Dictionary<IoPointName, string>
 		{
 			[(IoPointName)(-1)] = "None",
-			[IoPointName.I0] = "I/O 0",
-			[IoPointName.I1] = "I/O 1",
-			[IoPointName.I2] = "I/O 2",
-			[IoPointName.I3] = "I/O 3",
-			[IoPointName.I4] = "I/O 4",
-			[IoPointName.I5] = "I/O 5",
-			[IoPointName.I6] = "I/O 6",
-			[IoPointName.I7] = "I/O 7",
-			[IoPointName.I8] = "I/O 8",
-			[IoPointName.I9] = "I/O 9",
-			[IoPointName.I10] = "I/O 10",
-			[IoPointName.I11] = "I/O 11",
-			[IoPointName.I12] = "I/O 12"
+			[IoPointName.Io0] = "I/O 0",
+			[IoPointName.Io1] = "I/O 1",
+			[IoPointName.Io2] = "I/O 2",
+			[IoPointName.Io3] = "I/O 3",
+			[IoPointName.Io4] = "I/O 4",
+			[IoPointName.Io5] = "I/O 5",
+			[IoPointName.Io6] = "I/O 6",
+			[IoPointName.Io7] = "I/O 7",
+			[IoPointName.Io8] = "I/O 8",
+			[IoPointName.Io9] = "I/O 9",
+			[IoPointName.Io10] = "I/O 10",
+			[IoPointName.Io11] = "I/O 11",
+			[IoPointName.Io12] = "I/O 12"
 		};
 
 		public string NameString { get; private set; } = "No Motor Selected";
@@ -73,7 +73,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			{
 				return new List<cliNodeIds>
 				{
-					cliNodeIds.NODE_TYPE_ID_N3K_IP_HUB
+					cliNodeIds.NODEID_IP_HUB
 				};
 			}
 		}
@@ -142,7 +142,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			{
 				// Motor numbers are offsets from the motor 0 keys, so motor 2 reads
 				// MOTOR0_IO_CONFIG + 2 and MOTOR0_INFO + 2.
-				SelectedMotor = new IpMotorIoConfigVM(m_node, ParameterKeys.MOTOR0_IO_CONFIG + (int)motor);
+				SelectedMotor = new IpMotorIoConfigVM(m_node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION + (int)motor);
 				VelocityMode = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.MOTOR0_INFO + (int)motor, "MotorModelType", null).Item2;
 				MotorConnected = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.MOTOR0_INFO + (int)motor, "MotorConnected", null).Item2;
 				SelectedMotor.MotorConfigChanged.AddHandler(SelectedMotor_ConfigChanged);

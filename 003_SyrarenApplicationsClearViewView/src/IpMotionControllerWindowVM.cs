@@ -58,17 +58,17 @@ namespace Syraren.Applications.ClearView.ViewModel
             Controlword = paramVmFactory.TryCreate(n, ParameterKeys.PNID_IP_CONTROLWORD).Item2;
             Statusword = paramVmFactory.TryCreate(n, ParameterKeys.PNID_IP_STATUSWORD).Item2;
             OpModeReq = paramVmFactory.TryCreate(n, ParameterKeys.PNID_IP_OP_MODE_REQUEST).Item2;
-            OpMode = paramVmFactory.TryCreate(n, ParameterKeys.PNID_IP_OP_MODE).Item2;
-            ProfiledAccel = paramVmFactory.TryCreate(n, ParameterKeys.PNID_IP_PROF_ACCEL).Item2;
+            OpMode = paramVmFactory.TryCreate(n, ParameterKeys.peCurrentOpMode).Item2;
+            ProfiledAccel = paramVmFactory.TryCreate(n, ParameterKeys.U_PROFILE_MOVE_ACCEL).Item2;
             ProfiledDecel = paramVmFactory.TryCreate(n, ParameterKeys.PNID_IP_PROF_DECEL).Item2;
             PpTargetPosition = paramVmFactory.TryCreate(n, ParameterKeys.PNID_IP_TARGET_POS).Item2;
-            TargetVelocity = paramVmFactory.TryCreate(n, ParameterKeys.PNID_IP_TARGET_VEL).Item2;
+            TargetVelocity = paramVmFactory.TryCreate(n, ParameterKeys.U_PROFILE_MOVE_VELMAX).Item2;
             PtTargetTorque = paramVmFactory.TryCreate(n, ParameterKeys.PNID_IP_TARGET_TORQUE).Item2;
 
             // The list is always created, so a binding sees an empty list rather than null when
             // the node has no controlword bit-field parameter.
             ControlwordFields = new List<IFieldVM>();
-            if (node.TryGetBitFieldParam(ParameterKeys.PNID_IP_CONTROLWORD, out var cwField))
+            if (node.TryGetBitFieldParam(ParameterKeys.PNID_IP_CONTROLWORD, out Syraren.Applications.ClearView.Model.Parameters.IBitFieldParam cwField))
             {
                 // Only fields marked Visible get a view model, added in the order GetAllFields
                 // yields them, so hidden bits never appear in the window. These field view models
@@ -86,7 +86,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Same Visible filtering as for the controlword, applied to the statusword's bit
             // fields.
             StatuswordFields = new List<IFieldVM>();
-            if (node.TryGetBitFieldParam(ParameterKeys.PNID_IP_STATUSWORD, out var swField))
+            if (node.TryGetBitFieldParam(ParameterKeys.PNID_IP_STATUSWORD, out Syraren.Applications.ClearView.Model.Parameters.IBitFieldParam swField))
             {
                 foreach (var field in swField.GetAllFields())
                 {
@@ -110,7 +110,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// List of the Node Types this class has controls for
         /// </summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> {cliNodeIds.CLI_NODE_TYPE__IP_NATIVE};
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> {cliNodeIds.NODEID_IP_NATIVE};
 
         #endregion
 

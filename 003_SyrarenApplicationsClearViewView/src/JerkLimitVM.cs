@@ -9,7 +9,6 @@
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using sFndCLIWrapper;
-using sFndCLIWrapper.Models;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.AccessLevel;
@@ -47,24 +46,24 @@ namespace Syraren.Applications.ClearView.ViewModel
             // lists, empty strings or false, or do nothing.
             m_rasManager = node.RASManager;
 
-            (_, m_cmdTuneReg) = paramFactory.TryCreate(node, ParameterKeys.CmdTuneReg, ParamNameFormat.DisplayLong);
+            (_, m_cmdTuneReg) = paramFactory.TryCreate(node, ParameterKeys.CmdTuneRegister, ParamNameFormat.DisplayLong);
             // A tune register change re-announces all manager-derived lists and selections,
             // because their getters read the manager fresh each time.
             m_cmdTuneReg.ValueChanged.AddHandler(CmdTuneRegister_ValueChanged);
 
-            (_, AttackSelected) = paramFactory.TryCreate(node, ParameterKeys.GStopAttack_F, ParamNameFormat.DisplayLong);
-            (_, GStopSelected) = paramFactory.TryCreate(node, ParameterKeys.GStopValue_F, ParamNameFormat.DisplayLong, "{0:0.0}");
+            (_, AttackSelected) = paramFactory.TryCreate(node, ParameterKeys.CmdTuneAttack, ParamNameFormat.DisplayLong);
+            (_, GStopSelected) = paramFactory.TryCreate(node, ParameterKeys.CmdTuneGstop, ParamNameFormat.DisplayLong, "{0:0.0}");
 
             // A second, field-level view of the same CmdTuneReg parameter, named RASType. It backs
             // the RASType property and the GStop mode checks.
-            m_rasType = fieldFactory.Create(node, ParameterKeys.CmdTuneReg, "RASType");
+            m_rasType = fieldFactory.Create(node, ParameterKeys.CmdTuneRegister, "RASType");
             m_rasType.ValueChanged.AddHandler(RasType_ValueChanged);
 
             (_, RasMaxVelocity) = paramFactory.TryCreate(node, ParameterKeys.AbsMaxVelLim_F, ParamNameFormat.DisplayLong);
             // The raw velocity parameters are kept alongside the RasMaxVelocity view model so
             // ShowSpeedLimitedByRas can compare them numerically.
             node.TryGetParam(ParameterKeys.AbsMaxVelLim_F, out m_rasMaxVel);
-            node.TryGetParam(ParameterKeys.VelLimit, out m_speedLim);
+            node.TryGetParam(ParameterKeys.VelocityLimit, out m_speedLim);
 
             m_rasMaxVel?.ValueChanged.AddHandler(ShowSpeedLimitedByRas_ValueChanged);
             m_speedLim?.ValueChanged.AddHandler(ShowSpeedLimitedByRas_ValueChanged);
@@ -74,7 +73,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (node is IEcNode ecNode)
             {
                 IsEtherCat = true;
-                ecNode.TryGetParam(ParameterKeys.ActiveEcOperatingMode, out m_activeOpMode);
+                ecNode.TryGetParam(ParameterKeys.peCurrentOpMode, out m_activeOpMode);
                 // The configured mode is read by object index 0x6060, subindex 0, as a double
                 // parameter. It is cast back to a mode through uint when evaluated.
                 ecNode.TryGetParam(0x6060u, 0, out m_configuredOpMode);
@@ -84,7 +83,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
 
             // Set from the node model alone, independently of the EtherCAT check above.
-            IsIp = node.NodeID == cliNodeIds.CLI_MODEL_CLEARPATH_MC_IP;
+            IsIp = node.NodeID == cliNodeIds.NODEID_IP;
         }
 
         #region Core Implementation
@@ -99,7 +98,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// Computed on each read, with Node_AccessLevelChanged raising its change notice. True only
         /// at Factory level or above.
         /// </summary>
-        public bool HasTuneAccess => m_accessLevel.Current >= AccessLevel.Factory;
+        public bool HasTuneAccess => m_accessLevel.Current >= cliNodeAccessLevel.FACTORY;
 
         private void CmdTuneRegister_ValueChanged(object s, EventArgs e)
         {
@@ -242,7 +241,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // Only the GStop RAS type counts. With it, active Csv or Csp returns true, while
                 // active InternalMotionGen returns false here even when its base mode is Csv,
                 // which the next property covers.
-                if (m_rasType.ValueUInt == (uint)RasGStopType.GStopMode)
+                if (m_rasType.ValueUInt == (uint)RasGStopType.GStop)
                 {                    
                     return runtimeOperatingMode == EcOperatingMode.Csv || runtimeOperatingMode == EcOperatingMode.Csp;
                 }
@@ -257,7 +256,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // Complements the previous property: true only when the RAS type is GStop, the
                 // active mode is InternalMotionGen and the configured base mode is Csv or Csp.
-                if (m_rasType.ValueUInt == (uint)RasGStopType.GStopMode)
+                if (m_rasType.ValueUInt == (uint)RasGStopType.GStop)
                 {
                     //When active mode is IMG the base mode is found in the config param
                     if (m_activeOpMode is not null && m_activeOpMode.Value == (uint)EcOperatingMode.InternalMotionGen)

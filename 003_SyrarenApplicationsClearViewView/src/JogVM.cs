@@ -56,15 +56,15 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             m_dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
-            node.TryGetParam<double>(ParameterKeys.cpmJogVelocity, out m_jogVelocity);
+            node.TryGetParam<double>(ParameterKeys.JogVelocityLimit, out m_jogVelocity);
             (_, JogVelocity) = factory.TryCreate(node,
-                                                 ParameterKeys.cpmJogVelocity,
+                                                 ParameterKeys.JogVelocityLimit,
                                                  ParamNameFormat.DisplayLong,
                                                  null,
                                                  JOG_VEL_LABEL_NAME);
 
             (_, JogAcceleration) = factory.TryCreate(node,
-                                                     ParameterKeys.cpmJogAccel,
+                                                     ParameterKeys.JogAccelLimit,
                                                      ParamNameFormat.DisplayLong,
                                                      null,
                                                      JOG_ACCEL_LABEL_NAME,
@@ -84,11 +84,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             
             // Handlers are attached only when the node supplies the underlying command; Dispose
             // checks the same condition before detaching them.
-            m_jogStopCommand = new NodeCommand(node, CommandKey.StopMove);
+            m_jogStopCommand = new NodeCommand(node, CommandKey.JogStop);
             if (!(m_jogStopCommand.Command is null)) m_jogStopCommand.Command.Executed.AddHandler(JogStopCommand_Executed);
             if (!(m_jogStopCommand.Command is null)) m_jogStopCommand.Command.CanExecuteChanged.AddHandler(JogStopCommand_CanExecuteChanged);
 
-            m_jogStartCommand = new NodeCommand<int>(node, CommandKey.JogMove);
+            m_jogStartCommand = new NodeCommand<int>(node, CommandKey.JogStart);
             if (!(m_jogStartCommand.Command is null)) m_jogStartCommand.Command.Executed.AddHandler(JogStartCommand_Executed);
             if (!(m_jogStartCommand.Command is null)) m_jogStartCommand.Command.CanExecuteChanged.AddHandler(JogStartCommand_CanExecuteChanged);
 
@@ -199,7 +199,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// True for Service access or any higher level.
         /// </summary>
-        public bool HasFullAccess => (m_accessLevel.Current >= AccessLevel.Service);
+        public bool HasFullAccess => (m_accessLevel.Current >= cliNodeAccessLevel.FULL);
 
         public bool ShowVelocityWarning
         {

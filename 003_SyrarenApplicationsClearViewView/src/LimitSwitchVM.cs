@@ -163,14 +163,14 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// Compares enum values as integers, so Configurator and every higher level enable editing
         /// and saving.
         /// </summary>
-        public bool Enabled => (int)m_accessLevel.Current >= (int)AccessLevel.Configurator;
+        public bool Enabled => (int)m_accessLevel.Current >= (int)sFndCLIWrapper.cliNodeAccessLevel.FULL;
 
         /// <summary>
         /// True only for the two step-and-direction op modes (mechanical and effort); any other
         /// mode value gives false.
         /// </summary>
-        public bool IsDriveInStepAndDirectionMode => m_currentOpMode.Value == (uint)sFndCLIWrapper.ConfigAppOpModes.cmOpStepAndDirMech
-                                                  || m_currentOpMode.Value == (uint)sFndCLIWrapper.ConfigAppOpModes.cmOpStepAndDirEffort;
+        public bool IsDriveInStepAndDirectionMode => m_currentOpMode.Value == (uint)OperatingMode.StepAndDirection
+                                                  || m_currentOpMode.Value == (uint)OperatingMode.QuadratureAB;
 
         /// <summary>
         /// Each template takes the input letter; CheckForEmptyFields joins the lines, one per input

@@ -17,7 +17,6 @@ using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Syraren.Applications.ClearView.Model;
-using Syraren.Applications.ClearView.Model.AccessLevels;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Helpers;
 using Syraren.Applications.ClearView.Model.Networks;
@@ -205,7 +204,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             IsACGreen = node0?.HardwarePlatform == cliMNOptionReg._hwPlatforms.hwMclsV2R1;
             // For hiding the IR Encoder Res display
             IsMicroLoop = node0?.NodeID == cliNodeIds.psMicroLoop;
-            IsScIp = node0?.NodeID == cliNodeIds.ScIp;
+            IsScIp = node0?.NodeID == cliNodeIds.NODEID_IP;
 
             // For hiding the Vel moves only
             if (IsScIp)
@@ -253,9 +252,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void NodePresentSetup(INode node)
         {
-            IsEtherCat = node.NodeID == cliNodeIds.EtherCat; 
-            IsIpNative = node.NodeID == cliNodeIds.IpNative;                                                                                              
-            IsIpHub = node.NodeID == cliNodeIds.IpHub;                                                                                                    
+            IsEtherCat = node.NodeID == cliNodeIds.NODEID_EC; 
+            IsIpNative = node.NodeID == cliNodeIds.NODEID_IP_NATIVE;                                                                                              
+            IsIpHub = node.NodeID == cliNodeIds.NODEID_IP_HUB;                                                                                                    
             OnPropertyChanged(nameof(IsEtherDrive));                                                                                                      
             OnPropertyChanged(nameof(IoManualControlEnabled));  
             
@@ -272,7 +271,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // node's current level. DontAskAboutLoad keeps its previous field VM when this check
             // fails.
             node.NodeAccessLevel.Refresh();
-            if (node.NodeAccessLevel.Current >= AccessLevel.Developer 
+            if (node.NodeAccessLevel.Current >= cliNodeAccessLevel.FACTORY 
              && ((IParameterTable) node).TryGetField(ParameterKeys.DontAskAboutLoad,
                  "DontAskAboutLoad", out var dontAskField))
                 DontAskAboutLoad = FieldVMFactory.Instance.Create(dontAskField);
@@ -309,7 +308,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // A single network with no controller card, or a port-zero request from the user,
                 // short-circuits to false before any nodes are looked at.
                 if (m_networkTree.Networks.Count == 0           // there are no networks
-                    || m_networkTree[DEFAULT_ACTIVE_NODE_NETWORK_INDEX].NetState == NetworkState.NoCtrlCard 
+                    || m_networkTree[DEFAULT_ACTIVE_NODE_NETWORK_INDEX].NetState == NetworkState.NoNetController 
                                                                 // no controller card
                     || m_networkTree.PortRequestedZero)         // user requested all nodes be put in port 0
                 {
@@ -382,7 +381,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         public bool IsMicroLoop { get; }
 
         public cliNodeNetSource ActiveNetworkSource =>
-            m_networkTree.ActiveNetwork?.NetworkSource ?? cliNodeNetSource.NoNetSource;
+            m_networkTree.ActiveNetwork?.NetworkSource ?? cliNodeNetSource.UNKNOWN_NET;
 
         /// <summary>
         /// Change notifications come only from the three flag setters above, since IsScIp and

@@ -197,7 +197,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// Requires Level2 or higher and a node whose id is cliNodeCM; at a lower level, or on
         /// another node type, every pairing action is unavailable.
         /// </summary>
-        public bool HasAccess => m_node.NodeAccessLevel.Current >= AccessLevel.Level2 && 
+        public bool HasAccess => m_node.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL && 
                                  m_node.NodeID == cliNodeIds.cliNodeCM;
 
         public PairedState AccuracyEnahancementPairedState { get; private set; }

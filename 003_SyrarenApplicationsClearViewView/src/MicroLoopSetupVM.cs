@@ -50,7 +50,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // The result is ignored: a node without a recommended speed limit leaves
             // m_recommendedSpeedLimit null, and both the speed-limit warning and Dispose allow for
             // that.
-            m_node.TryGetParam(ParameterKeys.SpeedLimitRecommended, out m_recommendedSpeedLimit);
+            m_node.TryGetParam(ParameterKeys.MlRecSpeedLimit, out m_recommendedSpeedLimit);
 
             var (enabledFound, enabledField) = fieldVmFactory.TryCreate(m_node, ParameterKeys.Status1Accum, nameof(Enabled));
             m_enabledField = enabledField;
@@ -84,26 +84,26 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Only the created view model (Item2) is kept from each TryCreate; the found flag is
             // discarded.
             Poles = paramVmFactory.TryCreate(m_node, ParameterKeys.Poles).Item2;
-            ResistancePhPh = paramVmFactory.TryCreate(m_node, ParameterKeys.MotorResistance, displayName: "Resistance ph-ph").Item2;
-            ElecTimeConstant = paramVmFactory.TryCreate(m_node, ParameterKeys.ElecTimeConstant, displayName: "Elec. Time Constant").Item2;
+            ResistancePhPh = paramVmFactory.TryCreate(m_node, ParameterKeys.MotorOhms, nameOverride: "Resistance ph-ph").Item2;
+            ElecTimeConstant = paramVmFactory.TryCreate(m_node, ParameterKeys.MotorElectricalTc, nameOverride: "Elec. Time Constant").Item2;
             RampupTime = paramVmFactory.TryCreate(m_node, ParameterKeys.RampupTime).Item2;
             // Ramp-up time changes drive the ApplyGrad switch, which is derived from this
             // parameter's text value.
             RampupTime.ValueChanged.AddHandler(RampupTime_ValueChanged);
-            Ke = paramVmFactory.TryCreate(m_node, ParameterKeys.Ke, displayName: "Ke").Item2;
+            Ke = paramVmFactory.TryCreate(m_node, ParameterKeys.MotorKe, nameOverride: "Ke").Item2;
             
             
             EncoderDensity = paramVmFactory.TryCreate(m_node, ParameterKeys.EncoderDensity).Item2;
-            RecommendedSpeedLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.SpeedLimitRecommended).Item2;
+            RecommendedSpeedLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.MlRecSpeedLimit).Item2;
             SpeedLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.SpeedLimit).Item2;
             // Index, encoder direction and phase direction are three named bit fields of the same
             // MotorType register, each wrapped in its own field view model with a display label.
             IndexAvailable = fieldVmFactory.Create(m_node, ParameterKeys.MotorType, "IndexAvailable", "Encoder Has Index");
             SwapEncoderDir = fieldVmFactory.Create(m_node, ParameterKeys.MotorType, "EncoderDirSwap", "Swap Encoder Dir");
             SwapPhaseDir = fieldVmFactory.Create(m_node, ParameterKeys.MotorType, "PhaseDirSwap", "Swap Phase Dir");
-            MagAlignStart = paramVmFactory.TryCreate(m_node, ParameterKeys.MagneticAlignStart, displayName: "Mag. Align Start").Item2;
+            MagAlignStart = paramVmFactory.TryCreate(m_node, ParameterKeys.MagneticAlignStart, nameOverride: "Mag. Align Start").Item2;
 
-            MaxRmsCurrentLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.MeasuredIRmsMax, displayName: "Max RMS Current Limit").Item2;
+            MaxRmsCurrentLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.MeasuredIRmsMax, nameOverride: "Max RMS Current Limit").Item2;
             // Changing the max RMS current limit re-announces the 3x label, whose text is computed
             // from this parameter.
             MaxRmsCurrentLimit.ValueChanged.AddHandler(MaxTimeAt3xCurrentLimitLabel_ValueChanged);
@@ -165,7 +165,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// hardware-platform field serves only as a change trigger.
         /// </summary>
         public bool SetupAvailable =>
-            m_node.NodeID == cliNodeIds.RMSCUBE_PLUS_NODE && m_node.NodeAccessLevel.Current >= AccessLevel.Level2;
+            m_node.NodeID == cliNodeIds.RMSCUBE_PLUS_NODE && m_node.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL;
         
         public IDictionary<uint, string> MotorTypesDictionary { get; }
 

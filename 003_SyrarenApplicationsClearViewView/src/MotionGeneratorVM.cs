@@ -10,18 +10,13 @@
 using System;
 using System.Collections.Generic;
 using sFndCLIWrapper;
-using Syraren.Applications.ClearView.Messaging.Notifications;
 using Syraren.Applications.ClearView.Model;
-using Syraren.Applications.ClearView.Model.Constants.Node;
-using Syraren.Applications.ClearView.Model.CST;
 using Syraren.Applications.ClearView.Model.MotionGen;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.AccessLevel;
 using Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune;
 using Syraren.Applications.ClearView.Model.Parameters;
-using Syraren.Applications.ClearView.Model.SupportingEvents.NodeManaged;
 using Syraren.Applications.ClearView.ViewModel.Field;
-using Syraren.Applications.ClearView.ViewModel.Messaging;
 using Syraren.Applications.ClearView.ViewModel.Parameter;
 using Syraren.Applications.ClearView.ViewModel.Settings;
 using Syraren.Applications.ClearView.ViewModel.Units;
@@ -75,10 +70,10 @@ namespace Syraren.Applications.ClearView.ViewModel
         private IReadOnlyDictionary<MotionTypes, string> MotionTypesDefaultDictionary { get; } =
             new Dictionary<MotionTypes, string>
             {
-                {MotionTypes.Single, "Single Move"},
-                {MotionTypes.BackAndForth, "Back And Forth Move"},
-                {MotionTypes.Repeating, "Repeating Move"},
-                {MotionTypes.ConstantVelo, "Constant Velocity Move"}
+                {MotionTypes.SingleProfiled, "Single Move"},
+                {MotionTypes.BackAndForthProfiled, "Back And Forth Move"},
+                {MotionTypes.RepeatingProfiled, "Repeating Move"},
+                {MotionTypes.ConstantVelocityProfiled, "Constant Velocity Move"}
             };
 
         /// <summary>
@@ -190,9 +185,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Out parameters stay null if the node has no such parameter, which the later null
             // checks rely on.
-            node.TryGetParam(ParameterKeys.DEVICE_MAX_SPEED, out m_speedLimit);
-            (_, m_speedLimitVm) = paramFactory.TryCreate(node, ParameterKeys.DEVICE_MAX_SPEED, ParamNameFormat.DisplayLong);
-            node.TryGetParam(ParameterKeys.MOTION_STIMULUS_STEPPING_RESOLUTION_ACTIVE, out m_stepResActive);
+            node.TryGetParam(ParameterKeys.SpeedLimit, out m_speedLimit);
+            (_, m_speedLimitVm) = paramFactory.TryCreate(node, ParameterKeys.SpeedLimit, ParamNameFormat.DisplayLong);
+            node.TryGetParam(ParameterKeys.StepResActive, out m_stepResActive);
             // The speed limit and stepping resolution both feed the warning text, so they reuse
             // the velocity handler; as a side effect that handler also re-saves the profiled
             // velocity.
@@ -204,7 +199,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Read from the generator after InitializeMotionParams, so it reflects the saved
             // motion type.
-            m_inRepeatingMode = SelectedMotionType != MotionTypes.Single;
+            m_inRepeatingMode = SelectedMotionType != MotionTypes.SingleProfiled;
 
             m_styleSelector = styleSelector;
             // Subscribed before the first StyleSetup call so no style change between the two is
@@ -289,7 +284,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             // Both parameters must exist on the node or loading stops with an exception; the
             // encoder type value itself is discarded.
-            if (!node.TryGetParamBase(ParameterKeys.NV_COMMUTATION_ENCODER_TYPE, out var _) ||
+            if (!node.TryGetParamBase(ParameterKeys.NV_COMMUTATION_ENCODER_TYPE, out IParameterBase _) ||
                 !node.TryGetParam(ParameterKeys.NV_NODE_CONTROLLER_TYPE, out IParameter<int> controllerType))
             {
                 throw new ArgumentNullException(
@@ -331,7 +326,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             // Compares the numeric values of the access levels, so any level numbered at or above
             // FullAccess counts.
-            get { return (int)m_accessLevel.Current >= (int)NodeAccessLevels.FullAccess; }
+            get { return (int)m_accessLevel.Current >= (int)cliNodeAccessLevel.FULL; }
         }
 
         public IFieldVM VelCompensator { get; }
@@ -379,8 +374,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             get
             {
-                return m_motionGenerator.MotionType == MotionTypes.Single ||
-                       m_motionGenerator.MotionType == MotionTypes.ConstantVelo;
+                return m_motionGenerator.MotionType == MotionTypes.SingleProfiled ||
+                       m_motionGenerator.MotionType == MotionTypes.ConstantVelocityProfiled;
             }
         }
 
@@ -516,13 +511,13 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // A null auto-tuner is not in Execution, so the type is saved; during auto-tune
             // execution, type changes are not written to the saved settings.
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 m_settings.MotionGenType = SelectedMotionType;
             }
 
             // Kept in step with the constructor's rule: any type but Single repeats.
-            InRepeatingMode = SelectedMotionType != MotionTypes.Single;
+            InRepeatingMode = SelectedMotionType != MotionTypes.SingleProfiled;
 
             // Profiled types have no amplitude entry and fall back to distance and dwell.
             if (!m_amplitudeDictionary.ContainsKey(m_motionGenerator.MotionType))
@@ -547,7 +542,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             // Same auto-tune guard as the other value handlers; the warning properties are
             // refreshed either way.
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 m_settings.MotionGenProfiledVelocity = m_motionGenerator.VelLimit.Value;
             }
@@ -596,7 +591,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void AccelLimit_ValueChanged(object sender, EventArgs eventArgs)
         {
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 // Not saved while auto-tune is executing, so values set during a tune never
                 // replace the user's saved acceleration.
@@ -606,7 +601,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void Distance_ValueChanged(object sender, EventArgs eventArgs)
         {
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 // Same auto-tune guard as above, applied to the saved move distance.
                 m_settings.MotionGenProfiledDistance = m_motionGenerator.Distance.Value;
@@ -615,7 +610,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void Dwell_ValueChanged(object sender, EventArgs eventArgs)
         {
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 // Same auto-tune guard as above, applied to the saved dwell.
                 m_settings.MotionGenDwell = m_motionGenerator.Dwell.Value;
@@ -630,7 +625,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void VelAmplitude_ValueChanged(object sender, EventArgs eventArgs)
         {
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 // Each stimulus amplitude and period has its own saved slot, so switching stimulus
                 // types keeps the values of the others.
@@ -640,7 +635,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void VelPeriod_ValueChanged(object sender, EventArgs eventArgs)
         {
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 m_settings.VelPeriod = m_motionGenerator.VelPeriod.Value;
             }
@@ -648,7 +643,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void PosnAmplitude_ValueChanged(object sender, EventArgs eventArgs)
         {
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 m_settings.PosnAmplitude = m_motionGenerator.PosnAmplitude.Value;
             }
@@ -656,7 +651,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void PosnPeriod_ValueChanged(object sender, EventArgs eventArgs)
         {
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 m_settings.PosnPeriod = m_motionGenerator.PosnPeriod.Value;
             }
@@ -664,7 +659,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void TrqAmplitude_ValueChanged(object sender, EventArgs eventArgs)
         {
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 m_settings.TrqAmplitude = m_motionGenerator.TrqAmplitude.Value;
             }
@@ -672,7 +667,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void TrqPeriod_ValueChanged(object sender, EventArgs eventArgs)
         {
-            if (m_autoTuner?.State != AutoTuneRunState.Execution)
+            if (m_autoTuner?.State != AutoTuneRunState.Running)
             {
                 m_settings.TrqPeriod = m_motionGenerator.TrqPeriod.Value;
             }

@@ -51,15 +51,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             });
             m_cancelCmd = new RelayCommandWrapper(() => DialogResult = false);
             var createMotorNameShadowResult = paramVMFactory.TryCreateShadow(node, ParameterKeys.MOTOR, ParamNameFormat.DisplayLong);
-            MotorName = createMotorNameShadowResult.Output;
+            MotorName = createMotorNameShadowResult.vm;
             
             // The parameter's Size becomes the limit; for example, a Size of 64 makes
             // AvailableDescriptionChars 64 minus the current text length.
-            if(node.TryGetParamBase(ParameterKeys.USER_DESCRIPTION, out var descriptionBase))
+            if(node.TryGetParamBase(ParameterKeys.UserDesc, out INodeParameterBase descriptionBase))
                 DescriptionLength = (int)descriptionBase.Size;
 
-            var createMotorDescriptionShadowResult = paramVMFactory.TryCreateShadow(node, ParameterKeys.USER_DESCRIPTION, ParamNameFormat.DisplayLong);
-            MotorDescription = createMotorDescriptionShadowResult.Output;
+            var createMotorDescriptionShadowResult = paramVMFactory.TryCreateShadow(node, ParameterKeys.UserDesc, ParamNameFormat.DisplayLong);
+            MotorDescription = createMotorDescriptionShadowResult.vm;
             DontAskAgain = fieldVMFactory.CreateShadow(node, ParameterKeys.USER_CONFIG_REG, "DontAskAboutLoad");
 
             // Only the description is observed, because only it feeds a derived property.

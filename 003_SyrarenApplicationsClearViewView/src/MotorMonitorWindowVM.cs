@@ -167,7 +167,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// Does the node have enough Access to modify the Needed controls
         /// </summary>
-        public bool HasFullAccess => m_node?.NodeAccessLevel.Current >= NodeAccessLevel.Mfg;
+        public bool HasFullAccess => m_node?.NodeAccessLevel.Current >= cliNodeAccessLevel.FACTORY;
 
         /// <summary>
         /// Isr Overrun Count

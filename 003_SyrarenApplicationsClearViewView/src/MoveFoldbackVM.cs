@@ -56,20 +56,20 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // parameter, while the other three are double parameters.
                 if (!ipNode.TryGetParam(ParameterKeys.MoveTimeout, out Model.Parameters.INodeParameter<int> inRangeWindow) ||
                     !ipNode.TryGetParam(ParameterKeys.VelocityWindowTimerLimit, out Model.Parameters.INodeParameter<double> inRangeWindowTime) ||
-                    !ipNode.TryGetParam(ParameterKeys.VelocityWindow, out Model.Parameters.INodeParameter<double> inRangeVelocity) ||
-                    !ipNode.TryGetParam(ParameterKeys.MoveDoneVerifyTimeNative, out Model.Parameters.INodeParameter<double> inRangeVelocityTime))
+                    !ipNode.TryGetParam(ParameterKeys.InRangeVelocity, out Model.Parameters.INodeParameter<double> inRangeVelocity) ||
+                    !ipNode.TryGetParam(ParameterKeys.MoveDoneTc, out Model.Parameters.INodeParameter<double> inRangeVelocityTime))
                 {
                     throw new InvalidOperationException("Required parameters are not present");
                 }
 
                 this.InRangeWindow = paramVmFactory.Create(ipNode, inRangeWindow, null,
-                    format: ParamNameFormat.DisplayLong);
+                    nameFormat: ParamNameFormat.DisplayLong);
                 this.InRangeWindowTime = paramVmFactory.Create(ipNode, inRangeWindowTime,
-                    null, format: ParamNameFormat.DisplayLong);
+                    null, nameFormat: ParamNameFormat.DisplayLong);
                 this.InRangeVelocity = paramVmFactory.Create(ipNode, inRangeVelocity,
-                    null, format: ParamNameFormat.DisplayLong);
+                    null, nameFormat: ParamNameFormat.DisplayLong);
                 this.InRangeVelocityTime = paramVmFactory.Create(ipNode, inRangeVelocityTime,
-                    null, format: ParamNameFormat.DisplayLong);
+                    null, nameFormat: ParamNameFormat.DisplayLong);
 
                 this.IsIpNative = true;
                 this.IsIp = false;
@@ -80,22 +80,22 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // its presence is checked here, and VelCompensator below is built from the same
                 // field.
                 if(!normalIpNode.TryGetParam(ParameterKeys.MoveTimeout, out Model.Parameters.INodeParameter<int> inRangeWindow) ||
-                    !normalIpNode.TryGetParam(ParameterKeys.MoveDoneVerifyTime, out Model.Parameters.INodeParameter<double> inRangeWindowTime) ||
-                    !normalIpNode.TryGetParam(ParameterKeys.VelocityWindow, out Model.Parameters.INodeParameter<double> inRangeVelocity) ||
+                    !normalIpNode.TryGetParam(ParameterKeys.MoveDoneTc, out Model.Parameters.INodeParameter<double> inRangeWindowTime) ||
+                    !normalIpNode.TryGetParam(ParameterKeys.InRangeVelocity, out Model.Parameters.INodeParameter<double> inRangeVelocity) ||
                     !normalIpNode.TryGetField(ParameterKeys.MotorIpType, "UseVelocityController", out var useVelocityCompensation))
                 {
                     throw new InvalidOperationException("Required parameters are not present");
                 }
 
                 this.InRangeWindow = paramVmFactory.Create(normalIpNode, inRangeWindow, null,
-                    format: ParamNameFormat.DisplayLong);
+                    nameFormat: ParamNameFormat.DisplayLong);
                 this.InRangeWindowTime = paramVmFactory.Create(normalIpNode, inRangeWindowTime,
-                    "Settled Verify Time", format: ParamNameFormat.DisplayLong);
+                    "Settled Verify Time", nameFormat: ParamNameFormat.DisplayLong);
                 // Plain IP nodes have no separate velocity time, so both properties refer to the
                 // same view model instance, labelled "Settled Verify Time".
                 this.InRangeVelocityTime = this.InRangeWindowTime;
                 this.InRangeVelocity = paramVmFactory.Create(normalIpNode, inRangeVelocity,
-                    "Velocity Window", format: ParamNameFormat.DisplayLong);
+                    "Velocity Window", nameFormat: ParamNameFormat.DisplayLong);
 
                 // Exactly one connection flag is true for an IP node, and both stay false for
                 // EtherCAT.
@@ -110,10 +110,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             (_, FoldbackEnabled) = fieldVmFactory.TryCreate(node, ParameterKeys.MoveDoneOptions,
                 "FoldbackMoveDone");
 
-            (_, Foldback) = paramVmFactory.TryCreate(node, ParameterKeys.FoldbackTorque, 
+            (_, Foldback) = paramVmFactory.TryCreate(node, ParameterKeys.TorqueFoldback, 
                 ParamNameFormat.DisplayLong, null, "Torque", "% of Peak Rated Torque", "% of Peak Rated Torque");
 
-            (_, MoveDoneTime) = paramVmFactory.TryCreate(node, ParameterKeys.MoveDoneVerifyTime, 
+            (_, MoveDoneTime) = paramVmFactory.TryCreate(node, ParameterKeys.MoveDoneTc, 
                 ParamNameFormat.DisplayLong, null, "Move Done Verify Time", null, null);
 
             // Unlike the calls above, this uses Create rather than TryCreate.
@@ -128,9 +128,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
             new List<cliNodeIds>
             {
-                cliNodeIds.CLI_NODE_ROOT_ProTrac_SC_EtherCAT,
-                cliNodeIds.CLI_NODE_ROOT_Ip,
-                cliNodeIds.CLI_NODE_ROOT_ProTrac_SC_Ip,
+                cliNodeIds.NODEID_EC,
+                cliNodeIds.NODEID_IP,
+                cliNodeIds.NODEID_IP,
             };
 
         public bool IsIpNative { get; }

@@ -43,9 +43,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 			{
 				DialogResult = false;
 			});
-			(_, InRangeWindow) = paramVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.kParamInRangeWindow, ParamNameFormat.DisplayLong);
-			(_, InRangeVelocity) = paramVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.kParamInRangeVel, ParamNameFormat.DisplayLong);
-			(_, MoveDoneTc) = paramVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.kParamMoveDoneTime, ParamNameFormat.DisplayLong);
+			(_, InRangeWindow) = paramVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.InRangeWindow, ParamNameFormat.DisplayLong);
+			(_, InRangeVelocity) = paramVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.InRangeVelocity, ParamNameFormat.DisplayLong);
+			(_, MoveDoneTc) = paramVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.MoveDoneTc, ParamNameFormat.DisplayLong);
 			// Kept so that Dispose can remove the same handler from the same access-level object.
 			m_accessLevel = node.NodeAccessLevel;
 			m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
@@ -54,8 +54,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <inheritdoc/>
 		public System.Collections.Generic.IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes => new System.Collections.Generic.List<sFndCLIWrapper.cliNodeIds>()
 		{
-			sFndCLIWrapper.cliNodeIds.SC_NODE,
-			sFndCLIWrapper.cliNodeIds.MC_NODE
+			sFndCLIWrapper.cliNodeIds.NODEID_CS,
+			sFndCLIWrapper.cliNodeIds.NODEID_CP
 		};
 
 		private void Node_AccessLevelChanged(object s, EventArgs e)
@@ -66,7 +66,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <summary>
 		/// Any level below FullAccess yields false.
 		/// </summary>
-		public bool HasFullAccess => m_accessLevel.Current >= AccessLevel.FullAccess;
+		public bool HasFullAccess => m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
         public IParamShadowVM InRangeWindow { get; }
 		public IParamShadowVM InRangeVelocity { get; }
 		public IParamShadowVM MoveDoneTc { get; }

@@ -84,13 +84,13 @@ namespace Syraren.Applications.ClearView.ViewModel
             // parameter, the null-conditional comparison yields false, so DHCP starts off.
             DhcpUsed_ValueChanged(this, EventArgs.Empty);
 
-            (var result, var newIpVm) = paramVMFactory.TryCreateShadow(node, ParameterKeys.IP_ADDRESS_DFU, ParamNameFormat.DisplayLong, null, null, resetTimerOnChange: true);
+            (var result, var newIpVm) = paramVMFactory.TryCreateShadow(node, ParameterKeys.IP_ADDRESS_DFU, ParamNameFormat.DisplayLong, null, null);
             IpAddress = newIpVm;
 
-            (result, var gatewayVm) = paramVMFactory.TryCreateShadow(node, ParameterKeys.GATEWAY_ADDRESS_DFU, ParamNameFormat.DisplayLong, null, null, resetTimerOnChange: true);
+            (result, var gatewayVm) = paramVMFactory.TryCreateShadow(node, ParameterKeys.GATEWAY_ADDRESS_DFU, ParamNameFormat.DisplayLong, null, null);
             GatewayAddress = gatewayVm;
 
-            (result, var netmaskVm) = paramVMFactory.TryCreateShadow(node, ParameterKeys.NETWORK_MASK_DFU, ParamNameFormat.DisplayLong, null, null, resetTimerOnChange: true);
+            (result, var netmaskVm) = paramVMFactory.TryCreateShadow(node, ParameterKeys.NETWORK_MASK_DFU, ParamNameFormat.DisplayLong, null, null);
             NetworkMask = netmaskVm;
 
             DhcpSuccess = fieldVMFactory.Create(node, ParameterKeys.EnetStatus, "DhcpSuccess");
@@ -103,7 +103,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // Access levels are compared as ordered enum values, so any level below FULL
                 // triggers the warning.
-                if(m_accessLevel.Current < cliNodeAccessLevel.CTL_NODE_ACCESS_LEVEL_FULL)
+                if(m_accessLevel.Current < cliNodeAccessLevel.FULL)
                 {
                     // Cancel is the default button, and any result other than OK returns without
                     // requesting access or saving.
@@ -114,7 +114,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                     // The full-access request is made before SaveChanges, so the writes come after
                     // it.
-                    m_accessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.CTL_NODE_ACCESS_LEVEL_FULL);
+                    m_accessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FULL);
                 }
 
                 SaveChanges();
@@ -122,14 +122,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             m_applyCloseCmd = new RelayCommandWrapper(() =>
             {
-                if (m_accessLevel.Current < cliNodeAccessLevel.CTL_NODE_ACCESS_LEVEL_FULL)
+                if (m_accessLevel.Current < cliNodeAccessLevel.FULL)
                 {
                     if (App.ShowMessageBox(new MessageBoxParamGroup(Warning, "Taking Full Access", MessageBoxButton.OKCancel, MessageBoxImage.Warning, MessageBoxResult.Cancel)) != MessageBoxResult.OK)
                     {
                         return;
                     }
 
-                    m_accessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.CTL_NODE_ACCESS_LEVEL_FULL);
+                    m_accessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FULL);
                 }
 
                 SaveChanges();

@@ -12,10 +12,10 @@ namespace Syraren.Applications.ClearView.ViewModel
         public static readonly IReadOnlyCollection<cliNodeIds> AllNodes = new List<cliNodeIds>
         {
             cliNodeIds.IO_HUB_IN,
-            cliNodeIds.DRIVE_SC,
+            cliNodeIds.NODEID_CS,
             cliNodeIds.DRIVE_ML,
-            cliNodeIds.DRIVE_EC,
-            cliNodeIds.DRIVE_IP,
+            cliNodeIds.NODEID_EC,
+            cliNodeIds.NODEID_IP,
             cliNodeIds.IO_HUB_OUT,
         };
         /// <summary>
@@ -23,10 +23,10 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public static readonly IReadOnlyCollection<cliNodeIds> AllMotors = new List<cliNodeIds>
         {
-            cliNodeIds.DRIVE_SC,
+            cliNodeIds.NODEID_CS,
             cliNodeIds.DRIVE_ML,
-            cliNodeIds.DRIVE_EC,
-            cliNodeIds.DRIVE_IP,
+            cliNodeIds.NODEID_EC,
+            cliNodeIds.NODEID_IP,
             cliNodeIds.IO_HUB_OUT,
         };
     }

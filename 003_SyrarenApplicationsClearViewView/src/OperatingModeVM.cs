@@ -67,7 +67,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             (_, PulsesPerRev) = paramVmFactory.TryCreateShadow(node, ParameterKeys.STEP_CLK_RATE, ParamNameFormat.DisplayLong, null, null, false);
             // Optional lookup: when the parameter is absent or is not a firmware version
             // parameter, FirmwareVersion2OrHigher reports false.
-            node.TryGetParamBase(ParameterKeys.FIRMWARE_VERSION, out m_fwVersionBase);
+            node.TryGetParamBase(ParameterKeys.FirmwareVersion, out m_fwVersionBase);
             m_okCmd = new RelayCommandWrapper(() => { OkCommand(); });
             m_cancelCmd = new RelayCommandWrapper(() => { DialogResult = false; });
             // Mode and direction inversion are separate fields of the same PULSE_IN_MODE
@@ -269,7 +269,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         public bool IsDriveEnabled => !IsDriveDisabled.ValueBool;
 
         /// <summary>Report if disabled and full access. Drive must be disabled to change. Full access / lab level.</summary>
-        public bool IsDriveDisabledAndFullAccess => IsDriveDisabled.ValueBool && (m_accessLevel.Current >= AccessLevels.Lab);
+        public bool IsDriveDisabledAndFullAccess => IsDriveDisabled.ValueBool && (m_accessLevel.Current >= cliNodeAccessLevel.FULL);
 
         /// <summary>Report if warning triangle and message should be shown below the pulse resolution.</summary>
         public bool ShowWarningTriangle

@@ -47,29 +47,29 @@ namespace Syraren.Applications.ClearView.ViewModel
 		private readonly IReadOnlyDictionary<ParamGroups, String> m_paramGroupFilterDictionary = new Dictionary<ParamGroups, String>
 		{
 			{ ParamGroups.PARAM_GROUP_ALL, "All Items"},
-			{ ParamGroups.PARAM_GROUP_COM_STARTUP, "Commutation Startup"},
-			{ ParamGroups.PARAM_GROUP_CONFIG_INFO, "Configuration Information"},
-			{ ParamGroups.PARAM_GROUP_DRIVE_INFO, "Drive Information"},
-			{ ParamGroups.PARAM_GROUP_FACTORY, "Factory Settings"},
-			{ ParamGroups.PARAM_GROUP_FOLDBACK, "Foldback Information"},
-			{ ParamGroups.PARAM_GROUP_HOMING, "Homing Information"},
-			{ ParamGroups.PARAM_GROUP_IO, "I/O Information"},
-			{ ParamGroups.PARAM_GROUP_LOGIC, "Logic Power Backup"},
-			{ ParamGroups.PARAM_GROUP_MISC, "Miscellaneous"},
-			{ ParamGroups.PARAM_GROUP_MODES, "Mode Information"},
-			{ ParamGroups.PARAM_GROUP_MONITOR, "Monitor Port"},
-			{ ParamGroups.PARAM_GROUP_MOTION, "Motion Constraints"},
-			{ ParamGroups.PARAM_GROUP_MOTOR_INFO, "Motor Information"},
-			{ ParamGroups.PARAM_GROUP_MOTOR0_INFO, "Motor 0 Information"},
-			{ ParamGroups.PARAM_GROUP_MOTOR1_INFO, "Motor 1 Information"},
-			{ ParamGroups.PARAM_GROUP_MOTOR2_INFO, "Motor 2 Information"},
-			{ ParamGroups.PARAM_GROUP_MOTOR3_INFO, "Motor 3 Information"},
-			{ ParamGroups.PARAM_GROUP_NET_SETTINGS, "Network Settings"},
-			{ ParamGroups.PARAM_GROUP_NOT_FOR_DISPLAY, "Not for Display"},
-			{ ParamGroups.PARAM_GROUP_SAFETY, "Safety Setup"},
-			{ ParamGroups.PARAM_GROUP_SPECIAL, "Special Functions"},
-			{ ParamGroups.PARAM_GROUP_STATUS, "Status Information"},
-			{ ParamGroups.PARAM_GROUP_TUNING, "Tuning Information"}
+			{ ParamGroups.CommutationInfo, "Commutation Startup"},
+			{ ParamGroups.ConfigurationInfo, "Configuration Information"},
+			{ ParamGroups.DriveInfo, "Drive Information"},
+			{ ParamGroups.FactorySettings, "Factory Settings"},
+			{ ParamGroups.FoldbackInfo, "Foldback Information"},
+			{ ParamGroups.Homing, "Homing Information"},
+			{ ParamGroups.IOInfo, "I/O Information"},
+			{ ParamGroups.LogicPowerBack, "Logic Power Backup"},
+			{ ParamGroups.MiscellaneousInfo, "Miscellaneous"},
+			{ ParamGroups.ModeInfo, "Mode Information"},
+			{ ParamGroups.MonitorInfo, "Monitor Port"},
+			{ ParamGroups.MotionConstraints, "Motion Constraints"},
+			{ ParamGroups.MotorInfo, "Motor Information"},
+			{ ParamGroups.Motor0Info, "Motor 0 Information"},
+			{ ParamGroups.Motor1Info, "Motor 1 Information"},
+			{ ParamGroups.Motor2Info, "Motor 2 Information"},
+			{ ParamGroups.Motor3Info, "Motor 3 Information"},
+			{ ParamGroups.NetworkSettings, "Network Settings"},
+			{ ParamGroups.NonDisplay, "Not for Display"},
+			{ ParamGroups.SafetyInfo, "Safety Setup"},
+			{ ParamGroups.SpecialFunctions, "Special Functions"},
+			{ ParamGroups.StatusInfo, "Status Information"},
+			{ ParamGroups.TuningInfo, "Tuning Information"}
 		};
 
 
@@ -110,8 +110,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			{
 				// These are added before the loop, so the TryAdd calls below keep the hub names
 				// and do not replace them with the generic drive and status labels.
-				availableFilters[ParamGroups.PARAM_GROUP_DRIVE_INFO] = "Hub Information";
-				availableFilters[ParamGroups.PARAM_GROUP_STATUS] = "Hub Status Information";
+				availableFilters[ParamGroups.DriveInfo] = "Hub Information";
+				availableFilters[ParamGroups.StatusInfo] = "Hub Status Information";
 			}
 
 			// Cycle through parameters to determine the available filters and add them to the dictionary
@@ -142,7 +142,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				ParamKeySelected = m_sortedParams.FirstOrDefault()?.Description ?? String.Empty;
 			}
 
-			var (_, viewModel) = paramVmFactory.TryCreate(node, ParameterKeys.PROTOCOL_TYPE, keyLabel: LABEL_POSITION);
+			var (_, viewModel) = paramVmFactory.TryCreate(node, ParameterKeys.PROTOCOL_TYPE, nameOverride: LABEL_POSITION);
 			PositionParamViewModel = viewModel;
 			// Positive values get an explicit sign and every value gets thousands separators. For
 			// example, 12345 shows as "+12,345", -500 as "-500" and 0 as "0".

@@ -68,9 +68,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 			if (node is null) throw new ArgumentNullException(nameof(node));
 			// The node type is checked before any handler is attached, so a rejected node leaves
 			// nothing subscribed.
-			if (node.NodeID != sFndCLIWrapper.cliNodeIds.EC_NODE &&
+			if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_EC &&
 				node.NodeID != sFndCLIWrapper.cliNodeIds.MAXv3_NODE &&
-				node.NodeID != sFndCLIWrapper.cliNodeIds.ECi_NODE &&
+				node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_EC &&
 				!ClearView.Instance.Settings.SoftwareDeveloper())
 				throw new NotSupportedException("Window not supported for non-EC motors.");
 
@@ -84,36 +84,36 @@ namespace Syraren.Applications.ClearView.ViewModel
 															   null, LOW_VOLTAGE_THRESHOLD_LABEL);
 			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamBusVLoad, LowVoltageThreshold);
 
-			(_, BusCurrentTrip) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamBusILoad, ParamNameFormat.DisplayLong,
+			(_, BusCurrentTrip) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.Ib, ParamNameFormat.DisplayLong,
 													 null, BUS_CURRENT_TRIP_LABEL);
-			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamBusILoad, BusCurrentTrip);
+			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.Ib, BusCurrentTrip);
 
-			(_, ACLossDelay) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamPowerLossDelay, ParamNameFormat.DisplayLong,
+			(_, ACLossDelay) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.PowerAcLossTc, ParamNameFormat.DisplayLong,
 													   null, AC_LOSS_DELAY_LABEL);
-			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamPowerLossDelay, ACLossDelay);
+			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.PowerAcLossTc, ACLossDelay);
 
 			(_, ACWireErrorDelay) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamPhaseLossDelay, ParamNameFormat.DisplayLong,
 														   null, AC_WIRE_ERROR_DELAY_LABEL);
 			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamPhaseLossDelay, ACWireErrorDelay);
 
-			(_, MaxTemp) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamTempLimit, ParamNameFormat.DisplayLong,
+			(_, MaxTemp) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.TempLimit, ParamNameFormat.DisplayLong,
 												   null, MAX_TEMP_LABEL);
-			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamTempLimit, MaxTemp);
+			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.TempLimit, MaxTemp);
 
 			(_, MeasuredTemp) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamTempController, ParamNameFormat.DisplayLong,
 														null, MEASURED_TEMP_LABEL);
 			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamTempController, MeasuredTemp);
 
 
-			(_, m_busVoltage) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamBusVMeasured, ParamNameFormat.DisplayLong);
-			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamBusVMeasured, m_busVoltage);
+			(_, m_busVoltage) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.BusVoltageMeas, ParamNameFormat.DisplayLong);
+			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.BusVoltageMeas, m_busVoltage);
 
 			// The three Mask fields and the four fields below read named bits of just two
 			// parameters: the alert mask and the exception mask. Each field selects one bit by its
 			// name.
-			ACLossMask = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamAlertMask, "ACPowerLost");
-			ACWireErrorMask = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamAlertMask, "ACPhaseLost");
-			MinOpVMask = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamAlertMask, "BusVoltageUnderOperatingV");
+			ACLossMask = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegisterMask, "ACPowerLost");
+			ACWireErrorMask = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegisterMask, "ACPhaseLost");
+			MinOpVMask = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegisterMask, "BusVoltageUnderOperatingV");
 			ACLoss = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "ACPowerLost");
 			ACWireError = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "ACPhaseLost");
 			MinOpV = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "BusVoltageUnderOperatingV");
@@ -126,15 +126,15 @@ namespace Syraren.Applications.ClearView.ViewModel
 			}
 
 			m_hwPlatform = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamHardwarePlatform, "HwPlatform");
-			m_pwrType = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamPowerStatus, "AcPhaseActive");
-			m_pwrTypeAccm = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamPowerStatus, "AcPhaseActiveAccum");
-			m_pwrLogicPwrPresent = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamPowerStatus, "LogicPwrSupply");
+			m_pwrType = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PowerStatus, "AcPhaseActive");
+			m_pwrTypeAccm = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PowerStatus, "AcPhaseActiveAccum");
+			m_pwrLogicPwrPresent = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PowerStatus, "LogicPwrSupply");
 			// Supplies PowerType's logic-power-backup flag on every platform except the AC
 			// 100–230V one.
 			m_lpb = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "BusVoltageLow");
 
 			// ECi drives lower the access FormEnabled requires.
-			IsIpDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.ECi_NODE;
+			IsIpDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC;
 
 
 			// The enable-request bit lives in the motor operation parameter on MAXv3 nodes and in
@@ -165,7 +165,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <summary>
 		/// An ECi node needs at least TuneAccess, and every other node needs at least FullAccess.
 		/// </summary>
-		public bool FormEnabled => m_accessLevel.Current >= (IsIpDrive ? AccessLevel.TuneAccess : AccessLevel.FullAccess);
+		public bool FormEnabled => m_accessLevel.Current >= (IsIpDrive ? sFndCLIWrapper.cliNodeAccessLevel.TUNE : sFndCLIWrapper.cliNodeAccessLevel.FULL);
 		public IParameterVM LowVoltageThreshold { get; }
 		public IParameterVM BusCurrentTrip { get; }
 		public IParameterVM ACLossDelay { get; }

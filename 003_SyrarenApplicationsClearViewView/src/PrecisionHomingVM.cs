@@ -63,7 +63,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
 			new List<cliNodeIds>
 			{
-				cliNodeIds.ClearPath_MC,
+				cliNodeIds.NODEID_CP,
 				cliNodeIds.ClearCoreWithM2
 			};
 

@@ -76,7 +76,7 @@ public class ROSetupVM : ObservableObject, IRebindToActiveNode, IDisposable
         // callback.
         m_configureClick = new RelayCommandWrapper( () =>
         {
-            _ = m_roSetup.StartSetup( App.ShowMessageBox );
+            m_roSetup.StartSetup( App.ShowMessageBox );
         } );
         m_abortClick     = new RelayCommandWrapper( () => m_roSetup.AbortSetup() );
 
@@ -94,9 +94,9 @@ public class ROSetupVM : ObservableObject, IRebindToActiveNode, IDisposable
     public bool ScopeWasOpen { get; set; }
 
     /// <summary>
-    /// Comparing with &gt;= means any level at or above ENABLE_LEVEL enables the controls.
+    /// Comparing with &gt;= means any level at or above TUNE enables the controls.
     /// </summary>
-    public bool Enabled => m_accessLevel.Current >= sFndCLIWrapper.cliUserLevel.ENABLE_LEVEL;
+    public bool Enabled => m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.TUNE;
 
     public bool IsRunning => m_roSetup.Running;
 

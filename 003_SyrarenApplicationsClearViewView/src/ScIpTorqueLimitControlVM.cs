@@ -42,7 +42,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 throw new ArgumentNullException(nameof(node));
             }
 
-            (_, MaxTorque) = paramVmFactory.TryCreate(node, ParameterKeys.MAX_TORQUE, ParamNameFormat.DisplayLong,
+            (_, MaxTorque) = paramVmFactory.TryCreate(node, ParameterKeys.TorqueLimit, ParamNameFormat.DisplayLong,
                 FORMAT_ONE_DECIMAL_PLACE, "Max Torque", "% of Peak Rated Torque", "% of Peak Rated Torque");
             (_, NegTorqueLimit) = paramVmFactory.TryCreate(node, ParameterKeys.TORQUE_MIN_LIMIT, ParamNameFormat.DisplayLong,
                 FORMAT_ONE_DECIMAL_PLACE, string.Empty, "% of Peak Rated Torque", "% of Peak Rated Torque");

@@ -74,11 +74,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			m_cancelCmd = new RelayCommandWrapper(() => { DialogResult = false; });
 
-			(_, SoftLimitPosn1) = paramVmFactory.TryCreate(node, ParameterKeys.cmSoftLimPosn1, ParamNameFormat.DisplayLong);
-			(_, SoftLimitPosn2) = paramVmFactory.TryCreate(node, ParameterKeys.cmSoftLimPosn2, ParamNameFormat.DisplayLong);
+			(_, SoftLimitPosn1) = paramVmFactory.TryCreate(node, ParameterKeys.SoftLimitPosition1, ParamNameFormat.DisplayLong);
+			(_, SoftLimitPosn2) = paramVmFactory.TryCreate(node, ParameterKeys.SoftLimitPosition2, ParamNameFormat.DisplayLong);
 
-			(_, SoftLimitPosn1Shadow) = paramVmFactory.TryCreateShadow(node, ParameterKeys.cmSoftLimPosn1, ParamNameFormat.DisplayLong);
-			(_, SoftLimitPosn2Shadow) = paramVmFactory.TryCreateShadow(node, ParameterKeys.cmSoftLimPosn2, ParamNameFormat.DisplayLong);
+			(_, SoftLimitPosn1Shadow) = paramVmFactory.TryCreateShadow(node, ParameterKeys.SoftLimitPosition1, ParamNameFormat.DisplayLong);
+			(_, SoftLimitPosn2Shadow) = paramVmFactory.TryCreateShadow(node, ParameterKeys.SoftLimitPosition2, ParamNameFormat.DisplayLong);
 
 			m_limitMode = fieldVmFactory.Create(node, ParameterKeys.cmLiMoMode, "LimitMode", "Enable Software Limits");
 			// The live and the shadow limit-mode view-models share one handler, which re-raises
@@ -103,7 +103,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
 			new List<cliNodeIds>
 			{
-				cliNodeIds.ClearPath_MC,
+				cliNodeIds.NODEID_CP,
 				cliNodeIds.ClearCoreWithM2
 			};
 
@@ -115,7 +115,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <summary>
 		/// Reads the level on each access; the handler above only raises the notification.
 		/// </summary>
-		public bool HasFullAccess => m_accessLevel.Current >= cliNodeAccessLevel.Full;
+		public bool HasFullAccess => m_accessLevel.Current >= cliNodeAccessLevel.FULL;
 
 		public IParameterVM SoftLimitPosn1 { get; }
 		public IParameterVM SoftLimitPosn2 { get; }

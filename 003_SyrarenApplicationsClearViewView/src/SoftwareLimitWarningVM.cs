@@ -55,8 +55,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			}
 			else if (node is IIpNativeNode ipNode)
 			{
-				ipNode.TryGetParamBase(ParameterKeys.cmSoftLimPosn1, out m_swLimit1);
-				ipNode.TryGetParamBase(ParameterKeys.cmSoftLimPosn2, out m_swLimit2);
+				ipNode.TryGetParamBase(ParameterKeys.SoftLimitPosition1, out m_swLimit1);
+				ipNode.TryGetParamBase(ParameterKeys.SoftLimitPosition2, out m_swLimit2);
 			}
 
 			m_wasHomed?.ValueChanged.AddHandler(ShowWarning_ValueChanged);
@@ -68,7 +68,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
 			new List<cliNodeIds>
 			{
-				cliNodeIds.ClearPath_MC,
+				cliNodeIds.NODEID_CP,
 				cliNodeIds.ClearCoreWithM2,
 				cliNodeIds.ClearCore,
 				cliNodeIds.ClearLinkEtherCAT,

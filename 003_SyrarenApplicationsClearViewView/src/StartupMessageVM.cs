@@ -48,16 +48,16 @@ namespace Syraren.Applications.ClearView.ViewModel
         private readonly Dictionary<NetworkState, string> m_networkStateToMessage = new Dictionary<NetworkState, string> {
             {NetworkState.Incommunication, "Syraren device connected, but unable to\nestablish communication.\n\nCheck bus power (including the Power Strips/Power\nHubs) and 12-75VDC logic power. Ensure connectors\nare properly seated."},
             {NetworkState.WarningTestingFailed, "Syraren device found: Loading..."},
-            {NetworkState.TestingFailed, "Syraren device found: Resetting..."},
+            {NetworkState.Resetting, "Syraren device found: Resetting..."},
             {NetworkState.Sending, "SENDING"},
-            {NetworkState.NetworkControllerNotResponding, "NO NET CONTROLLER"},
+            {NetworkState.NoNetController, "NO NET CONTROLLER"},
             {NetworkState.Testing, "Syraren device found: Testing Communication..."},
-            {NetworkState.PortNotAvailable, "Specified port not available or in use."},
+            {NetworkState.NoPort, "Specified port not available or in use."},
             {NetworkState.Online, "ONLINE NO TEST"},
             {NetworkState.FlashMode, "FLASH MODE"},
-            {NetworkState.Invalid, DEFAULT_MESSAGE},
-            {NetworkState.WarningBaudRateNotSupported, "Syraren device found: Unsupported Baud Rate"},
-            {NetworkState.BaudRateChanging, "BAUD CHANGING"},
+            {NetworkState.Unknown, DEFAULT_MESSAGE},
+            {NetworkState.BaudUnsupported, "Syraren device found: Unsupported Baud Rate"},
+            {NetworkState.BaudChanging, "BAUD CHANGING"},
             {NetworkState.ConnectedToMotor, "ClearPath-MC or -SD motor detected. Use the MSP application to interact with this motor."},
             {NetworkState.MultipleDevices, "Multiple Syraren devices detected. Select desired devices under File > Preferences"}
         };

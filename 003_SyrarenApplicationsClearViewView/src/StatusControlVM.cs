@@ -162,21 +162,21 @@ namespace Syraren.Applications.ClearView.ViewModel
             // null and IsConnected stays false.
             if (m_node != null)
             {
-                (_, m_busVoltageMeasuredParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.kHwReg_ADC_BusVoltage_Measured, ParamNameFormat.DisplayLong,
+                (_, m_busVoltageMeasuredParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.BusVoltageMeas, ParamNameFormat.DisplayLong,
                     FORMAT_BUS_VOLTAGE_DECIMAL_PLACES, LABEL_NAME_BUS_VOLTAGE, LABEL_NAME_BUS_VOLTAGE_UNITS, null);
                 // The I/O node type gets no position, velocity, RMS or I/O status members, so
                 // those properties stay null for it.
                 if (m_node.NodeID != cliNodeIds._cliFndIONode)
                 {
-                    (_, m_positionParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.kHwReg_Position, ParamNameFormat.DisplayLong,
+                    (_, m_positionParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.PositionMeas, ParamNameFormat.DisplayLong,
                         FORMAT_SIGN_INDICATED_COMMA_SEPERATED_NO_DECIAML_PLACES, LABEL_NAME_POSITION);
-                    (_, m_velocityParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.kHwReg_Velocity, ParamNameFormat.DisplayLong,
+                    (_, m_velocityParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.VelocityMeas, ParamNameFormat.DisplayLong,
                         FORMAT_SIGN_INDICATED_COMMA_SEPERATED_NO_DECIAML_PLACES, LABEL_NAME_VELOCITY, LABEL_NAME_VELOCITY_CNTS_UNITS, LABEL_NAME_VELOCITY_RPM_UNITS);
-                    (_, m_rmsPeakParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.kHwReg_RMS_Current_Peak, ParamNameFormat.DisplayLong);
+                    (_, m_rmsPeakParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.RmsPeak, ParamNameFormat.DisplayLong);
                     // TryGetParam leaves the field null when the node lacks the parameter; the
                     // null-conditional subscriptions below then do nothing.
-                    m_node.TryGetParam(ParameterKeys.kHwReg_RMS_Current_Level, out m_rmsLevel);
-                    m_node.TryGetParam(ParameterKeys.kHwReg_RMSC_Current_level, out m_rmsSlowLevel);
+                    m_node.TryGetParam(ParameterKeys.RmsLevel, out m_rmsLevel);
+                    m_node.TryGetParam(ParameterKeys.RmsSlowLvl, out m_rmsSlowLevel);
                     m_rmsLevel?.ValueChanged.AddHandler(RmsLevel_ValueChanged);
                     m_rmsSlowLevel?.ValueChanged.AddHandler(RmsLevel_ValueChanged);
                     // The ValueChanged events only fire on a later change, so the handler is
@@ -204,11 +204,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // True for three node types, or for any node when the developer setting is on.
                 IsSupportedDriveOrDeveloper = m_node.NodeID == cliNodeIds.cliEtherNetDrive
                     || m_node.NodeID == cliNodeIds.cliCMBoard
-                    || m_node.NodeID == cliNodeIds.cliIpDrive
+                    || m_node.NodeID == cliNodeIds.NODEID_IP
                     || ClearView.Instance.Settings.SoftwareDeveloper();
                 // Stays null when there is no node, because this getter-only property is assigned
                 // only here.
-                IsIpDrive = m_node.NodeID == cliNodeIds.cliIpDrive || m_node.NodeID == cliNodeIds.cliCMBoard;
+                IsIpDrive = m_node.NodeID == cliNodeIds.NODEID_IP || m_node.NodeID == cliNodeIds.cliCMBoard;
                 m_exceptionsViewModel = new CurrentExceptionsVM(m_node, paramVmFactory, fieldVmFactory);
                 // Created with Create rather than TryCreate, and used without null checks on the
                 // next lines.

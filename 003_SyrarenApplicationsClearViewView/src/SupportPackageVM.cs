@@ -251,13 +251,13 @@ namespace Syraren.Applications.ClearView.ViewModel {
             // prefix.
             foreach (var node in m_nodes) {
                 // Save Persisted Params
-                node.TryGetParam<string>(sFndCLIWrapper.ParameterKeys.PARAM_MODEL_STRING, out var scldParam);
+                node.TryGetParam<string>(sFndCLIWrapper.ParameterKeys.PartNumber, out IParameter<string> scldParam);
                 // The doubled braces keep a literal {0} placeholder; for address 2 and model
                 // string M the template is "2-M-{0}", later filled with a suffix such as
                 // "ParamAudit.csv".
                 string fileTemplate = $"{node.Address.MultiAddress}-{(scldParam?.Value ?? "Old FW P/N")}-{{0}}";
 
-                node.TryGetParam<string>(sFndCLIWrapper.ParameterKeys.PARAM_SAVE_DESCRIPTION, out var saveDescParam);
+                node.TryGetParam<string>(sFndCLIWrapper.ParameterKeys.PARAM_SAVE_DESCRIPTION, out IParameter<string> saveDescParam);
                 string description = saveDescParam?.Value ?? string.Empty;
                 // Strips every character the platform forbids in file names, so the description
                 // can be used as part of the .mtr file name.
@@ -269,7 +269,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
                 // becomes "<description>.mtr".
                 string saveFileName = string.Format(CultureInfo.InvariantCulture, fileTemplate, string.IsNullOrWhiteSpace(description) ? "NodeConfig.mtr" : description + ".mtr");
                 string saveFilePath = Path.Join(tempDir, saveFileName);
-                node.TryGetParam<uint>(sFndCLIWrapper.ParameterKeys.PARAM_SAVE_TRIGGER, out var saveTrigger);
+                node.TryGetParam<uint>(sFndCLIWrapper.ParameterKeys.PARAM_SAVE_TRIGGER, out IParameter<uint> saveTrigger);
                 // The save-trigger value is captured before ConfigurationSave so it can be written
                 // back after the save.
                 uint? originalSaveFlag = saveTrigger?.Value;
@@ -307,7 +307,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
                 AddItemToArchive(archive, configReportPath, configReportName);
 
                 // Save EC ParameterReport if connected to EC refMotion
-                if (node.NodeID == sFndCLIWrapper.cliNodeIds.PORT_0_EC_MOTION_NODE)
+                if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC)
                 {
                     string ecReportName = string.Format(CultureInfo.InvariantCulture, fileTemplate, "ecatParameterReport.txt");
                     string ecReportPath = Path.Join(tempDir, ecReportName);
@@ -437,7 +437,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
             stream.WriteLine($"Report Date\t{DateTime.Now:MM/dd/yyyy hh:mm}");
 
             // Item2 is the view model from TryCreate, used here without checking the created flag.
-            IParameterVM modelParam = factory.TryCreate(node, sFndCLIWrapper.ParameterKeys.PARAM_MODEL_STRING, ParamNameFormat.DisplayLong).Item2;
+            IParameterVM modelParam = factory.TryCreate(node, sFndCLIWrapper.ParameterKeys.PartNumber, ParamNameFormat.DisplayLong).Item2;
             stream.WriteLine("Model\t" + modelParam.Value);
             modelParam.Dispose();
 

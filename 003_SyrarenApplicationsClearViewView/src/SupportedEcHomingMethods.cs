@@ -16,6 +16,10 @@ namespace Syraren.Applications.ClearView.ViewModel {
 		PosLowHomeSensor = 22,
 		NegShaftAngle = 33,
 		PosShaftAngle = 34,
-		CurrentPosition = 37
+		CurrentPosition = 37,
+		LimitSwitch = 38,
+		HomeSensorAndLimit_2 = 39,
+		HomeSensorAndLimit_4 = 40,
+		HomeSensorAndLimit_6 = 41
 	}
 }

@@ -80,8 +80,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             CommandToolCommand = m_settings.TechSupportLastCommandToolCmd;
 
 			// Create node commands
-			m_resetNode = new ResetNode(node);
-			m_cmdTool = node.CommandFactory.TryGetCommand<String, String>(CommandKey.COMMAND_TOOL);
+			m_resetNode = new ViewModel.Node.Commands.ResetNode(node);
+			m_cmdTool = node.CommandFactory.TryGetCommand<String, String>(CommandKey.CmdTool);
 			// The wrapper is created even when m_cmdTool is null.
 			CommandTool = new NodeCommand<string>(node, m_cmdTool);
 
@@ -95,10 +95,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_commandResponse = String.Empty;
 
 			// Set up Node Status fields
-			var (_, statusRTVm) = parameterViewModelFactory.TryCreate(node, ParameterKeys.STATUS_RT);
+			var (_, statusRTVm) = parameterViewModelFactory.TryCreate(node, ParameterKeys.Status1Rt);
 			m_statusRTViewModel = statusRTVm;
 
-			var (_, statusSwAccVm) = parameterViewModelFactory.TryCreate(node, ParameterKeys.STATUS_RT_SW_ACCUM);
+			var (_, statusSwAccVm) = parameterViewModelFactory.TryCreate(node, ParameterKeys.Status1SwAccum);
 			m_statusSwAccumViewModel = statusSwAccVm;
 
 			// Field lists are taken once here. Switching views swaps collections and does not

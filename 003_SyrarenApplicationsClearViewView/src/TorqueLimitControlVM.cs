@@ -73,7 +73,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // property and private field below stays null, TorqueLimitOverrideActive stays false,
             // and no value handler is attached.
             if (node.NodeID == sFndCLIWrapper.cliNodeIds.ChubynIP ||
-                node.NodeID == sFndCLIWrapper.cliNodeIds.ClearPath ||
+                node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_CP ||
                 node.NodeID == sFndCLIWrapper.cliNodeIds.ClearPathMC_MDrive)
             {
                 // These three bit fields supply the boolean inputs of GlobalTorqueLimitOverridden.
@@ -96,14 +96,14 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // AddHandler calls below dereference every result, so each must be non-null for
                 // this node.
                 var result = paramVmFactory.TryCreate(node,
-                    sFndCLIWrapper.ParameterKeys.CS_HOMING_TORQLIMIT,
+                    sFndCLIWrapper.ParameterKeys.HomingTorqueLimit,
                     ParamNameFormat.DisplayLong);
                 m_homingTorqueLimit = result.Item2;
 
                 // The overall limit is formatted with one decimal place and labelled with
                 // LabelNameTorqueLimit, which is empty unless it is set before construction.
                 result = paramVmFactory.TryCreate(node,
-                    sFndCLIWrapper.ParameterKeys.CS_TORQ_LIMIT,
+                    sFndCLIWrapper.ParameterKeys.TorqueLimit,
                     ParamNameFormat.DisplayLong,
                     FORMAT_ONE_DECIMAL_PLACE,
                     LabelNameTorqueLimit);
@@ -117,14 +117,14 @@ namespace Syraren.Applications.ClearView.ViewModel
                     // and CS_POS_TORQUE_LIM. Both branches fill the same two properties.
                     result = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.CS_NEG_TORQ_LIMIT, ParamNameFormat.DisplayLong);
                     NegTorqueLimit = result.Item2;
-                    result = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.CS_POS_TORQ_LIMIT, ParamNameFormat.DisplayLong);
+                    result = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.TRQ_LIMIT_Positive, ParamNameFormat.DisplayLong);
                     PosTorqueLimit = result.Item2;
                 }
                 else
                 {
-                    result = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.CS_NEG_TORQUE_LIM, ParamNameFormat.DisplayLong);
+                    result = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.CS_NEG_TORQ_LIMIT, ParamNameFormat.DisplayLong);
                     NegTorqueLimit = result.Item2;
-                    result = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.CS_POS_TORQUE_LIM, ParamNameFormat.DisplayLong);
+                    result = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.TRQ_LIMIT_Positive, ParamNameFormat.DisplayLong);
                     PosTorqueLimit = result.Item2;
                 }
 
@@ -141,7 +141,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // GlobalTorqueLimitOverridden. On the other node kinds its changes still trigger a
                 // recompute, but cannot change the result.
                 result = paramVmFactory.TryCreate(node,
-                     sFndCLIWrapper.ParameterKeys.CS_FOLDBACK_LIMIT,
+                     sFndCLIWrapper.ParameterKeys.TorqueFoldback,
                      ParamNameFormat.DisplayLong);
                 Foldback = result.Item2;
 
@@ -226,7 +226,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// IP Hub drives have a slightly different access level flow so
         /// their access level enum will be different.
         /// </remarks>
-        public bool ControlEnabled => m_accessLevel.Current >= (IsIpDrive ? ConfigAccessLevel.Factory : ConfigAccessLevel.Technician);
+        public bool ControlEnabled => m_accessLevel.Current >= (IsIpDrive ? sFndCLIWrapper.cliNodeAccessLevel.FACTORY : sFndCLIWrapper.cliNodeAccessLevel.FULL);
 
         /// <summary>
         /// The field that indicates if Foldback is active.

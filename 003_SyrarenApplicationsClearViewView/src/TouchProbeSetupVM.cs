@@ -16,7 +16,6 @@ using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.EtherCAT;
 using Syraren.Applications.ClearView.ViewModel.Field;
 using Syraren.Applications.ClearView.ViewModel.Parameter;
-using TouchProbeCaptureMethods = Syraren.Applications.ClearView.Model.Enums.CustomEnums.TouchProbeCaptureMethods;
 
 namespace Syraren.Applications.ClearView.ViewModel
 {
@@ -161,8 +160,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 throw new ArgumentNullException(nameof(node));
             }
             // Taken from the node's reported ID rather than from the interface test above, so it
-            // is true only when NodeID equals cliNodeIds.IpNative.
-            IsIpNative = node.NodeID == cliNodeIds.IpNative;
+            // is true only when NodeID equals cliNodeIds.NODEID_IP_NATIVE.
+            IsIpNative = node.NodeID == cliNodeIds.NODEID_IP_NATIVE;
         }
 
         /// <summary>
@@ -170,8 +169,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
-            cliNodeIds.EtherCat,
-            cliNodeIds.IpNative
+            cliNodeIds.NODEID_EC,
+            cliNodeIds.NODEID_IP_NATIVE
         };
         #endregion
 

@@ -71,56 +71,56 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// a ParamEmptyVM that carries its label. For example, a drive without the function
 				// object shows an empty "Touch Probe Function" row, and the remaining lookups
 				// still run.
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbeFunction, IECC.SubIndex.Value, out var tpf ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbeFunction, IECC.SubIndex.Value, out IEcParameterBase tpf ) )
 					TouchProbeFunction = paramVmFactory.Create( ecNode, tpf );
 				else
 					TouchProbeFunction = new ParamEmptyVM( "Touch Probe Function" );
 
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbeStatus, IECC.SubIndex.Value, out var tps ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbeStatus, IECC.SubIndex.Value, out IEcParameterBase tps ) )
 					TouchProbeStatus = paramVmFactory.Create( ecNode, tps );
 				else
 					TouchProbeStatus = new ParamEmptyVM( "Touch Probe Status" );
 
 				// The positive and negative edge positions of each probe are separate objects, so
 				// a drive that holds only one of them still shows the other as a placeholder.
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe1PositiveVal, IECC.SubIndex.Value, out var tp1pos ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe1PositiveVal, IECC.SubIndex.Value, out IEcParameterBase tp1pos ) )
 					TouchProbe1PosVal = paramVmFactory.Create( ecNode, tp1pos );
 				else
 					TouchProbe1PosVal = new ParamEmptyVM( "Touch Probe 1 Positive" );
 
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe1NegativeVal, IECC.SubIndex.Value, out var tp1neg ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe1NegativeVal, IECC.SubIndex.Value, out IEcParameterBase tp1neg ) )
 					TouchProbe1NegVal = paramVmFactory.Create( ecNode, tp1neg );
 				else
 					TouchProbe1NegVal = new ParamEmptyVM( "Touch Probe 1 Negative" );
 
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe2PositiveVal, IECC.SubIndex.Value, out var tp2pos ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe2PositiveVal, IECC.SubIndex.Value, out IEcParameterBase tp2pos ) )
 					TouchProbe2PosVal = paramVmFactory.Create( ecNode, tp2pos );
 				else
 					TouchProbe2PosVal = new ParamEmptyVM( "Touch Probe 2 Positive" );
 
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe2NegativeVal, IECC.SubIndex.Value, out var tp2neg ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe2NegativeVal, IECC.SubIndex.Value, out IEcParameterBase tp2neg ) )
 					TouchProbe2NegVal = paramVmFactory.Create( ecNode, tp2neg );
 				else
 					TouchProbe2NegVal = new ParamEmptyVM( "Touch Probe 2 Negative" );
 
 				// The edge counts follow the same pattern, one object per probe and edge, each
 				// with its own fallback label.
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe1PosCnt, IECC.SubIndex.Value, out var tp1PosCnt ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe1PosCnt, IECC.SubIndex.Value, out IEcParameterBase tp1PosCnt ) )
 					TouchProbe1PosCnt = paramVmFactory.Create( ecNode, tp1PosCnt );
 				else
 					TouchProbe1PosCnt = new ParamEmptyVM( "Touch Probe 1 Positive Count" );
 
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe1NegCnt, IECC.SubIndex.Value, out var tp1NegCnt ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe1NegCnt, IECC.SubIndex.Value, out IEcParameterBase tp1NegCnt ) )
 					TouchProbe1NegCnt = paramVmFactory.Create( ecNode, tp1NegCnt );
 				else
 					TouchProbe1NegCnt = new ParamEmptyVM( "Touch Probe 1 Negative Count" );
 
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe2PosCnt, IECC.SubIndex.Value, out var tp2PosCnt ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe2PosCnt, IECC.SubIndex.Value, out IEcParameterBase tp2PosCnt ) )
 					TouchProbe2PosCnt = paramVmFactory.Create( ecNode, tp2PosCnt );
 				else
 					TouchProbe2PosCnt = new ParamEmptyVM( "Touch Probe 2 Positive Count" );
 
-				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe2NegCnt, IECC.SubIndex.Value, out var tp2NegCnt ) )
+				if( ecNode.TryGetParamBase( ( uint )IECC.PA.TouchProbe2NegCnt, IECC.SubIndex.Value, out IEcParameterBase tp2NegCnt ) )
 					TouchProbe2NegCnt = paramVmFactory.Create( ecNode, tp2NegCnt );
 				else
 					TouchProbe2NegCnt = new ParamEmptyVM( "Touch Probe 2 Negative Count" );
@@ -181,37 +181,37 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 				// Native parameters are wrapped with the long name display format. The fieldbus
 				// branch leaves that choice to the factory's default.
-				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbeFunction, out var pbTpF ) )
+				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbeFunction, out INodeParameterBase pbTpF ) )
 					TouchProbeFunction = paramVmFactory.Create( ipNativeNode, pbTpF,
-						displayMode: ParamNameFormat.DisplayLong );
+						nameFormat: ParamNameFormat.DisplayLong );
 				else
 					TouchProbeFunction = new ParamEmptyVM( "Touch Probe Function" );
 
-				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbeStatus, out var pbTpS ) )
+				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbeStatus, out INodeParameterBase pbTpS ) )
 					TouchProbeStatus = paramVmFactory.Create( ipNativeNode, pbTpS,
-						displayMode: ParamNameFormat.DisplayLong );
+						nameFormat: ParamNameFormat.DisplayLong );
 				else
 					TouchProbeStatus = new ParamEmptyVM( "Touch Probe Status" );
 
-				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbe1PositiveVal, out var pbTp1Pos ) )
+				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbe1PositiveVal, out INodeParameterBase pbTp1Pos ) )
 					TouchProbe1PosVal = paramVmFactory.Create( ipNativeNode, pbTp1Pos,
-						displayMode: ParamNameFormat.DisplayLong );
+						nameFormat: ParamNameFormat.DisplayLong );
 				else
 					TouchProbe1PosVal = new ParamEmptyVM( "Touch Probe 1 Positive" );
 
-				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbe1NegativeVal, out var pbTp1Neg ) )
+				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbe1NegativeVal, out INodeParameterBase pbTp1Neg ) )
 					TouchProbe1NegVal = paramVmFactory.Create( ipNativeNode, pbTp1Neg,
-						displayMode: ParamNameFormat.DisplayLong );
+						nameFormat: ParamNameFormat.DisplayLong );
 				else
 					TouchProbe1NegVal = new ParamEmptyVM( "Touch Probe 1 Negative" );
 
-				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbe1PosCnt, out var pbTp1PosCnt ) )
-					TouchProbe1PosCnt = paramVmFactory.Create( ipNativeNode, pbTp1PosCnt, displayMode: ParamNameFormat.DisplayLong );
+				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbe1PosCnt, out INodeParameterBase pbTp1PosCnt ) )
+					TouchProbe1PosCnt = paramVmFactory.Create( ipNativeNode, pbTp1PosCnt, nameFormat: ParamNameFormat.DisplayLong );
 				else
 					TouchProbe1PosCnt = new ParamEmptyVM( "Touch Probe 1 Positive Count" );
 
-				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbe1NegCnt, out var pbTp1NegCnt ) )
-					TouchProbe1NegCnt = paramVmFactory.Create( ipNativeNode, pbTp1NegCnt, displayMode: ParamNameFormat.DisplayLong );
+				if( ipNativeNode.TryGetParamBase( ParameterKeys.TouchProbe1NegCnt, out INodeParameterBase pbTp1NegCnt ) )
+					TouchProbe1NegCnt = paramVmFactory.Create( ipNativeNode, pbTp1NegCnt, nameFormat: ParamNameFormat.DisplayLong );
 				else
 					TouchProbe1NegCnt = new ParamEmptyVM( "Touch Probe 1 Negative Count" );
 

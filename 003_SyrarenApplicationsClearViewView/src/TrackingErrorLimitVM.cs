@@ -33,7 +33,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Only ECi nodes are checked, and only when the bit exists; otherwise VelocityOnly
 			// keeps its default of false. The node is cast to IParameterTable here, so a node that
 			// is not one throws InvalidCastException.
-			if (node.NodeID == sFndCLIWrapper.cliNodeIds.ECi_NODE &&
+			if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC &&
 				((IParameterTable)node).TryGetField(sFndCLIWrapper.ParameterKeys.kParamHardwarePlatform, "MotorVelocityMovesOnly", out IParamField f))
 			{
 				// Any nonzero field value counts as velocity-only.
@@ -53,7 +53,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
 			(_, Enabled) = fieldVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamTrkOptions, "Enabled");
 			(_, VelCompensator) = fieldVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.kParamPositionTuningOptions, "UseVelocityController");
-			(_, TrackingErrorLimit) = paramVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.kParamTrkDistLimit, ParamNameFormat.DisplayLong);
+			(_, TrackingErrorLimit) = paramVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.TrackingErrorLimit, ParamNameFormat.DisplayLong);
 			// This direct subscription is removed in Dispose before the shadow is disposed.
 			VelCompensator.PropertyChanged += VelCompensator_PropertyChanged;
 		}
@@ -66,9 +66,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <inheritdoc/>
 		public System.Collections.Generic.IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes => new System.Collections.Generic.List<sFndCLIWrapper.cliNodeIds>()
 		{
-			sFndCLIWrapper.cliNodeIds.SC_NODE,
-			sFndCLIWrapper.cliNodeIds.MC_NODE,
-			sFndCLIWrapper.cliNodeIds.ECi_NODE
+			sFndCLIWrapper.cliNodeIds.NODEID_CS,
+			sFndCLIWrapper.cliNodeIds.NODEID_CP,
+			sFndCLIWrapper.cliNodeIds.NODEID_EC
 		};
 
 		private void Node_AccessLevelChanged(object s, EventArgs e)
@@ -79,7 +79,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <summary>
 		/// Any level below TuneAccess yields false; Node_AccessLevelChanged re-raises it.
 		/// </summary>
-		public bool HasTuneAccess => m_accessLevel.Current >= AccessLevel.TuneAccess;
+		public bool HasTuneAccess => m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.TUNE;
 		public bool VelocityOnly { get; }
 		public IFieldVM Enabled { get; }
 		public IFieldShadowVM VelCompensator { get; }

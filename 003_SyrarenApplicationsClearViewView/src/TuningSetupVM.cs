@@ -75,35 +75,35 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// later writes use ?., so a parameter the node lacks is skipped rather than failing.
 			// The exception is the four motor values that SetupVelTuning requires.
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MAXIMUM_CURRENT, out m_iMax);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.PRODUCT_SERIAL_NUMBER, out m_serialNumber);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.SerialNumber, out m_serialNumber);
 			
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.VELOCITY_KV, out m_kv);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KP_OUT, out m_kpOut);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KI_OUT, out m_kiOut);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KP_ZERO, out m_kpZero);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KI_ZERO, out m_kiZero);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KNV, out m_knv);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KFV, out m_kfv);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KFA, out m_kfa);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KFJ, out m_kfj);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.TRQ_BIAS, out m_trqBias);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KIP, out m_kip);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KII, out m_kii);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.TUNING_KR, out m_kr);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kv, out m_kv);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KpOut, out m_kpOut);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KiOut, out m_kiOut);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KpZero, out m_kpZero);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KiZero, out m_kiZero);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Knv, out m_knv);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kfv, out m_kfv);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kfa, out m_kfa);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kfj, out m_kfj);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.TorqueBias, out m_trqBias);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kip, out m_kip);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kii, out m_kii);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kr, out m_kr);
 			// CONFIG_TUNE is read through the base interface because it is a bit field; it is
 			// saved and recalled as raw bits rather than as an int or double.
-			m_node.TryGetParamBase(sFndCLIWrapper.ParameterKeys.CONFIG_TUNE, out m_configTune);
+			m_node.TryGetParamBase(sFndCLIWrapper.ParameterKeys.ConfigTune, out m_configTune);
 
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.KPL, out m_kpl);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kpl, out m_kpl);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.SENSOR_POSN_TARGET_WINDOW, out m_targetWindow);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.SENSOR_POSN_STABILITY_WINDOW, out m_stabilityWindow);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.FT_FILTER_POSNDIFF, out m_fineTunePosn);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MOTOR_RES, out m_ohms);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.BUS_VOLTS, out m_busVolts);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MotorOhms, out m_ohms);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.BusVoltageMeas, out m_busVolts);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MAXIMUM_CURRENT_RMS, out m_rmsLimit);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MTR_ELC, out m_ke);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MONITOR0_VARIABLE, out m_monVar0);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MONITOR0_AMPLITUDE, out m_monAmplitude0);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MonitorVariable, out m_monVar0);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MonitorAmplitude, out m_monAmplitude0);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MONITOR0_TIME, out m_monFilter0);
 
 			// Both events go to the same handler, which only re-raises Enabled, so a tree change
@@ -121,48 +121,48 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			// Item2 of each TryCreate result is the bound view model; every one of them is
 			// disposed in Dispose.
-			Kv = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.VELOCITY_KV, ParamNameFormat.ConfigReport).Item2;
-			KpOut = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KP_OUT, ParamNameFormat.ConfigReport).Item2;
-			KiOut = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KI_OUT, ParamNameFormat.ConfigReport).Item2;
-			KpZero = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KP_ZERO, ParamNameFormat.ConfigReport).Item2;
-			KiZero = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KI_ZERO, ParamNameFormat.ConfigReport).Item2;
-			Knv = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KNV, ParamNameFormat.ConfigReport).Item2;
-			Kfv = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KFV, ParamNameFormat.ConfigReport).Item2;
-			Kfa = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KFA, ParamNameFormat.ConfigReport).Item2;
-			Kfj = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KFJ, ParamNameFormat.ConfigReport).Item2;
-			TrqBias = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.TRQ_BIAS, ParamNameFormat.ConfigReport).Item2;
-			Kip = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KIP, ParamNameFormat.ConfigReport).Item2;
-			Kii = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KII, ParamNameFormat.ConfigReport).Item2;
-			Kr = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.TUNING_KR, ParamNameFormat.ConfigReport).Item2;
+			Kv = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.Kv, ParamNameFormat.ConfigReport).Item2;
+			KpOut = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KpOut, ParamNameFormat.ConfigReport).Item2;
+			KiOut = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KiOut, ParamNameFormat.ConfigReport).Item2;
+			KpZero = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KpZero, ParamNameFormat.ConfigReport).Item2;
+			KiZero = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.KiZero, ParamNameFormat.ConfigReport).Item2;
+			Knv = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.Knv, ParamNameFormat.ConfigReport).Item2;
+			Kfv = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.Kfv, ParamNameFormat.ConfigReport).Item2;
+			Kfa = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.Kfa, ParamNameFormat.ConfigReport).Item2;
+			Kfj = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.Kfj, ParamNameFormat.ConfigReport).Item2;
+			TrqBias = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.TorqueBias, ParamNameFormat.ConfigReport).Item2;
+			Kip = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.Kip, ParamNameFormat.ConfigReport).Item2;
+			Kii = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.Kii, ParamNameFormat.ConfigReport).Item2;
+			Kr = paramVmFactory.TryCreate(m_node, sFndCLIWrapper.ParameterKeys.Kr, ParamNameFormat.ConfigReport).Item2;
 
 			// All six field view models are views onto single named fields inside the CONFIG_TUNE
 			// bit field; the two with labels take their display names from the constants below.
-			AntiHunt = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.CONFIG_TUNE, "AntiHunt", ANTIHUNT_LABEL_NAME);
-			MtrVelocityEst = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.CONFIG_TUNE, "MtrVelocityEst", MTR_VEL_EST_LABEL_NAME);
-			PosnGainTrack = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.CONFIG_TUNE, "TrackGains");
-			DisableNonlinearGains = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.CONFIG_TUNE, "DisableNonLinearGains");
-			m_enableFineTuning = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.CONFIG_TUNE, "EnableFineTuning");
-			m_configFileSource = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.CONFIG_TUNE, "ConfigFileSource");
+			AntiHunt = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.ConfigTune, "AntiHunt", ANTIHUNT_LABEL_NAME);
+			MtrVelocityEst = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.ConfigTune, "MtrVelocityEst", MTR_VEL_EST_LABEL_NAME);
+			PosnGainTrack = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.ConfigTune, "TrackGains");
+			DisableNonlinearGains = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.ConfigTune, "DisableNonLinearGains");
+			m_enableFineTuning = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.ConfigTune, "EnableFineTuning");
+			m_configFileSource = fieldVmFactory.Create(m_node, sFndCLIWrapper.ParameterKeys.ConfigTune, "ConfigFileSource");
 
 			// The parameters that Store and Recall move as a unit. Each key is also cast to int to
 			// index the IntSet, DoubleSet or BitFieldSet of a tune set, so the keys must stay
 			// distinct. An entry is null when the node lacks that parameter.
 			m_savedParams = new Dictionary<sFndCLIWrapper.ParameterKeys, Model.Parameters.IParameterBase>()
 			{
-				{sFndCLIWrapper.ParameterKeys.VELOCITY_KV, m_kv},
-				{sFndCLIWrapper.ParameterKeys.KP_OUT, m_kpOut},
-				{sFndCLIWrapper.ParameterKeys.KI_OUT, m_kiOut},
-				{sFndCLIWrapper.ParameterKeys.KP_ZERO, m_kpZero},
-				{sFndCLIWrapper.ParameterKeys.KI_ZERO, m_kiZero},
-				{sFndCLIWrapper.ParameterKeys.KNV, m_knv},
-				{sFndCLIWrapper.ParameterKeys.KFV, m_kfv},
-				{sFndCLIWrapper.ParameterKeys.KFA, m_kfa},
-				{sFndCLIWrapper.ParameterKeys.KFJ, m_kfj},
-				{sFndCLIWrapper.ParameterKeys.TRQ_BIAS, m_trqBias},
-				{sFndCLIWrapper.ParameterKeys.KIP, m_kip},
-				{sFndCLIWrapper.ParameterKeys.KII, m_kii},
-				{sFndCLIWrapper.ParameterKeys.TUNING_KR, m_kr},
-				{sFndCLIWrapper.ParameterKeys.CONFIG_TUNE, m_configTune}
+				{sFndCLIWrapper.ParameterKeys.Kv, m_kv},
+				{sFndCLIWrapper.ParameterKeys.KpOut, m_kpOut},
+				{sFndCLIWrapper.ParameterKeys.KiOut, m_kiOut},
+				{sFndCLIWrapper.ParameterKeys.KpZero, m_kpZero},
+				{sFndCLIWrapper.ParameterKeys.KiZero, m_kiZero},
+				{sFndCLIWrapper.ParameterKeys.Knv, m_knv},
+				{sFndCLIWrapper.ParameterKeys.Kfv, m_kfv},
+				{sFndCLIWrapper.ParameterKeys.Kfa, m_kfa},
+				{sFndCLIWrapper.ParameterKeys.Kfj, m_kfj},
+				{sFndCLIWrapper.ParameterKeys.TorqueBias, m_trqBias},
+				{sFndCLIWrapper.ParameterKeys.Kip, m_kip},
+				{sFndCLIWrapper.ParameterKeys.Kii, m_kii},
+				{sFndCLIWrapper.ParameterKeys.Kr, m_kr},
+				{sFndCLIWrapper.ParameterKeys.ConfigTune, m_configTune}
 			};
 
 			// Only int and double parameters get Param_ValueChanged, so edits to CONFIG_TUNE bits
@@ -258,7 +258,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <summary>
 		/// <see cref="NetworkTreeVM.Enabled"/>
 		/// </summary>
-		public bool Enabled => (m_accessLevel.Current >= Model.Nodes.AccessLevel.AccessLevels.Level1);
+		public bool Enabled => (m_accessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.TUNE);
 		
 		/// <summary>
 		/// Runs for both network tree and access level changes. Only Enabled depends on them, so
@@ -576,7 +576,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			{
 				// Sends a JOG with accRateSim and DEF_JOG_RATE and leaves the stimulus off; the
 				// monitor and gain requests above are not undone if this throws.
-				MotionGeneratorVM.UpdateAndSetStimOff(Model.MotionGen.MotionTypes.JOG, accRateSim, DEF_JOG_RATE);
+				MotionGeneratorVM.UpdateAndSetStimOff(Model.MotionGen.MotionTypes.Velocity, accRateSim, DEF_JOG_RATE);
 			}
 			catch
 			{
@@ -617,7 +617,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_monFilter0?.ValueSetRequest(0);
 			try
 			{
-				MotionGeneratorVM.UpdateAndSetStimOff(Model.MotionGen.MotionTypes.REL_1, moveDistSimCts, DEF_MOVE_RATE_RPS);
+				MotionGeneratorVM.UpdateAndSetStimOff(Model.MotionGen.MotionTypes.Position, moveDistSimCts, DEF_MOVE_RATE_RPS);
 			}
 			catch
 			{

@@ -26,7 +26,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using CLRWrapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Win32;
 using sFndCLIWrapper;
@@ -35,7 +34,6 @@ using Syraren.Applications.ClearView.Model.Helpers;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Networks;
-using Syraren.Applications.ClearView.Model.Node.Units;
 using Syraren.Applications.ClearView.ViewModel.NetworkTree;
 using Syraren.Applications.ClearView.ViewModel.Node;
 using Syraren.Applications.ClearView.ViewModel.Settings;
@@ -110,10 +108,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			VerifySingleInstance();
 
-			// Settings live under the all-users application data folder. createIfNew makes a fresh
-			// settings file when none exists.
+			// Settings live under the all-users application data folder. deleteFileOnError makes a
+			// fresh settings file when the saved one cannot be read.
 			var f = PersistenceManagerFactory.Instance( Environment.SpecialFolder.CommonApplicationData );
-			m_persistence = f.Create<PersistentAppSettings>( "Syraren.Applications.ClearView", "", createIfNew: true );
+			m_persistence = f.Create<PersistentAppSettings>( "Syraren.Applications.ClearView", "", deleteFileOnError: true );
 
 			// Set RuntimeAppSettings mode
 			RuntimeAppSettings.Instance.ExpertMode = Settings.SoftwareDeveloper() || Settings.SalesMode();
@@ -278,7 +276,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				// Only try to connect to the drive if we know there is something
 				if ( e.NetworkIsOnline )
 				{
-					m_networkTree.ActiveNodeSetOrDefault( new NodeAddress( (int)e.Port.GetCliIPort().NetNumber(), 0 ), ensureOnline: true );
+					m_networkTree.ActiveNodeSetOrDefault( new NodeAddress( (int)e.Port.GetCliIPort().NetNumber(), 0 ), defaultNode: true );
 				}
 				else
 				{
@@ -292,7 +290,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				if ( m_networkTree.OldNetworkIndex is not null && m_networkTree.OldNetworkIndex != -1 && m_networkTree.OldNodeIndex is not null && m_networkTree.OldNodeIndex != -1 )
 					m_networkTree.ActiveNodeSetToOld( new NodeAddress( m_networkTree.OldNetworkIndex!.Value, m_networkTree.OldNodeIndex!.Value ) );
 				else
-					m_networkTree.ActiveNodeSetOrDefault( new NodeAddress( 0, 0 ), ensureOnline: true );
+					m_networkTree.ActiveNodeSetOrDefault( new NodeAddress( 0, 0 ), defaultNode: true );
 
 			}
 		}
@@ -313,17 +311,17 @@ namespace Syraren.Applications.ClearView.ViewModel
 					&& ( node.NodeID != cliNodeIds.FN_NODETYPE_ASG_EIP_NATIVE )
 					&& ( node.NodeID != cliNodeIds.FN_NODETYPE_EC_STEPPER ) )     // EC Stepper does not have NetWatchdog
 				{
-					if ( node.TryGetField( ParameterKeys.NET_WATCHDOG, "NetWatchdog", out var param )
+					if ( node.TryGetField( ParameterKeys.WatchdogTime, "NetWatchdog", out var param )
 						&& param is not null && param.Value == 1 )
 					{
-						if ( node.TryGetBitFieldParam( ParameterKeys.PR_STATUS, out var prStatus ) )
+						if ( node.TryGetBitFieldParam( ParameterKeys.PR_STATUS, out IBitFieldParam prStatus ) )
 						{
 							var source = m_networkTree.ActiveNetwork;
 							if ( source?.NetworkSource == cliNodeNetSource.ADDRESSING_GLOBALSET )
 							{
 								// Watchdog is set (1). Clear the watchdog bit in PR Status.
 								var accessLevel = node.NodeAccessLevel.Current;
-								node.NodeAccessLevel.RequestSetDiagnosticAccessLevel( cliNodeAccessLevel.CLEAR_DIAGNOSTIC );
+								node.NodeAccessLevel.RequestSetDiagnosticAccessLevel( cliNodeAccessLevel.FULL );
 								prStatus?.ValueSetRequest( new byte[] { 32 } );
 								node.NodeAccessLevel.RequestSetDiagnosticAccessLevel( accessLevel );
 							}
@@ -553,7 +551,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			if ( node is object )
 			{
-				if ( node.TryGetParamBase( ParameterKeys.FW_VERSIONS, out var p ) )
+				if ( node.TryGetParamBase( ParameterKeys.FirmwareVersion, out IParameterBase p ) )
 				{
 					if ( p is IFirmwareVersionParam fwVersionParam )
 					{
@@ -635,7 +633,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			if ( node is not null )
 			{
 				// Check HW revision and fault if needed
-				HwRevInvalid = !node.HasIpSyncHardware();
+				HwRevInvalid = !HelperFunctions.HasIpSyncHardware( node );
 			}
 		}
 
@@ -650,7 +648,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				var node = ClearView.Instance.NetworkTree.ActiveNode;
 				if ( node is not null )
 				{
-					if ( node.TryGetField( ParameterKeys.PWBA_HARDWARE, "PWBA", out var pwba )
+					if ( node.TryGetField( ParameterKeys.HardwareRevision, "PWBA", out var pwba )
 						&& pwba!.Value == 1 )
 					{
 						return false;

@@ -76,20 +76,20 @@ namespace Syraren.Applications.ClearView.ViewModel
             });
             m_cancelCmd = new RelayCommandWrapper(() => DialogResult = false);
 
-            var createShadowResult = shadowFieldFactory.TryCreateShadow(node, ParameterKeys.APP_CONFIG_REG, "VRSEnable");
-            var successCreateShadow = createShadowResult.Success;
-            m_vrsEnabled = createShadowResult.Output;
+            var createShadowResult = shadowFieldFactory.TryCreateShadow(node, ParameterKeys.ConfigApp, "VRSEnable");
+            var successCreateShadow = createShadowResult.Item1;
+            m_vrsEnabled = createShadowResult.Item2;
 
             // Only the existence of the VRSEnable field is checked here; the discarded field is
             // reached through the shadow instead.
-            var vrsEnableFieldAssigned = node.TryGetField(ParameterKeys.APP_CONFIG_REG, "VRSEnable", out _);
+            var vrsEnableFieldAssigned = node.TryGetField(ParameterKeys.ConfigApp, "VRSEnable", out _);
             var paramDisabledAssigned = node.TryGetField(ParameterKeys.IO, "Disabled", out m_isDisabled);
-            bool paramHwPlatformAssigned = node.TryGetField(ParameterKeys.HW_CONFIG_REG, "HwPlatform", out m_hwPlatform);
-            var paramLpbAssigned = node.TryGetField(ParameterKeys.STATUS, "BusVoltageLow", out m_lpb);
+            bool paramHwPlatformAssigned = node.TryGetField(ParameterKeys.ConfigHardware, "HwPlatform", out m_hwPlatform);
+            var paramLpbAssigned = node.TryGetField(ParameterKeys.Status1Rt, "BusVoltageLow", out m_lpb);
 
-            var vrsOffLevelAssigned = node.TryGetParam(ParameterKeys.VRS_OFF_LEVEL, out m_vrsOffLevel);
-            var vrsOnLevelAssigned = node.TryGetParam(ParameterKeys.VRS_ON_LEVEL, out m_vrsOnLevel);
-            var busVoltsAssigned = node.TryGetParam(ParameterKeys.BUS_VOLTS, out m_busVolts);
+            var vrsOffLevelAssigned = node.TryGetParam(ParameterKeys.RegenDumpRate, out m_vrsOffLevel);
+            var vrsOnLevelAssigned = node.TryGetParam(ParameterKeys.RegenTripVoltage, out m_vrsOnLevel);
+            var busVoltsAssigned = node.TryGetParam(ParameterKeys.BusVoltageMeas, out m_busVolts);
 
             // Every lookup must succeed, because the handlers and CanModify dereference these
             // fields without null checks.

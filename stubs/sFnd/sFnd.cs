@@ -85,16 +85,18 @@ namespace sFnd
             PAccelLimit = 159, PDecelLimit = 160, PVelocityLimit = 161, PHeadDx = 162, PTailDx = 163, PHeadTailVel = 164,
             PAlertRegister = 175, PWarnRt = 176, PStatusAccum = 180, PStatusRt = 181, PStatusRise = 185, PStopType = 186,
             PWatchdog = 187, PAAfter = 217, PBBefore = 218, PSoftLimit1 = 414, PSoftLimit2 = 415, PMoveDwell = 227,
-            PDelayToDisable = 410, PConfigApp = 171, PConfigHardware = 170, PPowerStatus = 428, POutputRegister = 149,
+            PDelayToDisable = 410, PJogVelocity = 213, PJogAccel = 214, PMoveFilterTc = 1212, PConfigApp = 171, PConfigHardware = 170, PPowerStatus = 428, POutputRegister = 149,
             PUserOutRegister = 407, PUserRAM = 58, PFirmwareCode = 173, PPosnTracking = 216, PJerkLimit = 43,
             PJerkDelay = 55, PStopDecel = 102, PCapturedPos = 416, PCapturedHiRes = 417, PRmsTc = 25,
             PNegRelaxTc = 83, PNegTrq = 80, PPosRelaxTc = 84, PPosTrq = 81, PStatusFall = 179, PAttnMask = 182,
             PWarnMask = 177, PAlertMask = 184, PAttnMaskDriver = 411, PFirmwareId = 0,
             PEsmState = 523, PIpAddressDfu = 531, PNetMaskDfu = 532, PGatewayDfu = 533, PDhcpDfu = 558;
-        /// <summary>Status register bits of the simulation.</summary>
-        public const ulong StWarning = 1 << 0, StAlert = 1 << 1, StNotReady = 1 << 2, StMoveDone = 1 << 3,
-            StEnabled = 1 << 4, StInMotion = 1 << 5, StNodeStopped = 1 << 6, StAtTarget = 1 << 7, StTorqueSat = 1 << 8,
-            StVelAtTarget = 1 << 9;
+        /// <summary>Status register bits, at the places the drive has them.</summary>
+        public const ulong StWarning = 1UL << 0, StNotReady = 1UL << 2, StMoveBufAvail = 1UL << 3, StReady = 1UL << 4,
+            StAlert = 1UL << 6, StNodeStopped = 1UL << 10, StHoming = 1UL << 12, StEnabled = 1UL << 15, StMoveDone = 1UL << 17,
+            StVelAtTarget = 1UL << 21, StTorqueSat = 1UL << 26, StInMotion = 1UL << 32, StAtTarget = 1UL << 38;
+        /// <summary>Output register bits of the simulation: the enable request.</summary>
+        public const ulong OutEnableReq = 1 << 2;
         /// <summary>Alert register bits of the simulation.</summary>
         public const ulong AlTrackingShutdown = 1 << 0, AlRmsShutdown = 1 << 1, AlOverTemp = 1 << 2, AlSoftLimit = 1 << 3;
 
@@ -119,6 +121,8 @@ namespace sFnd
             NodeData* d = node->Data;
             if ((d->Flags[param] & ReadOnly) != 0) return _cnErrCode.MN_ERR_CMD_ACCESS_LVL;
             d->Params[param] = value;
+            // The output register's enable request bit enables and disables the drive.
+            if (param == POutputRegister && (((ulong)value & OutEnableReq) != 0) != (d->Enabled != 0)) node->Enable(d->Enabled == 0);
             // A written parameter is reported to the registered change handler.
             SysManager* mgr = node->Port->Mgr;
             if (mgr->ParamChanged != null)
@@ -132,13 +136,19 @@ namespace sFnd
         public static ulong Bits(INode* node, int param) => (ulong)Get(node, param);
         public static void SetBits(INode* node, int param, ulong bits) => node->Data->Params[param] = bits;
 
-        /// <summary>Raises alert bits on a node as the drive would on a fault; it also drops the enable.</summary>
+        /// <summary>Raises alert bits on a node as the drive would on a fault, logging it; it also drops the enable.</summary>
         public static void RaiseAlert(INode* node, ulong alertBits)
         {
             NodeData* d = node->Data;
             d->Advance();
             d->Params[PAlertRegister] = (ulong)d->Params[PAlertRegister] | alertBits;
             d->Params[PStatusAccum] = (ulong)d->Params[PStatusAccum] | StAlert;
+            // Each raised alert is logged with the node's time in ms and its lowest bit number.
+            if (d->AlertLogCount < 16)
+            {
+                d->AlertLogTime[d->AlertLogCount] = (uint)NowMs;
+                d->AlertLogReason[d->AlertLogCount++] = BitOperations.TrailingZeroCount(alertBits);
+            }
             d->Enabled = 0;
             d->Hold();
         }
@@ -325,6 +335,9 @@ namespace sFnd
             ulong rt = 0;
             if (Enabled != 0) rt |= Sim.StEnabled; else rt |= Sim.StNotReady;
             if ((ulong)Params[Sim.PAlertRegister] != 0) rt |= Sim.StAlert | Sim.StNotReady;
+            if ((rt & Sim.StNotReady) == 0) rt |= Sim.StReady;
+            if (Pending == 0) rt |= Sim.StMoveBufAvail;
+            if (Homing != 0) rt |= Sim.StHoming;
             if ((ulong)Params[Sim.PWarnRt] != 0) rt |= Sim.StWarning;
             if (Moving != 0) rt |= Sim.StInMotion; else rt |= Sim.StMoveDone;
             if (Moving == 0 && VelMove == 0 && Params[Sim.PPositionCmd] == MoveTo) rt |= Sim.StAtTarget;
@@ -643,6 +656,8 @@ namespace sFnd
         public int NodeId;
         /// <summary>Hardware platform (the wrapper's cliMNOptionReg._hwPlatforms).</summary>
         public int HwPlatform;
+        /// <summary>What the node reports about each parameter: the table of its node id.</summary>
+        public ParamDesc* Desc;
 
         public bool IsIp => NodeId is Sim.IdIpNative or Sim.IdIpHub or Sim.IdIp;
 
@@ -655,6 +670,7 @@ namespace sFnd
             n->NodeType = nodeType;
             n->NodeId = nodeId;
             n->HwPlatform = hwPlatform;
+            n->Desc = ParamDesc.For(nodeId);
             n->Port = port;
             n->Data = Sim.Alloc<NodeData>();
             n->Info = Sim.Alloc<IInfo>();
@@ -762,6 +778,8 @@ namespace sFnd
         {
             Data->Advance();
             Data->Enabled = on ? 1 : 0;
+            ulong outs = (ulong)Data->Params[Sim.POutputRegister];
+            Data->Params[Sim.POutputRegister] = on ? outs | Sim.OutEnableReq : outs & ~Sim.OutEnableReq;
             if (!on) Data->Hold();
             Data->UpdateStatus();
         }
@@ -834,12 +852,17 @@ namespace sFnd
                 foreach (int p in new[] { Sim.PFirmwareId, Sim.PEsmState, Sim.PSerialNumber, Sim.PHardwareRevision, Sim.PPartNumber, Sim.PFirmwareCode, Sim.PPositionMeas,
                     Sim.PVelocityMeas, Sim.PTorqueMeas, Sim.PTemperature, Sim.PRmsLevel, Sim.PBusVoltageMeas, Sim.PStatusRt, Sim.PPosnTracking })
                     d->Flags[p] = Sim.ReadOnly | Sim.Volatile;
+                foreach (int p in new[] { Sim.POutputRegister, Sim.PUserOutRegister, Sim.PAlertRegister, Sim.PWarnRt, Sim.PStatusAccum, Sim.PStatusRise, Sim.PStatusFall })
+                    d->Flags[p] = Sim.Volatile;
                 d->Params[Sim.PFirmwareId] = (NodeId << 8) | 1;   // device id and firmware model
                 d->Params[Sim.PSerialNumber] = 1000 + Port->NetNumber * 16 + (uint)Index;
                 d->Params[Sim.PFirmwareCode] = 0x5C10;
                 d->Params[Sim.PEncoderResolution] = 6400;
                 d->Params[Sim.PAccelLimit] = d->Params[Sim.PDecelLimit] = 100000;
                 d->Params[Sim.PVelocityLimit] = 10000;
+                d->Params[Sim.PJogVelocity] = 1000;
+                d->Params[Sim.PJogAccel] = 100000;
+                d->Params[Sim.PMoveFilterTc] = 200;
                 d->Params[Sim.PSpeedLimit] = 20000;
                 d->Params[Sim.PTorqueLimit] = 100;
                 d->Params[Sim.PTrackingErrorLimit] = 1000;
@@ -992,6 +1015,9 @@ namespace sFnd
         }
 
         public bool ParameterIsValid(uint index) => index < Sim.ParamCount;
+
+        /// <summary>What the node reports about a parameter, or null past the table.</summary>
+        public ParamDesc* ParameterDesc(uint index) => index < Sim.ParamCount ? Node->Desc + index : null;
 
         /// <summary>The EtherCAT object dictionary: EtherCAT drives (node id 0x0f) hold one, other nodes none.</summary>
         public EcEntry* EcDict;
@@ -1395,6 +1421,119 @@ namespace sFnd
             d->Advance();
             Results = default;
             Results.DurationMS = d->MoveMs;
+        }
+    }
+    #endregion
+
+    #region Parameter descriptions
+    /// <summary>
+    /// What a node reports about one parameter number: whether it holds it, its value type (the
+    /// wrapper's cliParamValueTypes), sign (cliSignTypes), size in bytes, unit (cliUnitTypes),
+    /// group (ParamGroups), the access level needed to write it (cliNodeAccessLevel), the scale
+    /// from base units and the base range. One table per node id, built once and shared by the
+    /// nodes of that kind.
+    /// </summary>
+    public unsafe struct ParamDesc
+    {
+        public byte Held, ValueType, Sign, Size, WriteAccess, UseMinMax;
+        public ushort Units, Group;
+        public double Scale, Min, Max;
+
+        /// <summary>Value types (the wrapper's cliParamValueTypes).</summary>
+        public const byte VtDouble = 0, VtInt = 1, VtUint = 2, VtString = 3, VtBitField = 4, VtHwVersion = 5, VtFwVersion = 6, VtShipout = 7;
+        /// <summary>Signs (cliSignTypes), access levels (cliNodeAccessLevel) and groups (ParamGroups) used here.</summary>
+        public const byte Unsigned = 0, Signed = 1, AccessTune = 1, AccessFull = 2;
+        public const ushort GrpTuning = 3, GrpMotion = 12, GrpConfig = 13, GrpIo = 14, GrpStatus = 15, GrpHoming = 17, GrpNetwork = 19;
+        /// <summary>Units (cliUnitTypes) used here.</summary>
+        public const ushort UBitField = 1, UTick = 2, UVolt = 6, UAmp = 7, UMsec = 9, URpm = 16, UTicksS2 = 33, UString = 30, UDegC = 27,
+            UFwVers = 22, UHwVers = 23, UShipoutVers = 38;
+
+        /// <summary>Registers: read and written as bits.</summary>
+        private static readonly int[] BitFields =
+        {
+            15, 35, 62, 72, 88, 99, 148, 149, 150, 168, 169, 170, 171, 175, 176, 177, 178, 179, 180, 181, 182, 184, 185, 186,
+            188, 191, 192, 193, 194, 195, 196, 198, 199, 200, 207, 265, 285, 286, 389, 390, 391, 392, 393, 394, 395, 396, 397,
+            398, 399, 400, 401, 402, 403, 404, 405, 406, 407, 408, 409, 411, 412, 428, 434, 436, 462, 511, 514, 518, 519, 527,
+            548, 549, 567, 568, 573, 587, 588, 592, 606, 647, 648, 649, 650, 658, 659, 660, 661, 662, 663, 664, 665, 666, 667,
+            668, 669, 670, 671, 672, 673, 674, 689, 690, 691, 692, 693, 694, 695, 696, 771, 772, 805, 818, 845, 846, 913, 914,
+            932, 1002, 1007, 1208, 1016, 1053, 1110, 1161, 1166, 1175, 1176, 1204, 1211, 1221, 1225, 1245, 1270, 1284, 1285, 1289,
+            1290, 1311, 1321, 1357, 1358, 1359, 1360, 1361, 1362, 1363, 1364, 1365, 1366, 1367, 1368, 1369, 1370, 1371, 1372,
+            1373, 1374, 1375, 1377, 1378, 1379, 1381, 1382, 1385, 1386, 1387, 1388, 1389, 1390, 1391, 1399, 1400, 1401, 1402,
+            1403, 1404, 1405, 1406, 1407, 1413, 1414, 1416, 1417, 1418, 1419, 1420, 1421, 1422, 1423, 1425, 1426, 1427, 1428,
+            1436, 1439, 1441, 1442, 1445, 1452, 1462, 1463, 1466,
+        };
+        /// <summary>Whole numbers: gains, counts, positions and distances.</summary>
+        private static readonly int[] Integers =
+        {
+            1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 17, 18, 19, 20, 23, 31, 59, 67, 68, 216, 217, 218, 224, 225, 226, 230, 267, 289,
+            295, 296, 297, 298, 300, 362, 363, 373, 374, 375, 376, 377, 378, 379, 380, 414, 415, 416, 417, 539, 910, 942, 994, 1017, 1040, 1041, 1117, 1160, 1162, 1163,
+            1164, 1165, 1184, 1209, 1229, 1293, 1409, 1412, 1465, 1467,
+        };
+        private static readonly int[] Unsigneds = { 352, 1005, 1268, 1269 };
+        /// <summary>Texts, each held in one of the node's text slots.</summary>
+        private static readonly int[] Strings = { 388, 517, 536, 537, 1384, 1424, 1468 };
+        /// <summary>Gains, writable at tuning level.</summary>
+        private static readonly int[] Gains = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 49, 1162, 1163, 1164, 1165 };
+        private static readonly int[] Positions = { 67, 68, 216, 217, 218, 224, 225, 414, 415, 416, 417, 347 };
+        private static readonly int[] Velocities = { 42, 69, 70, 161, 164, 213, 367 };
+        private static readonly int[] Accels = { 159, 160, 214, 344, 346 };
+        private static readonly int[] Times = { 25, 55, 83, 84, 187, 212, 227, 410 };
+        /// <summary>
+        /// Numbers the program computes itself from the node's other parameters (status accumulation,
+        /// input actions, tuning attack and g-stop, RMS peak, filtered velocity, homing distance,
+        /// application and effective gain values); a drive with a motor holds none of them.
+        /// </summary>
+        private static readonly int[] AppComputed =
+        {
+            41, 209, 210, 347, 367, 375, 376, 377, 378, 379, 380, 413, 553, 555, 1009, 1061, 1062, 1221, 1234, 1235, 1354,
+        };
+
+        private static readonly ParamDesc*[] s_tables = new ParamDesc*[256];
+
+        /// <summary>The table of a node id, built on first use.</summary>
+        public static ParamDesc* For(int nodeId)
+        {
+            lock (s_tables)
+            {
+                if (s_tables[nodeId & 255] == null) s_tables[nodeId & 255] = Build(nodeId);
+                return s_tables[nodeId & 255];
+            }
+        }
+
+        private static ParamDesc* Build(int nodeId)
+        {
+            ParamDesc* t = (ParamDesc*)NativeMemory.AllocZeroed((nuint)(Sim.ParamCount * sizeof(ParamDesc)));
+            for (int p = 0; p < Sim.ParamCount; p++)
+                t[p] = new ParamDesc { Held = 1, ValueType = VtDouble, Sign = Signed, Size = 8, WriteAccess = AccessFull, Scale = 1 };
+            foreach (int p in Integers) { t[p].ValueType = VtInt; t[p].Size = 4; }
+            foreach (int p in Unsigneds) { t[p].ValueType = VtUint; t[p].Size = 4; t[p].Sign = Unsigned; }
+            foreach (int p in BitFields) { t[p].ValueType = VtBitField; t[p].Size = 8; t[p].Sign = Unsigned; t[p].Units = UBitField; t[p].Group = GrpStatus; }
+            // The alert and warning registers run past 64 bits.
+            foreach (int p in new[] { 175, 176, 177, 178, 184, 434 }) t[p].Size = 16;
+            foreach (int p in Strings) { t[p].ValueType = VtString; t[p].Size = Sim.TextLen; t[p].Units = UString; }
+            t[Sim.PHardwareRevision] = t[Sim.PHardwareRevision] with { ValueType = VtHwVersion, Size = 4, Sign = Unsigned, Units = UHwVers };
+            t[516] = t[516] with { ValueType = VtFwVersion, Size = 4, Sign = Unsigned, Units = UFwVers };
+            t[504] = t[504] with { ValueType = VtShipout, Size = 4, Sign = Unsigned, Units = UShipoutVers };
+            foreach (int p in Gains) { t[p].WriteAccess = AccessTune; t[p].Group = GrpTuning; t[p].UseMinMax = 1; t[p].Min = -32768; t[p].Max = 32767; }
+            foreach (int p in Positions) { t[p].Units = UTick; t[p].Group = GrpMotion; }
+            foreach (int p in Velocities) { t[p].Units = URpm; t[p].Group = GrpMotion; }
+            foreach (int p in Accels) { t[p].Units = UTicksS2; t[p].Group = GrpMotion; }
+            foreach (int p in Times) t[p].Units = UMsec;
+            t[Sim.PTorqueLimit] = t[Sim.PTorqueLimit] with { UseMinMax = 1, Min = 0, Max = 100 };
+            t[Sim.PBusVoltageMeas].Units = UVolt;
+            t[Sim.PRmsLevel].Units = UAmp;
+            t[Sim.PTemperature].Units = UDegC;
+            // The node ids the program builds a motor drive for compute these themselves.
+            if (nodeId is Sim.IdSc or Sim.IdEc or Sim.IdIpNative or Sim.IdIp or 0x0b)
+                foreach (int p in AppComputed) t[p].Held = 0;
+            // EtherCAT and EtherNet/IP drives: the home sensor sense is the program's; an EtherCAT
+            // drive's commanded position and velocity, tracking error and velocity limit come from
+            // its object dictionary.
+            if (nodeId is Sim.IdEc or Sim.IdIpNative or Sim.IdIp) t[528].Held = 0;
+            if (nodeId == Sim.IdEc) foreach (int p in new[] { 67, 69, 161, 216 }) t[p].Held = 0;
+            // An I/O hub has no motor: its status accumulation is the program's.
+            if (nodeId == Sim.IdIpHub) t[1221].Held = 0;
+            return t;
         }
     }
     #endregion

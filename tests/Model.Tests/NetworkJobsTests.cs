@@ -102,6 +102,9 @@ namespace Model.Tests
             Assert.True(move.CanExecute(1000));
             move.Execute(1000);
 
+            // The move takes its profiled time; the value object holds its last read until refreshed.
+            SpinWait.SpinUntil(() => m_mgr.Ports(0).Nodes(0).Motion.MoveIsDone(), 5000);
+            commanded.Refresh();
             Assert.Equal(before + 1000, commanded.Value(), 3);
         }
             [Fact]

@@ -29,6 +29,41 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
         private bool m_disposed;
 
         /// <summary>
+        /// Statistics of one poller, refreshed for display once a second.
+        /// </summary>
+        public NetworkPollingStatistics(INetworkPoller networkPoller)
+        {
+            m_networkPoller = networkPoller;
+
+            // Restarts a cancelled poller and cancels a running one.
+            TogglePolling = new RelayCommandWrapper(() =>
+            {
+                if (m_networkPoller.IsCancelled)
+                {
+                    m_networkPoller.Restart();
+                }
+                else
+                {
+                    m_networkPoller.Cancel();
+                }
+            });
+            ResetStats = new RelayCommandWrapper(m_networkPoller.ResetPollingStatistics);
+            // The full refresh runs off the calling thread; IsManuallyRefreshing is true meanwhile.
+            ManualRefresh = new RelayCommandWrapper(async () =>
+            {
+                IsManuallyRefreshing = true;
+                await Task.Run(m_networkPoller.RefreshAll);
+                IsManuallyRefreshing = false;
+            });
+
+            m_networkPoller.IsCancelledChanged.AddHandler(NetworkPoller_CancelledChanged);
+
+            m_timer = new System.Timers.Timer(1000) { AutoReset = true };
+            m_timer.Elapsed += Timer_Elapsed;
+            m_timer.Start();
+        }
+
+        /// <summary>
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, so these notifications come
         /// from outside the UI thread.
         /// </summary>

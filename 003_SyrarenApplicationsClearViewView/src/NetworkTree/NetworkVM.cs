@@ -7,17 +7,18 @@ using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Networks;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.ViewModel.Node;
-using Syraren.Utilities.MvvmToolKit;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Syraren.Utilities.WeakEvents;
 
 namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
 {
-    public class NetworkVM : ObservableObject
+    public class NetworkVM : ObservableObject, IDisposable
     {
         private readonly INetwork m_network;
         private readonly INetworkTree m_networkTree;
 
         private string m_display;
+        private bool m_disposed;
 
         public string Display
         {
@@ -93,11 +94,11 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
                 {
                     stringBuilder.Append("Rear USB");
                 }
-                else if (m_network.NetworkSource == cliNodeNetSource.cliNodeNetSource_Application)
+                else if (m_network.NetworkSource == cliNodeNetSource.APP_NET)
                 {
                     stringBuilder.Append("SC Hub");
                 }
-                else if (cliNodeNetSource.cliNodeNetSource_Diagnostics == m_network.NetworkSource)
+                else if (cliNodeNetSource.DIAG_NET == m_network.NetworkSource)
                 {
                     stringBuilder.Append("Rear USB");
                 }
@@ -108,7 +109,7 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
 
                 stringBuilder.Append(": ONLINE");
             }
-            else if (m_network.NetState == NetworkStateEnum.NoPort)
+            else if (m_network.NetState == NetworkState.NoPort)
             {
                 stringBuilder.Append(": NO PORT");
             }
@@ -128,11 +129,17 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
             Nodes.Clear();
         }
 
-        protected override void Dispose(bool disposing)
+        public void Dispose()
         {
-            if (!IsDisposed)
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!m_disposed)
             {
-                base.Dispose(disposing);
+                m_disposed = true;
                 if (disposing)
                 {
                     m_network.PropertyChanged.RemoveHandler(Network_PropertyChangedHandler);

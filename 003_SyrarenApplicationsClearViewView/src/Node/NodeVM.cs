@@ -227,13 +227,13 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
 
             // && binds tighter than ||, so a shutdown wins outright, and e-stop alone also counts
             // as shutdown only on the three listed node IDs. For example, shutdown 0, e-stop 1 and
-            // enabled 1 on any other node type give EStopEnabled.
+            // enabled 1 on any other node type give EStopAndEnabled.
             if (ehshut || eStopEnabled && (m_node.NodeID == cliNodeIds.NODE_UCLTE_ECAM || m_node.NodeID == cliNodeIds.NODE_UCLTE_XM || m_node.NodeID == cliNodeIds.NODE_UCLTE_NEOM_A))
                 NodeState = NodeState.Shutdown;
             else if (eStopEnabled)
-                NodeState = (enabled ? NodeState.EStopEnabled : NodeState.EStopDisabled);
+                NodeState = (enabled ? NodeState.EStopAndEnabled : NodeState.EStopAndDisabled);
             else
-                NodeState = (enabled ? NodeState.DriveEnabled : NodeState.DriveDisabled);
+                NodeState = (enabled ? NodeState.Enabled : NodeState.Disabled);
         }
 
         #region IDisposable
@@ -326,10 +326,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
             if (!(IsIpHub = (node.NodeID == cliNodeIds.NODE_UCLTE_IH)))
             {
                 // All four fields must resolve, and any missing one aborts construction.
-                if (node.TryGetField(ParameterKeys.clipkStatus1Accum, "Enabled", out IParamField? enabledField)
-                    && node.TryGetField(ParameterKeys.clipkStatus1Accum, "InMotion", out IParamField? inMotionField)
-                    && node.TryGetField(ParameterKeys.clipkStatus1Accum, "MotionBlocked", out IParamField? motionBlockedField)
-                    && node.TryGetField(ParameterKeys.clipkStatus1Accum, "ShutdownState", out IParamField? shutdownField))
+                if (node.TryGetField(ParameterKeys.Status1Accum, "Enabled", out IParamField? enabledField)
+                    && node.TryGetField(ParameterKeys.Status1Accum, "InMotion", out IParamField? inMotionField)
+                    && node.TryGetField(ParameterKeys.Status1Accum, "MotionBlocked", out IParamField? motionBlockedField)
+                    && node.TryGetField(ParameterKeys.Status1Accum, "ShutdownState", out IParamField? shutdownField))
                 {
                     m_enabledField = enabledField;
                     m_inMotionField = inMotionField;
@@ -342,7 +342,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
                 }
             }
 
-            if (!node.TryGetParam(ParameterKeys.clipkMotorName, out IParameter<string>? motorName))
+            if (!node.TryGetParam(ParameterKeys.MotorName, out IParameter<string>? motorName))
             {
                 throw new ArgumentException("Node must support the MotorName parameter.", nameof(node));
             }
@@ -354,12 +354,12 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
 
             // A failed lookup is tolerated; the field stays null and the title falls back to the
             // motor name.
-            m_node.TryGetParam(ParameterKeys.clipkMotorFilename, out m_motorFilename);
+            m_node.TryGetParam(ParameterKeys.MotorFilename, out m_motorFilename);
 
             // if this not the I/O Hub or NveM, try to export the NVMOdified parameter (may not exist on old versions)
             if (!IsIpHub && node.NodeID != cliNodeIds.NODE_UCLTE_NEOM_A)
             {
-                m_node.TryGetParam(ParameterKeys.clipkNVMOdified, out m_nvModified);
+                m_node.TryGetParam(ParameterKeys.NvModified, out m_nvModified);
             }
 
             // This runs before m_networkName is assigned; the UpdateProperties call at the end of

@@ -39,7 +39,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             }
             else
             {
-                if (node.TryGetParamBase(sFndCLIWrapper.ParameterKeys.BOOTLOADER_INFO, out IParameterBase fwParam)
+                if (node.TryGetParamBase(sFndCLIWrapper.ParameterKeys.BldrVersionString, out IParameterBase fwParam)
                     && fwParam is IFirmwareVersionParam fwVersionParam)
                 {
                     // The parameter's text is copied once and not tracked, so a later change on

@@ -46,7 +46,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                 // A missing version parameter and one of another type both fall back to "?.?.?",
                 // so the line always has three parts. With neither the version nor the checksum
                 // present it reads as the name followed by "?.?.? 0x0000".
-                if (node.TryGetParamBase(sFndCLIWrapper.ParameterKeys.FIRMWARE_VERSION, out IParameterBase fwParam))
+                if (node.TryGetParamBase(sFndCLIWrapper.ParameterKeys.FirmwareVersion, out IParameterBase fwParam))
                 {
                     if (fwParam is IFirmwareVersionParam fwVersionParam)
                     {
@@ -67,7 +67,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                 // The checksum text comes from a parameter view model made by the factory, so it
                 // appears in that model's display format rather than as a raw number. When the
                 // factory cannot find the parameter, "0x0000" is used instead.
-                var (found, romSumParameter) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.ROM_CHECKSUM, ParamNameFormat.DisplayLong);
+                var (found, romSumParameter) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.RomSum, ParamNameFormat.DisplayLong);
 
                 if (found)
                 {

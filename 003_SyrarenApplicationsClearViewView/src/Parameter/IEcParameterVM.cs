@@ -56,7 +56,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter {
         [SuppressMessage("Globalization", "CA1303:Do not pass literals as localized parameters", Justification = "<Pending>")]
         string Units { get; }
 
-        ParamViewModeEnum ParamViewMode { get; set; }
+        ParamViewMode ParamViewMode { get; set; }
 
         void Refresh();
 

@@ -20,23 +20,23 @@ public interface IParamVMFactory
     /// Looks the parameter up by key on the node. The name format defaults to the long display
     /// form, and nameOverride, formatString and both unit overrides default to null.
     /// </summary>
-    public ValueTuple<bool, IParameterVM> TryCreate(INode node, ParameterKeys key, ParamNameFormat nameFormat = ParamNameFormat.DisplayLong,
+    public (bool success, IParameterVM vm) TryCreate(INode node, ParameterKeys key, ParamNameFormat nameFormat = ParamNameFormat.DisplayLong,
         string formatString = null, string nameOverride = null, string unitOverrideCnts = null, string unitOverrideRPM = null);
 
     /// <summary>
     /// Takes the parameter object itself instead of a key. Create below takes the same inputs but
     /// returns the view model directly, with the name format as its last optional argument.
     /// </summary>
-    public ValueTuple<bool, IParameterVM> TryCreate(INode node, INodeParameterBase parameterBase, string parameterName = null, string formatString = null, string unitOverrideCnts = null, string unitOverrideRPM = null);
+    public (bool success, IParameterVM vm) TryCreate(INode node, INodeParameterBase parameterBase, string parameterName = null, string formatString = null, string unitOverrideCnts = null, string unitOverrideRPM = null);
     public IParameterVM Create(INode node, INodeParameterBase parameterBase, string parameterName = null, string formatString = null, string unitOverrideCnts = null, string unitOverrideRPM = null, ParamNameFormat nameFormat = ParamNameFormat.DisplayLong);
     /// <summary>
     /// Shadow counterparts return IParamShadowVM. canModifyAlways defaults to false and is their
     /// only extra option; they take no unit overrides.
     /// </summary>
-    public ValueTuple<bool, IParamShadowVM> TryCreateShadow(INode node, ParameterKeys key, ParamNameFormat nameFormat = ParamNameFormat.DisplayLong,
+    public (bool success, IParamShadowVM vm) TryCreateShadow(INode node, ParameterKeys key, ParamNameFormat nameFormat = ParamNameFormat.DisplayLong,
         string formatString = null, string nameOverride = null, bool canModifyAlways = false);
 
-    public ValueTuple<bool, IParamShadowVM> TryCreateShadow(INode node, INodeParameterBase parameterBase, string parameterName = null, string formatString = null,
+    public (bool success, IParamShadowVM vm) TryCreateShadow(INode node, INodeParameterBase parameterBase, string parameterName = null, string formatString = null,
         bool canModifyAlways = false);
 
     public IParamShadowVM CreateShadow(INode node, INodeParameterBase parameterBase, string parameterName = null, string formatString = null,

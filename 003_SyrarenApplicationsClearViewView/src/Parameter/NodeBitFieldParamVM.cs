@@ -151,7 +151,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
         {
             get { return m_formatString; }
             // Always throws, because the format is fixed by the parameter size.
-            set { throw new InvalidOperationException($"Cannot set {nameof(FormatString)} for a {nameof(BitFieldParamVM<long>)}."); }
+            set { throw new InvalidOperationException($"Cannot set {nameof(FormatString)} for a {nameof(NodeBitFieldParamVM)}."); }
         }
 
         #endregion FormatString (IParameterVM)

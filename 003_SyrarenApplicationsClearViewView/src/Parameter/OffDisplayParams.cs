@@ -33,7 +33,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 				sFndCLIWrapper.ParameterKeys.PWM_FREQ_HZ_2,
 				sFndCLIWrapper.ParameterKeys.SENSOR_LOAD_LIMIT_THRESHOLD_1,
 				sFndCLIWrapper.ParameterKeys.SENSOR_LOAD_LIMIT_THRESHOLD_2,
-				sFndCLIWrapper.ParameterKeys.MOVE_VEL_LIMIT,
+				sFndCLIWrapper.ParameterKeys.VelocityLimit,
 				sFndCLIWrapper.ParameterKeys.HARDWARE_TIMEOUT,
 				sFndCLIWrapper.ParameterKeys.HOMING_FINAL_MIN_VELOCITY_2,
 				sFndCLIWrapper.ParameterKeys.HOMING_POST_LATCH_DISTANCE_2,
@@ -43,10 +43,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 				sFndCLIWrapper.ParameterKeys.SENSOR_TEACH_VEL_LIM,
 				sFndCLIWrapper.ParameterKeys.MOVE_JRK_LIMIT,
 				sFndCLIWrapper.ParameterKeys.SENSOR_TEACH_DISTANCE_LIMIT,
-				sFndCLIWrapper.ParameterKeys.MOVE_PLANNER_DECEL_LIMIT,
+				sFndCLIWrapper.ParameterKeys.DecelLimit,
 				sFndCLIWrapper.ParameterKeys.MOVE_HMM_INDEX_DISTANCE_5,
-				sFndCLIWrapper.ParameterKeys.MOTION_VEL_LIMIT,
-				sFndCLIWrapper.ParameterKeys.MOVE_PLANNER_ACCEL_LIMIT,
+				sFndCLIWrapper.ParameterKeys.VelocityLimit,
+				sFndCLIWrapper.ParameterKeys.AccelLimit,
 				sFndCLIWrapper.ParameterKeys.MOVE_VEL_LIMIT_2
 			};
 
@@ -56,7 +56,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 		static readonly HashSet<sFndCLIWrapper.ParameterKeys> OffWhenNeg = 
 			new() { 
 				sFndCLIWrapper.ParameterKeys.HOMING_COB_LIMIT_X,
-				sFndCLIWrapper.ParameterKeys.HOMING_SENSOR_OFFSET
+				sFndCLIWrapper.ParameterKeys.HomingOffset
 			};
 
 		internal static OffValueFormatter<T>? OffFormat<T>(sFndCLIWrapper.ParameterKeys key, string? formatString) where T : IConvertible, IComparable

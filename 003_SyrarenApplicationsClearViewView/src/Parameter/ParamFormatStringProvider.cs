@@ -101,26 +101,26 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 				case sFndCLIWrapper.cliUnitTypes.PERCENT_SIX_4: // Torque limit
 					return TRQ_LIMIT_FORMAT;
 
-				case sFndCLIWrapper.cliUnitTypes.RPM: // RPM
+				case sFndCLIWrapper.cliUnitTypes.VEL_RPM: // RPM
 					return INT_COMMA_FORMAT;
 
-				case sFndCLIWrapper.cliUnitTypes.VOLTAGE:
+				case sFndCLIWrapper.cliUnitTypes.VOLT:
 					return VOLT_FORMAT;
 
-				case sFndCLIWrapper.cliUnitTypes.COUNTS: // Position counts
-				case sFndCLIWrapper.cliUnitTypes.COUNTS_PER_S: // Velocity counts
-				case sFndCLIWrapper.cliUnitTypes.COUNTS_PER_S_2: // Acceleration counts
+				case sFndCLIWrapper.cliUnitTypes.DX_TICK: // Position counts
+				case sFndCLIWrapper.cliUnitTypes.VEL_TICKS_S: // Velocity counts
+				case sFndCLIWrapper.cliUnitTypes.VEL_TICKS_S2: // Acceleration counts
 				case sFndCLIWrapper.cliUnitTypes.COUNTS_PER_S_3: // Jerk counts
 					return INT_COMMA_FORMAT;
 
-				case sFndCLIWrapper.cliUnitTypes.STRING_CHAR:
+				case sFndCLIWrapper.cliUnitTypes.STRING:
 					return STRING_FORMAT;
 
-				case sFndCLIWrapper.cliUnitTypes.MILLISECONDS: // Time
-				case sFndCLIWrapper.cliUnitTypes.SECONDS: // Hard Timeout
+				case sFndCLIWrapper.cliUnitTypes.TIME_MSEC: // Time
+				case sFndCLIWrapper.cliUnitTypes.TIME_S: // Hard Timeout
 				case sFndCLIWrapper.cliUnitTypes.PER_MILLISECOND: // Load sensor process time
 				case sFndCLIWrapper.cliUnitTypes.VOLTAGE_PER_S: // Load Loop Rate
-				case sFndCLIWrapper.cliUnitTypes.MICROSECONDS:
+				case sFndCLIWrapper.cliUnitTypes.TIME_USEC:
 					return DOUBLE_FORMAT;
 
 				// Integer types print grouped with no decimals, and so do double parameters whose

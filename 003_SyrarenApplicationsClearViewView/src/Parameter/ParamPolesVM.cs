@@ -50,8 +50,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
           m_motorType = factory.Create(
             node: node,
             key: ParameterKeys.PrmMotorType,
-            name: "MotorType",
-            paramViewMode: null
+            fieldKey: "MotorType"
           );
 
           // A motor-type change only relabels; it does not recompute the shown value here.

@@ -14,6 +14,7 @@ using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Parameters.EtherCAT;
 using Syraren.Applications.ClearView.ViewModel.Units;
 using Syraren.Applications.ClearView.ViewModel.Units.Conversion;
+using Syraren.Applications.ClearView.ViewModel.Parameter.EtherCAT;
 using Syraren.Applications.ClearView.ViewModel.Units.Display;
 using Syraren.Utilities.Logging;
 
@@ -139,7 +140,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             {
                 // The network MAC address gets its own editor; every other bit field uses the
                 // generic bit-field view model.
-                if(bitFieldParam.ParamKey == sFndCLIWrapper.ParameterKeys.SYNCNET_MAC_ADDR)
+                if(bitFieldParam.ParamKey == sFndCLIWrapper.ParameterKeys.MAC_ADDRESS_STR)
                 {
                     vm = new MacAddressVM(bitFieldParam, parameterName);
                 }
@@ -291,7 +292,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             IUnitDisplay display = UnitDisplayNone.Instance;
             IUnitConverter<T> converter = UnitConverterNoOp<T>.Instance;
 
-            if (parameter.ParamKey == sFndCLIWrapper.ParameterKeys.REG_MON_VAR_1 || parameter.ParamKey == sFndCLIWrapper.ParameterKeys.REG_MON_VAR_2)
+            if (parameter.ParamKey == sFndCLIWrapper.ParameterKeys.MonitorVariable || parameter.ParamKey == sFndCLIWrapper.ParameterKeys.MonitorVariable1)
             {
                 // Monitor-variable keys get their own editor. The casts require a
                 // ParamApplication<ushort> with T equal to ushort; any other type throws
@@ -372,9 +373,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                     // expected to have. A key arriving with a different T throws
                     // InvalidCastException.
                     return new IndexCountVM((INodeParameter<int>)parameter, parameterName, display, (IUnitConverter<int>)converter, formatString);
-                case sFndCLIWrapper.ParameterKeys.IP_ADDRESS:
-                case sFndCLIWrapper.ParameterKeys.IP_SUBNET_MASK:
-                case sFndCLIWrapper.ParameterKeys.IP_DEFAULT_GATEWAY:
+                case sFndCLIWrapper.ParameterKeys.IP_ADDRESS_DFU:
+                case sFndCLIWrapper.ParameterKeys.NETWORK_MASK_DFU:
+                case sFndCLIWrapper.ParameterKeys.GATEWAY_ADDRESS_DFU:
                 case sFndCLIWrapper.ParameterKeys.IP_SETTINGS:
                 case sFndCLIWrapper.ParameterKeys.IP_DELAY:
                     // All IP-related keys share one editor, which is told whether the node is an
@@ -384,15 +385,15 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                     // required may be null here: the as cast yields null when no companion was
                     // found or when it is not an int parameter.
                     return new TrkErrLimParamVM((INodeParameter<int>)parameter, parameterName, required as INodeParameter<int>, display, (IUnitConverter<int>)converter, node.NodeID, formatString);
-                case sFndCLIWrapper.ParameterKeys.STAT_POWERED_ON_TIME:
+                case sFndCLIWrapper.ParameterKeys.OnTime:
                     // The last argument is true only for nodes whose NodeID is Axis2404.
                     return new PoweredOnTimeVM((INodeParameter<double>)parameter, parameterName, display, (IUnitConverter<double>)converter, formatString, node.NodeID == sFndCLIWrapper.cliNodeIds.Axis2404);
-                case sFndCLIWrapper.ParameterKeys.REG_MON_AMPL_1:
-                case sFndCLIWrapper.ParameterKeys.REG_MON_AMPL_2:
+                case sFndCLIWrapper.ParameterKeys.MonitorAmplitude:
+                case sFndCLIWrapper.ParameterKeys.MonitorAmplitude1:
                     // required follows the same null-or-int rule as in the tracking-error case,
                     // and the parameter must be a ParamApplication<double>.
                     return new MonAmplParamVM((ParamApplication<double>)parameter, parameterName, required as INodeParameter<int>, display, (IUnitConverter<double>)converter, formatString);
-                case sFndCLIWrapper.ParameterKeys.SAMPLE_RATE:
+                case sFndCLIWrapper.ParameterKeys.SampleRate:
                     return new SampleRateVM((INodeParameter<double>)parameter, parameterName, display, (IUnitConverter<double>)converter, formatString);
                 default:
                     // Every other key gets the generic typed view model with the display and
@@ -415,7 +416,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             IUnitDisplay display = UnitDisplayNone.Instance;
             IUnitConverter<T> converter = UnitConverterNoOp<T>.Instance;
 
-            if (parameter.ParamKey == sFndCLIWrapper.ParameterKeys.REG_MON_VAR_1 || parameter.ParamKey == sFndCLIWrapper.ParameterKeys.REG_MON_VAR_2)
+            if (parameter.ParamKey == sFndCLIWrapper.ParameterKeys.MonitorVariable || parameter.ParamKey == sFndCLIWrapper.ParameterKeys.MonitorVariable1)
             {
                 return new MonVarParamShadowVM((ParamApplication<ushort>)parameter, parameterName, display, (IUnitConverter<ushort>)converter, formatString);
             }
@@ -482,15 +483,15 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                     return new IndexCountShadowVM((INodeParameter<int>)parameter, parameterName, display, (IUnitConverter<int>)converter, formatString);
                 case sFndCLIWrapper.ParameterKeys.TRK_TARGET_ERROR_THRESH:
                     return new TrkErrLimParamShadowVM((INodeParameter<int>)parameter, parameterName, required as INodeParameter<int>, display, (IUnitConverter<int>)converter, node.NodeID, formatString);
-                case sFndCLIWrapper.ParameterKeys.STAT_POWERED_ON_TIME:
+                case sFndCLIWrapper.ParameterKeys.OnTime:
                     return new PoweredOnTimeShadowVM<T>((INodeParameter<double>)parameter, parameterName, display, (IUnitConverter<double>)converter, formatString, node.NodeID == sFndCLIWrapper.cliNodeIds.Axis2404);
-                case sFndCLIWrapper.ParameterKeys.REG_MON_AMPL_1:
-                case sFndCLIWrapper.ParameterKeys.REG_MON_AMPL_2:
+                case sFndCLIWrapper.ParameterKeys.MonitorAmplitude:
+                case sFndCLIWrapper.ParameterKeys.MonitorAmplitude1:
 
                     return new MonAmplParamShadowVM((ParamApplication<double>)parameter, parameterName, required as INodeParameter<int>, display, (IUnitConverter<double>)converter, formatString);
-                case sFndCLIWrapper.ParameterKeys.IP_ADDRESS:
-                case sFndCLIWrapper.ParameterKeys.IP_SUBNET_MASK:
-                case sFndCLIWrapper.ParameterKeys.IP_DEFAULT_GATEWAY:
+                case sFndCLIWrapper.ParameterKeys.IP_ADDRESS_DFU:
+                case sFndCLIWrapper.ParameterKeys.NETWORK_MASK_DFU:
+                case sFndCLIWrapper.ParameterKeys.GATEWAY_ADDRESS_DFU:
                 case sFndCLIWrapper.ParameterKeys.IP_SETTINGS:
                 case sFndCLIWrapper.ParameterKeys.IP_DELAY:
                     // Only the IP shadow editor receives canModifyAlways.

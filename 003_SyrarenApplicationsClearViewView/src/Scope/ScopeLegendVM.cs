@@ -53,12 +53,12 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
         /// </summary>
         public bool IsIp
         {
-            get => m_node.NodeID == sFndCLIWrapper.cliNodeIds.cliNodeId_IP;
+            get => m_node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP;
         }
 
         public bool IsNotIp
         {
-            get => m_node.NodeID != sFndCLIWrapper.cliNodeIds.cliNodeId_IP;
+            get => m_node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP;
         }
 
         #region IDispose implementation

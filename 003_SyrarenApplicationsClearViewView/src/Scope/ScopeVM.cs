@@ -46,8 +46,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 		/// Index 0 of ScopeVariableDetails is swapped between this entry and FollowingErrInfo; both
 		/// carry the same variable and F3 key and differ only in description.
 		/// </summary>
-		private static readonly ScopeVariableInfo PositionErrInfo = new ScopeVariableInfo(ScopeVariable.PositionError, "Position Error", ScopeVariableGroup.Standard, Key.F3);
-		private static readonly ScopeVariableInfo FollowingErrInfo = new ScopeVariableInfo(ScopeVariable.PositionError, "Following Error", ScopeVariableGroup.Standard, Key.F3);
+		private static readonly ScopeVariableInfo PositionErrInfo = new ScopeVariableInfo(ScopeVariable.PosnErr, "Position Error", ScopeVariableGroup.Standard, Key.F3);
+		private static readonly ScopeVariableInfo FollowingErrInfo = new ScopeVariableInfo(ScopeVariable.PosnErr, "Following Error", ScopeVariableGroup.Standard, Key.F3);
 		/// <summary>
 		/// Static and shared by every instance: entries added for unknown monitor values, and the
 		/// index 0 swap, persist for all later view models. Group decides visibility in MonVar0List
@@ -56,29 +56,29 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 		/// </summary>
 		internal static List<ScopeVariableInfo> ScopeVariableDetails = new List<ScopeVariableInfo>
 		{
-			new ScopeVariableInfo(ScopeVariable.PositionError, "Position Error", ScopeVariableGroup.Standard, Key.F3),
+			new ScopeVariableInfo(ScopeVariable.PosnErr, "Position Error", ScopeVariableGroup.Standard, Key.F3),
 			new ScopeVariableInfo(ScopeVariable.VelCmd, "Velocity, Commanded", ScopeVariableGroup.Standard, Key.F4),
-			new ScopeVariableInfo(ScopeVariable.TorquePeak, "Torque Measured, Peak", ScopeVariableGroup.Standard, Key.F5),
-			new ScopeVariableInfo(ScopeVariable.TorqueMeas, "Torque Measured", ScopeVariableGroup.Internal),
-			new ScopeVariableInfo(ScopeVariable.TorqueUtil, "Torque Utilization", ScopeVariableGroup.Firmware2R0, Key.F6),
-			new ScopeVariableInfo(ScopeVariable.VelocityErrorGated, "Velocity Error, Gated", ScopeVariableGroup.Firmware2R0),
-			new ScopeVariableInfo(ScopeVariable.VelocityError, "Velocity Error", ScopeVariableGroup.Firmware1R0),
-			new ScopeVariableInfo(ScopeVariable.BusVoltage, "Bus Voltage", ScopeVariableGroup.Standard),
-			new ScopeVariableInfo(ScopeVariable.MaxPhaseVoltage, "Max Phase Voltage", ScopeVariableGroup.Standard),
-			new ScopeVariableInfo(ScopeVariable.CurrentCmd, "Torque, Commanded", ScopeVariableGroup.Standard),
-			new ScopeVariableInfo(ScopeVariable.PositionActual, "Position, Measured", ScopeVariableGroup.Standard),
-			new ScopeVariableInfo(ScopeVariable.AccelerationCmd, "Acceleration, Commanded", ScopeVariableGroup.Standard),
-			new ScopeVariableInfo(ScopeVariable.JerkCmd, "Jerk, Commanded", ScopeVariableGroup.Standard),
-			new ScopeVariableInfo(ScopeVariable.TorquePeakError, "Torque Error, Peak", ScopeVariableGroup.Standard),
-			new ScopeVariableInfo(ScopeVariable.TorqueError, "Torque Error", ScopeVariableGroup.Internal),
-			new ScopeVariableInfo(ScopeVariable.VelocityActual, "Velocity, Measured", ScopeVariableGroup.Standard),
+			new ScopeVariableInfo(ScopeVariable.TrqMeasPeak, "Torque Measured, Peak", ScopeVariableGroup.Standard, Key.F5),
+			new ScopeVariableInfo(ScopeVariable.TrqMeas, "Torque Measured", ScopeVariableGroup.Internal),
+			new ScopeVariableInfo(ScopeVariable.TrqCmdUtil, "Torque Utilization", ScopeVariableGroup.Firmware2R0, Key.F6),
+			new ScopeVariableInfo(ScopeVariable.VelErrGated, "Velocity Error, Gated", ScopeVariableGroup.Firmware2R0),
+			new ScopeVariableInfo(ScopeVariable.VelErr, "Velocity Error", ScopeVariableGroup.Firmware1R0),
+			new ScopeVariableInfo(ScopeVariable.BusVolts, "Bus Voltage", ScopeVariableGroup.Standard),
+			new ScopeVariableInfo(ScopeVariable.MaxPhaseVolts, "Max Phase Voltage", ScopeVariableGroup.Standard),
+			new ScopeVariableInfo(ScopeVariable.TrqCmd, "Torque, Commanded", ScopeVariableGroup.Standard),
+			new ScopeVariableInfo(ScopeVariable.PosnMeas, "Position, Measured", ScopeVariableGroup.Standard),
+			new ScopeVariableInfo(ScopeVariable.AccCmd, "Acceleration, Commanded", ScopeVariableGroup.Standard),
+			new ScopeVariableInfo(ScopeVariable.JrkCmd, "Jerk, Commanded", ScopeVariableGroup.Standard),
+			new ScopeVariableInfo(ScopeVariable.TrqTrackingPeak, "Torque Error, Peak", ScopeVariableGroup.Standard),
+			new ScopeVariableInfo(ScopeVariable.TrqErr, "Torque Error", ScopeVariableGroup.Internal),
+			new ScopeVariableInfo(ScopeVariable.VelMeas, "Velocity, Measured", ScopeVariableGroup.Standard),
 			new ScopeVariableInfo(ScopeVariable.Integrator, "Integrator", ScopeVariableGroup.Expert),
-			new ScopeVariableInfo(ScopeVariable.CurrentDMeasured, "Current D, Measured", ScopeVariableGroup.Expert),
-			new ScopeVariableInfo(ScopeVariable.SineIn, "Sine R", ScopeVariableGroup.Expert),
-			new ScopeVariableInfo(ScopeVariable.VoltageD, "Volts D", ScopeVariableGroup.Expert),
-			new ScopeVariableInfo(ScopeVariable.VoltageQ, "Volts Q", ScopeVariableGroup.Expert),
-			new ScopeVariableInfo(ScopeVariable.SNG, "SGN (Vel)", ScopeVariableGroup.Expert),
-			new ScopeVariableInfo(ScopeVariable.TrajTargetPos, "Target Position (0x607A)", ScopeVariableGroup.Internal)
+			new ScopeVariableInfo(ScopeVariable.DCurrentMeas, "Current D, Measured", ScopeVariableGroup.Expert),
+			new ScopeVariableInfo(ScopeVariable.SineR, "Sine R", ScopeVariableGroup.Expert),
+			new ScopeVariableInfo(ScopeVariable.VoltsD, "Volts D", ScopeVariableGroup.Expert),
+			new ScopeVariableInfo(ScopeVariable.VoltsQ, "Volts Q", ScopeVariableGroup.Expert),
+			new ScopeVariableInfo(ScopeVariable.SgnCmdStep, "SGN (Vel)", ScopeVariableGroup.Expert),
+			new ScopeVariableInfo(ScopeVariable.ECatTargetPosition, "Target Position (0x607A)", ScopeVariableGroup.Internal)
 		};
 		private readonly INode m_node;
 		private readonly ISwScope m_swScope;
@@ -138,9 +138,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			if (node == null) throw new ArgumentNullException(nameof(node));
 			// Only the three node IDs listed may open this view unless the SoftwareDeveloper
 			// setting is on; any other node throws NotSupportedException.
-			if (node.NodeID != cliNodeIds.NodeTypeIdClearPathEcSln &&
+			if (node.NodeID != cliNodeIds.NODEID_EC &&
 			    node.NodeID != cliNodeIds.NodeTypeIdClearPathEcMdln &&
-				node.NodeID != cliNodeIds.NodeTypeIDClearPathEtherNetIP)
+				node.NodeID != cliNodeIds.NODEID_IP)
 				if (!settings.SoftwareDeveloper())
 					throw new NotSupportedException("Window not supported for non-EC/IP motors.");
 
@@ -197,10 +197,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			// Channel 0 is set up only if both its variable and its filter parameters exist;
 			// otherwise MonVar0, MonFilter0 and MonAmplitude0 stay null and the UI getters return
 			// 0 or null.
-			if (m_node.TryGetParam(ParameterKeys.ScopeMonitorVr0, out m_monVar0) &&
-				m_node.TryGetParam(ParameterKeys.ScopeMonitorFr0, out m_monFilt0))
+			if (m_node.TryGetParam(ParameterKeys.MonitorVariable, out m_monVar0) &&
+				m_node.TryGetParam(ParameterKeys.MonitorFiltered, out m_monFilt0))
 			{
-				MonFilter0 = paramVmFactory.TryCreate(node, m_monFilt0, string.Empty).Result;
+				MonFilter0 = paramVmFactory.TryCreate(node, m_monFilt0, string.Empty).vm;
 				m_monVar0.ValueChanged.AddHandler(MonVar0_Changed);
 
 				// The amplitude view model is built only when the amplitude parameter is a
@@ -218,9 +218,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 
 					var scopeVariableInfo = ScopeVariableDetails.First(x => x.VariableInt == m_monVar0.Value);
 					MonVar0 = paramVmFactory.TryCreate(m_node, m_monVar0, scopeVariableInfo.Description,
-						m_styleSelector.CurrentStyle == UnitStyle.Rpm ? scopeVariableInfo.FormatStringRpm : scopeVariableInfo.FormatStringCounts).Result;
+						m_styleSelector.CurrentStyle == UnitStyle.Rpm ? scopeVariableInfo.FormatStringRpm : scopeVariableInfo.FormatStringCounts).vm;
 					MonAmplitude0 = paramVmFactory.TryCreate(m_node, appMpd0, scopeVariableInfo.Description,
-						m_styleSelector.CurrentStyle == UnitStyle.Rpm ? scopeVariableInfo.FormatStringRpm : scopeVariableInfo.FormatStringCounts).Result;
+						m_styleSelector.CurrentStyle == UnitStyle.Rpm ? scopeVariableInfo.FormatStringRpm : scopeVariableInfo.FormatStringCounts).vm;
 				}
 
 				// Runs the change handler once so the amplitude format string and the list
@@ -230,10 +230,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 
 			// Same setup for channel index 1, shown as Ch 2; this channel also supplies the format
 			// string of the trigger level.
-			if (m_node.TryGetParam(ParameterKeys.ScopeMonitorVr1, out m_monVar1) &&
-				m_node.TryGetParam(ParameterKeys.ScopeMonitorFr1, out m_monFilt1))
+			if (m_node.TryGetParam(ParameterKeys.MonitorVariable1, out m_monVar1) &&
+				m_node.TryGetParam(ParameterKeys.MonitorFiltered1, out m_monFilt1))
 			{
-				MonFilter1 = paramVmFactory.TryCreate(node, m_monFilt1, string.Empty).Result;
+				MonFilter1 = paramVmFactory.TryCreate(node, m_monFilt1, string.Empty).vm;
 				m_monVar1.ValueChanged.AddHandler(MonVar1_Changed);
 
 				if (m_monAmplPerDiv1 is ParamApplication<double> appMpd1)
@@ -245,9 +245,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 					}
 					var scopeVariableInfo = ScopeVariableDetails.First(x => x.VariableInt == m_monVar1.Value);
 					MonVar1 = paramVmFactory.TryCreate(m_node, m_monVar1, scopeVariableInfo.Description,
-						m_styleSelector.CurrentStyle == UnitStyle.Rpm ? scopeVariableInfo.FormatStringRpm : scopeVariableInfo.FormatStringCounts).Result;
+						m_styleSelector.CurrentStyle == UnitStyle.Rpm ? scopeVariableInfo.FormatStringRpm : scopeVariableInfo.FormatStringCounts).vm;
 					MonAmplitude1 = paramVmFactory.TryCreate(m_node, appMpd1, scopeVariableInfo.Description,
-						m_styleSelector.CurrentStyle == UnitStyle.Rpm ? scopeVariableInfo.FormatStringRpm : scopeVariableInfo.FormatStringCounts).Result;
+						m_styleSelector.CurrentStyle == UnitStyle.Rpm ? scopeVariableInfo.FormatStringRpm : scopeVariableInfo.FormatStringCounts).vm;
 				}
 
 				MonVar1_Changed(this, EventArgs.Empty);
@@ -256,7 +256,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 
 			// OpMode can be null when the node has no operating mode field; OpModeValue then
 			// reports SoftwareCommand.
-			OpMode = fieldVmFactory.TryCreate(node, ParameterKeys.OperatingMode, "Mode").Result;
+			OpMode = fieldVmFactory.TryCreate(node, ParameterKeys.OperatingMode, "Mode").Item2;
 			OpMode?.ValueChanged.AddHandler(OpMode_ValueChanged);
 			OpMode?.ValueChanged.AddHandler(UpdateInputLabels);
 
@@ -274,7 +274,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 				// Created with the "Trigger Level" label, but TriggerLevelUnits_Changed two lines
 				// below replaces it with a view model made without a label and formatted for
 				// channel 1.
-				TriggerLevel = paramVmFactory.TryCreate(node, m_swScope.TriggerLevel, "Trigger Level").Result;
+				TriggerLevel = paramVmFactory.TryCreate(node, m_swScope.TriggerLevel, "Trigger Level").vm;
 			}
 			m_swScope.TriggerLevel?.UnitsChanged.AddHandler(TriggerLevelUnits_Changed);
 			TriggerLevelUnits_Changed(this, EventArgs.Empty);
@@ -286,7 +286,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			m_envelope = false;
 			// Free trigger mode starts stopped; every other mode starts acquiring. StopDataAcq
 			// does nothing while an auto-tune is running.
-			if (Settings.TriggerMode == (int)TriggerModeEnum.TmFree)
+			if (Settings.TriggerMode == (int)TriggerModeEnum.CONTINUOUS)
 			{
 				StopDataAcq();
 			}
@@ -350,11 +350,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			OnPropertyChanged(nameof(IOOverrideTooltipText));
 		}
 
-		public bool HasFullAccess => m_accessLevel.Current >= AccessLevel.FullAccess;
+		public bool HasFullAccess => m_accessLevel.Current >= cliNodeAccessLevel.FULL;
 
-        public bool IsIp => m_node.NodeID == cliNodeIds.NodeTypeIDClearPathEtherNetIP;
+        public bool IsIp => m_node.NodeID == cliNodeIds.NODEID_IP;
 
-        public bool IsNotIp => m_node.NodeID != cliNodeIds.NodeTypeIDClearPathEtherNetIP;
+        public bool IsNotIp => m_node.NodeID != cliNodeIds.NODEID_IP;
 
         /// <summary>
         /// Reapplies the RPM or counts format string to both amplitude view models, and the channel
@@ -419,7 +419,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			{
 				switch (m_node.NodeID)
 				{
-					case cliNodeIds.NodeTypeIdClearPathSc:
+					case cliNodeIds.NODEID_CS:
 					case cliNodeIds.ClearpathSdHb:
 						switch (OpModeValue)
 						{
@@ -437,13 +437,12 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 								break;
 						}
 						break;
-					case cliNodeIds.NodeTypeIDClearPathEtherNetIP:
+					case cliNodeIds.NODEID_IP:
 						InputALabel = "Input A";
 						InputBLabel = "Input B";
 						break;
 
-					case cliNodeIds.NodeTypeIdClearPathEcSln:
-					case cliNodeIds.NodeTypeIdClearPathEcMdln:
+					case cliNodeIds.NODEID_EC:
 						// For the EtherDrive node types, an IO field value of 1 shows the line as
 						// an output; any other value, or a missing field, shows it as an input.
 						InputALabel = m_ecIoAState?.Value == 1 ? "Output A" : "Input A";
@@ -480,8 +479,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 		}
 
 		/// <summary>
-		/// Backed by Settings.TriggerMode as an int. Only leaving TmFree starts acquisition here;
-		/// entering TmFree does not stop it in this setter.
+		/// Backed by Settings.TriggerMode as an int. Only leaving CONTINUOUS starts acquisition here;
+		/// entering CONTINUOUS does not stop it in this setter.
 		/// </summary>
 		public TriggerModeEnum TriggerMode
 		{
@@ -491,7 +490,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			{
 				if (Settings.TriggerMode != (int)value)
 				{
-					if (Settings.TriggerMode == (int)TriggerModeEnum.TmFree)
+					if (Settings.TriggerMode == (int)TriggerModeEnum.CONTINUOUS)
 					{
 						StartDataAcq();
 					}
@@ -504,14 +503,14 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 		/// <summary>
 		/// Stops (unless an auto-tune is running), empties the scope's points and forgets the
 		/// previous sample, so the next sample is only a baseline and no edge is detected across
-		/// the gap. Acquisition restarts unless the mode is TmFree.
+		/// the gap. Acquisition restarts unless the mode is CONTINUOUS.
 		/// </summary>
 		public void ClearBuffer()
 		{
 			StopDataAcq();
 			m_swScope.ClearDataPoints();
 			m_lastDataPoint = null;
-			if (TriggerMode != TriggerModeEnum.TmFree)
+			if (TriggerMode != TriggerModeEnum.CONTINUOUS)
 			{
 				StartDataAcq();
 			}
@@ -528,7 +527,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			var trigger = false;
 			// Trace value 1 is read as an integer bit field: bit 2 (mask 4) is input A and bit 3
 			// (mask 8) is input B. For example, 12 sets both and 4 sets A only.
-			var ecIo = (int)point.get_TraceValue(1);
+			var ecIo = (int)point[1];
 
 			var inASTate = Convert.ToBoolean(ecIo & (int)Math.Pow(2, 2));
 			var inBState = Convert.ToBoolean(ecIo & (int)Math.Pow(2, 3));
@@ -542,27 +541,27 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 				m_lastInBState = inBState;
 			}
 
-			// MoveDone clears motion and generation; PosMoving and PosMovingAndSettling clear
-			// generation only; NegMoving and NegMovingAndSettling mark negative motion in
-			// generation; PosMoving2 and PosMovingAndSettling2 mark positive motion in generation.
+			// IDLE_DONE clears motion and generation; OUT_RANGE and SETTLING clear generation
+			// only; NEG_OUT and NEG_IN mark negative motion in generation; POS_OUT and POS_IN mark
+			// positive motion in generation.
 			switch (point.MoveState)
 			{
-				case MoveStates.MoveDone:
+				case MoveStates.DACQ_MSTATE_IDLE_DONE:
 					m_inMotion = false;
 					m_inGeneration = false;
 					break;
-				case MoveStates.PosMoving:
-				case MoveStates.PosMovingAndSettling:
+				case MoveStates.DACQ_MSTATE_OUT_RANGE:
+				case MoveStates.DACQ_MSTATE_SETTLING:
 					m_inGeneration = false;
 					break;
-				case MoveStates.NegMoving:
-				case MoveStates.NegMovingAndSettling:
+				case MoveStates.DACQ_MSTATE_NEG_OUT:
+				case MoveStates.DACQ_MSTATE_NEG_IN:
 					m_posMotion = false;
 					m_inMotion = true;
 					m_inGeneration = true;
 					break;
-				case MoveStates.PosMoving2:
-				case MoveStates.PosMovingAndSettling2:
+				case MoveStates.DACQ_MSTATE_POS_OUT:
+				case MoveStates.DACQ_MSTATE_POS_IN:
 					m_posMotion = true;
 					m_inMotion = true;
 					m_inGeneration = true;
@@ -579,18 +578,14 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 						switch (point.Exception)
 						{
 							// Any Exception
-							case ExceptionStates.ShutdownDetect:
-							case ExceptionStates.ShutdownActive:
-							case ExceptionStates.ShutdownIdle:
-							case ExceptionStates.ResetIdleActive:
-							case ExceptionStates.BootLoader:
+							case ExceptionStates.DACQ_EXCP_SHUTDOWN_ENBL:
 								trigger = true;
 								break;
 						}
 						break;
 					case ScopeDataAcqTrigger.DriveDisable:
 						// Disabled:
-						if (point.Exception == ExceptionStates.Disabled)
+						if (point.Exception == ExceptionStates.DACQ_EXCP_DISABLE)
 						{
 							trigger = true;
 						}
@@ -599,11 +594,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 						// Speed, Current, and Voltage Limiting:
 						switch (point.Exception)
 						{
-							case ExceptionStates.VelocityLimit:
-							case ExceptionStates.TorqueLimit:
-							case ExceptionStates.HlfbPwmLimit:
-							case ExceptionStates.HarmonicCurrentControllerSat:
-							case ExceptionStates.GainSchedRespLimit:
+							case ExceptionStates.DACQ_EXCP_OVER_SPEED:
+							case ExceptionStates.DACQ_EXCP_TRQ_SAT:
+							case ExceptionStates.DACQ_EXCP_VOLT_SAT:
+							case ExceptionStates.DACQ_EXCP_TRQ_VOLT_SAT:
 								trigger = true;
 								break;
 						}
@@ -654,15 +648,15 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 						// Done triggers fire on the first MoveDone sample, since this stage runs
 						// only when the move state changed, and they use the direction of the
 						// motion that just ended.
-						trigger = (m_posMotion && point.MoveState == MoveStates.MoveDone);
+						trigger = (m_posMotion && point.MoveState == MoveStates.DACQ_MSTATE_IDLE_DONE);
 						break;
 
 					case ScopeDataAcqTrigger.NegMoveDone:
-						trigger = (!m_posMotion && point.MoveState == MoveStates.MoveDone);
+						trigger = (!m_posMotion && point.MoveState == MoveStates.DACQ_MSTATE_IDLE_DONE);
 						break;
 
 					case ScopeDataAcqTrigger.MoveDone:
-						trigger = (point.MoveState == MoveStates.MoveDone);
+						trigger = (point.MoveState == MoveStates.DACQ_MSTATE_IDLE_DONE);
 						break;
 				}
 			}
@@ -781,7 +775,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 		{
 			if (m_swScope.TriggerLevel != null)
 			{
-				TriggerLevel = m_paramVmFactory.TryCreate(m_node, m_swScope.TriggerLevel).Result;
+				TriggerLevel = m_paramVmFactory.TryCreate(m_node, m_swScope.TriggerLevel).vm;
 
 				if (m_monVar1 != null)
 				{
@@ -1186,7 +1180,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 
         public IFieldVM IoBState { get; }
 
-		public bool IsEtherDrive => m_node.NodeID == cliNodeIds.NodeTypeIdClearPathEcSln ||
+		public bool IsEtherDrive => m_node.NodeID == cliNodeIds.NODEID_EC ||
 									m_node.NodeID == cliNodeIds.NodeTypeIdClearPathEcMdln;
 
 		private void AutobrakeMode_ValueChanged(object sender, ValueChangedEventArgs<uint> args)

@@ -111,9 +111,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
             // turns 2 into "2.0".
             return variable switch
             {
-                ScopeVariable.Position
-                or ScopeVariable.Velocity
-                or ScopeVariable.Torque
+                ScopeVariable.PosnMeas
+                or ScopeVariable.VelMeas
+                or ScopeVariable.TrqMeas
                 or ScopeVariable.Power
                 or ScopeVariable.kTorqueStatsCurrent
                 or ScopeVariable.kIntegrationRPM => "{0:#,##0.0}",
@@ -125,19 +125,19 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
                 ScopeVariable.kPowerStatsConsumedWatts => "{0:#,##0.0###}",
                 ScopeVariable.Position_Command
                 or ScopeVariable.ADCVbus
-                or ScopeVariable.Velocity_Command
+                or ScopeVariable.VelCmd
                 or ScopeVariable.MotorTemp
                 or ScopeVariable.UserVar1
                 or ScopeVariable.UserVar2
                 or ScopeVariable.UserVar3
                 or ScopeVariable.UserVar4
                 or ScopeVariable.PrePos_Desired
-                or ScopeVariable.PosErr
+                or ScopeVariable.PosnErr
                 or ScopeVariable.kIntegrationCounts => "{0:#,##0}",
 #pragma warning restore format // @formatter:on
-                ScopeVariable.Bus_Voltage
+                ScopeVariable.BusVolts
                 or ScopeVariable.Bus_Current
-                or ScopeVariable.Torque_Command
+                or ScopeVariable.TrqCmd
                 or ScopeVariable.kPowerStatsAvailableWatts
                 or ScopeVariable.ADCIin
                 or ScopeVariable.ADCIin2 => "{0:#,##0.0}",
@@ -153,7 +153,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
         {
             return variable switch
             {
-                ScopeVariable.Velocity or ScopeVariable.Torque or ScopeVariable.Power or ScopeVariable.kTorqueStatsCurrent or ScopeVariable.kIntegrationRPM => "{0:#,##0.##}",
+                ScopeVariable.VelMeas or ScopeVariable.TrqMeas or ScopeVariable.Power or ScopeVariable.kTorqueStatsCurrent or ScopeVariable.kIntegrationRPM => "{0:#,##0.##}",
                 _ => LookupFormatStringCounts(variable),
             };
         }

@@ -1,5 +1,5 @@
 /*
- * Holds the current unit display style as a StyleEnum of counts or RPM, which can be both read and
+ * Holds the current unit display style as a UnitStyle of counts or RPM, which can be both read and
  * set. It exposes StyleChanged through an IWeakEvent so that listeners learn when the style
  * switches.
  */
@@ -11,7 +11,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Units {
     public interface IUnitDisplayStyleSelector {
         public IWeakEvent<EventArgs> StyleChanged { get; }
 
-        public StyleEnum CurrentStyle { get; set; }
+        public UnitStyle CurrentStyle { get; set; }
 
         /// <summary>
         /// A string that contains the unit styles available and which is currently in use.  For viewer

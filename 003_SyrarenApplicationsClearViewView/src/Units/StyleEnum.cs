@@ -2,7 +2,7 @@
  * The two unit display styles: encoder counts and RPM.
  */
 namespace Syraren.Applications.ClearView.ViewModel.Units {
-    public enum StyleEnum {
+    public enum UnitStyle {
         Counts,
         Rpm,
     }

@@ -34,70 +34,70 @@ namespace Syraren.Applications.ClearView.ViewModel.Units
 		{
 			// Position
 			// ---------------------------------------
-			{ cliUnitTypes.REV, Position.Revolutions },
-			{ cliUnitTypes.CNT, Position.Counts },
+			{ cliUnitTypes.DX_REV, Position.Revolutions },
+			{ cliUnitTypes.DX_TICK, Position.Counts },
 
 			// Velocity
 			// ---------------------------------------
-			{ cliUnitTypes.RPM, new Velocity(Position.Revolutions, Time.Minutes) },
-			{ cliUnitTypes.RPS, new Velocity(Position.Revolutions, Time.Seconds) },
-			{ cliUnitTypes.CNTPERSAMPLE, new Velocity(Position.Counts, Time.MilliSeconds) }, // sfnd's conversion of CNTS/CTRLPERIOD
-			{ cliUnitTypes.CNTPERSEC, new Velocity(Position.Counts, Time.Seconds) }, 
+			{ cliUnitTypes.VEL_RPM, new Velocity(Position.Revolutions, Time.Minutes) },
+			{ cliUnitTypes.VEL_RPS, new Velocity(Position.Revolutions, Time.Seconds) },
+			{ cliUnitTypes.VEL_TICK_SAMPLE, new Velocity(Position.Counts, Time.MilliSeconds) }, // sfnd's conversion of CNTS/CTRLPERIOD
+			{ cliUnitTypes.VEL_TICKS_S, new Velocity(Position.Counts, Time.Seconds) }, 
 			
 			// Acceleration
 			// ---------------------------------------
-			{ cliUnitTypes.CNTPERSECSQ, new Acceleration(Position.Counts, Time.Seconds, Time.Seconds) },
-			{ cliUnitTypes.CNTPERSAMPLESQ, new Acceleration(Position.Counts, Time.MilliSeconds, Time.MilliSeconds) }, // sfnd's conversion of CNTS/CTRLPERIOD/CTRLPERIOD
+			{ cliUnitTypes.VEL_TICKS_S2, new Acceleration(Position.Counts, Time.Seconds, Time.Seconds) },
+			{ cliUnitTypes.VEL_TICK_SAMPLE2, new Acceleration(Position.Counts, Time.MilliSeconds, Time.MilliSeconds) }, // sfnd's conversion of CNTS/CTRLPERIOD/CTRLPERIOD
 			
 			// Electical Potential
 			// ---------------------------------------
 			{ cliUnitTypes.VOLT, ElectricalPotential.Voltage },
-			{ cliUnitTypes.MILLIVOLT, new PrefixedUnit(Prefix.Milli, ElectricalPotential.Voltage) }, // Internal voltage variable
+			{ cliUnitTypes.M_VOLT, new PrefixedUnit(Prefix.Milli, ElectricalPotential.Voltage) }, // Internal voltage variable
 			
 			// Electical Current
 			// ---------------------------------------
-			{ cliUnitTypes.AMP, ElectricalCurrent.Amperage },
-			{ cliUnitTypes.MICROAMP, new PrefixedUnit(Prefix.Micro, ElectricalCurrent.Amperage) }, // Internal amps variable
+			{ cliUnitTypes.CURRENT, ElectricalCurrent.Amperage },
+			{ cliUnitTypes.U_AMP, new PrefixedUnit(Prefix.Micro, ElectricalCurrent.Amperage) }, // Internal amps variable
 
 			// Temperature
 			// ---------------------------------------
-			{ cliUnitTypes.C, Temperature.Celsius },
+			{ cliUnitTypes.DEG_C, Temperature.Celsius },
 
 			// Angle
 			// ---------------------------------------
-			{ cliUnitTypes.DEG, ElectricalAngle.Degrees },
+			{ cliUnitTypes.DEGREES, ElectricalAngle.Degrees },
 
 			// Time
 			// ---------------------------------------
-			{ cliUnitTypes.HRS, Time.Hours },
-			{ cliUnitTypes.MIN, Time.Minutes },
-			{ cliUnitTypes.SEC, Time.Seconds },
-			{ cliUnitTypes.MSEC, Time.MilliSeconds },
-			{ cliUnitTypes.USEC, Time.MicroSeconds },
-			{ cliUnitTypes.SAMPLE, Time.SampleTime },
+			{ cliUnitTypes.HOURS, Time.Hours },
+			{ cliUnitTypes.TIME_MIN, Time.Minutes },
+			{ cliUnitTypes.TIME_S, Time.Seconds },
+			{ cliUnitTypes.TIME_MSEC, Time.MilliSeconds },
+			{ cliUnitTypes.TIME_USEC, Time.MicroSeconds },
+			{ cliUnitTypes.TIME_SAMPLE, Time.SampleTime },
 
 			// Frequency
 			// ---------------------------------------
-			{ cliUnitTypes.HZ, Frequency.Hertz },
+			{ cliUnitTypes.UNIT_HZ, Frequency.Hertz },
 			{ cliUnitTypes.SERVO, Frequency.Hertz },
 			// Percent
 			// ---------------------------------------
-			{ cliUnitTypes.PCT, Fractional.Percent },
-			{ cliUnitTypes.PU, Fractional.TrqLim },
-			{ cliUnitTypes.PCTSHUTDOWN, Fractional.PercentShutdown }, //Special case for nullable doubles in stat monitoring
+			{ cliUnitTypes.PERCENT_MAX, Fractional.Percent },
+			{ cliUnitTypes.TORQUE_LIMIT, Fractional.TrqLim },
+			{ cliUnitTypes.PCNT_SHUTDOWN, Fractional.PercentShutdown }, //Special case for nullable doubles in stat monitoring
 
 			// Torque Limit
 			// ---------------------------------------
-			{ cliUnitTypes.AMP2, TorqueLimit.Amps },
+			{ cliUnitTypes.CURRENT_2, TorqueLimit.Amps },
 
 			// Electical Power
 			// ---------------------------------------
-			{ cliUnitTypes.VOLTPERKRPM, new ElectricalPower(ElectricalPotential.Voltage, Velocity.KiloRpm) }, // This is for KE calc, 
-			{ cliUnitTypes.VPEAKPERKRPM, new ElectricalPower(ElectricalPotential.Vpeak, Velocity.KiloRpm) }, // This is for KE calc, 
+			{ cliUnitTypes.VOLTS_PER_KRPM, new ElectricalPower(ElectricalPotential.Voltage, Velocity.KiloRpm) }, // This is for KE calc, 
+			{ cliUnitTypes.VPEAK_PER_KRPM, new ElectricalPower(ElectricalPotential.Vpeak, Velocity.KiloRpm) }, // This is for KE calc, 
 
 			// Stall
 			// ---------------------------------------
-			{ cliUnitTypes.ENCODERCOUNTS, new CountsPerRevolution(Position.Counts, Position.Revolutions) }, // This is for a unit switch stat in ehternet, not for ehter cat.
+			{ cliUnitTypes.CNTS_PER_REV, new CountsPerRevolution(Position.Counts, Position.Revolutions) }, // This is for a unit switch stat in ehternet, not for ehter cat.
 
 			// Electrical Resistance
 			// ---------------------------------------

@@ -41,5 +41,11 @@ namespace Syraren.Applications.ClearView.Model.Networks
         /// Status to indicate if the current MCLAN is overloaded.
         /// </summary>
         NetOverload,
+        ConnectedToMotor,
+        Incommunication,
+        MultipleDevices,
+        Testing,
+        TrialMode,
+        WarningTestingFailed,
     }
 }

@@ -301,7 +301,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             switch (key)
             {
                 #region Exception Handling
-                // These four fall-through labels share one layout built from the node.
+                // These five fall-through labels share one layout built from the node.
+                case sFndCLIWrapper.ParameterKeys.OutputRegister:
                 case sFndCLIWrapper.ParameterKeys.kCpmExceptionFlags:
                 case sFndCLIWrapper.ParameterKeys.kCipaMotionExceptionFlags3:
                 case sFndCLIWrapper.ParameterKeys.kCipaMotionExceptionFlags4:
@@ -340,6 +341,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 #endregion Exception Handling
 
                 #region Runtime Flags Setting / Viewing
+                case sFndCLIWrapper.ParameterKeys.StatusRegister:
+                case sFndCLIWrapper.ParameterKeys.Status1Rt:
+                case sFndCLIWrapper.ParameterKeys.Status1Accum:
+                case sFndCLIWrapper.ParameterKeys.Status1SwAccum:
+                case sFndCLIWrapper.ParameterKeys.Status1AttnRise:
+                case sFndCLIWrapper.ParameterKeys.Status1AttnMask:
                 case sFndCLIWrapper.ParameterKeys.kLowLevelErrors:
                 case sFndCLIWrapper.ParameterKeys.kHLFaults:
                 case sFndCLIWrapper.ParameterKeys.kHLStopCodes:
@@ -347,13 +354,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 case sFndCLIWrapper.ParameterKeys.kHL_Inputs:
                 case sFndCLIWrapper.ParameterKeys.kEMERGENCY:
                     {
-                        // The plain register keys here use StatusRegFields. Their active
-                        // counterparts further down, such as kActiveErrors and kActiveHLFaults,
+                        // The status register keys here use StatusRegFields. The alert
+                        // registers further down, such as AlertRegister and kActiveErrors,
                         // use AlertRegFields instead, so the same register family is shown with
                         // two different layouts.
                         fields = new FieldDefinitions.StatusRegFields(node);
                         break;
                     }
+                case sFndCLIWrapper.ParameterKeys.ConfigTune:
                 case sFndCLIWrapper.ParameterKeys.kHlfbConfig:
                     {
                         fields = new FieldDefinitions.CpmTuneConfigRegFields(node);
@@ -369,6 +377,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.CpmOptionFields(node);
                         break;
                     }
+                case sFndCLIWrapper.ParameterKeys.ConfigHardware:
                 case sFndCLIWrapper.ParameterKeys.kAppHWComConfig:
                     {
                         fields = new FieldDefinitions.CpmHwConfigFields(node);
@@ -382,6 +391,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.CpmStopFields();
                         break;
                     }
+                case sFndCLIWrapper.ParameterKeys.PAT_ALIGN_COMMAND_RESPONSE_TUNING_REG_OPT:
                 case sFndCLIWrapper.ParameterKeys.kCRMinConfig:
                     {
                         fields = new FieldDefinitions.RASConFields();
@@ -397,6 +407,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.EventShutdownMaskFields(node);
                         break;
                     }
+                case sFndCLIWrapper.ParameterKeys.AlertRegister:
+                case sFndCLIWrapper.ParameterKeys.AlertRegisterMask:
+                case sFndCLIWrapper.ParameterKeys.AlertAccumRegister:
+                case sFndCLIWrapper.ParameterKeys.WarnRtRegister:
+                case sFndCLIWrapper.ParameterKeys.WarnRegisterMask:
+                case sFndCLIWrapper.ParameterKeys.WarnAccumRegister:
                 case sFndCLIWrapper.ParameterKeys.kActiveErrors:
                 case sFndCLIWrapper.ParameterKeys.kActiveHLFaults:
                 case sFndCLIWrapper.ParameterKeys.kActiveHLStopCodes:
@@ -404,7 +420,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 case sFndCLIWrapper.ParameterKeys.kHL_Inputs_ACTIVE:
                 case sFndCLIWrapper.ParameterKeys.kActiveEMERGENCY:
                     {
-                        // These six keys pair one-to-one with the six StatusRegFields keys above.
+                        // The alert and warning registers.
                         fields = new FieldDefinitions.AlertRegFields(node);
                         break;
                     }

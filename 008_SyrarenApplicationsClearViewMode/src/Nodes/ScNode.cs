@@ -854,22 +854,22 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 
             #region Servo View
             // Each outer-loop gain is exposed under its own display name in the PID group.
-            parameters.Add(new ParamApplication<int>(ParameterKeys.KpOut, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.EffKpout, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff KpOut", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.KpZero, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.EffKpzero, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff KpZero", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.KiOut, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.EffKiout, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff KiOut", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.KiZero, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.EffKizero, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff KiZero", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.Kii, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.EffKii, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff Kii", false));
 
-            parameters.Add(new ParamApplication<int>(ParameterKeys.Kip, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
+            parameters.Add(new ParamApplication<int>(ParameterKeys.EffKip, 4, cliUnitTypes.NO_UNIT, ParamGroups.TuningInfo,
                 "Eff Kip", false));
             #endregion
         }

@@ -12,6 +12,7 @@ namespace Syraren.Applications.ClearView.Model.Polling
         bool IsCancelled { get; }
         bool IsParentCancellationRequested { get; }
         bool IsHalted { get; }
+        bool DisablePolling { get; set; }
         void Cancel();
         void Restart();
         void RefreshAll();

@@ -139,7 +139,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.ACSourceType
             // Enabled when the current access level is at least Modifier; a null node also gives
             // false.
             if (m_node != null)
-                IsEnabled = (m_node?.NodeAccessLevel.Current) >= AccessLevelEnum.Modifier;
+                IsEnabled = (m_node?.NodeAccessLevel.Current) >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
             else
                 IsEnabled = false;
         }

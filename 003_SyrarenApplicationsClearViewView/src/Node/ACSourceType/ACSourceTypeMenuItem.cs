@@ -111,7 +111,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.ACSourceType
         /// </summary>
         private bool CanSetACSourceType()
         {
-            return (m_accessLevel.Current) >= AccessLevelEnum.Modifier;
+            return (m_accessLevel.Current) >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
         }
 
         #region IDisposable Support

@@ -38,7 +38,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         /// </summary>
         private static readonly Dictionary<cliNodeAccessLevel, string> ACCESS_LEVEL_DISPLAYS = new Dictionary<cliNodeAccessLevel, string>
         {
-            { cliNodeAccessLevel.MONITOR, "Monitor Mode" },
+            { cliNodeAccessLevel.READ_ONLY, "Monitor Mode" },
             { cliNodeAccessLevel.TUNE, "Tune Mode" },
             { cliNodeAccessLevel.FULL, "Full Access Mode" },
             { cliNodeAccessLevel.FACTORY, "Factory Mode" }
@@ -54,9 +54,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         /// </summary>
         private static readonly Dictionary<cliNodeAccessLevel, string> DIAGNOSTIC_MENU_ITEM_DISPLAYS = new Dictionary<cliNodeAccessLevel, string>
         {
-            { cliNodeAccessLevel.MONITOR, GetMenuItemDisplay(cliNodeNetSource.APPLICATION, cliNodeAccessLevel.MONITOR, cliNodeAccessLevel.FULL) },
-            { cliNodeAccessLevel.TUNE, GetMenuItemDisplay(cliNodeNetSource.APPLICATION, cliNodeAccessLevel.TUNE, cliNodeAccessLevel.FULL) },
-            { cliNodeAccessLevel.FULL, GetMenuItemDisplay(cliNodeNetSource.APPLICATION, cliNodeAccessLevel.FULL, cliNodeAccessLevel.MONITOR) }
+            { cliNodeAccessLevel.READ_ONLY, GetMenuItemDisplay(cliNodeNetSource.APP_NET, cliNodeAccessLevel.READ_ONLY, cliNodeAccessLevel.FULL) },
+            { cliNodeAccessLevel.TUNE, GetMenuItemDisplay(cliNodeNetSource.APP_NET, cliNodeAccessLevel.TUNE, cliNodeAccessLevel.FULL) },
+            { cliNodeAccessLevel.FULL, GetMenuItemDisplay(cliNodeNetSource.APP_NET, cliNodeAccessLevel.FULL, cliNodeAccessLevel.READ_ONLY) }
         };
 #pragma warning restore CA1861
 
@@ -127,7 +127,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         {
             // Items on diagnostic-channel or drive nodes are display-only, so their command stays
             // disabled.
-            return m_networkSource == cliNodeNetSource.APPLICATION;
+            return m_networkSource == cliNodeNetSource.APP_NET;
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             if (m_node.NodeID == cliNodeIds.SYRAREN_IHA_XC &&
                 m_node.TryGetField(ParameterKeys.kNodeModeSelect, "Enabled", out var field) &&
                 field.Value == 1 &&
-                m_node.TryGetParam<uint>(ParameterKeys.kViewOnly, out var viewOnlyParam) &&
+                m_node.TryGetParam<uint>(ParameterKeys.kViewOnly, out Syraren.Applications.ClearView.Model.Parameters.IParameter<uint> viewOnlyParam) &&
                 viewOnlyParam.Value == 8 &&
                 m_itemAccesslevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
@@ -257,7 +257,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         /// </summary>
         private static string GetMenuItemDisplay(cliNodeNetSource networkSource, cliNodeAccessLevel first, cliNodeAccessLevel second)
         {
-            if (networkSource == cliNodeNetSource.DIAGNOSTIC)
+            if (networkSource == cliNodeNetSource.DIAG_NET)
             {
                 return ACCESS_LEVEL_DISPLAYS[first] + " / Diagnostic Channel in " + ACCESS_LEVEL_DISPLAYS[second];
             }
@@ -272,12 +272,12 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         /// </summary>
         private string GetDisplay()
         {
-            if (m_networkSource == cliNodeNetSource.DIAGNOSTIC)
+            if (m_networkSource == cliNodeNetSource.DIAG_NET)
             {
                 return GetMenuItemDisplay(m_networkSource, m_accessLevel.Application, m_accessLevel.Diagnostic);
             }
 
-            if (m_networkSource == cliNodeNetSource.APPLICATION && m_itemAccesslevel != cliNodeAccessLevel.FACTORY)
+            if (m_networkSource == cliNodeNetSource.APP_NET && m_itemAccesslevel != cliNodeAccessLevel.FACTORY)
             {
                 return DIAGNOSTIC_MENU_ITEM_DISPLAYS[m_itemAccesslevel];
             }

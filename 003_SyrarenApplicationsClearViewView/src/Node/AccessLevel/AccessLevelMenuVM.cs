@@ -28,7 +28,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         /// </summary>
         private static readonly Dictionary<cliNodeAccessLevel, string> ACCESS_LEVEL_DISPLAY = new Dictionary<cliNodeAccessLevel, string>
         {
-            { cliNodeAccessLevel.MONITOR, "Monitor" },
+            { cliNodeAccessLevel.READ_ONLY, "Monitor" },
             { cliNodeAccessLevel.TUNE, "Tune" },
             { cliNodeAccessLevel.FULL, "Full" },
             { cliNodeAccessLevel.FACTORY, "Factory" }
@@ -152,21 +152,21 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
                 case cliNodeNetSource.DRIVE:
                     MenuItems = new List<AccessLevelMenuItemVM>();
                     break;
-                case cliNodeNetSource.DIAGNOSTIC:
+                case cliNodeNetSource.DIAG_NET:
                     // A single item at the current level. Its caption shows both channels' levels,
                     // and its command stays disabled because the source is not APPLICATION.
                     MenuItems = new List<AccessLevelMenuItemVM>() {
                         new AccessLevelMenuItemVM(m_node, m_node.NodeAccessLevel.Current)
                     };
                     break;
-                case cliNodeNetSource.APPLICATION:
+                case cliNodeNetSource.APP_NET:
                     // Show flat list of Diagnostic-like View options
                     if (m_node.NodeID == cliNodeIds.SYRAREN_IOHUB_ETHERCAT  && !RuntimeAppSettings.Instance.ExpertMode)
                     {
                         // The EtherCAT I/O Hub outside expert mode is offered only Monitor and
                         // Full. Toggling expert mode triggers a rebuild that adds or removes Tune.
                         MenuItems = new List<AccessLevelMenuItemVM>() {
-                           new AccessLevelMenuItemVM(m_node, cliNodeAccessLevel.MONITOR),
+                           new AccessLevelMenuItemVM(m_node, cliNodeAccessLevel.READ_ONLY),
                            new AccessLevelMenuItemVM(m_node, cliNodeAccessLevel.FULL)
                         };
                     }
@@ -174,7 +174,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
                     else
                     {
                         MenuItems = new List<AccessLevelMenuItemVM>() {
-                           new AccessLevelMenuItemVM(m_node, cliNodeAccessLevel.MONITOR),
+                           new AccessLevelMenuItemVM(m_node, cliNodeAccessLevel.READ_ONLY),
                            new AccessLevelMenuItemVM(m_node, cliNodeAccessLevel.TUNE),
                            new AccessLevelMenuItemVM(m_node, cliNodeAccessLevel.FULL)
                         };

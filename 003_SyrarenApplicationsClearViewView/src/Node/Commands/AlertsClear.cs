@@ -1,5 +1,5 @@
 /*
- * Pairs a node with CommandKey.CLEAR_ALERTS by passing both to the NodeCommand base constructor,
+ * Pairs a node with CommandKey.AlertsClear by passing both to the NodeCommand base constructor,
  * and adds nothing else.
  */
 using Syraren.Applications.ClearView.Model.Nodes;
@@ -9,6 +9,6 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 {
     public class AlertsClear : NodeCommand
     {
-        public AlertsClear(INode node) : base(node, CommandKey.CLEAR_ALERTS) { }
+        public AlertsClear(INode node) : base(node, CommandKey.AlertsClear) { }
     }
 }

@@ -1,5 +1,5 @@
 /*
- * Pairs the network tree with CommandKey.DISABLE_ALL through NetworkTreeCommand, and exposes a
+ * Pairs the network tree with CommandKey.EnableRequestClear through NetworkTreeCommand, and exposes a
  * static Ctrl+D gesture with its display text.
  */
 using System.Windows.Input;
@@ -10,7 +10,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 {
     public class DisableAll : NetworkTreeCommand
     {
-        public DisableAll(INetworkTree networkTree) : base(networkTree, CommandKey.DISABLE_ALL) { }
+        public DisableAll(INetworkTree networkTree) : base(networkTree, CommandKey.EnableRequestClear) { }
 
         public static KeyGesture PromptGesture { get; } =
             new KeyGesture(Key.D, ModifierKeys.Control);

@@ -1,5 +1,5 @@
 /*
- * Pairs a node with CommandKey.E_STOP through the NodeCommand base constructor, and adds nothing
+ * Pairs a node with CommandKey.EStop through the NodeCommand base constructor, and adds nothing
  * else.
  */
 using Syraren.Applications.ClearView.Model.Nodes;
@@ -9,6 +9,6 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 {
     public class EStop : NodeCommand
     {
-        public EStop(INode node) : base(node, CommandKey.E_STOP) { }
+        public EStop(INode node) : base(node, CommandKey.EStop) { }
     }
 }

@@ -21,7 +21,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
         /// </summary>
         public static string PromptGestureText { get; } = new KeyGestureConverter().ConvertToString(PromptGesture);
 
-        public EStopAll(INetworkTree networkTree) : base(networkTree, CommandKey.NodeEstop)
+        public EStopAll(INetworkTree networkTree) : base(networkTree, CommandKey.EStop)
         { }
 
         /// <summary>

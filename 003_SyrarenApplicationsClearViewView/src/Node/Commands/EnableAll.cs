@@ -1,5 +1,5 @@
 /*
- * Pairs the network tree with CommandKey.ENABLE_ALL through NetworkTreeCommand, and exposes a
+ * Pairs the network tree with CommandKey.EnableRequestSet through NetworkTreeCommand, and exposes a
  * static Ctrl+E gesture with its display text.
  */
 using System.Windows.Input;
@@ -10,7 +10,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 {
     public class EnableAll : NetworkTreeCommand
     {
-        public EnableAll(INetworkTree networkTree) : base(networkTree, CommandKey.ENABLE_ALL) { }
+        public EnableAll(INetworkTree networkTree) : base(networkTree, CommandKey.EnableRequestSet) { }
 
         public static KeyGesture PromptGesture { get; } =
             new KeyGesture(Key.E, ModifierKeys.Control);

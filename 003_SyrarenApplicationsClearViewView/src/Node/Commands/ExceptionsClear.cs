@@ -9,7 +9,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 {
     public class ExceptionsClear : NodeCommand
     {
-        public ExceptionsClear(INode node) : base(node, CommandKey.ExceptionClear)
+        public ExceptionsClear(INode node) : base(node, CommandKey.ExceptionsClear)
         { }
     }
 }

@@ -25,7 +25,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
         /// </summary>
         public static string PromptGestureText { get; } = new KeyGestureConverter().ConvertToString(PromptGesture);
 
-        public ExceptionsClearAll(INetworkTree networkTree) : base(networkTree, CommandKey.ExceptionClear) { }
+        public ExceptionsClearAll(INetworkTree networkTree) : base(networkTree, CommandKey.ExceptionsClear) { }
 
         public override void Execute(object parameter)
         {
@@ -38,7 +38,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                                  {
                                      // Each node's factory supplies the command, and a node whose
                                      // factory returns null is skipped.
-                                     var cmd = node.CommandFactory.TryGetCommand(CommandKey.ExceptionClear);
+                                     var cmd = node.CommandFactory.TryGetCommand(CommandKey.ExceptionsClear);
                                      if (cmd != null && cmd.CanExecute())
                                          cmd.Execute();
                                      cmd?.Dispose();

@@ -60,7 +60,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             /// Returns false after Dispose, when there is no node, or when access is below
             /// valRegERWs.
             /// </summary>
-            public bool CanExecute() => !m_disposed && m_node != null && m_node.NodeAccessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.valRegERWs;
+            public bool CanExecute() => !m_disposed && m_node != null && m_node.NodeAccessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
 
 
             public void Execute()

@@ -21,7 +21,7 @@ using Syraren.Applications.ClearView.Model.Nodes.Commands;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Polling;
 using Syraren.Utilities.MvvmToolKit;
-using static sFndCLIWrapper;
+using sFndCLIWrapper;
 
 namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 {
@@ -79,15 +79,15 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             // with m_cmd and m_relayCommand left null, so CanExecute reports false and no handlers
             // are attached.
             if (node == null ||
-                (node.NodeID != cliNodeIds.IPHUB && (!(node.TryGetField(ParameterKeys.MOTION_ER_ENABLEREQUEST, "EnableReq", out enableRequest) || node.TryGetField(ParameterKeys.STRATOS_ER_ENABLEREQ, "Enable Request", out enableRequest)) || !node.TryGetParam(ParameterKeys.MOTION_ER_DELAYTODISABLE, out delayToDiable))) || 
-                (node.NodeID == cliNodeIds.IPHUB && !node.TryGetBitFieldParam(ParameterKeys.hubStat, out hubStatus))) 
+                (node.NodeID != cliNodeIds.NODEID_IP_HUB && (!(node.TryGetField(ParameterKeys.MOTION_ER_ENABLEREQUEST, "EnableReq", out enableRequest) || node.TryGetField(ParameterKeys.STRATOS_ER_ENABLEREQ, "Enable Request", out enableRequest)) || !node.TryGetParam(ParameterKeys.DelayToDisable, out delayToDiable))) || 
+                (node.NodeID == cliNodeIds.NODEID_IP_HUB && !node.TryGetBitFieldParam(ParameterKeys.hubStat, out hubStatus))) 
             {
                 return;
             }
 
             // The node may not offer a factory reset command at all; that leads to the same inert
             // state.
-            m_cmd = node.CommandFactory.TryGetCommand(CommandKey.ResetNodeToFactoryDefaults);
+            m_cmd = node.CommandFactory.TryGetCommand(CommandKey.RestoreFactoryDefaults);
 
             if (m_cmd == null) { return; }
 
@@ -104,7 +104,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             // skips the final node reset.
             node.TryGetField(ParameterKeys.PORT_FLASH_CHANGED, "HwFlashChanged", out m_fwMisMatch);
 
-            m_disableCommand = m_node.CommandFactory.TryGetCommand(CommandKey.Disable);
+            m_disableCommand = m_node.CommandFactory.TryGetCommand(CommandKey.EnableRequestClear);
             m_enableRequest = enableRequest;
             m_delayToDiable = delayToDiable;
             m_hubStatus = hubStatus;
@@ -205,9 +205,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                     });
 
                     // Wait for the enable request to clear
-                    while ((m_node.NodeID != cliNodeIds.IPHUB && m_enableRequest?.Value != (uint)Motion_EnableRequest.Disabled) || (m_node.NodeID == cliNodeIds.IPHUB && CheckHubEnabled()))
+                    while ((m_node.NodeID != cliNodeIds.NODEID_IP_HUB && m_enableRequest?.Value != (uint)Motion_EnableRequest.Disabled) || (m_node.NodeID == cliNodeIds.NODEID_IP_HUB && CheckHubEnabled()))
                     {
-                        if (m_node.NodeID == cliNodeIds.IPHUB)
+                        if (m_node.NodeID == cliNodeIds.NODEID_IP_HUB)
                         {
                             WindowHelper.ShowMessageBoxGlobal(new MessageBoxParamGroup("Unable to reset device as there are enabled motors connected!\n\nEither disable or disconnect the motors before retrying this operation.", "Safety Warning", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK));
 
@@ -244,7 +244,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                     // Runs the node's reset command; IPHUB nodes then re-apply their network
                     // settings.
                     m_relayCommand?.Execute(parameter);
-                    if (m_node.NodeID == cliNodeIds.IPHUB)
+                    if (m_node.NodeID == cliNodeIds.NODEID_IP_HUB)
                         ((IIpHubNode)m_node).ApplyNetSettings();
                     
                 }
@@ -327,7 +327,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
         /// </summary>
         private bool CheckHubEnabled()
         {
-            if (m_node != null && m_node.NodeID == cliNodeIds.IPHUB)
+            if (m_node != null && m_node.NodeID == cliNodeIds.NODEID_IP_HUB)
             {
                 if (m_hubStatus == null)
                     return true;

@@ -45,22 +45,22 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
                     {
                         switch (brakeNum)
                         {
-                            case IoPointName.IO_BRAKE_0:
+                            case IoPointName.Brake0:
                                 // The override values 1 and 0 replace the enum values, so choosing
                                 // one of these items writes 1 or 0 to the point directly.
                                 MenuItems = new List<BrakeControlMenuItem>
                                 {
-                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_CONTROL_GPOON, 1),
-                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_CONTROL_GPOOFF, 0),
+                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.GPO_ON, 1),
+                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.GPO_OFF, 0),
                                 };
                                 break;
 
-                            case IoPointName.IO_BRAKE_1:
+                            case IoPointName.Brake1:
                                 MenuItems = new List<BrakeControlMenuItem>
                                 {
-                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_CONTROL_ALLOWMOTION),
-                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_CONTROL_NOMOTION),
-                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_CONTROL_AUTO)
+                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_ALLOW_MOTION),
+                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_PREVENT_MOTION),
+                                    new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_AUTOCONTROL)
                                 };
                                 break;
 
@@ -74,9 +74,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
                     {
                         MenuItems = new List<BrakeControlMenuItem>
                         {
-                            new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_CONTROL_ALLOWMOTION),
-                            new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_CONTROL_NOMOTION),
-                            new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_CONTROL_AUTO)
+                            new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_ALLOW_MOTION),
+                            new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_PREVENT_MOTION),
+                            new BrakeControlMenuItem(m_brakeControl, brakeNum, cliIBrakeControl._BrakeControls.BRAKE_AUTOCONTROL)
                         };
                     }
                     else // this node type does not have a brake control

@@ -24,11 +24,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
         /// </summary>
         private static readonly IDictionary<cliIBrakeControl._BrakeControls, string> BrakeTypeToDisplayValue = new Dictionary<cliIBrakeControl._BrakeControls, string>
         {
-            { cliIBrakeControl._BrakeControls.BRAKE_CONTROL_ALLOWMOTION,  "Allow Motion (GPO on)" },
-            { cliIBrakeControl._BrakeControls.BRAKE_CONTROL_NOMOTION,     "Prevent Motion (GPO off)" },
-            { cliIBrakeControl._BrakeControls.BRAKE_CONTROL_AUTO,         "Automatic Brake Control" },
-            { cliIBrakeControl._BrakeControls.BRAKE_CONTROL_GPOON,        "GPO on" },
-            { cliIBrakeControl._BrakeControls.BRAKE_CONTROL_GPOOFF,       "GPO off" }
+            { cliIBrakeControl._BrakeControls.BRAKE_ALLOW_MOTION,  "Allow Motion (GPO on)" },
+            { cliIBrakeControl._BrakeControls.BRAKE_PREVENT_MOTION,     "Prevent Motion (GPO off)" },
+            { cliIBrakeControl._BrakeControls.BRAKE_AUTOCONTROL,         "Automatic Brake Control" },
+            { cliIBrakeControl._BrakeControls.GPO_ON,        "GPO on" },
+            { cliIBrakeControl._BrakeControls.GPO_OFF,       "GPO off" }
         };
 
         public BrakeControlMenuItem(IIoControl brakeControl, IoPointName brakeNum, cliIBrakeControl._BrakeControls brakeControlStyle, uint? valueOverride = null)

@@ -174,7 +174,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
                 // other config treats any non-zero value as on.
                 switch (m_ioPoint.Config)
                 {
-                    case IoPointConfig.Analog:
+                    case IoPointConfig.AnalogIn:
                         return m_ioPoint.Value > 300;
                 }
 

@@ -263,7 +263,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter.EtherCAT
         /// </summary>
         public void Refresh()
         {
-            m_parameter.Refresh();
+            ((IEcParameterBase)m_parameter).Refresh();
         }
 
         /// <summary>

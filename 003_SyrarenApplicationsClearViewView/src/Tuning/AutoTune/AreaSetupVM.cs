@@ -21,7 +21,8 @@ using Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.ViewModel.Node.Commands;
 using Syraren.Utilities.MvvmToolKit;
-using static sFndCLIWrapper;
+using sFndCLIWrapper;
+using static sFndCLIWrapper.ParameterKeys;
 
 namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 {
@@ -97,17 +98,17 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 			m_driveStatusVM.PropertyChanged += DriveStatusViewModel_PropertyChanged;
 
 			// Grab parameters we need to monitor
-			if (!node.TryGetParam(PositionMeasuredCounts, out IParameter<int> posnMeasParam) ||
+			if (!node.TryGetParam(PositionMeas, out IParameter<int> posnMeasParam) ||
 				!node.TryGetParam(VoltsQMaxRms, out IParameter<double> rmsLimit) ||
 				!node.TryGetParam(PositionMaxMeasuredCountsPerSec, out IParameter<double> maxMeasSpeed) ||
-				!node.TryGetParam(MotorTerminalVBusMeasure, out IParameter<double> busAtEnable) ||
-				!node.TryGetParam(CfgStepsPerRev, out IParameter<int> stepResActiveParam) ||
-				!node.TryGetParam(VoltsQNoLimitCmd, out IParameter<double> voltCmd) ||
+				!node.TryGetParam(BusVoltageMeas, out IParameter<double> busAtEnable) ||
+				!node.TryGetParam(StepResolution, out IParameter<int> stepResActiveParam) ||
+				!node.TryGetParam(VoltsQCmd, out IParameter<double> voltCmd) ||
 				!node.TryGetParam(VelocityMeas, out IParameter<double> velMeas) ||
-				!node.TryGetField(AppIoEnable, "Volts-Q Cmd Mode", out IParamField fldVoltQMode) ||
-				!node.TryGetField(AppIoEnable, "Volts-Q Cmd Mode When Positive", out IParamField fldVoltQModeStopWhenPos) ||
-				!node.TryGetField(AppIoEnable, "Volts-Q Cmd Mode When Negative", out IParamField fldVoltQModeStopWhenNeg) ||
-				!node.TryGetParam(FeedbackEncRes, out IParameter<int> encDensity))
+				!node.TryGetField(RuntimeFlags, "Volts-Q Cmd Mode", out IParamField fldVoltQMode) ||
+				!node.TryGetField(RuntimeFlags, "Volts-Q Cmd Mode When Positive", out IParamField fldVoltQModeStopWhenPos) ||
+				!node.TryGetField(RuntimeFlags, "Volts-Q Cmd Mode When Negative", out IParamField fldVoltQModeStopWhenNeg) ||
+				!node.TryGetParam(EncoderResolution, out IParameter<int> encDensity))
 			{
 				throw new InvalidOperationException("Error initializing AutoTune - AreaSetupVM: Node Parameter or Field missing.");
 			}
@@ -139,7 +140,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 			{
 				// Runs the ClearAlerts node command and blocks the calling thread until it
 				// finishes.
-				var motorEnableCmd = new NodeCommand(node, Commands.CommandKey.ClearAlerts);
+				var motorEnableCmd = new NodeCommand(node, Model.Nodes.Commands.CommandKey.AlertsClear);
 				motorEnableCmd.Execute(this);
 				motorEnableCmd.WaitForExecution();
 				motorEnableCmd.Dispose();
@@ -160,7 +161,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 			DisableMotor = new RelayCommandWrapper(() =>
 			{
 				// Runs the ClearFaultsDisableEnable node command and waits for it.
-				var motorDisableCmd = new NodeCommand(node, Commands.CommandKey.ClearFaultsDisableEnable);
+				var motorDisableCmd = new NodeCommand(node, Model.Nodes.Commands.CommandKey.EnableRequestClear);
 				motorDisableCmd.Execute(this);
 				motorDisableCmd.WaitForExecution();
 				motorDisableCmd.Dispose();

@@ -15,7 +15,7 @@ using Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune;
 using Syraren.Applications.ClearView.ViewModel.Node.Commands;
 using Syraren.Applications.ClearView.ViewModel.Units;
 using Syraren.Utilities.MvvmToolKit;
-using static sFndCLIWrapper;
+using sFndCLIWrapper;
 
 namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 {
@@ -38,7 +38,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 					// return.
 					Task.Run(() =>
 					{
-						var motorDisableCmd = new NodeCommand(node, Commands.CommandKey.ClearFaultsDisableEnable);
+						var motorDisableCmd = new NodeCommand(node, Model.Nodes.Commands.CommandKey.EnableRequestClear);
 						motorDisableCmd.Execute(this);
 						motorDisableCmd.WaitForExecution();
 

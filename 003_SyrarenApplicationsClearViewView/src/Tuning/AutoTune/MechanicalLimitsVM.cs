@@ -5,7 +5,7 @@
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Collections.Generic;
-using static sFndCLIWrapper;
+using sFndCLIWrapper;
 
 namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 {

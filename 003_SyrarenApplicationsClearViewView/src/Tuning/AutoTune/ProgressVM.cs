@@ -19,7 +19,6 @@ using Syraren.Applications.ClearView.ViewModel.Sounds;
 using Syraren.Utilities.MvvmToolKit;
 using Settings = Syraren.Applications.ClearView.ViewModel.Settings;
 using Syraren.Utilities.Logging;
-using Syraren.Applications.ClearView.Model.Nodes.Interfaces;
 
 namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 {
@@ -64,7 +63,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
          node.TryGetField(sFndCLIWrapper.ParameterKeys.StepCfgBits0, "Mode", out IParamField fldOpMode);
          // A missing AlertPresent field is the only failed lookup here that aborts construction.
-         if (!node.TryGetField(sFndCLIWrapper.ParameterKeys.Alerts, "AlertPresent", out IParamField alertPresent))
+         if (!node.TryGetField(sFndCLIWrapper.ParameterKeys.AlertRegister, "AlertPresent", out IParamField alertPresent))
          {
             throw new InvalidOperationException(
                "Error initializing AutoTune - ProgressVM: AutoTuner, Parameter, or Field missing.");
@@ -182,7 +181,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
       {
          if (e.PropertyName.Equals("State", StringComparison.OrdinalIgnoreCase))
          {
-            TuningComplete = m_autoTuner.State == AutoTuneRunState.Finished;
+            TuningComplete = m_autoTuner.State == AutoTuneRunState.Complete;
             // The error popup needs all three conditions: the tuner is in Error, AlertPresent is
             // zero or below, and updates are enabled.
             ShowTuningError = m_autoTuner.State == AutoTuneRunState.Error && m_alertPresent.Value <= 0 && m_shouldUpdate;
@@ -263,13 +262,13 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
       public CommunityToolkit.Mvvm.Input.IRelayCommand PauseAutoTune { get; }
       public CommunityToolkit.Mvvm.Input.IRelayCommand EStopAutoTune { get; }
 
-      public bool BackEnabled => m_autoTuner.State == AutoTuneRunState.Ready ||
+      public bool BackEnabled => m_autoTuner.State == AutoTuneRunState.Idle ||
                                  m_autoTuner.State == AutoTuneRunState.Error;
       public bool NextEnabled => TuningComplete;
       /// <summary>
       /// Ready, Paused and Error all enable Run; any other state counts as running.
       /// </summary>
-      private bool RunEnabled => m_autoTuner.State == AutoTuneRunState.Ready ||
+      private bool RunEnabled => m_autoTuner.State == AutoTuneRunState.Idle ||
                                  m_autoTuner.State == AutoTuneRunState.Paused ||
                                  m_autoTuner.State == AutoTuneRunState.Error;
 
@@ -278,7 +277,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
       /// issued since the last Run or Reset.
       /// </summary>
       private bool EStopOrPauseEnabled =>
-         !RunEnabled && !AutoTuneAborted && m_autoTuner.State != AutoTuneRunState.Finished;
+         !RunEnabled && !AutoTuneAborted && m_autoTuner.State != AutoTuneRunState.Complete;
 
       protected virtual void Dispose(bool disposing)
       {

@@ -11,7 +11,6 @@ using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.ViewModel.Node;
 using Syraren.Utilities.Logging;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Syraren.Applications.ClearView.Model.Nodes.Interfaces;
 
 namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 {

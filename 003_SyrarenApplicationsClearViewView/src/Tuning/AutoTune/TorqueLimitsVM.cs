@@ -17,7 +17,6 @@ using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.ViewModel.Node;
 using sFndCLIWrapper;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Syraren.Applications.ClearView.Model.Nodes.Interfaces;
 
 namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 {
@@ -48,7 +47,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
          isSuccess &= torqueLimitCreated;
 
          node.TryGetParam(ParameterKeys.MotorKe, out IParameter<double>  keParam);
-         node.TryGetParam(ParameterKeys.MotorIMax, out IParameter<double> iMaxParam);
+         node.TryGetParam(ParameterKeys.IMax, out IParameter<double> iMaxParam);
          (bool maxTorqueCreated, IParameterVM maxTorque) = paramFactory.TryCreate(node, ParameterKeys.KmTrqPkTorqueLimit, ParamNameFormat.DisplayLong);
          m_autoTuneMaxTorque = maxTorque;
 

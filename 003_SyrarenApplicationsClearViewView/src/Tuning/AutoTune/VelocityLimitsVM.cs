@@ -12,7 +12,6 @@ using Syraren.Applications.ClearView.Model;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.ViewModel.Parameter;
-using Syraren.Applications.ClearView.Model.Nodes.Interfaces;
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune;
@@ -30,15 +29,15 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
       internal VelocityLimitsVM(INode node, IParamVMFactory parameterFactory)
       {
-         (bool isSuccess, IParameterVM maxVelocity) = parameterFactory.TryCreate(node, ParameterKeys.MaxSpeed, ParamNameFormat.DisplayLong);
+         (bool isSuccess, IParameterVM maxVelocity) = parameterFactory.TryCreate(node, ParameterKeys.VelocityLimit, ParamNameFormat.DisplayLong);
 
          MaxVelocity = maxVelocity;
 
          // Uses the same key as MaxVelocity: the view model is for display and editing, while this
          // raw parameter feeds the warning.
-         node.TryGetParam(ParameterKeys.MaxSpeed, out m_atMaxVel);
+         node.TryGetParam(ParameterKeys.VelocityLimit, out m_atMaxVel);
          node.TryGetParam(ParameterKeys.SpeedLimit, out m_speedLimit);
-         node.TryGetParam(ParameterKeys.AD_STEP_RESOLUTION_RAW, out m_stepResActive);
+         node.TryGetParam(ParameterKeys.StepResolution, out m_stepResActive);
 
          MaxVelocity.FormatString = "{0:N1}";
 

@@ -1,5 +1,4 @@
 using System;
-using Syraren.Applications.ClearView.ViewModel.Units.Conversion.ViewModels;
 using Syraren.Applications.ClearView.ViewModel.Units.Display;
 using Syraren.Utilities.WeakEvents;
 

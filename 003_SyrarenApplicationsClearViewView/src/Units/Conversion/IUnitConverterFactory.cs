@@ -2,7 +2,6 @@ using sFndCLIWrapper;
 using System;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Parameters;
-using Syraren.Applications.ClearView.ViewModel.Units.Conversion.ViewModels;
 using Syraren.Applications.ClearView.ViewModel.Units.Display;
 using Syraren.Utilities.Units;
 

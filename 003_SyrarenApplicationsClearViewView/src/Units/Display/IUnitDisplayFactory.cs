@@ -3,12 +3,11 @@
  * none; both accept optional counts and RPM label overrides.
  */
 using sFndCLIWrapper;
-using Syraren.Applications.ClearView.ViewModel.Units.Display.ViewModels;
 
 namespace Syraren.Applications.ClearView.ViewModel.Units.Display {
 
 	internal interface IUnitDisplayFactory {
 		IUnitDisplay CreateUnitDisplay(cliUnitTypes unitType, IUnitDisplayStyle displayStyle, string? unitOverrideCnts = null, string? unitOverrideRPM = null);
-		IUnitDisplay CreateUnitDisplayFixed(cliUnitTypes cliUnitTypes, string? unitOverrideCnts = null, string? unitOverrideRPM = null);
+		IUnitDisplay CreateUnitDisplayFixed(cliUnitTypes cliUnitTypes, string? unitOverride = null);
 	}
 }

@@ -43,7 +43,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Units.Display
 
 		public string Units { get; private set; }
 
-		public string DriveUnits => m_unit.ToString(IUnit.NameFormat.Mathematical);
+		public string DriveUnits => m_unit.ToString(IUnit.NameFormat.Short);
 
 		/// <summary>
 		/// Returns the currently selected unit for this display's unit type.
@@ -76,7 +76,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Units.Display
 			}
 			else if (m_unitOverrideCnts == null && m_unitOverrideRPM == null)
 			{
-				units = u.ToString(IUnit.NameFormat.Mathematical);
+				units = u.ToString(IUnit.NameFormat.Short);
 			}
 			else
 			{

@@ -25,15 +25,15 @@ namespace Syraren.Applications.ClearView.ViewModel.Units.Display
 				switch (unit.GetType().Name)
 				{
 					case nameof(ElectricalPotential):
-						Units = unit.ToString(IUnit.NameFormat.Human);
+						Units = unit.ToString(IUnit.NameFormat.Long);
 						break;
 
 					case nameof(ElectricalCurrent):
-						Units = unit.ToString(IUnit.NameFormat.Human);
+						Units = unit.ToString(IUnit.NameFormat.Long);
 						break;
 
 					default:
-						Units = unit.ToString(IUnit.NameFormat.Mathematical);
+						Units = unit.ToString(IUnit.NameFormat.Short);
 						break;
 				}
 			}

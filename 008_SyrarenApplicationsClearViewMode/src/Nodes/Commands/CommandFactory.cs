@@ -84,19 +84,19 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 					// The EtherCAT drive keeps the enable request in its settings-flags register
 					// and builds the toggle with the TUNING restriction; other drives use the
 					// priority enable register with no restriction.
-					return nodeIsEtherCAT ? FieldToggleGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldToggleGenerate(this.m_paramTable, ParameterKeys.ENABLE_REQUEST_WITH_PRIORITY, "EnableReq");
+					return nodeIsEtherCAT ? FieldToggleGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldToggleGenerate(this.m_paramTable, ParameterKeys.OutputRegister, "EnableReq");
 				case CommandKey.EnableRequestSet:
 					if (nodeIsPower)
 					{
 						return new EmptyCommand(this.m_node, false);
 					}
-					return nodeIsEtherCAT ? FieldSetGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldSetGenerate(this.m_paramTable, ParameterKeys.ENABLE_REQUEST_WITH_PRIORITY, "EnableReq");
+					return nodeIsEtherCAT ? FieldSetGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldSetGenerate(this.m_paramTable, ParameterKeys.OutputRegister, "EnableReq");
 				case CommandKey.EnableRequestClear:
 					if (nodeIsPower)
 					{
 						return new EmptyCommand(this.m_node, false);
 					}
-					return nodeIsEtherCAT ? FieldClearGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldClearGenerate(this.m_paramTable, ParameterKeys.ENABLE_REQUEST_WITH_PRIORITY, "EnableReq");
+					return nodeIsEtherCAT ? FieldClearGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldClearGenerate(this.m_paramTable, ParameterKeys.OutputRegister, "EnableReq");
 				case CommandKey.CmdTool:
 					return new CmdTool(this.m_node);
 				case CommandKey.PositionZero:
@@ -156,10 +156,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 		{
 			// All eight lookups must succeed for a jog command; the first missing parameter or
 			// status field ends the chain and the method returns null.
-			if (paramTable.TryGetParam<double>(ParameterKeys.Inertia, out IParameter<double>? loadInertiaParam)
-				&& paramTable.TryGetParam<double>(ParameterKeys.STEP_TIME, out IParameter<double>? stepTimeParam)
-				&& paramTable.TryGetParam<double>(ParameterKeys.SCAN_RATE, out IParameter<double>? scanRateParam)
-				&& paramTable.TryGetParam<double>(ParameterKeys.SYSTEM_VOLTAGE, out IParameter<double>? systemVoltageParam)
+			if (paramTable.TryGetParam<double>(ParameterKeys.AccelLimit, out IParameter<double>? accelLimitParam)
+				&& paramTable.TryGetParam<double>(ParameterKeys.JogAccelLimit, out IParameter<double>? jogAccelParam)
+				&& paramTable.TryGetParam<double>(ParameterKeys.JogVelocityLimit, out IParameter<double>? jogVelocityParam)
+				&& paramTable.TryGetParam<double>(ParameterKeys.VelocityCmd, out IParameter<double>? velocityCmdParam)
 				&& paramTable.TryGetBitFieldParam(ParameterKeys.Status1Rt, out IBitFieldParam? statusRTParam)
 				&& statusRTParam.TryGetField("Ready", out IParamField? readyField)
 				&& statusRTParam.TryGetField("Homing", out IParamField? homingField)
@@ -177,7 +177,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 				}
 
 				return new JogStart(accessLevel, simpleMotion, readyField, homingField, moveBufAvailField,
-					loadInertiaParam, stepTimeParam, scanRateParam, systemVoltageParam, eCATStatusReg);
+					accelLimitParam, jogAccelParam, jogVelocityParam, velocityCmdParam, eCATStatusReg);
 			}
 			return null;
 		}

@@ -44,5 +44,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         /// 23 is the highest value so far, so the next new key would take 24.
         /// </summary>
         SetRuntimeFlags = 23,
+        CK_IPHUB_KEEPALIVE = 24,
+        HANDLE_CLFS_FILE = 25,
+        QUEUE_CLEARING_MOUVEMENT = 26,
     }
 }

@@ -36,7 +36,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             m_accessLevel  = accessLevel;
             // The mode field may be missing; m_opMode then stays null, and only the drive flag can
             // make the command available.
-            if (paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.MotorMode, "Mode", out m_opMode))
+            if (paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigApp, "Mode", out m_opMode))
             {
                 // A mode change uses the same handler as an access change, because either one can
                 // flip CanExecute.

@@ -34,7 +34,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         {
             m_simpleMotion = simpleMotion;
             m_accessLevel  = accessLevel;
-            if (paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.MotorMode, "Mode", out m_opMode))
+            if (paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigApp, "Mode", out m_opMode))
             {
                 m_opMode.ValueChanged.AddHandler(Node_AccessLevelChanged);
             }

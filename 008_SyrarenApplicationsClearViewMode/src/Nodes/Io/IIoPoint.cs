@@ -61,7 +61,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
         AnalogIn                    = 106,                
         AnalogOut                   = 107,                
         IoLink                      = 108,                  
-        HBridge                     = 109         
+        HBridge                     = 109,
+        DigitalIn                   = 110,
+        DigitalInInvert             = 111,
+        DigitalOut                  = 112,
+        DigitalOutInvert            = 113
     }
 
     /// <summary>

@@ -109,6 +109,48 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
         DirLdTracking = 32,
 
         [Description("EtherCAT Target Position")]
-        ECatTargetPosition = 99
+        ECatTargetPosition = 99,
+
+        Power = 100,
+
+        kTorqueStatsCurrent = 101,
+
+        kIntegrationRPM = 102,
+
+        Iq_Command = 103,
+
+        Iq = 104,
+
+        Id_Command = 105,
+
+        Id = 106,
+
+        kPowerStatsConsumedWatts = 107,
+
+        Position_Command = 108,
+
+        ADCVbus = 109,
+
+        MotorTemp = 110,
+
+        UserVar1 = 111,
+
+        UserVar2 = 112,
+
+        UserVar3 = 113,
+
+        UserVar4 = 114,
+
+        PrePos_Desired = 115,
+
+        kIntegrationCounts = 116,
+
+        Bus_Current = 117,
+
+        kPowerStatsAvailableWatts = 118,
+
+        ADCIin = 119,
+
+        ADCIin2 = 120
     }
 }

@@ -7,6 +7,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         int FineTuneMax { get; }
         int FineTuneMin { get; }
         int TrqTableIndex { get; }
+        bool Initializing { get; set; }
 
         bool IsReady();
         int TorqueTableSize();

@@ -132,13 +132,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
             m_node = node;
 
-            IBitFieldParam misc = TestAndGetBitFieldParam(paramTable, ParameterKeys.ConfigHardware);
+            IBitFieldParam misc = TestAndGetBitFieldParam(paramTable, ParameterKeys.OptionRegister);
             m_hwPlatform = TestAndGetField(misc, "HwPlatform");
 
             // The flag passed is true only for ClearView or ClearLink node IDs.
             m_trqTunings = new TorqueTuningDB((m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC) || (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP));
 
-            IBitFieldParam trackingControl = TestAndGetBitFieldParam(paramTable, ParameterKeys.MNP_DRIVE_MOTOR_TRACK_CNTL);
+            IBitFieldParam trackingControl = TestAndGetBitFieldParam(paramTable, ParameterKeys.ConfigTune);
             m_fineTuneFld = TestAndGetField(trackingControl, "EnableFineTuning");
             m_disableNonLinearFld = TestAndGetField(trackingControl, "DisableNonLinearGains");
 

@@ -21,5 +21,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
         void WriteField(ushort wordIndex, BitVector32.Section section, uint value);
         /// <summary>   Gets all fields in this parameter. </summary>
         IReadOnlyCollection<IParamField> GetAllFields();
+        /// <summary>   Gets the size of the object in bytes. </summary>
+        uint Size { get; }
     }
 }

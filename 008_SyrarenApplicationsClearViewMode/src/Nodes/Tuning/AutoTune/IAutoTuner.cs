@@ -28,6 +28,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         void StopTuning();
 
         void SaveTuning();
+        void ResetTrackingError();
+        void DoneOptimizing();
 
         Inputs Inputs { get; }
 

@@ -1,0 +1,54 @@
+/*
+ * Test of the model's firmware image check: FlashUpdater runs the flashing program on an image and
+ * passes each header line it prints on as header info. The flashing programs' stand-in is put where
+ * FlashUpdater looks for the legacy updater beside the program.
+ */
+using Syraren.Applications.ClearView.Model.Nodes.Flash;
+using Xunit;
+
+namespace Model.Tests
+{
+    public class FirmwareJobsTests
+    {
+        /// <summary>Puts the stand-in, with its assembly, at the legacy updater's place.</summary>
+        private static void InstallFlasher()
+        {
+            string target = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, @"..\..\..\Flash Utilities\LegacyFlashUpdater.exe"));
+            string dir = Path.GetDirectoryName(target);
+            Directory.CreateDirectory(dir);
+            File.Copy(Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "Flasher.exe" : "Flasher"), target, true);
+            foreach (string file in new[] { "Flasher.dll", "Flasher.runtimeconfig.json" })
+            {
+                if (!File.Exists(Path.Combine(dir, file))) File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(dir, file));
+            }
+        }
+
+        [Fact]
+        public async Task RomHeader_IsReadFromTheImage()
+        {
+            InstallFlasher();
+            string image = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rom");
+            try
+            {
+                File.WriteAllBytes(image, Enumerable.Range(0, 64).Select(i => (byte)i).ToArray());
+                var updater = new FlashUpdater();
+                var header = new Dictionary<string, string>();
+                var parsed = new TaskCompletionSource<bool>();
+                updater.HeaderInfo.AddHandler((s, e) =>
+                {
+                    header[e.Item] = e.Data;
+                    if (e.Item == "Processor") parsed.TrySetResult(true);
+                });
+
+                Assert.True(await updater.GetRomHeaderAsync(image, parsed));
+
+                Assert.Contains("Chip", header.Keys);
+                Assert.Contains("Checksum", header.Keys);
+            }
+            finally
+            {
+                File.Delete(image);
+            }
+        }
+    }
+}

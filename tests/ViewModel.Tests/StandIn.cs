@@ -1,0 +1,63 @@
+/*
+ * Motors on the device library stand-in, reached the way the program reaches them: the port is
+ * hubbed on the wrapper's system manager and wrapped in a CliPort (as
+ * CliSystemManager.ConfigureNetworkPorts does), opened, and its network change handled, which
+ * builds the model nodes through NodeFactory. Nothing here touches a WPF type, so the view models
+ * built on these nodes run under the test host.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using sFndCLIWrapper;
+using Syraren.Applications.ClearView.Model.Nodes;
+using Syraren.Applications.ClearView.Model.Ports.Syraren;
+using Syraren.Applications.ClearView.ViewModel.Parameter;
+using Syraren.Applications.ClearView.ViewModel.Settings;
+using Syraren.Applications.ClearView.ViewModel.Units;
+using Syraren.Applications.ClearView.ViewModel.Units.Conversion;
+using Syraren.Applications.ClearView.ViewModel.Units.Display;
+
+namespace ViewModel.Tests
+{
+    /// <summary>
+    /// The stand-in's first port, online, with its nodes built.
+    /// </summary>
+    internal sealed class StandIn : IDisposable
+    {
+        private readonly cliSystemManager m_mgr = new cliSystemManager();
+        private readonly CancellationTokenSource m_polling = new CancellationTokenSource();
+
+        public StandIn()
+        {
+            m_mgr.ComPortHub(0u, "COM3", PortProvider.DEFAULT_NETWORK_RATE);
+            Port = new CliPort("COM3", m_mgr.Ports(0), m_polling.Token);
+            m_mgr.PortsOpen(1);
+            Port.ProcessNetChangedEvent();
+        }
+
+        public CliPort Port { get; }
+
+        /// <summary>   The first motor of the port. </summary>
+        public INode Node => Port.Nodes.First();
+
+        /// <summary>   The wrapper's node behind the first motor. </summary>
+        public cliINode CliNode => m_mgr.Ports(0).Nodes(0);
+
+        /// <summary>
+        /// The parameter view-model factory with the collaborators ParamVMFactory.Instance uses,
+        /// the unit style read from the given settings instead of ClearView.Instance.Settings.
+        /// </summary>
+        public static ParamVMFactory ParamFactory(PersistentAppSettings settings) =>
+            new ParamVMFactory(new DefaultParamNames(), new UnitDisplayStyleDefault(settings),
+                               new UnitConverterFactoryDefault(), new UnitDisplayFactoryDefault());
+
+        public void Dispose()
+        {
+            m_polling.Cancel();
+            Port.Dispose();
+            m_mgr.PortsClose();
+            m_mgr.Dispose();
+        }
+    }
+}
