@@ -165,9 +165,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// Checks one entry's slice of the assembly against the entry. The entry has no member that
-        /// holds a value, so nothing is stored; a slice shorter than the entry's size throws, and
-        /// the caller's catch then clears that direction's list.
+        /// Stores one entry's value from its slice of the assembly: the bytes are little-endian, and
+        /// a nibble entry keeps only its half of the byte. A slice shorter than the entry's size
+        /// throws, and the caller's catch then clears that direction's list.
         /// </summary>
         private static void ParseAttribute(int size, ReadOnlySpan<byte> data, ref AssemblyEntry entry)
         {
@@ -175,6 +175,19 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 throw new ArgumentException($"Assembly entry '{entry.Label}' needs {size} bytes, {data.Length} received.", nameof(data));
             }
+
+            ulong value = 0;
+            for (int b = Math.Min(size, sizeof(ulong)) - 1; b >= 0; b--)
+            {
+                value = (value << 8) | data[b];
+            }
+
+            if (entry.Nibble)
+            {
+                value = entry.NibbleUseMsb ? (value >> 4) & 0xF : value & 0xF;
+            }
+
+            entry.FieldVal = value;
         }
 
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.NODEID_IP_HUB };

@@ -85,10 +85,10 @@ namespace Syraren.Applications.ClearView.View
                 () =>
                 {
                     // if we're not using a config file or a default, disable the drive
-                    if (Result != TuningOptions.Default)
+                    if (Result != TuningOptions.LoadDefaultTuning)
                     {
-                        // Every option except Default disables the drive here, including LoadFile
-                        // and Cancel.
+                        // Every option except LoadDefaultTuning disables the drive here, including
+                        // LoadConfiguration and Cancel.
                         clearPathTuningAlertVM.DisableDrive();
                     }
                 }
@@ -106,7 +106,7 @@ namespace Syraren.Applications.ClearView.View
                         // the tune.
                         mainWindow.RunAutoTune = true;
                         break;
-                    case TuningOptions.LoadFile:
+                    case TuningOptions.LoadConfiguration:
 
                         // A null vm makes the expression null, which is not true, so the dialog
                         // stays open, just as when loading returns false.
@@ -116,7 +116,7 @@ namespace Syraren.Applications.ClearView.View
                         }
 
                         break;
-                    case TuningOptions.Default:
+                    case TuningOptions.LoadDefaultTuning:
                         // The value is captured before the restore and written back afterwards, so
                         // restoring defaults cannot change this preference.
                         bool state = vm?.DontAskAboutLoad.ValueBool ?? false;

@@ -2,7 +2,6 @@
  * PersistedLocationWindow whose constructor only loads its markup, an empty grid, and adds no
  * further logic.
  */
-using Syraren.Applications.ClearView.View.Bases;
 
 namespace Syraren.Applications.ClearView.View
 {

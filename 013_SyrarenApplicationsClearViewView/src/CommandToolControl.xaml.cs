@@ -45,7 +45,7 @@ namespace Syraren.Applications.ClearView.View
             var vm = DataContext as ViewModel.CommandToolControlVM;
             if (vm != null)
             {
-                vm.CommandIndex = int.Parse(Tag.ToString());                
+                vm.CommandIndex = uint.Parse(Tag.ToString());                
             }
         }
     }

@@ -152,7 +152,7 @@ namespace Syraren.Applications.ClearView.View
             {
                 // Display items get two rows 570 wide, a bold label above a monospaced value, and
                 // are not indented by depth.
-                if (item is IDisplayReportItem)
+                if (item is DisplayReportItem)
                 {
                     var listParent1 = new StackPanel
                     {

@@ -68,11 +68,11 @@ namespace Syraren.Applications.ClearView.View
 
         // Maps for getting the correct color for a given NodeState.
         private static readonly IDictionary<NodeState, Color> BACKGROUND_COLOR = new Dictionary<NodeState, Color>() {
-			{ NodeState.READY, GREEN },
-			{ NodeState.NEEDS_ATTENTION, YELLOW },
-			{ NodeState.ALERT, RED },
-			{ NodeState.ESTOP_PRESSED, RED },
-			{ NodeState.SAFE_TORQUE_OFF, RED }
+			{ NodeState.Enabled, GREEN },
+			{ NodeState.Disabled, YELLOW },
+			{ NodeState.Shutdown, RED },
+			{ NodeState.EStopAndEnabled, RED },
+			{ NodeState.EStopAndDisabled, RED }
 		};
 
         /// <summary>
@@ -81,15 +81,15 @@ namespace Syraren.Applications.ClearView.View
         /// </summary>
         private static readonly IDictionary<NodeState, Color> ESTOP_RECTANGLE_COLOR = new Dictionary<NodeState, Color>()
         {
-            { NodeState.ESTOP_PRESSED, GREEN },
-            { NodeState.SAFE_TORQUE_OFF, YELLOW }
+            { NodeState.EStopAndEnabled, GREEN },
+            { NodeState.EStopAndDisabled, YELLOW }
         };
 
         // Maps for getting the correct shape for a given MotionState.
         private static readonly IDictionary<MotionState, Geometry> MOTION_STATE_PATH = new Dictionary<MotionState, Geometry>() {
-			{ MotionState.POSITIVE, POSITIVE_PATH },
-			{ MotionState.NEGATIVE, NEGATIVE_PATH },
-			{ MotionState.BOTH, BOTH_PATH }
+			{ MotionState.Positve, POSITIVE_PATH },
+			{ MotionState.Negative, NEGATIVE_PATH },
+			{ MotionState.Both, BOTH_PATH }
 		};
 
         //
@@ -379,7 +379,7 @@ namespace Syraren.Applications.ClearView.View
             {
                 // The motion shape appears only in READY or NEEDS_ATTENTION; the red states show
                 // none.
-                if (m_node.NodeState == NodeState.READY || m_node.NodeState == NodeState.NEEDS_ATTENTION)
+                if (m_node.NodeState == NodeState.Enabled || m_node.NodeState == NodeState.Disabled)
                 {
                     // A MotionState with no entry in MOTION_STATE_PATH draws nothing.
                     if (MOTION_STATE_PATH.TryGetValue(m_node.MotionState, out Geometry path))

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Syraren.Applications.ClearView.Model;
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Applications.ClearView.View;
-using CLRAppEngine;
 
 namespace Syraren.Applications.ClearView.View
 {

@@ -2,7 +2,6 @@
  * PersistedLocationWindow whose constructor loads markup holding two ToolTipWarning controls; it
  * has no further logic.
  */
-using Syraren.Applications.ClearView.View.Bases;
 
 namespace Syraren.Applications.ClearView.View
 {

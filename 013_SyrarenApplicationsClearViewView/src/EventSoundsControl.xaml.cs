@@ -2,7 +2,6 @@
  * Loads markup holding five named sample images; the control adds no code-behind logic of its own.
  */
 using System.Windows.Controls;
-using Syraren.Applications.ClearView.View.Bases;
 
 namespace Syraren.Applications.ClearView.View
 {

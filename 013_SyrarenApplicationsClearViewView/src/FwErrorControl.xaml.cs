@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using Syraren.Applications.ClearView.Model;
-using CLRAppEngine;
 
 namespace Syraren.Applications.ClearView.View
 {

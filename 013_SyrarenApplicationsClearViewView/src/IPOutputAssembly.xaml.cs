@@ -31,10 +31,10 @@ namespace Syraren.Applications.ClearView.View
         readonly Dictionary<ParameterKeys, (bool MultiLine, string? Header)> m_displayParams = new()
         {
             { ParameterKeys.CwdVal, (MultiLine: true, Header: "Controlword Fields") },
-            { ParameterKeys.TargetVelocity, (MultiLine: false, Header: "Target Velocity") },
+            { ParameterKeys.U_PROFILE_MOVE_VELMAX, (MultiLine: false, Header: "Target Velocity") },
             { ParameterKeys.TargetVelocityUnits, (MultiLine: false, Header: null) },
-            { ParameterKeys.TargetPosition, (MultiLine: false, Header: "Target Position") },
-            { ParameterKeys.TargetTorque, (MultiLine: false, Header: "Target Torque") },
+            { ParameterKeys.PNID_IP_TARGET_POS, (MultiLine: false, Header: "Target Position") },
+            { ParameterKeys.PNID_IP_TARGET_TORQUE, (MultiLine: false, Header: "Target Torque") },
             { ParameterKeys.TargetTorqueUnits, (MultiLine: false, Header: null) },
             { ParameterKeys.DriveResponseStatus, (MultiLine: false, Header: null) },
             { ParameterKeys.ParameterNumberVal, (MultiLine: false, Header: "Get/Set Parameter Number") },

@@ -58,8 +58,8 @@ namespace Syraren.Applications.ClearView.View
         }
 
         /// <summary>
-        /// Reads both restriction fields from the node's IP_HUB group; when there is no view model
-        /// or node, the fields keep what they held before.
+        /// Reads both restriction fields from the node's MOTOR_AVAIL_MASK parameter; when there is
+        /// no view model or node, the fields keep what they held before.
         /// </summary>
         public void GetRestrictionParams()
         {
@@ -67,8 +67,8 @@ namespace Syraren.Applications.ClearView.View
             var ipHub = dataContext?.GetNode();
             if (ipHub != null)
             {
-                ipHub.TryGetField(ParameterKeys.IP_HUB, "RestrictedIO", out m_restrictedIO);
-                ipHub.TryGetField(ParameterKeys.IP_HUB, "MotorsAvail", out m_motorsAvail);
+                ipHub.TryGetField(ParameterKeys.MOTOR_AVAIL_MASK, "RestrictedIO", out m_restrictedIO);
+                ipHub.TryGetField(ParameterKeys.MOTOR_AVAIL_MASK, "MotorsAvail", out m_motorsAvail);
             }
         }
 
@@ -174,8 +174,8 @@ namespace Syraren.Applications.ClearView.View
             // entries to O2TListView.
             var assemblyLists = dataContext.MakeDisplayItems();
 
-            var t2OList = assemblyLists.T2OList;
-            var o2TList = assemblyLists.O2TList;
+            var t2OList = assemblyLists.Item1;
+            var o2TList = assemblyLists.Item2;
 
             AddAssemblyEntriesToList(ref t2OList, true);
             AddAssemblyEntriesToList(ref o2TList, false);
@@ -250,7 +250,7 @@ namespace Syraren.Applications.ClearView.View
                             {
                                 continue;
                             }
-                            bool boolVal = ((long)entry.FieldVal & (1 << bitIdx)) != 0;
+                            bool boolVal = ((long)entry.FieldVal & (1L << bitIdx)) != 0;
                             // Unlike the top-level branch, rows here are shown only when the
                             // field's Visibility accepts the bit's current value, 1 or 0.
                             if (field.Visibility(boolVal ? 1u : 0u))
@@ -334,7 +334,7 @@ namespace Syraren.Applications.ClearView.View
                                 {
                                     continue;
                                 }
-                                bool boolVal = ((long)entry.FieldVal & (1 << bitIdx)) != 0;
+                                bool boolVal = ((long)entry.FieldVal & (1L << bitIdx)) != 0;
                                 var fieldEntry = new AssemblyFieldEntry($"Bit {bitIdx}: {field.Name}", boolVal);
 
                                 statusPanel.Children.Add(new IpHubReportFieldItem(fieldEntry));

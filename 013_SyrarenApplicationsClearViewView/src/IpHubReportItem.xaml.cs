@@ -5,6 +5,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Syraren.Applications.ClearView.Model;
+using Syraren.Applications.ClearView.Model.Nodes;
 
 namespace Syraren.Applications.ClearView.View
 {
@@ -23,7 +24,7 @@ namespace Syraren.Applications.ClearView.View
         /// Header is applied after tabbed, so its margin wins: tabbed and header together give a
         /// left margin of -5, not 20.
         /// </summary>
-        public IpHubReportItem(AssemblyEntry item, bool tabbed, bool header)
+        public IpHubReportItem(AssemblyEntry item, bool tabbed, bool header = false)
             : this(item)
         {
             if (tabbed == true)

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Syraren.Applications.ClearView.Model;
 using Syraren.Applications.ClearView.ViewModel;
-using CLRAppEngine;
 
 namespace Syraren.Applications.ClearView.View
 {

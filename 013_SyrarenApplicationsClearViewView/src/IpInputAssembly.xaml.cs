@@ -30,12 +30,12 @@ namespace Syraren.Applications.ClearView.View
         /// </summary>
         private readonly Dictionary<ParameterKeys, (bool isFlag, string name)> m_displayParams = new Dictionary<ParameterKeys, (bool isFlag, string name)>
         {
-            {ParameterKeys.STATUS_WORD, (true, null)         },
-            {ParameterKeys.POSITION_ACTUAL_VALUE, (false, "Position Actual Value")             },
-            {ParameterKeys.VELOCITY_ACTUAL_VALUE, (false, "Velocity Actual Value")             },
-            {ParameterKeys.TORQUE_ACTUAL_VALUE, (false, "Torque Actual Value")                 },
-            {ParameterKeys.FOLLOWING_ERROR_ACTUAL_VALUE, (false, "Following Error Actual Value") },
-            {ParameterKeys.RMS_LEVEL, (false, "RMS Level")                                     },
+            {ParameterKeys.PNID_IP_STATUSWORD, (true, null)         },
+            {ParameterKeys.PositionMeas, (false, "Position Actual Value")             },
+            {ParameterKeys.VelocityMeas, (false, "Velocity Actual Value")             },
+            {ParameterKeys.TorqueMeas, (false, "Torque Actual Value")                 },
+            {ParameterKeys.TrackingError, (false, "Following Error Actual Value") },
+            {ParameterKeys.RmsLevel, (false, "RMS Level")                                     },
             {ParameterKeys.REPORTED_FAULT_COUNT, (false, null)                                 },
             {ParameterKeys.SUPPORT_GETPARAM_CNT, (false, "Parameter Number")                   },
             {ParameterKeys.SUPPORT_GETPARAM_VAL, (false, "Parameter Value")                    },

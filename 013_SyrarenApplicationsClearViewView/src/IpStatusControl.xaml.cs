@@ -2,7 +2,6 @@
  * Code-behind for a user control whose markup is a single Grid. Construction loads that markup,
  * and nothing else is declared.
  */
-using CLRAppEngine;
 using System.Windows;
 using System.Windows.Controls;
 using Syraren.Applications.ClearView.Model;

@@ -30,7 +30,6 @@ using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.View.Properties;
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Applications.ClearView.ViewModel.Node.Commands;
-using Syraren.Applications.ClearView.ViewModel.Node.Status;
 using Syraren.Controls.Scope;
 using Syraren.Utilities.MvvmToolKit;
 
@@ -202,7 +201,7 @@ namespace Syraren.Applications.ClearView.View
                 {
                     if (mainWindowVM.AccessLevelMenuVM != null)
                     {
-                        if (mainWindowVM.AccessLevelMenuVM.AccessLevel == cliNodeAccessLevel.Monitor &&
+                        if (mainWindowVM.AccessLevelMenuVM.AccessLevel == cliNodeAccessLevel.READ_ONLY &&
                             !m_accessLevelFlashTimer.IsEnabled && !(sender is EcStatusControl))
                         {
                             m_accessLevelFlashTimer.Tick += AccessLevelFlashTimer_Tick;
@@ -233,7 +232,7 @@ namespace Syraren.Applications.ClearView.View
                 // mid-flash the ticks keep counting without recoloring.
                 if (DataContext is MainWindowVM mainWindowVM && mainWindowVM.AccessLevelMenuVM != null)
                 {
-                    if (mainWindowVM.AccessLevelMenuVM.AccessLevel == cliNodeAccessLevel.Monitor)
+                    if (mainWindowVM.AccessLevelMenuVM.AccessLevel == cliNodeAccessLevel.READ_ONLY)
                     {
                         var brush1 = (SolidColorBrush)(new BrushConverter().ConvertFrom("#F7F75E"));
                         // A frozen brush cannot change and can be used from any thread, which lets
@@ -247,7 +246,7 @@ namespace Syraren.Applications.ClearView.View
             {
                 if (DataContext is MainWindowVM mainWindowVM && mainWindowVM.AccessLevelMenuVM != null)
                 {
-                    if(mainWindowVM.AccessLevelMenuVM.AccessLevel == cliNodeAccessLevel.Monitor)
+                    if(mainWindowVM.AccessLevelMenuVM.AccessLevel == cliNodeAccessLevel.READ_ONLY)
                     {
                         var brush1 = (SolidColorBrush)(new BrushConverter().ConvertFrom("#F0F0F0"));
                         brush1?.Freeze();
@@ -501,32 +500,32 @@ namespace Syraren.Applications.ClearView.View
 
         private void SystemManual_Click(object sender, RoutedEventArgs e)
         {
-            // Falls back to ClearPathSCManual. For clipaIP nodes the default is IP53Manual, with
-            // ACGreen or ClearPathIP_S platforms overriding it. For other nodes the platform is
-            // checked before the node ID, so an ACGreen node always gets ACGreenManual even when
-            // its ID is clipaEC.
+            // Falls back to ClearPathSCManual. For NODEID_IP nodes the default is IP53Manual, with
+            // HW_AC_GREEN or HW_SEALED_CLEARPATH platforms overriding it. For other nodes the platform is
+            // checked before the node ID, so an HW_AC_GREEN node always gets ACGreenManual even when
+            // its ID is NODEID_EC.
             string fileName = Properties.Resources.ClearPathSCManual;
             if (DataContext is MainWindowVM vm)
             {
-                if (vm.ActiveNode?.NodeID == cliNodeIds.clipaIP)
+                if (vm.ActiveNode?.NodeID == cliNodeIds.NODEID_IP)
                 {
                     fileName = Properties.Resources.IP53Manual;
-                    if (vm.ActiveNode?.HardwarePlatform == cliMNOptionReg._hwPlatforms.ACGreen)
+                    if (vm.ActiveNode?.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_AC_GREEN)
                     {
                         fileName = Properties.Resources.ACGreenIPManual;
                     }
-                    else if (vm.ActiveNode?.HardwarePlatform == cliMNOptionReg._hwPlatforms.ClearPathIP_S)
+                    else if (vm.ActiveNode?.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_SEALED_CLEARPATH)
                     {
                         fileName = Properties.Resources.IP67Manual;
                     }
                 }
                 else
                 {
-                    if (vm.ActiveNode?.HardwarePlatform == cliMNOptionReg._hwPlatforms.ACGreen)
+                    if (vm.ActiveNode?.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_AC_GREEN)
                     {
                         fileName = Properties.Resources.ACGreenManual;
                     }
-                    else if(vm.ActiveNode?.NodeID == cliNodeIds.clipaEC)
+                    else if(vm.ActiveNode?.NodeID == cliNodeIds.NODEID_EC)
                     {
                         fileName = Properties.Resources.ClearPathECManual;
                     }

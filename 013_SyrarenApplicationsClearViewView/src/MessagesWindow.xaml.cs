@@ -14,7 +14,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Syraren.Applications.ClearView.View.Bases;
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Helpers;

@@ -6,7 +6,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using Syraren.Applications.ClearView.View.Bases;
 using Syraren.Applications.ClearView.ViewModel;
 
 namespace Syraren.Applications.ClearView.View

@@ -5,7 +5,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Syraren.Applications.ClearView.Model;
-using CLRAppEngine;
 using Syraren.Utilities.Logging;
 
 namespace Syraren.Applications.ClearView.View

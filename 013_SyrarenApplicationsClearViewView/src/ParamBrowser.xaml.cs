@@ -2,7 +2,6 @@
  * Loads the ParamBrowser markup, an empty grid, and adds no behaviour of its own.
  */
 using System.Windows.Controls;
-using Syraren.Applications.ClearView.View.Bases;
 
 namespace Syraren.Applications.ClearView.View
 {

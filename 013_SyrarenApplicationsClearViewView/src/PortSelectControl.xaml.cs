@@ -3,7 +3,6 @@
  * code.
  */
 using System.Windows.Controls;
-using Syraren.Applications.ClearView.View.Bases;
 
 namespace Syraren.Applications.ClearView.View
 {

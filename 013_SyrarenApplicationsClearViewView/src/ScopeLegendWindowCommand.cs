@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using Syraren.Applications.ClearView.Properties;
 using Syraren.Applications.ClearView.View;
 using Syraren.Utilities.MvvmToolKit;
 

@@ -17,6 +17,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using CommunityToolkit.Mvvm.Input;
 using DataAcquisition;
 using Microsoft.Win32;
 using SciChart.Charting.HistoryManagers;
@@ -356,16 +357,16 @@ namespace Syraren.Applications.ClearView.View
         /// </summary>
         private void UpdateStoredTraceButtons()
         {
-            if (m_scopeVM?.TriggerMode != TriggerModeEnum.Burst)
+            if (m_scopeVM?.TriggerMode != TriggerModeEnum.NORMAL)
             {
-                var continuous = m_scopeVM?.TriggerMode == TriggerModeEnum.Continuous;
+                var continuous = m_scopeVM?.TriggerMode == TriggerModeEnum.CONTINUOUS;
                 if (m_continuousPlot || continuous)
                 {
                     m_continuousPlot = continuous;
                 }
             }
 
-            if (m_scopeVM?.TriggerMode == TriggerModeEnum.Continuous || m_continuousPlot == true)
+            if (m_scopeVM?.TriggerMode == TriggerModeEnum.CONTINUOUS || m_continuousPlot == true)
             {
                 if (m_scopeVM != null)
                 {
@@ -412,7 +413,7 @@ namespace Syraren.Applications.ClearView.View
         /// </summary>
         private void UpdateStoredCh1Buttons(object sender, EventArgs e)
         {
-            if (m_scopeVM?.TriggerMode == TriggerModeEnum.Continuous)
+            if (m_scopeVM?.TriggerMode == TriggerModeEnum.CONTINUOUS)
             {
                 StoredCh1VisibleButton.IsEnabled = false;
                 StoredCh1ClearButton.IsEnabled = false;
@@ -430,7 +431,7 @@ namespace Syraren.Applications.ClearView.View
 
         private void UpdateStoredCh2Buttons(object sender, EventArgs e)
         {
-            if (m_scopeVM?.TriggerMode == TriggerModeEnum.Continuous)
+            if (m_scopeVM?.TriggerMode == TriggerModeEnum.CONTINUOUS)
             {
                 StoredCh2VisibleButton.IsEnabled = false;
                 StoredCh2ClearButton.IsEnabled = false;
@@ -503,7 +504,7 @@ namespace Syraren.Applications.ClearView.View
                 {
                     ScopeCtl.LoadScaleChannel1(limit);
                     var label = m_scopeVM.MonVar0.Label + " (" + m_scopeVM.MonAmplitude0.Units + ")";
-                    ScopeCtl.SetAxisTitle(YAxesKeys.Ch1, "◀ " + label + " ▶");
+                    ScopeCtl.SetAxisTitle(YAxesKeys.YAxis1, "◀ " + label + " ▶");
                     ClearBuffers();
                 });
             }
@@ -522,7 +523,7 @@ namespace Syraren.Applications.ClearView.View
                 {
                     ScopeCtl.LoadScaleChannel2(limit);
                     var label = m_scopeVM.MonVar1.Label + " (" + m_scopeVM.MonAmplitude1.Units + ")";
-                    ScopeCtl.SetAxisTitle(YAxesKeys.Ch2, "◀ " + label + " ▶");
+                    ScopeCtl.SetAxisTitle(YAxesKeys.YAxis2, "◀ " + label + " ▶");
                     ClearBuffers();
                 });
             }
@@ -639,7 +640,7 @@ namespace Syraren.Applications.ClearView.View
             {
                 return new RelayCommand(() =>
                 {
-                    if (ScopeCtl is {TriggerMode: TriggerModeEnum.Burst})
+                    if (ScopeCtl is {TriggerMode: TriggerModeEnum.NORMAL})
                     {
                         ScopeCtl.ResetZoom();
                     }

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Syraren.Applications.ClearView.Model;
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Utilities.MvvmToolKit;
-using CLRAppEngine;
 
 namespace Syraren.Applications.ClearView.View
 {

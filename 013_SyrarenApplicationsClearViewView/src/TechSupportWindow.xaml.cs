@@ -2,7 +2,6 @@
  * Hosts a ParamBrowser under a menu in a PersistedLocationWindow and exposes
  * WindowManager.Instance as a property.
  */
-using Syraren.Applications.ClearView.View.Bases;
 using Syraren.Utilities.MvvmToolKit;
 using Syraren.Applications.ClearView.ViewModel.Node.Commands;
 

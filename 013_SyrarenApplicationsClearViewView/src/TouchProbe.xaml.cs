@@ -2,7 +2,6 @@ using Syraren.Applications.ClearView.Model;
 using Syraren.Controls.Scope;
 using System.Windows;
 using System.Windows.Controls;
-using Syraren.Applications.ClearView.Model.Config;
 using SciChart.Charting.Visuals.Annotations;
 
 namespace Syraren.Applications.ClearView.View

@@ -2,7 +2,6 @@
  * Code-behind for a user control whose markup stacks two named ComboBoxes vertically. It adds no
  * logic of its own beyond loading that markup.
  */
-using CLRAppEngine;
 using System.Windows.Controls;
 using Syraren.Applications.ClearView.Model;
 using Syraren.Applications.ClearView.ViewModel;

@@ -5,7 +5,6 @@
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Utilities.MvvmToolKit;
 using Syraren.Applications.ClearView.Model;
-using CLRAppEngine;
 using Syraren.Utilities.Logging;
 
 namespace Syraren.Applications.ClearView.View

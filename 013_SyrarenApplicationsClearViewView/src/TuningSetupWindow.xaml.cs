@@ -1,7 +1,6 @@
 /*
  * Loads markup with two checkboxes into a PersistedLocationWindow and adds no code-behind logic.
  */
-using Syraren.Applications.ClearView.View.Bases;
 
 namespace Syraren.Applications.ClearView.View
 {

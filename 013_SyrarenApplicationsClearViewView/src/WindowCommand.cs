@@ -1,8 +1,6 @@
 using System.Media;
 using System.Windows.Input;
-using Syraren.Applications.ClearView.Properties;
 using Syraren.Applications.ClearView.View;
-using Syraren.Applications.ClearView.View.Helper;
 using Syraren.Utilities.MvvmToolKit;
 using Window = System.Windows.Window;
 

@@ -2,8 +2,6 @@
  * Code-behind for a PersistedLocationWindow subclass whose constructor only loads the XAML layout,
  * so any data binding is declared in the markup.
  */
-using Syraren.Applications.ClearView.CLRWrapperInternal;
-using Syraren.Applications.ClearView.Model.Motion;
 using Syraren.Applications.ClearView.ViewModel;
 
 namespace Syraren.Applications.ClearView.View

@@ -5,7 +5,6 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using Syraren.Applications.ClearView.Model.Motion;
 
 namespace Syraren.Applications.ClearView.View
 {

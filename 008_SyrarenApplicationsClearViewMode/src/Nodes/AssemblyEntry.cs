@@ -32,5 +32,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         public bool IsIn2 { get; init; } = true;
         /// <summary>   Bit fields of the entry, or null when it is a plain value. </summary>
         public IReadOnlyList<FieldDefinition> Fields { get; init; }
+        /// <summary>   The entry's value as last parsed from the hub's assembly data. </summary>
+        public ulong FieldVal { get; set; }
     }
 }

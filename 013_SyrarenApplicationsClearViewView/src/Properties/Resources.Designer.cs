@@ -53,6 +53,15 @@ namespace Syraren.Applications.ClearView.View.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        public static string ACGreenIPManual {
+            get {
+                return ResourceManager.GetString("ACGreenIPManual", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         public static string ACGreenManual {
             get {
                 return ResourceManager.GetString("ACGreenManual", resourceCulture);
@@ -87,6 +96,15 @@ namespace Syraren.Applications.ClearView.View.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string ClearPathIPSoftwareReference {
+            get {
+                return ResourceManager.GetString("ClearPathIPSoftwareReference", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         public static byte[] ClearPathLogo {
@@ -102,6 +120,24 @@ namespace Syraren.Applications.ClearView.View.Properties {
         public static string ClearPathManual {
             get {
                 return ResourceManager.GetString("ClearPathManual", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string ClearPathSCManual {
+            get {
+                return ResourceManager.GetString("ClearPathSCManual", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string DownloadEDSFiles {
+            get {
+                return ResourceManager.GetString("DownloadEDSFiles", resourceCulture);
             }
         }
         
@@ -158,6 +194,24 @@ namespace Syraren.Applications.ClearView.View.Properties {
         public static string GStopCommandTuning {
             get {
                 return ResourceManager.GetString("GStopCommandTuning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string IP53Manual {
+            get {
+                return ResourceManager.GetString("IP53Manual", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string IP67Manual {
+            get {
+                return ResourceManager.GetString("IP67Manual", resourceCulture);
             }
         }
         

@@ -1,5 +1,5 @@
 /*
- * Wizard page for the FinalWarning state. It shares the wizard's AutoTuneVM and hands Back and
+ * Wizard page for the AboutToBegin state. It shares the wizard's AutoTuneVM and hands Back and
  * Next to it, and the wizard swaps pages when CurrentState changes. Cancel closes the wizard by
  * name through WindowManager.
  */

@@ -73,7 +73,7 @@ namespace Syraren.Applications.ClearView.View.Tuning.AutoTune
         }
 
         /// <summary>
-        /// For example, FinalWarning maps to an AboutToBegin page. Any unlisted state throws,
+        /// For example, AboutToBegin maps to an AboutToBegin page. Any unlisted state throws,
         /// whether from the constructor or the change handler, so each new state needs a case here.
         /// </summary>
         private static Page GetNextAutoTunePage(AutoTuneVM autoTuneVM)
@@ -82,9 +82,9 @@ namespace Syraren.Applications.ClearView.View.Tuning.AutoTune
             {
                 case AutoTuneStates.SafetyWarning:
                     return new SafetyWarning(autoTuneVM);
-                case AutoTuneStates.TorqueLimits:
+                case AutoTuneStates.TorqueLimit:
                     return new TorqueLimits(autoTuneVM);
-                case AutoTuneStates.VelocityLimits:
+                case AutoTuneStates.VelocityLimit:
                     return new VelocityLimits(autoTuneVM);
                 case AutoTuneStates.MechanicalLimits:
                     return new MechanicalLimits(autoTuneVM);
@@ -96,7 +96,7 @@ namespace Syraren.Applications.ClearView.View.Tuning.AutoTune
                     return new PoweredAreaSetup(autoTuneVM);
                 case AutoTuneStates.Summary:
                     return new Summary(autoTuneVM);
-                case AutoTuneStates.FinalWarning:
+                case AutoTuneStates.AboutToBegin:
                     return new AboutToBegin(autoTuneVM);
                 case AutoTuneStates.Progress:
                     return new Progress(autoTuneVM);

@@ -32,6 +32,12 @@ namespace SciChart.Charting.HistoryManagers
             NewRanges = newRanges;
         }
 
+        /// <summary>Creates the arguments; the ScopeWindow passes 0 as the position in the history, which nothing reads.</summary>
+        public HistoryChangedEventArgs(IDictionary<AxisKey, IRange> oldRanges, IDictionary<AxisKey, IRange> newRanges, int position)
+            : this(oldRanges, newRanges)
+        {
+        }
+
         /// <summary>Gets the ranges before the change.</summary>
         public IDictionary<AxisKey, IRange> OldRanges { get; }
 
