@@ -1,8 +1,8 @@
 /*
  * Holds a node parameter's descriptive data, copied from what the node reports, as plain managed
  * fields: number, key, units, write access level, group, type, size, storage flag, sign handling,
- * base range and milestone. No native pointer is held here, so disposal only chooses between managed and unmanaged cleanup
- * methods.
+ * base range and milestone. No native pointer is held here, so disposal only chooses between
+ * managed and unmanaged cleanup methods.
  */
 using System;
 using System.Runtime.InteropServices;

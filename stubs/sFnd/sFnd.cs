@@ -10,7 +10,10 @@
  * callbacks. No serial port is opened: the port names the program gives (from its port provider)
  * are simply accepted and kept. Registers and parameters share one table per node, indexed by the
  * wrapper's parameter numbers, so a section value (e.g. Motion.VelLimit) and the same parameter
- * read by number are the same storage.
+ * read by number are the same storage. Each node id has a table of what its nodes report about
+ * each parameter (whether they hold it, value type, sign, size, unit, group, write access level
+ * and range); status registers carry their bits where the drive has them, and the output
+ * register's enable request bit enables the drive.
  */
 using System.Diagnostics;
 using System.Numerics;
