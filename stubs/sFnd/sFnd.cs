@@ -84,7 +84,7 @@ namespace sFnd
         public const int PMonitorAmplitude = 29, PMonitorVariable = 30, PSerialNumber = 59, PHardwareRevision = 64,
             PPositionCmd = 67, PPositionMeas = 68, PVelocityCmd = 69, PVelocityMeas = 70, PRmsLevel = 71,
             PBusVoltageMeas = 74, PTorqueMeas = 75, PTorqueCmd = 76, PTemperature = 77, PTrackingErrorLimit = 23,
-            PSpeedLimit = 42, PTorqueLimit = 13, PMonitorFiltered = 52, PEncoderResolution = 19, PPartNumber = 172,
+            PSpeedLimit = 42, PTorqueLimit = 13, PSampleRate = 14, PMonitorFiltered = 52, PEncoderResolution = 19, PPartNumber = 172,
             PAccelLimit = 159, PDecelLimit = 160, PVelocityLimit = 161, PHeadDx = 162, PTailDx = 163, PHeadTailVel = 164,
             PAlertRegister = 175, PWarnRt = 176, PStatusAccum = 180, PStatusRt = 181, PStatusRise = 185, PStopType = 186,
             PWatchdog = 187, PAAfter = 217, PBBefore = 218, PSoftLimit1 = 414, PSoftLimit2 = 415, PMoveDwell = 227,
@@ -872,6 +872,7 @@ namespace sFnd
                 d->Params[Sim.PTemperature] = 35;
                 d->Params[Sim.PBusVoltageMeas] = 75;
                 d->Params[Sim.PMonitorAmplitude] = 1;
+                d->Params[Sim.PSampleRate] = 1000;
                 RestoreTuning();
                 d->Params[Sim.PDelayToDisable] = 0;
                 d->Params[Sim.PWatchdog] = 0;
@@ -1488,7 +1489,7 @@ namespace sFnd
         /// </summary>
         private static readonly int[] AppComputed =
         {
-            41, 209, 210, 347, 367, 375, 376, 377, 378, 379, 380, 413, 553, 555, 1009, 1061, 1062, 1221, 1234, 1235, 1354,
+            29, 30, 41, 52, 209, 210, 347, 367, 375, 376, 377, 378, 379, 380, 413, 553, 555, 1009, 1061, 1062, 1221, 1234, 1235, 1354,
         };
 
         private static readonly ParamDesc*[] s_tables = new ParamDesc*[256];

@@ -826,6 +826,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             parameters.Add(new TuneGStopParam());
             parameters.Add(new RmsPeak(parameters));
             parameters.Add(new VelMeasFilt(parameters));
+            // The scope's first monitor channel: variable, full scale and filter, held by the program.
+            parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable, 2, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude, 8, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered, 8, cliUnitTypes.TIME_MSEC, ParamGroups.MiscellaneousInfo));
 
             #region Application View
             parameters.Add(new ParamApplication<double>(ParameterKeys.INERTIA_RATIO, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));

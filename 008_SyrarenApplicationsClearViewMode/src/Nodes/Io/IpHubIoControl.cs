@@ -65,8 +65,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
             // Availability depends only on the node type; points are still built for other node
             // types when their parameters exist.
             Available = nodeID == cliNodeIds.NODEID_IP_HUB;
-            if (paramTable.TryGetBitFieldParam(ParameterKeys.kParamDigitalInputFilter, out INodeBitFieldParam digiInParam) &&
-                paramTable.TryGetBitFieldParam(ParameterKeys.kParamDigitalOutputPWM, out INodeBitFieldParam pwmOutParam))
+            if (paramTable.TryGetBitFieldParam(ParameterKeys.kIoPoint0, out INodeBitFieldParam digiInParam) &&
+                paramTable.TryGetBitFieldParam(ParameterKeys.kIoPoint1, out INodeBitFieldParam pwmOutParam))
             {
                 var restrictedIoFeature = false;
                 // The flag becomes true only when the RestrictedIO field exists and reads 0, and
@@ -96,7 +96,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                 {
                     // Pins 0 to 5 read their mode from one parameter and pins 6 to 12 from
                     // another; a pin without a mode field gets no point.
-                    if (paramTable.TryGetField(i > 5 ? ParameterKeys.kParamIoVarConfig13 : ParameterKeys.kParamIoVarConfig, $"I/O {i} Mode", out var modeParam))
+                    if (paramTable.TryGetField(i > 5 ? ParameterKeys.kIoModes1 : ParameterKeys.kIoModes0, $"I/O {i} Mode", out var modeParam))
                     {
                         var digiInName = $"I/O {i}";
                         // Per-pin maps keyed by config. One config may appear in several maps, and

@@ -383,9 +383,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 m_paramTable.TryGetParam(ParameterKeys.MotorKe, out IParameter<double>? motorKe) && // motor KE parameter
                 m_paramTable.TryGetParam(ParameterKeys.BusAtEnable, out IParameter<double>? busAtEnable) && // bus voltage at enable parameter
                 m_paramTable.TryGetParam(ParameterKeys.Poles, out IParameter<int>? poles) && // motor POLES... can be 0?
-                m_paramTable.TryGetParam(ParameterKeys.VAR_APT_ID, out IParameter<ushort>? monVar) && // select scope variable
-                m_paramTable.TryGetParam(ParameterKeys.VAR_APT_AIN_CORRELATION, out IParameter<double>? monAmpl) && // select scope variable
-                m_paramTable.TryGetParam(ParameterKeys.VAR_APT_CUTOFF_FREQUENCY_HZ, out IParameter<double>? monFilter) && // select scope variable
+                m_paramTable.TryGetParam(ParameterKeys.MonitorVariable, out IParameter<ushort>? monVar) && // select scope variable
+                m_paramTable.TryGetParam(ParameterKeys.MonitorAmplitude, out IParameter<double>? monAmpl) && // select scope variable
+                m_paramTable.TryGetParam(ParameterKeys.MonitorFiltered, out IParameter<double>? monFilter) && // select scope variable
                 m_paramTable.TryGetBitFieldParam(ParameterKeys.Status1AttnRise, out IBitFieldParam? statusAttnRiseReg) && // at target vel
                 m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ShutdownState", out IParamField? shutdownState) && // shut down state mBlanket only
                 m_paramTable.TryGetField(ParameterKeys.Status1AttnRise, "AtTargetVel", out IParamField? atVelocity)) // at velocity in velocity control mBlanket only

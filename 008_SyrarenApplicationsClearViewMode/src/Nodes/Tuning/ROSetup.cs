@@ -310,16 +310,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             // parameter.
             if (scope != null
                 && motionGen != null
-                && m_paramTable.TryGetField(ParameterKeys.MPTAS, "ShutdownState", out IParamField shutdownStatusField)
-                && m_paramTable.TryGetField(ParameterKeys.MPTAS, "MoveDone", out IParamField moveDoneField)
+                && m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ShutdownState", out IParamField shutdownStatusField)
+                && m_paramTable.TryGetField(ParameterKeys.Status1Rt, "MoveDone", out IParamField moveDoneField)
                 && m_paramTable.TryGetParam(ParameterKeys.MFD, out IParameter<int> resActiveParam)
                 && m_paramTable.TryGetParam(ParameterKeys.CPP, out IParameter<int> motorPositionParam)
                 && m_paramTable.TryGetParam(ParameterKeys.PO, out IParameter<int> motorIndexParam)
                 && m_paramTable.TryGetParam<int>(ParameterKeys.ED, out IParameter<int> encDensParam)
                 && m_paramTable.TryGetParam<int>(ParameterKeys.MP, out IParameter<int> polesParam)
                 && m_paramTable.TryGetParam<double>(ParameterKeys.Ro, out IParameter<double> roParam)
-                && m_paramTable.TryGetBitFieldParam(ParameterKeys.Config1Register, out IBitFieldParam config1Param)
-                && m_paramTable.TryGetBitFieldParam(ParameterKeys.ConfigRegister, out IBitFieldParam configParam)
+                && m_paramTable.TryGetBitFieldParam(ParameterKeys.RuntimeFlags, out IBitFieldParam config1Param)
+                && m_paramTable.TryGetBitFieldParam(ParameterKeys.SetFlags, out IBitFieldParam configParam)
                 && m_paramTable.TryGetParam<double>(ParameterKeys.MotorKe, out IParameter<double> keParam)
                 && m_paramTable.TryGetParam<double>(ParameterKeys.BAE, out IParameter<double> baeParam)
                 && m_paramTable.TryGetParam<double>(ParameterKeys.CTD, out IParameter<double> tuneDelayParam)

@@ -1,0 +1,35 @@
+/*
+ * Tests of the model's I/O jobs on the device stand-in: a point of the I/O hub on the third port,
+ * as the hub node builds its I/O control, set to a digital output and driven on.
+ */
+using sFndCLIWrapper;
+using Syraren.Applications.ClearView.Model.IpHubControl;
+using Syraren.Applications.ClearView.Model.Nodes;
+using Syraren.Applications.ClearView.Model.Nodes.Io;
+using Xunit;
+
+namespace Model.Tests
+{
+    [Collection("Device")]
+    public class IoJobsTests : IDisposable
+    {
+        private readonly StandInNetwork m_net = new StandInNetwork();
+
+        public void Dispose() => m_net.Dispose();
+
+        [Fact]
+        public void HubIoPoint_SetToOutput_DrivesTheHubsOutputBit()
+        {
+            INode hub = m_net.Ports[2].Nodes.First();
+            Assert.Equal(13, hub.IoControl.GetAllIoPoints().Count);
+            Assert.True(hub.IoControl.TryGetIoPoint(IoPointName.Io3, out IIoPoint point));
+
+            point.Config = IoPointConfig.PushPullDigitalOut;
+            point.Value = 1;
+
+            cliIInfoEx hubInfo = m_net.Manager.Ports(2).Nodes(0).Info.Ex;
+            Assert.Equal((double)IOConfigNumber.enPushPullDigitalOut, ((long)hubInfo.Parameter((uint)ParameterKeys.kIoModes0) >> 12) & 0xF);
+            Assert.Equal(1, ((long)hubInfo.Parameter((uint)ParameterKeys.kIoPoint1) >> 3) & 1);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+/*
+ * Tests of the model's scope jobs on the device stand-in: the first motor's scope, as the node
+ * builds it, set to the measured position and capturing points while the motor moves.
+ */
+using DataAcquisition;
+using Syraren.Applications.ClearView.Model.Nodes;
+using Syraren.Applications.ClearView.Model.Nodes.Commands;
+using Syraren.Applications.ClearView.Model.Nodes.Scope;
+using Xunit;
+
+namespace Model.Tests
+{
+    [Collection("Device")]
+    public class ScopeJobsTests : IDisposable
+    {
+        private readonly StandInNetwork m_net = new StandInNetwork();
+
+        public void Dispose() => m_net.Dispose();
+
+        [Fact]
+        public void Scope_CapturesTheMeasuredPosition()
+        {
+            ISwScope scope = m_net.Node.Scope;
+            Assert.NotNull(scope);
+            scope.ChangeMonState(0, ScopeVariable.PosnMeas, 1000);
+
+            List<IDataAcqPoint> points = scope.StartDataAcqTask(50, new Progress<bool>(), false).Result;
+
+            Assert.NotEmpty(points);
+            Assert.Equal((ushort)ScopeVariable.PosnMeas, scope.GetMonitorState(0).MonitorVariable);
+        }
+    }
+}
