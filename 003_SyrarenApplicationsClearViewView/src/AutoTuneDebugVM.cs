@@ -161,7 +161,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// These gains have no fallback key. Item1 is ignored and Item2 is stored as it is. Kv,
 			// Kfv, Kfa and Kfj use the long display format with explicit labels; the rest use the
 			// short format.
-			Kv = paramFactory.TryCreate(node, ParameterKeys.kMotorControlPidKvKp, ParamNameFormat.DisplayLong, null, "Velocity [Kv]").Item2;
+			Kv = paramFactory.TryCreate(node, ParameterKeys.Kv, ParamNameFormat.DisplayLong, null, "Velocity [Kv]").Item2;
 			KpZero = paramFactory.TryCreate(node, ParameterKeys.KpZero, ParamNameFormat.DisplayShort).Item2;
 			KiZero = paramFactory.TryCreate(node, ParameterKeys.KiZero, ParamNameFormat.DisplayShort).Item2;
 			Knv = paramFactory.TryCreate(node, ParameterKeys.Knv, ParamNameFormat.DisplayShort).Item2;
@@ -176,7 +176,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_monAmp = paramFactory.TryCreate(node, ParameterKeys.MonitorAmplitude, ParamNameFormat.DisplayLong).Item2;
 			m_monVar = paramFactory.TryCreate(node, ParameterKeys.MonitorVariable, ParamNameFormat.DisplayLong).Item2;
 
-			m_trackingGainsEnabled = fieldFactory.Create(node, ParameterKeys.kPidAutoTrackingGains, "TrackGains");
+			m_trackingGainsEnabled = fieldFactory.Create(node, ParameterKeys.ConfigTune, "TrackGains");
 			// Removed again in Dispose before the field view model itself is disposed.
 			m_trackingGainsEnabled.ValueChanged.AddHandler(TrackingGainsEnabled_ValueChanged);
 

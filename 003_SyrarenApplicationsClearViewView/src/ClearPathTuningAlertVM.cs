@@ -42,10 +42,10 @@ public class ClearPathTuningAlertVM : ObservableObject, IRebindToActiveNode, IDi
         if( node == null )
             throw new ArgumentNullException( nameof( node ) );
 
-        DontAskAboutTuningOnLoadField = fieldFactory.Create( node, sFndCLIWrapper.ParameterKeys.PARAM_SAVE_USER_CONSENT, "DontAskAboutLoad" );
+        DontAskAboutTuningOnLoadField = fieldFactory.Create( node, sFndCLIWrapper.ParameterKeys.ConfigTune, "DontAskAboutLoad" );
         // When the field is missing, configSource stays null and the first branch makes auto-tune
         // the default while still allowing current tuning.
-        node.TryGetField( sFndCLIWrapper.ParameterKeys.PARAM_SAVE_USER_CONSENT, "ConfigFileSource", out var configSource );
+        node.TryGetField( sFndCLIWrapper.ParameterKeys.ConfigTune, "ConfigFileSource", out var configSource );
         if( configSource == null )
         {
             TuningOption        = TuningOptions.AutoTune;

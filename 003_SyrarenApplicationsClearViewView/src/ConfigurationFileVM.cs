@@ -130,7 +130,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // With a null node the ?. skips the lookups and the parameter fields stay null.
             m_node?.TryGetParam(ParameterKeys.NvModified, out m_nvModified);
             m_node?.TryGetParam(ParameterKeys.PartNumber, out m_partNumber);
-            m_node?.TryGetField(ParameterKeys.PARAMETER_SYSTEM_CONTROL, "SkipConfigErrorLogging", out m_skipErrorLogging);
+            m_node?.TryGetField(ParameterKeys.ConfigTune, "SkipConfigErrorLogging", out m_skipErrorLogging);
             m_nvModified?.ValueChanged.AddHandler(NvModified_ValueChanged);
 
             // Load and save are disabled when there is no node, while clearing the history is

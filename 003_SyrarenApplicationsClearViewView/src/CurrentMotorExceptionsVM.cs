@@ -107,7 +107,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_moveTypeAckList = new List<IParameterVM>() { m_m0MoveTypeAck, m_m1MoveTypeAck, m_m2MoveTypeAck, m_m3MoveTypeAck };
 
             // Error Registers
-            (_, m_alertRegisterParam)     = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_EXCEPTION_ALERT_REGISTER, ParamNameFormat.DisplayLong);
+            (_, m_alertRegisterParam)     = parameterFactory.TryCreate(m_node, ParameterKeys.AlertRegister, ParamNameFormat.DisplayLong);
             (_, m_m0WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_0_WARNING_REGISTER, ParamNameFormat.DisplayLong);
             (_, m_m1WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_1_WARNING_REGISTER, ParamNameFormat.DisplayLong);
             (_, m_m2WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_2_WARNING_REGISTER, ParamNameFormat.DisplayLong);

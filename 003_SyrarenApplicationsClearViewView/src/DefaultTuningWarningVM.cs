@@ -33,7 +33,7 @@ public class DefaultTuningWarningVM : ObservableObject, IRebindToActiveNode, IDi
         if( node != null )
         {
             m_isIpHub           = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB;
-            m_tuneConfigSource  = fieldVMFactory.Create( node, sFndCLIWrapper.ParameterKeys.PARAM_SAVE_USER_CONSENT, "ConfigFileSource" );
+            m_tuneConfigSource  = fieldVMFactory.Create( node, sFndCLIWrapper.ParameterKeys.ConfigTune, "ConfigFileSource" );
             m_tuneConfigSource.ValueChanged.AddHandler( ConfigSource_ValueChanged );
         }
 

@@ -39,8 +39,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Only Item2 of the factory result is kept, and Dispose calls into it without a null
             // check.
-            DriveFineTune = paramVmFactory.TryCreate(node, ParameterKeys.MoveFineTctStep, ParamNameFormat.DisplayLong, null, null, null, null).Item2;
-            FineTuneField = fieldVmFactory.Create(node, ParameterKeys.DriveModeFlags, "EnableFineTuning", null);
+            DriveFineTune = paramVmFactory.TryCreate(node, ParameterKeys.DriveFineTune, ParamNameFormat.DisplayLong, null, null, null, null).Item2;
+            FineTuneField = fieldVmFactory.Create(node, ParameterKeys.ConfigTune, "EnableFineTuning", null);
             // Both bounds stay null when the node has no tuning adjuster.
             FineTuneMax = node.TuningAdjuster?.FineTuneMax;
             FineTuneMin = node.TuningAdjuster?.FineTuneMin;

@@ -1426,7 +1426,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         userId.ValueSetRequest(nodeInfo.UserId);
                     }
 
-                    if (node.TryGetParam(ParameterKeys.MN_CURRENT_CFG_FILENAME, out IParameter<string> motorFilename))
+                    if (node.TryGetParam(ParameterKeys.MotorFilename, out IParameter<string> motorFilename))
                     {
                         motorFilename.ValueSetRequest(nodeInfo.MotorFilename ?? string.Empty);
                     }
@@ -1481,7 +1481,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     }
                     m_waitTimeout.Stop();
 
-                    if (node.TryGetParam(ParameterKeys.MN_CURRENT_CFG_FILENAME, out IParameter<string> moduleName))
+                    if (node.TryGetParam(ParameterKeys.MotorFilename, out IParameter<string> moduleName))
                     {
                         moduleName.ValueSetRequest(nodeInfo.MotorFilename ?? string.Empty);
                     }
@@ -1620,7 +1620,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             PersistedData persistedData = new PersistedData();
 
-            node.TryGetParam(ParameterKeys.MN_CURRENT_CFG_FILENAME, out IParameter<string> motorFilename);
+            node.TryGetParam(ParameterKeys.MotorFilename, out IParameter<string> motorFilename);
             persistedData.MotorFilename = motorFilename?.Value;
 
             node.TryGetParam(ParameterKeys.MotorName, out IParameter<string> motorName);

@@ -156,7 +156,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             (_, m_velocityLimit)          = paramVmFactory.TryCreate(node, ParameterKeys.VelocityLimit, ParamNameFormat.DisplayLong);
             (_, m_accelerationLimit)      = paramVmFactory.TryCreate(node, ParameterKeys.AccelLimit, ParamNameFormat.DisplayLong);
 
-            m_node.TryGetParam(ParameterKeys.VL_FEEDBACK_POS,  out m_measuredPosition);
+            m_node.TryGetParam(ParameterKeys.PositionMeas,  out m_measuredPosition);
             m_node.TryGetParam(ParameterKeys.ShaftHomeTarget,out m_shaftHomeTarget);
 
             // IP nodes take acceleration and offset from different parameter keys than other

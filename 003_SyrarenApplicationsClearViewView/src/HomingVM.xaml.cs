@@ -154,14 +154,14 @@ namespace Syraren.Applications.ClearView.ViewModel
             HomingDirection = fieldVmFactory.Create(node, ParameterKeys.kMoveModes, "HomingDirection");
             HomingOffsetDirection = fieldVmFactory.Create(node, ParameterKeys.kMoveModes, "OffsetMoveInHomeDir");
             HomingType = fieldVmFactory.Create(node, ParameterKeys.iHomingMethod, "HomingType");
-            m_aIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input A as Home Sensor");
-            m_bIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input B as Home Sensor");
+            m_aIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Home Sensor");
+            m_bIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Home Sensor");
             XpsInputA = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Input A");
             XpsInputANot = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Not Input A");
             XpsInputB = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Input B");
             XpsInputBNot = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Not Input B");
             m_xpsOutAtHome = fieldVmFactory.Create(node, ParameterKeys.kXpsSignalType, "TerminateHomeMove");
-            m_invalidateHoming = fieldVmFactory.Create(node, ParameterKeys.kHomeStatus, "Homing Invalid");
+            m_invalidateHoming = fieldVmFactory.Create(node, ParameterKeys.SetFlags, "Homing Invalid");
             
             (m_precisionHomingAvailable, m_disablePrecisionHoming) =
                 fieldVmFactory.TryCreate(node, ParameterKeys.kMoveModes, "DisablePrecisionHoming");
@@ -173,21 +173,21 @@ namespace Syraren.Applications.ClearView.ViewModel
             // long as it is set.
             m_isHoming = fieldVmFactory.Create(node, ParameterKeys.kStatusBitMap, "Homing");
 
-            m_aIsAttn = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input A as Attention");
-            m_aIsEnable = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input A as Enable");
-            m_aIsLimit = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input A as Limit Sensor");
-            m_aIsNodeStop = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input A as Node Stop");
-            m_aIsTimerReset = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input A as Timer Reset");
-            m_aIsTrigger = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input A as Trigger");
-            m_aIsTrqLim = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input A as Torque Limiter");
+            m_aIsAttn = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Attention");
+            m_aIsEnable = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Enable");
+            m_aIsLimit = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Limit Sensor");
+            m_aIsNodeStop = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Node Stop");
+            m_aIsTimerReset = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Timer Reset");
+            m_aIsTrigger = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Trigger");
+            m_aIsTrqLim = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Torque Limiter");
             
-            m_bIsAttn = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input B as Attention");
-            m_bIsEnable = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input B as Enable");
-            m_bIsLimit = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input B as Limit Sensor");
-            m_bIsNodeStop = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input B as Node Stop");
-            m_bIsTimerReset = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input B as Timer Reset");
-            m_bIsTrigger = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input B as Trigger");
-            m_bIsTrqLim = fieldVmFactory.Create(node, ParameterKeys.kInputMode, "Input B as Torque Limiter");
+            m_bIsAttn = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Attention");
+            m_bIsEnable = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Enable");
+            m_bIsLimit = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Limit Sensor");
+            m_bIsNodeStop = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Node Stop");
+            m_bIsTimerReset = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Timer Reset");
+            m_bIsTrigger = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Trigger");
+            m_bIsTrqLim = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Torque Limiter");
 
             // The fourth argument supplies the display name used for this field.
             m_opMode = fieldVmFactory.Create(node, ParameterKeys.kMoveModes, "Mode", "Operating Mode");

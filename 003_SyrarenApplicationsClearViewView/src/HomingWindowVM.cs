@@ -28,7 +28,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// A ClearLink whose MotorVelocityMovesOnly field reads nonzero is rejected; when the
 			// field is absent, TryGetField fails and the node is accepted.
 			if (node.NodeID == cliNodeIds.ClearLink
-				&& node.TryGetField(ParameterKeys.cmClLiMoCo, "MotorVelocityMovesOnly", out var field)
+				&& node.TryGetField(ParameterKeys.OptionRegister, "MotorVelocityMovesOnly", out var field)
 				&& field.Value != 0)
 			{
 				throw new ArgumentNullException(nameof(node));

@@ -159,7 +159,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_inBViewModel.ValueChanged.AddHandler(IoB_ValueChanged);
 
                 //  Input Actions
-                (_, m_inputActions) = paramVmFactory.TryCreate(m_node, ParameterKeys.WPM_USER_INPUTS, ParamNameFormat.DisplayLong);
+                (_, m_inputActions) = paramVmFactory.TryCreate(m_node, ParameterKeys.InputActions, ParamNameFormat.DisplayLong);
                 // The same input-action value feeds both set-up flags here and both messages
                 // below, so one change refreshes all four.
                 m_inputActions.ValueChanged.AddHandler(UpdateIoAIsSetUp);

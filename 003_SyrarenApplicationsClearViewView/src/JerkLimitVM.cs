@@ -59,10 +59,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_rasType = fieldFactory.Create(node, ParameterKeys.CmdTuneRegister, "RASType");
             m_rasType.ValueChanged.AddHandler(RasType_ValueChanged);
 
-            (_, RasMaxVelocity) = paramFactory.TryCreate(node, ParameterKeys.AbsMaxVelLim_F, ParamNameFormat.DisplayLong);
+            (_, RasMaxVelocity) = paramFactory.TryCreate(node, ParameterKeys.RasMaxVelocity, ParamNameFormat.DisplayLong);
             // The raw velocity parameters are kept alongside the RasMaxVelocity view model so
             // ShowSpeedLimitedByRas can compare them numerically.
-            node.TryGetParam(ParameterKeys.AbsMaxVelLim_F, out m_rasMaxVel);
+            node.TryGetParam(ParameterKeys.RasMaxVelocity, out m_rasMaxVel);
             node.TryGetParam(ParameterKeys.VelocityLimit, out m_speedLim);
 
             m_rasMaxVel?.ValueChanged.AddHandler(ShowSpeedLimitedByRas_ValueChanged);

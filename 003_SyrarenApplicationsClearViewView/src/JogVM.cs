@@ -73,10 +73,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // The speed limit and step factor feed only the warning text, so their changes go to
             // the same handler that re-raises the warning properties.
-            node.TryGetParam<double>(ParameterKeys.cpmLimitSpeedPosLimit, out m_speedLimit);
-            node.TryGetParam<int>(ParameterKeys.cpmUnitStepConvFactor, out m_stepResActive);
+            node.TryGetParam<double>(ParameterKeys.SpeedLimit, out m_speedLimit);
+            node.TryGetParam<int>(ParameterKeys.StepResActive, out m_stepResActive);
             (_, m_speedLimitVm) = factory.TryCreate(node,
-                                         ParameterKeys.cpmLimitSpeedPosLimit,
+                                         ParameterKeys.SpeedLimit,
                                          ParamNameFormat.DisplayLong);
 
             if (!(m_speedLimit is null)) m_speedLimit.ValueChanged.AddHandler(JogVelocity_ValueChanged);

@@ -212,7 +212,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // Only ScIp nodes read this field. Any nonzero value sets VelocityOnly, and a
                 // missing field leaves it false.
                 if (node0 != null && ((IParameterTable) node0).
-                        TryGetField(ParameterKeys.MotorVelocityLimit,
+                        TryGetField(ParameterKeys.OptionRegister,
                             "MotorVelocityMovesOnly", out var velField))
                     VelocityOnly = velField.Value != 0;
             }

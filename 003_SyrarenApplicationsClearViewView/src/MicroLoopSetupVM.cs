@@ -103,11 +103,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             SwapPhaseDir = fieldVmFactory.Create(m_node, ParameterKeys.MotorType, "PhaseDirSwap", "Swap Phase Dir");
             MagAlignStart = paramVmFactory.TryCreate(m_node, ParameterKeys.MagneticAlignStart, nameOverride: "Mag. Align Start").Item2;
 
-            MaxRmsCurrentLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.MeasuredIRmsMax, nameOverride: "Max RMS Current Limit").Item2;
+            MaxRmsCurrentLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.RmsLimit, nameOverride: "Max RMS Current Limit").Item2;
             // Changing the max RMS current limit re-announces the 3x label, whose text is computed
             // from this parameter.
             MaxRmsCurrentLimit.ValueChanged.AddHandler(MaxTimeAt3xCurrentLimitLabel_ValueChanged);
-            MaxTimeAt3XCurrentLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.TripTimeIRms).Item2;
+            MaxTimeAt3XCurrentLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.RmsTc).Item2;
 
             TorqueLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.TorqueLimit).Item2;
             

@@ -50,7 +50,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 DialogResult = true;
             });
             m_cancelCmd = new RelayCommandWrapper(() => DialogResult = false);
-            var createMotorNameShadowResult = paramVMFactory.TryCreateShadow(node, ParameterKeys.MOTOR, ParamNameFormat.DisplayLong);
+            var createMotorNameShadowResult = paramVMFactory.TryCreateShadow(node, ParameterKeys.MotorName, ParamNameFormat.DisplayLong);
             MotorName = createMotorNameShadowResult.vm;
             
             // The parameter's Size becomes the limit; for example, a Size of 64 makes
@@ -60,7 +60,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             var createMotorDescriptionShadowResult = paramVMFactory.TryCreateShadow(node, ParameterKeys.UserDesc, ParamNameFormat.DisplayLong);
             MotorDescription = createMotorDescriptionShadowResult.vm;
-            DontAskAgain = fieldVMFactory.CreateShadow(node, ParameterKeys.USER_CONFIG_REG, "DontAskAboutLoad");
+            DontAskAgain = fieldVMFactory.CreateShadow(node, ParameterKeys.ConfigTune, "DontAskAboutLoad");
 
             // Only the description is observed, because only it feeds a derived property.
             MotorDescription.ValueChanged.AddHandler(MotorDescription_ValueChanged);

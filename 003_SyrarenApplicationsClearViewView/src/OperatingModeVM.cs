@@ -52,9 +52,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // The maximum step rate is the input frequency used in every CheckMaxRPM calculation,
             // so construction cannot continue without it.
-            if (!node.TryGetParam(ParameterKeys.HARDWARE_MAX_PLANNER_RATE, out m_maxStepRate))
+            if (!node.TryGetParam(ParameterKeys.MaxStepRate, out m_maxStepRate))
             {
-                throw new ArgumentNullException($"Node must have {ParameterKeys.HARDWARE_MAX_PLANNER_RATE} parameter!");
+                throw new ArgumentNullException($"Node must have {ParameterKeys.MaxStepRate} parameter!");
             }
 
             // Held so the handler can be detached in Dispose and so IsDriveDisabledAndFullAccess
@@ -76,7 +76,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             InverseDirection = fieldVmFactory.CreateShadow(node, ParameterKeys.PULSE_IN_MODE, "DirInputReverse", "Invert Direction");
             // Read only by CheckMaxRPM, where a value of 1 lowers the RPM ceiling for the 8_6 node
             // IDs.
-            m_hWPlatform = fieldVmFactory.Create(node, ParameterKeys.HW_PLATFORM, "HwPlatform", "Hardware Platform");
+            m_hWPlatform = fieldVmFactory.Create(node, ParameterKeys.OptionRegister, "HwPlatform", "Hardware Platform");
             IsDriveDisabled = fieldVmFactory.Create(node, ParameterKeys.ENABLE_AND_DIR_OUTPUTS, "Disabled", "Drive Disabled");
 
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);

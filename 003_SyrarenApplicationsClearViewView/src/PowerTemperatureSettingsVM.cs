@@ -80,9 +80,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Each TryCreate result is stored both in its property and in the table; the first
 			// tuple element is discarded.
 			m_paramTable = new Dictionary<sFndCLIWrapper.ParameterKeys, IParameterVM>();
-			(_, LowVoltageThreshold) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamBusVLoad, ParamNameFormat.DisplayLong,
+			(_, LowVoltageThreshold) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.BusVoltageLow, ParamNameFormat.DisplayLong,
 															   null, LOW_VOLTAGE_THRESHOLD_LABEL);
-			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamBusVLoad, LowVoltageThreshold);
+			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.BusVoltageLow, LowVoltageThreshold);
 
 			(_, BusCurrentTrip) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.Ib, ParamNameFormat.DisplayLong,
 													 null, BUS_CURRENT_TRIP_LABEL);
@@ -92,9 +92,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 													   null, AC_LOSS_DELAY_LABEL);
 			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.PowerAcLossTc, ACLossDelay);
 
-			(_, ACWireErrorDelay) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamPhaseLossDelay, ParamNameFormat.DisplayLong,
+			(_, ACWireErrorDelay) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.AcWiringErrorTc, ParamNameFormat.DisplayLong,
 														   null, AC_WIRE_ERROR_DELAY_LABEL);
-			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamPhaseLossDelay, ACWireErrorDelay);
+			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.AcWiringErrorTc, ACWireErrorDelay);
 
 			(_, MaxTemp) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.TempLimit, ParamNameFormat.DisplayLong,
 												   null, MAX_TEMP_LABEL);
@@ -125,7 +125,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				ACSourceType = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamACSourceType, "AC Source Type");
 			}
 
-			m_hwPlatform = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamHardwarePlatform, "HwPlatform");
+			m_hwPlatform = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.OptionRegister, "HwPlatform");
 			m_pwrType = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PowerStatus, "AcPhaseActive");
 			m_pwrTypeAccm = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PowerStatus, "AcPhaseActiveAccum");
 			m_pwrLogicPwrPresent = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PowerStatus, "LogicPwrSupply");

@@ -51,7 +51,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			m_invalidateHoming = fieldVmFactory.Create(
 				node,
-				ParameterKeys.asgHomingInvalid,
+				ParameterKeys.SetFlags,
 				"Homing Invalid");
 
 			ClearCalibrationCommand = new RelayCommandWrapper(ClearCalibration);

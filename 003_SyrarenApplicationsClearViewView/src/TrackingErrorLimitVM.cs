@@ -34,7 +34,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// keeps its default of false. The node is cast to IParameterTable here, so a node that
 			// is not one throws InvalidCastException.
 			if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC &&
-				((IParameterTable)node).TryGetField(sFndCLIWrapper.ParameterKeys.kParamHardwarePlatform, "MotorVelocityMovesOnly", out IParamField f))
+				((IParameterTable)node).TryGetField(sFndCLIWrapper.ParameterKeys.OptionRegister, "MotorVelocityMovesOnly", out IParamField f))
 			{
 				// Any nonzero field value counts as velocity-only.
 				VelocityOnly = f.Value != 0;
@@ -52,7 +52,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			});
 			m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
 			(_, Enabled) = fieldVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamTrkOptions, "Enabled");
-			(_, VelCompensator) = fieldVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.kParamPositionTuningOptions, "UseVelocityController");
+			(_, VelCompensator) = fieldVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.ConfigTune, "UseVelocityController");
 			(_, TrackingErrorLimit) = paramVmFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.TrackingErrorLimit, ParamNameFormat.DisplayLong);
 			// This direct subscription is removed in Dispose before the shadow is disposed.
 			VelCompensator.PropertyChanged += VelCompensator_PropertyChanged;

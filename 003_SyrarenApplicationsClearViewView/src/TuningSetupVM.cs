@@ -74,7 +74,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// TryGetParam fills each field with the node's parameter. The fields are nullable and
 			// later writes use ?., so a parameter the node lacks is skipped rather than failing.
 			// The exception is the four motor values that SetupVelTuning requires.
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MAXIMUM_CURRENT, out m_iMax);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.IMax, out m_iMax);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.SerialNumber, out m_serialNumber);
 			
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kv, out m_kv);
@@ -95,16 +95,16 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_node.TryGetParamBase(sFndCLIWrapper.ParameterKeys.ConfigTune, out m_configTune);
 
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.Kpl, out m_kpl);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.SENSOR_POSN_TARGET_WINDOW, out m_targetWindow);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.SENSOR_POSN_STABILITY_WINDOW, out m_stabilityWindow);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.FT_FILTER_POSNDIFF, out m_fineTunePosn);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.TargetWin, out m_targetWindow);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.StabWin, out m_stabilityWindow);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.DriveFineTune, out m_fineTunePosn);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MotorOhms, out m_ohms);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.BusVoltageMeas, out m_busVolts);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MAXIMUM_CURRENT_RMS, out m_rmsLimit);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MTR_ELC, out m_ke);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.RmsLimit, out m_rmsLimit);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MotorKe, out m_ke);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MonitorVariable, out m_monVar0);
 			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MonitorAmplitude, out m_monAmplitude0);
-			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MONITOR0_TIME, out m_monFilter0);
+			m_node.TryGetParam(sFndCLIWrapper.ParameterKeys.MonitorFiltered, out m_monFilter0);
 
 			// Both events go to the same handler, which only re-raises Enabled, so a tree change
 			// and an access level change are treated alike.

@@ -125,7 +125,7 @@ namespace Model.Tests
             ras.SelectedRASTime = time;
 
             Assert.Equal(time, ras.SelectedRASTime);
-            Assert.NotEqual(0, m_net.CliNode.Info.Ex.Parameter((uint)ParameterKeys.PAT_ALIGN_COMMAND_RESPONSE_TUNING_REG_OPT));
+            Assert.NotEqual(0, m_net.CliNode.Info.Ex.Parameter((uint)ParameterKeys.CmdTuneRegister));
         }
     }
 }

@@ -391,7 +391,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.CpmStopFields();
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.PAT_ALIGN_COMMAND_RESPONSE_TUNING_REG_OPT:
+                case sFndCLIWrapper.ParameterKeys.CmdTuneRegister:
                 case sFndCLIWrapper.ParameterKeys.kCRMinConfig:
                     {
                         fields = new FieldDefinitions.RASConFields();

@@ -29,7 +29,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             // The base constructor was given true, so this change raises WriteAccessChanged once.
             WriteAccess = false;
 
-            m_speedLimit = (IParameter<double>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.pSafetyLimit);
+            m_speedLimit = (IParameter<double>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.SpeedLimit);
             m_encoderDensity = (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.EncoderDensity);
             m_poles = (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.Poles);
 

@@ -268,12 +268,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			paramTable.TryGetParam(ParameterKeys.EncoderDensity, out m_encDens);
 			paramTable.TryGetParam(ParameterKeys.StepResActive, out m_stepResActive);
 			paramTable.TryGetParam(ParameterKeys.BusVoltageMax, out m_busVMax);
-			paramTable.TryGetParam(ParameterKeys.MTR_ILIMIT, out m_iMax);
-			paramTable.TryGetParam(ParameterKeys.MTR_ADC_SAT, out m_adcMax);
+			paramTable.TryGetParam(ParameterKeys.IMax, out m_iMax);
+			paramTable.TryGetParam(ParameterKeys.AdcMax, out m_adcMax);
 			paramTable.TryGetParam(ParameterKeys.SerialNumber, out m_devID);
-			paramTable.TryGetField(ParameterKeys.SYS_VERSION, "Product", out m_firmwareType);
-			paramTable.TryGetField(ParameterKeys.SYS_VERSION, "HwPlatform", out m_hwPlatform);
-			if (paramTable.TryGetParamBase(ParameterKeys.SYS_VER_FWREV, out INodeParameterBase paramBase) && paramBase is IFirmwareVersionParam firmwareVersion)
+			paramTable.TryGetField(ParameterKeys.OptionRegister, "Product", out m_firmwareType);
+			paramTable.TryGetField(ParameterKeys.OptionRegister, "HwPlatform", out m_hwPlatform);
+			if (paramTable.TryGetParamBase(ParameterKeys.FirmwareVersion, out INodeParameterBase paramBase) && paramBase is IFirmwareVersionParam firmwareVersion)
 			{
 				m_firmwareVersion = firmwareVersion;
 			}

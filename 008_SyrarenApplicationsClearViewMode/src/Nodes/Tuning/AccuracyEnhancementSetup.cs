@@ -351,7 +351,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
             // Optional parameter, so its lookup result is left out of the required-parameter
             // check.
-            m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.PLANNER_RECOMMENDED_VEL, out m_mlRecSpeedLimit);
+            m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.MlRecSpeedLimit, out m_mlRecSpeedLimit);
 
             // get command objects out of command service
             INodeCommand? enableCommand = m_commandFactory.TryGetCommand(CommandKey.EnableRequestSet);
@@ -378,7 +378,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 m_paramTable.TryGetParam(ParameterKeys.AccEnhAmpl, out IParameter<int>? accEnhAmpl) && // accuracy enhancement amplitude parameter
                 m_paramTable.TryGetParam(ParameterKeys.AccEnhPhase, out IParameter<int>? accEnhPhase) && // accuracy enhancement phase parameter
                 m_paramTable.TryGetParam(ParameterKeys.EncoderDensity, out IParameter<int>? encoderDensity) &&  // mBlanket only
-                m_paramTable.TryGetParam(ParameterKeys.PLANNER_PERIOD_US, out IParameter<double>? sampleRate) && // sample rate parameter
+                m_paramTable.TryGetParam(ParameterKeys.SampleRate, out IParameter<double>? sampleRate) && // sample rate parameter
                 m_paramTable.TryGetParam(ParameterKeys.SpeedLimit, out IParameter<double>? speedLimit) && // speed limit parameter
                 m_paramTable.TryGetParam(ParameterKeys.MotorKe, out IParameter<double>? motorKe) && // motor KE parameter
                 m_paramTable.TryGetParam(ParameterKeys.BusAtEnable, out IParameter<double>? busAtEnable) && // bus voltage at enable parameter

@@ -312,19 +312,19 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 && motionGen != null
                 && m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ShutdownState", out IParamField shutdownStatusField)
                 && m_paramTable.TryGetField(ParameterKeys.Status1Rt, "MoveDone", out IParamField moveDoneField)
-                && m_paramTable.TryGetParam(ParameterKeys.MFD, out IParameter<int> resActiveParam)
-                && m_paramTable.TryGetParam(ParameterKeys.CPP, out IParameter<int> motorPositionParam)
-                && m_paramTable.TryGetParam(ParameterKeys.PO, out IParameter<int> motorIndexParam)
-                && m_paramTable.TryGetParam<int>(ParameterKeys.ED, out IParameter<int> encDensParam)
-                && m_paramTable.TryGetParam<int>(ParameterKeys.MP, out IParameter<int> polesParam)
+                && m_paramTable.TryGetParam(ParameterKeys.StepResActive, out IParameter<int> resActiveParam)
+                && m_paramTable.TryGetParam(ParameterKeys.PositionMotor, out IParameter<int> motorPositionParam)
+                && m_paramTable.TryGetParam(ParameterKeys.PositionMotorIndex, out IParameter<int> motorIndexParam)
+                && m_paramTable.TryGetParam<int>(ParameterKeys.EncoderDensity, out IParameter<int> encDensParam)
+                && m_paramTable.TryGetParam<int>(ParameterKeys.Poles, out IParameter<int> polesParam)
                 && m_paramTable.TryGetParam<double>(ParameterKeys.Ro, out IParameter<double> roParam)
                 && m_paramTable.TryGetBitFieldParam(ParameterKeys.RuntimeFlags, out IBitFieldParam config1Param)
                 && m_paramTable.TryGetBitFieldParam(ParameterKeys.SetFlags, out IBitFieldParam configParam)
                 && m_paramTable.TryGetParam<double>(ParameterKeys.MotorKe, out IParameter<double> keParam)
-                && m_paramTable.TryGetParam<double>(ParameterKeys.BAE, out IParameter<double> baeParam)
-                && m_paramTable.TryGetParam<double>(ParameterKeys.CTD, out IParameter<double> tuneDelayParam)
-                && m_paramTable.TryGetParam<double>(ParameterKeys.MA, out IParameter<double> angleParam)
-                && m_paramTable.TryGetParam<double>(ParameterKeys.LS, out IParameter<double> speedLimitParam)
+                && m_paramTable.TryGetParam<double>(ParameterKeys.BusAtEnable, out IParameter<double> baeParam)
+                && m_paramTable.TryGetParam<double>(ParameterKeys.CmdTuneDelay, out IParameter<double> tuneDelayParam)
+                && m_paramTable.TryGetParam<double>(ParameterKeys.MechanicalAngle, out IParameter<double> angleParam)
+                && m_paramTable.TryGetParam<double>(ParameterKeys.SpeedLimit, out IParameter<double> speedLimitParam)
                 && config1Param.TryGetField("ForceMagAlign", out IParamField forceMagAlignParam))
             {
                 m_scope = scope;
@@ -352,7 +352,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
             // RLS is optional; when absent m_recSpeedLimit stays null and SetupMoveParams skips
             // that limit.
-            m_paramTable.TryGetParam(ParameterKeys.RLS, out m_recSpeedLimit);
+            m_paramTable.TryGetParam(ParameterKeys.MlRecSpeedLimit, out m_recSpeedLimit);
 
             // Enable Commands
             INodeCommand disableCommand = m_commandFactory.TryGetCommand(CommandKey.EnableRequestClear);

@@ -88,7 +88,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 if (fwBase is IFirmwareVersionParam fw)
                     m_firmwareVersion = fw;
             m_paramTable.TryGetParam(ParameterKeys.PMC_ModelID, out m_modelString);
-            m_paramTable.TryGetParam(ParameterKeys.MON_InputVoltageRatio7, out m_rmsLevel);
+            m_paramTable.TryGetParam(ParameterKeys.RmsLevel, out m_rmsLevel);
             m_paramTable.TryGetParam(ParameterKeys.Kv, out m_kv);
             // If the primary position-gain key is missing, the client-view key is tried instead.
             // The same fallback is applied to Ki below.
@@ -101,7 +101,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_paramTable.TryGetParam(ParameterKeys.KiZero, out m_kiZero);
 
             m_paramTable.TryGetParam(ParameterKeys.Knv, out m_knv);
-            m_paramTable.TryGetParam(ParameterKeys.VLCTY_GAINS1_Velocity_Feed_Forward, out m_kfv);
+            m_paramTable.TryGetParam(ParameterKeys.Kfv, out m_kfv);
             m_paramTable.TryGetParam(ParameterKeys.PSTN_GAINS1_Position_Feed_Forward, out m_kfa);
             m_paramTable.TryGetParam(ParameterKeys.Kfv, out m_kfj);
 
@@ -110,10 +110,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             m_paramTable.TryGetParam(ParameterKeys.ACCEL_FILTER_Bandwidth, out m_kr);
 
-            m_paramTable.TryGetParam(ParameterKeys.MON_ControlLoopCounts, out m_posnCmd);
+            m_paramTable.TryGetParam(ParameterKeys.PositionCmd, out m_posnCmd);
 
             m_paramTable.TryGetParam(ParameterKeys.TRQ_LIMIT_Positive, out m_trqLim);
-            m_paramTable.TryGetParam(ParameterKeys.KI_Imax, out m_imax);
+            m_paramTable.TryGetParam(ParameterKeys.IMax, out m_imax);
             m_paramTable.TryGetParam(ParameterKeys.TorqueBias, out m_trqBias);
         }
 

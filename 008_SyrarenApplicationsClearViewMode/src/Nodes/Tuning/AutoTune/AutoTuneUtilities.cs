@@ -289,7 +289,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_paramTable.TryGetField(ParameterKeys.Status1Rt, "MotionBlocked", out m_alertPresentField);
             }
             m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out m_atMaxVel);
-            m_paramTable.TryGetParam(ParameterKeys.OutRmsCallibrated, out m_rmsLevel);
+            m_paramTable.TryGetParam(ParameterKeys.RmsLevel, out m_rmsLevel);
             m_paramTable.TryGetParam(ParameterKeys.Kv, out m_kv);
             // Kp and Ki each try the primary key first and then the Out variant, so nodes with
             // either naming work.
@@ -307,15 +307,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_paramTable.TryGetParam(ParameterKeys.Kfa, out m_kfa);
             m_paramTable.TryGetParam(ParameterKeys.Kfv, out m_kfv);
             m_paramTable.TryGetParam(ParameterKeys.Kfj, out m_kfj);
-            m_paramTable.TryGetParam(ParameterKeys.KIPrescaler, out m_kip);
-            m_paramTable.TryGetParam(ParameterKeys.KIIntegral, out m_kii);
-            m_paramTable.TryGetParam(ParameterKeys.KReaction, out m_kr);
+            m_paramTable.TryGetParam(ParameterKeys.Kip, out m_kip);
+            m_paramTable.TryGetParam(ParameterKeys.Kii, out m_kii);
+            m_paramTable.TryGetParam(ParameterKeys.Kr, out m_kr);
             m_paramTable.TryGetParam(ParameterKeys.TrackingErrorLimit, out m_trackingErrLim);
-            m_paramTable.TryGetField(ParameterKeys.MiscConfig, "AntiHunt", out m_fldCfgAntiHunt);
+            m_paramTable.TryGetField(ParameterKeys.ConfigTune, "AntiHunt", out m_fldCfgAntiHunt);
             m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ShutdownState", out m_statusShutdownField);
             m_paramTable.TryGetBitFieldParam(ParameterKeys.CmdTuneRegister, out m_cmdTuneReg);
 			m_paramTable.TryGetParam(ParameterKeys.StepResActive, out m_stepResActive);
-            m_paramTable.TryGetParam(ParameterKeys.PostMove, out m_posnCmd);
+            m_paramTable.TryGetParam(ParameterKeys.PositionCmd, out m_posnCmd);
             m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out m_velLim);
             m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out m_accLim);
             m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out m_speedLim);
@@ -323,9 +323,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_paramTable.TryGetParam(ParameterKeys.MonitorAmplitude, out m_monAmp);
             m_paramTable.TryGetParam(ParameterKeys.MotorKv, out m_ke);
             m_paramTable.TryGetParam(ParameterKeys.MotorOhms, out m_motorOhms);
-            m_paramTable.TryGetParam(ParameterKeys.RMSCurrentLimit, out m_rmsLimit);
-            m_paramTable.TryGetParam(ParameterKeys.AssumedBusVoltage, out m_busAtEnable);
-            m_paramTable.TryGetParam(ParameterKeys.EncoderPosnScaleNum, out m_encoderDensity);
+            m_paramTable.TryGetParam(ParameterKeys.RmsLimit, out m_rmsLimit);
+            m_paramTable.TryGetParam(ParameterKeys.BusAtEnable, out m_busAtEnable);
+            m_paramTable.TryGetParam(ParameterKeys.EncoderDensity, out m_encoderDensity);
             m_paramTable.TryGetField(ParameterKeys.Status1Rt, "MoveCmdComplete", out m_statusRtMoveCmdComplete);
             m_paramTable.TryGetBitFieldParam(ParameterKeys.Status1AttnMask, out m_statusAttnRiseReg);
             // Both move trackers are fields of the StatusRtAttn bit-field register; ClearLastMove
@@ -335,12 +335,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_statusAttnRiseReg.TryGetField("MoveDone", out m_moveDone);
                 m_statusAttnRiseReg.TryGetField("MoveCmdComplete", out m_moveCmdComplete);
             }
-            m_paramTable.TryGetField(ParameterKeys.MiscConfig, "OptimizerRunning", out m_inOptFld);
+            m_paramTable.TryGetField(ParameterKeys.ConfigTune, "OptimizerRunning", out m_inOptFld);
             m_paramTable.TryGetField(ParameterKeys.Status1Rt, "Enabled", out m_enabledFld);
-            m_paramTable.TryGetField(ParameterKeys.MiscConfig, "TrackGains", out m_trackGainsFld);
-            m_paramTable.TryGetField(ParameterKeys.MiscConfig, "EnableFineTuning", out m_fineTuneField);
-            m_paramTable.TryGetField(ParameterKeys.MiscConfig, "DisableNonLinearGains", out m_disableNonLinear);
-            m_paramTable.TryGetParam(ParameterKeys.CommandPosFilter, out m_torqueBias);
+            m_paramTable.TryGetField(ParameterKeys.ConfigTune, "TrackGains", out m_trackGainsFld);
+            m_paramTable.TryGetField(ParameterKeys.ConfigTune, "EnableFineTuning", out m_fineTuneField);
+            m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out m_disableNonLinear);
+            m_paramTable.TryGetParam(ParameterKeys.TorqueBias, out m_torqueBias);
 
             // Initialize node commands
             m_relativeMove = commandFactory.TryGetCommand<int>(CommandKey.RelativePositionMove);
@@ -2140,7 +2140,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_disableNonLinear.ValueSetRequest(1);
 
             // Disable asymTrqLimiter
-            if (m_paramTable.TryGetField(ParameterKeys.MiscConfig, "FLD_TUNE_CFG_ASYM_TRQ_LIMIT", out IParamField asymFld)) {
+            if (m_paramTable.TryGetField(ParameterKeys.ConfigTune, "FLD_TUNE_CFG_ASYM_TRQ_LIMIT", out IParamField asymFld)) {
                 // Written only on nodes that have this field; elsewhere it is skipped.
                 asymFld.ValueSetRequest(0);
             }

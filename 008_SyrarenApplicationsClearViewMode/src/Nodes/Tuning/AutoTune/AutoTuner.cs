@@ -211,7 +211,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             TestAndSetParam<double>(ParameterKeys.KfaFilterGainCutoffPcnt);
             TestAndSetParam<double>(ParameterKeys.KfaFilterBwLink);
             TestAndSetParam<uint>(ParameterKeys.AutoTuneBehaviorFlags);
-            TestAndSetParam(ParameterKeys.ExpertFlags);
+            TestAndSetParam(ParameterKeys.ConfigTune);
             TestAndSetParam(ParameterKeys.LimitConfig);
             TestAndSetParam(ParameterKeys.VRS);
             TestAndSetParam<double>(ParameterKeys.Sys_Ts);
@@ -260,8 +260,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_statusRtReg?.TryGetField("NotReady", out m_fldNotReady);
             _ = m_paramTable.TryGetParam(ParameterKeys.MonitorVariable, out m_monVar);
             _ = m_paramTable.TryGetParam(ParameterKeys.MonitorAmplitude, out m_monAmp);
-            _ = m_paramTable.TryGetParam(ParameterKeys.ScopeDataAcqRate, out m_monFilt);
-            _ = m_paramTable.TryGetField(ParameterKeys.ExpertFlags, "ExpertRAS", out m_expertRas);
+            _ = m_paramTable.TryGetParam(ParameterKeys.MonitorFiltered, out m_monFilt);
+            _ = m_paramTable.TryGetField(ParameterKeys.ConfigTune, "ExpertRAS", out m_expertRas);
             // Without an EtherCAT table this stays null, and every later use is skipped through ?.
             // or a null snapshot.
             _ = ecParamTable?.TryGetParam(0x6066, 0, out m_followingErrorTimeOut);// following error time out
@@ -1025,23 +1025,23 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 ((IParameter<int>)resAtState).ValueSetRequest(-1);
             }
 
-            if (m_paramTable.TryGetField(ParameterKeys.ExpertFlags, "EnableFineTuning", out IParamField fineTuningField))
+            if (m_paramTable.TryGetField(ParameterKeys.ConfigTune, "EnableFineTuning", out IParamField fineTuningField))
             {
                 fineTuningField.ValueSetRequest(0);
             }
 
-            if (m_paramTable.TryGetField(ParameterKeys.ExpertFlags, "DisableNonLinearGains", out IParamField nonLinearGainField))
+            if (m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out IParamField nonLinearGainField))
             {
                 nonLinearGainField.ValueSetRequest(0);
             }
 
 
-            if (m_paramTable.TryGetField(ParameterKeys.ExpertFlags, "AntiHunt", out IParamField antiHuntField))
+            if (m_paramTable.TryGetField(ParameterKeys.ConfigTune, "AntiHunt", out IParamField antiHuntField))
             {
                 antiHuntField.ValueSetRequest(1);
             }
 
-            if (m_paramTable.TryGetField(ParameterKeys.ExpertFlags, "ConfigFileSource", out IParamField configBindField))
+            if (m_paramTable.TryGetField(ParameterKeys.ConfigTune, "ConfigFileSource", out IParamField configBindField))
             {
                 configBindField.ValueSetRequest(1);
             }
@@ -1163,7 +1163,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         /// </summary>
         public void DoneOptimizing()
         {
-            if (m_paramTable.TryGetField(ParameterKeys.ExpertFlags, "OptimizerRunning", out IParamField optimize))
+            if (m_paramTable.TryGetField(ParameterKeys.ConfigTune, "OptimizerRunning", out IParamField optimize))
             {
                 optimize.ValueSetRequest(0);
             }

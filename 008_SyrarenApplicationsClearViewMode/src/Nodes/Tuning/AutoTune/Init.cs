@@ -121,7 +121,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 				// Get parameters
 				&& m_paramTable.TryGetParam(ParameterKeys.BusVoltageMeas, out IParameter<double> busVoltMeas)
 				&& m_paramTable.TryGetParam(ParameterKeys.TorqueLimit, out IParameter<double> trqLim)
-				&& m_paramTable.TryGetParam(ParameterKeys.MOTOR_IMAX_THEORETICAL, out IParameter<double> imax)
+				&& m_paramTable.TryGetParam(ParameterKeys.IMax, out IParameter<double> imax)
 				&& m_paramTable.TryGetParam(ParameterKeys.PositionMeas, out IParameter<int> posnMeas)
 				&& m_paramTable.TryGetParam(ParameterKeys.TrackingErrorLimit, out IParameter<int> trackingErrLim)
 				&& m_paramTable.TryGetParam(ParameterKeys.StepResActive, out IParameter<int> stepResActive)
@@ -435,7 +435,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			if (m_paramTable.TryGetField(ParameterKeys.STATUS_SCOPE, "VRSEnable", out IParamField scopeDataSetupVrsEnable))
 			{
 				// Set to 0 if the hardware platform is 0 - VRS disabled
-				if (m_paramTable.TryGetField(ParameterKeys.SYS_CONFIG, "HwPlatform", out IParamField sysConfigHwPlatform))
+				if (m_paramTable.TryGetField(ParameterKeys.OptionRegister, "HwPlatform", out IParamField sysConfigHwPlatform))
 				{
 					// VRSEnable is requested as 1 only when HwPlatform is found and non-zero;
 					// otherwise it is requested as 0.

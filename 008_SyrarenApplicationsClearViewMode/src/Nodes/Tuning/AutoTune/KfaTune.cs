@@ -105,7 +105,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             // These two fields are optional and may stay null, which is why later writes to them
             // use ?.; everything in the condition below is required.
-            m_paramTable.TryGetField(sFnd.ParameterKeys.kAdvancedTuning, "ExpertRAS", out m_expertRas);
+            m_paramTable.TryGetField(sFnd.ParameterKeys.ConfigTune, "ExpertRAS", out m_expertRas);
             m_paramTable.TryGetField(sFnd.ParameterKeys.kScopeControls, "VRSEnable", out m_vrsEnable);
 
             // All lookups must succeed or the constructor throws. The Kv and Ki entries each
@@ -114,9 +114,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             if ((tempRelativeMove != null) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.EncoderResolution, out IParameter<double> tempEncRes) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.TorqueLimit, out IParameter<int> tempPeakTorqCur) &&
-                m_paramTable.TryGetField(sFnd.ParameterKeys.kAdvancedTuning, "EnableFineTuning", out IParamField tempFineTune) &&
-                m_paramTable.TryGetField(sFnd.ParameterKeys.kAdvancedTuning, "AntiHunt", out IParamField tempAH) &&
-                m_paramTable.TryGetField(sFnd.ParameterKeys.kAdvancedTuning, "DisableNonLinearGains", out IParamField tempDNLG) &&
+                m_paramTable.TryGetField(sFnd.ParameterKeys.ConfigTune, "EnableFineTuning", out IParamField tempFineTune) &&
+                m_paramTable.TryGetField(sFnd.ParameterKeys.ConfigTune, "AntiHunt", out IParamField tempAH) &&
+                m_paramTable.TryGetField(sFnd.ParameterKeys.ConfigTune, "DisableNonLinearGains", out IParamField tempDNLG) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.TrackingErrorLimit, out IParameter<int> tempTrckngLim) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.kStepResponseActiveTime, out IParameter<int> tempSresActiveTime) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.U_PROFILE_MOVE_VELMAX, out IParameter<double> tempMaxVelocity) &&
@@ -126,8 +126,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.AntiHuntGain, out IParameter<int> tempRohAntiHunt) &&
                 (m_paramTable.TryGetParam(sFnd.ParameterKeys.kKvEstimator, out IParameter<int> tempKv) || m_paramTable.TryGetParam(sFnd.ParameterKeys.kEstimatedKv, out tempKv)) &&
                 (m_paramTable.TryGetParam(sFnd.ParameterKeys.kKiScale, out IParameter<int> tempKi) || m_paramTable.TryGetParam(sFnd.ParameterKeys.kKiAdaptiveTuningScale, out tempKi)) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.kDeviceEventsMask, out IParameter<double> tempSampleRate) &&
-                m_paramTable.TryGetBitFieldParam(sFnd.ParameterKeys.kMotionSetupEvents, out IBitFieldParam tempCmdTuneReg))
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.SampleRate, out IParameter<double> tempSampleRate) &&
+                m_paramTable.TryGetBitFieldParam(sFnd.ParameterKeys.CmdTuneRegister, out IBitFieldParam tempCmdTuneReg))
             {
                 m_relativeMove = tempRelativeMove;
                 m_kfa = tempPeakTorqCur;

@@ -100,7 +100,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_paramTable = paramTable;
             m_autoTuneUtils = autoTuneUtils;
             m_atLogger = atLogger;
-            m_paramTable.TryGetField(ParameterKeys.HiddenTuningSetup, "ExpertRAS", out m_expertRas);
+            m_paramTable.TryGetField(ParameterKeys.ConfigTune, "ExpertRAS", out m_expertRas);
 
             var posnMoveCommand = commandFactory.TryGetCommand<Int32>(CommandKey.RelativePositionMove);
 
@@ -108,9 +108,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.VelocityLimit, out INodeParameter<Int32> param);
             success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.AccelLimit, out INodeParameter<Int32> param1);
-            success &= m_paramTable.TryGetField(ParameterKeys.HiddenTuningSetup, "EnableFineTuning", out var param2);
-            success &= m_paramTable.TryGetField(ParameterKeys.HiddenTuningSetup, "AntiHunt", out var param3);
-            success &= m_paramTable.TryGetField(ParameterKeys.HiddenTuningSetup, "DisableNonLinearGains", out var param4);
+            success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "EnableFineTuning", out var param2);
+            success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "AntiHunt", out var param3);
+            success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out var param4);
             success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.TrackingErrorLimit, out INodeParameter<Int32> param5);
             success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.StepResponseActivateValue, out INodeParameter<Int32> param6);
             success &= m_paramTable.TryGetParam<Double>(ParameterKeys.VelocityLimitTorqueCmdTuning, out INodeParameter<Double> param7);

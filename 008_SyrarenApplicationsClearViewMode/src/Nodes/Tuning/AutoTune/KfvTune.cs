@@ -211,7 +211,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_atLogger = atLogger;
 
             //V2 Parameters
-            m_paramTable.TryGetField(ParameterKeys.kFEAdvanced_1, "ExpertRAS", out m_expertRas);
+            m_paramTable.TryGetField(ParameterKeys.ConfigTune, "ExpertRAS", out m_expertRas);
 
             //Get Commands
             var relativeMove = commandFactory.TryGetCommand<int>(CommandKey.RelativePositionMove);
@@ -220,9 +220,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             if (
                 relativeMove != null &&
                 m_paramTable.TryGetParam(ParameterKeys.Kfv, out IParameter<int> kfv) &&
-                m_paramTable.TryGetField(ParameterKeys.kFEAdvanced_1, "EnableFineTuning", out IParamField enableFineTuningField) &&
-                m_paramTable.TryGetField(ParameterKeys.kFEAdvanced_1, "AntiHunt", out IParamField antiHuntField) &&
-                m_paramTable.TryGetField(ParameterKeys.kFEAdvanced_1, "DisableNonLinearGains", out IParamField disableNonlinearField) &&
+                m_paramTable.TryGetField(ParameterKeys.ConfigTune, "EnableFineTuning", out IParamField enableFineTuningField) &&
+                m_paramTable.TryGetField(ParameterKeys.ConfigTune, "AntiHunt", out IParamField antiHuntField) &&
+                m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out IParamField disableNonlinearField) &&
                 m_paramTable.TryGetParam(ParameterKeys.TrackingErrorLimit, out IParameter<int> trackingErrLim) &&
                 m_paramTable.TryGetParam(ParameterKeys.kTuningLimitPositionErrAfterCmdMove, out IParameter<int> stepResActive) &&
                 m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double> velLim) &&
@@ -234,7 +234,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 (m_paramTable.TryGetParam(ParameterKeys.Ki, out IParameter<int> ki) ||
                 m_paramTable.TryGetParam(ParameterKeys.kKiScaled, out ki)) &&
                 m_paramTable.TryGetParam(ParameterKeys.SampleRate, out IParameter<double> sampleRate) &&
-                m_paramTable.TryGetBitFieldParam(ParameterKeys.kFBTuneCmdTune1, out IBitFieldParam cmdTuneReg))
+                m_paramTable.TryGetBitFieldParam(ParameterKeys.CmdTuneRegister, out IBitFieldParam cmdTuneReg))
             {
                 //assign local node commands
                 m_relativeMove = relativeMove;

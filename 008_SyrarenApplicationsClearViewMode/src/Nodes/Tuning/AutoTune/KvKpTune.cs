@@ -201,9 +201,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_paramTable.TryGetParam(ParameterKeys.KpZero, out IParameter<int> kpZero) &&
                 m_paramTable.TryGetParam(ParameterKeys.TorqueBias, out IParameter<double> trqBias) &&
                 m_paramTable.TryGetParam(ParameterKeys.ILimit, out IParameter<double> iMax) &&
-                m_paramTable.TryGetField(ParameterKeys.SettlingConfig, "EnableFineTuning", out IParamField hsTuning) &&
-                m_paramTable.TryGetField(ParameterKeys.SettlingConfig, "DisableNonLinearGains", out IParamField disableNonLinear) &&
-                m_paramTable.TryGetField(ParameterKeys.SettlingConfig, "TrackGains", out IParamField trackGains) &&
+                m_paramTable.TryGetField(ParameterKeys.ConfigTune, "EnableFineTuning", out IParamField hsTuning) &&
+                m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out IParamField disableNonLinear) &&
+                m_paramTable.TryGetField(ParameterKeys.ConfigTune, "TrackGains", out IParamField trackGains) &&
                 m_paramTable.TryGetParam(ParameterKeys.DriveFineTune, out IParameter<uint> fineTunePosn) &&
                 (m_paramTable.TryGetParam(ParameterKeys.Ki, out IParameter<int> gainKi) ||
                  m_paramTable.TryGetParam(ParameterKeys.Ki, out gainKi)) &&
@@ -1398,8 +1398,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     m_paramTable.TryGetParam(ParameterKeys.ILimit, out IParameter<double> iMax) &&
                     m_paramTable.TryGetParam(ParameterKeys.CmdTuneDelay, out IParameter<double> cmdTuneDelay) &&
                     m_paramTable.TryGetParam(ParameterKeys.SpeedLimit, out IParameter<double> speedLimit) &&
-                    m_paramTable.TryGetParam(ParameterKeys.PosRegVelocityCmdLimitPos, out IParameter<double> vel) &&
-                    m_paramTable.TryGetParam(ParameterKeys.PosRegVelocityCmdLimitAccPos, out IParameter<double> acc))
+                    m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double> vel) &&
+                    m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out IParameter<double> acc))
                 {
                     m_relativeMove = relativeMove;
                     m_syncPosition = syncPosn;

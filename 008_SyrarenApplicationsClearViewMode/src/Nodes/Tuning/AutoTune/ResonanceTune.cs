@@ -140,16 +140,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kp, out Model.Parameters.IParameter<int>? ki) ||
                     paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.KpHR, out ki))
                 {
-                    if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kvff, out Model.Parameters.IParameter<int>? knv) &&
-                        paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigDword, "DisableNonLinearGains", out Model.Parameters.IParamField? disableNonLinear) &&
-                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.RefStep, out Model.Parameters.IParameter<int>? stepResActive) &&
+                    if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Knv, out Model.Parameters.IParameter<int>? knv) &&
+                        paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigTune, "DisableNonLinearGains", out Model.Parameters.IParamField? disableNonLinear) &&
+                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.StepResActive, out Model.Parameters.IParameter<int>? stepResActive) &&
                         paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.VelocityLimit, out Model.Parameters.IParameter<double>? speedLim) &&
                         paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PositionCmd, out Model.Parameters.IParameter<int>? posnCmd) &&
-                        paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigDword, "AntiHunt", out Model.Parameters.IParamField? configAntiHunt) &&
+                        paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigTune, "AntiHunt", out Model.Parameters.IParamField? configAntiHunt) &&
                         paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.CmdTuneDelay, out Model.Parameters.IParameter<double>? cmdTuneDelay) &&
                         paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.VelocityLimit, out Model.Parameters.IParameter<double>? velLimit) &&
                         paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.AccelLimit, out Model.Parameters.IParameter<double>? accelLimit) &&
-                        paramTable.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.GenericCmdReg, out Model.Parameters.IBitFieldParam? cmdTuneReg))
+                        paramTable.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.CmdTuneRegister, out Model.Parameters.IBitFieldParam? cmdTuneReg))
                     {
                         m_absoluteMove = absoluteMove;
                         m_relativeMove = relativeMove;

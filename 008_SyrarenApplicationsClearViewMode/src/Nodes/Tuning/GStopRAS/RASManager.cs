@@ -92,7 +92,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
             var temp = TestAndGetParam<double>(paramTable, ParameterKeys.PAT_MOTION_MOVEMENT_FILTER_TIME_CONSTANT);
             m_sampleRate = temp.Value / 1000;
 
-            m_cmdTuneRegister = TestAndGetBitFieldParam(paramTable, ParameterKeys.PAT_ALIGN_COMMAND_RESPONSE_TUNING_REG_OPT);
+            m_cmdTuneRegister = TestAndGetBitFieldParam(paramTable, ParameterKeys.CmdTuneRegister);
             m_rasType = TestAndGetField(m_cmdTuneRegister, "RASType");
 
             // The first value enumerated from RasconToSamples is labelled "OFF" and the rest by
@@ -123,8 +123,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
                 GStopAvailable = node.Info.FirmwareVersionCode.Value() >= 9729u;
             } 
             else if (node.Info.Ex.NodeID == cliNodeIds.CPM_NODE_GEN3_PRODUCT_ECAT_E_SD && 
-                paramTable.TryGetField(ParameterKeys.PAT_MOTION_MOVEMENT_CLASSIC_CONTROL_REG, "MotorVelocityMovesOnly", out var motorVelocityMovesOnly) && motorVelocityMovesOnly.Value == 1u &&
-                paramTable.TryGetField(ParameterKeys.PAT_MOTION_MOVEMENT_CLASSIC_CONTROL_REG, "Enhanced", out var enhanced) && enhanced.Value == 0u)
+                paramTable.TryGetField(ParameterKeys.OptionRegister, "MotorVelocityMovesOnly", out var motorVelocityMovesOnly) && motorVelocityMovesOnly.Value == 1u &&
+                paramTable.TryGetField(ParameterKeys.OptionRegister, "Enhanced", out var enhanced) && enhanced.Value == 0u)
             {
                 GStopAvailable = false;
             }
