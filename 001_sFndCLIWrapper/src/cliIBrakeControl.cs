@@ -11,9 +11,6 @@ namespace sFndCLIWrapper
             BRAKE_ALLOW_MOTION,
             GPO_ON,
             GPO_OFF,
-            HOLDING_BRAKE_ENGAGED,
-            HOLDING_BRAKE_OUTOFSYNC,
-            HOLDING_BRAKE_RELEASED,
             Undefined,
         };
         _BrakeControls BrakeSetting(uint brakeNum);

@@ -39,17 +39,20 @@ namespace sFndCLIWrapper
     /// <summary>Status register field values.</summary>
     public static class cliStat
     {
-        /// <summary>Reasons for a shutdown disable.</summary>
+        /// <summary>Reasons for a shutdown disable: the shutdown state field's last stage, reached whatever the reason.</summary>
         public enum _ivShutdownDisableReason
         {
-            IV_SHUTDOWN_DISABLE_REASON_ANY = 0,
+            IV_SHUTDOWN_DISABLE_REASON_ANY = 3,
         }
     }
 
-    /// <summary>Shutdown state field values of the motor status.</summary>
+    /// <summary>
+    /// Shutdown state field values of the motor status (the two-bit field counts the shutdown
+    /// stages idle 0, delay 1, ramp 2 and stopped 3; a fault shutdown ends in the last).
+    /// </summary>
     public enum cliMotorStatusOperationShutdownState
     {
-        Fault = 0,
+        Fault = 3,
     }
 
     /// <summary>Return codes of the I/O calls.</summary>

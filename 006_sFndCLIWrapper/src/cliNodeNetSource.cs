@@ -19,7 +19,6 @@ namespace sFndCLIWrapper
         FpgaGeneral,
         IpBus,
         LocalSource,
-        NET_NODE_NET_SRC_ETHERCAT_SERVO,
         nnsNETWORK_TYPE_CNT,
     };
 }

@@ -108,13 +108,18 @@ namespace sFnd
 
         public static double NowMs => Stopwatch.GetTimestamp() * 1000.0 / Stopwatch.Frequency;
 
-        /// <summary>Reads a parameter; the motion values are brought up to date first.</summary>
+        /// <summary>
+        /// Reads a parameter; the motion values are brought up to date first. The status rise
+        /// register latches rising edges until it is read: reading it returns them and clears it.
+        /// </summary>
         public static double Get(INode* node, int param)
         {
             NodeData* d = node->Data;
             if ((uint)param >= ParamCount) return 0;
-            if (param is PPositionMeas or PPositionCmd or PVelocityMeas or PVelocityCmd or PStatusRt or PPosnTracking) d->Advance();
-            return d->Params[param];
+            if (param is PPositionMeas or PPositionCmd or PVelocityMeas or PVelocityCmd or PStatusRt or PPosnTracking or PStatusRise) d->Advance();
+            double value = d->Params[param];
+            if (param == PStatusRise) d->Params[param] = 0;
+            return value;
         }
 
         /// <summary>Writes a parameter as the node would, refusing read-only ones.</summary>
@@ -584,8 +589,8 @@ namespace sFnd
             return _cnErrCode.MN_OK;
         }
 
-        /// <summary>The port reaches its nodes over the diagnostic net (the wrapper's cliNodeNetSource 1).</summary>
-        public int NetworkSource => 1;
+        /// <summary>The port is a hub: it reaches its nodes over the application net (the wrapper's cliNodeNetSource 0).</summary>
+        public int NetworkSource => 0;
 
         /// <summary>
         /// Runs one raw node command: [0x80 | node, length, command, arguments...]. The node answers
@@ -861,6 +866,10 @@ namespace sFnd
                 d->Params[Sim.PSerialNumber] = 1000 + Port->NetNumber * 16 + (uint)Index;
                 d->Params[Sim.PFirmwareCode] = 0x5C10;
                 d->Params[Sim.PEncoderResolution] = 6400;
+                // The motor: encoder density, poles, and the active step resolution (counts per revolution).
+                d->Params[18] = 6400;
+                d->Params[20] = 8;
+                d->Params[267] = 6400;
                 d->Params[Sim.PAccelLimit] = d->Params[Sim.PDecelLimit] = 100000;
                 d->Params[Sim.PVelocityLimit] = 10000;
                 d->Params[Sim.PJogVelocity] = 1000;
@@ -1469,7 +1478,7 @@ namespace sFnd
         /// <summary>Whole numbers: gains, counts, positions and distances.</summary>
         private static readonly int[] Integers =
         {
-            1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 17, 18, 19, 20, 23, 31, 59, 67, 68, 216, 217, 218, 224, 225, 226, 230, 267, 289,
+            1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 17, 18, 19, 20, 23, 31, 59, 67, 68, 112, 165, 216, 217, 218, 224, 225, 226, 230, 267, 289,
             295, 296, 297, 298, 300, 362, 363, 373, 374, 375, 376, 377, 378, 379, 380, 414, 415, 416, 417, 539, 910, 942, 994, 1017, 1040, 1041, 1117, 1160, 1162, 1163,
             1164, 1165, 1184, 1209, 1229, 1293, 1409, 1412, 1465, 1467,
         };
@@ -1478,18 +1487,18 @@ namespace sFnd
         private static readonly int[] Strings = { 388, 517, 536, 537, 1384, 1424, 1468 };
         /// <summary>Gains, writable at tuning level.</summary>
         private static readonly int[] Gains = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 49, 1162, 1163, 1164, 1165 };
-        private static readonly int[] Positions = { 67, 68, 216, 217, 218, 224, 225, 414, 415, 416, 417, 347 };
+        private static readonly int[] Positions = { 67, 68, 112, 165, 216, 217, 218, 224, 225, 414, 415, 416, 417, 347 };
         private static readonly int[] Velocities = { 42, 69, 70, 161, 164, 213, 367 };
         private static readonly int[] Accels = { 159, 160, 214, 344, 346 };
         private static readonly int[] Times = { 25, 55, 83, 84, 187, 212, 227, 410 };
         /// <summary>
         /// Numbers the program computes itself from the node's other parameters (status accumulation,
         /// input actions, tuning attack and g-stop, RMS peak, filtered velocity, homing distance,
-        /// application and effective gain values); a drive with a motor holds none of them.
+        /// application and effective gain values, recommended speed limit); a drive with a motor holds none of them.
         /// </summary>
         private static readonly int[] AppComputed =
         {
-            29, 30, 41, 52, 209, 210, 347, 367, 375, 376, 377, 378, 379, 380, 413, 553, 555, 1009, 1061, 1062, 1221, 1234, 1235, 1354,
+            29, 30, 41, 52, 209, 210, 347, 367, 375, 376, 377, 378, 379, 380, 413, 513, 553, 555, 1009, 1061, 1062, 1221, 1234, 1235, 1354,
         };
 
         private static readonly ParamDesc*[] s_tables = new ParamDesc*[256];
@@ -1524,6 +1533,8 @@ namespace sFnd
             foreach (int p in Accels) { t[p].Units = UTicksS2; t[p].Group = GrpMotion; }
             foreach (int p in Times) t[p].Units = UMsec;
             t[Sim.PTorqueLimit] = t[Sim.PTorqueLimit] with { UseMinMax = 1, Min = 0, Max = 100 };
+            // The auto-tune velocity ceiling (291) reports its range, up to the fastest velocity limit.
+            t[291] = t[291] with { UseMinMax = 1, Min = 0, Max = 13_000_000 };
             t[Sim.PBusVoltageMeas].Units = UVolt;
             t[Sim.PRmsLevel].Units = UAmp;
             t[Sim.PTemperature].Units = UDegC;

@@ -1,8 +1,11 @@
 /*
- * Test of the model's firmware image check: FlashUpdater runs the flashing program on an image and
- * passes each header line it prints on as header info. The flashing programs' stand-in is put where
- * FlashUpdater looks for the legacy updater beside the program.
+ * Tests of the model's firmware jobs: FlashUpdater runs the flashing program on an image and passes
+ * each header line it prints on as header info (the flashing programs' stand-in is put where
+ * FlashUpdater looks for the legacy updater beside the program); a flash without an image stops at
+ * the image check, reported as a failed step. The flash run itself starts from the network tree and
+ * the shared system manager, whose constructor names WPF types, so it is not run here.
  */
+using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.Flash;
 using Xunit;
 
@@ -21,6 +24,21 @@ namespace Model.Tests
             {
                 if (!File.Exists(Path.Combine(dir, file))) File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(dir, file));
             }
+        }
+
+        [Fact]
+        public void Flash_WithoutAnImage_FailsAtTheImageCheck()
+        {
+            var updater = new FlashUpdater();
+            ProgressEventArgs report = null;
+            updater.Progress.AddHandler((s, e) => report = e);
+
+            // The firmware page passes an empty path when no image is chosen; the check comes
+            // before the network tree is used.
+            Assert.Throws<FileNotFoundException>(() => updater.Flash(null, null, new NodeAddress(0, 0), string.Empty));
+
+            Assert.True(report.Failed);
+            Assert.StartsWith("Checking File", report.Stage);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 /*
  * Tests of the model's I/O jobs on the device stand-in: a point of the I/O hub on the third port,
- * as the hub node builds its I/O control, set to a digital output and driven on.
+ * as the hub node builds its I/O control, set to a digital output and driven on; a brake point of
+ * the first motor's I/O control set to prevent motion, which sets that brake output of the port.
  */
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.IpHubControl;
@@ -30,6 +31,16 @@ namespace Model.Tests
             cliIInfoEx hubInfo = m_net.Manager.Ports(2).Nodes(0).Info.Ex;
             Assert.Equal((double)IOConfigNumber.enPushPullDigitalOut, ((long)hubInfo.Parameter((uint)ParameterKeys.kIoModes0) >> 12) & 0xF);
             Assert.Equal(1, ((long)hubInfo.Parameter((uint)ParameterKeys.kIoPoint1) >> 3) & 1);
+        }
+
+        [Fact]
+        public void BrakePoint_SetToPreventMotion_SetsThePortsBrake()
+        {
+            Assert.True(m_net.Node.IoControl.TryGetIoPoint(IoPointName.Brake1, out IIoPoint brake));
+
+            brake.Value = (uint)cliIBrakeControl._BrakeControls.BRAKE_PREVENT_MOTION;
+
+            Assert.Equal(cliIBrakeControl._BrakeControls.BRAKE_PREVENT_MOTION, m_net.Manager.Ports(0).BrakeControl.BrakeSetting(1));
         }
     }
 }

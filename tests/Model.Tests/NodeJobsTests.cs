@@ -1,6 +1,6 @@
 /*
  * Tests of the model's node jobs on the device stand-in, on the first motor as the program builds
- * it: clearing alerts, reading and clearing the alert history, restoring the tuning defaults,
+ * it: clearing alerts, reading and clearing the alert history, restoring the tuning and factory defaults,
  * changing the diagnostic access level, and the raw command tool; the EtherCAT drive's EEPROM
  * written from a file and read back; a warm reset of the first port's network; and the RAS time
  * chosen through the node's RAS manager.
@@ -55,6 +55,18 @@ namespace Model.Tests
             m_net.Node.CommandFactory.TryGetCommand(CommandKey.RestoreTuningDefaults).Execute();
 
             Assert.Equal(100, m_net.CliNode.Info.Ex.Parameter((uint)ParameterKeys.Kv));
+        }
+
+        [Fact]
+        public void RestoreFactoryDefaults_PutsAChangedSettingBack()
+        {
+            Assert.True(m_net.Node.CommandFactory.TryGetCommand(CommandKey.RestoreFactoryDefaults).CanExecute());
+            m_net.CliNode.Info.Ex.Parameter((uint)ParameterKeys.TrackingErrorLimit, 5);
+
+            // Execute names the WPF dispatcher; the restore it runs is this call on the node.
+            Assert.Equal(cliCNErrCode.MN_OK, m_net.CliNode.RestoreFactoryDefaults());
+
+            Assert.Equal(1000, m_net.CliNode.Info.Ex.Parameter((uint)ParameterKeys.TrackingErrorLimit));
         }
 
         [Fact]

@@ -42,11 +42,17 @@ namespace Model.Tests
         public void Dispose()
         {
             m_polling.Cancel();
+            Manager.PortsClose();
             foreach (CliPort port in Ports)
             {
+                // A port going offline disposes its nodes (CliPort.ProcessNetChangedEvent, whose
+                // offline branch waits on the view's message boxes), which stops their scopes' loops.
+                foreach (INode node in port.Nodes)
+                {
+                    node.Dispose();
+                }
                 port.Dispose();
             }
-            Manager.PortsClose();
             Manager.Dispose();
         }
     }

@@ -60,7 +60,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
                 m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.STX_4_AXIS_STEPPER_NODEIDS)
             {
                 paramTable.TryGetParamBase(sFnd.ParameterKeys.Kv, out m_kv);
-                paramTable.TryGetParamBase(sFnd.ParameterKeys.Kv, out m_kfv);
+                paramTable.TryGetParamBase(sFnd.ParameterKeys.Kfv, out m_kfv);
                 paramTable.TryGetParamBase(sFnd.ParameterKeys.Knv, out m_knv);
                 paramTable.TryGetParamBase(sFnd.ParameterKeys.Kii, out m_kii);
             }

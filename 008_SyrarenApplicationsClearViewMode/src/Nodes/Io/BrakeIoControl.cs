@@ -1,8 +1,9 @@
 /*
- * Creates the two holding-brake I/O points, but only when the node is an EtherCAT servo outside
- * the excluded node ids. Both points get the same brake control and the same list of allowed brake
- * states. Each point's value change is forwarded through the control's own change event. Dispose
- * detaches those forwarders before the base cleanup runs. When the node does not qualify, no
+ * Creates the two holding-brake I/O points, but only when the node is reached through the hub
+ * (the application net), whose port holds the brake outputs, and is outside the excluded node
+ * ids. Both points get the same brake control and the same list of allowed brake states. Each
+ * point's value change is forwarded through the control's own change event. Dispose detaches
+ * those forwarders before the base cleanup runs. When the node does not qualify, no
  * points are created and Available stays false.
  */
 using System.Collections.Generic;
@@ -21,16 +22,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
         private readonly IReadOnlyList<cliIBrakeControl._BrakeControls> m_supportedControls = new List<cliIBrakeControl._BrakeControls> {
             cliIBrakeControl._BrakeControls.BRAKE_ALLOW_MOTION ,
             cliIBrakeControl._BrakeControls.BRAKE_PREVENT_MOTION ,
-            cliIBrakeControl._BrakeControls.HOLDING_BRAKE_OUTOFSYNC };
+            cliIBrakeControl._BrakeControls.BRAKE_AUTOCONTROL };
 
         /// <summary>
         /// Constructor for the brake interface
         /// </summary>
         public BrakeIoControl(cliIBrakeControl brakeControl, cliNodeNetSource netSource, cliNodeIds nodeID)
         {
-            // Set availability - only servos on an EtherCAT network.
+            // Set availability - only servos on the hub's application network.
             Available =
-                netSource == cliNodeNetSource.NET_NODE_NET_SRC_ETHERCAT_SERVO &&
+                netSource == cliNodeNetSource.APP_NET &&
                 (nodeID != cliNodeIds.NODE_MSP_MOTION &&
                  nodeID != cliNodeIds.NODE_AUXILIARY_IO &&
                  nodeID != cliNodeIds.NODE_SMARTMOTORQ);

@@ -1019,7 +1019,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             // Set before the task starts, so Update returns early until DataAcq_BufferFull clears
             // it.
             m_waitForScope = true;
-            m_dataAcqTask = m_scope.StartDataAcqTask(m_captureTime, m_taskReadyToTrigger);
+            // The motor is already turning at a steady speed, so the capture starts without
+            // waiting for a motion trigger.
+            m_dataAcqTask = m_scope.StartDataAcqTask(m_captureTime, m_taskReadyToTrigger, false);
         }
 
         //!

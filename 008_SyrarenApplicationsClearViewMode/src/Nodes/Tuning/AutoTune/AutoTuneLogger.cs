@@ -102,13 +102,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             m_paramTable.TryGetParam(ParameterKeys.Knv, out m_knv);
             m_paramTable.TryGetParam(ParameterKeys.Kfv, out m_kfv);
-            m_paramTable.TryGetParam(ParameterKeys.PSTN_GAINS1_Position_Feed_Forward, out m_kfa);
-            m_paramTable.TryGetParam(ParameterKeys.Kfv, out m_kfj);
+            m_paramTable.TryGetParam(ParameterKeys.Kfa, out m_kfa);
+            m_paramTable.TryGetParam(ParameterKeys.Kfj, out m_kfj);
 
             m_paramTable.TryGetParam(ParameterKeys.Kip, out m_kip);
             m_paramTable.TryGetParam(ParameterKeys.Kii, out m_kii);
 
-            m_paramTable.TryGetParam(ParameterKeys.ACCEL_FILTER_Bandwidth, out m_kr);
+            m_paramTable.TryGetParam(ParameterKeys.Kr, out m_kr);
 
             m_paramTable.TryGetParam(ParameterKeys.PositionCmd, out m_posnCmd);
 

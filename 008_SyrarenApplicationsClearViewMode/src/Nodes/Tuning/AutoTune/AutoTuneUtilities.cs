@@ -288,7 +288,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 // exists, the field stays null.
                 m_paramTable.TryGetField(ParameterKeys.Status1Rt, "MotionBlocked", out m_alertPresentField);
             }
-            m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out m_atMaxVel);
+            m_paramTable.TryGetParam(ParameterKeys.AutoTuneMaxVelocity, out m_atMaxVel);
             m_paramTable.TryGetParam(ParameterKeys.RmsLevel, out m_rmsLevel);
             m_paramTable.TryGetParam(ParameterKeys.Kv, out m_kv);
             // Kp and Ki each try the primary key first and then the Out variant, so nodes with
@@ -318,16 +318,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_paramTable.TryGetParam(ParameterKeys.PositionCmd, out m_posnCmd);
             m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out m_velLim);
             m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out m_accLim);
-            m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out m_speedLim);
+            m_paramTable.TryGetParam(ParameterKeys.SpeedLimit, out m_speedLim);
             m_paramTable.TryGetParam(ParameterKeys.MonitorVariable, out m_monVar);
             m_paramTable.TryGetParam(ParameterKeys.MonitorAmplitude, out m_monAmp);
-            m_paramTable.TryGetParam(ParameterKeys.MotorKv, out m_ke);
+            m_paramTable.TryGetParam(ParameterKeys.MotorKe, out m_ke);
             m_paramTable.TryGetParam(ParameterKeys.MotorOhms, out m_motorOhms);
             m_paramTable.TryGetParam(ParameterKeys.RmsLimit, out m_rmsLimit);
             m_paramTable.TryGetParam(ParameterKeys.BusAtEnable, out m_busAtEnable);
             m_paramTable.TryGetParam(ParameterKeys.EncoderDensity, out m_encoderDensity);
             m_paramTable.TryGetField(ParameterKeys.Status1Rt, "MoveCmdComplete", out m_statusRtMoveCmdComplete);
-            m_paramTable.TryGetBitFieldParam(ParameterKeys.Status1AttnMask, out m_statusAttnRiseReg);
+            m_paramTable.TryGetBitFieldParam(ParameterKeys.Status1AttnRise, out m_statusAttnRiseReg);
             // Both move trackers are fields of the StatusRtAttn bit-field register; ClearLastMove
             // refreshes the whole register to update them.
             if (m_statusAttnRiseReg != null)
@@ -396,7 +396,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             }
 
             // Fetched after the check, so a null result is allowed here.
-            m_paramTable.TryGetField(ParameterKeys.ModeConfig, "Mode", out m_opModeFld);
+            m_paramTable.TryGetField(ParameterKeys.ConfigApp, "Mode", out m_opModeFld);
         }
         #endregion
 

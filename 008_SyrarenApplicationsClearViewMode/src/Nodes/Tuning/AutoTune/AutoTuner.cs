@@ -212,8 +212,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             TestAndSetParam<double>(ParameterKeys.KfaFilterBwLink);
             TestAndSetParam<uint>(ParameterKeys.AutoTuneBehaviorFlags);
             TestAndSetParam(ParameterKeys.ConfigTune);
-            TestAndSetParam(ParameterKeys.LimitConfig);
-            TestAndSetParam(ParameterKeys.VRS);
+            TestAndSetParam(ParameterKeys.ConfigApp);
+            TestAndSetParam(ParameterKeys.ConfigHardware);
             TestAndSetParam<double>(ParameterKeys.Sys_Ts);
             TestAndSetParam<double>(ParameterKeys.Sys_Kn);
             TestAndSetParam<double>(ParameterKeys.Sys_Fn);
@@ -235,7 +235,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_accelLimit = TestAndSetParam<double>(ParameterKeys.AccelLimit) ?? throw new ArgumentNullException(nameof(paramTable), "Could not find parameter AccelLimit");
             // m_initVrs is captured here and again in SetupForAutoTune, where a missing field
             // yields 0 instead of null.
-            if (m_paramTable.TryGetField(ParameterKeys.VRS, "VRSEnable", out m_vrsEnable))
+            if (m_paramTable.TryGetField(ParameterKeys.ConfigHardware, "VRSEnable", out m_vrsEnable))
             {
                 m_initVrs = m_vrsEnable.Value;
             }
@@ -1135,7 +1135,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             }
             // When soft limits were on at the start, bit 2 (value 4) of LimitMode is set again and
             // the other bits are kept.
-            if (m_outputs.SoftLimAtStart && m_paramTable.TryGetField(ParameterKeys.LimitConfig, "LimitMode", out IParamField limitMode))
+            if (m_outputs.SoftLimAtStart && m_paramTable.TryGetField(ParameterKeys.ConfigApp, "LimitMode", out IParamField limitMode))
             {
                 limitMode.ValueSetRequest(limitMode.Value | (1 << 2));
             }

@@ -131,11 +131,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 				&& m_paramTable.TryGetParam(ParameterKeys.Kfj, out IParameter<int> kfj)
 				&& m_paramTable.TryGetParam(ParameterKeys.WatchdogTime, out IParameter<double> watchdogTime)
 				&& m_paramTable.TryGetParam(ParameterKeys.RmsPeak, out INodeParameter<double> rmsPeak)
-				&& m_paramTable.TryGetField(ParameterKeys.Status1Rt, "OptimizerRunning", out IParamField inOptFld)
+				&& m_paramTable.TryGetField(ParameterKeys.ConfigTune, "OptimizerRunning", out IParamField inOptFld)
 				&& m_paramTable.TryGetField(ParameterKeys.Status1Rt, "Enabled", out IParamField enabledFld)
 				&& m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ShutdownState", out IParamField statusShutdownFld)
 				&& m_paramTable.TryGetField(ParameterKeys.Status1Rt, "NotReady", out IParamField notReadyFld)
-				&& m_paramTable.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<double> velLimit)
+				&& m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double> velLimit)
 				&& m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out IParameter<double> accelLimit)
 				&& m_paramTable.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase paramFirmwareVersion)
 				&& paramFirmwareVersion is IFirmwareVersionParam firmwareVersion
@@ -143,7 +143,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			{
 				// The mode field is optional, so the result of this lookup is ignored and
 				// m_opModeFld stays null if the field is absent.
-				m_paramTable.TryGetField(ParameterKeys.Status1Rt, "Mode", out m_opModeFld);
+				m_paramTable.TryGetField(ParameterKeys.ConfigApp, "Mode", out m_opModeFld);
 
 				// Save references to inputs that won't change
 				m_motionGen = motionGen;
@@ -220,7 +220,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			inputs.DetuneTorque = false;
 
 			// Store ExpertRAS setting so other tasks can decide whether to use their own RAS settings or Autotune's
-			if (m_paramTable.TryGetField(ParameterKeys.Status1Rt, "ExpertRAS", out IParamField statusReportRT1ExpertRAS))
+			if (m_paramTable.TryGetField(ParameterKeys.ConfigTune, "ExpertRAS", out IParamField statusReportRT1ExpertRAS))
 			{
 				// Keeps the prior ExpertRAS value before forcing it to 1, so later states can tell
 				// what the value was originally.
@@ -228,7 +228,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 				statusReportRT1ExpertRAS.ValueSetRequest(1);
 			}
 
-			if (m_paramTable.TryGetField(ParameterKeys.Status1Rt, "UseVelocityController", out IParamField statusReportRT1UseVelocityController))
+			if (m_paramTable.TryGetField(ParameterKeys.ConfigTune, "UseVelocityController", out IParamField statusReportRT1UseVelocityController))
 			{
 				statusReportRT1UseVelocityController.ValueSetRequest(0);
 			}
@@ -411,7 +411,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
 			// Valos+ only - enable oversampling for lower freq components
 			// EtherCAT node only - enable oversampling for lower freq components
-			inputs.UseOverSampling = m_paramTable.TryGetField(ParameterKeys.STATUS_SCOPE, "Scope Sampling", out IParamField statusScopeScopeSampling) ||
+			inputs.UseOverSampling = m_paramTable.TryGetField(ParameterKeys.ConfigHardware, "Scope Sampling", out IParamField statusScopeScopeSampling) ||
 									(m_firmwareVersion.Major >= 2) && (m_nodeType == cliIInfo._nodeTypes.IPM_NODE || m_nodeType == cliIInfo._nodeTypes.ML_NODE);
 
             // UseOverSampling above is true when the scope sampling field exists, or on IPM or ML
@@ -420,7 +420,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
 			// Bit 0x04 of LimitMode is recorded in SoftLimAtStart and then cleared for the run;
 			// without the field, SoftLimAtStart is reported false.
-			if (m_paramTable.TryGetField(ParameterKeys.Status1Rt, "LimitMode", out IParamField cfgLimLimitMode))
+			if (m_paramTable.TryGetField(ParameterKeys.ConfigApp, "LimitMode", out IParamField cfgLimLimitMode))
 			{
 				// Check if SLPE currently set
 				outputs.SoftLimAtStart = (cfgLimLimitMode.Value & 0x04) != 0;
@@ -432,7 +432,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			{
 				outputs.SoftLimAtStart = false;
 			}
-			if (m_paramTable.TryGetField(ParameterKeys.STATUS_SCOPE, "VRSEnable", out IParamField scopeDataSetupVrsEnable))
+			if (m_paramTable.TryGetField(ParameterKeys.ConfigHardware, "VRSEnable", out IParamField scopeDataSetupVrsEnable))
 			{
 				// Set to 0 if the hardware platform is 0 - VRS disabled
 				if (m_paramTable.TryGetField(ParameterKeys.OptionRegister, "HwPlatform", out IParamField sysConfigHwPlatform))

@@ -106,42 +106,41 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             // These two fields are optional and may stay null, which is why later writes to them
             // use ?.; everything in the condition below is required.
             m_paramTable.TryGetField(sFnd.ParameterKeys.ConfigTune, "ExpertRAS", out m_expertRas);
-            m_paramTable.TryGetField(sFnd.ParameterKeys.kScopeControls, "VRSEnable", out m_vrsEnable);
+            m_paramTable.TryGetField(sFnd.ParameterKeys.ConfigHardware, "VRSEnable", out m_vrsEnable);
 
-            // All lookups must succeed or the constructor throws. The Kv and Ki entries each
+            // All lookups must succeed or the constructor throws. The Kp and Ki entries each
             // accept either of two parameter keys.
             var tempRelativeMove = commandFactory.TryGetCommand<int>(CommandKey.RelativePositionMove);
             if ((tempRelativeMove != null) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.EncoderResolution, out IParameter<double> tempEncRes) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.TorqueLimit, out IParameter<int> tempPeakTorqCur) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.Kfa, out IParameter<int> tempKfa) &&
                 m_paramTable.TryGetField(sFnd.ParameterKeys.ConfigTune, "EnableFineTuning", out IParamField tempFineTune) &&
                 m_paramTable.TryGetField(sFnd.ParameterKeys.ConfigTune, "AntiHunt", out IParamField tempAH) &&
                 m_paramTable.TryGetField(sFnd.ParameterKeys.ConfigTune, "DisableNonLinearGains", out IParamField tempDNLG) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.TrackingErrorLimit, out IParameter<int> tempTrckngLim) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.kStepResponseActiveTime, out IParameter<int> tempSresActiveTime) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.U_PROFILE_MOVE_VELMAX, out IParameter<double> tempMaxVelocity) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.U_PROFILE_MOVE_ACCEL, out IParameter<double> tempMaxAccel) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.StepResActive, out IParameter<int> tempStepResActive) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.VelocityLimit, out IParameter<double> tempMaxVelocity) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.AccelLimit, out IParameter<double> tempMaxAccel) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.CmdTuneDelay, out IParameter<double> tempTuneReg) &&
-                m_paramTable.TryGetParam((uint)tempEncRes.Value >> 8 == 16 ? sFnd.ParameterKeys.EstopDecel : sFnd.ParameterKeys.kEStopProfileDecelRev, out IParameter<double> tempEStopDecel) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.AntiHuntGain, out IParameter<int> tempRohAntiHunt) &&
-                (m_paramTable.TryGetParam(sFnd.ParameterKeys.kKvEstimator, out IParameter<int> tempKv) || m_paramTable.TryGetParam(sFnd.ParameterKeys.kEstimatedKv, out tempKv)) &&
-                (m_paramTable.TryGetParam(sFnd.ParameterKeys.kKiScale, out IParameter<int> tempKi) || m_paramTable.TryGetParam(sFnd.ParameterKeys.kKiAdaptiveTuningScale, out tempKi)) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.EstopDecel, out IParameter<double> tempEStopDecel) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.Kv, out IParameter<int> tempKv) &&
+                (m_paramTable.TryGetParam(sFnd.ParameterKeys.Kp, out IParameter<int> tempKp) || m_paramTable.TryGetParam(sFnd.ParameterKeys.KpOut, out tempKp)) &&
+                (m_paramTable.TryGetParam(sFnd.ParameterKeys.Ki, out IParameter<int> tempKi) || m_paramTable.TryGetParam(sFnd.ParameterKeys.KiOut, out tempKi)) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.SampleRate, out IParameter<double> tempSampleRate) &&
                 m_paramTable.TryGetBitFieldParam(sFnd.ParameterKeys.CmdTuneRegister, out IBitFieldParam tempCmdTuneReg))
             {
                 m_relativeMove = tempRelativeMove;
-                m_kfa = tempPeakTorqCur;
+                m_kfa = tempKfa;
                 m_fineTuneField = tempFineTune;
                 m_configAntiHunt = tempAH;
                 m_disableNonLinear = tempDNLG;
                 m_trackingErrLim = tempTrckngLim;
-                m_stepResActive = tempSresActiveTime;
+                m_stepResActive = tempStepResActive;
                 m_velLim = tempMaxVelocity;
                 m_accLim = tempMaxAccel;
                 m_cmdTuneDelay = tempTuneReg;
                 m_eStopDecel = tempEStopDecel;
-                m_kv = tempRohAntiHunt;
-                m_kp = tempKv;
+                m_kv = tempKv;
+                m_kp = tempKp;
                 m_ki = tempKi;
                 m_sampleRate = tempSampleRate;
                 m_cmdTuneReg = tempCmdTuneReg;

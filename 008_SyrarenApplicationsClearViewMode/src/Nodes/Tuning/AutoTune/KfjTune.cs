@@ -106,17 +106,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             bool success = posnMoveCommand != null;
 
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.VelocityLimit, out INodeParameter<Int32> param);
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.AccelLimit, out INodeParameter<Int32> param1);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.Kfa, out INodeParameter<Int32> param);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.Kfj, out INodeParameter<Int32> param1);
             success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "EnableFineTuning", out var param2);
             success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "AntiHunt", out var param3);
             success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out var param4);
             success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.TrackingErrorLimit, out INodeParameter<Int32> param5);
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.StepResponseActivateValue, out INodeParameter<Int32> param6);
-            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.VelocityLimitTorqueCmdTuning, out INodeParameter<Double> param7);
-            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.AccelerationLimitTorqueCmdTuning, out INodeParameter<Double> param8);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.StepResActive, out INodeParameter<Int32> param6);
+            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.VelocityLimit, out INodeParameter<Double> param7);
+            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.AccelLimit, out INodeParameter<Double> param8);
             success &= m_paramTable.TryGetParam<Double>(ParameterKeys.CmdTuneDelay, out INodeParameter<Double> param9);
-            success &= m_paramTable.TryGetBitFieldParam(ParameterKeys.SetupTuningReg, out INodeBitFieldParam param10);
+            success &= m_paramTable.TryGetBitFieldParam(ParameterKeys.CmdTuneRegister, out INodeBitFieldParam param10);
 
             // Assigns the fields only when every lookup succeeded; otherwise it throws, so an
             // instance never exists partly wired.

@@ -224,15 +224,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_paramTable.TryGetField(ParameterKeys.ConfigTune, "AntiHunt", out IParamField antiHuntField) &&
                 m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out IParamField disableNonlinearField) &&
                 m_paramTable.TryGetParam(ParameterKeys.TrackingErrorLimit, out IParameter<int> trackingErrLim) &&
-                m_paramTable.TryGetParam(ParameterKeys.kTuningLimitPositionErrAfterCmdMove, out IParameter<int> stepResActive) &&
+                m_paramTable.TryGetParam(ParameterKeys.StepResActive, out IParameter<int> stepResActive) &&
                 m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double> velLim) &&
                 m_paramTable.TryGetParam(ParameterKeys.AccelLimit, out IParameter<double> accLim) &&
                 m_paramTable.TryGetParam(ParameterKeys.CmdTuneDelay, out IParameter<double> cmdTuneDelay) &&
                 m_paramTable.TryGetParam(ParameterKeys.Kv, out IParameter<int> kv) &&
                 (m_paramTable.TryGetParam(ParameterKeys.Kp, out IParameter<int> kp) ||
-                m_paramTable.TryGetParam(ParameterKeys.kKpScaled, out kp)) &&
+                m_paramTable.TryGetParam(ParameterKeys.KpOut, out kp)) &&
                 (m_paramTable.TryGetParam(ParameterKeys.Ki, out IParameter<int> ki) ||
-                m_paramTable.TryGetParam(ParameterKeys.kKiScaled, out ki)) &&
+                m_paramTable.TryGetParam(ParameterKeys.KiOut, out ki)) &&
                 m_paramTable.TryGetParam(ParameterKeys.SampleRate, out IParameter<double> sampleRate) &&
                 m_paramTable.TryGetBitFieldParam(ParameterKeys.CmdTuneRegister, out IBitFieldParam cmdTuneReg))
             {
@@ -251,10 +251,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_accLim = accLim;
                 m_cmdTuneDelay = cmdTuneDelay;
                 m_kv = kv;
-                // kp comes from the plain key or, if that key is missing, from the scaled key; the
+                // kp comes from the plain key or, if that key is missing, from the Out key; the
                 // coarse gain formula uses whichever was found.
                 m_kp = kp;
-                // ki is likewise plain or scaled; this class only saves it, zeroes it and restores
+                // ki is likewise plain or Out; this class only saves it, zeroes it and restores
                 // it, and never computes it.
                 m_ki = ki;
                 m_sampleRate = sampleRate;

@@ -105,7 +105,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 && (m_paramTable.TryGetParam(ParameterKeys.Ki, out m_ki)
                 || m_paramTable.TryGetParam(ParameterKeys.Ki, out m_ki))
                 && m_paramTable.TryGetParam(ParameterKeys.KiZero, out m_kiZero)
-                && m_paramTable.TryGetParam(ParameterKeys.kvi, out m_knv))
+                && m_paramTable.TryGetParam(ParameterKeys.Knv, out m_knv))
             {
                 return;
             }

@@ -194,13 +194,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             if (absoluteMove != null &&
                 (m_paramTable.TryGetParam(ParameterKeys.Kp, out IParameter<int> gainKp) ||
                  m_paramTable.TryGetParam(ParameterKeys.Kp, out gainKp)) &&
-                m_paramTable.TryGetParam(ParameterKeys.KvBase, out IParameter<int> kv) &&
+                m_paramTable.TryGetParam(ParameterKeys.Kv, out IParameter<int> kv) &&
                 m_paramTable.TryGetParam(ParameterKeys.Kip, out IParameter<int> gainKip) &&
                 m_paramTable.TryGetParam(ParameterKeys.Kii, out IParameter<int> gainKiiPos) &&
                 m_paramTable.TryGetParam(ParameterKeys.Kr, out IParameter<double> kr) &&
                 m_paramTable.TryGetParam(ParameterKeys.KpZero, out IParameter<int> kpZero) &&
                 m_paramTable.TryGetParam(ParameterKeys.TorqueBias, out IParameter<double> trqBias) &&
-                m_paramTable.TryGetParam(ParameterKeys.ILimit, out IParameter<double> iMax) &&
+                m_paramTable.TryGetParam(ParameterKeys.IMax, out IParameter<double> iMax) &&
                 m_paramTable.TryGetField(ParameterKeys.ConfigTune, "EnableFineTuning", out IParamField hsTuning) &&
                 m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out IParamField disableNonLinear) &&
                 m_paramTable.TryGetField(ParameterKeys.ConfigTune, "TrackGains", out IParamField trackGains) &&
@@ -208,7 +208,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 (m_paramTable.TryGetParam(ParameterKeys.Ki, out IParameter<int> gainKi) ||
                  m_paramTable.TryGetParam(ParameterKeys.Ki, out gainKi)) &&
                 m_paramTable.TryGetParam(ParameterKeys.KiZero, out IParameter<int> gainKiZero) &&
-                m_paramTable.TryGetParam(ParameterKeys.FeedForwardVelCmdGainPos, out IParameter<int> ffVel) &&
+                m_paramTable.TryGetParam(ParameterKeys.Knv, out IParameter<int> ffVel) &&
                 m_paramTable.TryGetBitFieldParam(ParameterKeys.CmdTuneRegister, out IBitFieldParam tuneReg))
             {
                 m_absoluteMove = absoluteMove;
@@ -1393,9 +1393,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 var relativeMove = commandFactory.TryGetCommand<int>(CommandKey.RelativePositionMove);
                 var syncPosn = commandFactory.TryGetCommand(CommandKey.SyncPosition);
                 if (relativeMove != null && syncPosn != null &&
-                    m_paramTable.TryGetParam(ParameterKeys.KvBase, out IParameter<int> kv) &&
+                    m_paramTable.TryGetParam(ParameterKeys.Kv, out IParameter<int> kv) &&
                     m_paramTable.TryGetParam(ParameterKeys.Kip, out IParameter<int> ki) &&
-                    m_paramTable.TryGetParam(ParameterKeys.ILimit, out IParameter<double> iMax) &&
+                    m_paramTable.TryGetParam(ParameterKeys.IMax, out IParameter<double> iMax) &&
                     m_paramTable.TryGetParam(ParameterKeys.CmdTuneDelay, out IParameter<double> cmdTuneDelay) &&
                     m_paramTable.TryGetParam(ParameterKeys.SpeedLimit, out IParameter<double> speedLimit) &&
                     m_paramTable.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double> vel) &&

@@ -136,14 +136,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             var relativeMove = commandFactory.TryGetCommand<int>(CommandKey.RelativePositionMove);
             if (absoluteMove != null && relativeMove != null)
             {
-                // Kp is tried first and KpHR is the fallback; either one fills m_ki.
+                // Kp is tried first and KpOut is the fallback; either one fills m_ki.
                 if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kp, out Model.Parameters.IParameter<int>? ki) ||
-                    paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.KpHR, out ki))
+                    paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.KpOut, out ki))
                 {
                     if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Knv, out Model.Parameters.IParameter<int>? knv) &&
                         paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigTune, "DisableNonLinearGains", out Model.Parameters.IParamField? disableNonLinear) &&
                         paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.StepResActive, out Model.Parameters.IParameter<int>? stepResActive) &&
-                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.VelocityLimit, out Model.Parameters.IParameter<double>? speedLim) &&
+                        paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.SpeedLimit, out Model.Parameters.IParameter<double>? speedLim) &&
                         paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PositionCmd, out Model.Parameters.IParameter<int>? posnCmd) &&
                         paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigTune, "AntiHunt", out Model.Parameters.IParamField? configAntiHunt) &&
                         paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.CmdTuneDelay, out Model.Parameters.IParameter<double>? cmdTuneDelay) &&

@@ -45,10 +45,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_autoTuneUtils = autoTuneUtils;
             m_atLogger = atLogger;
 
-            // m_ki comes from Kp, or from KpHR when Kp is absent. TorqueBias and Imax are
+            // m_ki comes from Kp, or from KpOut when Kp is absent. TorqueBias and Imax are
             // required, and anything missing throws.
             if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kp, out Model.Parameters.IParameter<int>? ki) ||
-                paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.KpHR, out ki))
+                paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.KpOut, out ki))
             {
                 if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.TorqueBias, out Model.Parameters.IParameter<double>? trqBias) &&
                     paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.IMax, out Model.Parameters.IParameter<double>? iMax))
