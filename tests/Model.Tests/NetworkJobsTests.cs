@@ -23,35 +23,11 @@ namespace Model.Tests
     [Collection("Device")]
     public class NetworkJobsTests : IDisposable
     {
-        private readonly cliSystemManager m_mgr = new cliSystemManager();
-        private readonly CancellationTokenSource m_polling = new CancellationTokenSource();
-        private readonly List<CliPort> m_ports = new List<CliPort>();
+        private readonly StandInNetwork m_net = new StandInNetwork();
+        private List<CliPort> m_ports => m_net.Ports;
+        private cliSystemManager m_mgr => m_net.Manager;
 
-        public NetworkJobsTests()
-        {
-            for (uint i = 0; i < 3; i++)
-            {
-                string name = "COM" + (3 + i);
-                m_mgr.ComPortHub(i, name, PortProvider.DEFAULT_NETWORK_RATE);
-                m_ports.Add(new CliPort(name, m_mgr.Ports((int)i), m_polling.Token));
-            }
-            m_mgr.PortsOpen(3);
-            foreach (CliPort port in m_ports)
-            {
-                port.ProcessNetChangedEvent();
-            }
-        }
-
-        public void Dispose()
-        {
-            m_polling.Cancel();
-            foreach (CliPort port in m_ports)
-            {
-                port.Dispose();
-            }
-            m_mgr.PortsClose();
-            m_mgr.Dispose();
-        }
+        public void Dispose() => m_net.Dispose();
 
         [Fact]
         public void Ports_GoOnline_AndBuildOneNodeClassPerNodeKind()
