@@ -78,9 +78,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             // whatever the factory returns as its second value.
             DelayToDisable = delay;
 
-            // The action field is looked up by the MeDisableAct parameter key together with the
+            // The action field is looked up by the ConfigApp parameter key together with the
             // field name DisableAction.
-            DisableAction = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.MeDisableAct, "DisableAction");
+            DisableAction = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.ConfigApp, "DisableAction");
 
             // The access level object is kept so that HasFullAccess reads the live level and
             // Dispose can remove the same handler it added.

@@ -100,7 +100,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
                 node.TryGetField(sFndCLIWrapper.ParameterKeys.FW_PARAM_IP_PROPERTIES_REG, "Enable Request", out enableReqParam);
                 node.TryGetParam(sFndCLIWrapper.ParameterKeys.EstopDecel, out eStopDecelParam);
             } else {
-                node.TryGetField(sFndCLIWrapper.ParameterKeys.FW_PARAM_PROPERTIES_ONE_REG, "EnableReq", out enableReqParam);
+                node.TryGetField(sFndCLIWrapper.ParameterKeys.OutputRegister, "EnableReq", out enableReqParam);
                 node.TryGetParam(sFndCLIWrapper.ParameterKeys.EstopDecel, out eStopDecelParam);
             }
             node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.VelocityLimit, out IParameter<double> jogVelLimit);

@@ -89,7 +89,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Fields
 			m_rmsSlowLim = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.PROP_MREG_ABSOLUTE_MAX_MOTOR_CURRENT_MA).Item2; // Absolute max motor current [mA] property register
 			m_rmsSlowTC  = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.PROP_MREG_THERMAL_CONSTANT_MS).Item2; // Thermal time constant of motor [ms] property register
-			m_fldBlower  = fieldVmFactory.CreateShadow(m_node,    ParameterKeys.PROP_MREG_MOTOR_COOLING,          "UsingBlower");
+			m_fldBlower  = fieldVmFactory.CreateShadow(m_node,    ParameterKeys.ConfigHardware,          "UsingBlower");
 			m_enabled    = fieldVmFactory.Create(m_node,          ParameterKeys.AlertRegister,                   "Enabled");
 
 			m_fldBlower.ValueChanged.AddHandler(BlowerSelection_ValueChanged);

@@ -70,20 +70,20 @@ namespace Syraren.Applications.ClearView.ViewModel
 					(_, m_enableRequest) =
 						fieldVmFactory.TryCreate(
 							m_node,
-							ParameterKeys.cmEnReq,
+							ParameterKeys.OutputRegister,
 							"EnableReq");
 				}
 
 				(_, m_statusDisabled) =
 					fieldVmFactory.TryCreate(
 						m_node,
-						ParameterKeys.sdRtDisabled,
+						ParameterKeys.Status1Rt,
 						"Disabled");
 
 				(_, m_statusShutdown) =
 					fieldVmFactory.TryCreate(
 						m_node,
-						ParameterKeys.sdRtShutdown,
+						ParameterKeys.Status1Rt,
 						"ShutdownState");
 
 				// A change in any of the three fields re-raises ExceptionPreventingEnable.

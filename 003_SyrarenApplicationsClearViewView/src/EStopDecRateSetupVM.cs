@@ -134,15 +134,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             StyleSetup();
 
 
-            node.TryGetField(sFndCLIWrapper.ParameterKeys.StopStyleHw, "Stop Style", out m_stopStyle);
-            node.TryGetField(sFndCLIWrapper.ParameterKeys.NodeStopRequest, "NodeStop", out m_outSrcNodeStop);
+            node.TryGetField(sFndCLIWrapper.ParameterKeys.StopType, "Stop Style", out m_stopStyle);
+            node.TryGetField(sFndCLIWrapper.ParameterKeys.OutputRegister, "NodeStop", out m_outSrcNodeStop);
             // Four fields share the GpioMode key and are told apart only by their field names.
             node.TryGetField(sFndCLIWrapper.ParameterKeys.GpioMode, "Input A", out m_stopOnInputA);
             node.TryGetField(sFndCLIWrapper.ParameterKeys.GpioMode, "Input B", out m_stopOnInputB);
             node.TryGetField(sFndCLIWrapper.ParameterKeys.GpioMode, "Not Input A", out m_stopOnNotInputA);
             node.TryGetField(sFndCLIWrapper.ParameterKeys.GpioMode, "Not Input B", out m_stopOnNotInputB);
-            node.TryGetField(sFndCLIWrapper.ParameterKeys.MeDisableAct, "LimitRampStop", out m_limitRampStop);
-            node.TryGetField(sFndCLIWrapper.ParameterKeys.MeDisableAct, "LimitMode", out m_limitMode);
+            node.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigApp, "LimitRampStop", out m_limitRampStop);
+            node.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigApp, "LimitMode", out m_limitMode);
 
             m_accessLevel = node.NodeAccessLevel;
 

@@ -149,8 +149,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_outputAMask?.ValueChanged.AddHandler(OutputA_ValueChanged);
                 m_outputBMask?.ValueChanged.AddHandler(OutputB_ValueChanged);
 
-                (_, m_inputAOverride) = fieldVmFactory.TryCreate(m_node, ParameterKeys.kRemote_Input_Ctrl, "InA Override");
-                (_, m_inputBOverride) = fieldVmFactory.TryCreate(m_node, ParameterKeys.kRemote_Input_Ctrl, "InB Override");
+                (_, m_inputAOverride) = fieldVmFactory.TryCreate(m_node, ParameterKeys.InputStim, "InA Override");
+                (_, m_inputBOverride) = fieldVmFactory.TryCreate(m_node, ParameterKeys.InputStim, "InB Override");
 
                 // TryCreate can leave these null, in which case InputAOverrideState and
                 // InputBOverrideState report None.

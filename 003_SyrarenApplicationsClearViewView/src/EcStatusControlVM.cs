@@ -61,12 +61,12 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                 // Both port fields below read this same parameter key, so this one change handler
                 // refreshes both.
-                result = paramVmFactory.TryCreate(m_node, ParameterKeys.tpioUnitPortSum, ParamNameFormat.DisplayLong);
+                result = paramVmFactory.TryCreate(m_node, ParameterKeys.TestPointIo1, ParamNameFormat.DisplayLong);
                 TPIO1 = result.Item2;
                 TPIO1.ValueChanged.AddHandler(LinkActivity_ValueChanged);
 
-                PortALinkActivity = fieldVmFactory.Create(m_node, ParameterKeys.tpioUnitPortSum, "Port A Link Activity");
-                PortBLinkActivity = fieldVmFactory.Create(m_node, ParameterKeys.tpioUnitPortSum, "Port B Link Activity");
+                PortALinkActivity = fieldVmFactory.Create(m_node, ParameterKeys.TestPointIo1, "Port A Link Activity");
+                PortBLinkActivity = fieldVmFactory.Create(m_node, ParameterKeys.TestPointIo1, "Port B Link Activity");
 
                 m_node.TryGetParam(24639u, 0u, out m_lastErrorCode);
                 m_lastErrorCode?.ValueChanged.AddHandler(LastErrorCode_ValueChanged);

@@ -47,13 +47,13 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
             else
             {
-                (_, m_enableRequest) = fieldVmFactory.TryCreate(node, ParameterKeys.CpmOutputRegisterEnableRequest, "EnableReq");
+                (_, m_enableRequest) = fieldVmFactory.TryCreate(node, ParameterKeys.OutputRegister, "EnableReq");
             }
 
             // The output register is looked up directly on the node even when the request field
             // came from another parameter. If the lookup fails, m_outReg stays null and every
             // later use is skipped by the null-conditional.
-            node.TryGetBitFieldParam(ParameterKeys.CpmOutputRegisterEnableRequest, out m_outReg);
+            node.TryGetBitFieldParam(ParameterKeys.OutputRegister, out m_outReg);
             m_outReg?.ValueChanged.AddHandler(IsEnabled_ValueChanged);
 
             m_statusDisabled = fieldVmFactory.Create(node, ParameterKeys.CpmStatusBitsDisabled, "Disabled");

@@ -229,11 +229,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Capture-source fields are created from the node argument and the input fields from
             // m_node; after the type checks, both refer to the same object.
-            m_homeSensor = fieldVmFactory.Create(node, ParameterKeys.AMCI_HOME_CAPTURE_SRC_SETTINGS, "HomeSensorSrc");
-            m_negLimSwitch = fieldVmFactory.Create(node, ParameterKeys.AMCI_HOME_CAPTURE_SRC_SETTINGS, "NegLimSwitchSrc");
-            m_negLimSwitchInverted = fieldVmFactory.Create(node, ParameterKeys.AMCI_HOME_CAPTURE_SRC_SETTINGS, "NegLimSwitchSrcIsInverted");
-            m_posLimSwitch = fieldVmFactory.Create(node, ParameterKeys.AMCI_HOME_CAPTURE_SRC_SETTINGS, "PosLimSwitchSrc");
-            m_posLimSwitchInverted = fieldVmFactory.Create(node, ParameterKeys.AMCI_HOME_CAPTURE_SRC_SETTINGS, "PosLimSwitchSrcIsInverted");
+            m_homeSensor = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "HomeSensorSrc");
+            m_negLimSwitch = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "NegLimSwitchSrc");
+            m_negLimSwitchInverted = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "NegLimSwitchSrcIsInverted");
+            m_posLimSwitch = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "PosLimSwitchSrc");
+            m_posLimSwitchInverted = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "PosLimSwitchSrcIsInverted");
             m_inA = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InA");
             m_inB = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InB");
             m_invInA = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InvInA");

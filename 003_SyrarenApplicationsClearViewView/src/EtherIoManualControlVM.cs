@@ -70,12 +70,12 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // All four inputs share one stimulus-modes parameter, and the string picks the field
             // within it.
-            NegLimSwitch = fieldVMFactory.Create(node, ParameterKeys.kMpParamInputsStimModes, "NegLimSwitchSrc");
-            PosLimSwitch = fieldVMFactory.Create(node, ParameterKeys.kMpParamInputsStimModes, "PosLimSwitchSrc");
-            HomeSensor = fieldVMFactory.Create(node, ParameterKeys.kMpParamInputsStimModes, "HomeSensorSrc");
-            Interlock = fieldVMFactory.Create(node, ParameterKeys.kMpParamInputsStimModes, "InterlockSrc");
-            (_, InputAOverride) = fieldVMFactory.TryCreate(node, ParameterKeys.kMpParamPinInAValClocksOverride, "InA Override");
-            (_, InputBOverride) = fieldVMFactory.TryCreate(node, ParameterKeys.kMpParamPinInAValClocksOverride, "InB Override");
+            NegLimSwitch = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "NegLimSwitchSrc");
+            PosLimSwitch = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "PosLimSwitchSrc");
+            HomeSensor = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "HomeSensorSrc");
+            Interlock = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "InterlockSrc");
+            (_, InputAOverride) = fieldVMFactory.TryCreate(node, ParameterKeys.InputStim, "InA Override");
+            (_, InputBOverride) = fieldVMFactory.TryCreate(node, ParameterKeys.InputStim, "InB Override");
 
             m_brakeControl = node.IoControl;
             m_brakeControl?.IoControlChanged.AddHandler(Control_BrakeControlChanged);

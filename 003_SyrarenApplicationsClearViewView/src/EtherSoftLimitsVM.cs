@@ -118,7 +118,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 throw new ArgumentNullException(nameof(node));
             }
 
-            m_useHomeOffsetInSoftLims = fieldVmFactory.Create(node, ParameterKeys.nmtUseHomeOffsetInSoftLims, "UseHomeOffsetInSoftLims");
+            m_useHomeOffsetInSoftLims = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "UseHomeOffsetInSoftLims");
 
             // All four sources share one handler, so a change to any of them makes the view
             // re-evaluate the warning.

@@ -1386,7 +1386,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     Updater_Progress(this, new ProgressEventArgs("Restoring Original Config", 98, false));
                     node.TryGetField(ParameterKeys.StatusReg, "Disabled", out IParamField motorDisabled);
-                    node.TryGetField(ParameterKeys.MN_ENABLE, "EnableReq", out IParamField motorEnableReq);
+                    node.TryGetField(ParameterKeys.OutputRegister, "EnableReq", out IParamField motorEnableReq);
                     // The motor is asked to disable and polled for up to NODE_READY_TIMEOUT ms
                     // until Disabled reads 1. On timeout the restore carries on, and a missing
                     // Disabled field just runs the loop until the timeout.
@@ -1659,7 +1659,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private bool VerifyNodesDisabled(INode node)
         {
-            node.TryGetField(ParameterKeys.MN_ENABLE, "EnableReq", out IParamField enableField);
+            node.TryGetField(ParameterKeys.OutputRegister, "EnableReq", out IParamField enableField);
             bool initialEnable = enableField != null && enableField.Value == 1;
             int disableTime = 0;
 

@@ -61,7 +61,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// Field view models expose one named field inside a parameter. Several share a parameter
         /// key and differ only in field name; for example, HomingDirection and OffsetMoveInHomeDir
-        /// both come from HOMING_DIRECTION.
+        /// both come from ConfigApp.
         /// </summary>
         private readonly IFieldVM            m_homingDirection;
         private readonly IFieldVM          m_homingOffsetDirection;
@@ -166,7 +166,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 IsIpNode      = true;
 
-                m_simulateHomeTarget = fieldVmFactory.Create(m_node, ParameterKeys.HOMED, "Simulate Home Target");
+                m_simulateHomeTarget = fieldVmFactory.Create(m_node, ParameterKeys.SetFlags, "Simulate Home Target");
 
                 m_node.TryGetParamBase(ParameterKeys.iHomingMethod, out m_homingMethod);
 
@@ -186,23 +186,23 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             #region Field VM's
             // Set up field viewmodels, they handle the actual flag checks and values and handle state changes 
-            m_homingDirection             = fieldVmFactory.Create(node, ParameterKeys.HOMING_DIRECTION,      "HomingDirection");
+            m_homingDirection             = fieldVmFactory.Create(node, ParameterKeys.ConfigApp,      "HomingDirection");
             // Same parameter as the homing direction but a different field; EvaluateHomePosition
             // uses it to flip the offset sign a second time for non-hard-stop homing.
-            m_homingOffsetDirection       = fieldVmFactory.Create(node, ParameterKeys.HOMING_DIRECTION,      "OffsetMoveInHomeDir");
-            m_homingRequest               = fieldVmFactory.Create(node, ParameterKeys.HOMED,                 "Homing Request");
+            m_homingOffsetDirection       = fieldVmFactory.Create(node, ParameterKeys.ConfigApp,      "OffsetMoveInHomeDir");
+            m_homingRequest               = fieldVmFactory.Create(node, ParameterKeys.SetFlags,                 "Homing Request");
             // HomingComplete, m_homingRequest and m_simulateHardStop are separate named fields of
-            // the HOMED parameter. Writes to them go to the device through that parameter.
-            HomingComplete                = fieldVmFactory.Create(node, ParameterKeys.HOMED,                 "Homing Complete");
+            // the SetFlags parameter. Writes to them go to the device through that parameter.
+            HomingComplete                = fieldVmFactory.Create(node, ParameterKeys.SetFlags,                 "Homing Complete");
             HomingActive                  = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "Homing");
             WasHomed                      = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "WasHomed"); ;
-            m_homingType                  = fieldVmFactory.Create(node, ParameterKeys.ENABLE_STATES,         "HomingType");
+            m_homingType                  = fieldVmFactory.Create(node, ParameterKeys.ConfigHardware,         "HomingType");
             
-            m_simulateHardStop            = fieldVmFactory.Create(node, ParameterKeys.HOMED,                 "Set Hard Stopped");
+            m_simulateHardStop            = fieldVmFactory.Create(node, ParameterKeys.SetFlags,                 "Set Hard Stopped");
             MotorDisabled                 = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "Disabled");
             MotorEStopped                 = fieldVmFactory.Create(node, ParameterKeys.EXECUTING_ADVANCED,    "EStopped");
-            AtHome                        = fieldVmFactory.Create(node, ParameterKeys.TERMINATE_HOMING,      "TerminateHomeMove");
-            HomingExtended                = fieldVmFactory.Create(node, ParameterKeys.ENABLE_STATES,         "HomingExtended");
+            AtHome                        = fieldVmFactory.Create(node, ParameterKeys.OutputRegister,      "TerminateHomeMove");
+            HomingExtended                = fieldVmFactory.Create(node, ParameterKeys.ConfigHardware,         "HomingExtended");
 
             // The four input selections share POWER_STATES; only their field names differ.
             m_xpsInputA                   = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Input A");

@@ -151,8 +151,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             
             // Several fields share one parameter key: each named field wraps a separate bit of the
             // same parameter value.
-            HomingDirection = fieldVmFactory.Create(node, ParameterKeys.kMoveModes, "HomingDirection");
-            HomingOffsetDirection = fieldVmFactory.Create(node, ParameterKeys.kMoveModes, "OffsetMoveInHomeDir");
+            HomingDirection = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "HomingDirection");
+            HomingOffsetDirection = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "OffsetMoveInHomeDir");
             HomingType = fieldVmFactory.Create(node, ParameterKeys.iHomingMethod, "HomingType");
             m_aIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Home Sensor");
             m_bIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Home Sensor");
@@ -160,11 +160,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             XpsInputANot = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Not Input A");
             XpsInputB = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Input B");
             XpsInputBNot = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Not Input B");
-            m_xpsOutAtHome = fieldVmFactory.Create(node, ParameterKeys.kXpsSignalType, "TerminateHomeMove");
+            m_xpsOutAtHome = fieldVmFactory.Create(node, ParameterKeys.OutputRegister, "TerminateHomeMove");
             m_invalidateHoming = fieldVmFactory.Create(node, ParameterKeys.SetFlags, "Homing Invalid");
             
             (m_precisionHomingAvailable, m_disablePrecisionHoming) =
-                fieldVmFactory.TryCreate(node, ParameterKeys.kMoveModes, "DisablePrecisionHoming");
+                fieldVmFactory.TryCreate(node, ParameterKeys.ConfigApp, "DisablePrecisionHoming");
             // Shaft-angle homing flag; turning it on overrides precision homing in
             // PrecisionHomingEnabled and PrecisionHomingAllowed.
             HomingExtended = fieldVmFactory.Create(node, ParameterKeys.iHomingMethod, "HomingExtended");
@@ -190,7 +190,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_bIsTrqLim = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Torque Limiter");
 
             // The fourth argument supplies the display name used for this field.
-            m_opMode = fieldVmFactory.Create(node, ParameterKeys.kMoveModes, "Mode", "Operating Mode");
+            m_opMode = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "Mode", "Operating Mode");
 
             (_, DistIntoSwitch) =
                 paramVmFactory.TryCreate(node, ParameterKeys.kWindowTime, ParamNameFormat.DisplayLong);

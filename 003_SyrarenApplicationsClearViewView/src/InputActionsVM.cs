@@ -172,9 +172,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_limitSwitchMode = fieldVmFactory.Create(node, ParameterKeys.peCurrentOpMode, "LimitMode");
             // Output-source bits of the feature action output parameter, one per feature.
             // AdjustXPSFeats drives each from whether its feature is still in use.
-            m_outSrcPosLim = fieldVmFactory.Create(node, ParameterKeys.peFeatActOutput, "PosLimitHit");
-            m_outSrcNegLim = fieldVmFactory.Create(node, ParameterKeys.peFeatActOutput, "NegLimitHit");
-            m_outSrcNodeStop = fieldVmFactory.Create(node, ParameterKeys.peFeatActOutput, "NodeStop");
+            m_outSrcPosLim = fieldVmFactory.Create(node, ParameterKeys.OutputRegister, "PosLimitHit");
+            m_outSrcNegLim = fieldVmFactory.Create(node, ParameterKeys.OutputRegister, "NegLimitHit");
+            m_outSrcNodeStop = fieldVmFactory.Create(node, ParameterKeys.OutputRegister, "NodeStop");
             // Per-input bits of the positive and negative limit features, in plain and Not form.
             // IsLimitSwitchSetup needs at least one of the four bits for each input used as a
             // limit sensor. AdjustXPSFeats clears all four for an unused input.
@@ -234,7 +234,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (IsAdvanced)
             {
                 // Positive Torque Feedback Field VMs (Includes Torque Limiter)
-                m_outSrcPosTrqFldbk = fieldVmFactory.Create(node, ParameterKeys.peFeatActOutput, "StartPosTrqFldBk");
+                m_outSrcPosTrqFldbk = fieldVmFactory.Create(node, ParameterKeys.OutputRegister, "StartPosTrqFldBk");
                 // On non-advanced nodes these torque-feedback and trigger fields stay null.
                 // IsTorqueLimitSetup, AdjustXPSFeats and Dispose all test for that.
                 m_featPosTrqFldbkInA = fieldVmFactory.Create(node, ParameterKeys.XpsFeatPosTorqueFoldback, "Input A");
@@ -244,14 +244,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 
                 // Negative Torque Feedback Field VMs (Includes Torque Limiter)
-                m_outSrcNegTrqFldbk = fieldVmFactory.Create(node, ParameterKeys.peFeatActOutput, "StartNegTrqFldBk");
+                m_outSrcNegTrqFldbk = fieldVmFactory.Create(node, ParameterKeys.OutputRegister, "StartNegTrqFldBk");
                 m_featNegTrqFldbkInA = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNegTorqueFoldback, "Input A");
                 m_featNegTrqFldbkInANot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNegTorqueFoldback, "Not Input A");
                 m_featNegTrqFldbkInB = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNegTorqueFoldback, "Input B");
                 m_featNegTrqFldbkInBNot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatNegTorqueFoldback, "Not Input B");
 
                 // Trigger Feature Field VMs
-                m_outSrcTrig = fieldVmFactory.Create(node, ParameterKeys.peFeatActOutput, "Trigger");
+                m_outSrcTrig = fieldVmFactory.Create(node, ParameterKeys.OutputRegister, "Trigger");
                 // The trigger uses only direct input bits; it has no Not variant.
                 m_featTrigInA = fieldVmFactory.Create(node, ParameterKeys.XpsFeatTrigger, "Input A");
                 m_featTrigInB = fieldVmFactory.Create(node, ParameterKeys.XpsFeatTrigger, "Input B");

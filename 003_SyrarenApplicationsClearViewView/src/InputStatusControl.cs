@@ -144,8 +144,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // A field the node lacks leaves its out value null, and the ?. on the next two
                 // lines keeps the hookup from failing then. Both fields feed Labels_ValueChanged
                 // because the labels depend on the mode and on direction reversal.
-                m_node.TryGetField(ParameterKeys.WMP_BASIC, "Mode", out m_opMode);
-                m_node.TryGetField(ParameterKeys.WMP_BASIC, "DirInputReverse", out m_dirInputReverse);
+                m_node.TryGetField(ParameterKeys.ConfigApp, "Mode", out m_opMode);
+                m_node.TryGetField(ParameterKeys.ConfigApp, "DirInputReverse", out m_dirInputReverse);
                 m_opMode?.ValueChanged.AddHandler(Labels_ValueChanged);
                 m_dirInputReverse?.ValueChanged.AddHandler(Labels_ValueChanged);
 

@@ -1,7 +1,7 @@
 /*
  * Supplies status data for a native Ethernet motor node. When the node is an IIpNativeNode, it
  * reads the raw operating-mode parameter and turns it into a display name. It builds the TPIO1
- * parameter view model from Tpio1ExtIn, and port A and B link-activity fields from that same
+ * parameter view model from TestPointIo1, and port A and B link-activity fields from that same
  * parameter. It also creates IP and MAC address view models. Change notifications from the mode
  * parameter, TPIO1 and the addresses are forwarded as PropertyChanged for the matching properties,
  * and Dispose removes all those handlers and disposes the view models exactly once.
@@ -51,14 +51,14 @@ namespace Syraren.Applications.ClearView.ViewModel
                 ((IParameterTable)m_node).TryGetParam(ParameterKeys.OpModeDisplay, out m_opModeDisplay);
                 ((IParameterBase)m_opModeDisplay)?.ValueChanged.AddHandler(OpMode_ValueChanged);
 
-                (bool IPresult, var ipAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.Tpio1ExtIn, ParamNameFormat.DisplayLong);
+                (bool IPresult, var ipAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.TestPointIo1, ParamNameFormat.DisplayLong);
                 TPIO1 = ipAddressVM;
                 TPIO1.ValueChanged.AddHandler(LinkActivity_ValueChanged);
 
-                // Both link fields read the same Tpio1ExtIn parameter as TPIO1, so the single
+                // Both link fields read the same TestPointIo1 parameter as TPIO1, so the single
                 // TPIO1 change handler refreshes both ports.
-                PortALinkActivity = fieldViewModelFactory.Create((INode)m_node, ParameterKeys.Tpio1ExtIn, "Port A Link Activity");
-                PortBLinkActivity = fieldViewModelFactory.Create((INode)m_node, ParameterKeys.Tpio1ExtIn, "Port B Link Activity");
+                PortALinkActivity = fieldViewModelFactory.Create((INode)m_node, ParameterKeys.TestPointIo1, "Port A Link Activity");
+                PortBLinkActivity = fieldViewModelFactory.Create((INode)m_node, ParameterKeys.TestPointIo1, "Port B Link Activity");
 
                 (IPresult, ipAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.IP_ADDRESS_DFU, ParamNameFormat.DisplayLong);
                 IPAddress = ipAddressVM;

@@ -68,7 +68,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Fails early if the node lacks this field, because IsDriveInStepAndDirectionMode
             // reads it on every op-mode change.
-            if (!node.TryGetField(ParamKeys.pk_LimitSwitchMode, "Mode", out IParamField currentOpMode))
+            if (!node.TryGetField(ParamKeys.ConfigApp, "Mode", out IParamField currentOpMode))
             {
                 throw new ArgumentNullException($"{nameof(node)}", "Node did not contain the 'Current Op Mode' field in ConfigApp");
             }
@@ -84,7 +84,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Shadow fields are written by OkCommand and pushed to the drive only when SaveChanges
             // calls CommitValue on each of them.
-            m_limitSwitchMode = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_LimitSwitchMode,   "LimitMode");
+            m_limitSwitchMode = fieldVmFactory.CreateShadow(node,       ParamKeys.ConfigApp,   "LimitMode");
             m_featPosLimA     = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_PosLimitA,         "Input A");
             m_featPosLimANot  = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_PosLimitA,         "Not Input A");
             m_featNegLimA     = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_NegLimitA,         "Input A");
@@ -93,13 +93,13 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_featPosLimBNot  = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_PosLimitA,         "Not Input B");
             m_featNegLimB     = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_NegLimitA,         "Input B");
             m_featNegLimBNot  = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_NegLimitA,         "Not Input B");
-            m_outSrcPosLim    = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_LimitsOutputSource, "PosLimitHit");
-            m_outSrcNegLim    = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_LimitsOutputSource, "NegLimitHit");
+            m_outSrcPosLim    = fieldVmFactory.CreateShadow(node,       ParamKeys.OutputRegister, "PosLimitHit");
+            m_outSrcNegLim    = fieldVmFactory.CreateShadow(node,       ParamKeys.OutputRegister, "NegLimitHit");
 
             // Input enable flags are plain field models, not shadows: they are never written or
             // committed here, only read.
-            InputAEnabled     = fieldVmFactory.Create(node,             ParamKeys.pk_DigitalInputModes,                             "Input A as Limit Sensor");
-            InputBEnabled     = fieldVmFactory.Create(node,             ParamKeys.pk_DigitalInputModes,                             "Input B as Limit Sensor");
+            InputAEnabled     = fieldVmFactory.Create(node,             ParamKeys.InputActions,                             "Input A as Limit Sensor");
+            InputBEnabled     = fieldVmFactory.Create(node,             ParamKeys.InputActions,                             "Input B as Limit Sensor");
 
             // Each AddHandler here has a matching RemoveHandler in Dispose(bool); adding a
             // subscription without its removal keeps this model reachable from the node.

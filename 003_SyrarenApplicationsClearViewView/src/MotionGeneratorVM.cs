@@ -237,7 +237,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 : "Velocity Compensator is on but ClearView will use the Position Compensator anyways";
 
             DevMode = settings.SoftwareDeveloper();
-            VelCompensator = fieldFactory.Create(node, ParameterKeys.FULL_USE_VELOCITY_CONTROLLER,
+            VelCompensator = fieldFactory.Create(node, ParameterKeys.ConfigTune,
                  "UseVelocityController");
 
             // Runs the type handler once so the type list, the selected field pair,

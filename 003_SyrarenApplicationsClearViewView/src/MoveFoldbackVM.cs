@@ -76,13 +76,13 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
             else if(node is IIpNode normalIpNode)
             {
-                // Plain IP nodes need MotorIpType to expose a UseVelocityController field; only
+                // Plain IP nodes need ConfigTune to expose a UseVelocityController field; only
                 // its presence is checked here, and VelCompensator below is built from the same
                 // field.
                 if(!normalIpNode.TryGetParam(ParameterKeys.MoveTimeout, out Model.Parameters.INodeParameter<int> inRangeWindow) ||
                     !normalIpNode.TryGetParam(ParameterKeys.MoveDoneTc, out Model.Parameters.INodeParameter<double> inRangeWindowTime) ||
                     !normalIpNode.TryGetParam(ParameterKeys.InRangeVelocity, out Model.Parameters.INodeParameter<double> inRangeVelocity) ||
-                    !normalIpNode.TryGetField(ParameterKeys.MotorIpType, "UseVelocityController", out var useVelocityCompensation))
+                    !normalIpNode.TryGetField(ParameterKeys.ConfigTune, "UseVelocityController", out var useVelocityCompensation))
                 {
                     throw new InvalidOperationException("Required parameters are not present");
                 }
@@ -107,7 +107,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 throw new ArgumentException("MoveFoldbackVM did not have required parameters.");
             }
 
-            (_, FoldbackEnabled) = fieldVmFactory.TryCreate(node, ParameterKeys.MoveDoneOptions,
+            (_, FoldbackEnabled) = fieldVmFactory.TryCreate(node, ParameterKeys.ConfigApp,
                 "FoldbackMoveDone");
 
             (_, Foldback) = paramVmFactory.TryCreate(node, ParameterKeys.TorqueFoldback, 
@@ -117,7 +117,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 ParamNameFormat.DisplayLong, null, "Move Done Verify Time", null, null);
 
             // Unlike the calls above, this uses Create rather than TryCreate.
-            this.VelCompensator = fieldVmFactory.Create(node, ParameterKeys.MotorIpType,
+            this.VelCompensator = fieldVmFactory.Create(node, ParameterKeys.ConfigTune,
                 "UseVelocityController");
         }
 

@@ -42,9 +42,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             m_cancelCmd = new RelayCommandWrapper(() => { DialogResult = false; });
 
-            StopStyle = fieldVmFactory.CreateShadow(node, ParameterKeys.StopStyle, "Stop Style");
-            EStop = fieldVmFactory.CreateShadow(node, ParameterKeys.StopStyle, "Move Lock");
-            DisableStop = fieldVmFactory.CreateShadow(node, ParameterKeys.StopStyle, "Disable");
+            StopStyle = fieldVmFactory.CreateShadow(node, ParameterKeys.StopType, "Stop Style");
+            EStop = fieldVmFactory.CreateShadow(node, ParameterKeys.StopType, "Move Lock");
+            DisableStop = fieldVmFactory.CreateShadow(node, ParameterKeys.StopType, "Disable");
 
             // Seeds the enum selection from the field's current value; the setter writes the same
             // value back into StopStyle.

@@ -70,10 +70,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             node.TryGetParamBase(ParameterKeys.FirmwareVersion, out m_fwVersionBase);
             m_okCmd = new RelayCommandWrapper(() => { OkCommand(); });
             m_cancelCmd = new RelayCommandWrapper(() => { DialogResult = false; });
-            // Mode and direction inversion are separate fields of the same PULSE_IN_MODE
+            // Mode and direction inversion are separate fields of the same ConfigApp
             // parameter, each with its own shadow, and both are committed in OkCommand.
-            m_currentOpMode = fieldVmFactory.CreateShadow(node, ParameterKeys.PULSE_IN_MODE, "Mode", "Operating Mode");
-            InverseDirection = fieldVmFactory.CreateShadow(node, ParameterKeys.PULSE_IN_MODE, "DirInputReverse", "Invert Direction");
+            m_currentOpMode = fieldVmFactory.CreateShadow(node, ParameterKeys.ConfigApp, "Mode", "Operating Mode");
+            InverseDirection = fieldVmFactory.CreateShadow(node, ParameterKeys.ConfigApp, "DirInputReverse", "Invert Direction");
             // Read only by CheckMaxRPM, where a value of 1 lowers the RPM ceiling for the 8_6 node
             // IDs.
             m_hWPlatform = fieldVmFactory.Create(node, ParameterKeys.OptionRegister, "HwPlatform", "Hardware Platform");

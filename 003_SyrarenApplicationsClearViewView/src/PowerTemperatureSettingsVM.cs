@@ -122,7 +122,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// is why Dispose uses ?. for it.
 			if (node.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_PLATFORMS_MN_AC_100_230V)
 			{
-				ACSourceType = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamACSourceType, "AC Source Type");
+				ACSourceType = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.ConfigHardware, "AC Source Type");
 			}
 
 			m_hwPlatform = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.OptionRegister, "HwPlatform");

@@ -80,12 +80,12 @@ namespace Syraren.Applications.ClearView.ViewModel
 			(_, SoftLimitPosn1Shadow) = paramVmFactory.TryCreateShadow(node, ParameterKeys.SoftLimitPosition1, ParamNameFormat.DisplayLong);
 			(_, SoftLimitPosn2Shadow) = paramVmFactory.TryCreateShadow(node, ParameterKeys.SoftLimitPosition2, ParamNameFormat.DisplayLong);
 
-			m_limitMode = fieldVmFactory.Create(node, ParameterKeys.cmLiMoMode, "LimitMode", "Enable Software Limits");
+			m_limitMode = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "LimitMode", "Enable Software Limits");
 			// The live and the shadow limit-mode view-models share one handler, which re-raises
 			// both enable properties whichever one changed.
 			m_limitMode.ValueChanged.AddHandler(LimitMode_ValueChanged);
 
-			m_limitModeShadow = fieldVmFactory.CreateShadow(node, ParameterKeys.cmLiMoMode, "LimitMode", "Enable Software Limits");
+			m_limitModeShadow = fieldVmFactory.CreateShadow(node, ParameterKeys.ConfigApp, "LimitMode", "Enable Software Limits");
 			m_limitModeShadow.ValueChanged.AddHandler(LimitMode_ValueChanged);
 
 			// Only the shadow limits drive the message, so it follows the values being edited

@@ -43,8 +43,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			// TryGetField may leave either field null, and every later use goes through a null
 			// check.
-			node.TryGetField(ParameterKeys.sdRtWasHomed, "WasHomed", out m_wasHomed);
-			node.TryGetField(ParameterKeys.cmLiMoMode, "LimitMode", out m_limitMode);
+			node.TryGetField(ParameterKeys.Status1Rt, "WasHomed", out m_wasHomed);
+			node.TryGetField(ParameterKeys.ConfigApp, "LimitMode", out m_limitMode);
 
 			// EtherCAT nodes give the limits as sub-indices 1 and 2 of object 0x607D, and
 			// IP-native nodes give them by parameter key; any other node leaves both null.

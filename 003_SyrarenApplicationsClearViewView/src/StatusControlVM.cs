@@ -212,9 +212,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_exceptionsViewModel = new CurrentExceptionsVM(m_node, paramVmFactory, fieldVmFactory);
                 // Created with Create rather than TryCreate, and used without null checks on the
                 // next lines.
-                m_ioHubConn = fieldVmFactory.Create(m_node, ParameterKeys.kHwReg_IOHubConnection, "IOHubConnection");
-                m_powerType = fieldVmFactory.Create(m_node, ParameterKeys.kHwReg_AcPhaseActive, "AcPhaseActive");
-                m_node.TryGetField(ParameterKeys.kNVReg_Network_Options, "UsingBlower", out m_usingBlower);
+                m_ioHubConn = fieldVmFactory.Create(m_node, ParameterKeys.OutputRegister, "IOHubConnection");
+                m_powerType = fieldVmFactory.Create(m_node, ParameterKeys.PowerStatus, "AcPhaseActive");
+                m_node.TryGetField(ParameterKeys.ConfigHardware, "UsingBlower", out m_usingBlower);
                 m_usingBlower?.ValueChanged.AddHandler(BlowerWarning_ValueChanged);
                 m_node.TryGetParam(ParameterKeys.kNVReg_Product_Number, out m_partNumber);
                 m_partNumber?.ValueChanged.AddHandler(BlowerWarning_ValueChanged);

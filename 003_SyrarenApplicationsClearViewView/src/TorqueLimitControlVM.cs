@@ -77,15 +77,15 @@ namespace Syraren.Applications.ClearView.ViewModel
                 node.NodeID == sFndCLIWrapper.cliNodeIds.ClearPathMC_MDrive)
             {
                 // These three bit fields supply the boolean inputs of GlobalTorqueLimitOverridden.
-                // The two read from C_STAT_HLFB gate the positive and negative limits on non-IP
+                // The two read from OutputRegister gate the positive and negative limits on non-IP
                 // drives, and the S_JOG_ACTIVE bit switches on the homing comparison.
                 m_positiveTorqueField = fieldVmFactory.Create(
                     node,
-                    sFndCLIWrapper.ParameterKeys.C_STAT_HLFB,
+                    sFndCLIWrapper.ParameterKeys.OutputRegister,
                     "StartPosTrqFldBk");
                 m_negativeTorqueField = fieldVmFactory.Create(
                     node,
-                    sFndCLIWrapper.ParameterKeys.C_STAT_HLFB,
+                    sFndCLIWrapper.ParameterKeys.OutputRegister,
                     "StartNegTrqFldBk");
                 m_homingField = fieldVmFactory.Create(
                     node,
@@ -132,7 +132,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // the result on IP drives.
                 var foldbackEnabled = fieldVmFactory.TryCreate(
                     node,
-                    sFndCLIWrapper.ParameterKeys.C_STAT_DIV,
+                    sFndCLIWrapper.ParameterKeys.ConfigApp,
                     "FoldbackMoveDone").Item2;
 
                 FoldbackEnabled = foldbackEnabled;

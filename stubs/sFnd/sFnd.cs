@@ -88,7 +88,7 @@ namespace sFnd
             PAccelLimit = 159, PDecelLimit = 160, PVelocityLimit = 161, PHeadDx = 162, PTailDx = 163, PHeadTailVel = 164,
             PAlertRegister = 175, PWarnRt = 176, PStatusAccum = 180, PStatusRt = 181, PStatusRise = 185, PStopType = 186,
             PWatchdog = 187, PAAfter = 217, PBBefore = 218, PSoftLimit1 = 414, PSoftLimit2 = 415, PMoveDwell = 227,
-            PDelayToDisable = 410, PJogVelocity = 213, PJogAccel = 214, PMoveFilterTc = 1212, PConfigApp = 171, PConfigHardware = 170, PPowerStatus = 428, POutputRegister = 149,
+            PDelayToDisable = 410, PJogVelocity = 213, PJogAccel = 214, PConfigApp = 171, PConfigHardware = 170, PPowerStatus = 428, POutputRegister = 149,
             PUserOutRegister = 407, PUserRAM = 58, PFirmwareCode = 173, PPosnTracking = 216, PJerkLimit = 43,
             PJerkDelay = 55, PStopDecel = 102, PCapturedPos = 416, PCapturedHiRes = 417, PRmsTc = 25,
             PNegRelaxTc = 83, PNegTrq = 80, PPosRelaxTc = 84, PPosTrq = 81, PStatusFall = 179, PAttnMask = 182,
@@ -874,7 +874,6 @@ namespace sFnd
                 d->Params[Sim.PVelocityLimit] = 10000;
                 d->Params[Sim.PJogVelocity] = 1000;
                 d->Params[Sim.PJogAccel] = 100000;
-                d->Params[Sim.PMoveFilterTc] = 200;
                 d->Params[Sim.PSpeedLimit] = 20000;
                 d->Params[Sim.PTorqueLimit] = 100;
                 d->Params[Sim.PTrackingErrorLimit] = 1000;

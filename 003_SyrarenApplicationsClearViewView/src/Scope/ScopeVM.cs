@@ -260,13 +260,13 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			OpMode?.ValueChanged.AddHandler(OpMode_ValueChanged);
 			OpMode?.ValueChanged.AddHandler(UpdateInputLabels);
 
-			m_node.TryGetField(ParameterKeys.IoState, "IO A State", out m_ecIoAState);
-			m_node.TryGetField(ParameterKeys.IoState, "IO B State", out m_ecIoBState);
+			m_node.TryGetField(ParameterKeys.InputMapReg, "IO A State", out m_ecIoAState);
+			m_node.TryGetField(ParameterKeys.InputMapReg, "IO B State", out m_ecIoBState);
 			m_ecIoAState?.ValueChanged.AddHandler(UpdateInputLabels);
 			m_ecIoBState?.ValueChanged.AddHandler(UpdateInputLabels);
 			// Sets the labels once now, since the handlers above fire only on later changes.
 			UpdateInputLabels(this, EventArgs.Empty);
-			m_node.TryGetField(ParameterKeys.IoState, "AutoBrake", out m_autoBrakeField);
+			m_node.TryGetField(ParameterKeys.InputMapReg, "AutoBrake", out m_autoBrakeField);
 			m_autoBrakeField?.ValueChanged.AddHandler(AutobrakeMode_ValueChanged);
 
 			if (m_swScope.TriggerLevel != null)
@@ -325,8 +325,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			});
 			// Created with Create rather than TryCreate and used without null checks in
 			// IOOverrideEnabled and Dispose.
-			IoAState = fieldVmFactory.Create(node, ParameterKeys.IoState, "IO A State");
-			IoBState = fieldVmFactory.Create(node, ParameterKeys.IoState, "IO B State");
+			IoAState = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "IO A State");
+			IoBState = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "IO B State");
 			IoAState.ValueChanged.AddHandler(IoState_ValueChanged);
 			IoBState.ValueChanged.AddHandler(IoState_ValueChanged);
 			// Initial call so IOOverrideEnabled and its tooltip are evaluated against the current

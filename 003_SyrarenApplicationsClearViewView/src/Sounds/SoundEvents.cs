@@ -93,15 +93,15 @@ namespace Syraren.Applications.ClearView.ViewModel.Sounds
                 {
                     m_busVoltSat.ValueChanged.AddHandler(BusVoltSat_ValueChanged);
                 }
-                if (node.TryGetField(ParameterKeys.kHomingRT, "InPosLimit", out m_posLimit))
+                if (node.TryGetField(ParameterKeys.Status1Rt, "InPosLimit", out m_posLimit))
                 {
                     m_posLimit.ValueChanged.AddHandler(PosLimit_ValueChanged);
                 }
-                if (node.TryGetField(ParameterKeys.kHomingRT, "InNegLimit", out m_negLimit))
+                if (node.TryGetField(ParameterKeys.Status1Rt, "InNegLimit", out m_negLimit))
                 {
                     m_negLimit.ValueChanged.AddHandler(NegLimit_ValueChanged);
                 }
-                if (node.TryGetField(ParameterKeys.kHomingRT, "ShutdownState", out m_shutdown))
+                if (node.TryGetField(ParameterKeys.Status1Rt, "ShutdownState", out m_shutdown))
                 {
                     m_shutdown.ValueChanged.AddHandler(Shutdown_ValueChanged);
                 }

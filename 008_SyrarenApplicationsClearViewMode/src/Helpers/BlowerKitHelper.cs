@@ -386,14 +386,14 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         };
 
         /// <summary>
-        /// True only when the BlowerKit parameter has a UsingBlower field whose value is exactly 1;
+        /// True only when the ConfigHardware parameter has a UsingBlower field whose value is exactly 1;
         /// a missing field or any other value, 2 included, counts as no blower.
         /// </summary>
         public static bool UsingBlower(INode node)
         {
             // TryGetField is evaluated first, so the field's value is read only when the field
             // exists.
-            return node.TryGetField(ParameterKeys.BlowerKit, "UsingBlower", out IParamField blower) &&
+            return node.TryGetField(ParameterKeys.ConfigHardware, "UsingBlower", out IParamField blower) &&
                    blower.Value == 1;
         }
 

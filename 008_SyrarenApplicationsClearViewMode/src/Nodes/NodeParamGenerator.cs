@@ -383,7 +383,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.CpmHwConfigFields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kStopCode:
+                case sFndCLIWrapper.ParameterKeys.StopType:
                     {
                         // This layout and several below, such as RASConFields and
                         // PowerStatusFields, take no node argument, so what they are given does
@@ -441,7 +441,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.RuntimeFlagsFields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIpDriveMode:
+                case sFndCLIWrapper.ParameterKeys.DriveModes:
                     {
                         fields = new FieldDefinitions.DriveModeFields();
                         break;
@@ -464,7 +464,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.MoveOptionsFields(node);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kCpmMotorStatus:
+                case sFndCLIWrapper.ParameterKeys.MlMotorStatusRegister:
                     {
                         fields = new FieldDefinitions.MLMotorStatusRegFields(node);
                         break;

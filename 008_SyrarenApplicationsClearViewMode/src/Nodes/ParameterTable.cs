@@ -70,13 +70,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         #endregion
 
         /// <summary>
-        /// Returns null when MP_TRACK_MOTION_CONFIG is absent, is not an IBitFieldParam (the as
+        /// Returns null when ConfigTune is absent, is not an IBitFieldParam (the as
         /// cast gives null), or has no field keyed "TrackGains". Both wrapped speeds run the same
         /// search, so they get the same field.
         /// </summary>
         private static IParamField? GetTrackGainsField(IReadOnlyCollection<INodeParameterBase> parameters)
         {
-            var trackGainsParam = parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.MP_TRACK_MOTION_CONFIG) as IBitFieldParam;
+            var trackGainsParam = parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.ConfigTune) as IBitFieldParam;
             return trackGainsParam?.GetAllFields().FirstOrDefault(x => x.Key == "TrackGains");
         }
 

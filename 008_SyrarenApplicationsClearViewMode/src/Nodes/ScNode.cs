@@ -284,9 +284,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                     overTempValue.ValueChanged.AddHandler(OverTempValue_ValueChanged);
                     m_hookedParams.Add((overTempValue, OverTempValue_ValueChanged));
                 }
-                // UsingBlower is a field of BLOWER_PRESENT, so its handler goes into the field
+                // UsingBlower is a field of ConfigHardware, so its handler goes into the field
                 // list and uses the uint event signature.
-                if (TryGetField((ParameterKeys)ParameterKeys.BLOWER_PRESENT, "UsingBlower", out IParamField? usingBlower))
+                if (TryGetField((ParameterKeys)ParameterKeys.ConfigHardware, "UsingBlower", out IParamField? usingBlower))
                 {
                     usingBlower.ValueChanged.AddHandler(OverTempValue_ValueChanged);
                     m_hookedFieldEvents.Add((usingBlower, OverTempValue_ValueChanged));

@@ -28,7 +28,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             // match that does not implement IParameter<double> throws InvalidCastException here.
             m_homingAccel = (IParameter<double>?)ecParams.FirstOrDefault(param => param.Index == 0x603A && param.SubIndex == 0);
             m_homingVel = (IParameter<double>?)ecParams.FirstOrDefault(param => param.Index == 0x6039 && param.SubIndex == 1);
-            m_rasDelayTime = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.HomingOutputRise_Ms);
+            m_rasDelayTime = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.CmdTuneDelay);
 
             // The wrapper is handed ValueChangedHandlers_Changed, which subscribes to the sources
             // when passed true and unsubscribes when passed false.
@@ -45,13 +45,13 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 m_homingVel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.AbsolutePositionHomingVelocity);
                 // The rise delay uses the same key in both branches; only the acceleration and
                 // velocity keys differ.
-                m_rasDelayTime = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.HomingOutputRise_Ms);
+                m_rasDelayTime = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.CmdTuneDelay);
             }
             else
             {
                 m_homingAccel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.HomingAccel);
                 m_homingVel = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.AbsolutePositionHomingVelocity);
-                m_rasDelayTime = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.HomingOutputRise_Ms);
+                m_rasDelayTime = (IParameter<double>?)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.CmdTuneDelay);
             }
 
             m_valueChanged = new WeakEventWrapper<ValueChangedEventArgs<byte[]>>(ValueChangedHandlers_Changed);

@@ -35,7 +35,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.ACSourceType
             var vmFactory = FieldVMFactory.Instance;
             // Each item creates its own view model for the same node and key, so the items observe
             // and write the same field.
-            m_sourceTypeViewModel = vmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PORT_MODE_CTRLSRCFIELDID, "AC Source Type");
+            m_sourceTypeViewModel = vmFactory.Create(node, sFndCLIWrapper.ParameterKeys.ConfigHardware, "AC Source Type");
 
             switch (m_sourceType)
             {

@@ -113,7 +113,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             // reached over the application channel.
             SetAccessLevelCommand = new RelayCommandWrapper(SetAccessLevel, CanSetAccessLevel);
 
-            m_ioHubConn = FieldVMFactory.Instance.Create(m_node, ParameterKeys.kIOHubConnection, "IOHubConnection", null);
+            m_ioHubConn = FieldVMFactory.Instance.Create(m_node, ParameterKeys.OutputRegister, "IOHubConnection", null);
 
             // Sets the initial caption and check mark before any level change arrives.
             UpdateProperties();

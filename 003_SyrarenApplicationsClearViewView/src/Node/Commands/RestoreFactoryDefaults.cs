@@ -79,7 +79,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             // with m_cmd and m_relayCommand left null, so CanExecute reports false and no handlers
             // are attached.
             if (node == null ||
-                (node.NodeID != cliNodeIds.NODEID_IP_HUB && (!(node.TryGetField(ParameterKeys.MOTION_ER_ENABLEREQUEST, "EnableReq", out enableRequest) || node.TryGetField(ParameterKeys.STRATOS_ER_ENABLEREQ, "Enable Request", out enableRequest)) || !node.TryGetParam(ParameterKeys.DelayToDisable, out delayToDiable))) || 
+                (node.NodeID != cliNodeIds.NODEID_IP_HUB && (!(node.TryGetField(ParameterKeys.OutputRegister, "EnableReq", out enableRequest) || node.TryGetField(ParameterKeys.STRATOS_ER_ENABLEREQ, "Enable Request", out enableRequest)) || !node.TryGetParam(ParameterKeys.DelayToDisable, out delayToDiable))) || 
                 (node.NodeID == cliNodeIds.NODEID_IP_HUB && !node.TryGetBitFieldParam(ParameterKeys.hubStat, out hubStatus))) 
             {
                 return;
@@ -171,7 +171,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 // For MSP nodes the NMT state must be PreOp, Init or Reset; any other value stops
                 // here with an information box. If the state parameter can't be read, the check is
                 // skipped.
-                if (m_node.NodeID == cliNodeIds.MSP && m_node.TryGetParam(ParameterKeys.MSP_NMT_NODE_STATE, out IParameter<uint> networktState) && networktState.Value != (uint)NwkNodeState.PreOp && networktState.Value != (uint)NwkNodeState.Init && networktState.Value != (uint)NwkNodeState.Reset)
+                if (m_node.NodeID == cliNodeIds.MSP && m_node.TryGetParam(ParameterKeys.EsmState, out IParameter<uint> networktState) && networktState.Value != (uint)NwkNodeState.PreOp && networktState.Value != (uint)NwkNodeState.Init && networktState.Value != (uint)NwkNodeState.Reset)
                 {
                     App.ShowMessageBox(new MessageBoxParamGroup("Reset to Factory Defaults is only available in INIT and PREOP ESM states.", "ESM State Issue", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK));
                     return;
@@ -276,7 +276,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 }
 
                 // Only written when the field exists and reports write access.
-                if (m_node.TryGetField(ParameterKeys.PORT_FLASH, "ConfigFileSource", out IParamField configFileSource))
+                if (m_node.TryGetField(ParameterKeys.ConfigTune, "ConfigFileSource", out IParamField configFileSource))
                 {
                     if (configFileSource != null && configFileSource.WriteAccess)
                     {

@@ -61,7 +61,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
             node.TryGetParam(sFndCLIWrapper.ParameterKeys.OpMode_PXL2, out opMode);
          }
 
-         node.TryGetField(sFndCLIWrapper.ParameterKeys.StepCfgBits0, "Mode", out IParamField fldOpMode);
+         node.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigApp, "Mode", out IParamField fldOpMode);
          // A missing AlertPresent field is the only failed lookup here that aborts construction.
          if (!node.TryGetField(sFndCLIWrapper.ParameterKeys.AlertRegister, "AlertPresent", out IParamField alertPresent))
          {

@@ -44,8 +44,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
             ecParamTable.TryGetBitFieldParam(0x60FE, 1, out m_digitalOutputs);
             m_digitalOutputs?.TryGetField("Output A", out m_digitalOutputA);
             m_digitalOutputs?.TryGetField("Output B", out m_digitalOutputB);
-            paramTable.TryGetField(ParameterKeys.kParamBrake, "AutoBrake", out m_autoBrakeField);
-            paramTable.TryGetField(ParameterKeys.kParamBrake, "IO B State", out m_ioBState);
+            paramTable.TryGetField(ParameterKeys.InputMapReg, "AutoBrake", out m_autoBrakeField);
+            paramTable.TryGetField(ParameterKeys.InputMapReg, "IO B State", out m_ioBState);
             m_accessLevel = accessLevel;
 
             m_digitalOutputs?.ValueChanged.AddHandler(IoPoint_Changed);

@@ -71,7 +71,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                 var restrictedIoFeature = false;
                 // The flag becomes true only when the RestrictedIO field exists and reads 0, and
                 // every analog and PWM config below is added only while it is true.
-                if (paramTable.TryGetField(ParameterKeys.kParamFeature, "RestrictedIO", out var restIoField))
+                if (paramTable.TryGetField(ParameterKeys.OptionRegister, "RestrictedIO", out var restIoField))
                 {
                     // restricted IO supports fewer IO modes.
                     restrictedIoFeature = restIoField.Value == 0;
@@ -175,7 +175,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                                 // Two pins share each carrier field, capped at carrier 4: pins 0
                                 // and 1 use carrier 0, pin 9 gives 4, and pin 11 gives min(5, 4) =
                                 // 4.
-                                if (paramTable.TryGetField(ParameterKeys.kParamAOut0Carrier, $"PWM Carrier {Math.Min(i / 2, 4)}", out var carrierField))
+                                if (paramTable.TryGetField(ParameterKeys.kPwmCarrier, $"PWM Carrier {Math.Min(i / 2, 4)}", out var carrierField))
                                 {
                                     carrierFields.Add(IoPointConfig.PushPullPwmDigitalOut, carrierField);
                                     carrierFields.Add(IoPointConfig.OpenPwmDigitalOut, carrierField);

@@ -27,9 +27,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
             m_controlWord?.TryGetField("GPOA", out m_digitalOutputA);
             m_controlWord?.TryGetField("GPOB", out m_digitalOutputB);
             // Get the auto brake field for brake B control
-            paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.DigitalOutputs, "AutoBrake", out m_autoBrakeField);
+            paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.InputMapReg, "AutoBrake", out m_autoBrakeField);
             // Get the io B state field for brake B control
-            paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.DigitalOutputs, "IO B State", out m_ioBState);
+            paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.InputMapReg, "IO B State", out m_ioBState);
 
             m_accessLevel = accessLevel;
 

@@ -264,7 +264,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			// calculations then fall back to fixed defaults rather than failing.
 			paramTable.TryGetParam(ParameterKeys.SampleRate, out m_sampleRate);
 			paramTable.TryGetParam(ParameterKeys.SpeedLimit, out m_speedLim);
-			paramTable.TryGetField(ParameterKeys.PLNT_FLAG, "Scope Sampling", out m_overSamplingFld);
+			paramTable.TryGetField(ParameterKeys.ConfigHardware, "Scope Sampling", out m_overSamplingFld);
 			paramTable.TryGetParam(ParameterKeys.EncoderDensity, out m_encDens);
 			paramTable.TryGetParam(ParameterKeys.StepResActive, out m_stepResActive);
 			paramTable.TryGetParam(ParameterKeys.BusVoltageMax, out m_busVMax);

@@ -38,7 +38,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
             // The state parameter is optional: when it is absent, m_esmState is null, each ?.Value
             // comparison sets null against 8 or 4 and so is false, and streaming stays off.
             m_node = node ?? throw new ArgumentNullException(nameof(node));
-            if (!m_node.TryGetField(ParameterKeys.EcRpdoConnectivity, "EC Master Connected", out var masterconn) ||
+            if (!m_node.TryGetField(ParameterKeys.TestPointIo1, "EC Master Connected", out var masterconn) ||
                 !m_node.TryGetParamBase(RPDO_ASSIGNMENT_INDEX, 0, out IParameterBase assignmentsSize))
             {
                 throw new ArgumentNullException(nameof(node), "EC Master Connected or 1C12:0 (RxPDO Assignment) not found.");

@@ -89,7 +89,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
 
         public RASManager(sFndCLIWrapper.cliINode node, IParameterTable paramTable)
         {
-            var temp = TestAndGetParam<double>(paramTable, ParameterKeys.PAT_MOTION_MOVEMENT_FILTER_TIME_CONSTANT);
+            var temp = TestAndGetParam<double>(paramTable, ParameterKeys.SampleRate);
             m_sampleRate = temp.Value / 1000;
 
             m_cmdTuneRegister = TestAndGetBitFieldParam(paramTable, ParameterKeys.CmdTuneRegister);
@@ -137,8 +137,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
                 GStopAvailable = false;
             }
 
-            m_attack = TestAndGetParam<int>(paramTable, ParameterKeys.PAT_MOTION_GSTOP_ATTACK_MODE);
-            m_gStop = TestAndGetParam<double>(paramTable, ParameterKeys.PAT_MOTION_GSTOP_FILTER_TIME_CONSTANT);
+            m_attack = TestAndGetParam<int>(paramTable, ParameterKeys.CmdTuneAttack);
+            m_gStop = TestAndGetParam<double>(paramTable, ParameterKeys.CmdTuneGstop);
             // Seeds the attack and GStop parameters from the mode currently in the register. It
             // then narrows each list under the paired cap. For example, a GStop index of 2 limits
             // AttackValues to the range ..16, which is indices 0 to 15.
