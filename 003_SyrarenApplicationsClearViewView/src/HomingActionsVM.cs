@@ -186,23 +186,23 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             #region Field VM's
             // Set up field viewmodels, they handle the actual flag checks and values and handle state changes 
-            m_homingDirection             = fieldVmFactory.Create(node, ParameterKeys.ConfigApp,      "HomingDirection");
+            m_homingDirection             = fieldVmFactory.Create(node, ParameterKeys.ConfigApp,             "HomingDirection");
             // Same parameter as the homing direction but a different field; EvaluateHomePosition
             // uses it to flip the offset sign a second time for non-hard-stop homing.
-            m_homingOffsetDirection       = fieldVmFactory.Create(node, ParameterKeys.ConfigApp,      "OffsetMoveInHomeDir");
-            m_homingRequest               = fieldVmFactory.Create(node, ParameterKeys.SetFlags,                 "Homing Request");
+            m_homingOffsetDirection       = fieldVmFactory.Create(node, ParameterKeys.ConfigApp,             "OffsetMoveInHomeDir");
+            m_homingRequest               = fieldVmFactory.Create(node, ParameterKeys.SetFlags,              "Homing Request");
             // HomingComplete, m_homingRequest and m_simulateHardStop are separate named fields of
             // the SetFlags parameter. Writes to them go to the device through that parameter.
-            HomingComplete                = fieldVmFactory.Create(node, ParameterKeys.SetFlags,                 "Homing Complete");
+            HomingComplete                = fieldVmFactory.Create(node, ParameterKeys.SetFlags,              "Homing Complete");
             HomingActive                  = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "Homing");
             WasHomed                      = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "WasHomed"); ;
-            m_homingType                  = fieldVmFactory.Create(node, ParameterKeys.ConfigHardware,         "HomingType");
+            m_homingType                  = fieldVmFactory.Create(node, ParameterKeys.ConfigHardware,        "HomingType");
             
-            m_simulateHardStop            = fieldVmFactory.Create(node, ParameterKeys.SetFlags,                 "Set Hard Stopped");
+            m_simulateHardStop            = fieldVmFactory.Create(node, ParameterKeys.SetFlags,              "Set Hard Stopped");
             MotorDisabled                 = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "Disabled");
             MotorEStopped                 = fieldVmFactory.Create(node, ParameterKeys.EXECUTING_ADVANCED,    "EStopped");
-            AtHome                        = fieldVmFactory.Create(node, ParameterKeys.OutputRegister,      "TerminateHomeMove");
-            HomingExtended                = fieldVmFactory.Create(node, ParameterKeys.ConfigHardware,         "HomingExtended");
+            AtHome                        = fieldVmFactory.Create(node, ParameterKeys.OutputRegister,        "TerminateHomeMove");
+            HomingExtended                = fieldVmFactory.Create(node, ParameterKeys.ConfigHardware,        "HomingExtended");
 
             // The four input selections share POWER_STATES; only their field names differ.
             m_xpsInputA                   = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Input A");
