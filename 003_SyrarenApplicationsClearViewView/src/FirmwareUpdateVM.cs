@@ -71,20 +71,20 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_networkTree = networkTree;
 
             // The filter is static, so every instance shares it and this constructor resets it.
-            // The default is ROM files. IP_BRD_C switches it to EC .efw, IP_NATIVE_BRD_C to native
-            // .efw and SIG_CTNR to .ef2; any other active node, or none, keeps the ROM filter.
+            // The default is ROM files. NODEID_EC switches it to EC .efw, NODEID_IP_NATIVE to native
+            // .efw and NODEID_IP_HUB to .ef2; any other active node, or none, keeps the ROM filter.
             s_fileFilter = new[] { "ROM files (*.rom)|*.rom", "All files (*.*)|*.*" };
             if (m_networkTree.ActiveNode != null)
             {
-                if (m_networkTree.ActiveNode.NodeID == cliNodeIds.IP_BRD_C)
+                if (m_networkTree.ActiveNode.NodeID == cliNodeIds.NODEID_EC)
                 {
                     s_fileFilter = new[] { "ClearPath EC FW files (*.efw)|*.efw", "All files (*.*)|*.*" };
                 }
-                if (m_networkTree.ActiveNode.NodeID == cliNodeIds.IP_NATIVE_BRD_C)
+                if (m_networkTree.ActiveNode.NodeID == cliNodeIds.NODEID_IP_NATIVE)
                 {
                     s_fileFilter = new[] { "ClearPath IP Native FW files (*.efw)|*.efw", "All files (*.*)|*.*" };
                 }
-                if (m_networkTree.ActiveNode.NodeID == cliNodeIds.SIG_CTNR)
+                if (m_networkTree.ActiveNode.NodeID == cliNodeIds.NODEID_IP_HUB)
                 {
                     s_fileFilter = new[] { "I/O Hub files (*.ef2)|*.ef2", "All files (*.*)|*.*" };
                 }
@@ -571,8 +571,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     // EC and native IP boards both take .efw files. The extension test is
                     // case-sensitive, so a name ending in ".EFW" is rejected.
-                    case cliNodeIds.IP_BRD_C:
-                    case cliNodeIds.IP_NATIVE_BRD_C:
+                    case cliNodeIds.NODEID_EC:
+                    case cliNodeIds.NODEID_IP_NATIVE:
                         if (Path.GetExtension(ImagePath) != EC_IP_FILE_EXTENSION)
                         {
                             MessagesAdd("'" + ImagePath + "' " + "is not a valid " + EC_IP_FILE_EXTENSION + " file");
@@ -604,8 +604,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                         }
 
                         // The high byte of Model must agree with both the running firmware name
-                        // and the node type: 0x0f for EC (TEK32EC firmware or IP_BRD_C) and 0x10
-                        // for IP (TEK32IP firmware or IP_NATIVE_BRD_C). For example Model 0x0F03
+                        // and the node type: 0x0f for EC (TEK32EC firmware or NODEID_EC) and 0x10
+                        // for IP (TEK32IP firmware or NODEID_IP_NATIVE). For example Model 0x0F03
                         // passes on an EC node and 0x1003 does not.
                         string fwName = m_networkTree.ActiveNode.GetFirmwareNameString();
                         if (fwName.Contains("TEK32EC"))
@@ -624,7 +624,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                                 return false;
                             }
                         }
-                        if (m_networkTree.ActiveNode.NodeID == cliNodeIds.IP_BRD_C)
+                        if (m_networkTree.ActiveNode.NodeID == cliNodeIds.NODEID_EC)
                         {
                             if ((header.Model >> 8) != 0x0f)
                             {
@@ -632,7 +632,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                                 return false;
                             }
                         }
-                        if (m_networkTree.ActiveNode.NodeID == cliNodeIds.IP_NATIVE_BRD_C)
+                        if (m_networkTree.ActiveNode.NodeID == cliNodeIds.NODEID_IP_NATIVE)
                         {
                             if ((header.Model >> 8) != 0x10)
                             {
@@ -653,7 +653,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // The chip name is "TEK32IP" or "TEK32EC" plus the low byte of Model in
                         // decimal when the high byte is 0x0f, otherwise empty; for example Model
                         // 0x0F03 gives "TEK32EC3" on an EC node.
-                        if (m_networkTree.ActiveNode.NodeID == cliNodeIds.IP_NATIVE_BRD_C)
+                        if (m_networkTree.ActiveNode.NodeID == cliNodeIds.NODEID_IP_NATIVE)
                         {
                             fileInfo.FileChipName = ((header.Model >> 8) == 0x0f) ?
                         string.Format("TEK32IP{0}", header.Model & 0xFF) : string.Empty;
@@ -677,7 +677,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         }
                         break;
                     // I/O hub images are .ef2, with the same case-sensitive extension test.
-                    case cliNodeIds.SIG_CTNR:
+                    case cliNodeIds.NODEID_IP_HUB:
                         if (Path.GetExtension(ImagePath) != IO_HUB_FILE_EXTENSION)
                         {
                             MessagesAdd("'" + ImagePath + "' " + "is not a valid " + IO_HUB_FILE_EXTENSION + " file");
@@ -734,9 +734,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                         break;
                     // Servo drives take .rom files, whose header is parsed by FlashUpdater rather
                     // than read here.
-                    case cliNodeIds.AZX_C_SERIES:
-                    case cliNodeIds.AZX_D_SERIES:
-                    case cliNodeIds.AZX_DS_SERIES:
+                    case cliNodeIds.NODEID_CS:
+                    case cliNodeIds.NODEID_CP:
+                    case cliNodeIds.NODEID_IP:
                         int curRomSum;
                         if (Path.GetExtension(ImagePath) != FILE_EXTENSION)
                         {
@@ -882,7 +882,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     // Hubs skip the from/to line; other nodes show their current firmware string
                     // and the file's chip, version and checksum.
-                    if (m_networkTree.ActiveNode.NodeID != cliNodeIds.SIG_CTNR)
+                    if (m_networkTree.ActiveNode.NodeID != cliNodeIds.NODEID_IP_HUB)
                     {
                         FirmwareStringVM currentFw = new FirmwareStringVM(node, ParamVMFactory.Instance, "Firmware");
 
@@ -902,13 +902,13 @@ namespace Syraren.Applications.ClearView.ViewModel
                         shouldFlashNode = false;
                     }
 
-                    // Per-type hardware rules. IP_NATIVE_BRD_C has no case here and keeps the
+                    // Per-type hardware rules. NODEID_IP_NATIVE has no case here and keeps the
                     // result of FlashFirmwareOK.
                     switch (node.NodeID)
                     {
-                        case cliNodeIds.AZX_C_SERIES:
-                        case cliNodeIds.AZX_D_SERIES:
-                        case cliNodeIds.AZX_DS_SERIES:
+                        case cliNodeIds.NODEID_CS:
+                        case cliNodeIds.NODEID_CP:
+                        case cliNodeIds.NODEID_IP:
                             // The hardware checks run only when the file reported a chip type.
                             if( fileInfo.FileChipType != null )
                             {
@@ -992,7 +992,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // EC boards are flashed only when the complete core firmware version reads
                         // at least 0x2400. If that parameter is missing or of another type, the
                         // node is flashed only when factory unlocked.
-                        case cliNodeIds.IP_BRD_C:
+                        case cliNodeIds.NODEID_EC:
                             shouldFlashNode = false;
                             if (node.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase partFwRaw))
                             {
@@ -1003,7 +1003,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                             }
                             break;
                         // Hubs always pass this stage.
-                        case cliNodeIds.SIG_CTNR:
+                        case cliNodeIds.NODEID_IP_HUB:
                             shouldFlashNode = true;
                             break;
                     }
@@ -1228,7 +1228,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             string initialFWName = node.GetFirmwareNameString();
 
             Updater_Progress(this, new ProgressEventArgs(string.Empty, 0, false));
-            bool isIoHub = node.NodeID == cliNodeIds.SIG_CTNR;
+            bool isIoHub = node.NodeID == cliNodeIds.NODEID_IP_HUB;
 
             Updater_Progress(this, new ProgressEventArgs("Saving Configuration", 2, false));
             string path = "";
@@ -1351,9 +1351,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 node?.Scope?.StopDataAcquisition();
 
                 // Hack for EC
-                if (node != null && node.NodeID == cliNodeIds.IP_BRD_C)
+                if (node != null && node.NodeID == cliNodeIds.NODEID_EC)
                 {
-                    // Only IP_BRD_C nodes load the EEPROM data from the .efw. A false result is
+                    // Only NODEID_EC nodes load the EEPROM data from the .efw. A false result is
                     // logged as skipped and does not stop the restore.
                     if (LoadEcEepromDataFromFirmwareImage(node))
                     {
@@ -1382,7 +1382,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // The full configuration restore runs only for non-hub nodes whose firmware name
                 // did not change; otherwise the node keeps factory defaults plus the home
                 // references.
-                if (node.NodeID != cliNodeIds.SIG_CTNR && node.GetFirmwareNameString() == initialFW)
+                if (node.NodeID != cliNodeIds.NODEID_IP_HUB && node.GetFirmwareNameString() == initialFW)
                 {
                     Updater_Progress(this, new ProgressEventArgs("Restoring Original Config", 98, false));
                     node.TryGetField(ParameterKeys.StatusReg, "Disabled", out IParamField motorDisabled);
@@ -1440,7 +1440,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         modCount.ValueSetRequest(nodeInfo.ModificationCount);
                     }
                 }
-                else if (node.NodeID == cliNodeIds.SIG_CTNR)
+                else if (node.NodeID == cliNodeIds.NODEID_IP_HUB)
                 {
                     // Hub path: wait up to 5 s for PASSWORD1 access, load the saved hub file, then
                     // wait up to HUB_READY_TIMEOUT for the hub to be found and again for access,
@@ -1626,7 +1626,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             node.TryGetParam(ParameterKeys.MotorName, out IParameter<string> motorName);
             persistedData.MotorName = motorName?.Value;
 
-            if (node.NodeID != cliNodeIds.SIG_CTNR)
+            if (node.NodeID != cliNodeIds.NODEID_IP_HUB)
             {
                 persistedData.TuningConfigSource = (TuningConfigSourceEnum)(node.TryGetField(ParameterKeys.ConfigRegister, "ConfigFileSource", out IParamField configSource) ? configSource.Value : 0);
                 persistedData.ShaftHome = node.TryGetParam(ParameterKeys.ShaftHomeTarget, out IParameter<double> shaftHome)
@@ -1663,7 +1663,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             bool initialEnable = enableField != null && enableField.Value == 1;
             int disableTime = 0;
 
-            if (node.NodeID == cliNodeIds.SIG_CTNR)
+            if (node.NodeID == cliNodeIds.NODEID_IP_HUB)
             {
                 node.TryGetField(ParameterKeys.StatusReg, "Mtr0Status", out IParamField Mtr0Status);
                 node.TryGetField(ParameterKeys.StatusReg, "Mtr1Status", out IParamField Mtr1Status);
@@ -1826,7 +1826,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private string FlashFirmwareOK(FileInfoUDT proposedFW, INode node)
         {
-            if (node.NodeID == cliNodeIds.IP_BRD_C || node.NodeID == cliNodeIds.IP_NATIVE_BRD_C || node.NodeID == cliNodeIds.SIG_CTNR) return string.Empty;
+            if (node.NodeID == cliNodeIds.NODEID_EC || node.NodeID == cliNodeIds.NODEID_IP_NATIVE || node.NodeID == cliNodeIds.NODEID_IP_HUB) return string.Empty;
 
             string supportedStatus = FirmwareSupportedByApp(proposedFW);
             if (!string.IsNullOrWhiteSpace(supportedStatus))

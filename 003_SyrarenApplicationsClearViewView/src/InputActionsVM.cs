@@ -158,7 +158,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             });
 
             // Create Field VMs
-            m_currentOpMode = fieldVmFactory.Create(node, ParameterKeys.peCurrentOpMode, "Mode", "Operating Mode");
+            m_currentOpMode = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "Mode", "Operating Mode");
             // Two shadow fields on the same capture parameter with different captions.
             // AdjustXPSFeats commits them, but only inside its advanced-node block.
             InputACapturePosition =
@@ -169,7 +169,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     "Capture position when Input B...");
 
             // Limit Switch
-            m_limitSwitchMode = fieldVmFactory.Create(node, ParameterKeys.peCurrentOpMode, "LimitMode");
+            m_limitSwitchMode = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "LimitMode");
             // Output-source bits of the feature action output parameter, one per feature.
             // AdjustXPSFeats drives each from whether its feature is still in use.
             m_outSrcPosLim = fieldVmFactory.Create(node, ParameterKeys.OutputRegister, "PosLimitHit");

@@ -85,14 +85,14 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Shadow fields are written by OkCommand and pushed to the drive only when SaveChanges
             // calls CommitValue on each of them.
             m_limitSwitchMode = fieldVmFactory.CreateShadow(node,       ParamKeys.ConfigApp,   "LimitMode");
-            m_featPosLimA     = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_PosLimitA,         "Input A");
-            m_featPosLimANot  = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_PosLimitA,         "Not Input A");
-            m_featNegLimA     = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_NegLimitA,         "Input A");
-            m_featNegLimANot  = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_NegLimitA,         "Not Input A");
-            m_featPosLimB     = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_PosLimitA,         "Input B");
-            m_featPosLimBNot  = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_PosLimitA,         "Not Input B");
-            m_featNegLimB     = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_NegLimitA,         "Input B");
-            m_featNegLimBNot  = fieldVmFactory.CreateShadow(node,       ParamKeys.pk_NegLimitA,         "Not Input B");
+            m_featPosLimA     = fieldVmFactory.CreateShadow(node,       ParamKeys.XpsFeatInPosLimit,    "Input A");
+            m_featPosLimANot  = fieldVmFactory.CreateShadow(node,       ParamKeys.XpsFeatInPosLimit,    "Not Input A");
+            m_featNegLimA     = fieldVmFactory.CreateShadow(node,       ParamKeys.XpsFeatInNegLimit,    "Input A");
+            m_featNegLimANot  = fieldVmFactory.CreateShadow(node,       ParamKeys.XpsFeatInNegLimit,    "Not Input A");
+            m_featPosLimB     = fieldVmFactory.CreateShadow(node,       ParamKeys.XpsFeatInPosLimit,    "Input B");
+            m_featPosLimBNot  = fieldVmFactory.CreateShadow(node,       ParamKeys.XpsFeatInPosLimit,    "Not Input B");
+            m_featNegLimB     = fieldVmFactory.CreateShadow(node,       ParamKeys.XpsFeatInNegLimit,    "Input B");
+            m_featNegLimBNot  = fieldVmFactory.CreateShadow(node,       ParamKeys.XpsFeatInNegLimit,    "Not Input B");
             m_outSrcPosLim    = fieldVmFactory.CreateShadow(node,       ParamKeys.OutputRegister, "PosLimitHit");
             m_outSrcNegLim    = fieldVmFactory.CreateShadow(node,       ParamKeys.OutputRegister, "NegLimitHit");
 

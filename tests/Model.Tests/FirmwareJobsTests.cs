@@ -42,6 +42,18 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void FlashUtility_IsLookedUpByTheNodesFamily()
+        {
+            // The firmware page checks this for the active node before it flashes: the
+            // ClearPath-SC motors take the legacy updater, installed here, and the EtherCAT drive
+            // the serial flash programmer, which is not.
+            InstallFlasher();
+
+            Assert.True(FlashUpdater.FlashUtilityPresent(sFndCLIWrapper.cliNodeIds.NODEID_CS));
+            Assert.False(FlashUpdater.FlashUtilityPresent(sFndCLIWrapper.cliNodeIds.NODEID_EC));
+        }
+
+        [Fact]
         public async Task RomHeader_IsReadFromTheImage()
         {
             InstallFlasher();

@@ -1,8 +1,10 @@
 /*
  * View-model jobs driven as the View drives them, over the first motor of the device stand-in: a
  * parameter edit committed to the node, the drive status following the node into Enabled, an input
- * action written to the node and taken back by Cancel, the tracking-error dialog's Cancel leaving the
- * node's value, and the polling statistics' toggle cancelling the port's poller.
+ * action written to the node and taken back by Cancel, the input-actions dialog opening for editing
+ * once the node is in software-command mode (its OK path names WPF types, so it is not run here), the
+ * limit-switch dialog reading the polarity and direction the node holds, the tracking-error dialog's
+ * Cancel leaving the node's value, and the polling statistics' toggle cancelling the port's poller.
  */
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
@@ -63,6 +65,36 @@ namespace ViewModel.Tests
 
             Assert.Equal(0u, trigger.Value);
             Assert.False(vm.DialogResult);
+        }
+
+        [Fact]
+        public void InputActionsDialogOpensForEditingInSoftwareCommandMode()
+        {
+            using var standIn = new StandIn();
+            var vm = new InputActionsVM(standIn.Node, StandIn.ParamFactory(new PersistentAppSettings()), FieldVMFactory.Instance);
+            Assert.False(vm.Enabled);
+            Assert.True(standIn.Node.TryGetField(ParameterKeys.ConfigApp, "Mode", out IParamField mode));
+
+            mode.ValueSetRequest((uint)OperatingMode.SoftwareCommand);
+
+            Assert.True(vm.Enabled);
+        }
+
+        [Fact]
+        public void LimitSwitchDialogReadsThePolarityTheNodeHolds()
+        {
+            using var standIn = new StandIn();
+            // Input A stops positive motion when it turns off: the limit-hit output source and the
+            // input's "Not" bit in the positive limit feature.
+            Assert.True(standIn.Node.TryGetField(ParameterKeys.OutputRegister, "PosLimitHit", out IParamField posLimitHit));
+            Assert.True(standIn.Node.TryGetField(ParameterKeys.XpsFeatInPosLimit, "Not Input A", out IParamField posLimitNotA));
+            posLimitHit.ValueSetRequest(1);
+            posLimitNotA.ValueSetRequest(1);
+
+            var vm = new LimitSwitchVM(standIn.Node, FieldVMFactory.Instance);
+
+            Assert.True(vm.InputAInverted);
+            Assert.Equal(LimitSwitchDirection.Ccw, vm.InputADirection);
         }
 
         [Fact]

@@ -311,6 +311,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         fields = new FieldDefinitions.CpmOutFields(node);
                         break;
                     }
+                case sFndCLIWrapper.ParameterKeys.XpsFeatTrigger:
+                case sFndCLIWrapper.ParameterKeys.XpsFeatNodeStop:
+                case sFndCLIWrapper.ParameterKeys.XpsFeatPosTorqueFoldback:
+                case sFndCLIWrapper.ParameterKeys.XpsFeatNegTorqueFoldback:
+                case sFndCLIWrapper.ParameterKeys.XpsFeatInPosLimit:
+                case sFndCLIWrapper.ParameterKeys.XpsFeatInNegLimit:
                 case sFndCLIWrapper.ParameterKeys.kCpmGenericExceptionFlags:
                 case sFndCLIWrapper.ParameterKeys.kIpGenericConversionIoRuntimeWarning:
                 case sFndCLIWrapper.ParameterKeys.kIpGenericConversionIoComErrors:

@@ -62,8 +62,8 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 			m_posLimitHit = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatInPosLimit );
 			m_negLimitHit = (IBitFieldParam)parameters.FirstOrDefault(param => param.ParamKey == sFndCLIWrapper.ParameterKeys.XpsFeatInNegLimit);
 			IBitFieldParam
-				enableFeature = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.ParamID_FeatureStateFlag1 ),
-				triggerFeature = enableFeature; // The trigger feature is also enabled by ParamID_FeatureStateFlag1
+				enableFeature = (IBitFieldParam)parameters.FirstOrDefault( param => param.ParamKey == sFndCLIWrapper.ParameterKeys.OutputRegister ),
+				triggerFeature = enableFeature; // The trigger feature is also enabled by OutputRegister
 			// With no flag register the call is skipped, and a missing name makes TryGetField
 			// return null. Either way the enable field stays null, which CheckFeatureRegister
 			// treats as disabled.

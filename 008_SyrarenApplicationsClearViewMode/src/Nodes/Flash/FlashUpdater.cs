@@ -77,8 +77,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
         {
             switch (nodeID)
             {
-                case sFndCLIWrapper.cliNodeIds.ePhoenix:
-                case sFndCLIWrapper.cliNodeIds.eUranus:
+                case sFndCLIWrapper.cliNodeIds.NODEID_EC:
+                case sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE:
                     if (!File.Exists(INSTALLED_EC_IP_FLASH_PROGRAMMER) &&
                         !File.Exists(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_EC_IP_FLASH_PROGRAMMER))))
                     {
@@ -95,9 +95,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
                     }
 
                     break;
-                case sFndCLIWrapper.cliNodeIds.eSOMnet:
-                case sFndCLIWrapper.cliNodeIds.eMotorCoreG:
-                case sFndCLIWrapper.cliNodeIds.eCXM:
+                case sFndCLIWrapper.cliNodeIds.NODEID_CS:
+                case sFndCLIWrapper.cliNodeIds.NODEID_CP:
+                case sFndCLIWrapper.cliNodeIds.NODEID_IP:
                     if (!File.Exists(INSTALLED_SC_MC_FLASH_PROGRAMMER) &&
                         !File.Exists(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_SC_MC_FLASH_PROGRAMMER))))
                     {
@@ -111,10 +111,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
         }
 
         /// <summary>
-        /// Runs synchronously and blocks while the tool runs: up to five minutes for ePhoenix,
-        /// eUranus, eSOMnet, eMotorCoreG and eCXM, and 45 seconds for eHlxIOHub. The tool check
-        /// uses the active node's ID, while the node actually flashed is looked up by nodeAddress
-        /// and switched on its own ID.
+        /// Runs synchronously and blocks while the tool runs: up to five minutes for NODEID_EC,
+        /// NODEID_IP_NATIVE, NODEID_CS, NODEID_CP and NODEID_IP, and 45 seconds for NODEID_IP_HUB.
+        /// The tool check uses the active node's ID, while the node actually flashed is looked up
+        /// by nodeAddress and switched on its own ID.
         /// </summary>
         public void Flash(INetworkTree networkTree, INetworkPoller networkPoller, NodeAddress nodeAddress, string imageLocation)
         {
@@ -152,25 +152,25 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             networkPoller.Cancel();
 
             // Built from the node number cast to ushort and used only for the StartBootLoader call
-            // in the eSOMnet, eMotorCoreG and eCXM branch.
+            // in the NODEID_CS, NODEID_CP and NODEID_IP branch.
             var cliNetAccess = new sFndCLIWrapper.cliNetAccess((ushort)nodeAddress.Node);
             // First throws InvalidOperationException when no node on the network has this address,
             // by which point polling has already been stopped.
             var node = network.Nodes.First(x => x.Address == nodeAddress);
 
-            // Read before flashing so the same level can be requested again for ePhoenix and
-            // eUranus at the end.
+            // Read before flashing so the same level can be requested again for NODEID_EC and
+            // NODEID_IP_NATIVE at the end.
             var level = node.NodeAccessLevel.Current;
 
             // The leading space is needed because the runners append extraFlags directly. The
-            // eHlxIOHub branch replaces this value and the bootloader branch clears it.
+            // NODEID_IP_HUB branch replaces this value and the bootloader branch clears it.
             var deviceArgs = " -c 1"; // Defaulting to Peripheral Tester channel 1
             var flashUtilityPath = "";
 
             switch (node.NodeID)
             {
-                case sFndCLIWrapper.cliNodeIds.ePhoenix:
-                case sFndCLIWrapper.cliNodeIds.eUranus:
+                case sFndCLIWrapper.cliNodeIds.NODEID_EC:
+                case sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE:
                     flashUtilityPath = INSTALLED_EC_IP_FLASH_PROGRAMMER;
                     if (!File.Exists(flashUtilityPath))
                     {
@@ -199,9 +199,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
                     DoEf2FwFlash(networkTree, nodeAddress, imageLocation, flashUtilityPath, deviceArgs);
                     break;
 
-                case sFndCLIWrapper.cliNodeIds.eSOMnet:
-                case sFndCLIWrapper.cliNodeIds.eMotorCoreG:
-                case sFndCLIWrapper.cliNodeIds.eCXM:
+                case sFndCLIWrapper.cliNodeIds.NODEID_CS:
+                case sFndCLIWrapper.cliNodeIds.NODEID_CP:
+                case sFndCLIWrapper.cliNodeIds.NODEID_IP:
                  flashUtilityPath = INSTALLED_SC_MC_FLASH_PROGRAMMER;
                     if (!File.Exists(flashUtilityPath))
                     {
@@ -232,7 +232,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             // Only need the node not in alert to start polling, because it will already be stopped polling for the EF2
             if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB)
             {
-                // Keep-alive polling is switched back on for every family except eHlxIOHub.
+                // Keep-alive polling is switched back on for every family except NODEID_IP_HUB.
                 OnProgress(null, RESUME_KEEP_ALIVE_POLLING_PERCENT);
                 networkTree[nodeAddress.Network].KeepAlivePolling = true;
             }
@@ -241,11 +241,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             // not start.
             OnProgress(null, RESUME_POLLING_PERCENT);
 
-            if (node.NodeID == sFndCLIWrapper.cliNodeIds.ePhoenix ||
-                node.NodeID == sFndCLIWrapper.cliNodeIds.eUranus)
+            if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC ||
+                node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE)
             {
-                // Requests the access level captured before the flash, only for ePhoenix and
-                // eUranus.
+                // Requests the access level captured before the flash, only for NODEID_EC and
+                // NODEID_IP_NATIVE.
                 node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(level);
             }
         }
@@ -263,7 +263,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
                 throw new FileNotFoundException("Rom File Not Found", imageLocation);
             }
 
-            // Always uses the eSOMnet/eMotorCoreG/eCXM tool, whatever the image is for, found
+            // Always uses the NODEID_CS/NODEID_CP/NODEID_IP tool, whatever the image is for, found
             // installed-first and then build-relative.
             var flashUtilityPath = INSTALLED_SC_MC_FLASH_PROGRAMMER;
             if (!File.Exists(flashUtilityPath))
