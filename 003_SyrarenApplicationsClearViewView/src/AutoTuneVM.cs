@@ -108,7 +108,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
             node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.FW_PARAM_RAM_MAX_VELOCITY, out IParameter<double> maxVelocityParam);
             // These six lookups are required: if any field or parameter is missing, or no enable
             // request was found above, construction fails with InvalidOperationException.
-            if(node.TryGetField(sFndCLIWrapper.ParameterKeys.AlertRegister, "AlertPresent", out var alertsPresentField) && node.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.AlertRegisterMask, out IBitFieldParam alertRegister) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.PositionMeas, out IParameter<int> positionMeasured) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.FW_PARAM_CNFG_STEPS_PER_REV, out IParameter<int> stepsPerRevolution) && node.TryGetField(sFndCLIWrapper.ParameterKeys.Status1Rt, "Disabled", out var disabledField) && enableReqParam != null) {
+            if(node.TryGetField(sFndCLIWrapper.ParameterKeys.Status1Rt, "AlertPresent", out var alertsPresentField) && node.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.AlertRegisterMask, out IBitFieldParam alertRegister) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.PositionMeas, out IParameter<int> positionMeasured) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.StepResolution, out IParameter<int> stepsPerRevolution) && node.TryGetField(sFndCLIWrapper.ParameterKeys.Status1Rt, "Disabled", out var disabledField) && enableReqParam != null) {
                 m_alertsPresentField = alertsPresentField;
                 m_alertRegisterParam = alertRegister;
                 m_positionMeas = positionMeasured;
@@ -134,7 +134,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
 
             // WeakReferencing for PropertyChanged
             m_network.PropertyChanged.AddHandler(Network_PropertyChanged);
-            // Both the whole alert register and its AlertPresent field feed the same handler, so a
+            // Both the alert register and the status AlertPresent field feed the same handler, so a
             // change to either re-checks whether Shutdown must be entered or left.
             m_alertRegisterParam.ValueChanged.AddHandler(AlertRegister_ValueChanged);
             m_alertsPresentField.ValueChanged.AddHandler(AlertRegister_ValueChanged);

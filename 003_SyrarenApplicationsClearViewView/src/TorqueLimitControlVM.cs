@@ -73,8 +73,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             // property and private field below stays null, TorqueLimitOverrideActive stays false,
             // and no value handler is attached.
             if (node.NodeID == sFndCLIWrapper.cliNodeIds.ChubynIP ||
-                node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_CP ||
-                node.NodeID == sFndCLIWrapper.cliNodeIds.ClearPathMC_MDrive)
+                node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_CS ||
+                node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_CP)
             {
                 // These three bit fields supply the boolean inputs of GlobalTorqueLimitOverridden.
                 // The two read from OutputRegister gate the positive and negative limits on non-IP

@@ -64,7 +64,6 @@ namespace sFndCLIWrapper
         ClearCoreWithM2 = 61,
         ClearLink = 62,
         ClearLinkEtherCAT = 63,
-        ClearPathMC_MDrive = 64,
         ClearView = 65,
         ClearView_10_0V2 = 66,
         ClearView_8_6V2 = 67,

@@ -1483,7 +1483,7 @@ namespace sFnd
         };
         private static readonly int[] Unsigneds = { 352, 1005, 1268, 1269 };
         /// <summary>Texts, each held in one of the node's text slots.</summary>
-        private static readonly int[] Strings = { 388, 517, 536, 537, 1384, 1424, 1468 };
+        private static readonly int[] Strings = { 388, 515, 517, 536, 537, 1384, 1424 };
         /// <summary>Gains, writable at tuning level.</summary>
         private static readonly int[] Gains = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 49, 1162, 1163, 1164, 1165 };
         private static readonly int[] Positions = { 67, 68, 112, 165, 216, 217, 218, 224, 225, 414, 415, 416, 417, 347 };
@@ -1497,7 +1497,7 @@ namespace sFnd
         /// </summary>
         private static readonly int[] AppComputed =
         {
-            29, 30, 41, 52, 209, 210, 347, 367, 375, 376, 377, 378, 379, 380, 413, 513, 553, 555, 1009, 1061, 1062, 1221, 1234, 1235, 1354,
+            29, 30, 41, 52, 209, 210, 347, 367, 375, 376, 377, 378, 379, 380, 413, 501, 502, 503, 513, 553, 555, 1009, 1061, 1062, 1221, 1234, 1235, 1354,
         };
 
         private static readonly ParamDesc*[] s_tables = new ParamDesc*[256];

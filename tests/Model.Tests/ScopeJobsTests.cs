@@ -1,6 +1,7 @@
 /*
  * Tests of the model's scope jobs on the device stand-in: the first motor's scope, as the node
- * builds it, set to the measured position and capturing points while the motor moves.
+ * builds it, set to the measured position and capturing points while the motor moves, and its
+ * second channel set to the measured velocity on the device.
  */
 using DataAcquisition;
 using Syraren.Applications.ClearView.Model.Nodes;
@@ -28,6 +29,18 @@ namespace Model.Tests
 
             Assert.NotEmpty(points);
             Assert.Equal((ushort)ScopeVariable.PosnMeas, scope.GetMonitorState(0).MonitorVariable);
+        }
+
+        [Fact]
+        public void Scope_SecondChannelTakesItsVariable()
+        {
+            ISwScope scope = m_net.Node.Scope;
+            Assert.Equal(AcqMode.DualChannel, scope.AcquisitionMode);
+
+            scope.ChangeMonState(1, ScopeVariable.VelMeas, 100);
+
+            // The state is read back from the device after it is set.
+            Assert.Equal((ushort)ScopeVariable.VelMeas, scope.GetMonitorState(1).MonitorVariable);
         }
     }
 }

@@ -2,15 +2,19 @@
  * View-model jobs driven as the View drives them, over the first motor of the device stand-in: a
  * parameter edit committed to the node, the drive status following the node into Enabled, an input
  * action written to the node and taken back by Cancel, the tracking-error dialog's Cancel leaving the
- * node's value, and the polling statistics' toggle cancelling the port's poller.
+ * node's value, a rename becoming the node's name, the auto-tune progress page following a run, the
+ * torque-limit control showing the override, and the polling statistics' toggle cancelling the
+ * port's poller.
  */
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
+using Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Applications.ClearView.ViewModel.Field;
 using Syraren.Applications.ClearView.ViewModel.NetworkTree;
 using Syraren.Applications.ClearView.ViewModel.Settings;
+using Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune;
 using Xunit;
 
 namespace ViewModel.Tests
@@ -79,6 +83,63 @@ namespace ViewModel.Tests
 
             Assert.Equal(before, limit.Value);
             Assert.False(vm.DialogResult);
+        }
+
+        [Fact]
+        public void MotorRenameBecomesTheNodeNameTheTreeAndReportsShow()
+        {
+            using var standIn = new StandIn();
+            var vm = new MotorIdVM(standIn.Node, StandIn.ParamFactory(new PersistentAppSettings()), FieldVMFactory.Instance);
+            Assert.Equal("Axis 0", vm.MotorName.Value);
+
+            vm.MotorName.Value = "Feeder";
+            vm.OkClick.Execute(null);
+
+            // The parameter NodeVM (the network tree, ConfigReportVM, EcReportVM) requires and shows.
+            Assert.True(standIn.Node.TryGetParam(ParameterKeys.MotorName, out IParameter<string> name));
+            name.Refresh();
+            Assert.Equal("Feeder", name.Value);
+        }
+
+        [Fact]
+        public void AutoTuneProgressPageFollowsTheRunOnTheScMotor()
+        {
+            using var standIn = new StandIn();
+            IAutoTuner tuner = standIn.Node.AutoTuner;
+            // Built as AutoTuneVM builds it; AutoTuneVM's own constructor names WPF types further on,
+            // and disposing the page touches the sounds, which do not load here.
+            var progress = new ProgressVM(standIn.Node, tuner);
+            standIn.Node.CommandFactory.TryGetCommand(CommandKey.EnableRequestSet).Execute();
+            Assert.True(standIn.Node.TryGetBitFieldParam(ParameterKeys.Status1Rt, out IBitFieldParam status));
+            status.Refresh();
+            tuner.SetupForAutoTune();
+            tuner.Inputs.TuneTrqBias = tuner.Inputs.TuneKvKp = tuner.Inputs.TuneResonanceStroke = tuner.Inputs.TuneKiKnv = false;
+            tuner.Inputs.TuneKfa = tuner.Inputs.TuneKfv = tuner.Inputs.TuneKfj = false;
+
+            tuner.StartTuning();
+            Assert.False(progress.BackEnabled);
+            Assert.True(progress.PauseAutoTune.CanExecute(null));
+            tuner.StopTuning();
+
+            Assert.True(progress.BackEnabled);
+            Assert.True(progress.RunAutoTune.CanExecute(null));
+        }
+
+        [Fact]
+        public void TorqueLimitOverrideShowsWhenTheStartPositiveFoldbackIsOnOnTheScMotor()
+        {
+            using var standIn = new StandIn();
+            using var vm = new TorqueLimitControlVM(standIn.Node, StandIn.ParamFactory(new PersistentAppSettings()), FieldVMFactory.Instance);
+            Assert.Equal("100.0", vm.TorqueLimit.Value);
+            Assert.False(vm.TorqueLimitOverrideActive);
+            Assert.True(standIn.Node.TryGetField(ParameterKeys.OutputRegister, "StartPosTrqFldBk", out IParamField startPositive));
+
+            Assert.True(standIn.Node.TryGetParam(ParameterKeys.TRQ_LIMIT_Positive, out INodeParameter<double> positive));
+            positive.ValueSetRequest(40);
+            startPositive.ValueSetRequest(1u);
+
+            Assert.Equal("40", vm.PosTorqueLimit.Value);
+            Assert.True(vm.TorqueLimitOverrideActive);
         }
 
         [Fact]

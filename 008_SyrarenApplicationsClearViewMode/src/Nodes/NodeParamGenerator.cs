@@ -178,7 +178,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 case sFndCLIWrapper.ParameterKeys.UserDesc:
                     stringParam = new NodeParameterString(node.Info.UserDesc, paramInfo, writeAccessProvider);
                     break;
-                case sFndCLIWrapper.ParameterKeys.kUserID:
+                case sFndCLIWrapper.ParameterKeys.MotorName:
                     stringParam = new NodeParameterString(node.Info.UserID, paramInfo, writeAccessProvider);
                     break;
                 case sFndCLIWrapper.ParameterKeys.MotorFilename:

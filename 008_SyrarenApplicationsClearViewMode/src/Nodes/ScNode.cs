@@ -830,6 +830,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable, 2, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
             parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude, 8, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
             parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered, 8, cliUnitTypes.TIME_MSEC, ParamGroups.MiscellaneousInfo));
+            // The second channel's, likewise.
+            parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable1, 2, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude1, 8, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered1, 8, cliUnitTypes.TIME_MSEC, ParamGroups.MiscellaneousInfo));
 
             #region Application View
             parameters.Add(new ParamApplication<double>(ParameterKeys.INERTIA_RATIO, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));

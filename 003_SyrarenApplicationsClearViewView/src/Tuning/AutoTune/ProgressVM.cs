@@ -63,7 +63,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
          node.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigApp, "Mode", out IParamField fldOpMode);
          // A missing AlertPresent field is the only failed lookup here that aborts construction.
-         if (!node.TryGetField(sFndCLIWrapper.ParameterKeys.AlertRegister, "AlertPresent", out IParamField alertPresent))
+         if (!node.TryGetField(sFndCLIWrapper.ParameterKeys.Status1Rt, "AlertPresent", out IParamField alertPresent))
          {
             throw new InvalidOperationException(
                "Error initializing AutoTune - ProgressVM: AutoTuner, Parameter, or Field missing.");
