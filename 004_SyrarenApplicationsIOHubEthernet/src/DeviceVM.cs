@@ -722,8 +722,9 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
             if (m_configLoadExpectedMacAddress != null)
             {
                 // The MAC was stored without colons. For example, "AA:BB:CC:DD:EE:FF" is stored as
-                // "AABBCCDDEEFF", turned back into bytes, and formatted as a MAC address again.
-                var macAddress = EIPUtil.ConvertBytesToMacAddress(EIPUtil.ConvertHexStringToBytes(m_configLoadExpectedMacAddress));
+                // "AABBCCDDEEFF", turned back into bytes in the same order, and formatted as a MAC
+                // address again.
+                var macAddress = EIPUtil.ConvertBytesToMacAddress(EIPUtil.ConvertHexStringToBytes(m_configLoadExpectedMacAddress, false));
                 // Set the selected device. Can make the assumption we should only have one in the list due to impelementation of this window.
                 m_deviceManager.ConnectToDeviceFromMac(macAddress, false).Wait();
                 // Cleared after the blocking connect, so any later refresh finds nothing pending.

@@ -1,16 +1,20 @@
 /*
- * The I/O hub tool's jobs run through DeviceManager and the hub classes, joined as the program
- * joins them (one AsyncTaskRunner with the four categories, discovery pointed at the stand-in
- * through the settings file), against the hub stand-in on loopback addresses.
+ * The I/O hub tool's jobs run through DeviceManager, the hub classes and DeviceVM's reconnect step,
+ * joined as the program joins them (one AsyncTaskRunner with the four categories, discovery pointed
+ * at the stand-in through the settings file), against the hub stand-in on loopback addresses.
  */
 using System.Net;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using IoHubStandIn;
 using Syraren.Applications.IOHubEthernetConfig.Model;
 using Syraren.Applications.IOHubEthernetConfig.Model.Hub;
 using Syraren.Applications.IOHubEthernetConfig.Model.Locking;
 using Syraren.Applications.IOHubEthernetConfig.Model.Threading;
 using Syraren.Applications.IOHubEthernetConfig.Model.Utils;
+using Syraren.Applications.IOHubEthernetConfig.ViewModel;
 using Syraren.IoHub.EthernetComms;
+using Syraren.Utilities.WeakEvents;
 using Xunit;
 
 namespace IoHub.Tests;
@@ -247,13 +251,25 @@ public class HubJobsTests : IDisposable
         Assert.True(await manager.ConnectToDevice(0));
         var hub = manager.Devices[0].Hub;
 
-        // The path a load takes when it does not keep the network settings.
+        // The path a load takes when it does not keep the network settings: DeviceVM stores the
+        // MAC without colons, adds its reconnect step to the refresh end, resets the hub and
+        // refreshes. Its constructor wires handlers that reach the WPF application class, so the
+        // view model is made without it and given only the two fields that step reads.
+        const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+        var vm = (DeviceVM)RuntimeHelpers.GetUninitializedObject(typeof(DeviceVM));
+        var expectedMac = typeof(DeviceVM).GetField("m_configLoadExpectedMacAddress", hidden);
+        typeof(DeviceVM).GetField("m_deviceManager", hidden).SetValue(vm, manager);
+        expectedMac.SetValue(vm, hub.DeviceInfo.MacAddress.Replace(":", ""));
+        manager.DevicesRefreshEnd.AddHandler(typeof(DeviceVM).GetMethod("DeviceRefresh_ConnectFromChangedSettings", hidden)
+            .CreateDelegate<IWeakEvent<EventArgs>.EventHandler>(vm));
+
         Assert.True(hub.ResetDevice().Wait(5000));
         Assert.Equal(1, device.ResetCount);
         Assert.False(hub.IsConnected);
 
         Refresh(manager);
-        Assert.True(await manager.ConnectToDeviceFromMac("00:50:C2:10:00:01"));
+        WaitFor(() => expectedMac.GetValue(vm) == null);
+        Assert.Equal(0, manager.SelectedDeviceIndex);
         Assert.True(manager.Devices[0].Hub.IsConnected);
     }
 

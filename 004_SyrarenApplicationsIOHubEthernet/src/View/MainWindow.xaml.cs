@@ -1,6 +1,7 @@
 /*
  * Code-behind of the main window: fills the hub list from the device manager whenever a discovery
- * ends, starts a discovery on Refresh, and connects to the hub chosen in the list.
+ * ends or the selected hub's entry changes, starts a discovery on Refresh, and connects to the hub
+ * chosen in the list.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -17,7 +18,9 @@ namespace Syraren.Applications.IOHubEthernetConfig.View
             m_deviceManager = deviceManager;
             InitializeComponent();
             m_deviceManager.DevicesRefreshEnd.AddHandler(OnDevicesRefreshEnd);
+            m_deviceManager.SelectedDeviceUpdated.AddHandler(OnDevicesRefreshEnd);
             Closed += (_, _) => m_deviceManager.DevicesRefreshEnd.RemoveHandler(OnDevicesRefreshEnd);
+            Closed += (_, _) => m_deviceManager.SelectedDeviceUpdated.RemoveHandler(OnDevicesRefreshEnd);
         }
 
         private void OnDevicesRefreshEnd(object sender, EventArgs e)
