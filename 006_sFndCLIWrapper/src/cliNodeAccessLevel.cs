@@ -1,6 +1,6 @@
 /*
  * Levels count up from READ_ONLY at 0 through TUNE and FULL to FACTORY at 3, each allowing more
- * writes than the one below. Monitor (4) and valRegERWs (5), which the program names, follow.
+ * writes than the one below.
  */
 namespace sFndCLIWrapper
 {
@@ -13,7 +13,5 @@ namespace sFndCLIWrapper
         TUNE,               // can write tuning registers, but ame restrictions on safety
         FULL,               // cannot clear flash parameters
         FACTORY,            // can clear flashparameters
-        Monitor = 4,
-        valRegERWs = 5,
     }
 }

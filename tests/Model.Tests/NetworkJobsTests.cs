@@ -6,8 +6,9 @@
  * the manager's network-changed handler makes it do, which builds the nodes through NodeFactory.
  * The stand-in's first port holds two ClearPath-SC motors; its third port holds an I/O hub, an
  * EtherCAT drive, an EtherNet/IP native drive and an EtherNet/IP drive. On the nodes built: a
- * parameter write and read-back, enable, a relative move, a node reset, configuration save and
- * load, and the hub's net settings and assemblies. The port also writes its trace and hub dump
+ * parameter write and read-back, enable, enable on every node once the active node has full
+ * access, a relative move, a node reset, configuration save and load, and the hub's net settings
+ * and assemblies. The port also writes its trace and hub dump
  * files, and the message window log is saved as text.
  */
 using sFndCLIWrapper;
@@ -148,6 +149,33 @@ namespace Model.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void EnableAll_RunsOnEveryNode_OnceTheActiveNodeHasFullAccess()
+        {
+            // MainWindowVM builds EnableAll (a NetworkTreeCommand) on the tree, whose constructor
+            // takes a WPF dispatcher, so this starts one class down with what it runs: the active
+            // node's level against FULL, then each node's EnableRequestSet that can execute.
+            INode active = m_net.Node;
+            INode[] nodes = m_ports.SelectMany(p => p.Nodes).ToArray();
+
+            active.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.READ_ONLY);
+            Assert.False(active.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL);
+            active.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FULL);
+            Assert.True(active.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL);
+
+            foreach (INode node in nodes)
+            {
+                INodeCommand enable = node.CommandFactory.TryGetCommand(CommandKey.EnableRequestSet);
+                if (enable != null && enable.CanExecute())
+                    enable.Execute();
+                enable?.Dispose();
+            }
+
+            for (int p = 0; p < 3; p++)
+                for (int n = 0; n < m_ports[p].Nodes.Count(); n++)
+                    Assert.True(m_mgr.Ports(p).Nodes(n).EnableReq(), $"port {p} node {n}");
         }
 
         [Fact]

@@ -60,10 +60,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
         public event EventHandler CanExecuteChanged;
 
         /// <summary>
-        /// Needs at least one node and an active node at access level valRegERWs or higher, even
+        /// Needs at least one node and an active node at access level FULL or higher, even
         /// though Execute then acts on every node.
         /// </summary>
-        public virtual bool CanExecute(object d) => m_networkTree.Nodes.Any() && m_node is INode node && node.NodeAccessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.valRegERWs;
+        public virtual bool CanExecute(object d) => m_networkTree.Nodes.Any() && m_node is INode node && node.NodeAccessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
 
         public virtual void Execute(object d)
         {

@@ -1,7 +1,7 @@
 /*
  * Resets a single node, with Ctrl+R as its shortcut, through a private command built here instead
  * of one taken from the node's factory. The inner command reports itself runnable while the node's
- * access level is at least valRegERWs. It signals changes through a weak event fed by the node's
+ * access level is at least FULL. It signals changes through a weak event fed by the node's
  * access-level event, and it asks for the access level back after the reset. The NodeCommand base
  * runs it on the thread pool and owns its disposal.
  */
@@ -58,7 +58,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             
             /// <summary>
             /// Returns false after Dispose, when there is no node, or when access is below
-            /// valRegERWs.
+            /// FULL.
             /// </summary>
             public bool CanExecute() => !m_disposed && m_node != null && m_node.NodeAccessLevel.Current >= sFndCLIWrapper.cliNodeAccessLevel.FULL;
 
