@@ -1,11 +1,13 @@
 /*
- * The start path's file reads: the shipped VersionInfo.xml as ClearView.Instance reads it, and the
- * port list of the application settings that the background port scan is given.
+ * The start path's file reads: the shipped VersionInfo.xml as ClearView.Instance reads it, the
+ * port list of the application settings that the background port scan is given, and the event
+ * sounds by the resource name the designer class asks for.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using Syraren.Applications.ClearView.ViewModel;
+using Syraren.Applications.ClearView.ViewModel.Properties;
 using Syraren.Applications.ClearView.ViewModel.Settings;
 using Syraren.Utilities.Persistence;
 using Xunit;
@@ -22,6 +24,17 @@ namespace ViewModel.Tests
             Assert.Equal("3.0.0", info.InstallerVersion);
             Assert.Equal(99, info.ScMaxFwVersion.Major);
             Assert.Equal(0, info.ScMinFwVersion.Major);
+        }
+
+        [Fact]
+        public void EventSoundsLoadByTheDesignerClassName()
+        {
+            foreach (var sound in new[] { Resources.frcLimit, Resources.voltLimit, Resources.limitSwitch,
+                                          Resources.shutdown, Resources.online, Resources.offline })
+            {
+                using (sound)
+                    Assert.True(sound.Length > 0);
+            }
         }
 
         [Fact]
