@@ -1484,15 +1484,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErr24vOff : cnException
   {
-    public cliCNErr24vOff(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErr24vOff(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErr24vOff(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1503,15 +1495,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrAppNetOnly : cnException
   {
-    public cliCNErrAppNetOnly(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrAppNetOnly(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrAppNetOnly(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1522,15 +1506,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdAccessLvl : cnException
   {
-    public cliCNErrCmdAccessLvl(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdAccessLvl(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdAccessLvl(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1541,15 +1517,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdArgs : cnException
   {
-    public cliCNErrCmdArgs(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdArgs(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdArgs(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1560,15 +1528,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdCmdUnk : cnException
   {
-    public cliCNErrCmdCmdUnk(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdCmdUnk(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdCmdUnk(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1579,15 +1539,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdEeHw : cnException
   {
-    public cliCNErrCmdEeHw(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdEeHw(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdEeHw(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1598,15 +1550,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdIexError : cnException
   {
-    public cliCNErrCmdIexError(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdIexError(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdIexError(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1617,15 +1561,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdInAttn : cnException
   {
-    public cliCNErrCmdInAttn(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdInAttn(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdInAttn(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1636,15 +1572,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdInternal : cnException
   {
-    public cliCNErrCmdInternal(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdInternal(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdInternal(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1655,15 +1583,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdMvBlocked : cnException
   {
-    public cliCNErrCmdMvBlocked(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdMvBlocked(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdMvBlocked(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1674,15 +1594,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdMvEstopped : cnException
   {
-    public cliCNErrCmdMvEstopped(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdMvEstopped(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdMvEstopped(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1693,15 +1605,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdMvFull : cnException
   {
-    public cliCNErrCmdMvFull(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdMvFull(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdMvFull(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1712,15 +1616,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdMvRange : cnException
   {
-    public cliCNErrCmdMvRange(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdMvRange(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdMvRange(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1731,15 +1627,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdMvShutdown : cnException
   {
-    public cliCNErrCmdMvShutdown(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdMvShutdown(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdMvShutdown(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1750,15 +1638,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdMvSpec : cnException
   {
-    public cliCNErrCmdMvSpec(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdMvSpec(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdMvSpec(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1769,15 +1649,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrCmdWrFail : cnException
   {
-    public cliCNErrCmdWrFail(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrCmdWrFail(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrCmdWrFail(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1788,15 +1660,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrDictCreation : cnException
   {
-    public cliCNErrDictCreation(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrDictCreation(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrDictCreation(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1807,15 +1671,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrFileBad : cnException
   {
-    public cliCNErrFileBad(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrFileBad(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrFileBad(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1826,15 +1682,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrFileEnabled : cnException
   {
-    public cliCNErrFileEnabled(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrFileEnabled(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrFileEnabled(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1845,15 +1693,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrFileOpen : cnException
   {
-    public cliCNErrFileOpen(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrFileOpen(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrFileOpen(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1864,15 +1704,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrFileWrong : cnException
   {
-    public cliCNErrFileWrong(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrFileWrong(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrFileWrong(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1883,15 +1715,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrNetChksum : cnException
   {
-    public cliCNErrNetChksum(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrNetChksum(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrNetChksum(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1902,15 +1726,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrNetFrag : cnException
   {
-    public cliCNErrNetFrag(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrNetFrag(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrNetFrag(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1921,15 +1737,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrNetPortOverrun : cnException
   {
-    public cliCNErrNetPortOverrun(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrNetPortOverrun(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrNetPortOverrun(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1940,15 +1748,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrNetStray : cnException
   {
-    public cliCNErrNetStray(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrNetStray(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrNetStray(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1959,15 +1759,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrNoSettings : cnException
   {
-    public cliCNErrNoSettings(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrNoSettings(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrNoSettings(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1978,15 +1770,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrNodeAttn : cnException
   {
-    public cliCNErrNodeAttn(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrNodeAttn(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrNodeAttn(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -1997,15 +1781,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrNodeInMotion : cnException
   {
-    public cliCNErrNodeInMotion(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrNodeInMotion(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrNodeInMotion(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2016,15 +1792,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline00 : cnException
   {
-    public cliCNErrOffline00(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline00(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline00(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2035,15 +1803,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline01 : cnException
   {
-    public cliCNErrOffline01(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline01(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline01(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2054,15 +1814,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline02 : cnException
   {
-    public cliCNErrOffline02(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline02(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline02(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2073,15 +1825,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline03 : cnException
   {
-    public cliCNErrOffline03(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline03(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline03(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2092,15 +1836,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline04 : cnException
   {
-    public cliCNErrOffline04(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline04(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline04(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2111,15 +1847,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline05 : cnException
   {
-    public cliCNErrOffline05(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline05(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline05(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2130,15 +1858,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline06 : cnException
   {
-    public cliCNErrOffline06(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline06(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline06(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2149,15 +1869,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline07 : cnException
   {
-    public cliCNErrOffline07(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline07(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline07(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2168,15 +1880,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline08 : cnException
   {
-    public cliCNErrOffline08(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline08(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline08(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2187,15 +1891,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline09 : cnException
   {
-    public cliCNErrOffline09(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline09(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline09(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2206,15 +1902,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline10 : cnException
   {
-    public cliCNErrOffline10(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline10(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline10(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2225,15 +1913,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline11 : cnException
   {
-    public cliCNErrOffline11(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline11(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline11(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2244,15 +1924,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline12 : cnException
   {
-    public cliCNErrOffline12(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline12(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline12(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2263,15 +1935,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline13 : cnException
   {
-    public cliCNErrOffline13(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline13(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline13(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2282,15 +1946,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline14 : cnException
   {
-    public cliCNErrOffline14(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline14(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline14(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2301,15 +1957,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrOffline15 : cnException
   {
-    public cliCNErrOffline15(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrOffline15(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrOffline15(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2320,15 +1968,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrPortAttn : cnException
   {
-    public cliCNErrPortAttn(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrPortAttn(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrPortAttn(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2339,15 +1979,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrXmlAdvCfg : cnException
   {
-    public cliCNErrXmlAdvCfg(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrXmlAdvCfg(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrXmlAdvCfg(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2358,15 +1990,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrXmlCommon : cnException
   {
-    public cliCNErrXmlCommon(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrXmlCommon(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrXmlCommon(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2377,15 +2001,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrXmlCoreCfg : cnException
   {
-    public cliCNErrXmlCoreCfg(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrXmlCoreCfg(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrXmlCoreCfg(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2396,15 +2012,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrXmlEnhCfg : cnException
   {
-    public cliCNErrXmlEnhCfg(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrXmlEnhCfg(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrXmlEnhCfg(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2415,15 +2023,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrXmlModelCfg : cnException
   {
-    public cliCNErrXmlModelCfg(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrXmlModelCfg(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrXmlModelCfg(_cnErrCode errCode)
         : base(errCode)
     { }
 
@@ -2434,15 +2034,7 @@ namespace sFndCLIWrapper
 
   public class cliCNErrXmlPwrCfg : cnException
   {
-    public cliCNErrXmlPwrCfg(cliCNErrFail p)
-      : base(p)
-    { }
-
     public cliCNErrXmlPwrCfg(cliCNErrCode errCode)
-        : base(errCode)
-    { }
-
-    public cliCNErrXmlPwrCfg(_cnErrCode errCode)
         : base(errCode)
     { }
 

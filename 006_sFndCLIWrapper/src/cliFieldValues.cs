@@ -1,6 +1,6 @@
 /*
  * Values of node register fields that the model compares against: operating and motor modes,
- * hardware platform, alert bit, shutdown reason and state. Each enumeration holds only the values
+ * alert bit, shutdown reason and state. Each enumeration holds only the values
  * the model names; the wrapper itself reads none of them. cliReturnCodes and the
  * configuration setup parameter list are named by the model but hold no values it uses.
  */
@@ -12,22 +12,10 @@ namespace sFndCLIWrapper
         Disabled = 0,
     }
 
-    /// <summary>Operation mode field values.</summary>
-    public enum cliOperationMode
-    {
-        RatiometricFeedbackMode = 0,
-    }
-
     /// <summary>Operating mode requests.</summary>
     public enum cliMotorOpModes
     {
         opmAUTOTUNE = 0,
-    }
-
-    /// <summary>Hardware platform field values.</summary>
-    public enum cliNodePlatforms
-    {
-        ClearLinkEc = 0,
     }
 
     /// <summary>Alert register bits.</summary>

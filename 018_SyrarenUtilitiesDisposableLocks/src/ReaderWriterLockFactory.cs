@@ -1,9 +1,8 @@
 /*
- * Hands out reader and writer access to one ReaderWriterLockSlim as disposable tokens, so that a
- * using block takes the lock and releases it on leaving. Many readers may hold it at once; a
- * writer holds it alone. The lock allows recursion, so a thread that holds it (for example while
- * raising an event inside the lock) can take it again. Each token releases once, on the thread
- * that took it.
+ * Hands out writer access to one ReaderWriterLockSlim as a disposable token, so that a using
+ * block takes the lock and releases it on leaving; a writer holds it alone. The lock allows
+ * recursion, so a thread that holds it (for example while raising an event inside the lock) can
+ * take it again. Each token releases once, on the thread that took it.
  */
 namespace Syraren.Utilities.DisposableLocks
 {
@@ -16,15 +15,6 @@ namespace Syraren.Utilities.DisposableLocks
         #endregion
 
         #region Methods
-
-        /// <summary>
-        /// Blocks until shared (reader) access is granted; disposing the result releases it.
-        /// </summary>
-        public IDisposable ReadLock()
-        {
-            m_lock.EnterReadLock();
-            return new Token(m_lock.ExitReadLock);
-        }
 
         /// <summary>
         /// Blocks until exclusive (writer) access is granted; disposing the result releases it.

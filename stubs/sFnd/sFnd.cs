@@ -101,7 +101,7 @@ namespace sFnd
         /// <summary>Output register bits of the simulation: the enable request.</summary>
         public const ulong OutEnableReq = 1 << 2;
         /// <summary>Alert register bits of the simulation.</summary>
-        public const ulong AlTrackingShutdown = 1 << 0, AlRmsShutdown = 1 << 1, AlOverTemp = 1 << 2, AlSoftLimit = 1 << 3;
+        public const ulong AlTrackingShutdown = 1 << 0;
 
         /// <summary>Allocates zeroed unmanaged memory that never moves.</summary>
         public static T* Alloc<T>() where T : unmanaged => (T*)NativeMemory.AllocZeroed((nuint)sizeof(T));
@@ -142,7 +142,6 @@ namespace sFnd
         }
 
         public static ulong Bits(INode* node, int param) => (ulong)Get(node, param);
-        public static void SetBits(INode* node, int param, ulong bits) => node->Data->Params[param] = bits;
 
         /// <summary>Raises alert bits on a node as the drive would on a fault, logging it; it also drops the enable.</summary>
         public static void RaiseAlert(INode* node, ulong alertBits)

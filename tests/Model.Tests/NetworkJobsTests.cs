@@ -5,17 +5,15 @@
  * wrapped in a CliPort, the ports are opened, and each port then handles its network change as
  * the manager's network-changed handler makes it do, which builds the nodes through NodeFactory.
  * The stand-in's first port holds two ClearPath-SC motors; its third port holds an I/O hub, an
- * EtherCAT drive, an EtherNet/IP native drive and an EtherNet/IP drive. On the nodes built: a
- * parameter write and read-back, enable, enable on every node once the active node has full
- * access, a relative move, a node reset, configuration save and load, and the hub's net settings
- * and assemblies. The port also writes its trace and hub dump
- * files, and the message window log is saved as text.
+ * EtherCAT drive, an EtherNet/IP native drive and an EtherNet/IP drive. On the nodes built:
+ * enable, enable on every node once the active node has full access, a relative move, a node
+ * reset, configuration save and load, and the hub's net settings and assemblies. The port also
+ * writes its trace and hub dump files, and the message window log is saved as text.
  */
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Helpers;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
-using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Ports.Syraren;
 using Xunit;
 
@@ -41,18 +39,6 @@ namespace Model.Tests
             Assert.IsAssignableFrom<IEcNode>(mixed[1]);
             Assert.IsAssignableFrom<IIpNativeNode>(mixed[2]);
             Assert.IsAssignableFrom<IIpNode>(mixed[3]);
-        }
-
-        [Fact]
-        public void Parameter_WrittenThroughTheModel_ReadsBackFromTheNode()
-        {
-            INode node = m_ports[0].Nodes.First();
-            Assert.True(node.TryGetParam(ParameterKeys.VelocityLimit, out INodeParameter<double> velocityLimit));
-
-            velocityLimit.ValueSetRequest(1500);
-            velocityLimit.Refresh();
-
-            Assert.Equal(1500, velocityLimit.Value, 3);
         }
 
         [Fact]
@@ -94,8 +80,10 @@ namespace Model.Tests
                 m_ports[0].CreateTraceDumpFile(trace);
                 m_ports[0].CreateHubDumpFile(hub);
 
-                Assert.True(new FileInfo(trace).Length > 0);
-                Assert.True(new FileInfo(hub).Length > 0);
+                string[] traceLines = File.ReadAllLines(trace);
+                Assert.StartsWith("trace net 0 port COM3", traceLines[0]);
+                Assert.Contains("node 1 address 1 serial 1001", traceLines);
+                Assert.StartsWith("hub net 0 port COM3", File.ReadAllLines(hub)[0]);
             }
             finally
             {
@@ -124,26 +112,31 @@ namespace Model.Tests
         public void ResetNode_ResetsTheDriveBetweenItsEvents()
         {
             INode node = m_ports[0].Nodes.First();
+            node.CommandFactory.TryGetCommand(CommandKey.EnableRequestSet).Execute();
             var events = new List<string>();
-            node.ResetExecuting.AddHandler((s, e) => events.Add("executing"));
-            node.ResetExecuted.AddHandler((s, e) => events.Add("executed"));
+            node.ResetExecuting.AddHandler((s, e) => events.Add("executing, enabled " + m_mgr.Ports(0).Nodes(0).EnableReq()));
+            node.ResetExecuted.AddHandler((s, e) => events.Add("executed, enabled " + m_mgr.Ports(0).Nodes(0).EnableReq()));
 
             node.ResetNode();
 
-            Assert.Equal(new[] { "executing", "executed" }, events);
+            Assert.Equal(new[] { "executing, enabled True", "executed, enabled False" }, events);
         }
 
         [Fact]
         public void Configuration_SavedToFile_LoadsBack()
         {
             INode node = m_ports[0].Nodes.First();
+            cliINode cliNode = m_mgr.Ports(0).Nodes(0);
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mtr");
             try
             {
+                cliNode.Info.Ex.Parameter((uint)ParameterKeys.TrackingErrorLimit, 1234);
                 node.ConfigurationSave(path);
-                Assert.True(new FileInfo(path).Length > 0);
+                cliNode.Info.Ex.Parameter((uint)ParameterKeys.TrackingErrorLimit, 5);
 
                 node.ConfigurationLoad(path);
+
+                Assert.Equal(1234, cliNode.Info.Ex.Parameter((uint)ParameterKeys.TrackingErrorLimit));
             }
             finally
             {

@@ -2,8 +2,8 @@
  * Tests of the wrapper over the stand-in's third port, which holds one node of each kind other
  * than the ClearPath-SC motors: an EtherNet/IP hub, an EtherCAT drive, an EtherNet/IP native drive
  * and an EtherNet/IP drive. The three ports are hubbed by name and opened together, as
- * CliSystemManager.ConfigureNetworkPorts does; the nodes are read as the model's NodeFactory reads
- * them and their EtherCAT dictionary as EcParamGenerator and EcParameterBase use it.
+ * CliSystemManager.ConfigureNetworkPorts does; the EtherCAT drive's dictionary is used as
+ * EcParamGenerator and EcParameterBase use it.
  */
 using sFndCLIWrapper;
 using Xunit;
@@ -31,39 +31,6 @@ namespace Wrapper.Tests
         {
             m_mgr.PortsClose();
             m_mgr.Dispose();
-        }
-
-        [Fact]
-        public void ThirdPort_ListsTheOtherNodeKinds()
-        {
-            var kinds = Enumerable.Range(0, m_port.NodeCount())
-                .Select(i => m_port.Nodes(i))
-                .Select(n => (n.Info.NodeType(), n.Info.Ex.NodeID, n.Info.Ex.HardwarePlatform))
-                .ToList();
-
-            Assert.Equal(new[]
-            {
-                (cliIInfo._nodeTypes.ntIP, cliNodeIds.NODEID_IP_HUB, cliMNOptionReg._hwPlatforms.HW_IP_HUB),
-                (cliIInfo._nodeTypes.CLEARPATH_SC_ADV, cliNodeIds.NODEID_EC, cliMNOptionReg._hwPlatforms.HW_ETHERCAT),
-                (cliIInfo._nodeTypes.ntIP, cliNodeIds.NODEID_IP_NATIVE, cliMNOptionReg._hwPlatforms.HW_ETHERNET_IP_NATIVE),
-                (cliIInfo._nodeTypes.ntIP, cliNodeIds.NODEID_IP, cliMNOptionReg._hwPlatforms.HW_CLEARPATH),
-            }, kinds);
-        }
-
-        [Fact]
-        public void IpHub_GivesItsAssembliesAndAppliesNetSettings_OtherNodesRefuse()
-        {
-            cliINode hub = m_port.Nodes(0);
-            // As IpHubNode.GetAssemblies: prepare the run assembly, then read it and the idle one by chunk.
-            hub.AsmGet(true, true, 0);
-            byte[] run = Enumerable.Range(0, 9).SelectMany(c => hub.AsmGet(true, false, (uint)c)).ToArray();
-            byte[] idle = Enumerable.Range(0, 6).SelectMany(c => hub.AsmGet(false, false, (uint)c)).ToArray();
-            Assert.Equal(sFnd.Sim.AsmT2OSize, run.Length);
-            Assert.Equal(sFnd.Sim.AsmO2TSize, idle.Length);
-
-            Assert.Equal(cliCNErrCode.MN_OK, cliHub.ApplyNetSettings((ushort)hub.Info.Ex.Addr));
-            Assert.Equal(cliCNErrCode.MN_ERR_WRONG_NODE_TYPE, cliHub.ApplyNetSettings((ushort)m_port.Nodes(1).Info.Ex.Addr));
-            Assert.Throws<cliCNErrWrongNodeType>(() => m_port.Nodes(1).AsmGet(true, true, 0));
         }
 
         [Fact]

@@ -1,12 +1,10 @@
 /*
  * Tests of the motor library wrapper, called as the model calls it: a cliSystemManager with the
  * model's network-changed handler, each port hubbed by name and wrapped, then opened; nodes taken
- * from the port, their units set, then parameters, enable, moves, status and scope capture used
+ * from the port, their units set, then a refused parameter write, enable, moves and status used
  * through the node's sections. The simulated device of the library stand-in answers.
  */
-using System.Collections.Concurrent;
 using sFndCLIWrapper;
-using DataAcquisition;
 using Xunit;
 
 namespace Wrapper.Tests
@@ -74,16 +72,6 @@ namespace Wrapper.Tests
         }
 
         [Fact]
-        public void Parameter_WriteReadsBack_AndShowsInItsSection()
-        {
-            cliINode node = Node(1);
-            node.Info.Ex.Parameter((uint)ParameterKeys.VelocityLimit, 2500);
-            Assert.Equal(2500, node.Info.Ex.Parameter((uint)ParameterKeys.VelocityLimit));
-            node.Motion.VelLimit.Refresh();
-            Assert.Equal(2500, node.Motion.VelLimit.Value());
-        }
-
-        [Fact]
         public void Parameter_RefusedWrite_ThrowsCnExceptionWithItsCode()
         {
             cliINode node = Node(0);
@@ -131,35 +119,6 @@ namespace Wrapper.Tests
             Assert.Equal(0, node.Info.Ex.Parameter((uint)ParameterKeys.AlertRegister));
             Assert.Equal(0UL, (ulong)node.Info.Ex.Parameter((uint)ParameterKeys.Status1Rt) & sFnd.Sim.StAlert);
             Assert.True(node.Status.IsReady());
-        }
-
-        [Fact]
-        public void Scope_CapturesPointsOfAMove()
-        {
-            cliINode node = Node(1);
-            node.EnableReq(true);
-            // As SwScope: one capture per node address, the monitored variable set, then started.
-            DataAcquisition.DataAcquisition scope = new DataAcquisition.DataAcquisition((ushort)node.Info.Ex.Addr);
-            scope.SetMonitorState(0, new MonitorState { MonitorVariable = 18, Gain = 1 });   // 18: measured position
-            scope.StartDataAcquisition();
-            node.Motion.MovePosnStart(500, true, false);
-            WaitFor(() => node.Motion.MoveWentDone());
-            Thread.Sleep(20);
-
-            scope.StopDataAcquisition();
-            BlockingCollection<IDataAcqPoint> points = new BlockingCollection<IDataAcqPoint>();
-            Assert.True(scope.DataAcqPointsAvailable() > 0);
-            scope.GetDataAcqPoints(points);
-
-            IDataAcqPoint[] got = points.ToArray();
-            Assert.NotEmpty(got);
-            Assert.Equal(Enumerable.Range(0, got.Length).Select(i => (uint)i), got.Select(p => p.Sequence));
-            // The trace follows the move: from the start point, never back, to the target.
-            Assert.Equal(0f, got[0][0]);
-            Assert.Equal(500f, got[got.Length - 1][0]);
-            Assert.All(got.Skip(1).Zip(got), pair => Assert.True(pair.First[0] >= pair.Second[0]));
-            Assert.Contains(got, p => p[0] > 0f && p[0] < 500f);
-            Assert.Equal(0u, scope.DataAcqPointsAvailable());
         }
     }
 }

@@ -21,14 +21,13 @@ namespace SciChart.Charting.HistoryManagers
     public sealed record AxisKey(string Id, bool IsXAxis);
 
     /// <summary>
-    /// The ranges before and after a history change.
+    /// The ranges after a history change.
     /// </summary>
     public class HistoryChangedEventArgs : EventArgs
     {
         /// <summary>Creates the arguments.</summary>
         public HistoryChangedEventArgs(IDictionary<AxisKey, IRange> oldRanges, IDictionary<AxisKey, IRange> newRanges)
         {
-            OldRanges = oldRanges;
             NewRanges = newRanges;
         }
 
@@ -37,9 +36,6 @@ namespace SciChart.Charting.HistoryManagers
             : this(oldRanges, newRanges)
         {
         }
-
-        /// <summary>Gets the ranges before the change.</summary>
-        public IDictionary<AxisKey, IRange> OldRanges { get; }
 
         /// <summary>Gets the ranges after the change.</summary>
         public IDictionary<AxisKey, IRange> NewRanges { get; }

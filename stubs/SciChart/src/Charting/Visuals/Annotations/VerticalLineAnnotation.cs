@@ -20,9 +20,6 @@ namespace SciChart.Charting.Visuals.Annotations
     {
         /// <summary>Gets or sets the pixel X of the first point.</summary>
         public double X1Coord { get; set; }
-
-        /// <summary>Gets or sets the pixel Y of the first point.</summary>
-        public double Y1Coord { get; set; }
     }
 
     /// <summary>
