@@ -209,7 +209,7 @@ namespace sFndCLIWrapper
                         if (desc != null && desc->Held != 0 && key != ParameterKeys.Null)
                         {
                             byte flags = node->Data->Flags[(int)key];
-                            list.Add(new cliParamInfo((ushort)key, desc, (flags & Sim.ReadOnly) != 0, (flags & Sim.Volatile) != 0));
+                            list.Add(new cliParamInfo((ushort)key, desc, (flags & Sim.ReadOnly) != 0, (flags & Sim.Volatile) != 0, (flags & Sim.RealTime) != 0));
                         }
                     }
                     m_ParamInfo = list;

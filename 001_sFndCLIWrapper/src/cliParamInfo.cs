@@ -1,8 +1,8 @@
 /*
  * Holds a node parameter's descriptive data, copied from what the node reports, as plain managed
- * fields: number, key, units, write access level, group, type, size, storage flag, sign handling,
- * base range and milestone. No native pointer is held here, so disposal only chooses between
- * managed and unmanaged cleanup methods.
+ * fields: number, key, units, write access level, group, type (with the real-time attribute),
+ * size, storage flag, sign handling, base range and milestone. No native pointer is held here,
+ * so disposal only chooses between managed and unmanaged cleanup methods.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -46,9 +46,10 @@ namespace sFndCLIWrapper
         /// <summary>
         /// Describes one parameter of the node from what the node reports about it: value type,
         /// sign, size, unit, group, write access level, scale and base range. Read-only
-        /// parameters can be written only at factory level.
+        /// parameters can be written only at factory level; real-time ones change on the node by
+        /// themselves.
         /// </summary>
-        internal unsafe cliParamInfo(ushort paramNum, ParamDesc* desc, bool readOnly, bool isVolatile)
+        internal unsafe cliParamInfo(ushort paramNum, ParamDesc* desc, bool readOnly, bool isVolatile, bool realTime)
         {
             m_paramNum = paramNum;
             m_key = (ParameterKeys)paramNum;
@@ -57,7 +58,8 @@ namespace sFndCLIWrapper
             m_units = (cliUnitTypes)desc->Units;
             m_writeAccessLevel = readOnly ? cliNodeAccessLevel.FACTORY : (cliNodeAccessLevel)desc->WriteAccess;
             m_paramGroup = (ParamGroups)desc->Group;
-            m_paramType = readOnly ? ParamTypes.ReadOnly : isVolatile ? ParamTypes.Volatile : ParamTypes.NonVolatile;
+            m_paramType = (readOnly ? ParamTypes.ReadOnly : isVolatile ? ParamTypes.Volatile : ParamTypes.NonVolatile)
+                | (realTime ? ParamTypes.RealTime : ParamTypes.None);
             m_size = desc->Size;
             m_nvm = !isVolatile;
             m_type = (cliParamValueTypes)desc->ValueType;

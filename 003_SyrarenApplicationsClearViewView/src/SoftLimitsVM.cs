@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Nodes;
@@ -155,10 +156,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 			//Check whether the home position (0) lies outside the software limits
 			bool ret;
 
-			// A value that is null or not an integer leaves the limit at 0, which takes the note
-			// branch.
-			int.TryParse(SoftLimitPosn1Shadow?.Value, out var limit1);
-			int.TryParse(SoftLimitPosn2Shadow?.Value, out var limit2);
+			// The texts carry group separators ("1,000"). A value that is null or not an integer
+			// leaves the limit at 0, which takes the note branch.
+			int.TryParse(SoftLimitPosn1Shadow?.Value, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out var limit1);
+			int.TryParse(SoftLimitPosn2Shadow?.Value, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out var limit2);
 
 			// Zero lies outside the limits only when both limits are nonzero and on the same side
 			// of it. Limits 100 and 500 give the warning, while -100 and 500, or 0 and 500, give

@@ -12,8 +12,8 @@
  * wrapper's parameter numbers, so a section value (e.g. Motion.VelLimit) and the same parameter
  * read by number are the same storage. Each node id has a table of what its nodes report about
  * each parameter (whether they hold it, value type, sign, size, unit, group, write access level
- * and range); status registers carry their bits where the drive has them, and the output
- * register's enable request bit enables the drive.
+ * and range); status registers carry their bits where the drive has them, the output
+ * register's enable request bit enables the drive, and a homing request in the set flags homes it.
  */
 using System.Diagnostics;
 using System.Numerics;
@@ -76,8 +76,8 @@ namespace sFnd
         /// <summary>EtherCAT object dictionary entry flags.</summary>
         public const byte EcSigned = 1, EcString = 2, EcHex = 4, EcWritePreOp = 8, EcWriteSafeOp = 16, EcWriteOp = 32,
             EcWrite = EcWritePreOp | EcWriteSafeOp | EcWriteOp;
-        /// <summary>Parameter flags.</summary>
-        public const byte ReadOnly = 1, Volatile = 2;
+        /// <summary>Parameter flags; a real-time parameter changes on the node by itself.</summary>
+        public const byte ReadOnly = 1, Volatile = 2, RealTime = 4;
         /// <summary>Text slots of a node.</summary>
         public const int TxtFirmware = 0, TxtHardware = 1, TxtModel = 2, TxtMotorFile = 3, TxtUserID = 4, TxtUserDesc = 5, TextCount = 6;
         /// <summary>Parameter numbers the simulation acts on (the wrapper's ParameterKeys values).</summary>
@@ -97,7 +97,15 @@ namespace sFnd
         /// <summary>Status register bits, at the places the drive has them.</summary>
         public const ulong StWarning = 1UL << 0, StNotReady = 1UL << 2, StMoveBufAvail = 1UL << 3, StReady = 1UL << 4,
             StAlert = 1UL << 6, StNodeStopped = 1UL << 10, StHoming = 1UL << 12, StEnabled = 1UL << 15, StMoveDone = 1UL << 17,
-            StVelAtTarget = 1UL << 21, StTorqueSat = 1UL << 26, StInMotion = 1UL << 32, StAtTarget = 1UL << 38;
+            StVelAtTarget = 1UL << 21, StTorqueSat = 1UL << 26, StInMotion = 1UL << 32, StAtTarget = 1UL << 38,
+            StWasHomed = 1UL << 11, StDisabled = 1UL << 30;
+        /// <summary>
+        /// Homing: the set flags register and its request bit, the homing velocity, acceleration and
+        /// offset, and the application config's bits for the offset move in the homing direction and
+        /// homing in the negative direction.
+        /// </summary>
+        public const int PSetFlags = 285, PHomingVel = 246, PHomingAccel = 344, PHomingOffset = 931;
+        public const ulong SfHomingRequest = 1 << 2, AppOffsetInHomeDir = 1UL << 16, AppHomingNeg = 1UL << 19;
         /// <summary>Output register bits of the simulation: the enable request.</summary>
         public const ulong OutEnableReq = 1 << 2;
         /// <summary>Alert register bits of the simulation.</summary>
@@ -131,6 +139,12 @@ namespace sFnd
             d->Params[param] = value;
             // The output register's enable request bit enables and disables the drive.
             if (param == POutputRegister && (((ulong)value & OutEnableReq) != 0) != (d->Enabled != 0)) node->Enable(d->Enabled == 0);
+            // The node takes a homing request off the set flags and homes.
+            if (param == PSetFlags && ((ulong)value & SfHomingRequest) != 0)
+            {
+                d->Params[param] = (ulong)value & ~SfHomingRequest;
+                d->StartHoming();
+            }
             // A written parameter is reported to the registered change handler.
             SysManager* mgr = node->Port->Mgr;
             if (mgr->ParamChanged != null)
@@ -251,6 +265,13 @@ namespace sFnd
                 Params[Sim.PVelocityCmd] = Params[Sim.PVelocityMeas] = vel;
                 if (!moving) Moving = 0;
             }
+            // Homing ends with its offset move: where that ends is home, position 0.
+            if (Homing != 0 && Moving == 0)
+            {
+                Params[Sim.PPositionCmd] = Params[Sim.PPositionMeas] = MoveFrom = MoveTo = 0;
+                Homing = 0;
+                Homed = HomingValid = 1;
+            }
             UpdateStatus();
         }
 
@@ -303,7 +324,7 @@ namespace sFnd
             MoveFrom = MoveTo = Params[Sim.PPositionCmd];
             MoveStartMs = Sim.NowMs;
             MoveMs = DwellMs = 0;
-            Moving = VelMove = Pending = Repeat = Reciprocate = 0;
+            Moving = VelMove = Pending = Repeat = Reciprocate = Homing = 0;
             Params[Sim.PVelocityCmd] = Params[Sim.PVelocityMeas] = 0;
             UpdateStatus();
         }
@@ -327,6 +348,27 @@ namespace sFnd
             UpdateStatus();
         }
 
+        /// <summary>
+        /// Homes the node if it may move: the home (hard stop or switch) is found where the node
+        /// stands, then the offset move runs at the homing velocity and acceleration, away from
+        /// home or in the homing direction as the application config says; Advance ends it.
+        /// </summary>
+        public void StartHoming()
+        {
+            Advance();
+            if (Enabled == 0 || (ulong)Params[Sim.PAlertRegister] != 0 || Stopped != 0) return;
+            ulong app = (ulong)Params[Sim.PConfigApp];
+            double homeDir = (app & Sim.AppHomingNeg) != 0 ? -1 : 1;
+            double offsetDir = (app & Sim.AppOffsetInHomeDir) != 0 ? homeDir : -homeDir;
+            StartPosn(offsetDir * Params[Sim.PHomingOffset], false, false, false, false, false);
+            MoveVel = Params[Sim.PHomingVel];
+            MoveAcc = MoveDec = Params[Sim.PHomingAccel];
+            MoveMs = MoveDuration(MoveTo - MoveFrom, MoveVel, MoveAcc, MoveDec);
+            Homing = 1;
+            Homed = 0;
+            UpdateStatus();
+        }
+
         public void StartVel(double velocity)
         {
             MoveFrom = Params[Sim.PPositionCmd];
@@ -341,11 +383,12 @@ namespace sFnd
         public void UpdateStatus()
         {
             ulong rt = 0;
-            if (Enabled != 0) rt |= Sim.StEnabled; else rt |= Sim.StNotReady;
+            if (Enabled != 0) rt |= Sim.StEnabled; else rt |= Sim.StNotReady | Sim.StDisabled;
             if ((ulong)Params[Sim.PAlertRegister] != 0) rt |= Sim.StAlert | Sim.StNotReady;
             if ((rt & Sim.StNotReady) == 0) rt |= Sim.StReady;
             if (Pending == 0) rt |= Sim.StMoveBufAvail;
             if (Homing != 0) rt |= Sim.StHoming;
+            if (Homed != 0) rt |= Sim.StWasHomed;
             if ((ulong)Params[Sim.PWarnRt] != 0) rt |= Sim.StWarning;
             if (Moving != 0) rt |= Sim.StInMotion; else rt |= Sim.StMoveDone;
             if (Moving == 0 && VelMove == 0 && Params[Sim.PPositionCmd] == MoveTo) rt |= Sim.StAtTarget;
@@ -850,7 +893,7 @@ namespace sFnd
         public void Reset(bool cold)
         {
             NodeData* d = Data;
-            d->Enabled = d->Moving = d->VelMove = d->Stopped = d->ScopeRunning = d->Pending = d->Repeat = d->Reciprocate = 0;
+            d->Enabled = d->Moving = d->VelMove = d->Stopped = d->ScopeRunning = d->Pending = d->Repeat = d->Reciprocate = d->Homing = d->Homed = 0;
             d->Params[Sim.PAlertRegister] = d->Params[Sim.PStatusAccum] = d->Params[Sim.PStatusRise] = d->Params[Sim.PStatusFall] = 0;
             d->Params[Sim.PVelocityCmd] = d->Params[Sim.PVelocityMeas] = 0;
             d->Params[Sim.PPositionCmd] = d->Params[Sim.PPositionMeas] = d->MoveFrom = d->MoveTo = d->MoveMs = d->DwellMs = 0;
@@ -862,6 +905,11 @@ namespace sFnd
                     d->Flags[p] = Sim.ReadOnly | Sim.Volatile;
                 foreach (int p in new[] { Sim.POutputRegister, Sim.PUserOutRegister, Sim.PAlertRegister, Sim.PWarnRt, Sim.PStatusAccum, Sim.PStatusRise, Sim.PStatusFall })
                     d->Flags[p] = Sim.Volatile;
+                // The registers and measurements that change by themselves, as the program polls them.
+                foreach (int p in new[] { Sim.PStatusRt, Sim.PStatusAccum, Sim.PAlertRegister, Sim.PWarnRt, Sim.POutputRegister, Sim.PPowerStatus,
+                    Sim.PPositionMeas, Sim.PPositionCmd, Sim.PPosnTracking, Sim.PVelocityMeas, Sim.PVelocityCmd, Sim.PTorqueMeas, Sim.PTorqueCmd,
+                    Sim.PBusVoltageMeas, Sim.PTemperature, Sim.PRmsLevel })
+                    d->Flags[p] |= Sim.RealTime;
                 d->Params[Sim.PFirmwareId] = (NodeId << 8) | 1;   // device id and firmware model
                 d->Params[Sim.PSerialNumber] = 1000 + Port->NetNumber * 16 + (uint)Index;
                 d->Params[Sim.PFirmwareCode] = 0x5C10;
@@ -874,6 +922,8 @@ namespace sFnd
                 d->Params[Sim.PVelocityLimit] = 10000;
                 d->Params[Sim.PJogVelocity] = 1000;
                 d->Params[Sim.PJogAccel] = 100000;
+                d->Params[Sim.PHomingVel] = 1000;
+                d->Params[Sim.PHomingAccel] = 100000;
                 d->Params[Sim.PSpeedLimit] = 20000;
                 d->Params[Sim.PTorqueLimit] = 100;
                 d->Params[Sim.PTrackingErrorLimit] = 1000;
@@ -1479,7 +1529,7 @@ namespace sFnd
         {
             1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 17, 18, 19, 20, 23, 31, 59, 67, 68, 112, 165, 216, 217, 218, 224, 225, 226, 230, 267, 289,
             295, 296, 297, 298, 300, 362, 363, 373, 374, 375, 376, 377, 378, 379, 380, 414, 415, 416, 417, 539, 910, 942, 994, 1017, 1040, 1041, 1117, 1160, 1162, 1163,
-            1164, 1165, 1184, 1209, 1229, 1293, 1409, 1412, 1465, 1467,
+            1164, 1165, 1184, 1192, 1209, 1229, 1293, 1409, 1412, 1465, 1467,
         };
         private static readonly int[] Unsigneds = { 352, 1005, 1268, 1269 };
         /// <summary>Texts, each held in one of the node's text slots.</summary>

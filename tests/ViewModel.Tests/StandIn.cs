@@ -55,6 +55,12 @@ namespace ViewModel.Tests
         public void Dispose()
         {
             m_polling.Cancel();
+            // A port going offline disposes its nodes (CliPort.ProcessNetChangedEvent, whose
+            // offline branch waits on the view's message boxes), which stops their scopes' loops.
+            foreach (INode node in Port.Nodes)
+            {
+                node.Dispose();
+            }
             Port.Dispose();
             m_mgr.PortsClose();
             m_mgr.Dispose();

@@ -1,10 +1,15 @@
 /*
  * View-model jobs driven as the View drives them, over the first motor of the device stand-in: a
- * parameter edit committed to the node, the drive status following the node into Enabled, an input
- * action written to the node and taken back by Cancel, the tracking-error dialog's Cancel leaving the
- * node's value, and the polling statistics' toggle cancelling the port's poller.
+ * parameter edit committed to the node, the drive status following the node from Disabled into
+ * Enabled by the port's polling alone, an input action written to the node and taken back by
+ * Cancel, the tracking-error dialog's Cancel leaving the node's value, the polling statistics'
+ * toggle cancelling the port's poller, a homing request homing the drive, the motion panel's setup
+ * on the motor and its move, and the soft-limits warning for limits written with group separators.
  */
+using System.Threading;
 using sFndCLIWrapper;
+using Syraren.Applications.ClearView.Model.MotionGen;
+using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.ViewModel;
@@ -33,17 +38,16 @@ namespace ViewModel.Tests
         }
 
         [Fact]
-        public void DriveStatusFollowsTheNodeIntoEnabled()
+        public void DriveStatusFollowsTheNodeFromDisabledIntoEnabledByPolling()
         {
             using var standIn = new StandIn();
             var status = new DriveStatusVM(standIn.Node, FieldVMFactory.Instance);
-            Assert.NotEqual(DriveStates.Enabled, status.DriveState);
+            Assert.Equal(DriveStates.Disabled, status.DriveState);
 
-            standIn.Node.CommandFactory.TryGetCommand(CommandKey.EnableRequestSet).Execute();
-            Assert.True(standIn.Node.TryGetBitFieldParam(ParameterKeys.Status1Rt, out IBitFieldParam statusRegister));
-            statusRegister.Refresh();
+            // Enabled on the device; only the port's poller reads the status register.
+            standIn.CliNode.EnableReq(true);
 
-            Assert.Equal(DriveStates.Enabled, status.DriveState);
+            Assert.True(SpinWait.SpinUntil(() => status.DriveState == DriveStates.Enabled, 5000));
         }
 
         [Fact]
@@ -92,6 +96,63 @@ namespace ViewModel.Tests
 
             Assert.True(standIn.Port.Poller.IsCancelled);
             Assert.Equal("Canceled", statistics.Status);
+        }
+
+        [Fact]
+        public void HomingRequestHomesTheDrive()
+        {
+            using var standIn = new StandIn();
+            INode node = standIn.Node;
+            node.CommandFactory.TryGetCommand(CommandKey.EnableRequestSet).Execute();
+            node.CommandFactory.TryGetCommand<double>(CommandKey.AddToPosition).Execute(700);
+            Assert.True(node.TryGetParam(ParameterKeys.CHA_LIMIT_OFFSET, out IParameter<double> offset));
+            offset.ValueSetRequest(500);
+            // HomingActionsVM's fields as it creates them (its parameter views name the view's
+            // unit settings); its StartHoming writes the request field.
+            IFieldVM active = FieldVMFactory.Instance.Create(node, ParameterKeys.Status1Rt, "Homing");
+            IFieldVM homed = FieldVMFactory.Instance.Create(node, ParameterKeys.Status1Rt, "WasHomed");
+
+            FieldVMFactory.Instance.Create(node, ParameterKeys.SetFlags, "Homing Request").ValueUInt = 1;
+
+            Assert.True(SpinWait.SpinUntil(() => active.ValueBool, 5000));
+            Assert.True(SpinWait.SpinUntil(() => homed.ValueBool && !active.ValueBool, 5000));
+            standIn.CliNode.Motion.PosnMeasured.Refresh();
+            Assert.Equal(0, standIn.CliNode.Motion.PosnMeasured.Value(), 3);
+        }
+
+        [Fact]
+        public void MotionPanelSetupOnTheMotorMovesIt()
+        {
+            using var standIn = new StandIn();
+            INode node = standIn.Node;
+            // MotionGeneratorVM's constructor up to its parameter views (which name the view's unit
+            // settings): the node's parameters it needs, and the generator seeded from saved settings.
+            Assert.True(node.TryGetParamBase(ParameterKeys.NV_COMMUTATION_ENCODER_TYPE, out IParameterBase _));
+            Assert.True(node.TryGetParam(ParameterKeys.NV_NODE_CONTROLLER_TYPE, out IParameter<int> _));
+            MotionGenerator generator = node.MotionGenerator;
+            generator.InitializeMotionParams(new PersistedMotionSettings());
+            node.CommandFactory.TryGetCommand(CommandKey.EnableRequestSet).Execute();
+            generator.Distance.ValueSetRequest(400);
+
+            // The panel's MoveCommand, once the polled status lets it run.
+            Assert.True(SpinWait.SpinUntil(() => generator.CanExecute(MotionGeneratorVM.PositiveParam), 5000));
+            generator.Execute(MotionGeneratorVM.PositiveParam);
+
+            Assert.True(SpinWait.SpinUntil(() => standIn.CliNode.Motion.MoveIsDone(), 5000));
+            standIn.CliNode.Motion.PosnCommanded.Refresh();
+            Assert.Equal(400, standIn.CliNode.Motion.PosnCommanded.Value(), 3);
+        }
+
+        [Fact]
+        public void SoftLimitsOnOneSideOfHomeGiveTheWarning()
+        {
+            using var standIn = new StandIn();
+            var vm = new SoftLimitsVM(standIn.Node, StandIn.ParamFactory(new PersistentAppSettings()), FieldVMFactory.Instance);
+
+            vm.SoftLimitPosn1Shadow.Value = "1000";
+            vm.SoftLimitPosn2Shadow.Value = "20000";
+
+            Assert.Equal(SoftLimitsVM.SOFT_LIMIT_MSG_WARN, vm.SoftLimitMessage);
         }
     }
 }
