@@ -1,5 +1,5 @@
 /*
- * Plain Window whose constructor only loads its markup, an empty grid, and nothing else.
+ * Plain Window whose constructor only loads its markup and nothing else.
  */
 using System.Windows;
 

@@ -1,5 +1,5 @@
 /*
- * PersistedLocationWindow whose constructor only loads its markup, an empty grid, and adds no
+ * PersistedLocationWindow whose constructor only loads its markup and adds no
  * further logic.
  */
 

@@ -1,6 +1,6 @@
 /*
- * Code-behind for a window derived from PersistedLocationWindow. Its markup declares only a Grid,
- * so construction just loads that markup and every other behavior comes from the base class.
+ * Code-behind for a window derived from PersistedLocationWindow. Construction just loads its
+ * markup and every other behavior comes from the base class.
  */
 using System.Windows;
 using Syraren.Applications.ClearView.ViewModel;

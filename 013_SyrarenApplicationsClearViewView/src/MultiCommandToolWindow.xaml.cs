@@ -1,6 +1,6 @@
 /*
- * Code-behind for a PersistedLocationWindow subclass whose markup holds only a Grid. It adds no
- * members, so its behavior is whatever the base class provides.
+ * Code-behind for a PersistedLocationWindow subclass. It adds no members,
+ * so its behavior is whatever the base class provides.
  */
 using System.Windows;
 using System.Windows.Controls;

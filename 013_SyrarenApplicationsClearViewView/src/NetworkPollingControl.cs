@@ -1,6 +1,6 @@
 /*
- * The constructor loads the NetworkPollingControl markup, an empty grid; the control has no
- * code-behind logic.
+ * The constructor loads the NetworkPollingControl markup; the control has no code-behind
+ * logic.
  */
 using System.Windows.Controls;
 

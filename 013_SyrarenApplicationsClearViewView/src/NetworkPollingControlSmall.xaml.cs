@@ -1,6 +1,6 @@
 /*
- * The constructor loads the NetworkPollingControlSmall markup, an empty grid; the control adds no
- * code-behind logic.
+ * The constructor loads the NetworkPollingControlSmall markup; the control adds no code-behind
+ * logic.
  */
 using System.Windows.Controls;
 

@@ -1,5 +1,5 @@
 /*
- * Loads the ParamBrowser markup, an empty grid, and adds no behaviour of its own.
+ * Loads the ParamBrowser markup and adds no behaviour of its own.
  */
 using System.Windows.Controls;
 

@@ -1,6 +1,6 @@
 /*
- * Window derived from PersistedLocationWindow whose constructor only loads its markup, an empty
- * grid; it adds no code of its own.
+ * Window derived from PersistedLocationWindow whose constructor only loads its markup; it
+ * adds no code of its own.
  */
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Utilities.MvvmToolKit;

@@ -1,6 +1,5 @@
 /*
- * The constructor loads the PortSelectControl markup, an empty grid; the control has no further
- * code.
+ * The constructor loads the PortSelectControl markup; the control has no further code.
  */
 using System.Windows.Controls;
 

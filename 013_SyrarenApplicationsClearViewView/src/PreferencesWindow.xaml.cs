@@ -1,5 +1,5 @@
 /*
- * Plain Window whose constructor only loads its markup, an empty grid.
+ * Plain Window whose constructor only loads its markup.
  */
 using System.Windows;
 

@@ -1,6 +1,6 @@
 /*
- * Code-behind for a PersistedLocationWindow subclass whose markup holds only a Grid. The
- * constructor loads that markup, and the class declares nothing else.
+ * Code-behind for a PersistedLocationWindow subclass. The constructor loads its
+ * markup, and the class declares nothing else.
  */
 using System.Windows;
 using Syraren.Applications.ClearView.Model;

@@ -1,6 +1,6 @@
 /*
- * Code-behind for a PersistedLocationWindow subclass whose markup holds only a Grid. The
- * constructor loads that markup and nothing else, so all behavior is inherited.
+ * Code-behind for a PersistedLocationWindow subclass. The constructor loads its
+ * markup and nothing else, so all behavior is inherited.
  */
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Utilities.MvvmToolKit;

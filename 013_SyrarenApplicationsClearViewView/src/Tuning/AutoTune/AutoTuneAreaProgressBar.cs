@@ -1,5 +1,5 @@
 /*
- * A user control with an empty grid and no code beyond loading its markup.
+ * A user control with no code beyond loading its markup.
  */
 using System.Windows.Controls;
 
