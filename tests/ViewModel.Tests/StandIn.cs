@@ -21,22 +21,34 @@ using Syraren.Applications.ClearView.ViewModel.Units.Display;
 namespace ViewModel.Tests
 {
     /// <summary>
-    /// The stand-in's first port, online, with its nodes built.
+    /// The stand-in's first port, or all three of its ports, online, with their nodes built.
     /// </summary>
     internal sealed class StandIn : IDisposable
     {
         private readonly cliSystemManager m_mgr = new cliSystemManager();
         private readonly CancellationTokenSource m_polling = new CancellationTokenSource();
 
-        public StandIn()
+        public StandIn(int portCount = 1)
         {
-            m_mgr.ComPortHub(0u, "COM3", PortProvider.DEFAULT_NETWORK_RATE);
-            Port = new CliPort("COM3", m_mgr.Ports(0), m_polling.Token);
-            m_mgr.PortsOpen(1);
-            Port.ProcessNetChangedEvent();
+            for (int i = 0; i < portCount; i++)
+            {
+                m_mgr.ComPortHub((uint)i, "COM" + (3 + i), PortProvider.DEFAULT_NETWORK_RATE);
+                Ports.Add(new CliPort("COM" + (3 + i), m_mgr.Ports(i), m_polling.Token));
+            }
+            m_mgr.PortsOpen(portCount);
+            foreach (CliPort port in Ports)
+            {
+                port.ProcessNetChangedEvent();
+            }
         }
 
-        public CliPort Port { get; }
+        public List<CliPort> Ports { get; } = new List<CliPort>();
+
+        /// <summary>   The first port. </summary>
+        public CliPort Port => Ports[0];
+
+        /// <summary>   The nodes of every open port. </summary>
+        public IEnumerable<INode> Nodes => Ports.SelectMany(port => port.Nodes);
 
         /// <summary>   The first motor of the port. </summary>
         public INode Node => Port.Nodes.First();
@@ -57,11 +69,14 @@ namespace ViewModel.Tests
             m_polling.Cancel();
             // A port going offline disposes its nodes (CliPort.ProcessNetChangedEvent, whose
             // offline branch waits on the view's message boxes), which stops their scopes' loops.
-            foreach (INode node in Port.Nodes)
+            foreach (CliPort port in Ports)
             {
-                node.Dispose();
+                foreach (INode node in port.Nodes)
+                {
+                    node.Dispose();
+                }
+                port.Dispose();
             }
-            Port.Dispose();
             m_mgr.PortsClose();
             m_mgr.Dispose();
         }
