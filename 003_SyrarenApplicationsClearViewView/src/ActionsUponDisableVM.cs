@@ -49,21 +49,21 @@ namespace Syraren.Applications.ClearView.ViewModel
                 throw new ArgumentNullException(nameof(node));
             }
 
-            // This is the node type gate. The two SD variants open the dialog only when the
-            // application settings report software-developer mode, IP11 always opens it, and any
-            // other ID throws NotSupportedException.
+            // This is the node type gate. The two SC hub motor types open the dialog only when the
+            // application settings report software-developer mode, the IP motor always opens it,
+            // and any other ID throws NotSupportedException.
             switch (node.NodeID)
 
             {
-                case sFndCLIWrapper.cliNodeIds.Clearpath_SD_X23:
-                case sFndCLIWrapper.cliNodeIds.Clearpath_SD_X34:
+                case sFndCLIWrapper.cliNodeIds.NODEID_CS:
+                case sFndCLIWrapper.cliNodeIds.NODEID_CP:
 #pragma warning disable PC001 // API not supported on all platforms - ClearView.Instance's ctor and singleton initializer are not thread safe
                     if (!ClearView.Instance.Settings.SoftwareDeveloper())
                         throw new NotSupportedException("Window is not supported for non-IP");
 #pragma warning restore PC001
                     break;
 
-                case sFndCLIWrapper.cliNodeIds.Clearpath_IP11:
+                case sFndCLIWrapper.cliNodeIds.NODEID_IP:
                     break;
 
                 default:
@@ -95,10 +95,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes =>
             new List<sFndCLIWrapper.cliNodeIds>
             {
-                sFndCLIWrapper.cliNodeIds.Clearpath_SD_X23,
-                sFndCLIWrapper.cliNodeIds.Clearpath_SD_X34,
-                sFndCLIWrapper.cliNodeIds.Clearpath_IP11,
-                sFndCLIWrapper.cliNodeIds.Clearpath_IP12
+                sFndCLIWrapper.cliNodeIds.NODEID_CS,
+                sFndCLIWrapper.cliNodeIds.NODEID_CP,
+                sFndCLIWrapper.cliNodeIds.NODEID_IP
             };
         #endregion Node Gagging
         #region Model Events

@@ -303,7 +303,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// List of allowed node types
 		/// </summary>
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
-			new List<cliNodeIds> { cliNodeIds.ACEIIIe, cliNodeIds.ACEIIIe_v200, cliNodeIds.K2, cliNodeIds.K2v200 };
+			new List<cliNodeIds> { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE, cliNodeIds.NODEID_IP };
 
 		/// <summary>
 		/// Replaces ScopeData and then raises notifications for the data and both titles. The

@@ -97,7 +97,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
             // IP-native nodes keep the enable request and e-stop deceleration under different
             // register keys and field names than other nodes.
             if(node is IIpNativeNode) {
-                node.TryGetField(sFndCLIWrapper.ParameterKeys.FW_PARAM_IP_PROPERTIES_REG, "Enable Request", out enableReqParam);
+                node.TryGetField(sFndCLIWrapper.ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request", out enableReqParam);
                 node.TryGetParam(sFndCLIWrapper.ParameterKeys.EstopDecel, out eStopDecelParam);
             } else {
                 node.TryGetField(sFndCLIWrapper.ParameterKeys.OutputRegister, "EnableReq", out enableReqParam);
@@ -128,8 +128,8 @@ namespace Syraren.Applications.ClearView.ViewModel {
                 throw new NotSupportedException("Window not supported if there is no AutoTuner");
             }
             m_autoTuner = autoTuner;
-            // True only for the exact iPC_IP id, not for the other ids listed in AllowedNodes.
-            IsIP = node.NodeID == sFndCLIWrapper.cliNodeIds.iPC_IP;
+            // True only for the NODEID_IP id, not for the other ids listed in AllowedNodes.
+            IsIP = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP;
             m_network = network;
 
             // WeakReferencing for PropertyChanged
@@ -168,10 +168,10 @@ namespace Syraren.Applications.ClearView.ViewModel {
         /// Builds a new list on every read; it names the node ids this wizard accepts.
         /// </summary>
         public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes => new List<sFndCLIWrapper.cliNodeIds> {
-            sFndCLIWrapper.cliNodeIds.iPC_IP_FAST,
-            sFndCLIWrapper.cliNodeIds.iPC_IP_SLOW,
-            sFndCLIWrapper.cliNodeIds.iPC_IP,
-            sFndCLIWrapper.cliNodeIds.iPC_IP_SLTH
+            sFndCLIWrapper.cliNodeIds.NODEID_CS,
+            sFndCLIWrapper.cliNodeIds.NODEID_EC,
+            sFndCLIWrapper.cliNodeIds.NODEID_IP,
+            sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE
         };
 
         public bool IsIP { get; }

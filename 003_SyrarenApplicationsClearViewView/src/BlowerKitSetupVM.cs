@@ -1,7 +1,7 @@
 /*
  * Lets the user switch an add-on cooling device on or off for the active node and, on OK, writes
  * that choice and matching thermal limits to the node. The constructor builds shadow copies of the
- * cooling field and two motor property registers, plus a live view of the alert register's enabled
+ * cooling field and two motor property registers, plus a live view of the status register's enabled
  * bit. It then subscribes to changes and runs each handler once so the bound flags start out
  * correct. OK writes values through UseBlower only while editing is allowed; Dispose removes every
  * handler before it releases the field and parameter objects.
@@ -90,7 +90,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_rmsSlowLim = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.PROP_MREG_ABSOLUTE_MAX_MOTOR_CURRENT_MA).Item2; // Absolute max motor current [mA] property register
 			m_rmsSlowTC  = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.PROP_MREG_THERMAL_CONSTANT_MS).Item2; // Thermal time constant of motor [ms] property register
 			m_fldBlower  = fieldVmFactory.CreateShadow(m_node,    ParameterKeys.ConfigHardware,          "UsingBlower");
-			m_enabled    = fieldVmFactory.Create(m_node,          ParameterKeys.AlertRegister,                   "Enabled");
+			m_enabled    = fieldVmFactory.Create(m_node,          ParameterKeys.Status1Rt,                       "Enabled");
 
 			m_fldBlower.ValueChanged.AddHandler(BlowerSelection_ValueChanged);
 			// Runs the handler once by hand so BlowerEnabled starts from the field's current value
@@ -113,7 +113,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// </summary>
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
 		{
-			cliNodeIds.AllSD_OEM_C,
+			cliNodeIds.NODEID_CP,
 			cliNodeIds.NODEID_CS 
 		};
 

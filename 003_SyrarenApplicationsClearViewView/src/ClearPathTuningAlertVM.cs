@@ -72,23 +72,23 @@ public class ClearPathTuningAlertVM : ObservableObject, IRebindToActiveNode, IDi
 
         // This field is built directly rather than through the factory, unlike the other fields.
         m_hardwareEnableRequestField = new ParamEmptyVM( "hwEnableReq" );
-        // Motor 0 reads its enable request through the IPM key, and every other node uses the axis
-        // key.
-        if( node.NodeID == sFndCLIWrapper.cliNodeIds.CLI_MOTOR_0 )
+        // The IP-native drive reads its enable request through its control word, and every other
+        // node uses the output register.
+        if( node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE )
         {
-            m_softwareEnableRequestField = fieldFactory.Create( node, sFndCLIWrapper.ParameterKeys.IPM_PARAM_ENABLE_REQUEST, "Enable Request" )!;
+            m_softwareEnableRequestField = fieldFactory.Create( node, sFndCLIWrapper.ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request" )!;
         }
         else
         {
-            m_softwareEnableRequestField = fieldFactory.Create( node, sFndCLIWrapper.ParameterKeys.PARAM_AXIS_ENABLE_REQUEST, "EnableReq" )!;
+            m_softwareEnableRequestField = fieldFactory.Create( node, sFndCLIWrapper.ParameterKeys.OutputRegister, "EnableReq" )!;
         }
         // Both handlers stay attached until Dispose removes them.
         m_hardwareEnableRequestField.ValueChanged.AddHandler( HardwareEnable_ValueChanged );
         m_softwareEnableRequestField.ValueChanged.AddHandler( SoftwareEnable_ValueChanged );
 
-        // Motor 1 cannot auto-tune, and only a preselected RunCurrentTuning is replaced by Cancel.
-        // A preselected AutoTune is left as it is.
-        if( node.NodeID == sFndCLIWrapper.cliNodeIds.CLI_MOTOR_1 )
+        // The MC motor (NODEID_CP) cannot auto-tune, and only a preselected RunCurrentTuning is
+        // replaced by Cancel. A preselected AutoTune is left as it is.
+        if( node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_CP )
         {
             if( TuningOption == TuningOptions.RunCurrentTuning )
                 TuningOption = TuningOptions.Cancel;
@@ -99,7 +99,7 @@ public class ClearPathTuningAlertVM : ObservableObject, IRebindToActiveNode, IDi
             AutoTuningEnabled = true;
         }
 
-        m_disabledField = fieldFactory.Create( node, sFndCLIWrapper.ParameterKeys.PARAM_DISABLED, "Disabled" )!;
+        m_disabledField = fieldFactory.Create( node, sFndCLIWrapper.ParameterKeys.Status1Rt, "Disabled" )!;
     }
 
     public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes => NodeAllowLists.AllMotors;

@@ -370,17 +370,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (this.m_node != null && this.m_node.TryGetParam(ParameterKeys.UserFilename, out IParameter<string> param)
                                     && !string.IsNullOrEmpty(param.Value))
             {
-                // Only the in-place hub gets ".hub"; every other node type, the offline hub
-                // included, gets ".mtr". For example, UserFilename "axis1" on a servo becomes
-                // "axis1.mtr".
-                nodeFile = param.Value + (this.m_node.NodeID == cliNodeIds.cliNodeIds_InPlace_Hub
+                // Only the hub gets ".hub"; every other node type gets ".mtr". For example,
+                // UserFilename "axis1" on a servo becomes "axis1.mtr".
+                nodeFile = param.Value + (this.m_node.NodeID == cliNodeIds.NODEID_IP_HUB
                     ? ".hub"
                     : ".mtr");
-                // Hubs, in-place or offline, are never tagged as modified. Other nodes are tagged
-                // when ChangedParamCount is missing or at least 1. For example, a count of 3 turns
+                // The hub is never tagged as modified. Other nodes are tagged when
+                // ChangedParamCount is missing or at least 1. For example, a count of 3 turns
                 // "axis1.mtr" into "axis1.mtr (Modified!)", and a count of 0 leaves it unchanged.
-                if (this.m_node.NodeID != cliNodeIds.cliNodeIds_InPlace_Hub &&
-                    this.m_node.NodeID != cliNodeIds.cliNodeIds_X_Axis_Offline_Hub &&
+                if (this.m_node.NodeID != cliNodeIds.NODEID_IP_HUB &&
                     (!this.m_node.TryGetParam(ParameterKeys.ChangedParamCount, out IParameter<uint> item) ||
                      item.Value >=
                      1)) // the drive has been modified from the default
@@ -392,7 +390,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // With a null node, the `?.` comparison is false, so the motor placeholder is
                 // used.
-                nodeFile = this.m_node?.NodeID == cliNodeIds.cliNodeIds_InPlace_Hub
+                nodeFile = this.m_node?.NodeID == cliNodeIds.NODEID_IP_HUB
                     ? "*Unsaved Hub File*"
                     : "*Unsaved Motor File*";
             }
@@ -411,15 +409,15 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// Populate a section with motor and hub/offline hub information
+        /// Populate a section with motor or hub information
         /// </summary>
         /// <returns></returns>
         internal IReportSection SetupDriveInfo()
         {
-            // The title follows the same in-place-hub test used for the file extension, so hub
+            // The title follows the same hub test used for the file extension, so hub
             // reports read "Hub Information:".
             IReportSection sec =
-                new ReportSection(m_node?.NodeID == cliNodeIds.cliNodeIds_InPlace_Hub
+                new ReportSection(m_node?.NodeID == cliNodeIds.NODEID_IP_HUB
                     ? "Hub Information:"
                     : "Drive Information:");
             if (m_nodeViewModel != null && m_node != null)
@@ -453,21 +451,20 @@ namespace Syraren.Applications.ClearView.ViewModel
                 }
 
 
-                if (m_node.NodeID != cliNodeIds.cliNodeIds_InPlace_Hub)
+                if (m_node.NodeID != cliNodeIds.NODEID_IP_HUB)
                 {
-                    // Online State is left out for the in-place hub and taken from the node view
+                    // Online State is left out for the hub and taken from the node view
                     // model's NodeState for every other node.
                     sec.ReportItems.Add(new ReportItem("Online State", m_nodeViewModel.NodeState.ToString()));
                 }
 
-                // Basic-group parameters follow Model and Online State. Direction Polarity, when
-                // added, always comes last.
-                FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.ParameterListBasic);
-                // Polarity is skipped for the EtherCAT and EtherNet/IP hub node types. Elsewhere
-                // any negative value reads "Reversed" and zero or positive reads "Normal", so -1
-                // gives "Reversed" and 0 gives "Normal".
-                if ((m_nodeViewModel.NodeType != cliIInfo._nodeTypes.CPX_EtherCAT_Hub) &&
-                    (m_nodeViewModel.NodeType != cliIInfo._nodeTypes.CPX_EtherNetIp_Hub) &&
+                // Drive-information-group parameters follow Model and Online State. Direction
+                // Polarity, when added, always comes last.
+                FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.DriveInfo);
+                // Polarity is skipped for the EtherNet/IP node type, which the I/O hub and the
+                // EtherNet/IP drives report. Elsewhere any negative value reads "Reversed" and
+                // zero or positive reads "Normal", so -1 gives "Reversed" and 0 gives "Normal".
+                if ((m_nodeViewModel.NodeType != cliIInfo._nodeTypes.ntIP) &&
                     m_node.TryGetParam(ParameterKeys.DirectionPolarity, out IParameter<int> polarityparam))
                 {
                     sec.ReportItems.Add(new ReportItem("Direction Polarity",
@@ -531,15 +528,6 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             IReportSection sec = new ReportSection("Motor Information:");
             FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.MotorInfo);
-            // Only the AS servo node gets a Motor Type line. The MotorType field's numeric value
-            // is looked up in its own states dictionary, and a value with no entry adds nothing.
-            if (this.m_node != null && this.m_node.NodeID == cliNodeIds.cliNodeIds_AS_Servo &&
-                this.m_node.TryGetField(ParameterKeys.MotorType, "MotorType", out IParamField paramField) &&
-                paramField.States.FieldStatesDictionary.TryGetValue(paramField.Value, out string value))
-            {
-                sec.ReportItems.Add(new ReportItem("Motor Type", value));
-            }
-
             return sec;
         }
 
@@ -636,11 +624,10 @@ namespace Syraren.Applications.ClearView.ViewModel
                 #endregion
 
                 #region drive monitoring information
-                // The PMON channel-1 lines are added only for the EtherCAT and EtherNet/IP hub
-                // node types, and only when all three PMON parameters exist. Their view models are
-                // disposed when the inner block ends.
-                if (m_nodeViewModel.NodeType == cliIInfo._nodeTypes.CPX_EtherCAT_Hub ||
-                    m_nodeViewModel.NodeType == cliIInfo._nodeTypes.CPX_EtherNetIp_Hub)
+                // The PMON channel-1 lines are added only for the EtherNet/IP node type (the I/O
+                // hub and the EtherNet/IP drives), and only when all three PMON parameters exist.
+                // Their view models are disposed when the inner block ends.
+                if (m_nodeViewModel.NodeType == cliIInfo._nodeTypes.ntIP)
                 {
                     if (m_node.TryGetParamBase(ParameterKeys.MonitorVariable, out INodeParameterBase variableParam)
                     && m_node.TryGetParamBase(ParameterKeys.MonitorAmplitude, out INodeParameterBase ampParam)
@@ -687,9 +674,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                 IReportSection motorInfoSection = SetupMotorInfo();
                 // The motor info section decides whether all motor-related sections are included.
-                // A node with no motor-info parameters and no AS-servo motor type skips
-                // commutation through configuration entirely, and the motor section itself is left
-                // out of the list.
+                // A node with no motor-info parameters skips commutation through configuration
+                // entirely, and the motor section itself is left out of the list.
                 if (motorInfoSection.ReportItems.Count > 0)
                 {
                     report.Add(motorInfoSection);
@@ -854,7 +840,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         internal IReportSection SetupStatusInfo()
         {
             IReportSection sec =
-                new ReportSection(this.m_node?.NodeID == cliNodeIds.cliNodeIds_InPlace_Hub
+                new ReportSection(this.m_node?.NodeID == cliNodeIds.NODEID_IP_HUB
                     ? "Hub Status Information:"
                     : "Status Information:");
             FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.StatusInfo);
@@ -1402,11 +1388,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                     param.ParamViewMode = ParamViewMode.Application;
                     break;
 
-                // Only the two CPX servo node IDs get the "Following Error Limit" title. Every
-                // other node passes null, as the other default-title calls do.
+                // Only the EtherCAT and IP-native node IDs get the "Following Error Limit" title.
+                // Every other node passes null, as the other default-title calls do.
                 case ParameterKeys.MoveMaxFErrorParam:
-                    string maxfetitle = m_node.NodeID is cliNodeIds.cliNodeIds_CPX_Servo ||
-                                        m_node.NodeID is cliNodeIds.cliNodeIds_CPX_EIP_Servo
+                    string maxfetitle = m_node.NodeID is cliNodeIds.NODEID_EC ||
+                                        m_node.NodeID is cliNodeIds.NODEID_IP_NATIVE
                         ? "Following Error Limit"
                         : null;
                     param = m_paramViewModelFactory.TryCreate(m_node, key, ParamNameFormat.DisplayLong, null, maxfetitle).Item2;

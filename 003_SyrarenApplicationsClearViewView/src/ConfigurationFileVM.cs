@@ -118,7 +118,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_node = node;
 
             // A null node falls through to the motor filter.
-            if (m_node != null && m_node.NodeID == cliNodeIds.UNIVERSAL_INPUT_MODULE)
+            if (m_node != null && m_node.NodeID == cliNodeIds.NODEID_IP_HUB)
             {
                 m_recentFileManager = new RecentFileManager(HubFileFilter, "Syraren.Applications.ClearView", RECENT_FILES, 10, Environment.SpecialFolder.CommonApplicationData, true);
             }
@@ -205,7 +205,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // For this node ID the load is refused with a message unless the ESM status is one of
             // the three listed states; if the node lacks the ESM parameter, the check is skipped.
-            if (m_node.NodeID == cliNodeIds.CPM_MN_EIP
+            if (m_node.NodeID == cliNodeIds.NODEID_EC
                 && m_node.TryGetParam(ParameterKeys.EsmState, out IParameter<uint> esmStatus)
                 && esmStatus.Value != (uint)EsmState.Init
                 && esmStatus.Value != (uint)EsmState.PreOp
@@ -244,7 +244,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             if (m_node == null) return;
 
-            if (m_node.NodeID == cliNodeIds.CPM_MN_EIP
+            if (m_node.NodeID == cliNodeIds.NODEID_EC
                 && m_node.TryGetParam(ParameterKeys.EsmState, out IParameter<uint> esmStatus)
                 && esmStatus.Value != (uint)EsmState.Init
                 && esmStatus.Value != (uint)EsmState.PreOp
@@ -323,7 +323,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // For a hub, a different family fails the load, while a different motor
                         // count or enhancement only warns; e.g. file IO-HUB-4-E on an IO-HUB-4-R
                         // node asks for confirmation.
-                        if (node.NodeID == cliNodeIds.UNIVERSAL_INPUT_MODULE)
+                        if (node.NodeID == cliNodeIds.NODEID_IP_HUB)
                         {
                             (string fileFamily, string fileMotors, string fileEnh) = ParseHubPartNumber(line);
                             (string nodeFamily, string nodeMotors, string nodeEnh) = ParseHubPartNumber(m_partNumber.Value);
@@ -426,7 +426,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // Uses the low-level port object for this node to clear attention bits with its
                 // accumulated status value; hubs skip this step.
                 var n = network.GetCliIPort().Nodes(node.Address.Node);
-                if (node.NodeID != cliNodeIds.UNIVERSAL_INPUT_MODULE)
+                if (node.NodeID != cliNodeIds.NODEID_IP_HUB)
                 {
                     n.Adv.Attn.ClearAttn(n.Status.Accum.Value());
                 }
@@ -500,7 +500,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // The suggested extension follows the node type; after a prompt that was not
                 // cancelled, the save target is read from ActiveFile below.
                 Result promptSaveResult = m_recentFileManager.PromptSave(nodeName: string.Empty, fileType: 
-                    m_node.NodeID == cliNodeIds.UNIVERSAL_INPUT_MODULE ? FILE_EXTENSION_HUB : FILE_EXTENSION_MTR);
+                    m_node.NodeID == cliNodeIds.NODEID_IP_HUB ? FILE_EXTENSION_HUB : FILE_EXTENSION_MTR);
                 if (promptSaveResult == Result.Cancel) return;
             }
             catch (Exception ex)

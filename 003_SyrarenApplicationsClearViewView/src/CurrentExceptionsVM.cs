@@ -165,9 +165,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             OverSpeedWarn_ValueChanged(this, EventArgs.Empty);
 
             // DC link undervolt
-            if (m_node.NodeID == cliNodeIds.SD3Axis)
+            if (m_node.NodeID == cliNodeIds.NODEID_EC)
             {
-                // Only SD3Axis nodes get the undervoltage field and timer. On other nodes both
+                // Only EtherCAT nodes get the undervoltage field and timer. On other nodes both
                 // stay null, which is why VoltLow_ValueChanged and Dispose check for null.
                 m_voltLowWarnField = fieldFactory.Create(m_node, ParameterKeys.WarnAccumRegister, "BusVoltageUnderOperatingV");
                 m_voltLowWarnField.ValueChanged.AddHandler(VoltLow_ValueChanged);
@@ -269,7 +269,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// Wired to a timer only on SD3Axis nodes.
+        /// Wired to a timer only on EtherCAT nodes.
         /// </summary>
         private void HideVoltLow(object sender, EventArgs args)
         {
@@ -664,7 +664,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// Lists the bits that have their own timed Active/Visible indicators. Returning true keeps
         /// them out of the short and full lists and out of the details scan, so they are not shown
-        /// twice. Bit 81 is filtered on every node, although only SD3Axis creates its indicator.
+        /// twice. Bit 81 is filtered on every node, although only the EtherCAT node creates its
+        /// indicator.
         /// </summary>
         internal static bool SkipWarning(int warningBit)
         {
@@ -762,9 +763,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_overSpeedTimer.Elapsed -= HideOverSpeed;
                 m_overSpeedTimer.Dispose();
 
-                // The undervoltage field and timer exist only on SD3Axis nodes, matching the
+                // The undervoltage field and timer exist only on EtherCAT nodes, matching the
                 // constructor's check.
-                if (m_node.NodeID == cliNodeIds.SD3Axis)
+                if (m_node.NodeID == cliNodeIds.NODEID_EC)
                 {
                     m_voltLowWarnField?.ValueChanged.RemoveHandler(VoltLow_ValueChanged);
                     m_voltLowWarnField?.Dispose();

@@ -30,9 +30,9 @@ namespace Syraren.Applications.ClearView.ViewModel
     {
         /// <summary>
         /// Builds a new single-item list on every access; the only id it holds is
-        /// cliNodeIds.CPM_NODE_ULTRA1IPIO.
+        /// cliNodeIds.NODEID_IP_HUB.
         /// </summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.CPM_NODE_ULTRA1IPIO };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.NODEID_IP_HUB };
 
         /// <summary>
         /// Binds to the network tree's active node and the shared factory instances; the main
@@ -108,14 +108,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Error Registers
             (_, m_alertRegisterParam)     = parameterFactory.TryCreate(m_node, ParameterKeys.AlertRegister, ParamNameFormat.DisplayLong);
-            (_, m_m0WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_0_WARNING_REGISTER, ParamNameFormat.DisplayLong);
-            (_, m_m1WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_1_WARNING_REGISTER, ParamNameFormat.DisplayLong);
-            (_, m_m2WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_2_WARNING_REGISTER, ParamNameFormat.DisplayLong);
-            (_, m_m3WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_3_WARNING_REGISTER, ParamNameFormat.DisplayLong);
-            (_, m_m0ErrorRegisterParam)   = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_0_ERROR_REGISTER, ParamNameFormat.DisplayLong);
-            (_, m_m1ErrorRegisterParam)   = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_1_ERROR_REGISTER, ParamNameFormat.DisplayLong);
-            (_, m_m2ErrorRegisterParam)   = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_2_ERROR_REGISTER, ParamNameFormat.DisplayLong);
-            (_, m_m3ErrorRegisterParam)   = parameterFactory.TryCreate(m_node, ParameterKeys.CFGR_MOTOR_3_ERROR_REGISTER, ParamNameFormat.DisplayLong);
+            (_, m_m0WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.kMotorWarnHistoryFlags0, ParamNameFormat.DisplayLong);
+            (_, m_m1WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.kMotorWarnHistoryFlags1, ParamNameFormat.DisplayLong);
+            (_, m_m2WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.kMotorWarnHistoryFlags2, ParamNameFormat.DisplayLong);
+            (_, m_m3WarnRegisterParam)    = parameterFactory.TryCreate(m_node, ParameterKeys.kMotorWarnHistoryFlags3, ParamNameFormat.DisplayLong);
+            (_, m_m0ErrorRegisterParam)   = parameterFactory.TryCreate(m_node, ParameterKeys.kMotorErrHistoryFlags0, ParamNameFormat.DisplayLong);
+            (_, m_m1ErrorRegisterParam)   = parameterFactory.TryCreate(m_node, ParameterKeys.kMotorErrHistoryFlags1, ParamNameFormat.DisplayLong);
+            (_, m_m2ErrorRegisterParam)   = parameterFactory.TryCreate(m_node, ParameterKeys.kMotorErrHistoryFlags2, ParamNameFormat.DisplayLong);
+            (_, m_m3ErrorRegisterParam)   = parameterFactory.TryCreate(m_node, ParameterKeys.kMotorErrHistoryFlags3, ParamNameFormat.DisplayLong);
             // Alert first, then the four warning registers, then the four error registers;
             // UpdateDetailedExceptionsAlert walks them in this order and GetMotorErrorOffset maps
             // each back to its description offset.
@@ -126,24 +126,24 @@ namespace Syraren.Applications.ClearView.ViewModel
             };
 
             // Fields used in figuring out the torque sat warning
-            m_m0TorqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_0_WARNING_REGISTER, "TorqueSat");
+            m_m0TorqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags0, "TorqueSat");
             // These fields live as long as the object and are disposed in Dispose, unlike the
             // fields from GetAllFields, which each update disposes right after use.
-            m_m1TorqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_1_WARNING_REGISTER, "TorqueSat");
-            m_m2TorqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_2_WARNING_REGISTER, "TorqueSat");
-            m_m3TorqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_3_WARNING_REGISTER, "TorqueSat");
+            m_m1TorqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags1, "TorqueSat");
+            m_m2TorqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags2, "TorqueSat");
+            m_m3TorqueSatWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags3, "TorqueSat");
 
             // Fields used in figuring out the voltage sat warning
-            m_m0VoltageSatWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_0_WARNING_REGISTER, "VoltageSat");
-            m_m1VoltageSatWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_1_WARNING_REGISTER, "VoltageSat");
-            m_m2VoltageSatWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_2_WARNING_REGISTER, "VoltageSat");
-            m_m3VoltageSatWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_3_WARNING_REGISTER, "VoltageSat");
+            m_m0VoltageSatWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags0, "VoltageSat");
+            m_m1VoltageSatWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags1, "VoltageSat");
+            m_m2VoltageSatWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags2, "VoltageSat");
+            m_m3VoltageSatWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags3, "VoltageSat");
 
             // Fields used in figuring out the overspeed warning
-            m_m0OverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_0_WARNING_REGISTER, "Overspeed");
-            m_m1OverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_1_WARNING_REGISTER, "Overspeed");
-            m_m2OverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_2_WARNING_REGISTER, "Overspeed");
-            m_m3OverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.CFGR_MOTOR_3_WARNING_REGISTER, "Overspeed");
+            m_m0OverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags0, "Overspeed");
+            m_m1OverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags1, "Overspeed");
+            m_m2OverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags2, "Overspeed");
+            m_m3OverSpeedWarnField = fieldFactory.Create(m_node, ParameterKeys.kMotorWarnHistoryFlags3, "Overspeed");
 
             // Registers and move acks share one handler, so any single change rebuilds the whole
             // text for all four motors.

@@ -69,12 +69,13 @@ namespace Syraren.Applications.ClearView.ViewModel
             // leaves no handlers behind.
             m_node = node ?? throw new ArgumentNullException(nameof(node));
 
-            // Only the four IP node kinds pass this check unless the software-developer setting is
-            // on; any other node throws before the registers are touched.
-            if (m_node.NodeID != sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER &&
-                m_node.NodeID != sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER_420 &&
-                m_node.NodeID != sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER_1000 &&
-                m_node.NodeID != sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER_HUB &&
+            // Only the EC, IP-native, IP and IP hub nodes pass this check unless the
+            // software-developer setting is on; any other node throws before the registers are
+            // touched.
+            if (m_node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_EC &&
+                m_node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE &&
+                m_node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP &&
+                m_node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB &&
                 !ClearView.Instance.Settings.SoftwareDeveloper())
             {
                 // Window only supported for EC/IP motors or IP drives.
@@ -83,8 +84,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // IsIpHub and IsIp are each true for exactly one node ID, so at most one of them is
             // true.
-            IsIpHub = m_node.NodeID == sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER_HUB;
-            IsIp = m_node.NodeID == sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER_1000;
+            IsIpHub = m_node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB;
+            IsIp = m_node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP;
             if (IsIpHub)
             {
                 // The hub panel is fetched only for hub nodes, so ExceptionsViewModel stays null

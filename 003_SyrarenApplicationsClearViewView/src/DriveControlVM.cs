@@ -55,14 +55,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			if (m_node != null)
 			{
-				// ClearCore takes its enable request from a different parameter key than the other
-				// motors.
-				if (m_node.NodeID == cliNodeIds.ClearCore)
+				// The IP-native drive takes its enable request from a different parameter key than
+				// the other motors.
+				if (m_node.NodeID == cliNodeIds.NODEID_IP_NATIVE)
 				{
 					(_, m_enableRequest) =
 						fieldVmFactory.TryCreate(
 							m_node,
-							ParameterKeys.cmClLiMoCo1,
+							ParameterKeys.PNID_IP_CONTROLWORD,
 							"Enable Request");
 				}
 				else
@@ -114,16 +114,16 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			if (m_node != null)
 			{
-				// On DriveBus the warning shows when access is Disable, and on IpBus when it is
-				// Full or higher. Any other source keeps the previous value, which starts as
-				// false.
+				// On the application net the warning shows when access is Monitor, and on the
+				// diagnostic net when it is Full or higher. Any other source keeps the previous
+				// value, which starts as false.
 				switch (m_node.NetworkSource)
 				{
-					case cliNodeNetSource.DriveBus:
+					case cliNodeNetSource.APP_NET:
 						ShowAccessWarning =
 							m_node.NodeAccessLevel.Current == cliNodeAccessLevel.READ_ONLY;
 						break;
-					case cliNodeNetSource.IpBus:
+					case cliNodeNetSource.DIAG_NET:
 						ShowAccessWarning =
 							m_node.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL;
 						break;
@@ -134,13 +134,13 @@ namespace Syraren.Applications.ClearView.ViewModel
 		}
 
 		/// <summary>
-		/// Both branches assign the tooltip, which the attribute records. The ClearLink text
+		/// Both branches assign the tooltip, which the attribute records. The IP-native text
 		/// differs from the one used for every other node and for no node.
 		/// </summary>
 		[System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(FullAccessTT))]
 		private void Update_FullAccessTT(object sender, EventArgs args)
 		{
-			if (m_node != null && m_node.NodeID == cliNodeIds.ClearLink)
+			if (m_node != null && m_node.NodeID == cliNodeIds.NODEID_IP_NATIVE)
 			{
 				FullAccessTT =
 					"While ClearView has Full Access, the motor will\n" +

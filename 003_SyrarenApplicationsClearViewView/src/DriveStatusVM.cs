@@ -162,8 +162,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (m_estopAlertField.ValueBool)
             {
                 // The dynamic-brake variant needs the disable-stop bit set and any node other than
-                // IP_AND_ENCODER_1000; on that node the plain EStopped state is always used.
-                DriveState = m_disableStopStatusField.ValueBool && m_node.NodeID != sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER_1000
+                // NODEID_IP; on that node the plain EStopped state is always used.
+                DriveState = m_disableStopStatusField.ValueBool && m_node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP
                     ? DriveStates.EStopWithDynamicBrake
                     : DriveStates.EStopped;
                 return;
@@ -198,8 +198,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (m_disabledStatusField.ValueBool)
             {
                 // The same brake rule as the E-stop branch: disable-stop set on a node other than
-                // IP_AND_ENCODER_1000 gives DynamicBrake instead of Disabled.
-                DriveState = m_disableStopStatusField.ValueBool && m_node.NodeID != sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER_1000
+                // NODEID_IP gives DynamicBrake instead of Disabled.
+                DriveState = m_disableStopStatusField.ValueBool && m_node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP
                     ? DriveStates.DynamicBrake
                     : DriveStates.Disabled;
                 return;
@@ -265,10 +265,10 @@ namespace Syraren.Applications.ClearView.ViewModel
                 return;
             }
 
-            // Only the three single-drive IP node kinds replace the E-stop wording; the hub and
-            // every other node use the dictionary text as it is.
-            if (m_node.NodeID == sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER || m_node.NodeID == sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER_420 ||
-                m_node.NodeID == sFndCLIWrapper.cliNodeIds.IP_AND_ENCODER_1000)
+            // Only the EC, IP-native and IP drives replace the E-stop wording; the hub and every
+            // other node use the dictionary text as it is.
+            if (m_node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC || m_node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE ||
+                m_node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP)
             {
                 // Three E-stop states get IP-specific text, and every other state falls back to
                 // the shared dictionary.
