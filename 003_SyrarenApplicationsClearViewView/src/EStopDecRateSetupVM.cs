@@ -115,8 +115,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_cancelCmd = new RelayCommandWrapper(
                 (() => DialogResult = false));
 
-            // Only IP11 counts as IP; both SD variants give false.
-            IsIp = node.NodeID == sFndCLIWrapper.cliNodeIds.Clearpath_IP11;
+            // Only NODEID_IP counts as IP; both SC node ids give false.
+            IsIp = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP;
 
             // Estop decel limit
             var (_, stopDecel) = paramVmFactory.TryCreateShadow(
@@ -173,9 +173,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes =>
             new List<sFndCLIWrapper.cliNodeIds>
             {
-                sFndCLIWrapper.cliNodeIds.Clearpath_SD_X23,
-                sFndCLIWrapper.cliNodeIds.Clearpath_SD_X34,
-                sFndCLIWrapper.cliNodeIds.Clearpath_IP11
+                sFndCLIWrapper.cliNodeIds.NODEID_CS,
+                sFndCLIWrapper.cliNodeIds.NODEID_CP,
+                sFndCLIWrapper.cliNodeIds.NODEID_IP
             };
         #endregion Node Gagging
 

@@ -191,7 +191,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// Builds a new list on every read.
         /// </summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.AllNodes, cliNodeIds.NODEID_EC };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.NODEID_IP_NATIVE, cliNodeIds.NODEID_EC };
 
         //
         // IO-A VALUES

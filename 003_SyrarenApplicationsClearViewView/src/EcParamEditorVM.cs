@@ -85,7 +85,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         #region IParameterInfo
 
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.MOTOR_EVE_ECAT_TQ };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.NODEID_EC };
 
         #endregion IParameterInfo
 

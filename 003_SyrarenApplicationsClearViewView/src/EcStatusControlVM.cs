@@ -49,7 +49,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (node is IEcNode andNode)
             {
                 m_node = andNode;
-                IsEtherCat = m_node.NodeID == cliNodeIds.ASG_EtherCAT;
+                IsEtherCat = m_node.NodeID == cliNodeIds.NODEID_EC;
                 // TryGetParam leaves the field null when the node lacks the parameter, so every
                 // later use of it goes through a null check.
                 m_node.TryGetParam(24673u, 0u, out m_opModeDisplay);
@@ -81,7 +81,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
-            cliNodeIds.ASG_EtherCAT
+            cliNodeIds.NODEID_EC
         };
 
         public bool IsEtherCat { get; }

@@ -151,8 +151,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
-            cliNodeIds.kCliNodeSystemSlave,
-            cliNodeIds.kCliNodeIPnetExpansionModule
+            cliNodeIds.NODEID_EC,
+            cliNodeIds.NODEID_IP_NATIVE
         };
 
         public IParameterVM QuickStopDecel { get; }

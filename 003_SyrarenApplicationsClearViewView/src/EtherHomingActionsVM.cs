@@ -164,8 +164,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                      ecNode.TryGetParam<double>(0x6099u, 2u, out homingVel) &&
                      ecNode.TryGetParam<double>(0x609Au, 0u, out homingAccel) &&
                      ecNode.TryGetField(0x6041u, 0u, "Operating Mode Specific Bit 13", out homingError) &&
-                     ecNode.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "operating mode specific bit 4", out homeBit) &&
-                     ecNode.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "halt", out halt) &&
+                     ecNode.TryGetField(ParameterKeys.kEcControlWord, "operating mode specific bit 4", out homeBit) &&
+                     ecNode.TryGetField(ParameterKeys.kEcControlWord, "halt", out halt) &&
                      ecNode.TryGetParam(ParameterKeys.AMCI_OPERATING_MODE_NATIVE, out opMode) &&
                      ecNode.TryGetParam<double>(ParameterKeys.VelocityCmd, out velCmd)))
                 {
@@ -198,11 +198,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
             else
             {
-                // With a null node, node?.NodeID is null and does not equal cliNodeIdAny, so it
+                // With a null node, node?.NodeID is null and does not equal NODEID_IP, so it
                 // reaches ArgumentNullException. Any other non-null node whose type matched
-                // neither branch also ends there, unless its ID is cliNodeIdAny, which throws the
+                // neither branch also ends there, unless its ID is NODEID_IP, which throws the
                 // quiet exception instead.
-                if (node?.NodeID == cliNodeIds.cliNodeIdAny)
+                if (node?.NodeID == cliNodeIds.NODEID_IP)
                 {
                     throw new QuietLogException($"Motor is an IP node and is ignored by {nameof(EtherHomingActionsVM)}.");
                 }
@@ -305,7 +305,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// A list of the nodes that the view can be bound to.
         /// </summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.NODEID_EC, cliNodeIds.cliNodeIdEtherCatIpDrive };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> { cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE };
 
         /// <summary>
         /// Event handler for the node access changed (so we can update our access UI).

@@ -72,8 +72,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
 		{
-			cliNodeIds.ClearpathSL_EtherNet,
-			cliNodeIds.NODEID_IP,
+			cliNodeIds.NODEID_EC,
+			cliNodeIds.NODEID_IP_NATIVE,
 		};
 
 		public IFieldVM NegLimSwitch { get; }

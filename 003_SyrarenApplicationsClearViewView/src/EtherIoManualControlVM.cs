@@ -57,11 +57,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
 
             // MiM fw 9475+ is required for the input stim option
-            if (node.NodeID == cliNodeIds.kCliNodeSystemSlave)
+            if (node.NodeID == cliNodeIds.NODEID_EC)
             {
                 // Also fails when the parameter is missing or is not a firmware-version parameter,
                 // not only when the version is too low; other node IDs skip this check entirely.
-                if (!node.TryGetParamBase(ParameterKeys.kParamStepOpChecksum, out IParameterBase param) ||
+                if (!node.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase param) ||
                     !(param is IFirmwareVersionParam firmwareParam && firmwareParam.Complete >= 9475U))
                 {
                     throw new NotSupportedException("Firmware is too old to use input stim.");
@@ -92,8 +92,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
-            cliNodeIds.kCliNodeSystemSlave,
-            cliNodeIds.kCliNodeIPnetExpansionModule
+            cliNodeIds.NODEID_EC,
+            cliNodeIds.NODEID_IP_NATIVE
         };
 
         /// <summary>

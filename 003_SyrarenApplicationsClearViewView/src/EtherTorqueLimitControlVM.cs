@@ -40,7 +40,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private bool m_disposed;
         /// <summary>
-        /// True only when the node ID is AMP_8M; it gates every streaming flag and the removal of
+        /// True only when the node ID is NODEID_EC; it gates every streaming flag and the removal of
         /// streaming handlers in Dispose.
         /// </summary>
         private readonly bool m_isEC;
@@ -131,9 +131,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             // maximum.
             DirectionalLimitsVisible = (PosTorqueLimit.Value != PosTorqueLimit.MaxValue || NegTorqueLimit.Value != NegTorqueLimit.MaxValue);
 
-            // Only AMP_8M counts here, whereas the EtherCAT branch above was chosen by the node's
+            // Only NODEID_EC counts here, whereas the EtherCAT branch above was chosen by the node's
             // type.
-            m_isEC = node.NodeID == sFndCLIWrapper.cliNodeIds.AMP_8M;
+            m_isEC = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC;
         }
 
         /// <summary>
@@ -141,8 +141,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes => new List<sFndCLIWrapper.cliNodeIds>()
         {
-            sFndCLIWrapper.cliNodeIds.AMP_8M,
-            sFndCLIWrapper.cliNodeIds.AMP_17D
+            sFndCLIWrapper.cliNodeIds.NODEID_EC,
+            sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE
         };
 
         public bool DirectionalLimitsVisible { get; set; }

@@ -220,9 +220,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 {
                     // These three node types share the CPM path plus a firmware-dependent
                     // adjustment of the platform field after loading.
-                    case cliNodeIds.CLI_NODE_MICROE:
-                    case cliNodeIds.CLI_NODE_CPM_RSLVR:
-                    case cliNodeIds.CLI_NODE_CPM_TIC2:
+                    case cliNodeIds.NODEID_CS:
+                    case cliNodeIds.NODEID_CP:
+                    case cliNodeIds.NODEID_IP:
                         CheckCPMPartCompatible(m_node, pnFld.Value, finalPartNumber);
                         // isHV is true only when the node's hardware platform is HV_ML308; on
                         // failure the loader has already left the failing lookup's description in
@@ -234,24 +234,24 @@ namespace Syraren.Applications.ClearView.ViewModel
                                 if (hwPlatFld.Value == 4 && fw_ver.Complete < 8199)
                                     hwPlatFld.ValueSetRequest(0);
                         break;
-                    case cliNodeIds.CLI_NODE_CPM_TIC3:
+                    case cliNodeIds.NODEID_EC:
                         CheckCPMPartCompatible(m_node, pnFld.Value, finalPartNumber);
                         if (!LoadCPMParamsFromXML(m_node, xml, hwPlatFld, finalParts, ref stage, m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_MICROLOOP))
                             throw new System.IO.FileFormatException($"FactorySetupShipOut: {stage}");
                         break;
-                    case cliNodeIds.CLI_NODE_ML3PM:
+                    case cliNodeIds.NODEID_MD:
                         CheckMLPartCompatible(pnFld.Value, finalPartNumber);
                         if (!LoadMLParamsFromXML(m_node, xml, hwPlatFld, finalParts, ref stage))
                             throw new System.IO.FileFormatException($"FactorySetupShipOut: {stage}");
                         break;
-                    case cliNodeIds.CLI_NODE_CPM_N2500:
+                    case cliNodeIds.NODEID_IP_NATIVE:
                         CheckCPMPartCompatible(m_node, pnFld.Value, finalPartNumber);
                         // This node type always takes the non-HV core and power-level keys,
                         // whatever its hardware platform is.
                         if (!LoadCPMParamsFromXML(m_node, xml, hwPlatFld, finalParts, ref stage, false))
                             throw new System.IO.FileFormatException($"FactorySetupShipOut: {stage}");
                         break;
-                    case cliNodeIds.CLI_NODE_IOHUB:
+                    case cliNodeIds.NODEID_IP_HUB:
                         // Only the part count is checked for the I/O hub; the stored part number
                         // is not compared.
                         CheckIOHubPartCompatible(finalPartNumber);
@@ -542,7 +542,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // lookups, while HWinit below still uses the raw platform value.
             uint configHwId = CheckSealed(partNumParts) ? 4u : hwPlatFld.Value;
             // Only these two node types get the basic or advanced settings step at the end.
-            bool isCpmNode = node.NodeType is cliIInfo._nodeTypes.NT_CPMTIC3 or cliIInfo._nodeTypes.NT_CPM3PH_RSLVR;
+            bool isCpmNode = node.NodeType is cliIInfo._nodeTypes.CLEARPATH_SC or cliIInfo._nodeTypes.CLEARPATH_SC_ADV;
             // Look up hardware settings
             string parameterDescription = $"HWinit{hwPlatFld.Value}";
             setupStage = "Can't find motor initial settings: " + parameterDescription;

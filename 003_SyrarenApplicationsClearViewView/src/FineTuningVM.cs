@@ -51,10 +51,10 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes => new List<sFndCLIWrapper.cliNodeIds>()
         {
-            sFndCLIWrapper.cliNodeIds.AMP_5M,
-            sFndCLIWrapper.cliNodeIds.AMP_8M,
-            sFndCLIWrapper.cliNodeIds.AMP_10I,
-            sFndCLIWrapper.cliNodeIds.AMP_17D
+            sFndCLIWrapper.cliNodeIds.NODEID_CS,
+            sFndCLIWrapper.cliNodeIds.NODEID_EC,
+            sFndCLIWrapper.cliNodeIds.NODEID_IP,
+            sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE
         };
 
         public IParameterVM DriveFineTune { get; }

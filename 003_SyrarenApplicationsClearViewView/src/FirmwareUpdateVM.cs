@@ -129,9 +129,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IWeakEvent<EventArgs> WindowClosed => m_closeWindowWeakEvent;
 
         /// <summary>
-        /// Falls back to the serial source when there is no active network.
+        /// Falls back to the unknown source when there is no active network.
         /// </summary>
-        public cliNodeNetSource ActiveNetworkSource => m_networkTree.ActiveNetwork?.NetworkSource ?? cliNodeNetSource.CLI_NET_SOURCE_SERIAL;
+        public cliNodeNetSource ActiveNetworkSource => m_networkTree.ActiveNetwork?.NetworkSource ?? cliNodeNetSource.UNKNOWN_NET;
 
         private readonly Dispatcher m_dispatcher;
         private readonly INetworkTree m_networkTree;
@@ -914,7 +914,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                             {
                                 // This hardware platform needs file version 0x1600 ("1.6.0") or
                                 // later; for example "1.5.9" packs to 0x1509 and is refused.
-                                if( node.HardwarePlatform == cliMNOptionReg._hwPlatforms._e1950c )
+                                if( node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_MICROLOOP )
                                 {
                                     uint minFwVersion = 0x1600;
                                     if( fileInfo.FileVersionUInt < minFwVersion )
@@ -973,7 +973,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                                     // fails allConditionsMet, which factory access alone cannot
                                     // override. A developer or sales-mode user can restore it only
                                     // by clicking OK in the warning, whose default is Cancel.
-                                    if( null != fileInfo.FileChipName && fileInfo.FileChipName.Contains( "TEK32IP" ) && !HelperFunctions.HasIpSyncHardware( node, cliNodeIds.AZX_DS_SERIES ) )
+                                    if( null != fileInfo.FileChipName && fileInfo.FileChipName.Contains( "TEK32IP" ) && !HelperFunctions.HasIpSyncHardware( node, cliNodeIds.NODEID_IP ) )
                                     {
                                         allConditionsMet = false;
                                         this.MessagesAdd( "\tTarget firmware requires hardware revision " + HelperFunctions.GetIpSyncMinHwRev( node ) + " or greater" );

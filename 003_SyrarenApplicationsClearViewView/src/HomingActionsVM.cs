@@ -119,8 +119,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds> 
         { 
-            cliNodeIds.NODE_AMP,
-            cliNodeIds.NODE_STEP_ADV,
+            cliNodeIds.NODEID_CS,
+            cliNodeIds.NODEID_CP,
             cliNodeIds.NODEID_IP
         };
 

@@ -280,7 +280,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
-            cliNodeIds.CLI_AMP,
+            cliNodeIds.NODEID_CS,
             cliNodeIds.NODEID_IP_HUB
         };
 

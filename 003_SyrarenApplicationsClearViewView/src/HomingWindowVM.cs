@@ -1,5 +1,5 @@
 /*
- * Describes the homing window for the active node: it refuses a ClearLink set for velocity-only
+ * Describes the homing window for the active node: it refuses a NODEID_IP drive set for velocity-only
  * moves and exposes two flags that tell the view which drive family the node belongs to.
  */
 using System;
@@ -25,21 +25,21 @@ namespace Syraren.Applications.ClearView.ViewModel
 				throw new ArgumentNullException(nameof(node));
 			}
 
-			// A ClearLink whose MotorVelocityMovesOnly field reads nonzero is rejected; when the
+			// A NODEID_IP node whose MotorVelocityMovesOnly field reads nonzero is rejected; when the
 			// field is absent, TryGetField fails and the node is accepted.
-			if (node.NodeID == cliNodeIds.ClearLink
+			if (node.NodeID == cliNodeIds.NODEID_IP
 				&& node.TryGetField(ParameterKeys.OptionRegister, "MotorVelocityMovesOnly", out var field)
 				&& field.Value != 0)
 			{
 				throw new ArgumentNullException(nameof(node));
 			}
 
-			// ClearLinkEtherCAT counts as both EtherDrive and EtherCAT, while ClearCore and
-			// ClearLink are EtherDrive only.
-			IsEtherDrive = node.NodeID == cliNodeIds.ClearLinkEtherCAT
-				|| node.NodeID == cliNodeIds.ClearCore
-				|| node.NodeID == cliNodeIds.ClearLink;
-			IsEtherCat = node.NodeID == cliNodeIds.ClearLinkEtherCAT;
+			// NODEID_EC counts as both EtherDrive and EtherCAT, while NODEID_IP_NATIVE and
+			// NODEID_IP are EtherDrive only.
+			IsEtherDrive = node.NodeID == cliNodeIds.NODEID_EC
+				|| node.NodeID == cliNodeIds.NODEID_IP_NATIVE
+				|| node.NodeID == cliNodeIds.NODEID_IP;
+			IsEtherCat = node.NodeID == cliNodeIds.NODEID_EC;
 		}
 
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes => NodeAllowLists.AllMotors;

@@ -316,8 +316,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>()
         {
-            cliNodeIds.IDX_XMPnet,
-            cliNodeIds.PX_XMPnet
+            cliNodeIds.NODEID_CS,
+            cliNodeIds.NODEID_CP
         };
 
 

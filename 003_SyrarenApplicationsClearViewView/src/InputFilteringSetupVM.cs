@@ -68,7 +68,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             new List<cliNodeIds>()
             {
                 cliNodeIds.NODEID_CS,
-                cliNodeIds.CLI_NODE_ROOT_ProTrac_SC_IOnly,
+                cliNodeIds.NODEID_CP,
                 cliNodeIds.NODEID_EC,
                 cliNodeIds.NODEID_IP,
             };

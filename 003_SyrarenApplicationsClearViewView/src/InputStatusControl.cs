@@ -249,7 +249,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// Builds a new list on every read.
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
-            new List<cliNodeIds> { cliNodeIds.CLI_BASE_NODE_ID, cliNodeIds.MN_BASE_NODE_ID, cliNodeIds.MOTOR_BASE_NODE_ID };
+            new List<cliNodeIds> { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_CP, cliNodeIds.NODEID_IP };
 
         /// <summary>
         /// False when there is no node, since the view model is then null.

@@ -140,11 +140,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         /// <summary>
         /// A new one-item list is built on every read, so two reads never return the same instance.
-        /// SFND is the only node type it contains.
+        /// NODEID_IP_HUB is the only node type it contains.
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
-            cliNodeIds.SFND
+            cliNodeIds.NODEID_IP_HUB
         };
 
         /// <summary>

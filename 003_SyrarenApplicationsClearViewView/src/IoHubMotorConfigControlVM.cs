@@ -133,7 +133,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes =>
             new List<sFndCLIWrapper.cliNodeIds>
             {
-                sFndCLIWrapper.cliNodeIds.ChubynIO
+                sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB
             };
 
         /// <summary>

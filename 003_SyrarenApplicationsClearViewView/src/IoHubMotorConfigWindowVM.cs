@@ -75,7 +75,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes =>
             new List<sFndCLIWrapper.cliNodeIds>
             {
-                sFndCLIWrapper.cliNodeIds.ChubynIO
+                sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB
             };
 
         /// <summary>This member designates if this instance of the window allows access to all motors or only the first.</summary>

@@ -41,7 +41,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// A new single-entry list is built on every read.
         /// </summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.UCllNode };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.NODEID_IP_HUB };
 
         /// <summary>
         /// The "MotorsAvail" field of the MOTOR_AVAIL_MASK bit-field parameter; stays unset when

@@ -75,7 +75,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         ///<inheritdoc/>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.USER_DEFINED };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.NODEID_IP_HUB };
 
         public bool IsEncoderInput => SelectedInput == INPUT_ENCODER;
         public bool IsSerialPort => SelectedInput == INPUT_SERIAL_PORT;

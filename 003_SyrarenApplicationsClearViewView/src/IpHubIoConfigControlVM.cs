@@ -50,7 +50,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <summary>
 		/// A new single-entry list is built on every read.
 		/// </summary>
-		public IReadOnlyCollection<cliNodeIds> AllowedNodes { get { return new List<cliNodeIds>() { cliNodeIds.cliNode_Rmd17IoHub }; } }
+		public IReadOnlyCollection<cliNodeIds> AllowedNodes { get { return new List<cliNodeIds>() { cliNodeIds.NODEID_IP_HUB }; } }
 		public bool DeveloperMode { get; }
 		public bool RestrictedIo { get; }
 		private readonly IoHubUsageManager m_usageManager;

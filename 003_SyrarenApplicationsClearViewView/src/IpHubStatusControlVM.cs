@@ -72,7 +72,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         #region Properties
         /// <summary>
-        /// Returns a new single-entry list on every read, so only IP_HUB_NONE nodes qualify for
+        /// Returns a new single-entry list on every read, so only NODEID_IP_HUB nodes qualify for
         /// this view.
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes
@@ -82,7 +82,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 return new List<cliNodeIds>
                 {
-                    cliNodeIds.IP_HUB_NONE
+                    cliNodeIds.NODEID_IP_HUB
                 };
             }
         }

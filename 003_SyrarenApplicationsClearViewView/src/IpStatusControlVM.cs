@@ -70,8 +70,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                     MacAddress.ValueChanged.AddHandler(MacAddress_ValueChanged);
 
                 IsConnected = true;
-                // Compares the node ID with IP_NATIVE_10, the only ID listed in AllowedNodes.
-                IsIpNative = node.NodeID == cliNodeIds.IP_NATIVE_10;
+                // Compares the node ID with NODEID_IP_NATIVE, the only ID listed in AllowedNodes.
+                IsIpNative = node.NodeID == cliNodeIds.NODEID_IP_NATIVE;
             }
         }
 
@@ -79,7 +79,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         #region Properties
         /// <summary>
-        /// A new list is built on every read, and IP_NATIVE_10 is its only entry.
+        /// A new list is built on every read, and NODEID_IP_NATIVE is its only entry.
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes
         {
@@ -88,7 +88,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 return new List<cliNodeIds>
                 {
-                    cliNodeIds.IP_NATIVE_10
+                    cliNodeIds.NODEID_IP_NATIVE
                 };
             }
         }

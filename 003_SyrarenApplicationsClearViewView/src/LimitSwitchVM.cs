@@ -134,8 +134,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes => new List<sFndCLIWrapper.cliNodeIds>
         {
-             sFndCLIWrapper.cliNodeIds.cliTMotor,
-             sFndCLIWrapper.cliNodeIds.cliServo,
+             sFndCLIWrapper.cliNodeIds.NODEID_CS,
+             sFndCLIWrapper.cliNodeIds.NODEID_CP,
         };
 
         private readonly INodeAccessLevel m_accessLevel;

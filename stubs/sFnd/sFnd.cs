@@ -1155,12 +1155,19 @@ namespace sFnd
             E(0x1600, 1, 4, Sim.EcHex | Sim.EcWritePreOp, 0x60400010),       // control word, 16 bits
             E(0x1C12, 0, 1, Sim.EcWritePreOp, 1),                            // receive PDO assignment: entries
             E(0x1C12, 1, 2, Sim.EcHex | Sim.EcWritePreOp, 0x1600),
+            E(0x2170, 0, 2, Sim.EcWrite, 0),                                 // delay to disable
+            E(0x6007, 0, 2, Sim.EcSigned | Sim.EcWrite, 1),                  // abort connection option code
             E(0x6040, 0, 2, Sim.EcWrite, 0),                                 // control word
             E(0x6041, 0, 2, 0, 0x0250),                                      // status word: switch on disabled
+            E(0x605A, 0, 2, Sim.EcSigned | Sim.EcWrite, 2),                  // quick stop option code
+            E(0x605C, 0, 2, Sim.EcSigned | Sim.EcWrite, 1),                  // disable operation option code
+            E(0x605D, 0, 2, Sim.EcSigned | Sim.EcWrite, 1),                  // halt option code
             E(0x6060, 0, 1, Sim.EcSigned | Sim.EcWrite, 8),                  // mode of operation: cyclic position
             E(0x6062, 0, 4, Sim.EcSigned, 0),                                // position demand
+            E(0x6072, 0, 2, Sim.EcWrite, 1000),                              // max torque
             E(0x607A, 0, 4, Sim.EcSigned | Sim.EcWrite, 0),                  // target position
             E(0x6080, 0, 4, Sim.EcWrite, 20000),                             // max motor speed
+            E(0x6085, 0, 4, Sim.EcWrite, 100000),                            // quick stop deceleration
             E(0x6098, 0, 1, Sim.EcSigned | Sim.EcWritePreOp | Sim.EcWriteSafeOp, 0),  // homing method
             E(0x60E0, 0, 2, Sim.EcWrite, 1000),                              // positive torque limit
             E(0x60E1, 0, 2, Sim.EcWrite, 1000),                              // negative torque limit
