@@ -201,9 +201,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             HandleConnection(node0);
 
             // These three flags are fixed from node0 and are not recomputed on node changes.
-            IsACGreen = node0?.HardwarePlatform == cliMNOptionReg._hwPlatforms.hwMclsV2R1;
+            IsACGreen = node0?.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_AC_GREEN;
             // For hiding the IR Encoder Res display
-            IsMicroLoop = node0?.NodeID == cliNodeIds.psMicroLoop;
+            IsMicroLoop = node0?.NodeID == cliNodeIds.NODEID_CP;
             IsScIp = node0?.NodeID == cliNodeIds.NODEID_IP;
 
             // For hiding the Vel moves only
@@ -258,11 +258,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             OnPropertyChanged(nameof(IsEtherDrive));                                                                                                      
             OnPropertyChanged(nameof(IoManualControlEnabled));  
             
-            // True for the two FpgaGeneral-sourced node types, or for EtherCat when the firmware's
+            // True for the two SC hub node types on APP_NET, or for EtherCat when the firmware's
             // Complete value is below 9475. The property has a plain setter, so the manual
             // OnPropertyChanged below is what updates the binding.
-            BrakeControlVisible = (node.NodeID == cliNodeIds.psAxis2Tester && node.NetworkSource == cliNodeNetSource.FpgaGeneral ||
-                                   node.NodeID == cliNodeIds.psMicroLoop && node.NetworkSource == cliNodeNetSource.FpgaGeneral) ||
+            BrakeControlVisible = (node.NodeID == cliNodeIds.NODEID_CS && node.NetworkSource == cliNodeNetSource.APP_NET ||
+                                   node.NodeID == cliNodeIds.NODEID_CP && node.NetworkSource == cliNodeNetSource.APP_NET) ||
                                    IsEtherCat && m_fwVersion?.Complete < 9475u;
             OnPropertyChanged(nameof(BrakeControlVisible));
             IsAdvanced = HelperFunctions.IsAdvanced(node.NodeID, node.NodeType);
@@ -316,15 +316,15 @@ namespace Syraren.Applications.ClearView.ViewModel
                 }
                 else
                 {
-                    // Any node other than CustomNonMotor is enough to report ports.
+                    // Any node other than the I/O hub is enough to report ports.
                     foreach (var node in m_networkTree.Nodes)
                     {
-                        if (node.NodeID != cliNodeIds.CustomNonMotor)
+                        if (node.NodeID != cliNodeIds.NODEID_IP_HUB)
                             return true;
                     }
 
-                    // This loop is reached only when every node is CustomNonMotor or there are
-                    // none. For example, one network in TrialMode holding only CustomNonMotor
+                    // This loop is reached only when every node is an I/O hub or there are
+                    // none. For example, one network in TrialMode holding only I/O hubs
                     // nodes ends with false.
                     foreach (var network in m_networkTree.Networks)
                     {

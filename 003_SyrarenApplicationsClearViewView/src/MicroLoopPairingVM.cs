@@ -175,12 +175,12 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// A new list is built on every read, and only the cliNodeCM id is accepted.
+        /// A new list is built on every read, and only the NODEID_CP id is accepted.
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
             new List<cliNodeIds>
             {
-                cliNodeIds.cliNodeCM,
+                cliNodeIds.NODEID_CP,
             };
 
         private void NodeAccessLevel_AccessLevelChanged(object sender, EventArgs args)
@@ -194,11 +194,11 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// Requires Level2 or higher and a node whose id is cliNodeCM; at a lower level, or on
+        /// Requires Level2 or higher and a node whose id is NODEID_CP; at a lower level, or on
         /// another node type, every pairing action is unavailable.
         /// </summary>
         public bool HasAccess => m_node.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL && 
-                                 m_node.NodeID == cliNodeIds.cliNodeCM;
+                                 m_node.NodeID == cliNodeIds.NODEID_CP;
 
         public PairedState AccuracyEnahancementPairedState { get; private set; }
         public CommunityToolkit.Mvvm.Input.IRelayCommand TuneAccuracyEnhancementClick { get; }

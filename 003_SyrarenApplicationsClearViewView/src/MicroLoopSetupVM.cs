@@ -122,7 +122,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
-            cliNodeIds.RMSCUBE_PLUS_NODE,
+            cliNodeIds.NODEID_CP,
         };
 
         private bool m_disposed;
@@ -165,7 +165,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// hardware-platform field serves only as a change trigger.
         /// </summary>
         public bool SetupAvailable =>
-            m_node.NodeID == cliNodeIds.RMSCUBE_PLUS_NODE && m_node.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL;
+            m_node.NodeID == cliNodeIds.NODEID_CP && m_node.NodeAccessLevel.Current >= cliNodeAccessLevel.FULL;
         
         public IDictionary<uint, string> MotorTypesDictionary { get; }
 

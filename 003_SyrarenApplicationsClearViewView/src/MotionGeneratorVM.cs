@@ -231,10 +231,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // An in-motion status change triggers the same refresh as the generator's
             // motion-active event.
             m_statusInMotion.PropertyChanged += StatusInMotion_PropertyChanged;
-            // The tooltip text depends only on whether the node ID is PX.
-            VelCompensatorToolTip = node.NodeID == cliNodeIds.PX
-                ? "Velocity Compensator is on"
-                : "Velocity Compensator is on but ClearView will use the Position Compensator anyways";
+            VelCompensatorToolTip = "Velocity Compensator is on but ClearView will use the Position Compensator anyways";
 
             DevMode = settings.SoftwareDeveloper();
             VelCompensator = fieldFactory.Create(node, ParameterKeys.ConfigTune,

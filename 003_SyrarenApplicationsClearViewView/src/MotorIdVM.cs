@@ -41,8 +41,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 throw new ArgumentNullException(nameof(node));
 
             // Both flags are fixed at construction from the node ID and never updated afterwards.
-            IsMicroLoop = node.NodeID == cliNodeIds.MICRO_LOOP;
-            IsIoHub = node.NodeID == cliNodeIds.IO_HUB;
+            IsMicroLoop = node.NodeID == cliNodeIds.NODEID_CP;
+            IsIoHub = node.NodeID == cliNodeIds.NODEID_IP_HUB;
 
             m_okCmd = new RelayCommandWrapper(() =>
             {

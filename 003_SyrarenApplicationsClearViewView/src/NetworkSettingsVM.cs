@@ -155,8 +155,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 return new List<cliNodeIds>
                 {
-                    cliNodeIds.IP_HUB_NONE,
-                    cliNodeIds.IP_NATIVE_10
+                    cliNodeIds.NODEID_IP_HUB,
+                    cliNodeIds.NODEID_IP_NATIVE
                 };
             }
         }
@@ -206,7 +206,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // The cast is guarded by the node ID check, so native nodes get only the parameter
             // writes above.
-            if(m_node.NodeID == cliNodeIds.IP_HUB_NONE)
+            if(m_node.NodeID == cliNodeIds.NODEID_IP_HUB)
             {
                 ((IIpHubNode) m_node).ApplyNetSettings();
             }

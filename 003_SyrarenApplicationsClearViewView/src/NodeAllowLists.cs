@@ -11,23 +11,23 @@ namespace Syraren.Applications.ClearView.ViewModel
     {
         public static readonly IReadOnlyCollection<cliNodeIds> AllNodes = new List<cliNodeIds>
         {
-            cliNodeIds.IO_HUB_IN,
+            cliNodeIds.NODEID_IP_HUB,
             cliNodeIds.NODEID_CS,
-            cliNodeIds.DRIVE_ML,
+            cliNodeIds.NODEID_CP,
             cliNodeIds.NODEID_EC,
             cliNodeIds.NODEID_IP,
-            cliNodeIds.IO_HUB_OUT,
+            cliNodeIds.NODEID_IP_NATIVE,
         };
         /// <summary>
-        /// Same as AllNodes without IO_HUB_IN.
+        /// Same as AllNodes without NODEID_IP_HUB.
         /// </summary>
         public static readonly IReadOnlyCollection<cliNodeIds> AllMotors = new List<cliNodeIds>
         {
             cliNodeIds.NODEID_CS,
-            cliNodeIds.DRIVE_ML,
+            cliNodeIds.NODEID_CP,
             cliNodeIds.NODEID_EC,
             cliNodeIds.NODEID_IP,
-            cliNodeIds.IO_HUB_OUT,
+            cliNodeIds.NODEID_IP_NATIVE,
         };
     }
 

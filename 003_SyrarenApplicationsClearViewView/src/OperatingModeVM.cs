@@ -74,8 +74,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             // parameter, each with its own shadow, and both are committed in OkCommand.
             m_currentOpMode = fieldVmFactory.CreateShadow(node, ParameterKeys.ConfigApp, "Mode", "Operating Mode");
             InverseDirection = fieldVmFactory.CreateShadow(node, ParameterKeys.ConfigApp, "DirInputReverse", "Invert Direction");
-            // Read only by CheckMaxRPM, where a value of 1 lowers the RPM ceiling for the 8_6 node
-            // IDs.
+            // Read only by CheckMaxRPM, where a value of 1 lowers the RPM ceiling for the SC and
+            // MC node IDs.
             m_hWPlatform = fieldVmFactory.Create(node, ParameterKeys.OptionRegister, "HwPlatform", "Hardware Platform");
             IsDriveDisabled = fieldVmFactory.Create(node, ParameterKeys.ENABLE_AND_DIR_OUTPUTS, "Disabled", "Drive Disabled");
 
@@ -113,7 +113,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         private readonly cliNodeIds m_nodeID;
 
         /// <summary>Always Maxz2. Originally for advanced and standard.</summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.ClearView_8_6V2, cliNodeIds.ClearView_10_0V2 };
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_CP };
 
         /// <summary>
         /// Strips commas so the grouped option strings parse, so "12,800" becomes 12800. Returns
@@ -145,13 +145,13 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             int rpmCeiling;
 
-            // Only the two 8_6 node IDs get a ceiling: 2500 RPM when HwPlatform is 1, otherwise
+            // Only the two listed node IDs get a ceiling: 2500 RPM when HwPlatform is 1, otherwise
             // 4000. Any other node uses 0, so there the warning shows only if the computed limit
             // is 0 or less.
             switch (m_nodeID)
             {
-                case cliNodeIds.ClearView_8_6V2:
-                case cliNodeIds.ClearView_Scope_8_6V2:
+                case cliNodeIds.NODEID_CS:
+                case cliNodeIds.NODEID_CP:
                     rpmCeiling = m_hWPlatform.ValueUInt == 1 ? 2500 : 4000;
                     break;
                 default:

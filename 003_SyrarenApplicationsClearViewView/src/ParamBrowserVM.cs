@@ -35,7 +35,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		private readonly IEnumerable<INodeParameterBase> m_sortedParams;
 
 		/// <summary>
-		/// The constructor starts this at PARAM_GROUP_ALL, so ParamList holds every parameter when
+		/// The constructor starts this at Null, so ParamList holds every parameter when
 		/// the stored key is resolved.
 		/// </summary>
 		private ParamGroups m_selectedParamFilter;
@@ -46,7 +46,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		// Parameter filter names
 		private readonly IReadOnlyDictionary<ParamGroups, String> m_paramGroupFilterDictionary = new Dictionary<ParamGroups, String>
 		{
-			{ ParamGroups.PARAM_GROUP_ALL, "All Items"},
+			{ ParamGroups.Null, "All Items"},
 			{ ParamGroups.CommutationInfo, "Commutation Startup"},
 			{ ParamGroups.ConfigurationInfo, "Configuration Information"},
 			{ ParamGroups.DriveInfo, "Drive Information"},
@@ -92,7 +92,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_settings = settings;
 
 			// Initialize private members
-			m_selectedParamFilter = ParamGroups.PARAM_GROUP_ALL;
+			m_selectedParamFilter = ParamGroups.Null;
 			m_paramKeySelected = String.Empty;
 			// The view mode is restored from settings before any parameter view model is created,
 			// so the first one picks it up in the ParamViewModelSelected setter.
@@ -102,11 +102,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Create dictionary for all available param groups
 			var availableFilters = new Dictionary<ParamGroups, String>
 			{
-				{ ParamGroups.PARAM_GROUP_ALL, m_paramGroupFilterDictionary[ParamGroups.PARAM_GROUP_ALL] }
+				{ ParamGroups.Null, m_paramGroupFilterDictionary[ParamGroups.Null] }
 			};
 
 			// Naming of available filters is dependent upon the type of node being addressed.  Do this first/separately.
-			if (m_node.NodeID == cliNodeIds.HUB_A)
+			if (m_node.NodeID == cliNodeIds.NODEID_IP_HUB)
 			{
 				// These are added before the loop, so the TryAdd calls below keep the hub names
 				// and do not replace them with the generic drive and status labels.
@@ -174,7 +174,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			}
 		}
 
-		public IEnumerable<INodeParameterBase> ParamList => ParamFilterSelected == ParamGroups.PARAM_GROUP_ALL
+		public IEnumerable<INodeParameterBase> ParamList => ParamFilterSelected == ParamGroups.Null
 			? m_sortedParams
 			: m_sortedParams.Where(p => p.ParamGroup == ParamFilterSelected);
 

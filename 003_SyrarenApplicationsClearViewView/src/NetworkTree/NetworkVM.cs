@@ -90,11 +90,7 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
             if (m_network.Online)
             {
                 stringBuilder.Append(" - ");
-                if (m_network.Nodes.Count() == 1 && m_network.Nodes.ElementAt(0).HardwarePlatform == cliMNOptionReg._hwPlatforms.CPM20)
-                {
-                    stringBuilder.Append("Rear USB");
-                }
-                else if (m_network.NetworkSource == cliNodeNetSource.APP_NET)
+                if (m_network.NetworkSource == cliNodeNetSource.APP_NET)
                 {
                     stringBuilder.Append("SC Hub");
                 }

@@ -228,7 +228,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
             // && binds tighter than ||, so a shutdown wins outright, and e-stop alone also counts
             // as shutdown only on the three listed node IDs. For example, shutdown 0, e-stop 1 and
             // enabled 1 on any other node type give EStopAndEnabled.
-            if (ehshut || eStopEnabled && (m_node.NodeID == cliNodeIds.NODE_UCLTE_ECAM || m_node.NodeID == cliNodeIds.NODE_UCLTE_XM || m_node.NodeID == cliNodeIds.NODE_UCLTE_NEOM_A))
+            if (ehshut || eStopEnabled && (m_node.NodeID == cliNodeIds.NODEID_EC || m_node.NodeID == cliNodeIds.NODEID_IP_NATIVE || m_node.NodeID == cliNodeIds.NODEID_IP))
                 NodeState = NodeState.Shutdown;
             else if (eStopEnabled)
                 NodeState = (enabled ? NodeState.EStopAndEnabled : NodeState.EStopAndDisabled);
@@ -296,7 +296,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
         /// </summary>
         private readonly IParameter<string>? m_motorFilename;
         /// <summary>
-        /// Null on the hub, on the NEOM_A node type, and when the node does not export the
+        /// Null on the hub, on NODEID_IP nodes, and when the node does not export the
         /// parameter.
         /// </summary>
         private readonly IParameter<uint>? m_nvModified;
@@ -323,7 +323,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
         public NodeVM(INetworkTree networkTree, INode node)
         {
             // don't initialize ehshut state machine on the I/O HUB
-            if (!(IsIpHub = (node.NodeID == cliNodeIds.NODE_UCLTE_IH)))
+            if (!(IsIpHub = (node.NodeID == cliNodeIds.NODEID_IP_HUB)))
             {
                 // All four fields must resolve, and any missing one aborts construction.
                 if (node.TryGetField(ParameterKeys.Status1Accum, "Enabled", out IParamField? enabledField)
@@ -356,8 +356,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
             // motor name.
             m_node.TryGetParam(ParameterKeys.MotorFilename, out m_motorFilename);
 
-            // if this not the I/O Hub or NveM, try to export the NVMOdified parameter (may not exist on old versions)
-            if (!IsIpHub && node.NodeID != cliNodeIds.NODE_UCLTE_NEOM_A)
+            // if this not the I/O Hub or an IP node, try to export the NVMOdified parameter (may not exist on old versions)
+            if (!IsIpHub && node.NodeID != cliNodeIds.NODEID_IP)
             {
                 m_node.TryGetParam(ParameterKeys.NvModified, out m_nvModified);
             }

@@ -246,7 +246,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             m_cmdRes = cmdResolution;
             m_nodeID = nodeID;
             // Reapplies the format string the base constructor stored, so that the OFF-aware
-            // formatter is installed for the cliNcLimiting node. m_nodeID must already be
+            // formatter is installed for the EtherCAT node. m_nodeID must already be
             // assigned, because the setter branches on it.
             FormatString = m_formatString;
         }
@@ -326,10 +326,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 
             set
             {
-                if (m_nodeID == sFndCLIWrapper.cliNodeIds.cliNcLimiting)
+                if (m_nodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC)
                 {
                     m_formatString = value;
-                    // For the cliNcLimiting node, -1 is shown as OFF and any other value goes
+                    // For the EtherCAT node, -1 is shown as OFF and any other value goes
                     // through the composite format, or {0} when none is set. DisplayValueUpdate
                     // then redraws the current value with the new formatter.
                     m_appValueFormatter = v =>
@@ -352,14 +352,14 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 
         protected override bool GetAsT(string value, out Int32 valueT)
         {
-            if (m_nodeID == sFndCLIWrapper.cliNodeIds.cliNcLimiting)
+            if (m_nodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC)
             {
                 valueT = 0;
                 // OFF in any letter case becomes -1 before parsing, the reverse of the formatter's
                 // mapping.
                 if (value.Equals("OFF", StringComparison.OrdinalIgnoreCase) == true)
                 {
-                    string newValue = m_nodeID == sFndCLIWrapper.cliNodeIds.cliNcLimiting ? "-1" : OffDisplayParams.GetDefaultOffValue(this.m_parameter.ParamKey);
+                    string newValue = m_nodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC ? "-1" : OffDisplayParams.GetDefaultOffValue(this.m_parameter.ParamKey);
                     if (newValue == null)
                     {
                         return false;
@@ -478,7 +478,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 
             set
             {
-                if (m_nodeID == sFndCLIWrapper.cliNodeIds.cliNcLimiting)
+                if (m_nodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC)
                 {
                     m_formatString = value;
                     m_appValueFormatter = v =>
@@ -501,12 +501,12 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 
         protected override bool GetAsT(string value, out Int32 valueT)
         {
-            if (m_nodeID == sFndCLIWrapper.cliNodeIds.cliNcLimiting)
+            if (m_nodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC)
             {
                 valueT = 0;
                 if (value.Equals("OFF", StringComparison.OrdinalIgnoreCase) == true)
                 {
-                    string newValue = m_nodeID == sFndCLIWrapper.cliNodeIds.cliNcLimiting ? "-1" : OffDisplayParams.GetDefaultOffValue(this.m_parameter.ParamKey);
+                    string newValue = m_nodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC ? "-1" : OffDisplayParams.GetDefaultOffValue(this.m_parameter.ParamKey);
                     if (newValue == null)
                     {
                         return false;

@@ -386,8 +386,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                     // found or when it is not an int parameter.
                     return new TrkErrLimParamVM((INodeParameter<int>)parameter, parameterName, required as INodeParameter<int>, display, (IUnitConverter<int>)converter, node.NodeID, formatString);
                 case sFndCLIWrapper.ParameterKeys.OnTime:
-                    // The last argument is true only for nodes whose NodeID is Axis2404.
-                    return new PoweredOnTimeVM((INodeParameter<double>)parameter, parameterName, display, (IUnitConverter<double>)converter, formatString, node.NodeID == sFndCLIWrapper.cliNodeIds.Axis2404);
+                    // The last argument is true only for nodes whose NodeID is NODEID_IP_HUB.
+                    return new PoweredOnTimeVM((INodeParameter<double>)parameter, parameterName, display, (IUnitConverter<double>)converter, formatString, node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB);
                 case sFndCLIWrapper.ParameterKeys.MonitorAmplitude:
                 case sFndCLIWrapper.ParameterKeys.MonitorAmplitude1:
                     // required follows the same null-or-int rule as in the tracking-error case,
@@ -484,7 +484,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                 case sFndCLIWrapper.ParameterKeys.TRK_TARGET_ERROR_THRESH:
                     return new TrkErrLimParamShadowVM((INodeParameter<int>)parameter, parameterName, required as INodeParameter<int>, display, (IUnitConverter<int>)converter, node.NodeID, formatString);
                 case sFndCLIWrapper.ParameterKeys.OnTime:
-                    return new PoweredOnTimeShadowVM<T>((INodeParameter<double>)parameter, parameterName, display, (IUnitConverter<double>)converter, formatString, node.NodeID == sFndCLIWrapper.cliNodeIds.Axis2404);
+                    return new PoweredOnTimeShadowVM<T>((INodeParameter<double>)parameter, parameterName, display, (IUnitConverter<double>)converter, formatString, node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB);
                 case sFndCLIWrapper.ParameterKeys.MonitorAmplitude:
                 case sFndCLIWrapper.ParameterKeys.MonitorAmplitude1:
 

@@ -1,6 +1,6 @@
 /*
  * Builds the AC source type menu for the network tree's active node: a three-phase item and a
- * single-phase item. The menu is shown only on SOLO hardware and enabled from Modifier access
+ * single-phase item. The menu is shown only on AC Green hardware and enabled from Modifier access
  * upward. The node is captured once in the constructor, and its access-level changes rebuild the
  * items and recompute the enabled state. Replaced items are disposed, and Dispose disposes the
  * last items and unhooks the access-level handler.
@@ -45,8 +45,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.ACSourceType
         /// The Node Ids that support AC Source Type.
         /// </summary>
         public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes => new List<sFndCLIWrapper.cliNodeIds>() {
-            sFndCLIWrapper.cliNodeIds.MSP, // Solo
-            sFndCLIWrapper.cliNodeIds.ACR // AMPS
+            sFndCLIWrapper.cliNodeIds.NODEID_CS, // AC Green
+            sFndCLIWrapper.cliNodeIds.NODEID_IP // AC Green IP
         };
 
         /// <summary>
@@ -113,9 +113,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.ACSourceType
         }
         private void UpdateIsVisible()
         {
-            // Visible only when the node's hardware platform is SOLO; a null node hides the menu.
+            // Visible only when the node's platform is HW_AC_GREEN; a null node hides the menu.
             if (m_node != null)
-                IsVisible = (m_node?.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.SOLO);
+                IsVisible = (m_node?.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_AC_GREEN);
             else
                 IsVisible = false;
         }

@@ -125,7 +125,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
 
         private bool CanSetAccessLevel()
         {
-            // Items on diagnostic-channel or drive nodes are display-only, so their command stays
+            // Items on diagnostic-channel or unknown-net nodes are display-only, so their command stays
             // disabled.
             return m_networkSource == cliNodeNetSource.APP_NET;
         }
@@ -140,7 +140,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         private void SetAccessLevel()
         {
             // Warn user if EtherCAT has the drive enabled before taking full access
-            if (m_node.NodeID == cliNodeIds.SYRAREN_IHA_XC &&
+            if (m_node.NodeID == cliNodeIds.NODEID_EC &&
                 m_node.TryGetField(ParameterKeys.kNodeModeSelect, "Enabled", out var field) &&
                 field.Value == 1 &&
                 m_node.TryGetParam<uint>(ParameterKeys.kViewOnly, out Syraren.Applications.ClearView.Model.Parameters.IParameter<uint> viewOnlyParam) &&
@@ -181,14 +181,14 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             }
 
             // Check for if any IOHubs are connected to the drive, warn user if [Enabled] register set and node is in FULL access mode
-            if (m_node.NodeID == cliNodeIds.SYRAREN_IOHUB_1 &&
+            if (m_node.NodeID == cliNodeIds.NODEID_IP &&
                 m_ioHubConn.ValueBool &&
                 m_node.TryGetField(ParameterKeys.kNodeModeSelect, "Enabled", out field) &&
                 field.Value == 1 &&
                 m_itemAccesslevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
             {
-                // Same privilege split as the EtherCAT check. This block applies to the IOHUB_1
+                // Same privilege split as the EtherCAT check. This block applies to the NODEID_IP
                 // node when its I/O Hub connection field reads true and the Enabled bit of the
                 // mode-select register is 1. It reuses the out variable field from the first
                 // check.
@@ -218,13 +218,13 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             }
 
             // Check if the hub is commanding and isn't already in full access; if so warn user
-            if (m_node.NodeID == cliNodeIds.SYRAREN_IOHUB_ETHERCAT &&
+            if (m_node.NodeID == cliNodeIds.NODEID_IP_HUB &&
                 m_node.TryGetField(ParameterKeys.kNodeModeSelect, "CommandActive", out field) &&
                 field.Value == 1 &&
                 m_itemAccesslevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
             {
-                // Third check, for the EtherCAT I/O Hub node. It triggers on the CommandActive bit
+                // Third check, for the I/O Hub node. It triggers on the CommandActive bit
                 // of the mode-select register rather than Enabled, and it uses the same OK/Cancel
                 // versus information-only split.
                 if (RuntimeAppSettings.Instance.ExpertMode || ClearView.Instance.Settings.SoftwareDeveloper() || ClearView.Instance.Settings.SalesMode())

@@ -100,9 +100,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
 
         private string GetDisplay()
         {
-            // No node, or a node on the drive source, shows the bare "Access" label. Otherwise, a
+            // No node, or a node on an unknown source, shows the bare "Access" label. Otherwise, a
             // current level of TUNE, for example, gives "Access [Tune]".
-            if (m_node == null || m_node.NetworkSource == cliNodeNetSource.DRIVE)
+            if (m_node == null || m_node.NetworkSource == cliNodeNetSource.UNKNOWN_NET)
             {
                 return "Access";
             }
@@ -149,7 +149,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             // cannot be null in the named cases.
             switch (m_node?.NetworkSource)
             {
-                case cliNodeNetSource.DRIVE:
+                case cliNodeNetSource.UNKNOWN_NET:
                     MenuItems = new List<AccessLevelMenuItemVM>();
                     break;
                 case cliNodeNetSource.DIAG_NET:
@@ -161,9 +161,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
                     break;
                 case cliNodeNetSource.APP_NET:
                     // Show flat list of Diagnostic-like View options
-                    if (m_node.NodeID == cliNodeIds.SYRAREN_IOHUB_ETHERCAT  && !RuntimeAppSettings.Instance.ExpertMode)
+                    if (m_node.NodeID == cliNodeIds.NODEID_IP_HUB  && !RuntimeAppSettings.Instance.ExpertMode)
                     {
-                        // The EtherCAT I/O Hub outside expert mode is offered only Monitor and
+                        // The I/O Hub outside expert mode is offered only Monitor and
                         // Full. Toggling expert mode triggers a rebuild that adds or removes Tune.
                         MenuItems = new List<AccessLevelMenuItemVM>() {
                            new AccessLevelMenuItemVM(m_node, cliNodeAccessLevel.READ_ONLY),

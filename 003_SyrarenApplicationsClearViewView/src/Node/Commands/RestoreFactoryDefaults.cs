@@ -2,7 +2,7 @@
  * Wraps the node's factory-reset command in a UI command that adds safety steps around it. The
  * constructor resolves the reset command and the parameters the node type needs: the enable
  * request and disable delay, or the hub status. If any of these is missing, the command stays
- * inert. Execute checks the MSP network state, asks for confirmation and pauses the network
+ * inert. Execute checks the EtherCAT ESM state, asks for confirmation and pauses the network
  * poller. It then disables an enabled drive, or refuses on a hub with enabled motors, and runs the
  * reset. Afterwards it clears attentions, restores polling, resets the config source and hub name
  * parameters, and clears alerts. CanExecuteChanged from the node command is passed on through the
@@ -168,10 +168,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             try
             {
 
-                // For MSP nodes the NMT state must be PreOp, Init or Reset; any other value stops
+                // For EtherCAT nodes the ESM state must be PreOp, Init or Reset; any other value stops
                 // here with an information box. If the state parameter can't be read, the check is
                 // skipped.
-                if (m_node.NodeID == cliNodeIds.MSP && m_node.TryGetParam(ParameterKeys.EsmState, out IParameter<uint> networktState) && networktState.Value != (uint)NwkNodeState.PreOp && networktState.Value != (uint)NwkNodeState.Init && networktState.Value != (uint)NwkNodeState.Reset)
+                if (m_node.NodeID == cliNodeIds.NODEID_EC && m_node.TryGetParam(ParameterKeys.EsmState, out IParameter<uint> networktState) && networktState.Value != (uint)NwkNodeState.PreOp && networktState.Value != (uint)NwkNodeState.Init && networktState.Value != (uint)NwkNodeState.Reset)
                 {
                     App.ShowMessageBox(new MessageBoxParamGroup("Reset to Factory Defaults is only available in INIT and PREOP ESM states.", "ESM State Issue", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK));
                     return;

@@ -41,7 +41,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
                 {
                     // && binds tighter than ||, so this reads as "a non-null node whose ID is
                     // either of the two listed types".
-                    if (node != null && node.NodeID == cliNodeIds.NODE_UCLTE_ECAM || node != null && node.NodeID == cliNodeIds.NODE_UCLTE_XM)
+                    if (node != null && node.NodeID == cliNodeIds.NODEID_EC || node != null && node.NodeID == cliNodeIds.NODEID_IP_NATIVE)
                     {
                         switch (brakeNum)
                         {
@@ -70,7 +70,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
                                 break;
                         }
                     }
-                    else if (m_brakeControl.Available && node?.NodeID != cliNodeIds.NODE_UCLTE_IH)
+                    else if (m_brakeControl.Available && node?.NodeID != cliNodeIds.NODEID_IP_HUB)
                     {
                         MenuItems = new List<BrakeControlMenuItem>
                         {

@@ -77,7 +77,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
                 // Same fixed one-element list as the other I/O point view models, rebuilt on each
                 // read.
                 return new List<cliNodeIds>()
-                    { cliNodeIds.NUM_PARAMETER_KEYS_IO_POINTS };
+                    { cliNodeIds.NODEID_IP_HUB };
             }
         }
 

@@ -43,7 +43,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
             get
             {
                 return new List<cliNodeIds>()
-                    { cliNodeIds.NUM_PARAMETER_KEYS_IO_POINTS };
+                    { cliNodeIds.NODEID_IP_HUB };
             }
         }
         public uint MotorIndex { get; }
