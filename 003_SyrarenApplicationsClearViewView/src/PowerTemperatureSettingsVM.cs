@@ -2,7 +2,7 @@
  * Backs the power and temperature protection dialog for one drive. It builds parameter view models
  * for thresholds, delays and temperatures, and field view models for individual bits of the alert
  * and exception masks. It also builds status fields that are not exposed directly and are used to
- * compose two live status strings. The constructor rejects nodes other than EC, MAXv3 and ECi
+ * compose two live status strings. The constructor rejects nodes other than EC, IP-native and ECi
  * unless the software-developer setting is on. ValueChanged events from the status fields raise
  * PropertyChanged for PowerType, BusVMeasured and MotorEnabled so the view refreshes them, and
  * access-level changes refresh FormEnabled. Dispose detaches every handler before disposing the
@@ -69,7 +69,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// The node type is checked before any handler is attached, so a rejected node leaves
 			// nothing subscribed.
 			if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_EC &&
-				node.NodeID != sFndCLIWrapper.cliNodeIds.MAXv3_NODE &&
+				node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE &&
 				node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_EC &&
 				!ClearView.Instance.Settings.SoftwareDeveloper())
 				throw new NotSupportedException("Window not supported for non-EC motors.");
@@ -118,9 +118,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 			ACWireError = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "ACPhaseLost");
 			MinOpV = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "BusVoltageUnderOperatingV");
 			BusOverV = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "BusOverVoltage");
-			// ACSourceType exists only on the AC 100–230V platform and stays null elsewhere, which
+			// ACSourceType exists only on the AC Green platform and stays null elsewhere, which
 			// is why Dispose uses ?. for it.
-			if (node.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_PLATFORMS_MN_AC_100_230V)
+			if (node.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_AC_GREEN)
 			{
 				ACSourceType = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.ConfigHardware, "AC Source Type");
 			}
@@ -130,16 +130,16 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_pwrTypeAccm = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PowerStatus, "AcPhaseActiveAccum");
 			m_pwrLogicPwrPresent = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PowerStatus, "LogicPwrSupply");
 			// Supplies PowerType's logic-power-backup flag on every platform except the AC
-			// 100–230V one.
+			// Green one.
 			m_lpb = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "BusVoltageLow");
 
 			// ECi drives lower the access FormEnabled requires.
 			IsIpDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC;
 
 
-			// The enable-request bit lives in the motor operation parameter on MAXv3 nodes and in
+			// The enable-request bit lives in the motor operation parameter on IP-native nodes and in
 			// the drive status parameter on all others.
-			if (node.NodeID == sFndCLIWrapper.cliNodeIds.MAXv3_NODE)
+			if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE)
 			{
 				m_enableRequested = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamMotorOperation, "Enable Request");
 			}
@@ -200,9 +200,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 				bool logicPwrSupply = m_pwrLogicPwrPresent.ValueBool;
 				bool lpbEnabled;
 
-				// Only the AC 100–230V platform infers backup from the power status fields. Every
+				// Only the AC Green platform infers backup from the power status fields. Every
 				// other platform takes it from the BusVoltageLow exception bit.
-				bool isAClabsV2 = m_hwPlatform.ValueUInt == (uint)sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_PLATFORMS_MN_AC_100_230V;
+				bool isAClabsV2 = m_hwPlatform.ValueUInt == (uint)sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_AC_GREEN;
 				if (isAClabsV2)
 				{
 					// Backup is assumed when the active-phase field reads "0x0" and logic power is

@@ -58,13 +58,13 @@ namespace Syraren.Applications.ClearView.ViewModel
 		}
 
 		/// <summary>
-		/// A new list is built on each read, and only ClearPath_MC and ClearCoreWithM2 are allowed.
+		/// A new list is built on each read, and only NODEID_CP and NODEID_CS are allowed.
 		/// </summary>
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
 			new List<cliNodeIds>
 			{
 				cliNodeIds.NODEID_CP,
-				cliNodeIds.ClearCoreWithM2
+				cliNodeIds.NODEID_CS
 			};
 
 		public IRelayCommand ClearCalibrationCommand { get; }

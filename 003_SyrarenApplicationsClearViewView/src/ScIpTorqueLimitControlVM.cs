@@ -59,8 +59,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             DirectionalLimitsVisible = !(PosTorqueLimit.Value == PosTorqueLimit.MaxValue && NegTorqueLimit.Value == NegTorqueLimit.MaxValue);
         }
 
-        /// <summary>Always Maxz2. Originally for advanced and standard.</summary>
-        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.ClearView_Scope_8_6V2 };
+        /// <summary>Always NODEID_IP. Originally for advanced and standard.</summary>
+        public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.NODEID_IP };
 
         /// <summary>Get / set for Directional Limits visibility, also collapses empty space below Max Torque when a negative or positive torque is configured.</summary>
         public bool DirectionalLimitsVisible { get; set; }

@@ -105,7 +105,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			new List<cliNodeIds>
 			{
 				cliNodeIds.NODEID_CP,
-				cliNodeIds.ClearCoreWithM2
+				cliNodeIds.NODEID_CS
 			};
 
 		private void Node_AccessLevelChanged(object s, EventArgs e)

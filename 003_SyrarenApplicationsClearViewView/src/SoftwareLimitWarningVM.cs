@@ -69,9 +69,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 			new List<cliNodeIds>
 			{
 				cliNodeIds.NODEID_CP,
-				cliNodeIds.ClearCoreWithM2,
-				cliNodeIds.ClearCore,
-				cliNodeIds.ClearLinkEtherCAT,
+				cliNodeIds.NODEID_CS,
+				cliNodeIds.NODEID_IP_NATIVE,
+				cliNodeIds.NODEID_EC,
 			};
 
 		private void ShowWarning_ValueChanged(object sender, EventArgs args)
@@ -89,9 +89,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 					return false;
 				}
 
-				if (m_nodeID == cliNodeIds.ClearLinkEtherCAT)
+				if (m_nodeID == cliNodeIds.NODEID_EC)
 				{
-					// On ClearLinkEtherCAT the limits must be double parameters, and on ClearCore
+					// On EtherCAT nodes the limits must be double parameters, and on IP-native nodes
 					// int parameters; any other type gives no warning. In both cases the warning
 					// needs the node unhomed and the two limits unequal, so limits of 0 and 0 give
 					// none.
@@ -104,7 +104,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 					return m_wasHomed.Value == 0
 					       && !swLimit1.Value.Equals(swLimit2.Value);
 				}
-				else if (m_nodeID == cliNodeIds.ClearCore)
+				else if (m_nodeID == cliNodeIds.NODEID_IP_NATIVE)
 				{
 					if (!(m_swLimit1 is IParameter<int> swLimit1)
 					    || !(m_swLimit2 is IParameter<int> swLimit2))

@@ -166,7 +166,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     FORMAT_BUS_VOLTAGE_DECIMAL_PLACES, LABEL_NAME_BUS_VOLTAGE, LABEL_NAME_BUS_VOLTAGE_UNITS, null);
                 // The I/O node type gets no position, velocity, RMS or I/O status members, so
                 // those properties stay null for it.
-                if (m_node.NodeID != cliNodeIds._cliFndIONode)
+                if (m_node.NodeID != cliNodeIds.NODEID_IP_HUB)
                 {
                     (_, m_positionParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.PositionMeas, ParamNameFormat.DisplayLong,
                         FORMAT_SIGN_INDICATED_COMMA_SEPERATED_NO_DECIAML_PLACES, LABEL_NAME_POSITION);
@@ -192,8 +192,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                     // non-I/O node gets the input status control.
                     switch (m_node.NodeID)
                     {
-                        case cliNodeIds.cliEtherNetDrive:
-                        case cliNodeIds.cliCMBoard:
+                        case cliNodeIds.NODEID_EC:
+                        case cliNodeIds.NODEID_IP_NATIVE:
                             m_ioStatusControl = new EcIoStatusControl();
                             break;
                         default: // Other nodes use input status I/O
@@ -202,13 +202,13 @@ namespace Syraren.Applications.ClearView.ViewModel
                     }
                 }
                 // True for three node types, or for any node when the developer setting is on.
-                IsSupportedDriveOrDeveloper = m_node.NodeID == cliNodeIds.cliEtherNetDrive
-                    || m_node.NodeID == cliNodeIds.cliCMBoard
+                IsSupportedDriveOrDeveloper = m_node.NodeID == cliNodeIds.NODEID_EC
+                    || m_node.NodeID == cliNodeIds.NODEID_IP_NATIVE
                     || m_node.NodeID == cliNodeIds.NODEID_IP
                     || ClearView.Instance.Settings.SoftwareDeveloper();
                 // Stays null when there is no node, because this getter-only property is assigned
                 // only here.
-                IsIpDrive = m_node.NodeID == cliNodeIds.NODEID_IP || m_node.NodeID == cliNodeIds.cliCMBoard;
+                IsIpDrive = m_node.NodeID == cliNodeIds.NODEID_IP || m_node.NodeID == cliNodeIds.NODEID_IP_NATIVE;
                 m_exceptionsViewModel = new CurrentExceptionsVM(m_node, paramVmFactory, fieldVmFactory);
                 // Created with Create rather than TryCreate, and used without null checks on the
                 // next lines.
@@ -320,7 +320,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void PowerType_ValueChanged(object? sender, EventArgs eventArgs)
         {
-            if (m_node is not null && m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HwPlatform_ClearCore && m_powerType is not null)
+            if (m_node is not null && m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_AC_GREEN && m_powerType is not null)
             {
                 PowerSourceTooltip = $"Power Source: {m_powerType.State}";
             }

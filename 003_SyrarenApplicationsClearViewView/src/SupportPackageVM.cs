@@ -332,7 +332,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
             stream.WriteLine("sep=\t"); // this specifier means that the separator in the data below will be "\t"
             stream.WriteLine(header); // sample way to add a header.
 
-            // Records every parameter number that got a view model, including GENERAL ones, so
+            // Records every parameter number that got a view model, including ungrouped (Null) ones, so
             // FillInMissingParams does not list them again.
             IList<ushort> paramNums = new List<ushort>();
             IDictionary<ParamGroups, string> groupDict = new Dictionary<ParamGroups, string>();
@@ -359,7 +359,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
                     
                     if (created) {
                         paramNums.Add(paramNum);
-                        if (param.ParamGroup != ParamGroups.GENERAL) {
+                        if (param.ParamGroup != ParamGroups.Null) {
                             // The first column takes the value in the view model's default mode,
                             // and the switch to Drive mode below produces the second column,
                             // giving Val(cfg) and Val(App) from one view model.
@@ -399,9 +399,9 @@ namespace Syraren.Applications.ClearView.ViewModel {
                 }
             };
 
-            // GENERAL parameters are skipped here, so they appear only through paramNums.
+            // Ungrouped (Null) parameters are skipped here, so they appear only through paramNums.
             foreach (var group in groupDict) {
-                if (group.Key != ParamGroups.GENERAL) {
+                if (group.Key != ParamGroups.Null) {
                     stream.WriteLine(group.Value);
                 }
             }

@@ -65,14 +65,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Both drive flags are fixed at construction from the node ID. IsIpDrive also switches
             // ControlEnabled's required level and the rule used in GlobalTorqueLimitOverridden.
-            IsEtherDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.ChubynODE ||
-                           node.NodeID == sFndCLIWrapper.cliNodeIds.ChubynEIP;
-            IsIpDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.ChubynIP;
+            IsEtherDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC ||
+                           node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE;
+            IsIpDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP;
 
             // Only these three node IDs get torque view models. For any other node, every torque
             // property and private field below stays null, TorqueLimitOverrideActive stays false,
             // and no value handler is attached.
-            if (node.NodeID == sFndCLIWrapper.cliNodeIds.ChubynIP ||
+            if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP ||
                 node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_CS ||
                 node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_CP)
             {
@@ -110,7 +110,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 TorqueLimit = result.Item2;
 
                 // for IP drives, we need to display HW Limit
-                if (node.NodeID == sFndCLIWrapper.cliNodeIds.ChubynIP)
+                if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP)
                 {
                     // IP drives read their directional limits from the CS_NEG_TORQ_LIMIT and
                     // CS_POS_TORQ_LIMIT keys, while the other two node kinds use CS_NEG_TORQUE_LIM

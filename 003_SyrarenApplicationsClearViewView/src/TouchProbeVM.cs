@@ -267,8 +267,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes =>
 																new List<cliNodeIds>
 																{
-																	cliNodeIds.cliNodeRmdStepServo,
-																	cliNodeIds.cliNodeRmdClosedLoopStepper,
+																	cliNodeIds.NODEID_EC,
+																	cliNodeIds.NODEID_IP_NATIVE,
 																};
 
 		/// <summary>

@@ -58,15 +58,15 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Only the three listed node IDs pass unless the settings report a software developer;
 			// in that case other IDs get through, which is why the I/O hub check below can still
 			// be reached.
-			if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODE_AMP_MN_MC_Q &&
-				node.NodeID != sFndCLIWrapper.cliNodeIds.NODE_AMP_MN_MN_Q &&
-				node.NodeID != sFndCLIWrapper.cliNodeIds.NODE_AMP_MN_MC_IP &&
+			if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_EC &&
+				node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE &&
+				node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP &&
 				!settings.SoftwareDeveloper())
 			{
 				throw new NotSupportedException("Window not supported for non-EC/IP motors.");
 			}
 
-			if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODE_AMP_MN_IO_RS485)
+			if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB)
 			{
 				throw new NotSupportedException("Window not supported for I/O Hubs.");
 			}

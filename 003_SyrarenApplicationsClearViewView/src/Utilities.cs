@@ -298,7 +298,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <summary>
 		/// Skips the two node types named below. For other nodes whose NetWatchdog field is 1 and
 		/// which have a PR status bit field, it writes the one-byte value 32 to PR status. On a
-		/// network whose source is ADDRESSING_GLOBALSET, the write is done at CLEAR_DIAGNOSTIC
+		/// network whose source is DIAG_NET, the write is done at CLEAR_DIAGNOSTIC
 		/// access and the previous access level is restored afterwards. Any exception is swallowed.
 		/// </summary>
 		private void NetworkTree_ActiveNodeChanged( object? sender, EventArgs e )
@@ -308,8 +308,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 				var node = m_networkTree.ActiveNode;
 
 				if ( node is not null
-					&& ( node.NodeID != cliNodeIds.FN_NODETYPE_ASG_EIP_NATIVE )
-					&& ( node.NodeID != cliNodeIds.FN_NODETYPE_EC_STEPPER ) )     // EC Stepper does not have NetWatchdog
+					&& ( node.NodeID != cliNodeIds.NODEID_IP_NATIVE )
+					&& ( node.NodeID != cliNodeIds.NODEID_EC ) )     // EtherCAT drive does not have NetWatchdog
 				{
 					if ( node.TryGetField( ParameterKeys.WatchdogTime, "NetWatchdog", out var param )
 						&& param is not null && param.Value == 1 )
@@ -317,7 +317,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 						if ( node.TryGetBitFieldParam( ParameterKeys.PR_STATUS, out IBitFieldParam prStatus ) )
 						{
 							var source = m_networkTree.ActiveNetwork;
-							if ( source?.NetworkSource == cliNodeNetSource.ADDRESSING_GLOBALSET )
+							if ( source?.NetworkSource == cliNodeNetSource.DIAG_NET )
 							{
 								// Watchdog is set (1). Clear the watchdog bit in PR Status.
 								var accessLevel = node.NodeAccessLevel.Current;
@@ -558,24 +558,20 @@ namespace Syraren.Applications.ClearView.ViewModel
 						var name = "ClearPath System";
 						switch ( node.NodeID )
 						{
-							case cliNodeIds.FN_NODETYPE_ASG_EIP_NATIVE:
+							case cliNodeIds.NODEID_IP_NATIVE:
 								CheckFwAge( fwVersionParam, ClearView.Instance.VersionInfo.IpNativeMinFwVersion, ClearView.Instance.VersionInfo.IpNativeMaxFwVersion );
 								break;
-							case cliNodeIds.FN_NODETYPE_EC_STEPPER:
+							case cliNodeIds.NODEID_EC:
 								CheckFwAge( fwVersionParam, ClearView.Instance.VersionInfo.EcMinFwVersion, ClearView.Instance.VersionInfo.EcMaxFwVersion );
 								break;
-							case cliNodeIds.FN_NODETYPE_PACLOOP_ML:
-								CheckFwAge( fwVersionParam, ClearView.Instance.VersionInfo.MicroLoopMinFwVersion, ClearView.Instance.VersionInfo.MicroLoopMaxFwVersion );
-								name = "MicroLoop";
-								break;
-							case cliNodeIds.FN_NODETYPE_ASG_IP_SYNC:
+							case cliNodeIds.NODEID_IP:
 								CheckFwAge( fwVersionParam, ClearView.Instance.VersionInfo.IpMinFwVersion, ClearView.Instance.VersionInfo.IpMaxFwVersion );
 								CheckHwRev( node );
 								break;
-							case cliNodeIds.FN_NODETYPE_SCSTEPPER:
+							case cliNodeIds.NODEID_CS:
 								CheckFwAge( fwVersionParam, ClearView.Instance.VersionInfo.ScMinFwVersion, ClearView.Instance.VersionInfo.ScMaxFwVersion );
 								break;
-							case cliNodeIds.FN_NODETYPE_IO_EXPANDER:
+							case cliNodeIds.NODEID_IP_HUB:
 								CheckFwAge( fwVersionParam, ClearView.Instance.VersionInfo.IoHubMinFwVersion, ClearView.Instance.VersionInfo.IoHubMaxFwVersion );
 								name = "I/O Hub";
 								break;

@@ -139,7 +139,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			// Only the three node IDs listed may open this view unless the SoftwareDeveloper
 			// setting is on; any other node throws NotSupportedException.
 			if (node.NodeID != cliNodeIds.NODEID_EC &&
-			    node.NodeID != cliNodeIds.NodeTypeIdClearPathEcMdln &&
+			    node.NodeID != cliNodeIds.NODEID_IP_NATIVE &&
 				node.NodeID != cliNodeIds.NODEID_IP)
 				if (!settings.SoftwareDeveloper())
 					throw new NotSupportedException("Window not supported for non-EC/IP motors.");
@@ -420,7 +420,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 				switch (m_node.NodeID)
 				{
 					case cliNodeIds.NODEID_CS:
-					case cliNodeIds.ClearpathSdHb:
+					case cliNodeIds.NODEID_CP:
 						switch (OpModeValue)
 						{
 							case OperatingMode.StepAndDirection:
@@ -443,6 +443,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 						break;
 
 					case cliNodeIds.NODEID_EC:
+					case cliNodeIds.NODEID_IP_NATIVE:
 						// For the EtherDrive node types, an IO field value of 1 shows the line as
 						// an output; any other value, or a missing field, shows it as an input.
 						InputALabel = m_ecIoAState?.Value == 1 ? "Output A" : "Input A";
@@ -1181,7 +1182,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
         public IFieldVM IoBState { get; }
 
 		public bool IsEtherDrive => m_node.NodeID == cliNodeIds.NODEID_EC ||
-									m_node.NodeID == cliNodeIds.NodeTypeIdClearPathEcMdln;
+									m_node.NodeID == cliNodeIds.NODEID_IP_NATIVE;
 
 		private void AutobrakeMode_ValueChanged(object sender, ValueChangedEventArgs<uint> args)
 		{

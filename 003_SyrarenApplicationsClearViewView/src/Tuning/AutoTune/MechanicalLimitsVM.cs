@@ -20,7 +20,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 		/// <summary>
 		/// Get the node ids allowed for this sub view
 		/// </summary>
-		public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.iX2, cliNodeIds.iT2, cliNodeIds.iX6, cliNodeIds.iT6 };
+		public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP, cliNodeIds.NODEID_IP_NATIVE };
 
 		private RotationLimitation m_rotationLimited;
 		/// <summary>

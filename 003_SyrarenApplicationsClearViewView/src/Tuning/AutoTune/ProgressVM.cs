@@ -52,11 +52,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
          // Only these two node types get an op-mode parameter; for any other node opMode stays
          // null and the Run command skips writing it.
-         if (node.NodeID == sFndCLIWrapper.cliNodeIds.pNXPLUSEcatNode)
+         if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC)
          {
             node.TryGetParam(sFndCLIWrapper.ParameterKeys.OpMode_NXPL, out opMode);
          }
-         else if (node.NodeID == sFndCLIWrapper.cliNodeIds.pPXL2CANNode)
+         else if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE)
          {
             node.TryGetParam(sFndCLIWrapper.ParameterKeys.OpMode_PXL2, out opMode);
          }
@@ -90,7 +90,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
                // which also enables Next.
                if (LeaveTuning && DeveloperMode)
                {
-                  if (node.NodeID != sFndCLIWrapper.cliNodeIds.pPXLCANOpenNode)
+                  if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP)
                   {
                      m_fldOpMode?.ValueSetRequest(20u);
                   }

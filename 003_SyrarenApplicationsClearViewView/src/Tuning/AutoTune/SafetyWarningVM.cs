@@ -27,10 +27,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
       /// </summary>
       public IReadOnlyCollection<sFndCLIWrapper.cliNodeIds> AllowedNodes => new List<sFndCLIWrapper.cliNodeIds>
       {
-         sFndCLIWrapper.cliNodeIds.pMCLNode,
-         sFndCLIWrapper.cliNodeIds.pNXPLUSEcatNode,
-         sFndCLIWrapper.cliNodeIds.pPXLCANOpenNode,
-         sFndCLIWrapper.cliNodeIds.pPXL2CANNode
+         sFndCLIWrapper.cliNodeIds.NODEID_CS,
+         sFndCLIWrapper.cliNodeIds.NODEID_EC,
+         sFndCLIWrapper.cliNodeIds.NODEID_IP,
+         sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE
       };
 
       public bool SafetyWarningAcknowledged

@@ -59,10 +59,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
       public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
       {
-         cliNodeIds.pMCLNode,
-         cliNodeIds.pNXPLUSEcatNode,
-         cliNodeIds.pPXLCANOpenNode,
-         cliNodeIds.pPXL2CANNode
+         cliNodeIds.NODEID_CS,
+         cliNodeIds.NODEID_EC,
+         cliNodeIds.NODEID_IP,
+         cliNodeIds.NODEID_IP_NATIVE
       };
 
       public IParameterVM MaxVelocity { get; set; }
