@@ -93,7 +93,7 @@ namespace sFnd
             PJerkDelay = 55, PStopDecel = 102, PCapturedPos = 416, PCapturedHiRes = 417, PRmsTc = 25,
             PNegRelaxTc = 83, PNegTrq = 80, PPosRelaxTc = 84, PPosTrq = 81, PStatusFall = 179, PAttnMask = 182,
             PWarnMask = 177, PAlertMask = 184, PAttnMaskDriver = 411, PFirmwareId = 0,
-            PEsmState = 523, PIpAddressDfu = 531, PNetMaskDfu = 532, PGatewayDfu = 533, PDhcpDfu = 558;
+            PEsmState = 523, POptionRegister = 62, PIpAddressDfu = 531, PNetMaskDfu = 532, PGatewayDfu = 533, PDhcpDfu = 558;
         /// <summary>Status register bits, at the places the drive has them.</summary>
         public const ulong StWarning = 1UL << 0, StNotReady = 1UL << 2, StMoveBufAvail = 1UL << 3, StReady = 1UL << 4,
             StAlert = 1UL << 6, StNodeStopped = 1UL << 10, StHoming = 1UL << 12, StEnabled = 1UL << 15, StMoveDone = 1UL << 17,
@@ -954,6 +954,9 @@ namespace sFnd
                 for (int i = 0; i < Sim.AsmO2TSize; i++) d->AsmO2T[i] = 0;
                 // An IP hub ships taking its address by DHCP; nothing else is set until the user stores it.
                 d->Params[Sim.PDhcpDfu] = NodeId == Sim.IdIpHub ? 1 : 0;
+                // The IP hub is the restricted-I/O model (option register bit 6, RestrictedIO): digital
+                // I/O only, without the analog and PWM parameters the wrapper does not name.
+                d->Params[Sim.POptionRegister] = NodeId == Sim.IdIpHub ? 1 << 6 : 0;
                 // The EtherCAT drive reports pre-operational (2), where its dictionary can be written.
                 d->Params[Sim.PEsmState] = NodeId == Sim.IdEc ? 2 : 0;
                 d->NetAddress = d->NetGateway = d->NetMask = 0;

@@ -1,12 +1,14 @@
 /*
  * Tests of the model's I/O jobs on the device stand-in: a point of the I/O hub on the third port,
- * as the hub node builds its I/O control, set to a digital output and driven on; a brake point of
- * the first motor's I/O control set to prevent motion, which sets that brake output of the port.
+ * as the hub node builds its I/O control, set to a digital output and driven on; the hub's option
+ * register, read with the hub's own fields (the motors available); a brake point of the first
+ * motor's I/O control set to prevent motion, which sets that brake output of the port.
  */
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.IpHubControl;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.Io;
+using Syraren.Applications.ClearView.Model.Parameters;
 using Xunit;
 
 namespace Model.Tests
@@ -31,6 +33,19 @@ namespace Model.Tests
             cliIInfoEx hubInfo = m_net.Manager.Ports(2).Nodes(0).Info.Ex;
             Assert.Equal((double)IOConfigNumber.enPushPullDigitalOut, ((long)hubInfo.Parameter((uint)ParameterKeys.kIoModes0) >> 12) & 0xF);
             Assert.Equal(1, ((long)hubInfo.Parameter((uint)ParameterKeys.kIoPoint1) >> 3) & 1);
+        }
+
+        [Fact]
+        public void HubOptionRegister_ReadsTheMotorsAvailable()
+        {
+            INode hub = m_net.Ports[2].Nodes.First();
+            m_net.Manager.Ports(2).Nodes(0).Info.Ex.Parameter((uint)ParameterKeys.OptionRegister, 3 << 16);
+
+            Assert.True(hub.TryGetBitFieldParam(ParameterKeys.OptionRegister, out INodeBitFieldParam options));
+            options.Refresh();
+
+            Assert.True(options.TryGetField("MotorsAvail", out IParamField motorsAvail));
+            Assert.Equal(3u, motorsAvail.Value);
         }
 
         [Fact]

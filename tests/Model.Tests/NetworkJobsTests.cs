@@ -6,7 +6,7 @@
  * the manager's network-changed handler makes it do, which builds the nodes through NodeFactory.
  * The stand-in's first port holds two ClearPath-SC motors; its third port holds an I/O hub, an
  * EtherCAT drive, an EtherNet/IP native drive and an EtherNet/IP drive. On the nodes built:
- * enable, enable on every node once the active node has full access, a relative move, a node
+ * enable, enable on every drive once the active node has full access, a relative move, a node
  * reset, configuration save and load, and the hub's net settings and assemblies. The port also
  * writes its trace and hub dump files, and the message window log is saved as text.
  */
@@ -166,9 +166,19 @@ namespace Model.Tests
                 enable?.Dispose();
             }
 
+            // The I/O hub has no enable (its command is a placeholder that cannot execute); the
+            // EtherNet/IP native drive's enable request is the first bit of its controlword.
             for (int p = 0; p < 3; p++)
                 for (int n = 0; n < m_ports[p].Nodes.Count(); n++)
-                    Assert.True(m_mgr.Ports(p).Nodes(n).EnableReq(), $"port {p} node {n}");
+                {
+                    cliINode node = m_mgr.Ports(p).Nodes(n);
+                    if (node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_HUB)
+                        continue;
+                    bool requested = node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE
+                        ? ((long)node.Info.Ex.Parameter((uint)ParameterKeys.PNID_IP_CONTROLWORD) & 1) != 0
+                        : node.EnableReq();
+                    Assert.True(requested, $"port {p} node {n}");
+                }
         }
 
         [Fact]

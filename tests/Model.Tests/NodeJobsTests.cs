@@ -2,8 +2,9 @@
  * Tests of the model's node jobs on the device stand-in, on the first motor as the program builds
  * it: clearing alerts, reading and clearing the alert history, restoring the tuning and factory defaults,
  * changing the diagnostic access level, and the raw command tool; the EtherCAT drive's EEPROM
- * written from a file and read back; a warm reset of the first port's network; and the RAS time
- * chosen through the node's RAS manager.
+ * written from a file and read back; a warm reset of the first port's network; the RAS time
+ * chosen through the node's RAS manager; and the I/O hub's alert time, which its hardware platform
+ * gives in whole seconds.
  */
 extern alias sFndNative;
 using sFndCLIWrapper;
@@ -138,6 +139,16 @@ namespace Model.Tests
 
             Assert.Equal(time, ras.SelectedRASTime);
             Assert.NotEqual(0, m_net.CliNode.Info.Ex.Parameter((uint)ParameterKeys.CmdTuneRegister));
+        }
+
+        [Fact]
+        public void HubAlertTime_IsGivenInWholeSeconds()
+        {
+            INode hub = m_net.Ports[2].Nodes.First();
+
+            var alert = new ErrorObject(hub, 0, 10, 100);
+
+            Assert.Equal("0d 00:01:30 ago", alert.ErrorTime);
         }
     }
 }

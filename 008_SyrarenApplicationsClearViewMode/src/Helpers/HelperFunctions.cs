@@ -149,14 +149,14 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// <returns><c>true</c> if the node has ip sync hardware; otherwise, <c>false</c>.</returns>
         public static bool HasIpSyncHardware(INode node, cliNodeIds? nodeId = null)
         {
-            // nodeId replaces node.NodeID only for the IPort check; the revision lookups always
+            // nodeId replaces node.NodeID only for the IP node check; the revision lookups always
             // read the node itself.
             if (nodeId == null)
             {
                 nodeId = node.NodeID;
             }
 
-            if (nodeId != cliNodeIds.IPort)
+            if (nodeId != cliNodeIds.NODEID_IP)
             {
                 return false;
             }
@@ -291,9 +291,9 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// <remarks>The multisync actually looks correct by this logic - varibale energy is just equivalent to hub group no motion in the api.</remarks>
         public static bool IsAdvanced(cliNodeIds nodeId, cliIInfo._nodeTypes nodeType)
         {
-            // True for every node that is not a Hub, and for a Hub only when its node type is
-            // Multisync.
-            return nodeId != cliNodeIds.NODEID_IP_HUB || nodeType == cliIInfo._nodeTypes.Multisync;
+            // True for every node that is not the I/O hub, and for the hub only when its node type
+            // is the advanced ClearPath-SC type.
+            return nodeId != cliNodeIds.NODEID_IP_HUB || nodeType == cliIInfo._nodeTypes.CLEARPATH_SC_ADV;
         }
     }
 }

@@ -57,10 +57,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 			// Time since the error occurred.
 			double sinceTime = timeNow - timestamp;
 
-			// timestamp is promoted to double before subtracting; ClearLink hardware uses the hub
+			// timestamp is promoted to double before subtracting; I/O hub hardware uses the hub
 			// timestamp format, and all other platforms use the general one, with " ago" appended
 			// in both cases.
-			ErrorTime = (node.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.ClearLink
+			ErrorTime = (node.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_IP_HUB
 				? HelperFunctions.FormatHubTimeStamp(sinceTime)
 				: HelperFunctions.FormatTimeStamp(sinceTime)) + " ago";
 		}
@@ -78,10 +78,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 			// to the generic table.
 			AlertStrings alertStrings = node.NodeID switch
 			{
-				sFndCLIWrapper.cliNodeIds.MicroLoopNode => MlAlertStrings.Instance,
 				sFndCLIWrapper.cliNodeIds.NODEID_EC => EcAlertStrings.Instance,
-				sFndCLIWrapper.cliNodeIds.NODEID_CS => IpNativeAlertStrings.Instance,
-				sFndCLIWrapper.cliNodeIds.NODEID_CP => IpAlertStrings.Instance,
+				sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE => IpNativeAlertStrings.Instance,
+				sFndCLIWrapper.cliNodeIds.NODEID_IP => IpAlertStrings.Instance,
 				sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB => IpHubAlertStrings.Instance,
 				_ => AlertStrings.Instance
 			};

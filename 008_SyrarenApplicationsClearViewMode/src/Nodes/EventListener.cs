@@ -67,10 +67,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 
 				AlertStrings alertStrings = m_nodeID switch
 				{
-					cliNodeIds.MicroLoopNode => MlAlertStrings.Instance,
 					cliNodeIds.NODEID_EC => EcAlertStrings.Instance,
-					cliNodeIds.NODEID_CS => IpNativeAlertStrings.Instance,
-					cliNodeIds.NODEID_CP => IpAlertStrings.Instance,
+					cliNodeIds.NODEID_IP_NATIVE => IpNativeAlertStrings.Instance,
+					cliNodeIds.NODEID_IP => IpAlertStrings.Instance,
 					cliNodeIds.NODEID_IP_HUB => IpHubAlertStrings.Instance,
 					_ => AlertStrings.Instance
 				};

@@ -273,7 +273,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
 		public sFndCLIWrapper.ParamGroups ParamGroup => sFndCLIWrapper.ParamGroups.IOInfo;
 
-		public sFndCLIWrapper.ParamTypes ParamType => sFndCLIWrapper.ParamTypes.paramTypeBytes;
+		public sFndCLIWrapper.ParamTypes ParamType => sFndCLIWrapper.ParamTypes.NonVolatile;
 
 		public uint Size => 4;
 

@@ -97,7 +97,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         public override ParamTypes ParamType
         {
-            get { return ParamTypes.CUSTOMPARAM_VELFILT; }
+            get { return ParamTypes.RealTime; }
         }
     }
 

@@ -1,6 +1,6 @@
 /*
  * Refreshes one node. At construction it builds two lists: every selected node parameter, all
- * EtherCAT parameters and a write-access ActionRefresher; and the read-thread subset of these.
+ * EtherCAT parameters and a write-access ActionRefresher; and the real-time subset of these.
  * Full passes walk the first list and normal passes walk the subset. It halts when its token is
  * cancelled or the node is disposed.
  */
@@ -38,16 +38,14 @@ namespace Syraren.Applications.ClearView.Model.Polling
 				var rtList = new List<IRefresher>();
 				foreach (INodeParameterBase parameter in Node.NodeParameters)
 				{
-					// && binds tighter than ||: a parameter is kept if it has the READ_THREAD
-					// flag, or if its type is not exactly PARAM_INTERNAL_USE and it lacks the
-					// EZIQ_PORT_QUERYABLE flag.
+					// A parameter is kept if it has the RealTime flag, or if its type is not exactly
+					// Advanced.
 					if ((parameter.ParamType & sFnd.ParamTypes.RealTime) != 0
-					    || parameter.ParamType != sFnd.ParamTypes.Advanced
-					    && (parameter.ParamType & sFnd.ParamTypes.EZIQ_PORT_QUERYABLE) == 0)
+					    || parameter.ParamType != sFnd.ParamTypes.Advanced)
 					{
 						var nopr = new NodeParamRefresher(Node, parameter, cancellationToken);
 						list.Add(nopr);
-						// Only READ_THREAD parameters are also polled on normal passes; the rest
+						// Only RealTime parameters are also polled on normal passes; the rest
 						// are read only on full passes.
 						if ((parameter.ParamType & sFnd.ParamTypes.RealTime) != 0)
 						{

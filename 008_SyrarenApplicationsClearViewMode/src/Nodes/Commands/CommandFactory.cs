@@ -1,10 +1,10 @@
 /*
  * Builds the command object for a requested key, matched to the kind of node it will drive. Each
- * call reads the node's ID, decides whether it is a power supply or one EtherCAT drive type, and
+ * call reads the node's ID, decides whether it is the I/O hub or the EtherNet/IP native drive, and
  * returns a new command wired to the node's motion, status or port, sharing the access level and
- * parameter table held here. Power supply nodes get placeholder commands for motion features, and
- * keys a node cannot serve give null. The generic overloads reuse the same switch and give null
- * when the built command does not implement the requested interface.
+ * parameter table held here. The I/O hub, which has no motion, gets placeholder commands for
+ * motion features, and keys a node cannot serve give null. The generic overloads reuse the same
+ * switch and give null when the built command does not implement the requested interface.
  */
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Helpers;
@@ -47,9 +47,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
 		public INodeCommand? TryGetCommand(CommandKey key, long mode)
 		{
-			// The node kind is read again on every call rather than stored at construction.
-			bool nodeIsEtherCAT = this.m_node.Info.Ex.NodeID == cliNodeIds.NODE_ELITE_CAPABLE_LEAN_CORE_55_ETHERCAT;
-			bool nodeIsPower = this.m_node.Info.Ex.NodeID == cliNodeIds.NODE_POWER_SUPPLY_5_20_59_DC;
+			// The node kind is read again on every call rather than stored at construction. The
+			// "power" node is the I/O hub, the one node without motion.
+			bool nodeIsIpNative = this.m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
+			bool nodeIsPower = this.m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_HUB;
 
 			switch (key)
 			{
@@ -66,13 +67,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 					return nodeIsPower ? new EmptyCommand(this.m_node, false) : new StopStatusClear(this.m_node.Motion, this.m_accessLevel);
 				case CommandKey.ExceptionsClear:
 					// On a drive, exception clearing combines stop-status clearing with alert
-					// clearing in one compound command; a power supply has only alerts, so
+					// clearing in one compound command; the hub has only alerts, so
 					// AlertsClear alone serves it.
 					return nodeIsPower ? new AlertsClear(this.m_node.Status, this.m_accessLevel) : new ExceptionsClear(new StopStatusClear(this.m_node.Motion, this.m_accessLevel), new AlertsClear(this.m_node.Status, this.m_accessLevel));
 				case CommandKey.ExceptionHistoryClear:
 					return new ExceptionHistoryClear(this.m_node, this.m_accessLevel);
 				case CommandKey.EStop:
-					// The power supply placeholder for E-stop is built able to execute, unlike the
+					// The hub's placeholder for E-stop is built able to execute, unlike the
 					// other placeholders here, so E-stop on that node still runs and raises the
 					// placeholder's events.
 					return nodeIsPower ? new EmptyCommand(this.m_node, true) : new EStop(new SimpleMotions.SimpleMotion(this.m_node.Motion));
@@ -81,22 +82,22 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 					{
 						return new EmptyCommand(this.m_node, false);
 					}
-					// The EtherCAT drive keeps the enable request in its settings-flags register
+					// The EtherNet/IP native drive keeps the enable request in its controlword
 					// and builds the toggle with the TUNING restriction; other drives use the
 					// priority enable register with no restriction.
-					return nodeIsEtherCAT ? FieldToggleGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldToggleGenerate(this.m_paramTable, ParameterKeys.OutputRegister, "EnableReq");
+					return nodeIsIpNative ? FieldToggleGenerate(this.m_paramTable, ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request", cliNodeAccessLevel.TUNE) : FieldToggleGenerate(this.m_paramTable, ParameterKeys.OutputRegister, "EnableReq");
 				case CommandKey.EnableRequestSet:
 					if (nodeIsPower)
 					{
 						return new EmptyCommand(this.m_node, false);
 					}
-					return nodeIsEtherCAT ? FieldSetGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldSetGenerate(this.m_paramTable, ParameterKeys.OutputRegister, "EnableReq");
+					return nodeIsIpNative ? FieldSetGenerate(this.m_paramTable, ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request", cliNodeAccessLevel.TUNE) : FieldSetGenerate(this.m_paramTable, ParameterKeys.OutputRegister, "EnableReq");
 				case CommandKey.EnableRequestClear:
 					if (nodeIsPower)
 					{
 						return new EmptyCommand(this.m_node, false);
 					}
-					return nodeIsEtherCAT ? FieldClearGenerate(this.m_paramTable, ParameterKeys.PARAM_ECLASS50_SETTINGS_FLAGS, "Enable Request", cliNodeAccessLevel.TUNE) : FieldClearGenerate(this.m_paramTable, ParameterKeys.OutputRegister, "EnableReq");
+					return nodeIsIpNative ? FieldClearGenerate(this.m_paramTable, ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request", cliNodeAccessLevel.TUNE) : FieldClearGenerate(this.m_paramTable, ParameterKeys.OutputRegister, "EnableReq");
 				case CommandKey.CmdTool:
 					return new CmdTool(this.m_node);
 				case CommandKey.PositionZero:
@@ -121,7 +122,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 					return nodeIsPower ? new EmptyCommand(this.m_node, false) : new SetAsHome(this.m_paramTable, new SimpleMotions.SimpleMotion(this.m_node.Motion), this.m_accessLevel);
 				case CommandKey.ReadEeprom:
 					// EEPROM commands are built only for the EClass50 EtherCAT node ID; any other
-					// drive gets null, while a power supply still gets a placeholder.
+					// drive gets null, while the hub still gets a placeholder.
 					return nodeIsPower ? new EmptyCommand(this.m_node, false) : (this.m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC ? new ReadEeprom(this.m_node, this.m_accessLevel) : null);
 				case CommandKey.WriteEeprom:
 					return nodeIsPower ? new EmptyCommand(this.m_node, false) : (this.m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC ? new WriteEeprom(this.m_node, this.m_accessLevel) : null);
@@ -165,13 +166,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 				&& statusRTParam.TryGetField("Homing", out IParamField? homingField)
 				&& statusRTParam.TryGetField("MoveBufAvail", out IParamField? moveBufAvailField))
 			{
-				// JogStart receives null for this register on any node ID other than the two
-				// EtherCAT ones checked below.
+				// JogStart receives null for this register on any node ID other than the EtherCAT
+				// and EtherNet/IP native drives checked below.
 				IParameter<uint>? eCATStatusReg = null;
 				if (nodeID == cliNodeIds.NODEID_EC)
 				{
 					paramTable.TryGetParam<uint>(ParameterKeys.STATUS_PPLUS, out eCATStatusReg);
-				} else if (nodeID == cliNodeIds.NODE_ELITE_CAPABLE_LEAN_CORE_55_ETHERCAT)
+				} else if (nodeID == cliNodeIds.NODEID_IP_NATIVE)
 				{
 					paramTable.TryGetParam<uint>(ParameterKeys.STATUS_EPLUS, out eCATStatusReg);
 				}

@@ -1,7 +1,7 @@
 /*
  * Restores a node's factory defaults and then checks that the drive came back with usable gains.
- * The constructor looks up an NV-modified flag, four gain parameters (skipped for two node ID
- * families) and several status-register fields. Execute refreshes the status register and returns
+ * The constructor looks up an NV-modified flag, four gain parameters (skipped for the I/O hub)
+ * and several status-register fields. Execute refreshes the status register and returns
  * silently if the node is enabled. Otherwise it saves the diagnostic access level, runs the
  * restore, requests that level again, clears the NV-modified flag, and reports failures through a
  * logged message box. Executed is raised whenever the restore was attempted.
@@ -54,10 +54,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             m_cliNode = node;
             paramTable.TryGetParamBase(sFnd.ParameterKeys.NvModified, out m_nvModified);
             m_accessLevel = accessLevel;
-            // Gain parameters are looked up only for nodes outside these two ID families; for
-            // those two, the gain fields stay null.
-            if (m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.DESKTOP_MOTIONKIT_NODEIDS &&
-                m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.STX_4_AXIS_STEPPER_NODEIDS)
+            // Gain parameters are looked up only for nodes other than the I/O hub; for the hub,
+            // the gain fields stay null.
+            if (m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.NODEID_IP_HUB)
             {
                 paramTable.TryGetParamBase(sFnd.ParameterKeys.Kv, out m_kv);
                 paramTable.TryGetParamBase(sFnd.ParameterKeys.Kfv, out m_kfv);
@@ -103,11 +102,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         [System.Diagnostics.CodeAnalysis.MemberNotNullWhen(true, nameof(m_kv), nameof(m_kfv), nameof(m_knv), nameof(m_kii))]
         public bool CanExecute()
         {
-            // Starts true so that the two excluded node families pass on access level alone; every
-            // other node also needs all four gains.
+            // Starts true so that the hub passes on access level alone; every other node also
+            // needs all four gains.
             bool analogExists = true;
-            if (m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.DESKTOP_MOTIONKIT_NODEIDS &&
-                m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.STX_4_AXIS_STEPPER_NODEIDS)
+            if (m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.NODEID_IP_HUB)
             {
                 analogExists &= m_kv is not null && m_kfv is not null && m_knv is not null && m_kii is not null;
             }
@@ -125,16 +123,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
             string errorMessage = string.Empty;
             // Refreshed first so the blocking test below uses the register's current contents. For
-            // every node other than the four-axis stepper ID, the run is blocked when the Enabled
-            // field equals 1; for that stepper, it is blocked when any of the four motor-status
-            // fields equals 2. A null field compares unequal, so a missing field never blocks. A
-            // blocked run returns with no error message and no Executed.
+            // every node other than the I/O hub, the run is blocked when the Enabled field equals
+            // 1; for the hub, it is blocked when any of the four motor-status fields equals 2. A
+            // null field compares unequal, so a missing field never blocks. A blocked run returns
+            // with no error message and no Executed.
             m_statusReg?.Refresh();
 
             // If Enabled bit field is true, executing this will cause an exception to be thrown. This way we don't
             // do that.
-            // Motion kit's don't have an Enabled bit field, so if we are in a motion kit we have to set a different condition.
-            if (m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.STX_4_AXIS_STEPPER_NODEIDS ?
+            // The I/O hub doesn't have an Enabled bit field, so for the hub we have to set a different condition.
+            if (m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.NODEID_IP_HUB ?
                 m_enabled?.Value == 1 :
                 m_mtr0Status?.Value == 2 || m_mtr1Status?.Value == 2 || m_mtr2Status?.Value == 2 || m_mtr3Status?.Value == 2)
             {
@@ -176,17 +174,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             }
 
             //Need to catch the case where parameters weren't loaded from the file but were loaded from elsewhere
-            if (m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.DESKTOP_MOTIONKIT_NODEIDS &&
-                m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.STX_4_AXIS_STEPPER_NODEIDS &&
+            if (m_cliNode.Info.Ex.NodeID != sFnd.cliNodeIds.NODEID_IP_HUB &&
                 m_cliNode.Info.Ex.Parameter((uint)m_kv.DriveParamIndex()) == 0 &&
                 m_cliNode.Info.Ex.Parameter((uint)m_kfv.DriveParamIndex()) == 0 &&
                 m_cliNode.Info.Ex.Parameter((uint)m_knv.DriveParamIndex()) == 0 &&
                 m_cliNode.Info.Ex.Parameter((uint)m_kii.DriveParamIndex()) == 0 && errorMessage == string.Empty)
             {
-                // Reached only for nodes outside the two excluded families, when all four gains
-                // read 0 from the node and no restore error was already shown, so at most one
-                // message box appears per run. The node ID tests come first, so the gain fields,
-                // which are null for excluded nodes, are never dereferenced for them.
+                // Reached only for nodes other than the hub, when all four gains read 0 from the
+                // node and no restore error was already shown, so at most one message box appears
+                // per run. The node ID test comes first, so the gain fields, which are null for
+                // the hub, are never dereferenced for it.
                 errorMessage = "There was an issue while loading factory defaults. Please Reinstall ClearView then try again.";
                 Dispatcher.CurrentDispatcher.Invoke(new Action<string>(DisplayErrorMessage), errorMessage);
             }

@@ -29,12 +29,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
         /// </summary>
         public BrakeIoControl(cliIBrakeControl brakeControl, cliNodeNetSource netSource, cliNodeIds nodeID)
         {
-            // Set availability - only servos on the hub's application network.
+            // Set availability - only servos on the hub's application network. The EtherCAT,
+            // EtherNet/IP native and EtherNet/IP drives have I/O controls of their own.
             Available =
                 netSource == cliNodeNetSource.APP_NET &&
-                (nodeID != cliNodeIds.NODE_MSP_MOTION &&
-                 nodeID != cliNodeIds.NODE_AUXILIARY_IO &&
-                 nodeID != cliNodeIds.NODE_SMARTMOTORQ);
+                (nodeID != cliNodeIds.NODEID_EC &&
+                 nodeID != cliNodeIds.NODEID_IP_NATIVE &&
+                 nodeID != cliNodeIds.NODEID_IP);
 
             // if the control is available, create accessors
             if (Available)

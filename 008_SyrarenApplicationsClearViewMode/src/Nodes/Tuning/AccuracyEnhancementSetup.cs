@@ -337,14 +337,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             // fill in parameter pointers to member variables
             m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.EncoderResolution, out IParameter<int>? encRes);
 
-            /////For P-E/DS stage
-            if ((m_node.Info.NodeType() == cliIInfo._nodeTypes.NODE_TYPE_STEPPER_P_E) || ((m_node.Info.NodeType() == cliIInfo._nodeTypes.NODE_TYPE_STEPPER_DS)))
+            /////For ClearPath-SC nodes
+            if ((m_node.Info.NodeType() == cliIInfo._nodeTypes.CLEARPATH_SC) || ((m_node.Info.NodeType() == cliIInfo._nodeTypes.CLEARPATH_SC_ADV)))
             {
                 // Use the encoder density when no encoder resolution is available
                 if (encRes == null)
                 {
-                    // A missing resolution falls back to encoder density only on stepper P-E and
-                    // DS nodes; on other nodes it makes the check below throw.
+                    // A missing resolution falls back to encoder density only on ClearPath-SC and
+                    // ClearPath-SC advanced nodes; on other nodes it makes the check below throw.
                     m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.EncoderDensity, out encRes);
                 }
             }

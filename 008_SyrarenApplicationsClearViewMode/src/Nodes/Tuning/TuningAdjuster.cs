@@ -135,7 +135,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             IBitFieldParam misc = TestAndGetBitFieldParam(paramTable, ParameterKeys.OptionRegister);
             m_hwPlatform = TestAndGetField(misc, "HwPlatform");
 
-            // The flag passed is true only for ClearView or ClearLink node IDs.
+            // The flag passed is true only for the EtherCAT and EtherNet/IP node IDs.
             m_trqTunings = new TorqueTuningDB((m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC) || (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP));
 
             IBitFieldParam trackingControl = TestAndGetBitFieldParam(paramTable, ParameterKeys.ConfigTune);
@@ -348,7 +348,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         // adjust logic based on servo type
         private void NodeTypeSpecificSetup()
         {
-            // Only the ClearView and ClearLink node types are accepted. The model string must
+            // Only the ClearPath-SC and ClearPath-SC advanced node types are accepted. The model string must
             // split on '-' into at least three tokens, from which PartNumberParser builds the core
             // key, power level and SK flag used for the lookup.
             string modelKey;

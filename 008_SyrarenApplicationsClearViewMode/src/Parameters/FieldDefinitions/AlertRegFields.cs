@@ -1,6 +1,6 @@
 /*
  * Builds the ordered list of bit fields for a node's alert register and picks one of two layouts
- * from the node's ID: a 16-bit layout for the IPM ID and a 96-bit layout for every other ID.
+ * from the node's ID: a 16-bit layout for the I/O hub and a 96-bit layout for every other ID.
  * GetFields reads the node given to the constructor each time it runs, so the list follows the
  * node's info at call time. In the long layout, two labels also change for the ML and CPX IDs.
  * Every entry is a one-bit flag with the OnOff state and its own predicate from ShowIfNonZero,
@@ -59,14 +59,14 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
             // it holds because collection initializer entries are evaluated top to bottom, so the
             // initial call must stay first in each list.
             BitVector32.Section section;
-            // The IPM ID selects sixteen flags at bits 0 to 15, and any other ID, ML and CPX
+            // The I/O hub's ID selects sixteen flags at bits 0 to 15, and any other ID, ML and CPX
             // included, gets flags 0 to 95. The same index means different things in the two
-            // layouts: bit 0 is UnitRequiresRepair for IPM but FwSelfTest otherwise. Any reading
+            // layouts: bit 0 is UnitRequiresRepair for the hub but FwSelfTest otherwise. Any reading
             // of a flag by position must therefore know which list the node received. The long
             // list calls CreateInitialField again at bits 32 and 64. This starts a fresh section
             // chain for each 32-bit word, since a BitVector32 holds only 32 bits.
-            return (m_node.Info.Ex.NodeID == cliNodeIds.IPM)
-                // Interact+ Motor
+            return (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_HUB)
+                // I/O hub
                 ? new List<FieldDefinition>()
                 {
                     IRegisterFields.CreateInitialField(out section, "UnitRequiresRepair", 0, 1, ShowIfNonZero(), FieldState.OnOff),

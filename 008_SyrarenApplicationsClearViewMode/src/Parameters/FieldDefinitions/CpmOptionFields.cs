@@ -1,9 +1,8 @@
 /*
  * Builds the bit-field layout of a node's option register, choosing the layout from the ID of the
- * node given at construction. A node reporting cliNodeId75Watt gets its own list covering bits 0
- * to 30, with several unnamed fields. Every other node gets a shared block for bits 0 to 15, then
- * a block at bits 16 to 18 that differs for cliNodeId100Watt, then a shared tail for bits 19 to
- * 30. GetFields reads the node ID on every call, so the layout follows the node's current ID.
+ * node given at construction. The I/O hub gets its own list covering bits 0 to 30, with several
+ * unnamed fields. Every other node gets a shared block for bits 0 to 15, then a block at bits 16
+ * to 18 that differs for the EtherNet/IP drive, then a shared tail for bits 19 to 30. GetFields reads the node ID on every call, so the layout follows the node's current ID.
  */
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -39,10 +38,10 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
             BitVector32.Section temp;
 	    List<FieldDefinition> fieldDefinitions = new List<FieldDefinition>();
 	    
-	    // The 75Watt layout is a separate list rather than a patch of the shared one, because bits
+	    // The hub's layout is a separate list rather than a patch of the shared one, because bits
 	    // 0 to 3 here form one unnamed 4-bit field where the other layout has four named 1-bit
 	    // fields.
-	    if (m_node.Info.Ex.NodeID == cliNodeIds.cliNodeId75Watt) {
+	    if (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_HUB) {
                  fieldDefinitions.AddRange(new List<FieldDefinition> {
                     CreateInitialField(out temp, null, 0, 4, null, FieldState.OnOff),
                     CreateField(ref temp, "Product", 4, 2, null, FieldState.Product),
@@ -81,7 +80,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 
                 // Both branches cover exactly bits 16 to 18, three 1-bit flags or one 3-bit
                 // RASGroup, so the shared tail that starts at bit 19 lines up either way.
-                if (m_node.Info.Ex.NodeID == cliNodeIds.cliNodeId100Watt)
+                if (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP)
                 {
                     fieldDefinitions.AddRange(new List<FieldDefinition>
                     {

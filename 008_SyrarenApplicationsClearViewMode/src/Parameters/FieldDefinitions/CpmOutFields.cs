@@ -1,7 +1,7 @@
 /*
- * Builds the layout of a node's output register, made only of 1-bit flags. A node reporting
- * cliNodeId100Watt gets bits 0 to 10, mostly unnamed, with IOHubConnection at bit 10; every other
- * node gets bits 0 to 15, ending with the limit-hit flags. Several bits carry a predicate from
+ * Builds the layout of a node's output register, made only of 1-bit flags. The EtherNet/IP drive,
+ * which is connected through the I/O hub, gets bits 0 to 10, mostly unnamed, with IOHubConnection
+ * at bit 10; every other node gets bits 0 to 15, ending with the limit-hit flags. Several bits carry a predicate from
  * ShowIfIsAdvanced, which asks HelperFunctions.IsAdvanced about the node's ID and type instead of
  * looking at the bit.
  */
@@ -42,15 +42,16 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 
         public IReadOnlyList<FieldDefinition> GetFields()
         {
-            // s750 only blanks the EnableReq name at bit 2; the bit stays listed so the fields
-            // after it keep their positions.
-            var s750 = m_node.Info.Ex.NodeID == cliNodeIds.cliNodeId750Watt;
+            // s750 (the EtherNet/IP native drive, whose enable request is in its controlword) only
+            // blanks the EnableReq name at bit 2; the bit stays listed so the fields after it
+            // keep their positions.
+            var s750 = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
             // Threaded through every call by out and then ref, so entries stay in bit order.
             BitVector32.Section temp;
 	    
 	    // This layout stops at bit 10 and names that bit IOHubConnection with ZeroOne, where the
 	    // general layout leaves bit 10 unnamed and continues to bit 15.
-	    if (m_node.Info.Ex.NodeID == cliNodeIds.cliNodeId100Watt) {
+	    if (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP) {
                 return new List<FieldDefinition>
 	        {
                     CreateInitialField(out temp, null, 0, 1, null, FieldState.OnOff),

@@ -27,7 +27,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         {
             bool isPulseInOut = m_node.Info.Ex.HardwarePlatform == cliMNOptionReg._hwPlatforms.PULSE_IN_OUT;
             bool isIpNative = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
-            bool isEcM = m_node.Info.Ex.NodeID == cliNodeIds.ECM;
+            bool isEcM = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC;
             // Where the name depends on platform or node ID, ShowIfNonZero is still passed, so a
             // null name there does not fall back to the always-hidden default. The unnamed 3-bit
             // entry at bit 2 spans bits 2 to 4, which keeps Volts-Q Cmd Mode at bit 5.

@@ -18,9 +18,9 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 
         public IReadOnlyList<FieldDefinition> GetFields()
         {
-            // Treats both the DIGITAL and the IPNATIVE node IDs as digital. For either one, bit 16
-            // gets a null name and the default predicate hides it.
-            bool isDigital = m_node.Info.Ex.NodeID == cliNodeIds.DIGITAL || m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
+            // Treats the EtherNet/IP native node ID as digital. For it, bit 16 gets a null name and
+            // the default predicate hides it.
+            bool isDigital = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
             // Bits 9 to 15 must each be declared, named or not, because CreateField checks that
             // every lsb follows the previous section. Dropping them would make bit 16 fail that
             // check.

@@ -43,9 +43,9 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
             BitVector32.Section bits;
 
             // Note that TEKSM statues is the same on 934 as XPSMC (sFND) and TPIO
-            if (m_node.Info.Ex.NodeID == cliNodeIds.TEKSM)
+            if (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_HUB)
             {
-                // TEKSM nodes get a 40-bit layout with OnOff flags and four 2-bit MotorStatus
+                // The I/O hub gets a 40-bit layout with OnOff flags and four 2-bit MotorStatus
                 // fields. A BitVector32 holds only 32 bits, so bits 0–31 form the first chain, and
                 // the entry at bit 32 restarts with CreateInitialField for the link error and
                 // timeout flags at 32–39. Each motor status field holds 0 to 3. For example,
@@ -100,7 +100,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
             else // sFND or TPIO
             {
                 // Every other node ID gets this 48-bit layout, shown with ZeroOne state except
-                // WasHomed (HomingPerformed) and InMotion (InMotion). As in the TEKSM branch, the
+                // WasHomed (HomingPerformed) and InMotion (InMotion). As in the hub's branch, the
                 // entry at bit 32 restarts the section chain because bits 0–31 already fill a
                 // BitVector32. The only multi-bit fields are InMotion at 32–33 and ShutdownState
                 // at 40–41. That is why InDisableStop starts at 34 and HwFailure at 42. The null

@@ -22,10 +22,10 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
             // All model checks use the node ID only. A node that matches none of them still gets
             // all thirteen entries, with null names for the model-specific bits.
             var isClosedLoop = m_node.Info.Ex.NodeID == cliNodeIds.OMCL;
-            var isZdhc = m_node.Info.Ex.NodeID == cliNodeIds.ZDHC;
-            var isVbadhc = m_node.Info.Ex.NodeID == cliNodeIds.VBADHC;
-            // Both ZDHC and VBADHC name the port link-activity fields, but only ZDHC names the
-            // field at bit 11.
+            var isZdhc = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC;
+            var isVbadhc = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
+            // Both the EtherCAT and the EtherNet/IP native drive name the port link-activity
+            // fields, but only the EtherCAT drive names the field at bit 11.
             var hasLinkInfo = isZdhc || isVbadhc;
 
             // One chain from bit 0 to 12. The two link-activity fields are 2 bits wide (7–8 and

@@ -28,7 +28,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 
             // Unlike the TPIO1 layout, which compares node IDs, this check uses the hardware
             // platform reported in the node's info.
-            var isClosedLoop = (m_node.Info.Ex.HardwarePlatform == cliMNOptionReg._hwPlatforms.ACT_CLOSED_LOOP);
+            var isClosedLoop = (m_node.Info.Ex.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_AC_GREEN);
              
             // One chain from bit 0 to 31 with no gaps. The multi-bit fields are PWBA at 6–7, AC
             // Phases at 20–22 and Phase PWBA at 26–27. AC Phases is shown as a BitValue, so its

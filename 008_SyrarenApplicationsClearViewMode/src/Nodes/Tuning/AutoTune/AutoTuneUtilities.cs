@@ -402,15 +402,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
         #region Public Methods
         /// <summary>
-        /// On the two listed node IDs this returns 12800 divided by the encoder density; every
+        /// On the two ClearPath-SC node IDs this returns 12800 divided by the encoder density; every
         /// other node returns 1.0. For example, a density of 6400 gives 2.0, which SetInitGains
         /// uses to scale the starting Kv and Knv. The division is done in floating point.
         /// </summary>
         public double ResolutionGainAdj {
             get {
                 switch (m_node.Info.Ex.NodeID) {
-                    case cliNodeIds.Cascadia_or_Viper_MP_1500:
-                    case cliNodeIds.Viper_CBL_1500: {
+                    case cliNodeIds.NODEID_CS:
+                    case cliNodeIds.NODEID_CP: {
                         return 12800.0 / m_encoderDensity.Value;
                     }
                     default: {
@@ -2120,9 +2120,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             // Indicate we're optimizing
             m_inOptFld.ValueSetRequest(1);
             // Select general tuning mode while the drive is disabled
-            if (m_opModeFld != null && m_enabledFld.Value == 0 && m_node.Info.Ex.NodeID != cliNodeIds.Cascadia_or_Viper_CBL_150) {
-                // The mode is written only when a mode field exists, the drive is disabled and the
-                // node is not the one ID listed.
+            if (m_opModeFld != null && m_enabledFld.Value == 0) {
+                // The mode is written only when a mode field exists and the drive is disabled.
                 m_opModeFld.ValueSetRequest((uint)DriveOperationMode.GeneralTuning);    // General tuning
             }
 

@@ -223,12 +223,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             TestAndSetParam<double>(ParameterKeys.VelocityLimit);
             TestAndSetParam<double>(ParameterKeys.AccelLimit);
             // Required parameters throw ArgumentNullException naming paramTable when absent; for
-            // EthernetServo and SI4Servo node ids the message calls the tracking limit
+            // the EtherNet/IP and EtherNet/IP native node ids the message calls the tracking limit
             // FollowingErrorWindow.
             m_cmdTuneReg = TestAndSetParam(ParameterKeys.CmdTuneRegister) ?? throw new ArgumentNullException(nameof(paramTable), $"Could not find parameter CmdTuneReg");
             m_trackingErrLim = TestAndSetParam<int>(ParameterKeys.TrackingErrorLimit) ??
                 throw new ArgumentNullException(nameof(paramTable),
-                    $"Could not find parameter {((node.Info.Ex.NodeID == cliNodeIds.NODEID_IP) || (node.Info.Ex.NodeID == cliNodeIds.SI4Servo) ? "FollowingErrorWindow" : "TrackingErrorLimit")}");
+                    $"Could not find parameter {((node.Info.Ex.NodeID == cliNodeIds.NODEID_IP) || (node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE) ? "FollowingErrorWindow" : "TrackingErrorLimit")}");
             m_trqLim = TestAndSetParam<double>(ParameterKeys.TorqueLimit) ?? throw new ArgumentNullException(nameof(paramTable), "Could not find parameter TorqueLimit");
             _ = TestAndSetParam<double>(ParameterKeys.TorqueLimitCurrentSrc);
             m_velLimit = TestAndSetParam<double>(ParameterKeys.VelocityLimit) ?? throw new ArgumentNullException(nameof(paramTable), "Could not find parameter VelLimit");

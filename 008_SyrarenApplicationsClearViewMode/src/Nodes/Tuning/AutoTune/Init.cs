@@ -47,7 +47,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
 		private readonly IParameterTable m_paramTable;
 		private readonly cliIInfo._nodeTypes m_nodeType;
-		private readonly cliNodeIds m_nodeId;
 		private readonly AutoTuneUtilities m_autoTuneUtils;
 		private readonly AutoTuneLogger m_atLogger;
 		private readonly MotionGenerator m_motionGen;
@@ -107,7 +106,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			// Save pointers
 			m_paramTable = paramTable;
 			m_nodeType = nodeType;
-			m_nodeId = nodeId;
 			m_autoTuneUtils = autoTuneUtils;
 			m_atLogger = atLogger;
 			m_scope = scope;
@@ -457,9 +455,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			// Captured before the enable request below, so it reflects whether the drive was
 			// enabled on entry.
 			outputs.EnabledAtStart = m_enabledFld.Value == 1;
-			// The autotune mode is requested only while the drive is disabled, and never for the
-			// virtual axis or when no mode field exists; this happens before the enable command.
-			if (m_opModeFld != null && m_enabledFld.Value == 0 && m_nodeId != cliNodeIds.VIRTUAL_AXIS_NODEID)
+			// The autotune mode is requested only while the drive is disabled, and never when no
+			// mode field exists; this happens before the enable command.
+			if (m_opModeFld != null && m_enabledFld.Value == 0)
 			{
 				m_opModeFld.ValueSetRequest((uint)cliMotorOpModes.opmAUTOTUNE);
 			}

@@ -116,13 +116,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
             m_gStopDeep = TestAndGetField(m_cmdTuneRegister, "GStopDeep");
 
             // Availability is decided once, in this order: one node type depends on its firmware
-            // version code, another is excluded when MotorVelocityMovesOnly is 1 and Enhanced is
-            // 0, and anything else follows HelperFunctions.IsAdvanced.
+            // version code, the EtherNet/IP drive is excluded when MotorVelocityMovesOnly is 1 and
+            // Enhanced is 0, and anything else follows HelperFunctions.IsAdvanced.
             if (node.Info.Ex.NodeID == cliNodeIds.CPM_NODE_GEN3_PRODUCT_ECAT_E_SSIII)
             {
                 GStopAvailable = node.Info.FirmwareVersionCode.Value() >= 9729u;
             } 
-            else if (node.Info.Ex.NodeID == cliNodeIds.CPM_NODE_GEN3_PRODUCT_ECAT_E_SD && 
+            else if (node.Info.Ex.NodeID == cliNodeIds.NODEID_IP && 
                 paramTable.TryGetField(ParameterKeys.OptionRegister, "MotorVelocityMovesOnly", out var motorVelocityMovesOnly) && motorVelocityMovesOnly.Value == 1u &&
                 paramTable.TryGetField(ParameterKeys.OptionRegister, "Enhanced", out var enhanced) && enhanced.Value == 0u)
             {
