@@ -68,9 +68,9 @@ namespace sFnd
         /// <summary>Node types (the wrapper's cliIInfo._nodeTypes): ClearPath-SC, ClearPath-SC advanced, EtherNet/IP.</summary>
         public const int NtSc = 2, NtScAdv = 3, NtIp = 4;
         /// <summary>Node ids (the wrapper's cliNodeIds).</summary>
-        public const int IdSc = 0x0c, IdEc = 0x0f, IdIpNative = 0x10, IdIpHub = 0x11, IdIp = 0x12;
+        public const int IdMicroLoop = 0x0b, IdSc = 0x0c, IdEc = 0x0f, IdIpNative = 0x10, IdIpHub = 0x11, IdIp = 0x12;
         /// <summary>Hardware platforms (the wrapper's cliMNOptionReg._hwPlatforms).</summary>
-        public const int HwClearPath = 0, HwEtherCat = 3, HwIpNative = 5, HwIpHub = 6;
+        public const int HwClearPath = 0, HwMicroLoop = 2, HwEtherCat = 3, HwIpNative = 5, HwIpHub = 6;
         /// <summary>EtherNet/IP assemblies: bytes from the target (run) and to it (idle), read in chunks.</summary>
         public const int AsmT2OSize = 288, AsmO2TSize = 192, AsmChunk = 32;
         /// <summary>EtherCAT object dictionary entry flags.</summary>
@@ -563,8 +563,10 @@ namespace sFnd
                 }
                 else if (Node0 == null)
                 {
+                    // The second port's second motor is a MicroLoop.
                     Node0 = INode.Create(self, 0, Sim.NtScAdv, Sim.IdSc, Sim.HwClearPath);
-                    Node1 = INode.Create(self, 1, Sim.NtSc, Sim.IdSc, Sim.HwClearPath);
+                    Node1 = NetNumber == 1 ? INode.Create(self, 1, Sim.NtSc, Sim.IdMicroLoop, Sim.HwMicroLoop)
+                        : INode.Create(self, 1, Sim.NtSc, Sim.IdSc, Sim.HwClearPath);
                 }
             }
             NodeCount = NetNumber == 2 ? (ushort)Sim.NodesOnMixedPort : (ushort)Sim.NodesPerPort;
@@ -1597,7 +1599,7 @@ namespace sFnd
             t[Sim.PRmsLevel].Units = UAmp;
             t[Sim.PTemperature].Units = UDegC;
             // The node ids the program builds a motor drive for compute these themselves.
-            if (nodeId is Sim.IdSc or Sim.IdEc or Sim.IdIpNative or Sim.IdIp or 0x0b)
+            if (nodeId is Sim.IdSc or Sim.IdMicroLoop or Sim.IdEc or Sim.IdIpNative or Sim.IdIp)
                 foreach (int p in AppComputed) t[p].Held = 0;
             // EtherCAT and EtherNet/IP drives: the home sensor sense is the program's; an EtherCAT
             // drive's commanded position and velocity, tracking error and velocity limit come from
