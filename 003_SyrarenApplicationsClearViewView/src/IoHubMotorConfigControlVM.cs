@@ -69,7 +69,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // All six I/O assignments for this motor are fields of one configuration parameter,
             // found by offsetting the Motor0 key by the motor number's integer value.
-            var paramKey = sFndCLIWrapper.ParameterKeys.C_MTR0_Cfg + (int)m_motorNum;
+            var paramKey = sFndCLIWrapper.ParameterKeys.kMotorInputsShow0 + (int)m_motorNum;
 
             // Each I/O item pairs a selection field with its polarity field from the same
             // parameter. Each item also receives the shared usage manager, so one input claimed by
@@ -101,7 +101,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // The model-type parameter uses the same per-motor offset as the configuration
             // parameter.
-            var modelKey = sFndCLIWrapper.ParameterKeys.C_MTR0_Type + (int)m_motorNum;
+            var modelKey = sFndCLIWrapper.ParameterKeys.PK_IPHUB_M0STATUSWORD + (int)m_motorNum;
             VelocityMode = fieldVmFactory.TryCreate(node, modelKey, "MotorModelType").Item2;
             MotorConnected = fieldVmFactory.TryCreate(node, modelKey, "MotorConnected").Item2;
 

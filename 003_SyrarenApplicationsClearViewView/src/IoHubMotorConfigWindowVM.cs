@@ -53,7 +53,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // The return value is ignored because a missing parameter leaves param null, which the
             // next line checks. AllMotors is false unless the MotorsAvail field exists and reads
             // exactly 3.
-            ipHubNode.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.C_MTR_Avail, out IBitFieldParam param);
+            ipHubNode.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.OptionRegister, out IBitFieldParam param);
             AllMotors = param != null && param.TryGetField("MotorsAvail", out IParamField field) && field.Value == 3;
 
             // One usage manager is created here and passed to all four controls, so I/O conflicts

@@ -44,7 +44,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>() { cliNodeIds.NODEID_IP_HUB };
 
         /// <summary>
-        /// The "MotorsAvail" field of the MOTOR_AVAIL_MASK bit-field parameter; stays unset when
+        /// The "MotorsAvail" field of the OptionRegister bit-field parameter; stays unset when
         /// that parameter or field is missing, and AllMotors is then false.
         /// </summary>
         private readonly IParamField? m_motorsAvail;
@@ -122,7 +122,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             #endregion Set Num Vars
 
             #region Setup motorsAvail property
-            if (node.TryGetBitFieldParam(ParameterKeys.MOTOR_AVAIL_MASK, out IBitFieldParam motorsAvailParam))
+            if (node.TryGetBitFieldParam(ParameterKeys.OptionRegister, out IBitFieldParam motorsAvailParam))
             {
                 motorsAvailParam.TryGetField("MotorsAvail", out m_motorsAvail);
             }
@@ -138,21 +138,21 @@ namespace Syraren.Applications.ClearView.ViewModel
             #endregion Setup restrictedIo property
 
             #region Setup Status Fields
-            M0Status = fieldViewModelFactory.Create(ipHub, ParameterKeys.MOTION_STATUS, "Mtr0Status");
-            M1Status = fieldViewModelFactory.Create(ipHub, ParameterKeys.MOTION_STATUS, "Mtr1Status");
-            M2Status = fieldViewModelFactory.Create(ipHub, ParameterKeys.MOTION_STATUS, "Mtr2Status");
-            M3Status = fieldViewModelFactory.Create(ipHub, ParameterKeys.MOTION_STATUS, "Mtr3Status");
+            M0Status = fieldViewModelFactory.Create(ipHub, ParameterKeys.StatusRegister, "Mtr0Status");
+            M1Status = fieldViewModelFactory.Create(ipHub, ParameterKeys.StatusRegister, "Mtr1Status");
+            M2Status = fieldViewModelFactory.Create(ipHub, ParameterKeys.StatusRegister, "Mtr2Status");
+            M3Status = fieldViewModelFactory.Create(ipHub, ParameterKeys.StatusRegister, "Mtr3Status");
             #endregion Setup Status Fields
 
             #region Setup VelocityMode
-            // Each motor's parameter key is the MOTOR_CONHEADING key offset by the motor index, so
-            // motor 2 reads MOTOR_CONHEADING + 2.
+            // Each motor's parameter key is the PK_IPHUB_M0STATUSWORD key offset by the motor
+            // index, so motor 2 reads PK_IPHUB_M0STATUSWORD + 2.
             for (int i = 0; i < 4; ++i)
             {
-                m_velocityModeList[i] = fieldViewModelFactory.TryCreate(m_node, ParameterKeys.MOTOR_CONHEADING + i,
+                m_velocityModeList[i] = fieldViewModelFactory.TryCreate(m_node, ParameterKeys.PK_IPHUB_M0STATUSWORD + i,
                     "MotorModelType").Item2;
 
-                m_motorConnectedList[i] = fieldViewModelFactory.TryCreate(m_node, ParameterKeys.MOTOR_CONHEADING + i,
+                m_motorConnectedList[i] = fieldViewModelFactory.TryCreate(m_node, ParameterKeys.PK_IPHUB_M0STATUSWORD + i,
                     "MotorConnected").Item2;
 
                 // Both the model-type and the connected field feed the same handler, since either

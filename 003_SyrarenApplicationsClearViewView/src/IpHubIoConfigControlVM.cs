@@ -117,15 +117,15 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			// True only when the bit-field parameter and its RestrictedIO field both exist and the
 			// field equals 1; a missing parameter or field reads as not restricted.
-			RestrictedIo = node.TryGetBitFieldParam(ParameterKeys.IO_RESTRICTED, out IBitFieldParam param)
+			RestrictedIo = node.TryGetBitFieldParam(ParameterKeys.OptionRegister, out IBitFieldParam param)
 				   && param.TryGetField("RestrictedIO", out IParamField field)
 				   && field.Value == 1;
 			// Both fields of each motor share one handler, because either one changes VelOnly and
 			// so changes which uses appear in the usage text.
 			for (int motor = 0; motor < 4; motor++)
 			{
-				m_velocityModeList[motor] = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.ConfigMatrixOnly + motor, "MotorModelType").Item2;
-				m_motorConnectedList[motor] = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.ConfigMatrixOnly + motor, "MotorConnected").Item2;
+				m_velocityModeList[motor] = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.PK_IPHUB_M0STATUSWORD + motor, "MotorModelType").Item2;
+				m_motorConnectedList[motor] = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.PK_IPHUB_M0STATUSWORD + motor, "MotorConnected").Item2;
 				m_velocityModeList[motor]?.ValueChanged.AddHandler(VelocityMode_ConfigChanged);
 				m_motorConnectedList[motor]?.ValueChanged.AddHandler(VelocityMode_ConfigChanged);
 			}

@@ -141,10 +141,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 			else
 			{
 				// Motor numbers are offsets from the motor 0 keys, so motor 2 reads
-				// MOTOR0_IO_CONFIG + 2 and MOTOR0_INFO + 2.
-				SelectedMotor = new IpMotorIoConfigVM(m_node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION + (int)motor);
-				VelocityMode = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.MOTOR0_INFO + (int)motor, "MotorModelType", null).Item2;
-				MotorConnected = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.MOTOR0_INFO + (int)motor, "MotorConnected", null).Item2;
+				// kMotorInputsShow0 + 2 and PK_IPHUB_M0STATUSWORD + 2.
+				SelectedMotor = new IpMotorIoConfigVM(m_node, ParameterKeys.kMotorInputsShow0 + (int)motor);
+				VelocityMode = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.PK_IPHUB_M0STATUSWORD + (int)motor, "MotorModelType", null).Item2;
+				MotorConnected = m_fieldVmFactory.TryCreate(m_node, ParameterKeys.PK_IPHUB_M0STATUSWORD + (int)motor, "MotorConnected", null).Item2;
 				SelectedMotor.MotorConfigChanged.AddHandler(SelectedMotor_ConfigChanged);
 				NameString = $"Motor {SelectedMotor.MotorIndex}";
 				// The two soft limit keys sit in adjacent pairs: a MotorIndex of 1 gives keys 700

@@ -1,7 +1,7 @@
 /*
  * Builds the status panel data for an I/O hub node. When the given node is an IIpHubNode, it
- * creates field view models from the EnetStatus parameter for port A and B link state and for the
- * EtherNet/IP connection flag. It also creates long-name parameter view models for the IP and MAC
+ * creates field view models from the StatusRegister parameter for port A and B link state and for
+ * the EtherNet/IP connection flag. It also creates long-name parameter view models for the IP and MAC
  * addresses. Value changes on the two address view models are raised again as property changes on
  * this object, so bindings refresh. Dispose removes those handlers and releases every view model
  * it created, once.
@@ -44,10 +44,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             // the view has to tolerate null members.
             if (node is IIpHubNode hubNode)
             {
-                PortALinkActivity = fieldViewModelFactory.Create((INode)hubNode, ParameterKeys.EnetStatus, "LinkAUp");
-                PortBLinkActivity = fieldViewModelFactory.Create((INode)hubNode, ParameterKeys.EnetStatus, "LinkBUp");
+                PortALinkActivity = fieldViewModelFactory.Create((INode)hubNode, ParameterKeys.StatusRegister, "LinkAUp");
+                PortBLinkActivity = fieldViewModelFactory.Create((INode)hubNode, ParameterKeys.StatusRegister, "LinkBUp");
 
-                ConnectionActive = fieldViewModelFactory.Create((INode)hubNode, ParameterKeys.EnetStatus, "EipConnectionActive");
+                ConnectionActive = fieldViewModelFactory.Create((INode)hubNode, ParameterKeys.StatusRegister, "EipConnectionActive");
 
                 (bool result, var ipAddressVM) = paramViewModelFactory.TryCreate((INode)hubNode, ParameterKeys.IP_ADDRESS_DFU, ParamNameFormat.DisplayLong);
                 // The success flag from TryCreate is never read. A null view model is what marks

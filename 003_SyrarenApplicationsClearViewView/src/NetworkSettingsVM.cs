@@ -93,7 +93,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             (result, var netmaskVm) = paramVMFactory.TryCreateShadow(node, ParameterKeys.NETWORK_MASK_DFU, ParamNameFormat.DisplayLong, null, null);
             NetworkMask = netmaskVm;
 
-            DhcpSuccess = fieldVMFactory.Create(node, ParameterKeys.EnetStatus, "DhcpSuccess");
+            DhcpSuccess = fieldVMFactory.Create(node, ParameterKeys.StatusRegister, "DhcpSuccess");
 
             m_accessLevel = node.NodeAccessLevel;
 

@@ -124,12 +124,12 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
                 && bitfield.TryGetField(FIELD_NAME_BRAKE_OUTPUT, out IParamField brakeOut)
 
                 && bitfield.Description.Length >= 2
-                && int.TryParse(bitfield.Description.Substring(1, 1), out int motorIndexInt)
+                && int.TryParse(bitfield.Description.Substring(bitfield.Description.Length - 1), out int motorIndexInt)
                 && Enum.IsDefined(typeof(MotorNum), motorIndexInt))
             {
-                // The index comes from the description's second character parsed as an int: a '2'
-                // there gives 2, which is kept only if MotorNum defines that value. A
-                // one-character description or a non-digit fails the chain.
+                // The index comes from the description's last character parsed as an int: the key
+                // name kMotorInputsShow2 gives 2, which is kept only if MotorNum defines that
+                // value. A one-character description or a non-digit fails the chain.
                 MotorIndex = (uint)motorIndexInt;
                 PosLim = posLim;
                 NegLim = negLim;
