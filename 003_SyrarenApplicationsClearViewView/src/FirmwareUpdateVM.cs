@@ -1665,10 +1665,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             if (node.NodeID == cliNodeIds.NODEID_IP_HUB)
             {
-                node.TryGetField(ParameterKeys.StatusReg, "Mtr0Status", out IParamField Mtr0Status);
-                node.TryGetField(ParameterKeys.StatusReg, "Mtr1Status", out IParamField Mtr1Status);
-                node.TryGetField(ParameterKeys.StatusReg, "Mtr2Status", out IParamField Mtr2Status);
-                node.TryGetField(ParameterKeys.StatusReg, "Mtr3Status", out IParamField Mtr3Status);
+                node.TryGetField(ParameterKeys.StatusRegister, "Mtr0Status", out IParamField Mtr0Status);
+                node.TryGetField(ParameterKeys.StatusRegister, "Mtr1Status", out IParamField Mtr1Status);
+                node.TryGetField(ParameterKeys.StatusRegister, "Mtr2Status", out IParamField Mtr2Status);
+                node.TryGetField(ParameterKeys.StatusRegister, "Mtr3Status", out IParamField Mtr3Status);
 
                 if ((Mtr0Status != null && Mtr0Status.Value == 2) || (Mtr1Status != null && Mtr1Status.Value == 2) || (Mtr2Status != null && Mtr2Status.Value == 2) || (Mtr3Status != null && Mtr3Status.Value == 2))
                 {

@@ -58,7 +58,7 @@ namespace Syraren.Applications.ClearView.View
         }
 
         /// <summary>
-        /// Reads both restriction fields from the node's MOTOR_AVAIL_MASK parameter; when there is
+        /// Reads both restriction fields from the node's OptionRegister parameter; when there is
         /// no view model or node, the fields keep what they held before.
         /// </summary>
         public void GetRestrictionParams()
@@ -67,8 +67,8 @@ namespace Syraren.Applications.ClearView.View
             var ipHub = dataContext?.GetNode();
             if (ipHub != null)
             {
-                ipHub.TryGetField(ParameterKeys.MOTOR_AVAIL_MASK, "RestrictedIO", out m_restrictedIO);
-                ipHub.TryGetField(ParameterKeys.MOTOR_AVAIL_MASK, "MotorsAvail", out m_motorsAvail);
+                ipHub.TryGetField(ParameterKeys.OptionRegister, "RestrictedIO", out m_restrictedIO);
+                ipHub.TryGetField(ParameterKeys.OptionRegister, "MotorsAvail", out m_motorsAvail);
             }
         }
 
