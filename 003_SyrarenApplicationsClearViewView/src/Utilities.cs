@@ -564,6 +564,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 							case cliNodeIds.NODEID_EC:
 								CheckFwAge( fwVersionParam, ClearView.Instance.VersionInfo.EcMinFwVersion, ClearView.Instance.VersionInfo.EcMaxFwVersion );
 								break;
+							case cliNodeIds.NODEID_CP:
+								CheckFwAge( fwVersionParam, ClearView.Instance.VersionInfo.MicroLoopMinFwVersion, ClearView.Instance.VersionInfo.MicroLoopMaxFwVersion );
+								name = "MicroLoop";
+								break;
 							case cliNodeIds.NODEID_IP:
 								CheckFwAge( fwVersionParam, ClearView.Instance.VersionInfo.IpMinFwVersion, ClearView.Instance.VersionInfo.IpMaxFwVersion );
 								CheckHwRev( node );

@@ -78,6 +78,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 			// to the generic table.
 			AlertStrings alertStrings = node.NodeID switch
 			{
+				sFndCLIWrapper.cliNodeIds.NODEID_CP => MlAlertStrings.Instance,
 				sFndCLIWrapper.cliNodeIds.NODEID_EC => EcAlertStrings.Instance,
 				sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE => IpNativeAlertStrings.Instance,
 				sFndCLIWrapper.cliNodeIds.NODEID_IP => IpAlertStrings.Instance,

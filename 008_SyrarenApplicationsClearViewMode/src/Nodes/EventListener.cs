@@ -67,6 +67,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 
 				AlertStrings alertStrings = m_nodeID switch
 				{
+					cliNodeIds.NODEID_CP => MlAlertStrings.Instance,
 					cliNodeIds.NODEID_EC => EcAlertStrings.Instance,
 					cliNodeIds.NODEID_IP_NATIVE => IpNativeAlertStrings.Instance,
 					cliNodeIds.NODEID_IP => IpAlertStrings.Instance,

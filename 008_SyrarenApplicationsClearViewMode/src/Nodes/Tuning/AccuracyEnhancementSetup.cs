@@ -901,7 +901,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         /// Standard micro-loop nodes get a scaled coarse amplitude and a first amplitude step of 32
         /// instead of 4.
         /// </summary>
-        private bool IsMicroLoop => m_nodeID == cliNodeIds.CLI_ML_STANDARD;
+        private bool IsMicroLoop => m_nodeID == cliNodeIds.NODEID_CP;
            
         #region Phase Tuning Methods
 
@@ -918,8 +918,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             m_testValStart = 0.0;
 
             // Micro-Loop products use Sine/Cosine (51200) instead of EncRes
-            if (m_nodeID == cliNodeIds.CLI_MBLANKET ||
-                m_nodeID == cliNodeIds.CLI_MBLANKET_DS)
+            if (m_nodeID == cliNodeIds.NODEID_CP ||
+                m_nodeID == cliNodeIds.NODEID_MD)
             {
                 // Integer division: 51200 / 6 = 8533, so the tested phases are 0, 8533, and so on
                 // up to 42665.

@@ -365,10 +365,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                             {
                                 throw new InvalidOperationException("TuningAdjuster.NodeTypeSpecificSetup Missing HW Platform field!");
                             }
-                            // A ClearCorePro node ID returns here, before the lookup and before
+                            // The MicroLoop returns here, before the lookup and before
                             // FindTrqTableIndex. That leaves m_xmlSection null and TrqTableIndex
                             // 0, so IsReady returns false.
-                            if (m_node.Info.Ex.NodeID == cliNodeIds.ClearCorePro)
+                            if (m_node.Info.Ex.NodeID == cliNodeIds.NODEID_CP)
                             {
                                 return;
                             }
@@ -650,7 +650,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
         /// <summary>
         /// False when the tuning data is not ready or no motor section was loaded, which includes
-        /// the early return for ClearCorePro.
+        /// the early return for the MicroLoop.
         /// </summary>
         public bool IsReady()
         {

@@ -2,7 +2,8 @@
  * Builds the ordered list of bit fields for a node's alert register and picks one of two layouts
  * from the node's ID: a 16-bit layout for the I/O hub and a 96-bit layout for every other ID.
  * GetFields reads the node given to the constructor each time it runs, so the list follows the
- * node's info at call time. In the long layout, two labels also change for the ML and CPX IDs.
+ * node's info at call time. In the long layout, two labels also change for the MicroLoop and the
+ * EtherNet/IP native drive.
  * Every entry is a one-bit flag with the OnOff state and its own predicate from ShowIfNonZero,
  * which holds only while the flag is set. All entries pass one BitVector32.Section variable from
  * call to call, so they must stay in bit order.
@@ -15,7 +16,7 @@ using System.Collections.Specialized;
 namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 {
     /// <summary>
-    /// Fields for AlertRegs(ML/CPX)
+    /// Fields for AlertRegs (MicroLoop / EtherNet/IP native drive)
     /// </summary>
     internal class AlertRegFields : IRegisterFields
     {
@@ -47,20 +48,20 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         /// </summary>
         public IReadOnlyList<FieldDefinition> GetFields()
         {
-            // Used only in the long layout. There an ML node gets the label MLError at bit 57 in
+            // Used only in the long layout. There the MicroLoop gets the label MLError at bit 57 in
             // place of MtrCommBadState, and every other node keeps MtrCommBadState.
-            bool isML = m_node.Info.Ex.NodeID == cliNodeIds.ML;
-            // Used only in the long layout. A CPX node gets a HomingError label at bit 31, and
-            // every other node leaves that bit with a null label.
-            bool isCPX = m_node.Info.Ex.NodeID == cliNodeIds.CPX;
+            bool isML = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_CP;
+            // Used only in the long layout. The EtherNet/IP native drive gets a HomingError label
+            // at bit 31, and every other node leaves that bit with a null label.
+            bool isCPX = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
 
             // Left unassigned here. The first entry's CreateInitialField fills it through out
             // before any CreateField reads it through ref. The language requires that order, and
             // it holds because collection initializer entries are evaluated top to bottom, so the
             // initial call must stay first in each list.
             BitVector32.Section section;
-            // The I/O hub's ID selects sixteen flags at bits 0 to 15, and any other ID, ML and CPX
-            // included, gets flags 0 to 95. The same index means different things in the two
+            // The I/O hub's ID selects sixteen flags at bits 0 to 15, and any other ID, those two
+            // drives included, gets flags 0 to 95. The same index means different things in the two
             // layouts: bit 0 is UnitRequiresRepair for the hub but FwSelfTest otherwise. Any reading
             // of a flag by position must therefore know which list the node received. The long
             // list calls CreateInitialField again at bits 32 and 64. This starts a fresh section

@@ -1,11 +1,9 @@
 /*
- * Builds the ordered bit-field list for a node's hardware configuration register. The IMM ID gets
- * one 32-bit layout and every other ID another. Both layouts have the same bit positions, widths
- * and FieldState kinds but different rules for which labels appear. In the default layout most
- * labels depend on firmware version thresholds and on ML and advanced-model checks, while the IMM
- * layout names most bits outright. The two power-source bits also carry a visibility predicate
- * built from the node's hardware platform, and all entries are chained through one
- * BitVector32.Section in bit order.
+ * Builds the ordered bit-field list for a node's hardware configuration register: one 32-bit
+ * layout for every ID. Most labels depend on firmware version thresholds and on MicroLoop and
+ * advanced-model checks. The two power-source bits also carry a visibility predicate built from
+ * the node's hardware platform, and all entries are chained through one BitVector32.Section in
+ * bit order.
  */
 using sFndCLIWrapper;
 using System;
@@ -49,59 +47,28 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         public IReadOnlyList<FieldDefinition> GetFields()
         {
             // With a version code of 0x1600 this is true but the power-source check below is
-            // false. The default layout then labels bits 7, 8 and 15 but leaves bits 16 and 17
+            // false. The layout then labels bits 7, 8 and 15 but leaves bits 16 and 17
             // with null labels.
             bool isVrsModeSettingPresent = m_node.Info.FirmwareVersionCode.Value() >= 0x1600;            //1.6.0 added VRS mode setting
-            // Gates only the labels of bits 16 and 17 in the default layout. Their predicate is
+            // Gates only the labels of bits 16 and 17. Their predicate is
             // attached whether or not the label is present.
             bool isPowerSourceSettingPresent = m_node.Info.FirmwareVersionCode.Value() >= 0x1601;        //1.6.1 added Bus Power Source setting
-            // Gates the most labels in the default layout. It controls bits 9, 19, 24 and 31 on
-            // its own, and bits 0, 18 and 27 to 29 together with isML. An ML node with a code
+            // Gates the most labels. It controls bits 9, 19, 24 and 31 on
+            // its own, and bits 0, 18 and 27 to 29 together with isML. A MicroLoop with a code
             // below 0x2000 therefore leaves those bits unnamed as well.
             bool hasPrecisionHomingOption = m_node.Info.FirmwareVersionCode.Value() >= 0x2000;    //2.0.0 added Homing Extended (extra setting) and Precision homing options
-            // Used only in the default layout, for the capture-source labels at bits 4 to 6 and
+            // Used for the capture-source labels at bits 4 to 6 and
             // the capture-trigger labels at bits 10 and 11.
             bool isAdvanced = HelperFunctions.IsAdvanced(m_node.Info.Ex.NodeID, m_node.Info.NodeType());
-            // Checked in both layouts. In the default one it is combined with the precision-homing
-            // threshold, and in the IMM one it is used alone.
-            bool isML = m_node.Info.Ex.NodeID == cliNodeIds.ML;
+            // Combined with the precision-homing threshold.
+            bool isML = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_CP;
 
             // Unassigned until the first entry's CreateInitialField sets it through out. Each
             // following CreateField then receives it by ref in order.
             BitVector32.Section section;
-            // IMM nodes get the first layout. Its only firmware check is the VRS threshold at bits
-            // 7 and 8, and bits 4 to 6, 10, 11, 14, 15 and 24 keep null labels there. All other
-            // nodes get the gated default layout. In both, the widths sum to 32: single bits up to
-            // 19, then 20 + 4 = 24, then 24 + 3 = 27, then single bits 27 to 31.
-            return (m_node.Info.Ex.NodeID == cliNodeIds.IMM)
-                ? new List<FieldDefinition>()
-                {
-                    /* 0 */ IRegisterFields.CreateInitialField(out section, isML ? "MotorType" : null, 0, 4, null, FieldState.MotorType),
-                    /* 4 */ IRegisterFields.CreateField(ref section, null, 4, 1, null, FieldState.CommandedMeasured),
-                    /* 5 */ IRegisterFields.CreateField(ref section, null, 5, 1, null, FieldState.CommandedMeasured),
-                    /* 6 */ IRegisterFields.CreateField(ref section, null, 6, 1, null, FieldState.CommandedMeasured),
-                    /* 7 */ IRegisterFields.CreateField(ref section, isVrsModeSettingPresent ? "VRSEnable" : null, 7, 1, null, FieldState.OnOff),
-                    /* 8 */ IRegisterFields.CreateField(ref section, isVrsModeSettingPresent ? "VectorValidation" : null, 8, 1, null, FieldState.OnOff),
-                    /* 9 */ IRegisterFields.CreateField(ref section, "Drive Heater Enable", 9, 1, null, FieldState.HeaterDisableEnable),
-                    /* 10 */ IRegisterFields.CreateField(ref section, null, 10, 1, null, FieldState.TurnsOffOn),
-                    /* 11 */ IRegisterFields.CreateField(ref section, null, 11, 1, null, FieldState.TurnsOffOn),
-                    /* 12 */ IRegisterFields.CreateField(ref section, "Scope Sampling", 12, 1, null, FieldState.Oversampling),
-                    /* 13 */ IRegisterFields.CreateField(ref section, "CommutationInitiation", 13, 1, null, FieldState.CommutationInitiation),
-                    /* 14 */ IRegisterFields.CreateField(ref section, null, 14, 1, null, FieldState.HomingType),
-                    /* 15 */ IRegisterFields.CreateField(ref section, null, 15, 1, null, FieldState.StepDirQuad),
-                    /* 16 */ IRegisterFields.CreateField(ref section, "Bus Power Source", 16, 1, IsACGreenOrValIsNonZero(), FieldState.ACPower),
-                    /* 17 */ IRegisterFields.CreateField(ref section, "AC Source Type", 17, 1, IsACGreenOrValIsNonZero(), FieldState.ACPhase),
-                    /* 18 */ IRegisterFields.CreateField(ref section, isML ? "IndexAvailable" : null, 18, 1, null, FieldState.NoYes),
-                    /* 19 */ IRegisterFields.CreateField(ref section, "Encoder Heater", 19, 1, null, FieldState.HeaterDisableEnable),
-                    /* 20 */ IRegisterFields.CreateField(ref section, "CommutationModes", 20, 4, null, FieldState.CommutationModes),
-                    /* 24 */ IRegisterFields.CreateField(ref section, null, 24, 3, null, FieldState.HomingExtended),
-                    /* 27 */ IRegisterFields.CreateField(ref section, isML ? "IndexVectorRefinement" : null, 27, 1, null, FieldState.OnOff),
-                    /* 28 */ IRegisterFields.CreateField(ref section, isML ? "EncoderDirSwap" : null, 28, 1, null, FieldState.OnOff),
-                    /* 29 */ IRegisterFields.CreateField(ref section, isML ? "PhaseDirSwap" : null, 29, 1, null, FieldState.OnOff),
-                    /* 30 */ IRegisterFields.CreateField(ref section, "UsingBlower", 30, 1, null, FieldState.NoYes),
-                    /* 31 */ IRegisterFields.CreateField(ref section, "Input Filter", 31, 1, null, FieldState.NormalLowSpeed)
-                }
-                : new List<FieldDefinition>()
+            // The widths sum to 32: single bits up to 19, then 20 + 4 = 24, then 24 + 3 = 27, then
+            // single bits 27 to 31.
+            return new List<FieldDefinition>()
                 {
                     /* 0 */ IRegisterFields.CreateInitialField(out section, hasPrecisionHomingOption && isML ? "MotorType" : null, 0, 4, null, FieldState.MotorType),
                     /* 4 */ IRegisterFields.CreateField(ref section, isAdvanced ? "A After Start Source" : null, 4, 1, null, FieldState.CommandedMeasured),

@@ -25,7 +25,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 
         public IReadOnlyList<FieldDefinition> GetFields()
         {
-            bool isPulseInOut = m_node.Info.Ex.HardwarePlatform == cliMNOptionReg._hwPlatforms.PULSE_IN_OUT;
+            bool isPulseInOut = m_node.Info.Ex.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_AC_GREEN;
             bool isIpNative = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
             bool isEcM = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC;
             // Where the name depends on platform or node ID, ShowIfNonZero is still passed, so a

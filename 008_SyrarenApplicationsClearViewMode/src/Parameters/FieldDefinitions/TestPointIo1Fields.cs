@@ -21,7 +21,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         {
             // All model checks use the node ID only. A node that matches none of them still gets
             // all thirteen entries, with null names for the model-specific bits.
-            var isClosedLoop = m_node.Info.Ex.NodeID == cliNodeIds.OMCL;
+            var isClosedLoop = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_CP;
             var isZdhc = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_EC;
             var isVbadhc = m_node.Info.Ex.NodeID == cliNodeIds.NODEID_IP_NATIVE;
             // Both the EtherCAT and the EtherNet/IP native drive name the port link-activity

@@ -410,9 +410,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			// Valos+ only - enable oversampling for lower freq components
 			// EtherCAT node only - enable oversampling for lower freq components
 			inputs.UseOverSampling = m_paramTable.TryGetField(ParameterKeys.ConfigHardware, "Scope Sampling", out IParamField statusScopeScopeSampling) ||
-									(m_firmwareVersion.Major >= 2) && (m_nodeType == cliIInfo._nodeTypes.IPM_NODE || m_nodeType == cliIInfo._nodeTypes.ML_NODE);
+									(m_firmwareVersion.Major >= 2) && (m_nodeType == cliIInfo._nodeTypes.CLEARPATH_SC || m_nodeType == cliIInfo._nodeTypes.CLEARPATH_SC_ADV);
 
-            // UseOverSampling above is true when the scope sampling field exists, or on IPM or ML
+            // UseOverSampling above is true when the scope sampling field exists, or on ClearPath-SC
             // nodes with firmware major version 2 or later, because && binds tighter than ||.
             m_watchdogTime.ValueSetRequest(9000); // zero disables watchdog, so use a big number instead
 

@@ -115,10 +115,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
             m_gStopSubSamples = TestAndGetField(m_cmdTuneRegister, "GStopSubSamp");
             m_gStopDeep = TestAndGetField(m_cmdTuneRegister, "GStopDeep");
 
-            // Availability is decided once, in this order: one node type depends on its firmware
-            // version code, the EtherNet/IP drive is excluded when MotorVelocityMovesOnly is 1 and
-            // Enhanced is 0, and anything else follows HelperFunctions.IsAdvanced.
-            if (node.Info.Ex.NodeID == cliNodeIds.CPM_NODE_GEN3_PRODUCT_ECAT_E_SSIII)
+            // Availability is decided once, in this order: the EtherCAT drive depends on its
+            // firmware version code (Milestones.EcFwProfiledModes), the EtherNet/IP drive is
+            // excluded when MotorVelocityMovesOnly is 1 and Enhanced is 0, and anything else
+            // follows HelperFunctions.IsAdvanced.
+            if (node.Info.Ex.NodeID == cliNodeIds.NODEID_EC)
             {
                 GStopAvailable = node.Info.FirmwareVersionCode.Value() >= 9729u;
             } 
