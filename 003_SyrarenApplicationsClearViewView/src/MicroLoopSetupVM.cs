@@ -77,7 +77,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_node.NodeAccessLevel.AccessLevelChanged.AddHandler(SetupAvailable_Changed);
             m_hwPlatformField.ValueChanged.AddHandler(SetupAvailable_Changed);
             // The motor type labels come from the shared field-state mapping, not from the node.
-            MotorTypesDictionary = FieldStatesMapping.FieldStatesDictionary[FieldState.MicroLoopMotorType].FieldStatesDictionary;
+            MotorTypesDictionary = FieldStatesMapping.FieldStatesDictionary[FieldState.MotorType].FieldStatesDictionary;
             m_motorType = fieldVmFactory.Create(m_node, ParameterKeys.MotorType, nameof(MotorType));
             m_motorType.ValueChanged.AddHandler(MotorType_ValueChanged);
 

@@ -59,8 +59,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         MotorsAvailable,
         PwmCarrier,
         RelativePosn,
-        RestrictedIO,
-        MicroLoopMotorType
+        RestrictedIO
 
     }
 }
