@@ -54,7 +54,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_node = node;
 
 			// Picks the device wording: "blower" on this hardware platform, "fan" on any other.
-			m_isAcGreen = m_node?.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_CLEARPATH;
+			m_isAcGreen = m_node?.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_AC_GREEN;
 
 			if (m_isAcGreen)
 			{

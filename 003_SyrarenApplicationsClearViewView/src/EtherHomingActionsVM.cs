@@ -166,7 +166,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                      ecNode.TryGetField(0x6041u, 0u, "Operating Mode Specific Bit 13", out homingError) &&
                      ecNode.TryGetField(ParameterKeys.kEcControlWord, "operating mode specific bit 4", out homeBit) &&
                      ecNode.TryGetField(ParameterKeys.kEcControlWord, "halt", out halt) &&
-                     ecNode.TryGetParam(ParameterKeys.AMCI_OPERATING_MODE_NATIVE, out opMode) &&
+                     ecNode.TryGetParam(ParameterKeys.peCurrentOpMode, out opMode) &&
                      ecNode.TryGetParam<double>(ParameterKeys.VelocityCmd, out velCmd)))
                 {
                     // Thrown before any handler is attached, so a failed construction leaves no
@@ -183,8 +183,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                      motionNode.TryGetParamBase(ParameterKeys.AMCI_MOTION_HOME_OFFSET_V2, out homingOffset) &&
                      motionNode.TryGetParam<double>(ParameterKeys.AMCI_MOTION_HOMING_HSPEED_V2, out homingVel) &&
                      motionNode.TryGetParam<double>(ParameterKeys.HomingAccel, out homingAccel) &&
-                     motionNode.TryGetField(ParameterKeys.AMCI_MOTION_ERROR_CODE_V2, "HomingError", out homingError) &&
-                     motionNode.TryGetParam(ParameterKeys.AMCI_MOTION_OPERATING_MODE_NATIVE_V2, out opMode) &&
+                     motionNode.TryGetField(ParameterKeys.AlertRegister, "HomingError", out homingError) &&
+                     motionNode.TryGetParam(ParameterKeys.peCurrentOpMode, out opMode) &&
                      motionNode.TryGetParam<double>(ParameterKeys.VelocityCmd, out velCmd) &&
                      motionNode.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "Start Homing", out homeBit) &&
                      motionNode.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "Halt Request", out halt)))
@@ -234,11 +234,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_negLimSwitchInverted = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "NegLimSwitchSrcIsInverted");
             m_posLimSwitch = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "PosLimSwitchSrc");
             m_posLimSwitchInverted = fieldVmFactory.Create(node, ParameterKeys.InputMapReg, "PosLimSwitchSrcIsInverted");
-            m_inA = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InA");
-            m_inB = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InB");
-            m_invInA = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InvInA");
-            m_invInB = fieldVmFactory.Create(m_node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "InvInB");
-            m_simulateHomeTarget = fieldVmFactory.Create(m_node, ParameterKeys.PNID_IP_CONTROLWORD, "Simulate Home Target");
+            m_inA = fieldVmFactory.Create(m_node, ParameterKeys.Status1Rt, "InA");
+            m_inB = fieldVmFactory.Create(m_node, ParameterKeys.Status1Rt, "InB");
+            m_invInA = fieldVmFactory.Create(m_node, ParameterKeys.Status1Rt, "InvInA");
+            m_invInB = fieldVmFactory.Create(m_node, ParameterKeys.Status1Rt, "InvInB");
+            m_simulateHomeTarget = fieldVmFactory.Create(m_node, ParameterKeys.SetFlags, "Simulate Home Target");
             // The boolean result is ignored on purpose of the null handling below: a missing
             // target leaves the field null, which the ?. subscriptions and HomingValid account
             // for.
@@ -250,13 +250,13 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Public field VMs exposed for binding; only HomingActive and HomingComplete are also
             // used by the commands here.
-            MotorDisabled = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "Disabled");
-            MotorEStopped = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_FAULT_INDICATION_SETTINGS, "EStopped");
-            MoveBufAvail = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "MoveBufAvail");
-            MoveCmdComplete = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "MoveCmdComplete");
-            HomingComplete = fieldVmFactory.Create(node, ParameterKeys.PNID_IP_CONTROLWORD, "Homing Complete");
-            WasHomed = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "WasHomed");
-            HomingActive = fieldVmFactory.Create(node, ParameterKeys.AMCI_DRIVE_STATUS_SETTINGS, "Homing");
+            MotorDisabled = fieldVmFactory.Create(node, ParameterKeys.Status1Rt, "Disabled");
+            MotorEStopped = fieldVmFactory.Create(node, ParameterKeys.AlertRegister, "EStopped");
+            MoveBufAvail = fieldVmFactory.Create(node, ParameterKeys.Status1Rt, "MoveBufAvail");
+            MoveCmdComplete = fieldVmFactory.Create(node, ParameterKeys.Status1Rt, "MoveCmdComplete");
+            HomingComplete = fieldVmFactory.Create(node, ParameterKeys.SetFlags, "Homing Complete");
+            WasHomed = fieldVmFactory.Create(node, ParameterKeys.Status1Rt, "WasHomed");
+            HomingActive = fieldVmFactory.Create(node, ParameterKeys.Status1Rt, "Homing");
 
             // Each source is wired to the handlers of every computed property that reads it. The
             // homing method feeds three handlers because HomingMethod, HomingValid and

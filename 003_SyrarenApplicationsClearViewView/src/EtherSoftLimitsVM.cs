@@ -104,12 +104,12 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
             else
             {
-                // Only argument null exceptions should come from trying to get an EtherSoftLimitsVM for an actual null or native IP node
+                // Only argument null exceptions should come from trying to get an EtherSoftLimitsVM for an actual null or plain IP node
                 // That throw should come from the HardwareVMFactory but this serves as a failsafe
-                if (node != null && node.NodeID == cliNodeIds.NODEID_IP_NATIVE)
+                if (node != null && node.NodeID == cliNodeIds.NODEID_IP)
                 {
                     // Reached only by a node that is neither an EtherCAT node nor an IIpNativeNode
-                    // but whose ID is NativeIp.
+                    // but whose ID is NODEID_IP (a plain IP node).
                     throw new QuietLogException("Motor is an IP node and is ignored by EtherSoftLimitsVM.");
                 }
 
@@ -137,7 +137,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
-            cliNodeIds.NODEID_CS, cliNodeIds.NODEID_CP
+            cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE
         };
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 return new List<cliNodeIds>
                 {
                     cliNodeIds.NODEID_EC,
-                    cliNodeIds.NODEID_IP,
+                    cliNodeIds.NODEID_IP_NATIVE,
                 };
             }
         }

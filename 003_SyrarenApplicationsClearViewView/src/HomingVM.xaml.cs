@@ -281,7 +281,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
         {
             cliNodeIds.NODEID_CS,
-            cliNodeIds.NODEID_IP_HUB
+            cliNodeIds.NODEID_CP
         };
 
         #region Style

@@ -70,7 +70,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 cliNodeIds.NODEID_CS,
                 cliNodeIds.NODEID_CP,
                 cliNodeIds.NODEID_EC,
-                cliNodeIds.NODEID_IP,
+                cliNodeIds.NODEID_IP_NATIVE,
             };
 
         private void Node_AccessLevelChanged(object s, EventArgs e) => this.OnPropertyChanged(nameof(HasFullAccess));

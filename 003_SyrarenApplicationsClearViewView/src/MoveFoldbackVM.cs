@@ -52,9 +52,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
             else if (node is IIpNativeNode ipNode) 
             {
-                // On IP-native nodes the in-range window is backed by the int MoveTimeout
+                // On IP-native nodes the in-range window is backed by the int InRangeWindow
                 // parameter, while the other three are double parameters.
-                if (!ipNode.TryGetParam(ParameterKeys.MoveTimeout, out Model.Parameters.INodeParameter<int> inRangeWindow) ||
+                if (!ipNode.TryGetParam(ParameterKeys.InRangeWindow, out Model.Parameters.INodeParameter<int> inRangeWindow) ||
                     !ipNode.TryGetParam(ParameterKeys.VelocityWindowTimerLimit, out Model.Parameters.INodeParameter<double> inRangeWindowTime) ||
                     !ipNode.TryGetParam(ParameterKeys.InRangeVelocity, out Model.Parameters.INodeParameter<double> inRangeVelocity) ||
                     !ipNode.TryGetParam(ParameterKeys.MoveDoneTc, out Model.Parameters.INodeParameter<double> inRangeVelocityTime))
@@ -79,7 +79,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // Plain IP nodes need ConfigTune to expose a UseVelocityController field; only
                 // its presence is checked here, and VelCompensator below is built from the same
                 // field.
-                if(!normalIpNode.TryGetParam(ParameterKeys.MoveTimeout, out Model.Parameters.INodeParameter<int> inRangeWindow) ||
+                if(!normalIpNode.TryGetParam(ParameterKeys.InRangeWindow, out Model.Parameters.INodeParameter<int> inRangeWindow) ||
                     !normalIpNode.TryGetParam(ParameterKeys.MoveDoneTc, out Model.Parameters.INodeParameter<double> inRangeWindowTime) ||
                     !normalIpNode.TryGetParam(ParameterKeys.InRangeVelocity, out Model.Parameters.INodeParameter<double> inRangeVelocity) ||
                     !normalIpNode.TryGetField(ParameterKeys.ConfigTune, "UseVelocityController", out var useVelocityCompensation))
@@ -130,7 +130,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 cliNodeIds.NODEID_EC,
                 cliNodeIds.NODEID_IP,
-                cliNodeIds.NODEID_IP,
+                cliNodeIds.NODEID_IP_NATIVE,
             };
 
         public bool IsIpNative { get; }

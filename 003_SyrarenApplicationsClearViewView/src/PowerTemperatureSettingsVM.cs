@@ -2,7 +2,7 @@
  * Backs the power and temperature protection dialog for one drive. It builds parameter view models
  * for thresholds, delays and temperatures, and field view models for individual bits of the alert
  * and exception masks. It also builds status fields that are not exposed directly and are used to
- * compose two live status strings. The constructor rejects nodes other than EC, IP-native and ECi
+ * compose two live status strings. The constructor rejects nodes other than EC, IP-native and IP
  * unless the software-developer setting is on. ValueChanged events from the status fields raise
  * PropertyChanged for PowerType, BusVMeasured and MotorEnabled so the view refreshes them, and
  * access-level changes refresh FormEnabled. Dispose detaches every handler before disposing the
@@ -70,7 +70,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// nothing subscribed.
 			if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_EC &&
 				node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE &&
-				node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_EC &&
+				node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP &&
 				!ClearView.Instance.Settings.SoftwareDeveloper())
 				throw new NotSupportedException("Window not supported for non-EC motors.");
 
@@ -133,8 +133,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Green one.
 			m_lpb = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "BusVoltageLow");
 
-			// ECi drives lower the access FormEnabled requires.
-			IsIpDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC;
+			// IP drives lower the access FormEnabled requires.
+			IsIpDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP;
 
 
 			// The enable-request bit lives in the motor operation parameter on IP-native nodes and in
@@ -163,7 +163,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 		public bool IsIpDrive { get; }
 		/// <summary>
-		/// An ECi node needs at least TuneAccess, and every other node needs at least FullAccess.
+		/// An IP node needs at least TuneAccess, and every other node needs at least FullAccess.
 		/// </summary>
 		public bool FormEnabled => m_accessLevel.Current >= (IsIpDrive ? sFndCLIWrapper.cliNodeAccessLevel.TUNE : sFndCLIWrapper.cliNodeAccessLevel.FULL);
 		public IParameterVM LowVoltageThreshold { get; }

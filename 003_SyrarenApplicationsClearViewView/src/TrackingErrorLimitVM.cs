@@ -1,6 +1,6 @@
 /*
  * Backs the tracking-error-limit dialog, which uses a live Enabled field, a shadowed
- * velocity-compensator option and a shadowed tracking distance limit. On ECi nodes the constructor
+ * velocity-compensator option and a shadowed tracking distance limit. On IP nodes the constructor
  * reads the MotorVelocityMovesOnly bit once into VelocityOnly. VelocityOnly and the compensator
  * shadow together decide TrackingLimitsEnabled, which is re-raised whenever the shadow changes. OK
  * commits both shadows and sets DialogResult to true, Cancel only sets it to false, and Enabled is
@@ -30,10 +30,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			if (node is null) throw new ArgumentNullException(nameof(node));
 			m_accessLevel = node.NodeAccessLevel;
-			// Only ECi nodes are checked, and only when the bit exists; otherwise VelocityOnly
+			// Only IP nodes are checked, and only when the bit exists; otherwise VelocityOnly
 			// keeps its default of false. The node is cast to IParameterTable here, so a node that
 			// is not one throws InvalidCastException.
-			if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC &&
+			if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP &&
 				((IParameterTable)node).TryGetField(sFndCLIWrapper.ParameterKeys.OptionRegister, "MotorVelocityMovesOnly", out IParamField f))
 			{
 				// Any nonzero field value counts as velocity-only.
@@ -68,7 +68,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			sFndCLIWrapper.cliNodeIds.NODEID_CS,
 			sFndCLIWrapper.cliNodeIds.NODEID_CP,
-			sFndCLIWrapper.cliNodeIds.NODEID_EC
+			sFndCLIWrapper.cliNodeIds.NODEID_IP
 		};
 
 		private void Node_AccessLevelChanged(object s, EventArgs e)

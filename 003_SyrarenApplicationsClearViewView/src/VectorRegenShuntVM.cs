@@ -76,16 +76,16 @@ namespace Syraren.Applications.ClearView.ViewModel
             });
             m_cancelCmd = new RelayCommandWrapper(() => DialogResult = false);
 
-            var createShadowResult = shadowFieldFactory.TryCreateShadow(node, ParameterKeys.ConfigApp, "VRSEnable");
+            var createShadowResult = shadowFieldFactory.TryCreateShadow(node, ParameterKeys.ConfigHardware, "VRSEnable");
             var successCreateShadow = createShadowResult.Item1;
             m_vrsEnabled = createShadowResult.Item2;
 
             // Only the existence of the VRSEnable field is checked here; the discarded field is
             // reached through the shadow instead.
-            var vrsEnableFieldAssigned = node.TryGetField(ParameterKeys.ConfigApp, "VRSEnable", out _);
-            var paramDisabledAssigned = node.TryGetField(ParameterKeys.IO, "Disabled", out m_isDisabled);
-            bool paramHwPlatformAssigned = node.TryGetField(ParameterKeys.ConfigHardware, "HwPlatform", out m_hwPlatform);
-            var paramLpbAssigned = node.TryGetField(ParameterKeys.Status1Rt, "BusVoltageLow", out m_lpb);
+            var vrsEnableFieldAssigned = node.TryGetField(ParameterKeys.ConfigHardware, "VRSEnable", out _);
+            var paramDisabledAssigned = node.TryGetField(ParameterKeys.Status1Rt, "Disabled", out m_isDisabled);
+            bool paramHwPlatformAssigned = node.TryGetField(ParameterKeys.OptionRegister, "HwPlatform", out m_hwPlatform);
+            var paramLpbAssigned = node.TryGetField(ParameterKeys.AlertRegister, "BusVoltageLow", out m_lpb);
 
             var vrsOffLevelAssigned = node.TryGetParam(ParameterKeys.RegenDumpRate, out m_vrsOffLevel);
             var vrsOnLevelAssigned = node.TryGetParam(ParameterKeys.RegenTripVoltage, out m_vrsOnLevel);

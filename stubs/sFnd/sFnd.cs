@@ -1166,12 +1166,22 @@ namespace sFnd
             E(0x605C, 0, 2, Sim.EcSigned | Sim.EcWrite, 1),                  // disable operation option code
             E(0x605D, 0, 2, Sim.EcSigned | Sim.EcWrite, 1),                  // halt option code
             E(0x6060, 0, 1, Sim.EcSigned | Sim.EcWrite, 8),                  // mode of operation: cyclic position
+            E(0x6061, 0, 1, Sim.EcSigned, 8),                                // mode of operation display
             E(0x6062, 0, 4, Sim.EcSigned, 0),                                // position demand
+            E(0x6067, 0, 4, Sim.EcWrite, 100),                               // position window
+            E(0x6068, 0, 2, Sim.EcWrite, 10),                                // position window time
+            E(0x606D, 0, 2, Sim.EcWrite, 100),                               // velocity window
+            E(0x606E, 0, 2, Sim.EcWrite, 10),                                // velocity window time
             E(0x6072, 0, 2, Sim.EcWrite, 1000),                              // max torque
             E(0x607A, 0, 4, Sim.EcSigned | Sim.EcWrite, 0),                  // target position
+            E(0x607C, 0, 4, Sim.EcSigned | Sim.EcWrite, 0),                  // home offset
             E(0x6080, 0, 4, Sim.EcWrite, 20000),                             // max motor speed
             E(0x6085, 0, 4, Sim.EcWrite, 100000),                            // quick stop deceleration
             E(0x6098, 0, 1, Sim.EcSigned | Sim.EcWritePreOp | Sim.EcWriteSafeOp, 0),  // homing method
+            E(0x6099, 0, 1, 0, 2),                                           // homing speeds: entries
+            E(0x6099, 1, 4, Sim.EcWrite, 5000),                              // speed during search for switch
+            E(0x6099, 2, 4, Sim.EcWrite, 1000),                              // speed during search for zero
+            E(0x609A, 0, 4, Sim.EcWrite, 100000),                            // homing acceleration
             E(0x60E0, 0, 2, Sim.EcWrite, 1000),                              // positive torque limit
             E(0x60E1, 0, 2, Sim.EcWrite, 1000),                              // negative torque limit
             E(0x60FE, 0, 1, 0, 2),                                           // digital outputs: entries
@@ -1540,7 +1550,7 @@ namespace sFnd
             295, 296, 297, 298, 300, 340, 362, 363, 373, 374, 375, 376, 377, 378, 379, 380, 414, 415, 416, 417, 539, 910, 942, 994, 1017, 1040, 1041, 1117, 1160, 1162, 1163,
             1164, 1165, 1184, 1192, 1209, 1229, 1293, 1409, 1412, 1465, 1467,
         };
-        private static readonly int[] Unsigneds = { 352, 531, 532, 533, 558, 1005, 1268, 1269 };
+        private static readonly int[] Unsigneds = { 352, 531, 532, 533, 543, 558, 1005, 1268, 1269 };
         /// <summary>Texts, each held in one of the node's text slots.</summary>
         private static readonly int[] Strings = { 388, 515, 517, 536, 537, 1384, 1424 };
         /// <summary>Gains, writable at tuning level.</summary>

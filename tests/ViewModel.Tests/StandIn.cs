@@ -17,6 +17,11 @@ using Syraren.Applications.ClearView.ViewModel.Settings;
 using Syraren.Applications.ClearView.ViewModel.Units;
 using Syraren.Applications.ClearView.ViewModel.Units.Conversion;
 using Syraren.Applications.ClearView.ViewModel.Units.Display;
+using Xunit;
+
+// The device library reaches nodes by address through its one current system manager, the last one
+// made, so two stand-ins built by test classes running side by side would answer for each other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ViewModel.Tests
 {
