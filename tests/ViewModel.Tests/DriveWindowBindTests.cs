@@ -1,6 +1,6 @@
 /*
  * Drive windows built on the stand-in's nodes of the types they allow (all three ports: the SC
- * motors, the EtherCAT drive, the EtherNet/IP native drive and the EtherNet/IP drive): each
+ * motors, the MicroLoop, the EtherCAT drive, the EtherNet/IP native drive and the EtherNet/IP drive): each
  * window's view-model builds on every stand-in node its AllowedNodes names, the shunt dialog on
  * every motor, the move-done/foldback, homing-actions and homing windows on the drives they serve,
  * and the flags the windows take from the node type (the plain IP drive's lower access in the
@@ -51,15 +51,15 @@ namespace ViewModel.Tests
                 BuildOnAllowed(standIn, n => new FollowingErrorVM(n, paramFactory)));
             Assert.Equal(new[] { cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE },
                 BuildOnAllowed(standIn, n => new EtherSoftLimitsVM(n, paramFactory, FieldVMFactory.Instance)));
-            Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE },
+            Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_CP, cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE },
                 BuildOnAllowed(standIn, n => new InputFilteringSetupVM(n, paramFactory)));
             Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE },
                 BuildOnAllowed(standIn, n => new CombinedTorqueLimitWindowVM(n)));
-            Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_IP },
+            Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_CP, cliNodeIds.NODEID_IP },
                 BuildOnAllowed(standIn, n => new TrackingErrorLimitVM(n, paramFactory, FieldVMFactory.Instance)));
             Assert.Equal(new[] { cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE, cliNodeIds.NODEID_IP },
                 BuildOnAllowed(standIn, n => new MoveFoldbackVM(n, FieldVMFactory.Instance, paramFactory)));
-            Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE, cliNodeIds.NODEID_IP },
+            Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_CP, cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE, cliNodeIds.NODEID_IP },
                 BuildOnAllowed(standIn, n => new VectorRegenShuntVM(n, FieldVMFactory.Instance)));
         }
 
