@@ -14,19 +14,6 @@ namespace sFndCLIWrapper
             CLEARPATH_SC_ADV,
             /// <summary>EtherNet/IP nodes: hubs and drives.</summary>
             ntIP,
-            CPX_EtherCAT_Hub = 5,
-            CPX_EtherNetIp_Hub = 6,
-            ClearLink = 7,
-            ClearView = 8,
-            IPM_NODE = 9,
-            ML_NODE = 10,
-            Multisync = 11,
-            NODE_CLEARPATH_EC = 12,
-            NODE_TYPE_STEPPER_DS = 13,
-            NODE_TYPE_STEPPER_P_E = 14,
-            NT_CPM3PH_RSLVR = 15,
-            NT_CPMTIC3 = 16,
-            ntSTEP = 17,
         };
 
         cliIValue<UInt32> SerialNumber { get; }

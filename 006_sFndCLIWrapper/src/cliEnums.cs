@@ -64,19 +64,7 @@ namespace sFndCLIWrapper
         Motor0Info = 20,
         Motor1Info = 21,
         Motor2Info = 22,
-        Motor3Info = 23,
-        ALWAYS = 24,
-        GENERAL = 25,
-        PARAM_GROUP_ALL = 26,
-        ParameterListBasic = 27,
-        ScalingRulesAndHoming = 28,
-        eApp = 29,
-        eAppAdvanced = 30,
-        ePid = 31,
-        eSummary = 32,
-        graphs = 33,
-        motorConfig = 34,
-        paramGroupIOPT = 35,
+        Motor3Info = 23
     }
 
     /// <summary>
@@ -134,13 +122,6 @@ namespace sFndCLIWrapper
         /// As a flag set, -1 has every bit on, so a bitwise test against Unknown matches every
         /// flag.
         /// </summary>
-        Unknown = -1,
-        CUSTOMPARAM_VELFILT = 16384,
-        EZIQ_PORT_QUERYABLE = 32768,
-        NATIVE = 65536,
-        PARAM_INTERNAL_USE = 131072,
-        READ_THREAD = 262144,
-        gen_param = 524288,
-        paramTypeBytes = 1048576,
+        Unknown = -1
     }
 }

@@ -37,17 +37,7 @@ namespace sFndCLIWrapper
       HW_ETHERCAT = 3,
       HW_SEALED_CLEARPATH = 4,
       HW_ETHERNET_IP_NATIVE = 5,
-      HW_IP_HUB = 6,
-      ACT_CLOSED_LOOP = 7,
-      CPM20 = 8,
-      ClearLink = 9,
-      ClearPathIP_S = 10,
-      HW_PLATFORMS_MN_AC_100_230V = 11,
-      HwPlatform_ClearCore = 12,
-      PULSE_IN_OUT = 13,
-      SOLO = 14,
-      _e1950c = 15,
-      hwMclsV2R1 = 16,
+      HW_IP_HUB = 6
     }
     /// <summary>Marks the wrapper disposed; the native object belongs to the library.</summary>
     private void ReleaseManaged()

@@ -1,6 +1,7 @@
 /*
  * Network source values returned by cliIPort.GetNetworkSource, numbered 0 to 2 with UNKNOWN_NET
- * last of those; the further sources the program names follow from 3.
+ * last of those. LocalSource, which the brake control compares with, and nnsNETWORK_TYPE_CNT,
+ * the source a disposed node reports, follow.
  */
 namespace sFndCLIWrapper
 {
@@ -12,12 +13,6 @@ namespace sFndCLIWrapper
         APP_NET,
         DIAG_NET,
         UNKNOWN_NET,
-        ADDRESSING_GLOBALSET,
-        CLI_NET_SOURCE_SERIAL,
-        DRIVE,
-        DriveBus,
-        FpgaGeneral,
-        IpBus,
         LocalSource,
         nnsNETWORK_TYPE_CNT,
     };
