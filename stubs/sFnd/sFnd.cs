@@ -913,7 +913,7 @@ namespace sFnd
                     d->Flags[p] |= Sim.RealTime;
                 d->Params[Sim.PFirmwareId] = (NodeId << 8) | 1;   // device id and firmware model
                 d->Params[Sim.PSerialNumber] = 1000 + Port->NetNumber * 16 + (uint)Index;
-                d->Params[Sim.PFirmwareCode] = 0x5C10;
+                d->Params[Sim.PFirmwareCode] = d->Params[516] = 0x5C10;   // firmware version code, and the version itself
                 d->Params[Sim.PEncoderResolution] = 6400;
                 // The motor: encoder density, poles, and the active step resolution (counts per revolution).
                 d->Params[18] = 6400;
