@@ -55,6 +55,7 @@ namespace ViewModel.Tests
             }
             Assert.Contains(cliNodeIds.NODEID_IP_HUB, Allowed(typeof(IpHubStatusControlVM)));
             Assert.Contains(cliNodeIds.NODEID_EC, Allowed(typeof(EcStatusControlVM)));
+            Assert.Contains(cliNodeIds.NODEID_IP_NATIVE, Allowed(typeof(IpStatusControlVM)));
         }
     }
 }
