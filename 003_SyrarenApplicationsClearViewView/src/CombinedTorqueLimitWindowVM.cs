@@ -23,12 +23,12 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			// A null node fails first with ArgumentNullException, and any other ID fails with
 			// NotSupportedException.
-			if (node.NodeID != cliNodeIds.NODEID_CS && node.NodeID != cliNodeIds.NODEID_EC && node.NodeID != cliNodeIds.NODEID_IP_NATIVE)
+			if (node.NodeID != cliNodeIds.NODEID_IP && node.NodeID != cliNodeIds.NODEID_EC && node.NodeID != cliNodeIds.NODEID_IP_NATIVE)
 			{
 				throw new NotSupportedException("Window is only supported for ClearPath-IP/EC/IP-Native motors.");
 			}
 
-			// True for the EC and IP-native IDs and false for NODEID_CS, the only other ID that gets
+			// True for the EC and IP-native IDs and false for NODEID_IP, the only other ID that gets
 			// past the check above.
 			IsEtherDrive = node.NodeID == cliNodeIds.NODEID_EC || node.NodeID == cliNodeIds.NODEID_IP_NATIVE;
 		}
@@ -39,7 +39,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes => new List<cliNodeIds>
 		{
 			cliNodeIds.NODEID_EC, 
-			cliNodeIds.NODEID_CS, 
+			cliNodeIds.NODEID_IP, 
 			cliNodeIds.NODEID_IP_NATIVE
 		};
 

@@ -53,7 +53,7 @@ namespace ViewModel.Tests
                 BuildOnAllowed(standIn, n => new EtherSoftLimitsVM(n, paramFactory, FieldVMFactory.Instance)));
             Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_CP, cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE },
                 BuildOnAllowed(standIn, n => new InputFilteringSetupVM(n, paramFactory)));
-            Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE },
+            Assert.Equal(new[] { cliNodeIds.NODEID_EC, cliNodeIds.NODEID_IP_NATIVE, cliNodeIds.NODEID_IP },
                 BuildOnAllowed(standIn, n => new CombinedTorqueLimitWindowVM(n)));
             Assert.Equal(new[] { cliNodeIds.NODEID_CS, cliNodeIds.NODEID_CP, cliNodeIds.NODEID_IP },
                 BuildOnAllowed(standIn, n => new TrackingErrorLimitVM(n, paramFactory, FieldVMFactory.Instance)));
