@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.ViewModel;
@@ -26,12 +25,12 @@ namespace ViewModel.Tests
         private static INode NodeOf(StandIn standIn, cliNodeIds id) => standIn.Nodes.First(n => n.NodeID == id);
 
         /// <summary>
-        /// Builds the view-model on each stand-in node its AllowedNodes names (read from an
-        /// unconstructed instance, as the list names no state) and returns the ids it was built on.
+        /// Builds the view-model on each stand-in node its AllowedNodes names (read as
+        /// NodeBindingTests reads it) and returns the ids it was built on.
         /// </summary>
         private static List<cliNodeIds> BuildOnAllowed<T>(StandIn standIn, Func<INode, T> create) where T : IRebindToActiveNode
         {
-            IReadOnlyCollection<cliNodeIds> allowed = ((IRebindToActiveNode)RuntimeHelpers.GetUninitializedObject(typeof(T))).AllowedNodes;
+            IReadOnlyCollection<cliNodeIds> allowed = NodeBindingTests.Allowed(typeof(T));
             var built = new List<cliNodeIds>();
             foreach (INode node in standIn.Nodes.GroupBy(n => n.NodeID).Select(g => g.First()).Where(n => allowed.Contains(n.NodeID)))
             {

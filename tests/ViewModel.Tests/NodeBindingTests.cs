@@ -22,7 +22,7 @@ namespace ViewModel.Tests
         /// parameterless constructor, which reaches the WPF application here, so the list is read
         /// from an instance whose constructor has not run; a list set in the constructor reads null.
         /// </summary>
-        private static IReadOnlyCollection<cliNodeIds> Allowed(Type type) =>
+        internal static IReadOnlyCollection<cliNodeIds> Allowed(Type type) =>
             ((IRebindToActiveNode)RuntimeHelpers.GetUninitializedObject(type)).AllowedNodes;
 
         [Fact]
