@@ -198,15 +198,16 @@ namespace sFndCLIWrapper
         {
             get
             {
-                // Built once: one entry for each parameter number the wrapper names that the node holds.
+                // Built once: one entry for each parameter number the node reports holding, up to
+                // the end of its table.
                 if (m_ParamInfo == null)
                 {
                     INode* node = NodeOf(myInfoEx);
                     List<cliIParamInfo> list = new List<cliIParamInfo>();
-                    foreach (ParameterKeys key in Enum.GetValues(typeof(ParameterKeys)))
+                    ParamDesc* desc;
+                    for (uint key = (uint)ParameterKeys.Null + 1; (desc = myInfoEx->ParameterDesc(key)) != null; key++)
                     {
-                        ParamDesc* desc = myInfoEx->ParameterDesc((uint)key);
-                        if (desc != null && desc->Held != 0 && key != ParameterKeys.Null)
+                        if (desc->Held != 0 && myInfoEx->ParameterIsValid(key))
                         {
                             byte flags = node->Data->Flags[(int)key];
                             list.Add(new cliParamInfo((ushort)key, desc, (flags & Sim.ReadOnly) != 0, (flags & Sim.Volatile) != 0, (flags & Sim.RealTime) != 0));

@@ -34,9 +34,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private const int MotorConnectionsParamKey = 62;
         private const int MotorConnectedParamKeyBase = 647;
-        private const int FirstMotorIoConfigParamKey = 1420;
-        private const int LastSingleMotorIoConfigParamKey = 1421;
-        private const int LastDualMotorIoConfigParamKey = 1423;
+        private const int FirstMotorIoConfigParamKey = 651;
+        private const int LastSingleMotorIoConfigParamKey = 652;
+        private const int LastDualMotorIoConfigParamKey = 654;
 
         /// <summary>
         /// Throws before any state is built if the hub has no I/O control, because every other
@@ -87,8 +87,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 motorLimit = LastSingleMotorIoConfigParamKey;
             }
 
-            // The range is inclusive, so the single-motor case creates two config view models
-            // (1420 and 1421) and the dual case creates four (1420 to 1423).
+            // The range is inclusive, so the single-motor case creates two config view models (651
+            // and 652) and the dual case creates four (651 to 654).
             for (int i = FirstMotorIoConfigParamKey; i <= motorLimit; i++)
             {
                 var paramKey = (sFndCLIWrapper.ParameterKeys)i;
