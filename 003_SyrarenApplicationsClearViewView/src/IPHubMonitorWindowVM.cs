@@ -298,7 +298,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				
 				// Error Recovery Enabled
 				if(node.TryGetBitFieldParam(
-					key: ParameterKeys.PK_IPHUB_ERRRECLOOPCONFIG,
+					key: ParameterKeys.kErrorRecoveryStatus,
 					bitField: out IBitFieldParam errorRecoveryLoopConfigParam)
 					&& errorRecoveryLoopConfigParam.TryGetField("M0RecoveryEnabled",
 						   out IParamField m0ErrorRecoveryEnabledField)
@@ -309,14 +309,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 					&& errorRecoveryLoopConfigParam.TryGetField("M3RecoveryEnabled",
 						   out IParamField m3ErrorRecoveryEnabledField))
 				{
-					// Reached only when the loop-config parameter exists and all four named fields
-					// are found. Because the condition short-circuits, a single missing field
+					// Reached only when the recovery status parameter exists and all four named
+					// fields are found. Because the condition short-circuits, a single missing field
 					// leaves all four ErrorRecoveryEnabled properties null, which is why Dispose
 					// calls them with ?. while it calls the other members directly.
 					M0ErrorRecoveryEnabled =
 						FieldVMFactory.Instance.Create(m0ErrorRecoveryEnabledField);
 					// The recovery flags for motors 1 to 3 are set here, inside the Motor 0 block,
-					// because all four come from the one shared loop-config register; the later
+					// because all four come from the one shared recovery status register; the later
 					// motor blocks do not touch them.
 					M1ErrorRecoveryEnabled =
 						FieldVMFactory.Instance.Create(m1ErrorRecoveryEnabledField);
@@ -1081,7 +1081,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		public IParameterVM M0SerialErrInfo { get; }
 		public IList<IFieldVM> M0SerialErrInfoFields { get; }
 		/// <summary>
-		/// Null unless the constructor found the loop-config parameter and all four recovery
+		/// Null unless the constructor found the recovery status parameter and all four recovery
 		/// fields.
 		/// </summary>
 		public IFieldVM M0ErrorRecoveryEnabled { get; }
