@@ -141,7 +141,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         {
             // Warn user if EtherCAT has the drive enabled before taking full access
             if (m_node.NodeID == cliNodeIds.NODEID_EC &&
-                m_node.TryGetField(ParameterKeys.kNodeModeSelect, "Enabled", out var field) &&
+                m_node.TryGetField(ParameterKeys.StatusRegister, "Enabled", out var field) &&
                 field.Value == 1 &&
                 m_node.TryGetParam<uint>(ParameterKeys.kViewOnly, out Syraren.Applications.ClearView.Model.Parameters.IParameter<uint> viewOnlyParam) &&
                 viewOnlyParam.Value == 8 &&
@@ -183,14 +183,14 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             // Check for if any IOHubs are connected to the drive, warn user if [Enabled] register set and node is in FULL access mode
             if (m_node.NodeID == cliNodeIds.NODEID_IP &&
                 m_ioHubConn.ValueBool &&
-                m_node.TryGetField(ParameterKeys.kNodeModeSelect, "Enabled", out field) &&
+                m_node.TryGetField(ParameterKeys.StatusRegister, "Enabled", out field) &&
                 field.Value == 1 &&
                 m_itemAccesslevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
             {
                 // Same privilege split as the EtherCAT check. This block applies to the NODEID_IP
                 // node when its I/O Hub connection field reads true and the Enabled bit of the
-                // mode-select register is 1. It reuses the out variable field from the first
+                // status register is 1. It reuses the out variable field from the first
                 // check.
                 if (RuntimeAppSettings.Instance.ExpertMode || ClearView.Instance.Settings.SoftwareDeveloper() || ClearView.Instance.Settings.SalesMode())
                 {
@@ -219,13 +219,13 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
 
             // Check if the hub is commanding and isn't already in full access; if so warn user
             if (m_node.NodeID == cliNodeIds.NODEID_IP_HUB &&
-                m_node.TryGetField(ParameterKeys.kNodeModeSelect, "CommandActive", out field) &&
+                m_node.TryGetField(ParameterKeys.StatusRegister, "CommandActive", out field) &&
                 field.Value == 1 &&
                 m_itemAccesslevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
             {
                 // Third check, for the I/O Hub node. It triggers on the CommandActive bit
-                // of the mode-select register rather than Enabled, and it uses the same OK/Cancel
+                // of the status register rather than Enabled, and it uses the same OK/Cancel
                 // versus information-only split.
                 if (RuntimeAppSettings.Instance.ExpertMode || ClearView.Instance.Settings.SoftwareDeveloper() || ClearView.Instance.Settings.SalesMode())
                 {
