@@ -73,14 +73,14 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 
             IBitFieldParam hubStatus = default(IBitFieldParam);
 
-            // Non-hub nodes need the enable request field under either the motion or the Stratos
-            // key, plus the delay-to-disable parameter; IPHUB nodes need only the hub status
+            // Non-hub nodes need the enable request field in the output register or controlword,
+            // plus the delay-to-disable parameter; IPHUB nodes need only the hub status
             // bitfield. If the node is null or any of these is missing, the constructor returns
             // with m_cmd and m_relayCommand left null, so CanExecute reports false and no handlers
             // are attached.
             if (node == null ||
-                (node.NodeID != cliNodeIds.NODEID_IP_HUB && (!(node.TryGetField(ParameterKeys.OutputRegister, "EnableReq", out enableRequest) || node.TryGetField(ParameterKeys.STRATOS_ER_ENABLEREQ, "Enable Request", out enableRequest)) || !node.TryGetParam(ParameterKeys.DelayToDisable, out delayToDiable))) || 
-                (node.NodeID == cliNodeIds.NODEID_IP_HUB && !node.TryGetBitFieldParam(ParameterKeys.hubStat, out hubStatus))) 
+                (node.NodeID != cliNodeIds.NODEID_IP_HUB && (!(node.TryGetField(ParameterKeys.OutputRegister, "EnableReq", out enableRequest) || node.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request", out enableRequest)) || !node.TryGetParam(ParameterKeys.DelayToDisable, out delayToDiable))) || 
+                (node.NodeID == cliNodeIds.NODEID_IP_HUB && !node.TryGetBitFieldParam(ParameterKeys.StatusRegister, out hubStatus))) 
             {
                 return;
             }
@@ -102,7 +102,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 
             // Optional: if the flash-changed field is absent, m_fwMisMatch stays null and Execute
             // skips the final node reset.
-            node.TryGetField(ParameterKeys.PORT_FLASH_CHANGED, "HwFlashChanged", out m_fwMisMatch);
+            node.TryGetField(ParameterKeys.AlertRegister, "HwFlashChanged", out m_fwMisMatch);
 
             m_disableCommand = m_node.CommandFactory.TryGetCommand(CommandKey.EnableRequestClear);
             m_enableRequest = enableRequest;
