@@ -3,7 +3,7 @@
  * pin whose mode field exists. For each pin it collects, per config, the bit field, supporting
  * parameter, PWM carrier and overload field that config uses. These maps go, with the shared
  * config-to-number table, to a ConfigurableIoPoint. Per-pin parameter keys are computed as a first
- * key plus the pin index. Nothing is built unless both the digital-input filter and PWM output
+ * key plus the pin index. Nothing is built unless both the digital input and digital output value
  * bit-field parameters exist. A pin whose required analog or PWM parameters are missing is skipped
  * entirely.
  */
@@ -65,8 +65,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
             // Availability depends only on the node type; points are still built for other node
             // types when their parameters exist.
             Available = nodeID == cliNodeIds.NODEID_IP_HUB;
-            if (paramTable.TryGetBitFieldParam(ParameterKeys.kIoPoint0, out INodeBitFieldParam digiInParam) &&
-                paramTable.TryGetBitFieldParam(ParameterKeys.kIoPoint1, out INodeBitFieldParam pwmOutParam))
+            if (paramTable.TryGetBitFieldParam(ParameterKeys.kGPIO_InState, out INodeBitFieldParam digiInParam) &&
+                paramTable.TryGetBitFieldParam(ParameterKeys.kGPIO_GPOState, out INodeBitFieldParam pwmOutParam))
             {
                 var restrictedIoFeature = false;
                 // The flag becomes true only when the RestrictedIO field exists and reads 0, and
@@ -181,7 +181,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                                     carrierFields.Add(IoPointConfig.OpenPwmDigitalOut, carrierField);
                                 }
 
-                                if (paramTable.TryGetField(ParameterKeys.kParamOutputDriverOverload, "OutputDriverOverload", out var pwmOvrField))
+                                if (paramTable.TryGetField(ParameterKeys.StatusRegister, "OutputDriverOverload", out var pwmOvrField))
                                 {
                                     // PWM configs report overload from the driver-wide field, not
                                     // from the per-pin status used by plain outputs.
@@ -210,7 +210,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
 
                         // These lookups are optional: each out variable stays null when its
                         // parameter is missing and is passed to the point as it is.
-                        paramTable.TryGetField(ParameterKeys.kParamOutputDriverOverload, "OutputOverloaded", out var dioOverloadField); 
+                        paramTable.TryGetField(ParameterKeys.StatusRegister, "OutputOverloaded", out var dioOverloadField); 
                         paramTable.TryGetParam<double>((ParameterKeys)(DIGILOG_LOW_FIRST_KEY + i * 2), out INodeParameter<double> digiLogLowParam);
                         paramTable.TryGetParam<double>((ParameterKeys)(DIGILOG_HIGH_FIRST_KEY + i * 2), out INodeParameter<double> digiLogHighParam);
                         paramTable.TryGetField(ParameterKeys.kParamIoOvtStatus, $"I/O {i} Overvoltage", out var overvoltageParam);
