@@ -125,16 +125,16 @@ namespace Syraren.Applications.ClearView.ViewModel
                     // IP-native nodes always read their input fields directly and have no mask or
                     // IsBrakeDisabled field, so those members stay null here.
                     FwHasInputStim = true;
-                    m_node.TryGetField(ParameterKeys.kGPIO_InState, "Input A", out m_inputA);
-                    m_node.TryGetField(ParameterKeys.kGPIO_InState, "Input B", out m_inputB);
-                    m_node.TryGetField(ParameterKeys.kGPIO_GPOState, "GPOA", out m_outputA);
-                    m_node.TryGetField(ParameterKeys.kGPIO_GPOState, "GPOB", out m_outputB);
+                    m_node.TryGetField(ParameterKeys.PNID_IP_STATUSWORD, "Input A", out m_inputA);
+                    m_node.TryGetField(ParameterKeys.PNID_IP_STATUSWORD, "Input B", out m_inputB);
+                    m_node.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "GPOA", out m_outputA);
+                    m_node.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "GPOB", out m_outputB);
                 }
 
                 // Created for every non-null node whatever its type, so the status-register
                 // fallback used by InA and InB is always subscribed.
-                m_inAViewModel = fieldVmFactory.Create(m_node, ParameterKeys.InputRegister, "InA");
-                m_inBViewModel = fieldVmFactory.Create(m_node, ParameterKeys.InputRegister, "InB");
+                m_inAViewModel = fieldVmFactory.Create(m_node, ParameterKeys.Status1Rt, "InA");
+                m_inBViewModel = fieldVmFactory.Create(m_node, ParameterKeys.Status1Rt, "InB");
 
                 m_inAViewModel.ValueChanged.AddHandler(OutputA_ValueChanged);
                 m_inBViewModel.ValueChanged.AddHandler(OutputB_ValueChanged);

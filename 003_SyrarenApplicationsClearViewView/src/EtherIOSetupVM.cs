@@ -1,6 +1,6 @@
 /*
  * Exposes the I/O settings of an EC or IP-native node: source and inversion fields for the limit
- * switches, home sensor and interlock, plus AutoBrake and the alert register's homing bit. The
+ * switches, home sensor and interlock, plus AutoBrake and the status register's homing bit. The
  * home-sensor inversion comes from a homing parameter and not a field, so it is turned into a bool
  * by hand. Changes to the four source fields raise PropertyChanged for the two warnings. Those
  * warnings report when two or more signals share the same input number.
@@ -49,17 +49,17 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			IsIpNative = node is IIpNativeNode;
 
-			NegLimSwitch = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "NegLimSwitchSrc");
-			NegLimSwitchInverted = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "NegLimSwitchSrcIsInverted");
-			PosLimSwitch = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "PosLimSwitchSrc");
-			PosLimSwitchInverted = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "PosLimSwitchSrcIsInverted");
-			HomeSensor = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "HomeSensorSrc");
+			NegLimSwitch = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "NegLimSwitchSrc");
+			NegLimSwitchInverted = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "NegLimSwitchSrcIsInverted");
+			PosLimSwitch = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "PosLimSwitchSrc");
+			PosLimSwitchInverted = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "PosLimSwitchSrcIsInverted");
+			HomeSensor = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "HomeSensorSrc");
 			// Item2 is the parameter object from the factory's returned pair.
 			m_homeSensorInverted = paramVMFactory.TryCreate(node, ParameterKeys.uHomeSensorInverted, ParamNameFormat.DisplayLong).Item2;
-			Interlock = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "InterlockSrc");
-			InterlockInverted = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "InterlockSrcIsInverted");
-			AutoBrake = fieldVMFactory.Create(node, ParameterKeys.PROP_MREG_MOTOR_IO_CONFIGURATION, "AutoBrake");
-			HomingActive = fieldVMFactory.Create(node, ParameterKeys.AlertRegister, "Homing");
+			Interlock = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "InterlockSrc");
+			InterlockInverted = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "InterlockSrcIsInverted");
+			AutoBrake = fieldVMFactory.Create(node, ParameterKeys.InputMapReg, "AutoBrake");
+			HomingActive = fieldVMFactory.Create(node, ParameterKeys.Status1Rt, "Homing");
 
 			// Only the four source fields feed the warnings. Inversion flags and AutoBrake are not
 			// subscribed because they do not affect them.

@@ -78,7 +78,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // These three bit fields supply the boolean inputs of GlobalTorqueLimitOverridden.
                 // The two read from OutputRegister gate the positive and negative limits on non-IP
-                // drives, and the S_JOG_ACTIVE bit switches on the homing comparison.
+                // drives, and the real-time status Homing bit switches on the homing comparison.
                 m_positiveTorqueField = fieldVmFactory.Create(
                     node,
                     sFndCLIWrapper.ParameterKeys.OutputRegister,
@@ -89,7 +89,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     "StartNegTrqFldBk");
                 m_homingField = fieldVmFactory.Create(
                     node,
-                    sFndCLIWrapper.ParameterKeys.S_JOG_ACTIVE,
+                    sFndCLIWrapper.ParameterKeys.Status1Rt,
                     "Homing");
 
                 // Only Item2, the created view model, is kept from each TryCreate tuple. The

@@ -23,7 +23,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
         public IpNativeOutputControl(IParameterTable paramTable, INodeAccessLevel accessLevel)
         {
             // Instantiate the param bitfield and field class members
-            paramTable.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.DigitalOutputMode, out m_controlWord);
+            paramTable.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.PNID_IP_CONTROLWORD, out m_controlWord);
             m_controlWord?.TryGetField("GPOA", out m_digitalOutputA);
             m_controlWord?.TryGetField("GPOB", out m_digitalOutputB);
             // Get the auto brake field for brake B control
