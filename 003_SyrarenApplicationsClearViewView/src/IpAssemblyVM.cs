@@ -63,7 +63,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // When the node has no such bit field, overrideBitField stays null. The
             // null-conditional lookups below then find no overrides, and every row becomes
             // read-only.
-            _ = Node.TryGetBitFieldParam(ParameterKeys.IPAddressT2oOverride, out IBitFieldParam overrideBitField);
+            _ = Node.TryGetBitFieldParam(ParameterKeys.IP_ASM_OVERRIDE_CONTROL, out IBitFieldParam overrideBitField);
 
             // Create the front-end data.
             foreach (var item in displayParams)

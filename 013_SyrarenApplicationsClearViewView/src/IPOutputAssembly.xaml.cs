@@ -30,7 +30,7 @@ namespace Syraren.Applications.ClearView.View
         /// </summary>
         readonly Dictionary<ParameterKeys, (bool MultiLine, string? Header)> m_displayParams = new()
         {
-            { ParameterKeys.CwdVal, (MultiLine: true, Header: "Controlword Fields") },
+            { ParameterKeys.PNID_IP_CONTROLWORD, (MultiLine: true, Header: "Controlword Fields") },
             { ParameterKeys.U_PROFILE_MOVE_VELMAX, (MultiLine: false, Header: "Target Velocity") },
             { ParameterKeys.TargetVelocityUnits, (MultiLine: false, Header: null) },
             { ParameterKeys.PNID_IP_TARGET_POS, (MultiLine: false, Header: "Target Position") },
