@@ -105,7 +105,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
             }
             node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.VelocityLimit, out IParameter<double> jogVelLimit);
             node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.AccelLimit, out IParameter<double> jogAccelLimit);
-            node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.FW_PARAM_RAM_MAX_VELOCITY, out IParameter<double> maxVelocityParam);
+            node.TryGetParam<double>(sFndCLIWrapper.ParameterKeys.AutoTuneMaxVelocity, out IParameter<double> maxVelocityParam);
             // These six lookups are required: if any field or parameter is missing, or no enable
             // request was found above, construction fails with InvalidOperationException.
             if(node.TryGetField(sFndCLIWrapper.ParameterKeys.Status1Rt, "AlertPresent", out var alertsPresentField) && node.TryGetBitFieldParam(sFndCLIWrapper.ParameterKeys.AlertRegisterMask, out IBitFieldParam alertRegister) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.PositionMeas, out IParameter<int> positionMeasured) && node.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.StepResolution, out IParameter<int> stepsPerRevolution) && node.TryGetField(sFndCLIWrapper.ParameterKeys.Status1Rt, "Disabled", out var disabledField) && enableReqParam != null) {

@@ -71,7 +71,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             else if (node is IIpNativeNode ipNode)
             {
                 IsIpNative = true;
-                if (!ipNode.TryGetParamBase(ParameterKeys.FollowingErrorWindow, out m_followingErrorWindow))
+                if (!ipNode.TryGetParamBase(ParameterKeys.TrackingErrorLimit, out m_followingErrorWindow))
                 {
                     FollowingErrorWindow = new ParamEmptyVM("Following Error Window (cnts)");
                 }

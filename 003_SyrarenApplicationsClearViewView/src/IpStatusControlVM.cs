@@ -48,7 +48,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (node is IIpNativeNode ipNativeNode)
             {
                 m_node = ipNativeNode;
-                ((IParameterTable)m_node).TryGetParam(ParameterKeys.OpModeDisplay, out m_opModeDisplay);
+                ((IParameterTable)m_node).TryGetParam(ParameterKeys.peCurrentOpMode, out m_opModeDisplay);
                 ((IParameterBase)m_opModeDisplay)?.ValueChanged.AddHandler(OpMode_ValueChanged);
 
                 (bool IPresult, var ipAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.TestPointIo1, ParamNameFormat.DisplayLong);

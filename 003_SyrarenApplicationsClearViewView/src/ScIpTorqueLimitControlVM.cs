@@ -44,9 +44,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             (_, MaxTorque) = paramVmFactory.TryCreate(node, ParameterKeys.TorqueLimit, ParamNameFormat.DisplayLong,
                 FORMAT_ONE_DECIMAL_PLACE, "Max Torque", "% of Peak Rated Torque", "% of Peak Rated Torque");
-            (_, NegTorqueLimit) = paramVmFactory.TryCreate(node, ParameterKeys.TORQUE_MIN_LIMIT, ParamNameFormat.DisplayLong,
+            (_, NegTorqueLimit) = paramVmFactory.TryCreate(node, ParameterKeys.CS_NEG_TORQ_LIMIT, ParamNameFormat.DisplayLong,
                 FORMAT_ONE_DECIMAL_PLACE, string.Empty, "% of Peak Rated Torque", "% of Peak Rated Torque");
-            (_, PosTorqueLimit) = paramVmFactory.TryCreate(node, ParameterKeys.TORQUE_MAX_LIMIT, ParamNameFormat.DisplayLong,
+            (_, PosTorqueLimit) = paramVmFactory.TryCreate(node, ParameterKeys.TRQ_LIMIT_Positive, ParamNameFormat.DisplayLong,
                 FORMAT_ONE_DECIMAL_PLACE, string.Empty, "% of Peak Rated Torque", "% of Peak Rated Torque");
 
             // Max torque is subscribed to both handlers because it bounds both effective limits.

@@ -285,7 +285,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 
 		/// <summary>
 		/// Only a ClearLink node gets EtherCAT parameters; any other node ID yields an
-		/// EcParameterTable built from an empty list. The device profile number is looked up first
+		/// EcParameterTable built from an empty list. The EtherCAT state is looked up first
 		/// and may be null if the key is absent; it is passed to the generator either way.
 		/// </summary>
 		private static IEcParameterTable CreateParamCollectionEc(cliINode node, IParameterTable paramTable, INodeAccessLevel nodeAccessLevel)
@@ -296,9 +296,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 			{
 				EcParamGenerator ecGenerator = new EcParamGenerator(node);
 
-				paramTable.TryGetParam(ParameterKeys.EtherCatDeviceProfileNumber, out INodeParameter<uint>? profileNumber);
+				paramTable.TryGetParam(ParameterKeys.EsmState, out INodeParameter<uint>? esmState);
 
-				ecParams = ecGenerator.GetEcParams(node, nodeAccessLevel, profileNumber);
+				ecParams = ecGenerator.GetEcParams(node, nodeAccessLevel, esmState);
 
 				// Runs after the EtherCAT list is complete, because the scaled wrappers search
 				// that list by index and sub-index.

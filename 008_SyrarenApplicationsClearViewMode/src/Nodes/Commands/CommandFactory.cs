@@ -171,10 +171,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 				IParameter<uint>? eCATStatusReg = null;
 				if (nodeID == cliNodeIds.NODEID_EC)
 				{
-					paramTable.TryGetParam<uint>(ParameterKeys.STATUS_PPLUS, out eCATStatusReg);
+					paramTable.TryGetParam<uint>(ParameterKeys.SimulatedOpMode, out eCATStatusReg);
 				} else if (nodeID == cliNodeIds.NODEID_IP_NATIVE)
 				{
-					paramTable.TryGetParam<uint>(ParameterKeys.STATUS_EPLUS, out eCATStatusReg);
+					paramTable.TryGetParam<uint>(ParameterKeys.SimulatedOpMode, out eCATStatusReg);
 				}
 
 				return new JogStart(accessLevel, simpleMotion, readyField, homingField, moveBufAvailField,
