@@ -1167,9 +1167,12 @@ namespace sFnd
             E(0x605A, 0, 2, Sim.EcSigned | Sim.EcWrite, 2),                  // quick stop option code
             E(0x605C, 0, 2, Sim.EcSigned | Sim.EcWrite, 1),                  // disable operation option code
             E(0x605D, 0, 2, Sim.EcSigned | Sim.EcWrite, 1),                  // halt option code
+            E(0x605E, 0, 2, Sim.EcSigned | Sim.EcWrite, 2),                  // fault reaction option code
             E(0x6060, 0, 1, Sim.EcSigned | Sim.EcWrite, 8),                  // mode of operation: cyclic position
             E(0x6061, 0, 1, Sim.EcSigned, 8),                                // mode of operation display
             E(0x6062, 0, 4, Sim.EcSigned, 0),                                // position demand
+            E(0x6065, 0, 4, Sim.EcWrite, 10000),                             // following error window
+            E(0x6066, 0, 2, Sim.EcWrite, 10),                                // following error time out
             E(0x6067, 0, 4, Sim.EcWrite, 100),                               // position window
             E(0x6068, 0, 2, Sim.EcWrite, 10),                                // position window time
             E(0x606D, 0, 2, Sim.EcWrite, 100),                               // velocity window
@@ -1177,6 +1180,9 @@ namespace sFnd
             E(0x6072, 0, 2, Sim.EcWrite, 1000),                              // max torque
             E(0x607A, 0, 4, Sim.EcSigned | Sim.EcWrite, 0),                  // target position
             E(0x607C, 0, 4, Sim.EcSigned | Sim.EcWrite, 0),                  // home offset
+            E(0x607D, 0, 1, 0, 2),                                           // software position limits: entries
+            E(0x607D, 1, 4, Sim.EcSigned | Sim.EcWrite, 0),                  // min position limit
+            E(0x607D, 2, 4, Sim.EcSigned | Sim.EcWrite, 0),                  // max position limit
             E(0x6080, 0, 4, Sim.EcWrite, 20000),                             // max motor speed
             E(0x6085, 0, 4, Sim.EcWrite, 100000),                            // quick stop deceleration
             E(0x6098, 0, 1, Sim.EcSigned | Sim.EcWritePreOp | Sim.EcWriteSafeOp, 0),  // homing method
@@ -1184,8 +1190,19 @@ namespace sFnd
             E(0x6099, 1, 4, Sim.EcWrite, 5000),                              // speed during search for switch
             E(0x6099, 2, 4, Sim.EcWrite, 1000),                              // speed during search for zero
             E(0x609A, 0, 4, Sim.EcWrite, 100000),                            // homing acceleration
+            E(0x60B8, 0, 2, Sim.EcWrite, 0),                                 // touch probe function
+            E(0x60B9, 0, 2, 0, 0),                                           // touch probe status
+            E(0x60BA, 0, 4, Sim.EcSigned, 0),                                // touch probe 1 positive edge position
+            E(0x60BB, 0, 4, Sim.EcSigned, 0),                                // touch probe 1 negative edge position
+            E(0x60BC, 0, 4, Sim.EcSigned, 0),                                // touch probe 2 positive edge position
+            E(0x60BD, 0, 4, Sim.EcSigned, 0),                                // touch probe 2 negative edge position
+            E(0x60D5, 0, 2, 0, 0),                                           // touch probe 1 positive edge counter
+            E(0x60D6, 0, 2, 0, 0),                                           // touch probe 1 negative edge counter
+            E(0x60D7, 0, 2, 0, 0),                                           // touch probe 2 positive edge counter
+            E(0x60D8, 0, 2, 0, 0),                                           // touch probe 2 negative edge counter
             E(0x60E0, 0, 2, Sim.EcWrite, 1000),                              // positive torque limit
             E(0x60E1, 0, 2, Sim.EcWrite, 1000),                              // negative torque limit
+            E(0x60FD, 0, 4, Sim.EcHex, 0),                                   // digital inputs
             E(0x60FE, 0, 1, 0, 2),                                           // digital outputs: entries
             E(0x60FE, 1, 4, Sim.EcHex | Sim.EcWrite, 0),                     // physical outputs
             E(0x60FE, 2, 4, Sim.EcHex | Sim.EcWrite, 0),                     // bit mask
