@@ -57,7 +57,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // A node without the application-configuration parameter is not an error:
             // TryGetBitFieldParam returns false and AppConfigFlds stays empty.
             if (node.TryGetBitFieldParam(
-                ParameterKeys.kParamAppConfigSelect, out IBitFieldParam appConfig))
+                ParameterKeys.ConfigApp, out IBitFieldParam appConfig))
             {
                 // AppConfigFlds keeps the same order in which GetAllFields returns the fields.
                 foreach (var appCfgFld in appConfig.GetAllFields())

@@ -120,7 +120,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Estop decel limit
             var (_, stopDecel) = paramVmFactory.TryCreateShadow(
-                node, sFndCLIWrapper.ParameterKeys.MeAccStopAccLim, ParamNameFormat.DisplayLong, null, null, false);
+                node, sFndCLIWrapper.ParameterKeys.EstopDecel, ParamNameFormat.DisplayLong, null, null, false);
             // Edits stay in this shadow until SaveChanges calls CommitValue. EstopDecel must be
             // assigned before StyleSetup runs, because StyleSetup writes its FormatString.
             EstopDecel = stopDecel;
@@ -136,11 +136,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             node.TryGetField(sFndCLIWrapper.ParameterKeys.StopType, "Stop Style", out m_stopStyle);
             node.TryGetField(sFndCLIWrapper.ParameterKeys.OutputRegister, "NodeStop", out m_outSrcNodeStop);
-            // Four fields share the GpioMode key and are told apart only by their field names.
-            node.TryGetField(sFndCLIWrapper.ParameterKeys.GpioMode, "Input A", out m_stopOnInputA);
-            node.TryGetField(sFndCLIWrapper.ParameterKeys.GpioMode, "Input B", out m_stopOnInputB);
-            node.TryGetField(sFndCLIWrapper.ParameterKeys.GpioMode, "Not Input A", out m_stopOnNotInputA);
-            node.TryGetField(sFndCLIWrapper.ParameterKeys.GpioMode, "Not Input B", out m_stopOnNotInputB);
+            // Four fields share the XpsFeatNodeStop key and differ only in their field names.
+            node.TryGetField(sFndCLIWrapper.ParameterKeys.XpsFeatNodeStop, "Input A", out m_stopOnInputA);
+            node.TryGetField(sFndCLIWrapper.ParameterKeys.XpsFeatNodeStop, "Input B", out m_stopOnInputB);
+            node.TryGetField(sFndCLIWrapper.ParameterKeys.XpsFeatNodeStop, "Not Input A", out m_stopOnNotInputA);
+            node.TryGetField(sFndCLIWrapper.ParameterKeys.XpsFeatNodeStop, "Not Input B", out m_stopOnNotInputB);
             node.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigApp, "LimitRampStop", out m_limitRampStop);
             node.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigApp, "LimitMode", out m_limitMode);
 

@@ -39,11 +39,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             // it.
             m_toggleEnableCommand = new NodeCommand(node, CommandKey.AlertsClear);
 
-            // ClearPath EC nodes take the request from the CpmHoningOutputEnable parameter. Every
+            // ClearPath EC nodes take the request from the controlword parameter. Every
             // other model uses the enable-request bit of the output register.
             if (node.NodeID == cliNodeIds.NODEID_EC)
             {
-                (_, m_enableRequest) = fieldVmFactory.TryCreate(node, ParameterKeys.CpmHoningOutputEnable, "Enable Request");
+                (_, m_enableRequest) = fieldVmFactory.TryCreate(node, ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request");
             }
             else
             {
@@ -56,7 +56,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             node.TryGetBitFieldParam(ParameterKeys.OutputRegister, out m_outReg);
             m_outReg?.ValueChanged.AddHandler(IsEnabled_ValueChanged);
 
-            m_statusDisabled = fieldVmFactory.Create(node, ParameterKeys.CpmStatusBitsDisabled, "Disabled");
+            m_statusDisabled = fieldVmFactory.Create(node, ParameterKeys.Status1Rt, "Disabled");
 
             m_enableRequest.ValueChanged.AddHandler(IsEnabled_ValueChanged);
             m_statusDisabled.ValueChanged.AddHandler(IsEnabled_ValueChanged);

@@ -178,7 +178,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 IsIpNode = false;
 
                 (_, m_homingAcceleration) = paramVmFactory.TryCreate(node, ParameterKeys.HomingAccel, ParamNameFormat.DisplayLong);
-                (_, m_homingOffset)       = paramVmFactory.TryCreate(node, ParameterKeys.CHA_LIMIT_OFFSET, ParamNameFormat.DisplayLong);
+                (_, m_homingOffset)       = paramVmFactory.TryCreate(node, ParameterKeys.HomingOffset, ParamNameFormat.DisplayLong);
 
             }
 
@@ -200,15 +200,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             
             m_simulateHardStop            = fieldVmFactory.Create(node, ParameterKeys.SetFlags,              "Set Hard Stopped");
             MotorDisabled                 = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "Disabled");
-            MotorEStopped                 = fieldVmFactory.Create(node, ParameterKeys.EXECUTING_ADVANCED,    "EStopped");
+            MotorEStopped                 = fieldVmFactory.Create(node, ParameterKeys.AlertRegister,         "EStopped");
             AtHome                        = fieldVmFactory.Create(node, ParameterKeys.OutputRegister,        "TerminateHomeMove");
             HomingExtended                = fieldVmFactory.Create(node, ParameterKeys.ConfigHardware,        "HomingExtended");
 
-            // The four input selections share POWER_STATES; only their field names differ.
-            m_xpsInputA                   = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Input A");
-            m_xpsInputANot                = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Not Input A");
-            m_xpsInputB                   = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Input B");
-            m_xpsInputBNot                = fieldVmFactory.Create(node, ParameterKeys.PowerStatus,          "Not Input B");
+            // The four input selections share XpsFeatAtHome; only their field names differ.
+            m_xpsInputA                   = fieldVmFactory.Create(node, ParameterKeys.XpsFeatAtHome,        "Input A");
+            m_xpsInputANot                = fieldVmFactory.Create(node, ParameterKeys.XpsFeatAtHome,        "Not Input A");
+            m_xpsInputB                   = fieldVmFactory.Create(node, ParameterKeys.XpsFeatAtHome,        "Input B");
+            m_xpsInputBNot                = fieldVmFactory.Create(node, ParameterKeys.XpsFeatAtHome,        "Not Input B");
 
             MoveBufAvail                  = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "MoveBufAvail");
             MoveCmdComplete               = fieldVmFactory.Create(node, ParameterKeys.Status1Rt,              "MoveCmdComplete");

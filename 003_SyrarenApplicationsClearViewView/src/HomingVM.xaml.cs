@@ -153,13 +153,13 @@ namespace Syraren.Applications.ClearView.ViewModel
             // same parameter value.
             HomingDirection = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "HomingDirection");
             HomingOffsetDirection = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "OffsetMoveInHomeDir");
-            HomingType = fieldVmFactory.Create(node, ParameterKeys.iHomingMethod, "HomingType");
+            HomingType = fieldVmFactory.Create(node, ParameterKeys.ConfigHardware, "HomingType");
             m_aIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Home Sensor");
             m_bIsHomeSensor = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input B as Home Sensor");
-            XpsInputA = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Input A");
-            XpsInputANot = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Not Input A");
-            XpsInputB = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Input B");
-            XpsInputBNot = fieldVmFactory.Create(node, ParameterKeys.kHomeSensorAType, "Not Input B");
+            XpsInputA = fieldVmFactory.Create(node, ParameterKeys.XpsFeatAtHome, "Input A");
+            XpsInputANot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatAtHome, "Not Input A");
+            XpsInputB = fieldVmFactory.Create(node, ParameterKeys.XpsFeatAtHome, "Input B");
+            XpsInputBNot = fieldVmFactory.Create(node, ParameterKeys.XpsFeatAtHome, "Not Input B");
             m_xpsOutAtHome = fieldVmFactory.Create(node, ParameterKeys.OutputRegister, "TerminateHomeMove");
             m_invalidateHoming = fieldVmFactory.Create(node, ParameterKeys.SetFlags, "Homing Invalid");
             
@@ -167,11 +167,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                 fieldVmFactory.TryCreate(node, ParameterKeys.ConfigApp, "DisablePrecisionHoming");
             // Shaft-angle homing flag; turning it on overrides precision homing in
             // PrecisionHomingEnabled and PrecisionHomingAllowed.
-            HomingExtended = fieldVmFactory.Create(node, ParameterKeys.iHomingMethod, "HomingExtended");
+            HomingExtended = fieldVmFactory.Create(node, ParameterKeys.ConfigHardware, "HomingExtended");
 
             // Live status bit that is set while a homing move runs; Enabled turns false for as
             // long as it is set.
-            m_isHoming = fieldVmFactory.Create(node, ParameterKeys.kStatusBitMap, "Homing");
+            m_isHoming = fieldVmFactory.Create(node, ParameterKeys.Status1Rt, "Homing");
 
             m_aIsAttn = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Attention");
             m_aIsEnable = fieldVmFactory.Create(node, ParameterKeys.InputActions, "Input A as Enable");
@@ -193,7 +193,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_opMode = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "Mode", "Operating Mode");
 
             (_, DistIntoSwitch) =
-                paramVmFactory.TryCreate(node, ParameterKeys.kWindowTime, ParamNameFormat.DisplayLong);
+                paramVmFactory.TryCreate(node, ParameterKeys.DistanceIntoSwitch, ParamNameFormat.DisplayLong);
 
             // Shaft-homing actions are exposed as commands so the view can bind buttons to them.
             SetShaftHomePositionCommand = new RelayCommandWrapper(SetShaftHomePosition);

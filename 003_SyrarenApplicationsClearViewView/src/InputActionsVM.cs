@@ -159,13 +159,13 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Create Field VMs
             m_currentOpMode = fieldVmFactory.Create(node, ParameterKeys.ConfigApp, "Mode", "Operating Mode");
-            // Two shadow fields on the same capture parameter with different captions.
+            // Two shadow fields on the hardware configuration parameter with different captions.
             // AdjustXPSFeats commits them, but only inside its advanced-node block.
             InputACapturePosition =
-                fieldVmFactory.CreateShadow(node, ParameterKeys.XpsFeatCapture,
+                fieldVmFactory.CreateShadow(node, ParameterKeys.ConfigHardware,
                     "Capture position when Input A...");
             InputBCapturePosition =
-                fieldVmFactory.CreateShadow(node, ParameterKeys.XpsFeatCapture,
+                fieldVmFactory.CreateShadow(node, ParameterKeys.ConfigHardware,
                     "Capture position when Input B...");
 
             // Limit Switch

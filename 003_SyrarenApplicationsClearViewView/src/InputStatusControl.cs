@@ -150,8 +150,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_dirInputReverse?.ValueChanged.AddHandler(Labels_ValueChanged);
 
                 // Create IO Field ViewModels
-                m_inAViewModel = fieldVmFactory.Create(m_node, ParameterKeys.WPM_INPUTS, "InA");
-                m_inBViewModel = fieldVmFactory.Create(m_node, ParameterKeys.WPM_INPUTS, "InB");
+                m_inAViewModel = fieldVmFactory.Create(m_node, ParameterKeys.Status1Rt, "InA");
+                m_inBViewModel = fieldVmFactory.Create(m_node, ParameterKeys.Status1Rt, "InB");
 
                 // These handlers only raise PropertyChanged for IoA and IoB, whose getters read
                 // the value live.
@@ -166,28 +166,28 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_inputActions.ValueChanged.AddHandler(UpdateIoBIsSetUp);
 
                 // At Home
-                m_atHomeInInputA = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_HOMING, "Input A");
-                m_atHomeInInputB = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_HOMING, "Input B");
+                m_atHomeInInputA = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatAtHome, "Input A");
+                m_atHomeInInputB = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatAtHome, "Input B");
 
                 // Torque Limit Pos/Neg when input on/off
-                m_trqLimPosInInputA = fieldVmFactory.Create(m_node, ParameterKeys.WPM_TORQUE_POS, "Input A");
-                m_trqLimPosInInputB = fieldVmFactory.Create(m_node, ParameterKeys.WPM_TORQUE_POS, "Input B");
-                m_trqLimNegInInputA = fieldVmFactory.Create(m_node, ParameterKeys.WPM_TORQUE_NEG, "Input A");
-                m_trqLimNegInInputB = fieldVmFactory.Create(m_node, ParameterKeys.WPM_TORQUE_NEG, "Input B");
-                m_trqLimPosInInputANot = fieldVmFactory.Create(m_node, ParameterKeys.WPM_TORQUE_POS, "Not Input A");
-                m_trqLimPosInInputBNot = fieldVmFactory.Create(m_node, ParameterKeys.WPM_TORQUE_POS, "Not Input B");
-                m_trqLimNegInInputANot = fieldVmFactory.Create(m_node, ParameterKeys.WPM_TORQUE_NEG, "Not Input A");
-                m_trqLimNegInInputBNot = fieldVmFactory.Create(m_node, ParameterKeys.WPM_TORQUE_NEG, "Not Input B");
+                m_trqLimPosInInputA = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatPosTorqueFoldback, "Input A");
+                m_trqLimPosInInputB = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatPosTorqueFoldback, "Input B");
+                m_trqLimNegInInputA = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatNegTorqueFoldback, "Input A");
+                m_trqLimNegInInputB = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatNegTorqueFoldback, "Input B");
+                m_trqLimPosInInputANot = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatPosTorqueFoldback, "Not Input A");
+                m_trqLimPosInInputBNot = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatPosTorqueFoldback, "Not Input B");
+                m_trqLimNegInInputANot = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatNegTorqueFoldback, "Not Input A");
+                m_trqLimNegInInputBNot = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatNegTorqueFoldback, "Not Input B");
 
                 // Limit CW/CCW Motion when input on/off
-                m_inLimPosInInputA = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_LIMITS_POS, "Input A");
-                m_inLimPosInInputB = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_LIMITS_POS, "Input B");
-                m_inLimNegInInputA = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_LIMITS_NEG, "Input A");
-                m_inLimNegInInputB = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_LIMITS_NEG, "Input B");
-                m_inLimPosInInputANot = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_LIMITS_POS, "Not Input A");
-                m_inLimPosInInputBNot = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_LIMITS_POS, "Not Input B");
-                m_inLimNegInInputANot = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_LIMITS_NEG, "Not Input A");
-                m_inLimNegInInputBNot = fieldVmFactory.Create(m_node, ParameterKeys.WPM_NODE_LIMITS_NEG, "Not Input B");
+                m_inLimPosInInputA = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatInPosLimit, "Input A");
+                m_inLimPosInInputB = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatInPosLimit, "Input B");
+                m_inLimNegInInputA = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatInNegLimit, "Input A");
+                m_inLimNegInInputB = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatInNegLimit, "Input B");
+                m_inLimPosInInputANot = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatInPosLimit, "Not Input A");
+                m_inLimPosInInputBNot = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatInPosLimit, "Not Input B");
+                m_inLimNegInInputANot = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatInNegLimit, "Not Input A");
+                m_inLimNegInInputBNot = fieldVmFactory.Create(m_node, ParameterKeys.XpsFeatInNegLimit, "Not Input B");
 
                 // Input A Message
                 m_inputActions.ValueChanged.AddHandler(IoAMessage_ValueChanged);

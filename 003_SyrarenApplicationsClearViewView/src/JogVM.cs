@@ -126,7 +126,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Without the InMotion field, the indicator depends on the pressed flag alone. When
             // the field exists, its current value is applied at once.
-            if (node.TryGetField(ParameterKeys.cpmStatus, "InMotion", out m_statusInMotion))
+            if (node.TryGetField(ParameterKeys.Status1Rt, "InMotion", out m_statusInMotion))
             {
                 m_statusInMotion.ValueChanged.AddHandler(StatusInMotion_ValueChanged);
                 UpdateJogIndicator();

@@ -78,7 +78,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_hwPlatformField.ValueChanged.AddHandler(SetupAvailable_Changed);
             // The motor type labels come from the shared field-state mapping, not from the node.
             MotorTypesDictionary = FieldStatesMapping.FieldStatesDictionary[FieldState.MotorType].FieldStatesDictionary;
-            m_motorType = fieldVmFactory.Create(m_node, ParameterKeys.MotorType, nameof(MotorType));
+            m_motorType = fieldVmFactory.Create(m_node, ParameterKeys.ConfigHardware, nameof(MotorType));
             m_motorType.ValueChanged.AddHandler(MotorType_ValueChanged);
 
             // Only the created view model (Item2) is kept from each TryCreate; the found flag is
@@ -86,7 +86,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             Poles = paramVmFactory.TryCreate(m_node, ParameterKeys.Poles).Item2;
             ResistancePhPh = paramVmFactory.TryCreate(m_node, ParameterKeys.MotorOhms, nameOverride: "Resistance ph-ph").Item2;
             ElecTimeConstant = paramVmFactory.TryCreate(m_node, ParameterKeys.MotorElectricalTc, nameOverride: "Elec. Time Constant").Item2;
-            RampupTime = paramVmFactory.TryCreate(m_node, ParameterKeys.RampupTime).Item2;
+            RampupTime = paramVmFactory.TryCreate(m_node, ParameterKeys.MagAlignRampupTime).Item2;
             // Ramp-up time changes drive the ApplyGrad switch, which is derived from this
             // parameter's text value.
             RampupTime.ValueChanged.AddHandler(RampupTime_ValueChanged);
@@ -97,11 +97,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             RecommendedSpeedLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.MlRecSpeedLimit).Item2;
             SpeedLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.SpeedLimit).Item2;
             // Index, encoder direction and phase direction are three named bit fields of the same
-            // MotorType register, each wrapped in its own field view model with a display label.
-            IndexAvailable = fieldVmFactory.Create(m_node, ParameterKeys.MotorType, "IndexAvailable", "Encoder Has Index");
-            SwapEncoderDir = fieldVmFactory.Create(m_node, ParameterKeys.MotorType, "EncoderDirSwap", "Swap Encoder Dir");
-            SwapPhaseDir = fieldVmFactory.Create(m_node, ParameterKeys.MotorType, "PhaseDirSwap", "Swap Phase Dir");
-            MagAlignStart = paramVmFactory.TryCreate(m_node, ParameterKeys.MagneticAlignStart, nameOverride: "Mag. Align Start").Item2;
+            // ConfigHardware register, each wrapped in its own labelled field view model.
+            IndexAvailable = fieldVmFactory.Create(m_node, ParameterKeys.ConfigHardware, "IndexAvailable", "Encoder Has Index");
+            SwapEncoderDir = fieldVmFactory.Create(m_node, ParameterKeys.ConfigHardware, "EncoderDirSwap", "Swap Encoder Dir");
+            SwapPhaseDir = fieldVmFactory.Create(m_node, ParameterKeys.ConfigHardware, "PhaseDirSwap", "Swap Phase Dir");
+            MagAlignStart = paramVmFactory.TryCreate(m_node, ParameterKeys.NoCommStartTorque, nameOverride: "Mag. Align Start").Item2;
 
             MaxRmsCurrentLimit = paramVmFactory.TryCreate(m_node, ParameterKeys.RmsLimit, nameOverride: "Max RMS Current Limit").Item2;
             // Changing the max RMS current limit re-announces the 3x label, whose text is computed

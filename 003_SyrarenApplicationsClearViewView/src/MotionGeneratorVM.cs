@@ -195,7 +195,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_stepResActive?.ValueChanged.AddHandler(VelLimit_ValueChanged);
 
             MoveCmdComplete =
-                fieldFactory.Create(node, ParameterKeys.MOTION_IN_MOTION, nameof(MoveCmdComplete));
+                fieldFactory.Create(node, ParameterKeys.Status1Rt, nameof(MoveCmdComplete));
 
             // Read from the generator after InitializeMotionParams, so it reflects the saved
             // motion type.
@@ -226,7 +226,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_motionGenerator.SingleMoveDirChanged.AddHandler(SingleMoveDir_Changed);
 
             m_statusInMotion =
-                fieldFactory.Create(node, ParameterKeys.MOTION_IN_MOTION, "InMotion");
+                fieldFactory.Create(node, ParameterKeys.Status1Rt, "InMotion");
 
             // An in-motion status change triggers the same refresh as the generator's
             // motion-active event.
@@ -281,11 +281,11 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             // Both parameters must exist on the node or loading stops with an exception; the
             // encoder type value itself is discarded.
-            if (!node.TryGetParamBase(ParameterKeys.NV_COMMUTATION_ENCODER_TYPE, out IParameterBase _) ||
+            if (!node.TryGetParamBase(ParameterKeys.IMax, out IParameterBase _) ||
                 !node.TryGetParam(ParameterKeys.NV_NODE_CONTROLLER_TYPE, out IParameter<int> controllerType))
             {
                 throw new ArgumentNullException(
-                    $"Node must have both {ParameterKeys.NV_COMMUTATION_ENCODER_TYPE} && {ParameterKeys.NV_NODE_CONTROLLER_TYPE} parameters!");
+                    $"Node must have both {ParameterKeys.IMax} && {ParameterKeys.NV_NODE_CONTROLLER_TYPE} parameters!");
             }
 
             // Settings are nested by node key, then by serial number; missing levels are created

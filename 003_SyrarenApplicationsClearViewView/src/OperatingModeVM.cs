@@ -64,7 +64,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // The node ID picks the RPM ceiling in CheckMaxRPM. The pulses-per-rev shadow created
             // next is committed in OkCommand.
             m_nodeID = node.NodeID;
-            (_, PulsesPerRev) = paramVmFactory.TryCreateShadow(node, ParameterKeys.STEP_CLK_RATE, ParamNameFormat.DisplayLong, null, null, false);
+            (_, PulsesPerRev) = paramVmFactory.TryCreateShadow(node, ParameterKeys.StepResolution, ParamNameFormat.DisplayLong, null, null, false);
             // Optional lookup: when the parameter is absent or is not a firmware version
             // parameter, FirmwareVersion2OrHigher reports false.
             node.TryGetParamBase(ParameterKeys.FirmwareVersion, out m_fwVersionBase);
@@ -77,7 +77,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Read only by CheckMaxRPM, where a value of 1 lowers the RPM ceiling for the SC and
             // MC node IDs.
             m_hWPlatform = fieldVmFactory.Create(node, ParameterKeys.OptionRegister, "HwPlatform", "Hardware Platform");
-            IsDriveDisabled = fieldVmFactory.Create(node, ParameterKeys.ENABLE_AND_DIR_OUTPUTS, "Disabled", "Drive Disabled");
+            IsDriveDisabled = fieldVmFactory.Create(node, ParameterKeys.Status1Rt, "Disabled", "Drive Disabled");
 
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
             // Called once directly so the view reads the initial access-dependent properties

@@ -100,24 +100,24 @@ namespace Syraren.Applications.ClearView.ViewModel
 												   null, MAX_TEMP_LABEL);
 			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.TempLimit, MaxTemp);
 
-			(_, MeasuredTemp) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.kParamTempController, ParamNameFormat.DisplayLong,
+			(_, MeasuredTemp) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.DriveTemp, ParamNameFormat.DisplayLong,
 														null, MEASURED_TEMP_LABEL);
-			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.kParamTempController, MeasuredTemp);
+			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.DriveTemp, MeasuredTemp);
 
 
 			(_, m_busVoltage) = paramVmFactory.TryCreate(node, sFndCLIWrapper.ParameterKeys.BusVoltageMeas, ParamNameFormat.DisplayLong);
 			m_paramTable.Add(sFndCLIWrapper.ParameterKeys.BusVoltageMeas, m_busVoltage);
 
 			// The three Mask fields and the four fields below read named bits of just two
-			// parameters: the alert mask and the exception mask. Each field selects one bit by its
+			// parameters: the alert mask and the alert register. Each field selects one bit by its
 			// name.
 			ACLossMask = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegisterMask, "ACPowerLost");
 			ACWireErrorMask = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegisterMask, "ACPhaseLost");
 			MinOpVMask = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegisterMask, "BusVoltageUnderOperatingV");
-			ACLoss = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "ACPowerLost");
-			ACWireError = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "ACPhaseLost");
-			MinOpV = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "BusVoltageUnderOperatingV");
-			BusOverV = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "BusOverVoltage");
+			ACLoss = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "ACPowerLost");
+			ACWireError = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "ACPhaseLost");
+			MinOpV = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "BusVoltageUnderOperatingV");
+			BusOverV = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "BusOverVoltage");
 			// ACSourceType exists only on the AC Green platform and stays null elsewhere, which
 			// is why Dispose uses ?. for it.
 			if (node.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_AC_GREEN)
@@ -131,21 +131,21 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_pwrLogicPwrPresent = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PowerStatus, "LogicPwrSupply");
 			// Supplies PowerType's logic-power-backup flag on every platform except the AC
 			// Green one.
-			m_lpb = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamExceptionMask, "BusVoltageLow");
+			m_lpb = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.AlertRegister, "BusVoltageLow");
 
 			// IP drives lower the access FormEnabled requires.
 			IsIpDrive = node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP;
 
 
-			// The enable-request bit lives in the motor operation parameter on IP-native nodes and in
-			// the drive status parameter on all others.
+			// The enable-request bit lives in the controlword on IP-native nodes and in the output
+			// register on all others.
 			if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE)
 			{
-				m_enableRequested = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamMotorOperation, "Enable Request");
+				m_enableRequested = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request");
 			}
 			else
 			{
-				m_enableRequested = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.kParamDrvStatus, "EnableReq");
+				m_enableRequested = fieldVmFactory.Create(node, sFndCLIWrapper.ParameterKeys.OutputRegister, "EnableReq");
 			}
 
 			// Handlers are attached only after every field exists, so no callback can see a field

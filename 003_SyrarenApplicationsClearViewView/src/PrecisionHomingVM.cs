@@ -46,7 +46,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			(_, m_precisionHomeTarget) = paramVmFactory.TryCreate(
 				node,
-				ParameterKeys.cmHomeDist,
+				ParameterKeys.PrecisionHomePosition,
 				ParamNameFormat.DisplayLong);
 
 			m_invalidateHoming = fieldVmFactory.Create(

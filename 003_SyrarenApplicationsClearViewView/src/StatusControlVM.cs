@@ -216,7 +216,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_powerType = fieldVmFactory.Create(m_node, ParameterKeys.PowerStatus, "AcPhaseActive");
                 m_node.TryGetField(ParameterKeys.ConfigHardware, "UsingBlower", out m_usingBlower);
                 m_usingBlower?.ValueChanged.AddHandler(BlowerWarning_ValueChanged);
-                m_node.TryGetParam(ParameterKeys.kNVReg_Product_Number, out m_partNumber);
+                m_node.TryGetParam(ParameterKeys.PartNumber, out m_partNumber);
                 m_partNumber?.ValueChanged.AddHandler(BlowerWarning_ValueChanged);
                 // Seeds ShowBlowerWarning from the current part number and UsingBlower values,
                 // since both events fire only on later changes.

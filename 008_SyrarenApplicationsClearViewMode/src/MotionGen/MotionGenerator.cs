@@ -137,11 +137,11 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
             // others m_opMode stays null, and Execute then skips writing it.
             if (((uint)m_devID.Value >> 8) == (double)NetworkNodeModels.HLFBNetNodeModel)
             {
-                paramTable.TryGetParam(ParameterKeys.iHomingMethod, out m_opMode);
+                paramTable.TryGetParam(ParameterKeys.SimulatedOpMode, out m_opMode);
             }
             else if (((uint)m_devID.Value >> 8) == (double)NetworkNodeModels.HLFB2NetNodeModel)
             {
-                paramTable.TryGetParam(ParameterKeys.RUN_HOMING_OP_MODE, out m_opMode);
+                paramTable.TryGetParam(ParameterKeys.SimulatedOpMode, out m_opMode);
             }
 
             // A missing shutdown mask leaves the field null. NonLimitAlertsPresent then never

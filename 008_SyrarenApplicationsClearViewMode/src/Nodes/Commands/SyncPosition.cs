@@ -44,7 +44,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             }
             paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PositionMeas, out m_posnMeasured);
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
-            if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.AboutMotorType, out IParameter<double> motorTypeParam))
+            if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.DEV_ID, out IParameter<double> motorTypeParam))
             {
                 var motorType = (uint)motorTypeParam.Value;
                 // Only the bits above the low eight are compared. For example, 0x1005 shifts to

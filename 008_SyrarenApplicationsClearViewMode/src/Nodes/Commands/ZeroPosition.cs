@@ -40,7 +40,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             }
             paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.PositionMeas, out m_posnMeasured);
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
-            if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.AboutMotorType, out IParameter<double> motorTypeParam))
+            if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.DEV_ID, out IParameter<double> motorTypeParam))
             {
                 var motorType = (uint)motorTypeParam.Value;
                 m_isEtherDrive = (motorType >> 8) == 0x0F || (motorType >> 8) == 0x10;
