@@ -1,6 +1,6 @@
 /*
  * Holds the highest RMS current level seen so far, taken as the larger of the RMS current and RMS
- * slow-limit parameters. It replaces the base ValueChanged event with its own weak-event wrapper.
+ * slow-level parameters. It replaces the base ValueChanged event with its own weak-event wrapper.
  * That wrapper reports when watchers come and go, so the source parameters are subscribed to only
  * while something watches this peak. Refresh only ever raises the stored value; ReloadDefault is
  * the one path that lowers it. Direct writes are refused.
@@ -28,7 +28,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             : base(ParameterKeys.dPeakAmp, 8, cliUnitTypes.CURRENT, ParamGroups.MonitorInfo, "RmsPeak")
         {
             m_rmsLevel = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.RmsLevel);
-            m_rmsSlowLevel = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.RmsSlowLimit);
+            m_rmsSlowLevel = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.RmsSlowLvl);
 
             m_valueChanged = new WeakEventWrapper<ValueChangedEventArgs<byte[]>>(ValueChangedHandlers_Changed);
 
