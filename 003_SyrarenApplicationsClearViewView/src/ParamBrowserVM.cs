@@ -142,7 +142,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				ParamKeySelected = m_sortedParams.FirstOrDefault()?.Description ?? String.Empty;
 			}
 
-			var (_, viewModel) = paramVmFactory.TryCreate(node, ParameterKeys.PROTOCOL_TYPE, nameOverride: LABEL_POSITION);
+			var (_, viewModel) = paramVmFactory.TryCreate(node, ParameterKeys.PositionMeas, nameOverride: LABEL_POSITION);
 			PositionParamViewModel = viewModel;
 			// Positive values get an explicit sign and every value gets thousands separators. For
 			// example, 12345 shows as "+12,345", -500 as "-500" and 0 as "0".

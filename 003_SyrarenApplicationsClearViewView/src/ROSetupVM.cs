@@ -44,7 +44,7 @@ public class ROSetupVM : ObservableObject, IRebindToActiveNode, IDisposable
         m_roSetup     = setup;
         m_accessLevel = node.NodeAccessLevel;
 
-        ( _, RoParam ) = paramFactory.TryCreate( node, ParameterKeys.IPM_PARAM_OUT_RES_RATIO, ParamNameFormat.DisplayLong );
+        ( _, RoParam ) = paramFactory.TryCreate( node, ParameterKeys.Ro, ParamNameFormat.DisplayLong );
         // Settings are nested by key and then by serial number. Missing levels are created first
         // so the lookup below cannot fail. For example, a known key with a new serial number gets
         // only a new inner entry.

@@ -49,7 +49,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
           // earlier return at once. Both are run below once the field exists.
           m_motorType = factory.Create(
             node: node,
-            key: ParameterKeys.PrmMotorType,
+            key: ParameterKeys.ConfigHardware,
             fieldKey: "MotorType"
           );
 

@@ -366,9 +366,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             {
                 // The pole-count editor receives the node itself. The other special cases receive
                 // only values taken from it, such as its type or NodeID.
-                case sFndCLIWrapper.ParameterKeys.PHASE_COUNT:
+                case sFndCLIWrapper.ParameterKeys.Poles:
                     return new ParamPolesVM<T>(node, parameter, parameterName, display, converter, formatString);
-                case sFndCLIWrapper.ParameterKeys.SENSOR_HOME_ENCODER_COUNT:
+                case sFndCLIWrapper.ParameterKeys.IndexCount:
                     // Each special case casts parameter and converter to the value type its key is
                     // expected to have. A key arriving with a different T throws
                     // InvalidCastException.
@@ -381,7 +381,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                     // All IP-related keys share one editor, which is told whether the node is an
                     // IIpHubNode.
                     return new IpAddressVM((INodeParameter<uint>)parameter, node is IIpHubNode, parameterName, display, (IUnitConverter<uint>)converter, formatString);
-                case sFndCLIWrapper.ParameterKeys.TRK_TARGET_ERROR_THRESH:
+                case sFndCLIWrapper.ParameterKeys.TrackingErrorLimit:
                     // required may be null here: the as cast yields null when no companion was
                     // found or when it is not an int parameter.
                     return new TrkErrLimParamVM((INodeParameter<int>)parameter, parameterName, required as INodeParameter<int>, display, (IUnitConverter<int>)converter, node.NodeID, formatString);
@@ -477,11 +477,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             //Make a special type of parameter for some keys.
             switch (parameter.ParamKey)
             {
-                case sFndCLIWrapper.ParameterKeys.PHASE_COUNT:
+                case sFndCLIWrapper.ParameterKeys.Poles:
                     return new ParamPolesShadowVM<T>(node, parameter, parameterName, display, converter, formatString);
-                case sFndCLIWrapper.ParameterKeys.SENSOR_HOME_ENCODER_COUNT:
+                case sFndCLIWrapper.ParameterKeys.IndexCount:
                     return new IndexCountShadowVM((INodeParameter<int>)parameter, parameterName, display, (IUnitConverter<int>)converter, formatString);
-                case sFndCLIWrapper.ParameterKeys.TRK_TARGET_ERROR_THRESH:
+                case sFndCLIWrapper.ParameterKeys.TrackingErrorLimit:
                     return new TrkErrLimParamShadowVM((INodeParameter<int>)parameter, parameterName, required as INodeParameter<int>, display, (IUnitConverter<int>)converter, node.NodeID, formatString);
                 case sFndCLIWrapper.ParameterKeys.OnTime:
                     return new PoweredOnTimeShadowVM<T>((INodeParameter<double>)parameter, parameterName, display, (IUnitConverter<double>)converter, formatString, node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB);

@@ -256,7 +256,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 
 			// OpMode can be null when the node has no operating mode field; OpModeValue then
 			// reports SoftwareCommand.
-			OpMode = fieldVmFactory.TryCreate(node, ParameterKeys.OperatingMode, "Mode").Item2;
+			OpMode = fieldVmFactory.TryCreate(node, ParameterKeys.ConfigApp, "Mode").Item2;
 			OpMode?.ValueChanged.AddHandler(OpMode_ValueChanged);
 			OpMode?.ValueChanged.AddHandler(UpdateInputLabels);
 

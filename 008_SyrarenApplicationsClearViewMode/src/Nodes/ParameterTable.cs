@@ -1,8 +1,8 @@
 /*
  * Builds a dictionary of the drive's parameters, keyed by parameter key, and answers typed lookups
- * against it. The constructor goes through the collection once. Each of the two current-speed gain
- * parameters is wrapped in a TrackGainsParameter together with its matching nominal speed and the
- * TrackGains field. UNKNOWN entries are dropped, and every other parameter is stored unchanged.
+ * against it. The constructor goes through the collection once. Kp and Ki are each wrapped in a
+ * TrackGainsParameter together with KpZero or KiZero and the TrackGains field. UNKNOWN entries are
+ * dropped, and every other parameter is stored unchanged.
  * All TryGet methods end in TryGetParamBase and then narrow by a type test. They return false
  * rather than throwing when the key is absent or the stored object has another type.
  */
@@ -36,20 +36,20 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             {
                 switch (parameter.ParamKey)
                 {
-                    case ParameterKeys.MP_GAIN_CURRENT_SPEED:
-                        // The nominal speed is searched for across the whole collection, so its
+                    case ParameterKeys.Kp:
+                        // KpZero is searched for across the whole collection, so its
                         // order relative to this parameter does not matter. A missing one is
                         // passed as null. Either cast throws InvalidCastException if the object
                         // has a different type.
                         m_parameterTable.Add(parameter.ParamKey, new TrackGainsParameter(
                             (INodeParameter<int>)parameter, 
-                            (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.MP_GAIN_NOMINAL_MOTOR_SPEED),
+                            (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.KpZero),
                             GetTrackGainsField(parameters)));
                         break;
-                    case ParameterKeys.MP_GAIN_CURRENT_FINAL_SPEED:
+                    case ParameterKeys.Ki:
                         m_parameterTable.Add(parameter.ParamKey, new TrackGainsParameter(
                             (INodeParameter<int>)parameter, 
-                            (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.MP_GAIN_NOMINAL_FINAL_SPEED),
+                            (IParameter<int>)parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.KiZero),
                             GetTrackGainsField(parameters)));
                         break;
                     // Skips to the next parameter, so UNKNOWN entries never reach the table.
@@ -87,7 +87,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         /// </summary>
         public INodeParameterBase this[ParameterKeys key] => m_parameterTable[key];
         /// <summary>
-        /// The two gain speeds appear here as their TrackGainsParameter wrappers, not as the
+        /// Kp and Ki appear here as their TrackGainsParameter wrappers, not as the
         /// objects that were passed in.
         /// </summary>
         public IEnumerable<INodeParameterBase> NodeParameters => m_parameterTable.Values;

@@ -205,7 +205,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Each Update method runs once here to set the first bounds, and its handler is
             // attached only if that run bounded something. The MOVE_VELMAX cap set just above is
             // 2,000,000 on MC nodes and 13,000,000 on all others.
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
+            if (this.TryGetParam((ParameterKeys)ParameterKeys.StepResActive, out IParameter<int>? velMax))
             {
                 // VELOCITY_MAX is the only input of the accel bounds, so it is the only parameter
                 // hooked for them.
@@ -279,7 +279,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             {
                 // The user over-temperature cap depends on the thermistor trip value and on
                 // whether a blower is in use, so both sources are hooked.
-                if (this.TryGetParam(ParameterKeys.THERMISTOR_TRIP, out IParameter<double>? overTempValue))
+                if (this.TryGetParam(ParameterKeys.TempLimit, out IParameter<double>? overTempValue))
                 {
                     overTempValue.ValueChanged.AddHandler(OverTempValue_ValueChanged);
                     m_hookedParams.Add((overTempValue, OverTempValue_ValueChanged));
@@ -308,7 +308,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 iMax.ValueChanged.AddHandler(IMax_ValueChanged);
                 m_hookedParams.Add((iMax, IMax_ValueChanged));
             }
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.TRIP_LEVEL, out IParameter<double>? tripLevel)
+            if (this.TryGetParam((ParameterKeys)ParameterKeys.IbTrip, out IParameter<double>? tripLevel)
                 && TryGetParamBase((ParameterKeys)ParameterKeys.ITrip, out IParameterBase? iTrip))
             {
                 // iTrip is checked only as an IParameterBase here. IbTrip_ValueChanged fetches it
@@ -329,7 +329,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         /// </summary>
         private bool UpdateAccelParameters()
         {
-            if (!this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
+            if (!this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax))
             {
                 return false;
             }
@@ -371,7 +371,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Bounds the jog, move and homing velocities below MOVE_VELMAX, using steps of
             // moveToJogRounding. Returns true if any velocity-type parameter or homing object was
             // bounded.
-            if (!this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax)
+            if (!this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax)
                 || !this.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double>? moveVelMax))
             {
                 return false;
@@ -460,7 +460,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Bounds the position and error parameters so they stay within the distance the drive
             // can represent for the current counts-per-rev and VELOCITY_MAX.
             if (!this.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? cpr)
-                || !this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
+                || !this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax))
             {
                 return false;
             }
@@ -539,8 +539,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Needs COUNTS_PER_REV, VELOCITY_MAX and INPOS_BAND_TOPLEVEL. If any is missing,
             // nothing is bounded and the handlers are never hooked.
             if (!this.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? cpr)
-                || !this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax)
-                || !TryGetParamBase(ParameterKeys.INPOS_BAND_TOPLEVEL, out IParameterBase? topLevel))
+                || !this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax)
+                || !TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase? topLevel))
             {
                 return false;
             }
@@ -644,7 +644,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             {
                 return false;
             }
-            if (!this.TryGetParam(ParameterKeys.THERMISTOR_TRIP, out IParameter<double>? overTempValue))
+            if (!this.TryGetParam(ParameterKeys.TempLimit, out IParameter<double>? overTempValue))
             {
                 return false;
             }
@@ -713,7 +713,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // ITRIP_SETTING is capped at the current TRIP_LEVEL value. If either parameter is
             // missing or has another value type, nothing changes.
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.TRIP_LEVEL, out IParameter<double>? tripLevel)
+            if (this.TryGetParam((ParameterKeys)ParameterKeys.IbTrip, out IParameter<double>? tripLevel)
                 && this.TryGetParam((ParameterKeys)ParameterKeys.ITrip, out INodeParameter<double>? iTrip))
             {
                 iTrip.MaxValue = tripLevel.Value;

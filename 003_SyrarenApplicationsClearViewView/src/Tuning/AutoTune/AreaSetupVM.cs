@@ -99,8 +99,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
 			// Grab parameters we need to monitor
 			if (!node.TryGetParam(PositionMeas, out IParameter<int> posnMeasParam) ||
-				!node.TryGetParam(VoltsQMaxRms, out IParameter<double> rmsLimit) ||
-				!node.TryGetParam(PositionMaxMeasuredCountsPerSec, out IParameter<double> maxMeasSpeed) ||
+				!node.TryGetParam(RmsLimit, out IParameter<double> rmsLimit) ||
+				!node.TryGetParam(MotorOhms, out IParameter<double> motorOhms) ||
 				!node.TryGetParam(BusVoltageMeas, out IParameter<double> busAtEnable) ||
 				!node.TryGetParam(StepResolution, out IParameter<int> stepResActiveParam) ||
 				!node.TryGetParam(VoltsQCmd, out IParameter<double> voltCmd) ||
@@ -115,7 +115,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
 			m_posnMeasParam = posnMeasParam;
 			m_rmsLimit = rmsLimit;
-			m_motorOhms = maxMeasSpeed;
+			m_motorOhms = motorOhms;
 			m_busAtEnable = busAtEnable;
 			m_stepResActiveParam = stepResActiveParam;
 			m_voltCmd = voltCmd;

@@ -54,11 +54,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
          // null and the Run command skips writing it.
          if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC)
          {
-            node.TryGetParam(sFndCLIWrapper.ParameterKeys.OpMode_NXPL, out opMode);
+            node.TryGetParam(sFndCLIWrapper.ParameterKeys.SimulatedOpMode, out opMode);
          }
          else if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE)
          {
-            node.TryGetParam(sFndCLIWrapper.ParameterKeys.OpMode_PXL2, out opMode);
+            node.TryGetParam(sFndCLIWrapper.ParameterKeys.SimulatedOpMode, out opMode);
          }
 
          node.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigApp, "Mode", out IParamField fldOpMode);

@@ -1,5 +1,5 @@
 /*
- * Builds the torque-limit step of auto-tune. It wraps the node's peak-current parameter as an
+ * Builds the torque-limit step of auto-tune. It wraps the node's torque-limit parameter as an
  * editable TorqueLimit and derives a separate auto-tune maximum torque from it and a slider
  * position. A change to TorqueLimit or to the slider recomputes and writes that maximum, while
  * changes to the motor's Ke or IMax only refresh the peak-torque label. The constructor throws if
@@ -42,13 +42,13 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
          bool isSuccess = true;
 
          // TorqueLimit is displayed on the tuning page just under the motor selection textbox
-         (bool torqueLimitCreated, IParameterVM torqueLimit) = paramFactory.TryCreate(node, ParameterKeys.PeakAmps, ParamNameFormat.DisplayLong);
+         (bool torqueLimitCreated, IParameterVM torqueLimit) = paramFactory.TryCreate(node, ParameterKeys.TorqueLimit, ParamNameFormat.DisplayLong);
          TorqueLimit = torqueLimit;
          isSuccess &= torqueLimitCreated;
 
          node.TryGetParam(ParameterKeys.MotorKe, out IParameter<double>  keParam);
          node.TryGetParam(ParameterKeys.IMax, out IParameter<double> iMaxParam);
-         (bool maxTorqueCreated, IParameterVM maxTorque) = paramFactory.TryCreate(node, ParameterKeys.KmTrqPkTorqueLimit, ParamNameFormat.DisplayLong);
+         (bool maxTorqueCreated, IParameterVM maxTorque) = paramFactory.TryCreate(node, ParameterKeys.AutoTuneMaxTorque, ParamNameFormat.DisplayLong);
          m_autoTuneMaxTorque = maxTorque;
 
          // A failed view-model creation or a missing Ke or IMax parameter aborts construction

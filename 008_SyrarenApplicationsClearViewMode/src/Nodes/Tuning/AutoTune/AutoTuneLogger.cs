@@ -79,7 +79,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         {
             m_paramTable = paramTable;
             m_inputs = inputs;
-            m_paramTable.TryGetParam(ParameterKeys.ClearViewStateUserID, out m_userId);
+            m_paramTable.TryGetParam(ParameterKeys.UserDesc, out m_userId);
             m_paramTable.TryGetParam(ParameterKeys.MotorFilename, out m_motorFileName);
             // The firmware version is kept only if the table entry implements
             // IFirmwareVersionParam; otherwise that field stays null.
@@ -87,7 +87,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 out IParameterBase fwBase))
                 if (fwBase is IFirmwareVersionParam fw)
                     m_firmwareVersion = fw;
-            m_paramTable.TryGetParam(ParameterKeys.PMC_ModelID, out m_modelString);
+            m_paramTable.TryGetParam(ParameterKeys.PartNumber, out m_modelString);
             m_paramTable.TryGetParam(ParameterKeys.RmsLevel, out m_rmsLevel);
             m_paramTable.TryGetParam(ParameterKeys.Kv, out m_kv);
             // If the primary position-gain key is missing, the client-view key is tried instead.
@@ -112,7 +112,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             m_paramTable.TryGetParam(ParameterKeys.PositionCmd, out m_posnCmd);
 
-            m_paramTable.TryGetParam(ParameterKeys.TRQ_LIMIT_Positive, out m_trqLim);
+            m_paramTable.TryGetParam(ParameterKeys.TorqueLimit, out m_trqLim);
             m_paramTable.TryGetParam(ParameterKeys.IMax, out m_imax);
             m_paramTable.TryGetParam(ParameterKeys.TorqueBias, out m_trqBias);
         }

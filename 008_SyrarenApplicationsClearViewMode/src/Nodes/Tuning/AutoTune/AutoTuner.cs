@@ -243,12 +243,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             {
                 throw new ArgumentNullException(nameof(paramTable), "Could not find parameter StepResActive");
             }
-            // Integer ratio of move distance to step resolution: MoveDist 12800 with StepResActive
-            // 6400 gives 2, while 6000 with 6400 truncates to 0. It is also 0 when MoveDist is
-            // absent or the resolution is zero, which keeps the division from running on zero.
-            if (m_paramTable.TryGetParam(ParameterKeys.MoveDist, out IParameter<int> moveDist) && m_stepResActive.Value != 0)
+            // Integer ratio of encoder counts per revolution to step resolution: EncoderResolution
+            // 12800 with StepResActive 6400 gives 2, while 6000 with 6400 truncates to 0. It is also
+            // 0 when EncoderResolution is absent or the resolution is zero, which keeps the division
+            // from running on zero.
+            if (m_paramTable.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int> encoderRes) && m_stepResActive.Value != 0)
             {
-                Inputs.ServoCntsPerCmdCnt = moveDist.Value / m_stepResActive.Value;
+                Inputs.ServoCntsPerCmdCnt = encoderRes.Value / m_stepResActive.Value;
             }
             else
             {
