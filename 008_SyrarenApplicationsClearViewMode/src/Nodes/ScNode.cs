@@ -826,14 +826,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             parameters.Add(new TuneGStopParam());
             parameters.Add(new RmsPeak(parameters));
             parameters.Add(new VelMeasFilt(parameters));
-            // The scope's first monitor channel: variable, full scale and filter, held by the program.
-            parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable, 2, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude, 8, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered, 8, cliUnitTypes.TIME_MSEC, ParamGroups.MiscellaneousInfo));
-            // The second channel's, likewise.
-            parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable1, 2, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude1, 8, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered1, 8, cliUnitTypes.TIME_MSEC, ParamGroups.MiscellaneousInfo));
 
             #region Application View
             parameters.Add(new ParamApplication<double>(ParameterKeys.INERTIA_RATIO, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
@@ -844,19 +836,20 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             profileMoveAccel.ValueInitialize(700000);
             parameters.Add(profileMoveAccel);
 
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MotorKe, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
+            // The scope's first monitor channel: full scale, filter and variable, held by the program.
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
 
-            parameters.Add(new ParamApplication<double>(ParameterKeys.FORCE_CONSTANT, 8, cliUnitTypes.VEL_RPM, ParamGroups.ConfigurationInfo));
-            parameters.Add(new ParamApplication<ushort>(ParameterKeys.INDEX_MOVE_VELOCITY, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
-            // Firmware version codes at or above 0x2000 add the velocity-threshold, profile move
-            // velocity and accel-type settings.
-            if (node.Info.FirmwareVersionCode.Value() >= 0x2000u) // PROFILE_VELMIN_THRESH supported
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered, 8, cliUnitTypes.TIME_MSEC, ParamGroups.ConfigurationInfo));
+            parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
+            // Firmware version codes at or above 0x2000 add the second monitor channel's full
+            // scale, filter and variable.
+            if (node.Info.FirmwareVersionCode.Value() >= 0x2000u) // second monitor channel supported
             {
-                parameters.Add(new ParamApplication<double>(ParameterKeys.PROFILE_VELMIN_THRESH, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
+                parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude1, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
 
-                parameters.Add(new ParamApplication<double>(ParameterKeys.U_PROFILE_MOVE_VELMAX, 8, cliUnitTypes.VEL_RPM, ParamGroups.ConfigurationInfo));
+                parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered1, 8, cliUnitTypes.TIME_MSEC, ParamGroups.ConfigurationInfo));
 
-                parameters.Add(new ParamApplication<ushort>(ParameterKeys.PROFILE_ACCEL_TYPE, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
+                parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable1, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
             }
             #endregion
 
