@@ -142,7 +142,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         internal static readonly ICollection<ParameterKeys> IGNORED_PARAMS = new HashSet<ParameterKeys>
         {
-            ParameterKeys.NMTNodeState,
+            ParameterKeys.EsmState,
             ParameterKeys.SNNoExceptionLog,
             ParameterKeys.NoExceptionLog
         };
@@ -365,21 +365,21 @@ namespace Syraren.Applications.ClearView.ViewModel
             IReportSection sec = new ReportSection("File Information:");
             string nodeFile;
 
-            // A real file name is shown only when the node has a UserFilename parameter with a
+            // A real file name is shown only when the node has a MotorFilename parameter with a
             // non-empty value. Otherwise the report shows an unsaved placeholder.
-            if (this.m_node != null && this.m_node.TryGetParam(ParameterKeys.UserFilename, out IParameter<string> param)
+            if (this.m_node != null && this.m_node.TryGetParam(ParameterKeys.MotorFilename, out IParameter<string> param)
                                     && !string.IsNullOrEmpty(param.Value))
             {
                 // Only the hub gets ".hub"; every other node type gets ".mtr". For example,
-                // UserFilename "axis1" on a servo becomes "axis1.mtr".
+                // MotorFilename "axis1" on a servo becomes "axis1.mtr".
                 nodeFile = param.Value + (this.m_node.NodeID == cliNodeIds.NODEID_IP_HUB
                     ? ".hub"
                     : ".mtr");
                 // The hub is never tagged as modified. Other nodes are tagged when
-                // ChangedParamCount is missing or at least 1. For example, a count of 3 turns
+                // NvModified is missing or at least 1. For example, a count of 3 turns
                 // "axis1.mtr" into "axis1.mtr (Modified!)", and a count of 0 leaves it unchanged.
                 if (this.m_node.NodeID != cliNodeIds.NODEID_IP_HUB &&
-                    (!this.m_node.TryGetParam(ParameterKeys.ChangedParamCount, out IParameter<uint> item) ||
+                    (!this.m_node.TryGetParam(ParameterKeys.NvModified, out IParameter<uint> item) ||
                      item.Value >=
                      1)) // the drive has been modified from the default
                 {
@@ -399,7 +399,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // User ID is added only if the node has that parameter, and a null value is written as
             // an empty string.
-            if (this.m_node != null && this.m_node.TryGetParam(ParameterKeys.UserID, out IParameter<string> param2))
+            if (this.m_node != null && this.m_node.TryGetParam(ParameterKeys.MotorName, out IParameter<string> param2))
             {
                 sec.ReportItems.Add(new ReportItem("User ID", param2.Value ?? string.Empty));
             }
@@ -422,10 +422,10 @@ namespace Syraren.Applications.ClearView.ViewModel
                     : "Drive Information:");
             if (m_nodeViewModel != null && m_node != null)
             {
-                // The Model line needs both the model-number and drive-model parameters. If either
+                // The Model line needs both the option register and part number parameters. If either
                 // is missing, the section simply has no Model item.
-                if (m_node.TryGetParamBase(ParameterKeys.ModelNumber, out INodeParameterBase modelParam)
-                    && m_node.TryGetParamBase(ParameterKeys.ModelDrive, out INodeParameterBase driveModelParam))
+                if (m_node.TryGetParamBase(ParameterKeys.OptionRegister, out INodeParameterBase modelParam)
+                    && m_node.TryGetParamBase(ParameterKeys.PartNumber, out INodeParameterBase driveModelParam))
                 {
                     // The `using` declarations dispose both view models when this if-block ends.
                     // That is after the field loop below has read them.
@@ -601,12 +601,12 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (m_nodeViewModel != null && m_node != null)
             {
                 #region hub monitoring information
-                // The bus-voltage monitor lines appear only when all three PFBK parameters exist.
+                // The channel-0 monitor lines appear only when all three monitor port parameters exist.
                 // The monitor option contributes its view model Label, while the amplitude and
                 // filter lines use their Value, with Units in the label text.
-                if (m_node.TryGetParamBase(ParameterKeys.PFBKMonitorBusVoltageOptions, out INodeParameterBase busMonitor)
-                    && m_node.TryGetParamBase(ParameterKeys.PFBKMonitoringBusVoltageAmplitude, out INodeParameterBase busVoltAmpParam)
-                    && m_node.TryGetParamBase(ParameterKeys.PFBKMonitoringBusVoltageFilterFreq, out INodeParameterBase busVoltFiltParam))
+                if (m_node.TryGetParamBase(ParameterKeys.MonitorVariable, out INodeParameterBase busMonitor)
+                    && m_node.TryGetParamBase(ParameterKeys.MonitorAmplitude, out INodeParameterBase busVoltAmpParam)
+                    && m_node.TryGetParamBase(ParameterKeys.MonitorFiltered, out INodeParameterBase busVoltFiltParam))
                 {
                     using var monitorOption = m_paramViewModelFactory.Create(m_node, busMonitor, null, null, null, null,
                         ParamNameFormat.ConfigReport);
@@ -625,13 +625,13 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                 #region drive monitoring information
                 // The PMON channel-1 lines are added only for the EtherNet/IP node type (the I/O
-                // hub and the EtherNet/IP drives), and only when all three PMON parameters exist.
+                // hub and the EtherNet/IP drives), and only when all three channel-1 parameters exist.
                 // Their view models are disposed when the inner block ends.
                 if (m_nodeViewModel.NodeType == cliIInfo._nodeTypes.ntIP)
                 {
-                    if (m_node.TryGetParamBase(ParameterKeys.MonitorVariable, out INodeParameterBase variableParam)
-                    && m_node.TryGetParamBase(ParameterKeys.MonitorAmplitude, out INodeParameterBase ampParam)
-                    && m_node.TryGetParamBase(ParameterKeys.MonitorFiltered, out INodeParameterBase filtParam))
+                    if (m_node.TryGetParamBase(ParameterKeys.MonitorVariable1, out INodeParameterBase variableParam)
+                    && m_node.TryGetParamBase(ParameterKeys.MonitorAmplitude1, out INodeParameterBase ampParam)
+                    && m_node.TryGetParamBase(ParameterKeys.MonitorFiltered1, out INodeParameterBase filtParam))
                     {
                         using var monitorVarX1 = m_paramViewModelFactory.Create(m_node, variableParam, null, null, null, null,
                             ParamNameFormat.ConfigReport);
@@ -750,10 +750,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 sec = new ReportSection("Logic Power Backup Torque");
                 // The group is filled only when the node has the LogicPowerBackupVTarg parameter
-                // and the "LPB Enabled" field of ModelNumber is non-zero. In every other case the
+                // and the "LPB Enabled" field of OptionRegister is non-zero. In every other case the
                 // section is empty and not written.
                 if (m_node.NodeParameters.Any(x => x.ParamKey == ParameterKeys.LogicPowerBackupVTarg)
-                    && m_node.TryGetField(ParameterKeys.ModelNumber, "LPB Enabled", out IParamField logicPowerBackupEnabled)
+                    && m_node.TryGetField(ParameterKeys.OptionRegister, "LPB Enabled", out IParamField logicPowerBackupEnabled)
                     && logicPowerBackupEnabled.Value != 0)
                 {
                     FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.LogicPowerBack);
@@ -820,11 +820,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             IReportSection sec = new ReportSection("I/O Information:");
 
             // The XPS display item is appended only when the I/O group produced at least one item
-            // and the node has an XPSDisplay parameter. BuildReportItemsText recognises it by its
+            // and the node has an XpsInvertInput parameter. BuildReportItemsText recognises it by its
             // XPS_DISPLAY_LABEL label and prints its value on the following lines.
             if (m_node != null && FillDictionaryWithParamGroup(sec.ReportItems, ParamGroups.IOInfo))
             {
-                if (m_node.NodeParameters.Any(x => x.ParamKey == ParameterKeys.XPSDisplay))
+                if (m_node.NodeParameters.Any(x => x.ParamKey == ParameterKeys.XpsInvertInput))
                 {
                     sec.ReportItems.Add(new DisplayReportItem(XPS_DISPLAY_LABEL, XPSDisplayString()));
                 }
@@ -939,9 +939,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             if (m_node != null)
             {
-                // When the XPSDisplay parameter is missing or is not an IBitFieldParam, nothing is
+                // When the XpsInvertInput parameter is missing or is not an IBitFieldParam, nothing is
                 // appended and the method returns an empty string.
-                if (m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSDisplay) is IBitFieldParam xpsDisplayParam)
+                if (m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsInvertInput) is IBitFieldParam xpsDisplayParam)
                 {
                     IReadOnlyCollection<IParamField> allFields = xpsDisplayParam.GetAllFields();
                     // The INPUTS header fills the name column with 17 asterisks, puts the title
@@ -995,11 +995,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                         string.Empty, string.Concat(Enumerable.Repeat(
                             BIT_SPLIT_INVALID, BIT_STRING_LENGTH)), "Bit"));
 
-                    // Feature rows are written only when both the XPSFeatureStatus and XPSFeatures
+                    // Feature rows are written only when both the XpsOutSrcRegister and XpsInvertOutput
                     // parameters exist as node bit fields. Otherwise the display ends after the
                     // column headers.
-                    if (m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureStatus) is INodeBitFieldParam xpsFeatureStatus
-                        && m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatures) is INodeBitFieldParam xpsFeaturesParam)
+                    if (m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsOutSrcRegister) is INodeBitFieldParam xpsFeatureStatus
+                        && m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsInvertOutput) is INodeBitFieldParam xpsFeaturesParam)
                     {
                         // The keys are bit positions in the features and status words. A
                         // SortedDictionary prints rows in ascending bit order no matter when each
@@ -1008,25 +1008,25 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // disposed in the loop.
                         var orderedXpsFeatures = new SortedDictionary<int, IParameterVM>
                         {
-                            {2, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureSt),null, null, null, null, ParamNameFormat.ConfigReport)},
-                            {5, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureDIR), null, null, null, null,ParamNameFormat.ConfigReport) },
-                            {6, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureRBK),null, null, null, null,ParamNameFormat.ConfigReport) },
-                            {11, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureCLTO),null, null, null, null,ParamNameFormat.ConfigReport)},
-                            {14, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureARS),null, null, null, null,ParamNameFormat.ConfigReport)},
-                            {15, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureUKS),null, null, null, null,ParamNameFormat.ConfigReport)}
+                            {2, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatEnable),null, null, null, null, ParamNameFormat.ConfigReport)},
+                            {5, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatNodeStop), null, null, null, null,ParamNameFormat.ConfigReport) },
+                            {6, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatResetTimer),null, null, null, null,ParamNameFormat.ConfigReport) },
+                            {11, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatAtHome),null, null, null, null,ParamNameFormat.ConfigReport)},
+                            {14, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatInPosLimit),null, null, null, null,ParamNameFormat.ConfigReport)},
+                            {15, m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatInNegLimit),null, null, null, null,ParamNameFormat.ConfigReport)}
                         };
 
-                        // A non-zero "Advanced" field of ModelNumber adds five more feature rows
+                        // A non-zero "Advanced" field of OptionRegister adds five more feature rows
                         // at bits 4, 7, 8, 12 and 13. None of these clash with the basic keys, so
                         // Add cannot throw for a duplicate key.
-                        if (m_node.TryGetField(ParameterKeys.ModelNumber, "Advanced", out var advanced) &&
+                        if (m_node.TryGetField(ParameterKeys.OptionRegister, "Advanced", out var advanced) &&
                             advanced.Value != 0)
                         {
-                            orderedXpsFeatures.Add(4,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureOOT),null, null, null, null,ParamNameFormat.ConfigReport));
-                            orderedXpsFeatures.Add(7,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureRON),null, null, null, null,ParamNameFormat.ConfigReport));
-                            orderedXpsFeatures.Add(8,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureAC),null, null, null, null,ParamNameFormat.ConfigReport));
-                            orderedXpsFeatures.Add(12,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureOFH),null, null, null, null,ParamNameFormat.ConfigReport));
-                            orderedXpsFeatures.Add(13,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XPSFeatureOFL),null, null, null, null,ParamNameFormat.ConfigReport));
+                            orderedXpsFeatures.Add(4,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatTrigger),null, null, null, null,ParamNameFormat.ConfigReport));
+                            orderedXpsFeatures.Add(7,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatAttn0),null, null, null, null,ParamNameFormat.ConfigReport));
+                            orderedXpsFeatures.Add(8,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatAttn1),null, null, null, null,ParamNameFormat.ConfigReport));
+                            orderedXpsFeatures.Add(12,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatPosTorqueFoldback),null, null, null, null,ParamNameFormat.ConfigReport));
+                            orderedXpsFeatures.Add(13,m_paramViewModelFactory.Create(m_node, m_node.NodeParameters.FirstOrDefault(p => p.ParamKey == ParameterKeys.XpsFeatNegTorqueFoldback),null, null, null, null,ParamNameFormat.ConfigReport));
                         }
 
                         foreach (KeyValuePair<int, IParameterVM> pair in orderedXpsFeatures)
@@ -1356,12 +1356,12 @@ namespace Syraren.Applications.ClearView.ViewModel
                     break;
 
                 // The label shows the time allowed at three times the current limit. For example,
-                // a CurrentLimit of 2.5 gives "Max. Time @ 7.5 amperes", and the "0.#" format
-                // keeps at most one decimal, so 1.234 × 3 gives "3.7". Without a CurrentLimit
+                // a RmsLimit of 2.5 gives "Max. Time @ 7.5 amperes", and the "0.#" format
+                // keeps at most one decimal, so 1.234 × 3 gives "3.7". Without a RmsLimit
                 // parameter, the generic text is used.
-                case ParameterKeys.PMovementCurrentLimitable:
+                case ParameterKeys.RmsTc:
                     string pcurrentdesc = "Max Time @ 3x RMS Current Limit";
-                    if (m_node.TryGetParam(ParameterKeys.CURRENT_LIMIT, out IParameter<double> currentLimit))
+                    if (m_node.TryGetParam(ParameterKeys.RmsLimit, out IParameter<double> currentLimit))
                     {
                         pcurrentdesc = $"Max. Time @ {(3 * currentLimit.Value):0.#} amperes";
                     }
@@ -1369,11 +1369,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                     param = m_paramViewModelFactory.TryCreate(m_node, key, ParamNameFormat.DisplayLong, null, pcurrentdesc).Item2;
                     break;
 
-                // This works the same way as the case above, but reads NOTCurrentLimit for the
-                // PNOT parameter.
-                case ParameterKeys.PNOTCurrentLimitable:
+                // This works the same way as the case above, but reads RmsLimitMsp for the
+                // RmsTcMsp parameter.
+                case ParameterKeys.RmsTcMsp:
                     string ncurrentdesc = "Max Time @ 3x RMS Current Limit";
-                    if (m_node.TryGetParam(ParameterKeys.NOTCurrentLimit, out IParameter<double> NOTcurrentLimit))
+                    if (m_node.TryGetParam(ParameterKeys.RmsLimitMsp, out IParameter<double> NOTcurrentLimit))
                     {
                         ncurrentdesc = $"Max. Time @ {(3 * NOTcurrentLimit.Value):0.#} amperes";
                     }
@@ -1390,7 +1390,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                 // Only the EtherCAT and IP-native node IDs get the "Following Error Limit" title.
                 // Every other node passes null, as the other default-title calls do.
-                case ParameterKeys.MoveMaxFErrorParam:
+                case ParameterKeys.TrackingErrorLimit:
                     string maxfetitle = m_node.NodeID is cliNodeIds.NODEID_EC ||
                                         m_node.NodeID is cliNodeIds.NODEID_IP_NATIVE
                         ? "Following Error Limit"
