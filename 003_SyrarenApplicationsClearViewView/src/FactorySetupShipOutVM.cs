@@ -66,7 +66,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private readonly sFndCLIWrapper.ParameterKeys[] m_parametersToDisplay = [
             sFndCLIWrapper.ParameterKeys.PK_CCM_CTRLR_MODE,
-            sFndCLIWrapper.ParameterKeys.PK_VOLT_DC_BUSNOM,
+            sFndCLIWrapper.ParameterKeys.BusVoltage,
             sFndCLIWrapper.ParameterKeys.PK_FWERR_ENABLED];
 
         internal FactorySetupShipOutVM(INetworkTree networkTree, INode node)
@@ -218,10 +218,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // Look up hardware settings
                 switch (m_node.NodeID)
                 {
-                    // These three node types share the CPM path plus a firmware-dependent
+                    // These two node types share the CPM path plus a firmware-dependent
                     // adjustment of the platform field after loading.
                     case cliNodeIds.NODEID_CS:
-                    case cliNodeIds.NODEID_CP:
                     case cliNodeIds.NODEID_IP:
                         CheckCPMPartCompatible(m_node, pnFld.Value, finalPartNumber);
                         // isHV is true only when the node's hardware platform is HV_ML308; on
@@ -239,7 +238,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         if (!LoadCPMParamsFromXML(m_node, xml, hwPlatFld, finalParts, ref stage, m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_MICROLOOP))
                             throw new System.IO.FileFormatException($"FactorySetupShipOut: {stage}");
                         break;
-                    case cliNodeIds.NODEID_MD:
+                    case cliNodeIds.NODEID_CP:
                         CheckMLPartCompatible(pnFld.Value, finalPartNumber);
                         if (!LoadMLParamsFromXML(m_node, xml, hwPlatFld, finalParts, ref stage))
                             throw new System.IO.FileFormatException($"FactorySetupShipOut: {stage}");
