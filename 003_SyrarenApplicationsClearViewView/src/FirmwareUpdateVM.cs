@@ -939,11 +939,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                                     }
 
                                     // The revision gate applies to unsealed parts whose file chip
-                                    // type is not F28062 and whose PWA revision and INFO_REG PWBA
+                                    // type is not F28062 and whose PWA revision and TestPointIo PWBA
                                     // field can be read. PWBA 0 needs revision G2 or later and
                                     // PWBA 1 needs K2 or later, compared as codes from
                                     // HwRevStringToCode; other PWBA values pass.
-                                    if( !sealedPn && !fileInfo.FileChipType.Equals( "F28062", StringComparison.OrdinalIgnoreCase ) && node.TryGetParam( ParameterKeys.HardwareRevision, out IParameter<string> hardwareRevObj ) && node.TryGetField( ParameterKeys.INFO_REG, "PWBA", out IParamField partStatusObj ) )
+                                    if( !sealedPn && !fileInfo.FileChipType.Equals( "F28062", StringComparison.OrdinalIgnoreCase ) && node.TryGetParam( ParameterKeys.HardwareRevision, out IParameter<string> hardwareRevObj ) && node.TryGetField( ParameterKeys.TestPointIo, "PWBA", out IParamField partStatusObj ) )
                                     {
                                         int target = HelperFunctions.HwRevStringToCode( hardwareRevObj.Value );
 
@@ -1046,7 +1046,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// Returns true only when both the core firmware and CM_FW_CHECK_TOTAL_LEN parameters are
+        /// Returns true only when both the core firmware and RomSum parameters are
         /// present and the version string (case-insensitive) or that value differs from the file's
         /// version or checksum. For example a node at "1.7.1" with value 0x1234 and a file "1.7.1"
         /// with checksum 0x1234 gives false. A core firmware parameter that is not
@@ -1056,7 +1056,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             bool allowFlash = true;
             allowFlash &= node.TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase partFwRaw);
-            allowFlash &= node.TryGetParam(ParameterKeys.CM_FW_CHECK_TOTAL_LEN, out IParameter<uint> halFwChecksum);
+            allowFlash &= node.TryGetParam(ParameterKeys.RomSum, out IParameter<uint> halFwChecksum);
             if (partFwRaw is IFirmwareVersionParam partFw && halFwChecksum != null)
             {
                 allowFlash &= !partFw.Value.Equals(fwInfo.FileVersion, StringComparison.OrdinalIgnoreCase)
@@ -1385,7 +1385,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (node.NodeID != cliNodeIds.NODEID_IP_HUB && node.GetFirmwareNameString() == initialFW)
                 {
                     Updater_Progress(this, new ProgressEventArgs("Restoring Original Config", 98, false));
-                    node.TryGetField(ParameterKeys.StatusReg, "Disabled", out IParamField motorDisabled);
+                    node.TryGetField(ParameterKeys.Status1Rt, "Disabled", out IParamField motorDisabled);
                     node.TryGetField(ParameterKeys.OutputRegister, "EnableReq", out IParamField motorEnableReq);
                     // The motor is asked to disable and polled for up to NODE_READY_TIMEOUT ms
                     // until Disabled reads 1. On timeout the restore carries on, and a missing
@@ -1435,7 +1435,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                         configSource.ValueSetRequest((uint)nodeInfo.TuningConfigSource);
                     }
 
-                    if (node.TryGetParam(ParameterKeys.CFG_MODIFICATION_COUNT, out IParameter<uint> modCount))
+                    if (node.TryGetParam(ParameterKeys.NvModified, out IParameter<uint> modCount))
                     {
                         modCount.ValueSetRequest(nodeInfo.ModificationCount);
                     }
@@ -1491,11 +1491,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                     }
                 }
                 Updater_Progress(this, new ProgressEventArgs("Cleaning-up after Config Restore", 97, false));
-                // FirmwareDoesNotMatch compares CM_FW_CHECK_TOTAL_LEN with the file checksum. Here
-                // that value is also written to CM_FW_CHECKSUM, but only when both parameters
+                // FirmwareDoesNotMatch compares RomSum with the file checksum. Here
+                // that value is also written to RomUpdateAck, but only when both parameters
                 // exist.
-                if (node.TryGetParam(ParameterKeys.CM_FW_CHECK_TOTAL_LEN, out IParameter<uint> halFwChecksum) &&
-                     node.TryGetParam(ParameterKeys.CM_FW_CHECKSUM, out IParameter<uint> fwChecksum) && fwChecksum != null)
+                if (node.TryGetParam(ParameterKeys.RomSum, out IParameter<uint> halFwChecksum) &&
+                     node.TryGetParam(ParameterKeys.RomUpdateAck, out IParameter<uint> fwChecksum) && fwChecksum != null)
                 {
                     fwChecksum.ValueSetRequest(halFwChecksum.Value);
                 }
@@ -1638,7 +1638,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                 node.TryGetParam(ParameterKeys.CFG_CREATOR, out IParameter<string> userId);
                 persistedData.UserId = userId?.Value;
-                node.TryGetParam(ParameterKeys.CFG_MODIFICATION_COUNT, out IParameter<UInt32> modCount);
+                node.TryGetParam(ParameterKeys.NvModified, out IParameter<UInt32> modCount);
                 persistedData.ModificationCount = (uint)(modCount != null ? (int)modCount.Value : 0);
             }
             persistedData.AccessLevel = node.NodeAccessLevel.Current;
