@@ -46,10 +46,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             });
             // TryCreate returns a tuple, and only its paramVM member is kept; the null checks in
             // Dispose reflect that it may be null.
-            Hardware = paramVmFactory.TryCreate(node, ParameterKeys.SWVersionInfoStr, ParamNameFormat.DisplayLong).vm;
+            Hardware = paramVmFactory.TryCreate(node, ParameterKeys.HardwareRevision, ParamNameFormat.DisplayLong).vm;
             SerialNumber = paramVmFactory.TryCreate(node, ParameterKeys.SerialNumber, ParamNameFormat.DisplayLong).vm;
             MacAddress = paramVmFactory.TryCreate(node, ParameterKeys.MAC_ADDRESS_STR, ParamNameFormat.DisplayLong).vm;
-            Model = paramVmFactory.TryCreate(node, ParameterKeys.Description, ParamNameFormat.DisplayLong).vm;
+            Model = paramVmFactory.TryCreate(node, ParameterKeys.PartNumber, ParamNameFormat.DisplayLong).vm;
             // Always built, unlike the TryCreate results, which is why Dispose calls it without a
             // null check.
             Firmware = new FirmwareStringVM(node, paramVmFactory, "Firmware");

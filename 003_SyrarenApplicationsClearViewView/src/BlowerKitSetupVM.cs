@@ -87,8 +87,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_accessLevel = m_node.NodeAccessLevel;
 
 			// Fields
-			m_rmsSlowLim = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.PROP_MREG_ABSOLUTE_MAX_MOTOR_CURRENT_MA).Item2; // Absolute max motor current [mA] property register
-			m_rmsSlowTC  = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.PROP_MREG_THERMAL_CONSTANT_MS).Item2; // Thermal time constant of motor [ms] property register
+			m_rmsSlowLim = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.RmsSlowLimit).Item2;
+			m_rmsSlowTC  = paramVmFactory.TryCreateShadow(m_node, ParameterKeys.RmsSlowTc).Item2;
 			m_fldBlower  = fieldVmFactory.CreateShadow(m_node,    ParameterKeys.ConfigHardware,          "UsingBlower");
 			m_enabled    = fieldVmFactory.Create(m_node,          ParameterKeys.Status1Rt,                       "Enabled");
 
@@ -192,8 +192,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			}
 			else
 			{
-				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.PROP_MREG_ABSOLUTE_MAX_MOTOR_CURRENT_MA, out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase param1);
-				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.PROP_MREG_THERMAL_CONSTANT_MS,            out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase param2);
+				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.RmsSlowLimit, out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase param1);
+				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.RmsSlowTc,            out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase param2);
 
 				// The null-conditional skips any parameter the node's table does not contain.
 				param1?.ReloadDefault();

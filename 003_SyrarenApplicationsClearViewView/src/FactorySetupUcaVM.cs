@@ -96,11 +96,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_accessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
 
             // Enabled
-            m_node.TryGetField(ParameterKeys.STEP_DIR, "Enabled", out m_enabledField);
+            m_node.TryGetField(ParameterKeys.Status1Rt, "Enabled", out m_enabledField);
             m_enabledField?.ValueChanged.AddHandler(Enabled_ValueChanged);
 
             // Initialize MotorCore from the motor core part of the model number
-            m_node.TryGetParam(ParameterKeys.BASIC_SETUP, out IParameter<string> modelParam);
+            m_node.TryGetParam(ParameterKeys.PartNumber, out IParameter<string> modelParam);
             // Example: a model of CPM-ECNA-342XF-ELxB splits into four pieces and MotorCore
             // becomes 342XF. A model with fewer than three pieces leaves MotorCore null, which
             // FactorySetupUca rejects as an invalid core.

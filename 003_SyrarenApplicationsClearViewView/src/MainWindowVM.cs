@@ -272,7 +272,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // fails.
             node.NodeAccessLevel.Refresh();
             if (node.NodeAccessLevel.Current >= cliNodeAccessLevel.FACTORY 
-             && ((IParameterTable) node).TryGetField(ParameterKeys.DontAskAboutLoad,
+             && ((IParameterTable) node).TryGetField(ParameterKeys.ConfigTune,
                  "DontAskAboutLoad", out var dontAskField))
                 DontAskAboutLoad = FieldVMFactory.Instance.Create(dontAskField);
 

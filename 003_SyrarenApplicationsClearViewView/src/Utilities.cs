@@ -2,7 +2,7 @@
  * Builds an application-wide singleton that, on first use, checks for another running copy, opens
  * persisted settings, reads firmware version limits from an XML file, starts a background scan of
  * the configured ports and binds a global emergency-stop key. Its network-tree handlers choose the
- * active device when a network changes and, when the selection changes, write to a status
+ * active device when a network changes and, when the selection changes, write to a flags
  * parameter on the device if its NetWatchdog field is 1. DriveMessageDisplay ages one device error
  * from New to HalfLife to Decayed on a timer. MessageWindowVM exposes and saves the shared message
  * log. FirmwareManager compares the active device's firmware with the per-type limits in the
@@ -297,7 +297,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 		/// <summary>
 		/// Skips the two node types named below. For other nodes whose NetWatchdog field is 1 and
-		/// which have a PR status bit field, it writes the one-byte value 32 to PR status. On a
+		/// which have a set flags bit field, it writes the one-byte value 32 (Clear Watchdog) to it. On a
 		/// network whose source is DIAG_NET, the write is done at CLEAR_DIAGNOSTIC
 		/// access and the previous access level is restored afterwards. Any exception is swallowed.
 		/// </summary>
@@ -311,15 +311,15 @@ namespace Syraren.Applications.ClearView.ViewModel
 					&& ( node.NodeID != cliNodeIds.NODEID_IP_NATIVE )
 					&& ( node.NodeID != cliNodeIds.NODEID_EC ) )     // EtherCAT drive does not have NetWatchdog
 				{
-					if ( node.TryGetField( ParameterKeys.WatchdogTime, "NetWatchdog", out var param )
+					if ( node.TryGetField( ParameterKeys.AlertRegister, "NetWatchdog", out var param )
 						&& param is not null && param.Value == 1 )
 					{
-						if ( node.TryGetBitFieldParam( ParameterKeys.PR_STATUS, out IBitFieldParam prStatus ) )
+						if ( node.TryGetBitFieldParam( ParameterKeys.SetFlags, out IBitFieldParam prStatus ) )
 						{
 							var source = m_networkTree.ActiveNetwork;
 							if ( source?.NetworkSource == cliNodeNetSource.DIAG_NET )
 							{
-								// Watchdog is set (1). Clear the watchdog bit in PR Status.
+								// Watchdog is set (1). Set the Clear Watchdog bit in Set Flags.
 								var accessLevel = node.NodeAccessLevel.Current;
 								node.NodeAccessLevel.RequestSetDiagnosticAccessLevel( cliNodeAccessLevel.FULL );
 								prStatus?.ValueSetRequest( new byte[] { 32 } );
@@ -648,7 +648,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				var node = ClearView.Instance.NetworkTree.ActiveNode;
 				if ( node is not null )
 				{
-					if ( node.TryGetField( ParameterKeys.HardwareRevision, "PWBA", out var pwba )
+					if ( node.TryGetField( ParameterKeys.TestPointIo, "PWBA", out var pwba )
 						&& pwba!.Value == 1 )
 					{
 						return false;
