@@ -1,7 +1,7 @@
 /*
  * Supplies per-model limits for motors with or without a blower kit, from fixed tables keyed by
  * fragments of the node's customer model number. Each node-based method reads the
- * CustomerModelNumber parameter and reduces it with PartNumberParser: CoreAndPowerKey for the
+ * PartNumber parameter and reduces it with PartNumberParser: CoreAndPowerKey for the
  * with-blower tables and RmsSlowTc, Core for the without-blower table. It then looks that key up.
  * A missing parameter or an unmatched key gives 0 from the with-blower limit methods and null from
  * the others, so callers must test for those values. The tables are filled once, when the class is
@@ -411,12 +411,12 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         }
 
         /// <summary>
-        /// False when the node has no CustomerModelNumber parameter; a null model number is passed
+        /// False when the node has no PartNumber parameter; a null model number is passed
         /// on as the empty string and so is refused.
         /// </summary>
         public static bool CanHaveBlower(INode node)
         {
-            return node.TryGetParam(ParameterKeys.CustomerModelNumber, out INodeParameter<string> cusModel) &&
+            return node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cusModel) &&
                    CanHaveBlower(cusModel.Value ?? "");
         }
 
@@ -426,7 +426,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// </summary>
         public static double MaxTempWithBlower(INode node)
         {
-            if (!node.TryGetParam(ParameterKeys.CustomerModelNumber, out INodeParameter<string> cmn))
+            if (!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cmn))
             {
                 return 0d;
             }
@@ -440,7 +440,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// </summary>
         public static double? MaxTempWithoutBlower(INode node)
         {
-            if(!node.TryGetParam(ParameterKeys.CustomerModelNumber, out INodeParameter<string> cmn))
+            if(!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cmn))
             {
                 return null;
             }
@@ -457,7 +457,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// </summary>
         public static double RmsSlowLimitWithBlower(INode node)
         {
-            if (!node.TryGetParam(ParameterKeys.CustomerModelNumber, out INodeParameter<string> cmn))
+            if (!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cmn))
             {
                 return 0d;
             }
@@ -471,7 +471,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// </summary>
         public static double? RmsSlowTcWithBlower(INode node)
         {
-            if(!node.TryGetParam(ParameterKeys.CustomerModelNumber, out INodeParameter<string> cmn))
+            if(!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cmn))
             {
                 return null;
             }

@@ -190,7 +190,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
             // PWBA feature field is absent; HasIpSyncHardware then answers false. ACG models need
             // V1 whatever their features.
             string? minHwRevision = null;
-            if (node.TryGetParam( ParameterKeys.CustomerModelNumber, out IParameter<string>? customerModelNum)
+            if (node.TryGetParam( ParameterKeys.PartNumber, out IParameter<string>? customerModelNum)
                 && customerModelNum.Value != null)
             {
                 string[] splitCustNum = customerModelNum.Value.Split('-');
@@ -202,7 +202,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
                 // Sealed
                 else if (PartNumberParser.IsSealed(splitCustNum))
                 {
-                    if (node.TryGetField(ParameterKeys.Features, "PWBA", out IParamField? featuresPwba))
+                    if (node.TryGetField(ParameterKeys.TestPointIo, "PWBA", out IParamField? featuresPwba))
                     {
                         // With PWBA equal to 1 the minimum is L1 (code 2817); any other value
                         // gives M1 (code 3073).
@@ -212,7 +212,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
                 // ED
                 else
                 {
-                    if (node.TryGetField(ParameterKeys.Features, "PWBA", out IParamField? featuresPwba))
+                    if (node.TryGetField(ParameterKeys.TestPointIo, "PWBA", out IParamField? featuresPwba))
                     {
                         // With PWBA equal to 1 the minimum is AD1 (code 7425); any other value
                         // gives AC1 (code 7169).

@@ -162,7 +162,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         [StackTraceHidden]
         public static void LogMessage(string message, INode sourceNode, bool isError)
         {
-            // Passes the node itself as the parameter table, so the label is built from its UserID
+            // Passes the node itself as the parameter table, so the label is built from its MotorName
             // in the form name[network,node].
             LogMessage(message, sourceNode.Address, sourceNode, isError);
         }
@@ -274,9 +274,9 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         private static string GetSourceName(INetworkTree sourceNetworkTree, INode sourceNode)
         {
             string networkName = sourceNetworkTree[sourceNode.Address.Network].Name;
-            // When the UserID parameter is missing or its value is null, the name falls back to
+            // When the MotorName parameter is missing or its value is null, the name falls back to
             // Node, giving for example Line1->Node[3].
-            sourceNode.TryGetParam<string>(ParameterKeys.UserID, out IParameter<string> userID);
+            sourceNode.TryGetParam<string>(ParameterKeys.MotorName, out IParameter<string> userID);
             string nodeName = userID?.Value ?? "Node";
             return $"{networkName}->{nodeName}[{sourceNode.Address.Node}]";
         }
@@ -285,7 +285,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         {
             // Same fallback to Node as the network-tree form, but the label carries both the
             // network and node numbers, as in Axis1[0,2].
-            sourceTable.TryGetParam<string>(ParameterKeys.UserID, out IParameter<string> userID);
+            sourceTable.TryGetParam<string>(ParameterKeys.MotorName, out IParameter<string> userID);
             string nodeName = userID?.Value ?? "Node";
             return $"{nodeName}[{sourceNodeAddress.Network},{sourceNodeAddress.Node}]";
         }

@@ -479,8 +479,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         }
 
         /// <summary>
-        /// Succeeds only when hardware revision, serial number and the PWBA field of the part
-        /// number are all available. The key joins the firmware name, the revision rounded away
+        /// Succeeds only when hardware revision, serial number and the PWBA field of the I/O
+        /// testpoint are all available. The key joins the firmware name, the revision rounded away
         /// from zero to a whole number, and PWBA with hyphens: revision 2.5 with PWBA 7 gives
         /// NAME-3-7.
         /// </summary>
@@ -488,7 +488,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             if (this.TryGetParam<double>(ParameterKeys.HardwareRevision, out IParameter<double> node_hardware_revision) &&
                 this.TryGetParam<int>(ParameterKeys.SerialNumber, out IParameter<int> node_serial_number) &&
-                this.TryGetField(ParameterKeys.PartNumber, "PWBA", out IParamField PWBA))
+                this.TryGetField(ParameterKeys.TestPointIo, "PWBA", out IParamField PWBA))
             {
                 string nodeName = GetFirmwareNameString();
                 key = $"{nodeName}-{Math.Round(node_hardware_revision.Value, 0, MidpointRounding.AwayFromZero)}-{PWBA.Value}";
