@@ -205,7 +205,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Each Update method runs once here to set the first bounds, and its handler is
             // attached only if that run bounded something. The MOVE_VELMAX cap set just above is
             // 2,000,000 on MC nodes and 13,000,000 on all others.
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
+            if (this.TryGetParam((ParameterKeys)ParameterKeys.StepResActive, out IParameter<int>? velMax))
             {
                 // VELOCITY_MAX is the only input of the accel bounds, so it is the only parameter
                 // hooked for them.
@@ -279,7 +279,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             {
                 // The user over-temperature cap depends on the thermistor trip value and on
                 // whether a blower is in use, so both sources are hooked.
-                if (this.TryGetParam(ParameterKeys.THERMISTOR_TRIP, out IParameter<double>? overTempValue))
+                if (this.TryGetParam(ParameterKeys.TempLimit, out IParameter<double>? overTempValue))
                 {
                     overTempValue.ValueChanged.AddHandler(OverTempValue_ValueChanged);
                     m_hookedParams.Add((overTempValue, OverTempValue_ValueChanged));
@@ -308,7 +308,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 iMax.ValueChanged.AddHandler(IMax_ValueChanged);
                 m_hookedParams.Add((iMax, IMax_ValueChanged));
             }
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.TRIP_LEVEL, out IParameter<double>? tripLevel)
+            if (this.TryGetParam((ParameterKeys)ParameterKeys.IbTrip, out IParameter<double>? tripLevel)
                 && TryGetParamBase((ParameterKeys)ParameterKeys.ITrip, out IParameterBase? iTrip))
             {
                 // iTrip is checked only as an IParameterBase here. IbTrip_ValueChanged fetches it
@@ -329,7 +329,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         /// </summary>
         private bool UpdateAccelParameters()
         {
-            if (!this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
+            if (!this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax))
             {
                 return false;
             }
@@ -371,7 +371,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Bounds the jog, move and homing velocities below MOVE_VELMAX, using steps of
             // moveToJogRounding. Returns true if any velocity-type parameter or homing object was
             // bounded.
-            if (!this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax)
+            if (!this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax)
                 || !this.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double>? moveVelMax))
             {
                 return false;
@@ -460,7 +460,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Bounds the position and error parameters so they stay within the distance the drive
             // can represent for the current counts-per-rev and VELOCITY_MAX.
             if (!this.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? cpr)
-                || !this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
+                || !this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax))
             {
                 return false;
             }
@@ -539,8 +539,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Needs COUNTS_PER_REV, VELOCITY_MAX and INPOS_BAND_TOPLEVEL. If any is missing,
             // nothing is bounded and the handlers are never hooked.
             if (!this.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? cpr)
-                || !this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax)
-                || !TryGetParamBase(ParameterKeys.INPOS_BAND_TOPLEVEL, out IParameterBase? topLevel))
+                || !this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax)
+                || !TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase? topLevel))
             {
                 return false;
             }
@@ -644,7 +644,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             {
                 return false;
             }
-            if (!this.TryGetParam(ParameterKeys.THERMISTOR_TRIP, out IParameter<double>? overTempValue))
+            if (!this.TryGetParam(ParameterKeys.TempLimit, out IParameter<double>? overTempValue))
             {
                 return false;
             }
@@ -713,7 +713,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // ITRIP_SETTING is capped at the current TRIP_LEVEL value. If either parameter is
             // missing or has another value type, nothing changes.
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.TRIP_LEVEL, out IParameter<double>? tripLevel)
+            if (this.TryGetParam((ParameterKeys)ParameterKeys.IbTrip, out IParameter<double>? tripLevel)
                 && this.TryGetParam((ParameterKeys)ParameterKeys.ITrip, out INodeParameter<double>? iTrip))
             {
                 iTrip.MaxValue = tripLevel.Value;
@@ -826,14 +826,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             parameters.Add(new TuneGStopParam());
             parameters.Add(new RmsPeak(parameters));
             parameters.Add(new VelMeasFilt(parameters));
-            // The scope's first monitor channel: variable, full scale and filter, held by the program.
-            parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable, 2, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude, 8, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered, 8, cliUnitTypes.TIME_MSEC, ParamGroups.MiscellaneousInfo));
-            // The second channel's, likewise.
-            parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable1, 2, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude1, 8, cliUnitTypes.NO_UNIT, ParamGroups.MiscellaneousInfo));
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered1, 8, cliUnitTypes.TIME_MSEC, ParamGroups.MiscellaneousInfo));
 
             #region Application View
             parameters.Add(new ParamApplication<double>(ParameterKeys.INERTIA_RATIO, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
@@ -844,19 +836,20 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             profileMoveAccel.ValueInitialize(700000);
             parameters.Add(profileMoveAccel);
 
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MotorKe, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
+            // The scope's first monitor channel: full scale, filter and variable, held by the program.
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
 
-            parameters.Add(new ParamApplication<double>(ParameterKeys.FORCE_CONSTANT, 8, cliUnitTypes.VEL_RPM, ParamGroups.ConfigurationInfo));
-            parameters.Add(new ParamApplication<ushort>(ParameterKeys.INDEX_MOVE_VELOCITY, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
-            // Firmware version codes at or above 0x2000 add the velocity-threshold, profile move
-            // velocity and accel-type settings.
-            if (node.Info.FirmwareVersionCode.Value() >= 0x2000u) // PROFILE_VELMIN_THRESH supported
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered, 8, cliUnitTypes.TIME_MSEC, ParamGroups.ConfigurationInfo));
+            parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
+            // Firmware version codes at or above 0x2000 add the second monitor channel's full
+            // scale, filter and variable.
+            if (node.Info.FirmwareVersionCode.Value() >= 0x2000u) // second monitor channel supported
             {
-                parameters.Add(new ParamApplication<double>(ParameterKeys.PROFILE_VELMIN_THRESH, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
+                parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude1, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
 
-                parameters.Add(new ParamApplication<double>(ParameterKeys.U_PROFILE_MOVE_VELMAX, 8, cliUnitTypes.VEL_RPM, ParamGroups.ConfigurationInfo));
+                parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered1, 8, cliUnitTypes.TIME_MSEC, ParamGroups.ConfigurationInfo));
 
-                parameters.Add(new ParamApplication<ushort>(ParameterKeys.PROFILE_ACCEL_TYPE, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
+                parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable1, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
             }
             #endregion
 
