@@ -57,7 +57,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (!ipNode.TryGetParam(ParameterKeys.InRangeWindow, out Model.Parameters.INodeParameter<int> inRangeWindow) ||
                     !ipNode.TryGetParam(ParameterKeys.VelocityWindowTimerLimit, out Model.Parameters.INodeParameter<double> inRangeWindowTime) ||
                     !ipNode.TryGetParam(ParameterKeys.InRangeVelocity, out Model.Parameters.INodeParameter<double> inRangeVelocity) ||
-                    !ipNode.TryGetParam(ParameterKeys.VelocityWindowTimerLimit, out Model.Parameters.INodeParameter<double> inRangeVelocityTime))
+                    !ipNode.TryGetParam(ParameterKeys.MoveDoneVerifyTimeNative, out Model.Parameters.INodeParameter<double> inRangeVelocityTime))
                 {
                     throw new InvalidOperationException("Required parameters are not present");
                 }

@@ -59,7 +59,7 @@ namespace sFnd
         public const int NodesPerPort = 2;
         /// <summary>Nodes of the third port, which holds one node of each other kind.</summary>
         public const int NodesOnMixedPort = 4;
-        public const int ParamCount = 1536;
+        public const int ParamCount = 1099;
         public const int TextLen = 64;
         public const int ScopeDepth = 4096;
         public const int UserBankSize = 13;
@@ -92,7 +92,7 @@ namespace sFnd
             PUserOutRegister = 407, PUserRAM = 58, PFirmwareCode = 173, PPosnTracking = 216, PJerkLimit = 43,
             PJerkDelay = 55, PStopDecel = 102, PCapturedPos = 416, PCapturedHiRes = 417, PRmsTc = 25,
             PNegRelaxTc = 83, PNegTrq = 80, PPosRelaxTc = 84, PPosTrq = 81, PStatusFall = 179, PAttnMask = 182,
-            PWarnMask = 177, PAlertMask = 184, PAttnMaskDriver = 411, PFirmwareId = 0,
+            PWarnMask = 177, PAlertMask = 184, PAttnMaskDriver = 411, PFirmwareId = 697,
             PEsmState = 523, POptionRegister = 62, PIpAddressDfu = 531, PNetMaskDfu = 532, PGatewayDfu = 533, PDhcpDfu = 558;
         /// <summary>Status register bits, at the places the drive has them.</summary>
         public const ulong StWarning = 1UL << 0, StNotReady = 1UL << 2, StMoveBufAvail = 1UL << 3, StReady = 1UL << 4,
@@ -104,7 +104,7 @@ namespace sFnd
         /// offset, and the application config's bits for the offset move in the homing direction and
         /// homing in the negative direction.
         /// </summary>
-        public const int PSetFlags = 285, PHomingVel = 246, PHomingAccel = 344, PHomingOffset = 931;
+        public const int PSetFlags = 285, PHomingVel = 246, PHomingAccel = 344, PHomingOffset = 258;
         public const ulong SfHomingRequest = 1 << 2, AppOffsetInHomeDir = 1UL << 16, AppHomingNeg = 1UL << 19;
         /// <summary>Output register bits of the simulation: the enable request.</summary>
         public const ulong OutEnableReq = 1 << 2;
@@ -1551,29 +1551,27 @@ namespace sFnd
         /// <summary>Registers: read and written as bits.</summary>
         private static readonly int[] BitFields =
         {
-            15, 35, 62, 72, 88, 99, 148, 149, 150, 168, 169, 170, 171, 175, 176, 177, 178, 179, 180, 181, 182, 184, 185, 186,
-            188, 191, 192, 193, 194, 195, 196, 198, 199, 200, 207, 265, 285, 286, 389, 390, 391, 392, 393, 394, 395, 396, 397,
-            398, 399, 400, 401, 402, 403, 404, 405, 406, 407, 408, 409, 411, 412, 428, 434, 436, 462, 511, 514, 518, 519, 527,
-            548, 549, 567, 568, 573, 587, 588, 592, 606, 647, 648, 649, 650, 658, 659, 660, 661, 662, 663, 664, 665, 666, 667,
-            668, 669, 670, 671, 672, 673, 674, 689, 690, 691, 692, 693, 694, 695, 696, 771, 772, 805, 818, 845, 846, 913, 914,
-            932, 1002, 1007, 1208, 1016, 1053, 1110, 1161, 1166, 1175, 1176, 1204, 1211, 1221, 1225, 1245, 1270, 1284, 1285, 1289,
-            1290, 1311, 1321, 1357, 1358, 1359, 1360, 1361, 1362, 1363, 1364, 1365, 1366, 1367, 1368, 1369, 1370, 1371, 1372,
-            1373, 1374, 1375, 1377, 1378, 1379, 1381, 1382, 1385, 1386, 1387, 1388, 1389, 1390, 1391, 1399, 1400, 1401, 1402,
-            1403, 1404, 1405, 1406, 1407, 1413, 1414, 1416, 1417, 1418, 1419, 1420, 1421, 1422, 1423, 1425, 1426, 1427, 1428,
-            1436, 1439, 1441, 1442, 1445, 1452, 1462, 1463, 1466,
+            15, 35, 62, 72, 88, 99, 148, 149, 150, 168, 169, 170, 171, 175, 176, 177, 178, 179, 180, 181, 182, 184,
+            185, 186, 188, 191, 192, 193, 194, 195, 196, 198, 199, 200, 207, 265, 285, 286, 389, 390, 391, 392, 393,
+            394, 395, 396, 397, 398, 399, 400, 401, 402, 403, 404, 405, 406, 407, 408, 409, 411, 412, 428, 434, 436,
+            462, 511, 514, 518, 519, 527, 548, 549, 567, 568, 573, 587, 588, 592, 606, 647, 648, 649, 650, 651, 652,
+            653, 654, 658, 659, 660, 661, 662, 663, 664, 665, 666, 667, 668, 669, 670, 671, 672, 673, 674, 689, 690,
+            691, 692, 693, 694, 695, 696, 771, 772, 805, 818, 845, 846, 902, 1040, 1065, 1066, 1067, 1068, 1069, 1070,
+            1071, 1072, 1073, 1074, 1075, 1076, 1077, 1078, 1079, 1080, 1081, 1082, 1083, 1084, 1085, 1086, 1087, 1088,
+            1089, 1090, 1091, 1092, 1097, 1098,
         };
         /// <summary>Whole numbers: gains, counts, positions and distances.</summary>
         private static readonly int[] Integers =
         {
-            1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 17, 18, 19, 20, 23, 31, 59, 67, 68, 112, 165, 216, 217, 218, 224, 225, 226, 230, 267, 289,
-            295, 296, 297, 298, 300, 340, 362, 363, 373, 374, 375, 376, 377, 378, 379, 380, 414, 415, 416, 417, 539, 910, 942, 994, 1017, 1040, 1041, 1117, 1160, 1162, 1163,
-            1164, 1165, 1184, 1192, 1209, 1229, 1293, 1409, 1412, 1465, 1467,
+            1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 17, 18, 19, 20, 23, 31, 59, 67, 68, 112, 165, 216, 217, 218, 224,
+            225, 226, 230, 267, 289, 295, 296, 297, 298, 300, 340, 362, 363, 368, 373, 374, 375, 376, 377, 378, 379,
+            380, 414, 415, 416, 417, 539, 899, 962, 963, 1033,
         };
-        private static readonly int[] Unsigneds = { 352, 531, 532, 533, 543, 558, 1005, 1268, 1269 };
+        private static readonly int[] Unsigneds = { 21, 58, 174, 352, 522, 523, 531, 532, 533, 534, 535, 543, 558 };
         /// <summary>Texts, each held in one of the node's text slots.</summary>
-        private static readonly int[] Strings = { 388, 515, 517, 536, 537, 1384, 1424 };
+        private static readonly int[] Strings = { 172, 388, 515, 517, 536, 537 };
         /// <summary>Gains, writable at tuning level.</summary>
-        private static readonly int[] Gains = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 49, 1162, 1163, 1164, 1165 };
+        private static readonly int[] Gains = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 49, 295, 297 };
         private static readonly int[] Positions = { 67, 68, 112, 165, 216, 217, 218, 224, 225, 414, 415, 416, 417, 347 };
         private static readonly int[] Velocities = { 42, 69, 70, 161, 164, 213, 367 };
         private static readonly int[] Accels = { 159, 160, 214, 344, 346 };
@@ -1585,7 +1583,7 @@ namespace sFnd
         /// </summary>
         private static readonly int[] AppComputed =
         {
-            29, 30, 41, 52, 209, 210, 347, 367, 375, 376, 377, 378, 379, 380, 413, 501, 502, 503, 513, 553, 555, 1009, 1061, 1062, 1221, 1234, 1235, 1354,
+            29, 30, 52, 103, 209, 210, 347, 367, 375, 376, 377, 378, 379, 380, 413, 501, 502, 503, 513, 553, 977, 1040,
         };
 
         private static readonly ParamDesc*[] s_tables = new ParamDesc*[256];
@@ -1609,7 +1607,7 @@ namespace sFnd
             foreach (int p in Unsigneds) { t[p].ValueType = VtUint; t[p].Size = 4; t[p].Sign = Unsigned; }
             foreach (int p in BitFields) { t[p].ValueType = VtBitField; t[p].Size = 8; t[p].Sign = Unsigned; t[p].Units = UBitField; t[p].Group = GrpStatus; }
             // The alert and warning registers run past 64 bits.
-            foreach (int p in new[] { 175, 176, 177, 178, 184, 434 }) t[p].Size = 16;
+            foreach (int p in new[] { 175, 176, 177, 178, 184, 434, 658, 659, 660, 661 }) t[p].Size = 16;
             foreach (int p in Strings) { t[p].ValueType = VtString; t[p].Size = Sim.TextLen; t[p].Units = UString; }
             t[Sim.PHardwareRevision] = t[Sim.PHardwareRevision] with { ValueType = VtHwVersion, Size = 4, Sign = Unsigned, Units = UHwVers };
             t[516] = t[516] with { ValueType = VtFwVersion, Size = 4, Sign = Unsigned, Units = UFwVers };
@@ -1634,7 +1632,7 @@ namespace sFnd
             if (nodeId is Sim.IdEc or Sim.IdIpNative or Sim.IdIp) t[528].Held = 0;
             if (nodeId == Sim.IdEc) foreach (int p in new[] { 67, 69, 161, 216 }) t[p].Held = 0;
             // An I/O hub has no motor: its status accumulation is the program's.
-            if (nodeId == Sim.IdIpHub) t[1221].Held = 0;
+            if (nodeId == Sim.IdIpHub) t[1040].Held = 0;
             return t;
         }
     }

@@ -32,7 +32,7 @@ namespace Model.Tests
 
             cliIInfoEx hubInfo = m_net.Manager.Ports(2).Nodes(0).Info.Ex;
             Assert.Equal((double)IOConfigNumber.enPushPullDigitalOut, ((long)hubInfo.Parameter((uint)ParameterKeys.kIoModes0) >> 12) & 0xF);
-            Assert.Equal(1, ((long)hubInfo.Parameter((uint)ParameterKeys.kIoPoint1) >> 3) & 1);
+            Assert.Equal(1, ((long)hubInfo.Parameter((uint)ParameterKeys.kGPIO_GPOState) >> 3) & 1);
         }
 
         [Fact]

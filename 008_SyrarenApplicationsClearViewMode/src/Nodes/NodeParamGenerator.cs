@@ -172,7 +172,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 
             switch (paramInfo.Key)
             {
-                case sFndCLIWrapper.ParameterKeys.kMotorModel:
+                case sFndCLIWrapper.ParameterKeys.PartNumber:
                     stringParam = new NodeParameterString(node.Info.Model, paramInfo, writeAccessProvider);
                     break;
                 case sFndCLIWrapper.ParameterKeys.UserDesc:
@@ -188,9 +188,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                     stringParam = new NodeParameterString(node.Info.DomainName, paramInfo, writeAccessProvider);
                     break;
                 case sFndCLIWrapper.ParameterKeys.kHostname:
-                    stringParam = new NodeParameterString(node.Info.HostName, paramInfo, writeAccessProvider);
-                    break;
-                case sFndCLIWrapper.ParameterKeys.kEthernetName:
                     stringParam = new NodeParameterString(node.Info.HostName, paramInfo, writeAccessProvider);
                     break;
                 default:
@@ -301,12 +298,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             switch (key)
             {
                 #region Exception Handling
-                // These five fall-through labels share one layout built from the node.
+                // These four fall-through labels share one layout built from the node.
                 case sFndCLIWrapper.ParameterKeys.OutputRegister:
                 case sFndCLIWrapper.ParameterKeys.kCpmExceptionFlags:
                 case sFndCLIWrapper.ParameterKeys.kCipaMotionExceptionFlags3:
                 case sFndCLIWrapper.ParameterKeys.kCipaMotionExceptionFlags4:
-                case sFndCLIWrapper.ParameterKeys.kCpmOutputConversionIoRuntimeWarn:
                     {
                         fields = new FieldDefinitions.CpmOutFields(node);
                         break;
@@ -317,6 +313,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 case sFndCLIWrapper.ParameterKeys.XpsFeatNegTorqueFoldback:
                 case sFndCLIWrapper.ParameterKeys.XpsFeatInPosLimit:
                 case sFndCLIWrapper.ParameterKeys.XpsFeatInNegLimit:
+                case sFndCLIWrapper.ParameterKeys.XpsFeatAtHome:
                 case sFndCLIWrapper.ParameterKeys.kCpmGenericExceptionFlags:
                 case sFndCLIWrapper.ParameterKeys.kIpGenericConversionIoRuntimeWarning:
                 case sFndCLIWrapper.ParameterKeys.kIpGenericConversionIoComErrors:
@@ -353,22 +350,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 case sFndCLIWrapper.ParameterKeys.Status1SwAccum:
                 case sFndCLIWrapper.ParameterKeys.Status1AttnRise:
                 case sFndCLIWrapper.ParameterKeys.Status1AttnMask:
-                case sFndCLIWrapper.ParameterKeys.kLowLevelErrors:
-                case sFndCLIWrapper.ParameterKeys.kHLFaults:
-                case sFndCLIWrapper.ParameterKeys.kHLStopCodes:
-                case sFndCLIWrapper.ParameterKeys.kClearCore_IO:
                 case sFndCLIWrapper.ParameterKeys.kHL_Inputs:
                 case sFndCLIWrapper.ParameterKeys.kEMERGENCY:
                     {
                         // The status register keys here use StatusRegFields. The alert
-                        // registers further down, such as AlertRegister and kActiveErrors,
+                        // registers further down, such as AlertRegister and WarnRtRegister,
                         // use AlertRegFields instead, so the same register family is shown with
                         // two different layouts.
                         fields = new FieldDefinitions.StatusRegFields(node);
                         break;
                     }
                 case sFndCLIWrapper.ParameterKeys.ConfigTune:
-                case sFndCLIWrapper.ParameterKeys.kHlfbConfig:
                     {
                         fields = new FieldDefinitions.CpmTuneConfigRegFields(node);
                         break;
@@ -384,7 +376,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         break;
                     }
                 case sFndCLIWrapper.ParameterKeys.ConfigHardware:
-                case sFndCLIWrapper.ParameterKeys.kAppHWComConfig:
                     {
                         fields = new FieldDefinitions.CpmHwConfigFields(node);
                         break;
@@ -398,7 +389,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         break;
                     }
                 case sFndCLIWrapper.ParameterKeys.CmdTuneRegister:
-                case sFndCLIWrapper.ParameterKeys.kCRMinConfig:
                     {
                         fields = new FieldDefinitions.RASConFields();
                         break;
@@ -419,12 +409,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 case sFndCLIWrapper.ParameterKeys.WarnRtRegister:
                 case sFndCLIWrapper.ParameterKeys.WarnRegisterMask:
                 case sFndCLIWrapper.ParameterKeys.WarnAccumRegister:
-                case sFndCLIWrapper.ParameterKeys.kActiveErrors:
-                case sFndCLIWrapper.ParameterKeys.kActiveHLFaults:
-                case sFndCLIWrapper.ParameterKeys.kActiveHLStopCodes:
-                case sFndCLIWrapper.ParameterKeys.kClearCore_IO_ACTIVE:
-                case sFndCLIWrapper.ParameterKeys.kHL_Inputs_ACTIVE:
-                case sFndCLIWrapper.ParameterKeys.kActiveEMERGENCY:
                     {
                         // The alert and warning registers.
                         fields = new FieldDefinitions.AlertRegFields(node);
@@ -516,14 +500,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         break;
                     }
                 
-                case sFndCLIWrapper.ParameterKeys.kIoPoint0:
+                case sFndCLIWrapper.ParameterKeys.kGPIO_InState:
                     {
-                        // kIoPoint0 and kIoPoint1 use the same layout type and differ only in the
-                        // second constructor argument, 13 here and 12 below.
+                        // kGPIO_InState and kGPIO_GPOState use the same layout type and differ
+                        // only in the second constructor argument, 13 here and 12 below.
                         fields = new FieldDefinitions.IoPointFields(0, 13);
                         break;
                     }
-                case sFndCLIWrapper.ParameterKeys.kIoPoint1:
+                case sFndCLIWrapper.ParameterKeys.kGPIO_GPOState:
                     {
                         fields = new FieldDefinitions.IoPointFields(0, 12);
                         break;

@@ -839,7 +839,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // The scope's first monitor channel: full scale, filter and variable, held by the program.
             parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
 
-            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered, 8, cliUnitTypes.TIME_MSEC, ParamGroups.ConfigurationInfo));
+            parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered, 8, cliUnitTypes.VEL_RPM, ParamGroups.ConfigurationInfo));
             parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
             // Firmware version codes at or above 0x2000 add the second monitor channel's full
             // scale, filter and variable.
@@ -847,7 +847,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             {
                 parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorAmplitude1, 8, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo));
 
-                parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered1, 8, cliUnitTypes.TIME_MSEC, ParamGroups.ConfigurationInfo));
+                parameters.Add(new ParamApplication<double>(ParameterKeys.MonitorFiltered1, 8, cliUnitTypes.VEL_RPM, ParamGroups.ConfigurationInfo));
 
                 parameters.Add(new ParamApplication<ushort>(ParameterKeys.MonitorVariable1, 2, cliUnitTypes.NO_UNIT, ParamGroups.ConfigurationInfo, null));
             }

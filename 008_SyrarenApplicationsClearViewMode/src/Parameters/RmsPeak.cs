@@ -25,7 +25,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         private readonly WeakEventWrapper<ValueChangedEventArgs<byte[]>> m_valueChanged;
 
         public RmsPeak(IEnumerable<INodeParameterBase> parameters)
-            : base(ParameterKeys.dPeakAmp, 8, cliUnitTypes.CURRENT, ParamGroups.MonitorInfo, "RmsPeak")
+            : base(ParameterKeys.RmsPeak, 8, cliUnitTypes.CURRENT, ParamGroups.MonitorInfo, "RmsPeak")
         {
             m_rmsLevel = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.RmsLevel);
             m_rmsSlowLevel = (IParameter<double>)parameters.FirstOrDefault(param => param.ParamKey == ParameterKeys.RmsSlowLvl);

@@ -143,7 +143,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             if (m_node.NodeID == cliNodeIds.NODEID_EC &&
                 m_node.TryGetField(ParameterKeys.StatusRegister, "Enabled", out var field) &&
                 field.Value == 1 &&
-                m_node.TryGetParam<uint>(ParameterKeys.kViewOnly, out Syraren.Applications.ClearView.Model.Parameters.IParameter<uint> viewOnlyParam) &&
+                m_node.TryGetParam<uint>(ParameterKeys.EsmState, out Syraren.Applications.ClearView.Model.Parameters.IParameter<uint> viewOnlyParam) &&
                 viewOnlyParam.Value == 8 &&
                 m_itemAccesslevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
