@@ -268,14 +268,14 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// Any nonzero action value counts as set up. Text that fails hex parsing or lies outside
-        /// the ushort range reads as 0 and clears the flag.
+        /// Any nonzero action bit of Input A (the low 16) counts as set up. Text that fails hex
+        /// parsing reads as 0 and clears the flag.
         /// </summary>
         private void UpdateIoAIsSetUp(object sender, EventArgs e)
         {
             if (m_inputActions is not null)
             {
-                IoAIsSetUp = ConvertIoValue(m_inputActions.Value) != 0;
+                IoAIsSetUp = (ConvertIoValue(m_inputActions.Value) & 0xFFFF) != 0;
             }
         }
 
@@ -306,32 +306,28 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// Reads the same whole action value as UpdateIoAIsSetUp, so both flags change together.
+        /// Reads the same action value as UpdateIoAIsSetUp, here Input B's bits (the high 16).
         /// </summary>
         private void UpdateIoBIsSetUp(object sender, EventArgs e)
         {
             if (m_inputActions is not null)
             {
-                IoBIsSetUp = ConvertIoValue(m_inputActions.Value) != 0;
+                IoBIsSetUp = (ConvertIoValue(m_inputActions.Value) >> 16) != 0;
             }
         }
 
         /// <summary>
-        /// Parses hex text with the invariant culture and falls back to 0 on failure or when out of
-        /// range, so the result is always 0 to 65535. For example, "1A" gives 26, "10000" (65536)
-        /// gives 0, and "zz" gives 0.
+        /// Parses the register's "0x"-prefixed hex text with the invariant culture, Input A's bits
+        /// in the low 16 and Input B's in the high 16, and falls back to 0 on failure. For example,
+        /// "0x0000001A" gives 26, "0x00010000" gives 65536, and "zz" gives 0.
         /// </summary>
         private static int ConvertIoValue(string value)
         {
-            const ushort min = ushort.MinValue;
-            const ushort max = ushort.MaxValue;
+            int val = default;
 
-            ushort val = default;
-
-            if (int.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int intVal)
-                && min <= intVal && intVal <= max)
+            if (int.TryParse(value?.Replace("0x", string.Empty), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int intVal))
             {
-                val = (ushort)intVal;
+                val = intVal;
             }
 
             return val;

@@ -2,18 +2,23 @@
  * Drive windows built on the stand-in's nodes of the types they allow (all three ports: the SC
  * motors, the MicroLoop, the EtherCAT drive, the EtherNet/IP native drive and the EtherNet/IP drive): each
  * window's view-model builds on every stand-in node its AllowedNodes names, the shunt dialog on
- * every motor, the move-done/foldback, homing-actions and homing windows on the drives they serve,
+ * every motor, the move-done/foldback, homing-actions and homing windows on the drives they serve
+ * (the homing window on the EtherCAT and the EtherNet/IP drive),
  * and the flags the windows take from the node type (the plain IP drive's lower access in the
  * power dialog, the Ethernet layout of the torque-limit and move-done windows, the fan wording of
- * the cooling dialog on a motor that is not on the AC platform).
+ * the cooling dialog on a motor that is not on the AC platform); the EtherCAT I/O setup reading
+ * the input map the model writes, and the hub's motor I/O controls writing their soft limits.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Nodes;
+using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Applications.ClearView.ViewModel.Field;
+using Syraren.Applications.ClearView.ViewModel.Node.Io;
 using Syraren.Applications.ClearView.ViewModel.Settings;
 using Syraren.Applications.ClearView.ViewModel.Units;
 using Xunit;
@@ -75,6 +80,54 @@ namespace ViewModel.Tests
 
             Assert.False(actions.HomingError);
             Assert.Equal("Cyclic Synchronous Position (CSP)", homing.OpMode);
+        }
+
+        [Fact]
+        public void EtherHomingWindowBuildsOnTheEtherNetIpDrive()
+        {
+            using var standIn = new StandIn(3);
+            var settings = new PersistentAppSettings();
+
+            using var homing = new EtherHomingVM(NodeOf(standIn, cliNodeIds.NODEID_IP), StandIn.ParamFactory(settings),
+                FieldVMFactory.Instance, new UnitDisplayStyleDefault(settings));
+
+            Assert.True(homing.IsScIp);
+            Assert.NotNull(homing.HomingAcceleration);
+        }
+
+        [Fact]
+        public void EtherCatIoSetupReadsTheInputMapTheModelWrites()
+        {
+            using var standIn = new StandIn(3);
+            INode ec = NodeOf(standIn, cliNodeIds.NODEID_EC);
+            Assert.True(ec.TryGetField(ParameterKeys.InputMapReg, "HomeSensorSrc", out IParamField homeSensorSrc));
+            homeSensorSrc.ValueSetRequest(2);
+
+            var setup = new EtherIOSetupVM(ec, StandIn.ParamFactory(new PersistentAppSettings()), FieldVMFactory.Instance);
+
+            Assert.Equal(2u, setup.HomeSensor.ValueUInt);
+        }
+
+        [Fact]
+        public void HubMotorSoftLimitsAreWrittenToTheHub()
+        {
+            using var standIn = new StandIn(3);
+            INode hub = NodeOf(standIn, cliNodeIds.NODEID_IP_HUB);
+            using var usage = new IoHubUsageManager((IIpHubNode)hub);
+            // The window's constructor names the view's factories; the one it hands on takes the
+            // stand-in's instead.
+            ConstructorInfo create = typeof(IoHubMotorConfigControlVM).GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic)
+                .Single(c => c.GetParameters().Length == 5);
+            var paramFactory = StandIn.ParamFactory(new PersistentAppSettings());
+
+            foreach (MotorNum motor in new[] { MotorNum.Motor0, MotorNum.Motor1, MotorNum.Motor2, MotorNum.Motor3 })
+            {
+                using var control = (IoHubMotorConfigControlVM)create.Invoke(new object[] { hub, motor, usage, paramFactory, FieldVMFactory.Instance });
+                control.SoftLim1.Value = "250";
+                Assert.True(hub.TryGetParam((ParameterKeys)(699 + 2 * (int)motor), out IParameter<double> softLimit1));
+                softLimit1.Refresh();
+                Assert.Equal(250, softLimit1.Value);
+            }
         }
 
         [Fact]

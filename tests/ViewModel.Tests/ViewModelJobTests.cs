@@ -3,8 +3,9 @@
  * parameter edit committed to the node, the drive status following the node from Disabled into
  * Enabled by the port's polling alone, an input action written to the node and taken back by
  * Cancel, the input-actions dialog opening for editing once the node is in software-command mode
- * (its OK path names WPF types, so it is not run here), the limit-switch dialog reading the polarity
- * and direction the node holds, the tracking-error dialog's Cancel leaving the node's value, a rename
+ * (its OK path names WPF types, so it is not run here), the limit-switch dialog and the input status
+ * control reading the polarity and direction the node holds, the tracking-error dialog's Cancel
+ * leaving the node's value, a rename
  * becoming the node's name, the auto-tune progress page following a run, the torque-limit control
  * showing the override, the polling statistics' toggle cancelling the port's poller, a homing
  * request homing the drive, the motion panel's setup on the motor and its move, and the soft-limits
@@ -89,7 +90,7 @@ namespace ViewModel.Tests
         }
 
         [Fact]
-        public void LimitSwitchDialogReadsThePolarityTheNodeHolds()
+        public void LimitSwitchDialogAndInputStatusReadTheLimitTheNodeHolds()
         {
             using var standIn = new StandIn();
             // Input A stops positive motion when it turns off: the limit-hit output source and the
@@ -103,6 +104,8 @@ namespace ViewModel.Tests
 
             Assert.True(vm.InputAInverted);
             Assert.Equal(LimitSwitchDirection.Ccw, vm.InputADirection);
+            using var status = new InputStatusControl(standIn.Node, StandIn.ParamFactory(new PersistentAppSettings()), FieldVMFactory.Instance);
+            Assert.Equal("Limit CCW motion when Input turns off", status.IoAMessage);
         }
 
         [Fact]
@@ -198,7 +201,7 @@ namespace ViewModel.Tests
             INode node = standIn.Node;
             node.CommandFactory.TryGetCommand(CommandKey.EnableRequestSet).Execute();
             node.CommandFactory.TryGetCommand<double>(CommandKey.AddToPosition).Execute(700);
-            Assert.True(node.TryGetParam(ParameterKeys.CHA_LIMIT_OFFSET, out IParameter<double> offset));
+            Assert.True(node.TryGetParam(ParameterKeys.HomingOffset, out IParameter<double> offset));
             offset.ValueSetRequest(500);
             // HomingActionsVM's fields as it creates them (its parameter views name the view's
             // unit settings); its StartHoming writes the request field.
@@ -220,7 +223,7 @@ namespace ViewModel.Tests
             INode node = standIn.Node;
             // MotionGeneratorVM's constructor up to its parameter views (which name the view's unit
             // settings): the node's parameters it needs, and the generator seeded from saved settings.
-            Assert.True(node.TryGetParamBase(ParameterKeys.NV_COMMUTATION_ENCODER_TYPE, out IParameterBase _));
+            Assert.True(node.TryGetParamBase(ParameterKeys.IMax, out IParameterBase _));
             Assert.True(node.TryGetParam(ParameterKeys.NV_NODE_CONTROLLER_TYPE, out IParameter<int> _));
             MotionGenerator generator = node.MotionGenerator;
             generator.InitializeMotionParams(new PersistedMotionSettings());
