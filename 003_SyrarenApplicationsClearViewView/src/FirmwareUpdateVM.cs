@@ -1430,7 +1430,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     {
                         motorFilename.ValueSetRequest(nodeInfo.MotorFilename ?? string.Empty);
                     }
-                    if (node.TryGetField(ParameterKeys.ConfigRegister, "ConfigFileSource", out IParamField configSource))
+                    if (node.TryGetField(ParameterKeys.ConfigTune, "ConfigFileSource", out IParamField configSource))
                     {
                         configSource.ValueSetRequest((uint)nodeInfo.TuningConfigSource);
                     }
@@ -1628,7 +1628,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             if (node.NodeID != cliNodeIds.NODEID_IP_HUB)
             {
-                persistedData.TuningConfigSource = (TuningConfigSourceEnum)(node.TryGetField(ParameterKeys.ConfigRegister, "ConfigFileSource", out IParamField configSource) ? configSource.Value : 0);
+                persistedData.TuningConfigSource = (TuningConfigSourceEnum)(node.TryGetField(ParameterKeys.ConfigTune, "ConfigFileSource", out IParamField configSource) ? configSource.Value : 0);
                 persistedData.ShaftHome = node.TryGetParam(ParameterKeys.ShaftHomeTarget, out IParameter<double> shaftHome)
                     ? shaftHome.Value
                     : -1;
