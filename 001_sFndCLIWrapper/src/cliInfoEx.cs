@@ -207,7 +207,7 @@ namespace sFndCLIWrapper
                     ParamDesc* desc;
                     for (uint key = (uint)ParameterKeys.Null + 1; (desc = myInfoEx->ParameterDesc(key)) != null; key++)
                     {
-                        if (desc->Held != 0 && myInfoEx->ParameterIsValid(key))
+                        if (desc->Held != 0)
                         {
                             byte flags = node->Data->Flags[(int)key];
                             list.Add(new cliParamInfo((ushort)key, desc, (flags & Sim.ReadOnly) != 0, (flags & Sim.Volatile) != 0, (flags & Sim.RealTime) != 0));
