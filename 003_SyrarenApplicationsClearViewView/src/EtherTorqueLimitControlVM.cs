@@ -86,7 +86,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // Torque Rules Form Neg (526)
                 negTorqueLimitKey = (sFndCLIWrapper.ParameterKeys)526;
                 // Max Motor Speed (529)
-                maxMotorSpeedKey = (sFndCLIWrapper.ParameterKeys)529;
+                maxMotorSpeedKey = sFndCLIWrapper.ParameterKeys.CYCLETIME;
 
                 // Each handler only raises PropertyChanged for its own streaming flag.
                 maxTorqueEc.IsStreamingChanged.AddHandler(MaxTorqueStreamingChanged_Handler);
@@ -103,7 +103,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // Torque Rules Form Neg = 0x0000_0222 (546)
                 negTorqueLimitKey = sFndCLIWrapper.ParameterKeys.CS_NEG_TORQ_LIMIT;
                 // Max Motor Speed = 0x0000_0211 (529)
-                maxMotorSpeedKey = (sFndCLIWrapper.ParameterKeys)529;
+                maxMotorSpeedKey = sFndCLIWrapper.ParameterKeys.CYCLETIME;
             }
             else
             {
