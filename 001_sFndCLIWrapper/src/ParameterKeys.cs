@@ -883,6 +883,7 @@ kParamMotManualVelTarget = 1094,
 kParamMotPositionSetting = 1095,
 kParamTrkOptions = 1096,
 kSnapFeatureSetRuntimeErrorFlags = 1097,
-kSnapFeatureSetRuntimeWarningFlags = 1098
+kSnapFeatureSetRuntimeWarningFlags = 1098,
+VELOCITY_MAX = 1099
 }
 }

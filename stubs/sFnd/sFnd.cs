@@ -59,7 +59,7 @@ namespace sFnd
         public const int NodesPerPort = 2;
         /// <summary>Nodes of the third port, which holds one node of each other kind.</summary>
         public const int NodesOnMixedPort = 4;
-        public const int ParamCount = 1099;
+        public const int ParamCount = 1100;
         public const int TextLen = 64;
         public const int ScopeDepth = 4096;
         public const int UserBankSize = 13;
@@ -915,10 +915,12 @@ namespace sFnd
                 d->Params[Sim.PSerialNumber] = 1000 + Port->NetNumber * 16 + (uint)Index;
                 d->Params[Sim.PFirmwareCode] = d->Params[516] = 0x5C10;   // firmware version code, and the version itself
                 d->Params[Sim.PEncoderResolution] = 6400;
-                // The motor: encoder density, poles, and the active step resolution (counts per revolution).
+                // The motor: encoder density, poles, the active step resolution (counts per revolution)
+                // and the velocity scale (VELOCITY_MAX).
                 d->Params[18] = 6400;
                 d->Params[20] = 8;
                 d->Params[267] = 6400;
+                d->Params[1099] = 6;
                 d->Params[Sim.PAccelLimit] = d->Params[Sim.PDecelLimit] = 100000;
                 d->Params[Sim.PVelocityLimit] = 10000;
                 d->Params[Sim.PJogVelocity] = 1000;
@@ -926,6 +928,7 @@ namespace sFnd
                 d->Params[Sim.PHomingVel] = 1000;
                 d->Params[Sim.PHomingAccel] = 100000;
                 d->Params[Sim.PSpeedLimit] = 20000;
+                d->Params[529] = 6000;   // user speed limit, the max motor speed of an IP native drive
                 d->Params[Sim.PTorqueLimit] = 100;
                 d->Params[Sim.PTrackingErrorLimit] = 1000;
                 d->Params[Sim.PTemperature] = 35;
@@ -1565,7 +1568,7 @@ namespace sFnd
         {
             1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 17, 18, 19, 20, 23, 31, 59, 67, 68, 112, 165, 216, 217, 218, 224,
             225, 226, 230, 267, 289, 295, 296, 297, 298, 300, 340, 362, 363, 368, 373, 374, 375, 376, 377, 378, 379,
-            380, 414, 415, 416, 417, 539, 899, 962, 963, 1033,
+            380, 414, 415, 416, 417, 539, 899, 962, 963, 1033, 1099,
         };
         private static readonly int[] Unsigneds = { 21, 58, 174, 352, 522, 523, 531, 532, 533, 534, 535, 543, 558 };
         /// <summary>Texts, each held in one of the node's text slots.</summary>

@@ -1,7 +1,8 @@
 /*
  * Tests of the model's motion jobs on the device stand-in, through the commands the node's
- * command factory gives, on the first motor as the program builds it: jog, absolute move, node and
- * network e-stop, setting the position (zero, home), and a test motion of the motion generator.
+ * command factory gives, on the first motor as the program builds it: jog, jog velocity under
+ * the velocity limit, absolute move, node and network e-stop, setting the position (zero, home),
+ * and a test motion of the motion generator.
  */
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.MotionGen;
@@ -41,6 +42,20 @@ namespace Model.Tests
             m_net.Node.CommandFactory.TryGetCommand(CommandKey.JogStop).Execute();
             m_net.WaitMoveDone();
             Assert.True(m_net.CliNode.Motion.MoveIsDone());
+        }
+
+        [Fact]
+        public void JogVelocity_SetUnderTheVelocityLimit_ReadsBackAndJogsForward()
+        {
+            Assert.True(m_net.Node.TryGetParam(ParameterKeys.VelocityLimit, out INodeParameter<double> velocityLimit));
+            Assert.True(m_net.Node.TryGetParam(ParameterKeys.JogVelocityLimit, out INodeParameter<double> jogVelocity));
+            velocityLimit.ValueSetRequest(1234.5);
+            jogVelocity.ValueSetRequest(500);
+            Assert.Equal(500, jogVelocity.Value, 3);
+
+            m_net.Node.CommandFactory.TryGetCommand<int>(CommandKey.JogStart).Execute(1);
+            m_net.CliNode.Motion.VelCommanded.Refresh();
+            Assert.Equal(500, m_net.CliNode.Motion.VelCommanded.Value(), 3);
         }
 
         [Fact]

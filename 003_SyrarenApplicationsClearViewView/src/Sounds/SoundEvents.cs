@@ -85,11 +85,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Sounds
             INode node = networkTree.ActiveNode;
             if (node != null)
             {
-                if (node.TryGetField(ParameterKeys.Status1Rt, "TrqSat", out m_trqSat))
+                if (node.TryGetField(ParameterKeys.WarnRtRegister, "TrqSat", out m_trqSat))
                 {
                     m_trqSat.ValueChanged.AddHandler(TrqSat_ValueChanged);
                 }
-                if (node.TryGetField(ParameterKeys.Status1Rt, "BusVoltSat", out m_busVoltSat))
+                if (node.TryGetField(ParameterKeys.WarnRtRegister, "BusVoltSat", out m_busVoltSat))
                 {
                     m_busVoltSat.ValueChanged.AddHandler(BusVoltSat_ValueChanged);
                 }

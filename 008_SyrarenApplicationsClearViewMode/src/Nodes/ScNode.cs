@@ -205,7 +205,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Each Update method runs once here to set the first bounds, and its handler is
             // attached only if that run bounded something. The MOVE_VELMAX cap set just above is
             // 2,000,000 on MC nodes and 13,000,000 on all others.
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.StepResActive, out IParameter<int>? velMax))
+            if (this.TryGetParam((ParameterKeys)ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
             {
                 // VELOCITY_MAX is the only input of the accel bounds, so it is the only parameter
                 // hooked for them.
@@ -329,7 +329,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         /// </summary>
         private bool UpdateAccelParameters()
         {
-            if (!this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax))
+            if (!this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
             {
                 return false;
             }
@@ -371,7 +371,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Bounds the jog, move and homing velocities below MOVE_VELMAX, using steps of
             // moveToJogRounding. Returns true if any velocity-type parameter or homing object was
             // bounded.
-            if (!this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax)
+            if (!this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax)
                 || !this.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double>? moveVelMax))
             {
                 return false;
@@ -460,7 +460,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Bounds the position and error parameters so they stay within the distance the drive
             // can represent for the current counts-per-rev and VELOCITY_MAX.
             if (!this.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? cpr)
-                || !this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax))
+                || !this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
             {
                 return false;
             }
@@ -539,7 +539,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Needs COUNTS_PER_REV, VELOCITY_MAX and INPOS_BAND_TOPLEVEL. If any is missing,
             // nothing is bounded and the handlers are never hooked.
             if (!this.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? cpr)
-                || !this.TryGetParam(ParameterKeys.StepResActive, out IParameter<int>? velMax)
+                || !this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax)
                 || !TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase? topLevel))
             {
                 return false;
