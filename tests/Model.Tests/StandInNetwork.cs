@@ -3,7 +3,7 @@
  * hubbed on the wrapper's system manager and wrapped in a CliPort, the ports are opened, and each
  * port handles its network change, which builds its nodes. The stand-in's first port holds two
  * ClearPath-SC motors; its third port holds an I/O hub, an EtherCAT drive, an EtherNet/IP native
- * drive and an EtherNet/IP drive.
+ * drive and an EtherNet/IP drive. Fewer ports open the first ones alone.
  */
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Nodes;
@@ -17,15 +17,15 @@ namespace Model.Tests
         public List<CliPort> Ports { get; } = new List<CliPort>();
         private readonly CancellationTokenSource m_polling = new CancellationTokenSource();
 
-        public StandInNetwork()
+        public StandInNetwork(int portCount = 3)
         {
-            for (uint i = 0; i < 3; i++)
+            for (uint i = 0; i < portCount; i++)
             {
                 string name = "COM" + (3 + i);
                 Manager.ComPortHub(i, name, PortProvider.DEFAULT_NETWORK_RATE);
                 Ports.Add(new CliPort(name, Manager.Ports((int)i), m_polling.Token));
             }
-            Manager.PortsOpen(3);
+            Manager.PortsOpen(portCount);
             foreach (CliPort port in Ports)
             {
                 port.ProcessNetChangedEvent();

@@ -2,13 +2,14 @@
  * Motors on the device library stand-in, reached the way the program reaches them: the port is
  * hubbed on the wrapper's system manager and wrapped in a CliPort (as
  * CliSystemManager.ConfigureNetworkPorts does), opened, and its network change handled, which
- * builds the model nodes through NodeFactory. Nothing here touches a WPF type, so the view models
- * built on these nodes run under the test host.
+ * builds the model nodes through NodeFactory (the model tests' StandInNetwork, whose file this
+ * project compiles too). Nothing here touches a WPF type, so the view models built on these nodes
+ * run under the test host.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
+using Model.Tests;
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Ports.Syraren;
@@ -30,24 +31,14 @@ namespace ViewModel.Tests
     /// </summary>
     internal sealed class StandIn : IDisposable
     {
-        private readonly cliSystemManager m_mgr = new cliSystemManager();
-        private readonly CancellationTokenSource m_polling = new CancellationTokenSource();
+        private readonly StandInNetwork m_net;
 
         public StandIn(int portCount = 1)
         {
-            for (int i = 0; i < portCount; i++)
-            {
-                m_mgr.ComPortHub((uint)i, "COM" + (3 + i), PortProvider.DEFAULT_NETWORK_RATE);
-                Ports.Add(new CliPort("COM" + (3 + i), m_mgr.Ports(i), m_polling.Token));
-            }
-            m_mgr.PortsOpen(portCount);
-            foreach (CliPort port in Ports)
-            {
-                port.ProcessNetChangedEvent();
-            }
+            m_net = new StandInNetwork(portCount);
         }
 
-        public List<CliPort> Ports { get; } = new List<CliPort>();
+        public List<CliPort> Ports => m_net.Ports;
 
         /// <summary>   The first port. </summary>
         public CliPort Port => Ports[0];
@@ -59,7 +50,7 @@ namespace ViewModel.Tests
         public INode Node => Port.Nodes.First();
 
         /// <summary>   The wrapper's node behind the first motor. </summary>
-        public cliINode CliNode => m_mgr.Ports(0).Nodes(0);
+        public cliINode CliNode => m_net.CliNode;
 
         /// <summary>
         /// The parameter view-model factory with the collaborators ParamVMFactory.Instance uses,
@@ -69,21 +60,6 @@ namespace ViewModel.Tests
             new ParamVMFactory(new DefaultParamNames(), new UnitDisplayStyleDefault(settings),
                                new UnitConverterFactoryDefault(), new UnitDisplayFactoryDefault());
 
-        public void Dispose()
-        {
-            m_polling.Cancel();
-            // A port going offline disposes its nodes (CliPort.ProcessNetChangedEvent, whose
-            // offline branch waits on the view's message boxes), which stops their scopes' loops.
-            foreach (CliPort port in Ports)
-            {
-                foreach (INode node in port.Nodes)
-                {
-                    node.Dispose();
-                }
-                port.Dispose();
-            }
-            m_mgr.PortsClose();
-            m_mgr.Dispose();
-        }
+        public void Dispose() => m_net.Dispose();
     }
 }
