@@ -97,11 +97,18 @@ namespace sFndCLIWrapper
 
         protected virtual void Dispose(bool disposing)
         {
+            lock (m_disposeLock)
+            {
+                if (m_isDisposed) return;
+                m_isDisposed = true;
+            }
             if (disposing)
             {
                 // Deletion runs only when disposing is true and myMgr is non-null, and the result
                 // it returns is passed to ManagedException.ThrowOnError.
-                if (myMgr != null) ManagedException.ThrowOnError(myMgr->SysManagerDelete());
+                sFnd.SysManager* mgr = myMgr;
+                myMgr = null;
+                if (mgr != null) ManagedException.ThrowOnError(mgr->SysManagerDelete());
             }
             else
             {
