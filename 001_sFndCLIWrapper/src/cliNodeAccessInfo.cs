@@ -71,10 +71,10 @@ namespace sFndCLIWrapper
             // ND_ACCESS_LEVEL_2, on the next line.
             m_appAccess = (cliNodeAccessLevel)((*(uint*)netStatus >> 2) & 3);
             m_diagAccess = (cliNodeAccessLevel)((*(uint*)netStatus >> 4) & 3);
-            // The status is read as a signed int, so shifting its low two bits to the top and back
-            // sign-extends them. Bits 01 give 1 (ND_PORT_USB) and 00 give 0, while 11 gives -1, so
-            // results range from -2 to 1.
-            m_networkSource = (cliNodeNetSource)((*(int*)netStatus << 30) >> 30);
+            // The status is read as an unsigned int, so shifting its low two bits to the top and back
+            // keeps them unsigned. Bits 01 give 1 (ND_PORT_USB) and 00 give 0, while 11 gives 3, so
+            // results range from 0 to 3.
+            m_networkSource = (cliNodeNetSource)((*(uint*)netStatus << 30) >> 30);
             m_disposeLock = new object();
         }
         #endregion
