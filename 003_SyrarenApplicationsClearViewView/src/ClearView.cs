@@ -166,8 +166,14 @@ namespace Syraren.Applications.ClearView.ViewModel
                         //the node is in.
                         var curLvl = node.NodeAccessLevel.Current;
                         node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(sFndCLIWrapper.cliNodeAccessLevel.Diagnostic);
-                        stepDirPinFunc?.ValueSetRequest("0x20");
-                        node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(curLvl);
+                        try
+                        {
+                            stepDirPinFunc?.ValueSetRequest("0x20");
+                        }
+                        finally
+                        {
+                            node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(curLvl);
+                        }
                     }
                     else //Default is to assume usb.
                     { 
