@@ -97,14 +97,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void SetUpForCommand()
         {
-            if (m_settings.MultiCommandToolDescs.Count > 0)
+            if (m_settings.MultiCommandToolDescs.Count > CommandIndex)
             {
                 CommandToolDescription = m_settings.MultiCommandToolDescs[CommandIndex];
 
                 OnPropertyChanged(nameof(CommandToolDescription));
             }
 
-            if (m_settings.MultiCommandToolCmds.Count > 0)
+            if (m_settings.MultiCommandToolCmds.Count > CommandIndex)
             {
                 CommandToolCommand = m_settings.MultiCommandToolCmds[CommandIndex];
 
@@ -115,7 +115,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         public void SaveCommand()
         {
             // If the command tool descriptions and commands do not have an
-            // entry for the index, then just add to the end of the list
+            // entry for the index, then fill the list up to the index and add at the end
+            while (m_settings.MultiCommandToolDescs.Count < CommandIndex)
+                m_settings.MultiCommandToolDescs.Add(string.Empty);
             if (m_settings.MultiCommandToolDescs.Count <= CommandIndex)
             {
                 m_settings.MultiCommandToolDescs.Add(CommandToolDescription);
@@ -125,6 +127,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 m_settings.MultiCommandToolDescs[CommandIndex] = CommandToolDescription;
             }
 
+            while (m_settings.MultiCommandToolCmds.Count < CommandIndex)
+                m_settings.MultiCommandToolCmds.Add(string.Empty);
             if (m_settings.MultiCommandToolCmds.Count <= CommandIndex)
             {
                 m_settings.MultiCommandToolCmds.Add(CommandToolCommand);
