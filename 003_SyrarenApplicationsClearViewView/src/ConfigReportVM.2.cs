@@ -454,8 +454,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             if (m_node != null)
             {
-                if (m_node.Parameters.Any(x => (int)x.ParameterKey == 391) &&
-                    FillDictionaryWithParamGroup(sIO.ReportItems, ParamGroups.IO)
+                if (FillDictionaryWithParamGroup(sIO.ReportItems, ParamGroups.IO) &&
+                    m_node.Parameters.Any(x => (int)x.ParameterKey == 391)
                     )
                 {
                     sIO.ReportItems.Add(new DisplayReportItem(XPS_DISPLAY_LABEL, XPSDisplayString()));
