@@ -476,6 +476,13 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_configLoadPrompt.Dispose();
                     m_configSavePrompt.Dispose();
                     m_clearRecentFileHistory.Dispose();
+                    if (m_recentConfigFiles != null)
+                    {
+                        foreach (RecentConfigFileVM recentFile in m_recentConfigFiles)
+                        {
+                            recentFile.Dispose();
+                        }
+                    }
                     m_recentConfigFiles?.Clear();
                     m_recentConfigFiles = null;
                     m_nvModified?.ValueChanged.RemoveHandler(NvModified_ValueChanged);
