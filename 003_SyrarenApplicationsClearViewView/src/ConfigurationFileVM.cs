@@ -368,11 +368,17 @@ namespace Syraren.Applications.ClearView.ViewModel
                     }
                 }
 
-                // SkipConfigErrorLogging is set to 1 before ConfigurationLoad and back to 0 after
-                // it returns.
+                // SkipConfigErrorLogging is set to 1 before ConfigurationLoad and back to 0 once
+                // it finishes, whether it returns or throws.
                 m_skipErrorLogging?.ValueSetRequest(1);
-                node.ConfigurationLoad(filePath, false);
-                m_skipErrorLogging?.ValueSetRequest(0);
+                try
+                {
+                    node.ConfigurationLoad(filePath, false);
+                }
+                finally
+                {
+                    m_skipErrorLogging?.ValueSetRequest(0);
+                }
                 return true;
             }
             catch (Exception ex)
@@ -594,6 +600,13 @@ namespace Syraren.Applications.ClearView.ViewModel
                     // Dropping all subscribers stops any further notifications to views.
                     PropertyChanged = null;
 
+                    if (RecentConfigs != null)
+                    {
+                        foreach (RecentConfigFileVM record in RecentConfigs)
+                        {
+                            record.Dispose();
+                        }
+                    }
                     RecentConfigs?.Clear();
                     RecentConfigs = null;
 
