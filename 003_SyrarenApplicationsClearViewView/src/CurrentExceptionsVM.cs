@@ -231,7 +231,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void HideTorqueSat(object sender, EventArgs args)
         {
-            TorqueSatVisible = false;
+            if (!TorqueSatActive)
+                TorqueSatVisible = false;
             UpdateDetailedExceptionsAlert();
         }
 
@@ -273,7 +274,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void HideVoltLow(object sender, EventArgs args)
         {
-            VoltLowVisible = false;
+            if (!VoltLowActive)
+                VoltLowVisible = false;
             UpdateDetailedExceptionsAlert();
         }
 
@@ -314,7 +316,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void HideVoltSat(object sender, EventArgs args)
         {
-            VoltSatVisible = false;
+            if (!VoltSatActive)
+                VoltSatVisible = false;
             UpdateDetailedExceptionsAlert();
         }
 
@@ -355,7 +358,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void HideHighTemp(object sender, EventArgs args)
         {
-            HighTempVisible = false;
+            if (!HighTempActive)
+                HighTempVisible = false;
             UpdateDetailedExceptionsAlert();
         }
 
@@ -398,7 +402,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void HideOverSpeed(object sender, EventArgs args)
         {
-            OverSpeedVisible = false;
+            if (!OverSpeedActive)
+                OverSpeedVisible = false;
             UpdateDetailedExceptionsAlert();
         }
 
