@@ -266,9 +266,17 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void HideTorqueSat(object sender, EventArgs args)
         {
-            //If the registers stop triggering it, the exception will turn off.
-            TorqueSatVisible = false;
-            TorqueSatText = "";
+            lock (m_lock)
+            {
+                // A restart during an update means the condition is still active.
+                if (m_torqueSatTimer.Enabled)
+                {
+                    return;
+                }
+                //If the registers stop triggering it, the exception will turn off.
+                TorqueSatVisible = false;
+                TorqueSatText = "";
+            }
         }
 
         // Volt Sat
@@ -340,9 +348,17 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void HideVoltageSat(object sender, EventArgs args)
         {
-            //If the registers stop triggering it, the exception will turn off.
-            VoltageSatVisible = false;
-            VoltageSatText = "";
+            lock (m_lock)
+            {
+                // A restart during an update means the condition is still active.
+                if (m_voltageSatTimer.Enabled)
+                {
+                    return;
+                }
+                //If the registers stop triggering it, the exception will turn off.
+                VoltageSatVisible = false;
+                VoltageSatText = "";
+            }
         }
 
         // Overspeed
@@ -414,9 +430,17 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void HideOverSpeed(object sender, EventArgs args)
         {
-            //If the registers stop triggering it, the exception will turn off.
-            OverSpeedVisible = false;
-            OverSpeedText = "";
+            lock (m_lock)
+            {
+                // A restart during an update means the condition is still active.
+                if (m_overSpeedTimer.Enabled)
+                {
+                    return;
+                }
+                //If the registers stop triggering it, the exception will turn off.
+                OverSpeedVisible = false;
+                OverSpeedText = "";
+            }
         }
         
         // For exceptions between all 4 motors
@@ -523,7 +547,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // Alert register - global
                 foreach (IFieldVM field in m_alertRegisterParam.GetAllFields())
                 {
-                    if (CheckField(field, 48))
+                    if (CheckField(field, 0))
                     { (shortErrorList, fullErrorList) = AddField(field, "", 0, 256, shortErrorList, fullErrorList, false); }
                     field.Dispose();
                 }
@@ -738,6 +762,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void UpdateDetailedExceptionsAlert()
         {
+            bool found = false;
             foreach (IParameterVM reg in m_errorRegisters)
             {
                 foreach (IFieldVM field in reg.GetAllFields())
@@ -748,13 +773,17 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                     if (field.ValueBool && err.FullDescription.Length != 0)
                     {
-                        ExceptionDetailsAvailable = true;  // tell the viewer to turn into a button with a popup
-                        OnPropertyChanged(nameof(ExceptionDetailsAvailable));
                         // There is some exception occurring
-                        return;
+                        found = true;
                     }
                     field.Dispose();
                 }
+            }
+            if (found)
+            {
+                ExceptionDetailsAvailable = true;  // tell the viewer to turn into a button with a popup
+                OnPropertyChanged(nameof(ExceptionDetailsAvailable));
+                return;
             }
 
             // check error and warning register ones, then check the move type acks
