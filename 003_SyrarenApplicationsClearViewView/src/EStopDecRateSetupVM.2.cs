@@ -42,7 +42,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             (bool _, IParamShadowVM estopDec) = paramViewModelFactory.TryCreateShadow(node, sFndCLIWrapper.ParameterKeys.PK_kMNMoveMaxAccelLimit, ParamNameFormatEnum.Long);
             EstopDecel = estopDec;
             m_styleSelector = styleSelector;
-            m_styleSelector.StyleChanged.AddHandler((s, e) => StyleSetup());
+            m_styleSelector.StyleChanged.AddHandler(OnStyleChanged);
             StyleSetup();
 
             // Relevant params:
@@ -76,6 +76,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             { StyleEnum.Counts, "{0:#,##0.00#}" },
             { StyleEnum.Rpm, "{0:N0}" },
         };
+
+        private void OnStyleChanged(object s, EventArgs e) => StyleSetup();
 
         private void StyleSetup()
         {
@@ -158,6 +160,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_limitMode?.ValueChanged.RemoveHandler(UpdateLimitStopRamp);
 
                     m_nodeAccessLevel.AccessLevelChanged.RemoveHandler(AccessLevelChanged);
+                    m_styleSelector.StyleChanged.RemoveHandler(OnStyleChanged);
                     EstopDecel.Dispose();
                     m_okCmd.Dispose();
                     m_cancelCmd.Dispose();
