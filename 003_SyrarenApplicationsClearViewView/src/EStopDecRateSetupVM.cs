@@ -130,7 +130,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // The handler reapplies the format on every later style change. The direct call after
             // it applies the current style now, because the handler does not run for the style
             // already in effect.
-            m_styleSelector.StyleChanged.AddHandler((s, e) => StyleSetup());
+            m_styleSelector.StyleChanged.AddHandler(StyleSelector_StyleChanged);
             StyleSetup();
 
 
@@ -187,6 +187,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             // The current style must be Counts or Rpm, because the dictionary indexer throws
             // KeyNotFoundException for any other key.
             EstopDecel.FormatString = DecelDecimalPlaces[unitStyle];
+        }
+
+        private void StyleSelector_StyleChanged(object s, EventArgs e)
+        {
+            StyleSetup();
         }
 
         private void LimitStopRamp_ValueChanged(object sender, EventArgs args)
@@ -298,6 +303,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_limitMode?.ValueChanged.RemoveHandler(LimitStopRamp_ValueChanged);
 
                     m_accessLevel.AccessLevelChanged.RemoveHandler(Node_AccessLevelChanged);
+                    m_styleSelector.StyleChanged.RemoveHandler(StyleSelector_StyleChanged);
 
                     // The shadow is disposed last, after no handler can touch the view model any
                     // more.
