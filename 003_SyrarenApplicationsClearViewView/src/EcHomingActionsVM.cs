@@ -349,6 +349,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 try
                 {
                     m_ogOpMode = (EcOperatingModes)m_opMode.Value;
+                    HomingActive.ValueChanged.RemoveHandler(HomingFinished);
                     HomingActive.ValueChanged.AddHandler(HomingFinished);
                     m_controlword.ValueSetRequest("0x0");
                     m_opMode.ValueSetRequest((uint)EcOperatingModes.Homing);
@@ -579,6 +580,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 MoveCmdComplete.Dispose();
                 HomingComplete.Dispose();
                 WasHomed.Dispose();
+                HomingActive.ValueChanged.RemoveHandler(HomingFinished);
+                HomingActive.Dispose();
             }
         }
     }
