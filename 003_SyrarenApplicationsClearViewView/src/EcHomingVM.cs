@@ -589,6 +589,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 					m_negLimSwitchInverted.Dispose();
 					m_posLimSwitch.Dispose();
 					m_posLimSwitchInverted.Dispose();
+					m_interlockSrc.Dispose();
+					m_isHoming.Dispose();
 					HomeSwitch.Dispose();
 					HomingTorque.Dispose();
 					HomingOffset.Dispose();
