@@ -85,6 +85,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             if (disposing)
             {
+                NegLimSwitch.ValueChanged.RemoveHandler(UpdateDualUseWarnings);
+                PosLimSwitch.ValueChanged.RemoveHandler(UpdateDualUseWarnings);
                 NegLimSwitch.ValueChanged.RemoveHandler(UpdateWarnings);
                 PosLimSwitch.ValueChanged.RemoveHandler(UpdateWarnings);
                 m_homeSwitchSrc.ValueChanged.RemoveHandler(UpdateWarnings);
