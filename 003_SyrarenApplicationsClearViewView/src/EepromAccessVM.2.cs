@@ -121,6 +121,7 @@ public class EepromAccessVM : ObservableObject, IRebindToActiveNode
 	private void EepromUpdated(object sender, List<byte> args)
 	{
 		Data = new ObservableCollection<byte>(args);
+		m_saveCommand?.NotifyCanExecuteChanged();
 	}
 
 	#region Events
