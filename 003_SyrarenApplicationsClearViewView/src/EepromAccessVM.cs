@@ -212,6 +212,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 m_data = value;
                 OnPropertyChanged(nameof(Data));
+                m_saveCommand?.NotifyCanExecuteChanged();
             }
         }
 
