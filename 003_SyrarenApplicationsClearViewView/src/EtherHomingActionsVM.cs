@@ -924,6 +924,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                     MoveCmdComplete.Dispose();
                     HomingComplete.Dispose();
                     WasHomed.Dispose();
+                    HomingActive.ValueChanged.RemoveHandler(HomingActive_ValueChanged);
+                    HomingActive.Dispose();
                     m_setAsHome?.Dispose();
                     m_addToPosition?.Dispose();
                     m_absolutePosition?.Dispose();
