@@ -1126,6 +1126,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_negLimSwitchInverted.Dispose();
                     m_posLimSwitch.Dispose();
                     m_posLimSwitchInverted.Dispose();
+                    m_interlockSrc.Dispose();
                     HomeSensor.Dispose();
                     HomingActive.Dispose();
                     HomingTorque.Dispose();
