@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Xml;
@@ -199,7 +200,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                             bFound = true;
                             break;
                         }
-                        if (!double.TryParse(theElement.Attributes[index].InnerText.ToUpper(), out _))
+                        if (!double.TryParse(theElement.Attributes[index].InnerText.ToUpper(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
                         {
                             if (param is IBitFieldParam param1)
                             {
@@ -223,10 +224,10 @@ namespace Syraren.Applications.ClearView.ViewModel
                             break;
                         }
 
-                        if (double.TryParse(theElement.Attributes[index].InnerText.ToUpper(), out _))
+                        if (double.TryParse(theElement.Attributes[index].InnerText.ToUpper(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
                         {
                             if (param is IParameter<double> param1 &&
-                                double.TryParse(theElement.Attributes[index].InnerText.ToUpper(), out var val))
+                                double.TryParse(theElement.Attributes[index].InnerText.ToUpper(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var val))
                             {
                                 if (param1.ParameterKey ==
                                     sFndCLIWrapper.ParameterKeys.SPEED_LIMIT)
