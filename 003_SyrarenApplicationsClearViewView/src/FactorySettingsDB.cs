@@ -351,7 +351,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     }
 
                     //Handle Hexadecimal entries (strings)
-                    if (!double.TryParse(valStr, out _))
+                    if (!double.TryParse(valStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
                     {
                         // Text that does not parse as a number is treated as hex for bit-field
                         // parameters, or taken as-is for string parameters. In both cases the text
@@ -379,11 +379,11 @@ namespace Syraren.Applications.ClearView.ViewModel
                     }
 
                     //if we have numerical data
-                    if (double.TryParse(valStr, out _))
+                    if (double.TryParse(valStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
                     {
                         //see if we have a double parameter
                         if (par is INodeParameter<double> doubleParam &&
-                            double.TryParse(valStr, out var newDbl))
+                            double.TryParse(valStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var newDbl))
                         {
                             //Handle special exceptions
                             if (doubleParam.ParamKey == ParameterKeys.kParamMotManualVelTarget ||
