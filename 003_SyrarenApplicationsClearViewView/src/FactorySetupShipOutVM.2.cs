@@ -239,7 +239,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
             catch (Exception eX)
             {
-                App.ShowMessageBox(new MessageBoxParamGroup((eX.Message.StartsWith(statusDetailed) ? eX.Message + "\nPerforming: " + statusDetailed : eX.Message), 
+                App.ShowMessageBox(new MessageBoxParamGroup((!eX.Message.Contains(statusDetailed) ? eX.Message + "\nPerforming: " + statusDetailed : eX.Message), 
                     "Error During Factory Setup Ship Out!",
                     System.Windows.MessageBoxButton.OK,
                     System.Windows.MessageBoxImage.Error,
