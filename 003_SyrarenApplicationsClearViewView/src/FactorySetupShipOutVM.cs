@@ -345,8 +345,14 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // the new part number.
                 var restoreSettings = new RestoreFactoryDefaults(m_node, m_networkTree, true);
                 // Any prompts from the restore are shown through the application's message box.
-                restoreSettings.Execute(App.ShowMessageBox);
-                restoreSettings.Dispose();
+                try
+                {
+                    restoreSettings.Execute(App.ShowMessageBox);
+                }
+                finally
+                {
+                    restoreSettings.Dispose();
+                }
 
                 // Load "All" settings (hardware-specific)
                 stage = $"Can't find All settings";
@@ -364,16 +370,22 @@ namespace Syraren.Applications.ClearView.ViewModel
                 var reset = new ResetNode(m_node);
                 // The reset runs last so the node restarts with everything written above;
                 // WaitForExecution(10000) bounds the wait.
-                reset.Execute(this);
-                reset.WaitForExecution(10000);
-                reset.Dispose();
+                try
+                {
+                    reset.Execute(this);
+                    reset.WaitForExecution(10000);
+                }
+                finally
+                {
+                    reset.Dispose();
+                }
             }
             catch (Exception ex)
             {
-                // When the message begins with the current stage text, the stage is appended after
-                // a newline as "Performing: ..."; otherwise only the message is shown.
+                // When the message does not already contain the current stage text, the stage is
+                // appended after a newline as "Performing: ..."; otherwise only the message is shown.
                 App.ShowMessageBox(new(
-                    ex.Message.StartsWith(stage, StringComparison.InvariantCultureIgnoreCase)
+                    !ex.Message.Contains(stage, StringComparison.InvariantCultureIgnoreCase)
                         ? $"{ex.Message}\nPerforming: {stage}"
                         : ex.Message,
                     "Error During Factory Setup Ship Out!",
