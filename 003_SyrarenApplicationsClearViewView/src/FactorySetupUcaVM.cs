@@ -366,17 +366,23 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // The reset is the final step. WaitForExecution is given a limit of 10 * 1000, the
                 // command is disposed afterwards, and any exception raised here reaches the same
                 // message box.
-                resetCommand.Execute(this);
-                resetCommand.WaitForExecution(10 * 1000);
-                resetCommand.Dispose();
+                try
+                {
+                    resetCommand.Execute(this);
+                    resetCommand.WaitForExecution(10 * 1000);
+                }
+                finally
+                {
+                    resetCommand.Dispose();
+                }
             }
             catch (Exception e)
             {
-                // When the exception text begins with the current errMsg, a Performing line naming
-                // that step is appended. Otherwise, the exception text is shown alone. Messages
-                // thrown in this method begin with the FactorySetupUca name, while exceptions from
-                // the settings and node calls carry their own text.
-                App.ShowMessageBox(new MessageBoxParamGroup(e.Message.StartsWith(errMsg, StringComparison.InvariantCultureIgnoreCase) ? $"{e.Message}\nPerforming: {errMsg}" : $"{e.Message}",
+                // When a step is named and the exception text does not already end with it, a
+                // Performing line naming that step is appended. Otherwise, the exception text is
+                // shown alone. Messages thrown in this method end with the step text, while
+                // exceptions from the settings and node calls carry their own text.
+                App.ShowMessageBox(new MessageBoxParamGroup(!string.IsNullOrEmpty(errMsg) && !e.Message.EndsWith(errMsg, StringComparison.InvariantCultureIgnoreCase) ? $"{e.Message}\nPerforming: {errMsg}" : $"{e.Message}",
                                         $"Error During Factory Setup UCA!",
                                         MessageBoxButton.OK,
                                         MessageBoxImage.Error,
