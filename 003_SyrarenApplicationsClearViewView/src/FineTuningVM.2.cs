@@ -45,7 +45,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             if (disposing)
             {
-                DriveFineTune.Dispose();
+                DriveFineTune?.Dispose();
                 FineTuneField.Dispose();
             }
         }
