@@ -37,8 +37,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 throw new NotSupportedException("Window not supported for non-EC/IP motors.");
             }
 
-            // Only Item2 of the factory result is kept, and Dispose calls into it without a null
-            // check.
+            // Only Item2 of the factory result is kept, and it may be null.
             DriveFineTune = paramVmFactory.TryCreate(node, ParameterKeys.DriveFineTune, ParamNameFormat.DisplayLong, null, null, null, null).Item2;
             FineTuneField = fieldVmFactory.Create(node, ParameterKeys.ConfigTune, "EnableFineTuning", null);
             // Both bounds stay null when the node has no tuning adjuster.
@@ -78,7 +77,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (disposing)
                 {
                     // Dispose managed resources.
-                    DriveFineTune.Dispose();
+                    DriveFineTune?.Dispose();
                     FineTuneField.Dispose();
                 }
 
