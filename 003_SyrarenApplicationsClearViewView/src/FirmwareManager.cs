@@ -55,7 +55,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 		public void NetworkTree_ActiveNodeChanged(object sender, System.EventArgs e)
 		{
-			var node = ClearView.Instance.NetworkTree.ActiveNode;
+			var node = m_networkTree.ActiveNode;
 			CheckFirmware(node);
 		}
 
@@ -63,6 +63,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			if (node != null)
 			{
+				FwTooNew = false;
+				FwTooOld = false;
+				FwUpToDate = true;
 				if (node.TryGetParamBase(ParameterKeys.FIRMWARE_VERSION, out var fwVersionParam))
 				{
 					if (fwVersionParam is IFirmwareVersionParam fwParam)
