@@ -110,6 +110,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_restorePorts = ClearView.Instance.Settings.PortSettings.PortNames;
             m_flashPort = new List<string> { m_networkTree.ActiveNetwork.Name };
             var timeout = NODE_READY_TIMEOUT;
+            var nodeSelected = true;
             if (!m_restorePorts.SequenceEqual(m_flashPort))
             {
                 // we have to reconfigure
@@ -143,10 +144,25 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // set them back up
                 m_setupTask = SelectActiveNodeOnFlashNet(activeNode);
                 var done = await Task.WhenAny(m_setupTask, Task.Delay(timeout));
+                nodeSelected = done == m_setupTask;
             }
 
 
-            Flash();
+            if (!nodeSelected)
+            {
+                Updater_Progress(this, new ProgressEventArgs("Failed to select node before flash.", 10, true));
+            }
+            else
+            {
+                try
+                {
+                    Flash();
+                }
+                catch (Exception ex)
+                {
+                    Updater_Progress(this, new ProgressEventArgs("Flashing failed: " + ex.Message, 90, true));
+                }
+            }
 
             if (!m_restorePorts.SequenceEqual(m_flashPort))
             {
@@ -229,19 +245,27 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (m_networkTree.ActiveNode.HardwarePlatform == mnOptionRegHwPlatforms_Ec)
                 {
                     EfwHeader header = new EfwHeader();
-                    using (var stream = File.OpenRead(ImagePath))
+                    try
                     {
-                        using (var reader = new BinaryReader(stream, System.Text.Encoding.UTF8, false))
+                        using (var stream = File.OpenRead(ImagePath))
                         {
-                            header.MagicNumber = reader.ReadUInt16();
-                            header.Reserved = reader.ReadUInt16();
-                            header.FwVersion = reader.ReadUInt16();
-                            header.Model = reader.ReadUInt16();
-                            header.Processor = reader.ReadUInt16();
-                            header.RomSum = reader.ReadUInt16();
-                            header.FileRomSum = reader.ReadUInt16();
-                            header.FileLength = reader.ReadUInt32();
+                            using (var reader = new BinaryReader(stream, System.Text.Encoding.UTF8, false))
+                            {
+                                header.MagicNumber = reader.ReadUInt16();
+                                header.Reserved = reader.ReadUInt16();
+                                header.FwVersion = reader.ReadUInt16();
+                                header.Model = reader.ReadUInt16();
+                                header.Processor = reader.ReadUInt16();
+                                header.RomSum = reader.ReadUInt16();
+                                header.FileRomSum = reader.ReadUInt16();
+                                header.FileLength = reader.ReadUInt32();
+                            }
                         }
+                    }
+                    catch (Exception)
+                    {
+                        MessagesAdd("'" + ImagePath + "' could not be read! Please select another file.");
+                        return false;
                     }
 
                     if (header.MagicNumber != 0x08AA)
