@@ -325,7 +325,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             Task flashTask = null;
             try
             {
-                await Task.Run(FlashProcess);
+                flashTask = Task.Run(FlashProcess);
+                await flashTask;
             }
             catch (Exception e)
             {
@@ -344,7 +345,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// cleared goes through FlashFailProc, which re-enables polling and sets FlashIdle back to
         /// true.
         /// </summary>
-        private async void FlashProcess()
+        private async Task FlashProcess()
         {
             // Without both an active network and an active node there is nothing to flash, and
             // FlashIdle is left untouched.
@@ -580,19 +581,27 @@ namespace Syraren.Applications.ClearView.ViewModel
                         }
                         EfwHeader header = new EfwHeader();
 
-                        // Reads the 18-byte header; a shorter file makes BinaryReader throw
-                        // EndOfStreamException.
-                        using (FileStream fs = File.OpenRead(ImagePath))
-                        using (BinaryReader br = new BinaryReader(fs, Encoding.UTF8, false))
+                        // Reads the 18-byte header; a file that cannot be read, or is shorter, is
+                        // refused.
+                        try
                         {
-                            header.MagicNumber = br.ReadUInt16();
-                            header.Reserved = br.ReadUInt16();
-                            header.FwVersion = br.ReadUInt16();
-                            header.Model = br.ReadUInt16();
-                            header.Processor = br.ReadUInt16();
-                            header.RomSum = br.ReadUInt16();
-                            header.FileRomSum = br.ReadUInt16();
-                            header.FileLength = br.ReadUInt32();
+                            using (FileStream fs = File.OpenRead(ImagePath))
+                            using (BinaryReader br = new BinaryReader(fs, Encoding.UTF8, false))
+                            {
+                                header.MagicNumber = br.ReadUInt16();
+                                header.Reserved = br.ReadUInt16();
+                                header.FwVersion = br.ReadUInt16();
+                                header.Model = br.ReadUInt16();
+                                header.Processor = br.ReadUInt16();
+                                header.RomSum = br.ReadUInt16();
+                                header.FileRomSum = br.ReadUInt16();
+                                header.FileLength = br.ReadUInt32();
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            MessagesAdd("'" + ImagePath + "' could not be read! Please select another file.");
+                            return false;
                         }
 
                         // The magic word and the high byte of Processor must equal these fixed
@@ -688,27 +697,35 @@ namespace Syraren.Applications.ClearView.ViewModel
                         // Reads the 512-byte leading block, then jumps to the 5-byte trailer at
                         // the end of the file: major, minor and type bytes followed by a 16-bit
                         // checksum. For example trailer bytes 02 01 05 give version "2.1.5".
-                        using (FileStream fs = File.OpenRead(ImagePath))
-                        using (BinaryReader br = new BinaryReader(fs, Encoding.UTF8, false))
+                        try
                         {
-                            hubHeader.MagicStart0 = br.ReadUInt32();
-                            hubHeader.MagicStart1 = br.ReadUInt32();
-                            hubHeader.Flags = br.ReadUInt32();
-                            hubHeader.TargetAddr = br.ReadUInt32();
-                            hubHeader.PayloadSize = br.ReadUInt32();
-                            hubHeader.BlockNo = br.ReadUInt32();
-                            hubHeader.NumBlocks = br.ReadUInt32();
-                            hubHeader.Reserved = br.ReadUInt32();
-                            hubHeader.Data = br.ReadBytes(EF2_DATA_SIZE);
-                            hubHeader.MagicEnd = br.ReadUInt32();
-                            fs.Position = fs.Length - CM_FW_LENGTH_OFFSET;
+                            using (FileStream fs = File.OpenRead(ImagePath))
+                            using (BinaryReader br = new BinaryReader(fs, Encoding.UTF8, false))
+                            {
+                                hubHeader.MagicStart0 = br.ReadUInt32();
+                                hubHeader.MagicStart1 = br.ReadUInt32();
+                                hubHeader.Flags = br.ReadUInt32();
+                                hubHeader.TargetAddr = br.ReadUInt32();
+                                hubHeader.PayloadSize = br.ReadUInt32();
+                                hubHeader.BlockNo = br.ReadUInt32();
+                                hubHeader.NumBlocks = br.ReadUInt32();
+                                hubHeader.Reserved = br.ReadUInt32();
+                                hubHeader.Data = br.ReadBytes(EF2_DATA_SIZE);
+                                hubHeader.MagicEnd = br.ReadUInt32();
+                                fs.Position = fs.Length - CM_FW_LENGTH_OFFSET;
 
-                            uint verMajor = br.ReadByte();
-                            uint verMinor = br.ReadByte();
-                            uint verType = br.ReadByte();
-                            int checksum = br.ReadUInt16();
-                            fileInfo.FileVersion = verMajor.ToString() + "." + verMinor.ToString() + "." + verType.ToString();
-                            fileInfo.FileChecksum = checksum;
+                                uint verMajor = br.ReadByte();
+                                uint verMinor = br.ReadByte();
+                                uint verType = br.ReadByte();
+                                int checksum = br.ReadUInt16();
+                                fileInfo.FileVersion = verMajor.ToString() + "." + verMinor.ToString() + "." + verType.ToString();
+                                fileInfo.FileChecksum = checksum;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            MessagesAdd("'" + ImagePath + "' could not be read! Please select another file.");
+                            return false;
                         }
 
                         // All three magic words must match. The trailer version was read before
