@@ -396,6 +396,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_velocityLimit.Dispose();
                     m_accelerationLimit.Dispose();
                     MotorDisabled.Dispose();
+                    MotorEStopped.Dispose();
 
                     m_homingDirection.Dispose();
                     m_homingOffsetDirection.Dispose();
