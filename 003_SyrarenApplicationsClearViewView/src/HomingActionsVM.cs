@@ -487,6 +487,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             OnPropertyChanged(nameof(HomingMethod));
             OnPropertyChanged(nameof(ShaftAngleHomingActive));
+            OnPropertyChanged(nameof(AtHomeTarget));
         }
 
         private void AtHomeTarget_ValueChanged(object sender, EventArgs e)
@@ -723,6 +724,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_velocityLimit.Dispose();
                     m_accelerationLimit.Dispose();
                     MotorDisabled.Dispose();
+                    MotorEStopped.Dispose();
                     m_homingDirection.Dispose();
                     m_homingOffsetDirection.Dispose();
                     m_homingRequest.Dispose();
