@@ -104,6 +104,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 
             m_isHoming.ValueChanged.AddHandler(UpdateEnabledState);
+            m_invalidateHoming.ValueChanged.AddHandler(UpdatePrecisionHomingCalibrated);
+            m_invalidateHoming.ValueChanged.AddHandler(UpdatePrecisionString);
             if (m_precisionHomeTarget != null)
             {
                 m_precisionHomeTarget.ValueChanged.AddHandler(UpdatePrecisionHomingCalibrated);
@@ -485,6 +487,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                     }
 
                     m_isHoming.ValueChanged.RemoveHandler(UpdateEnabledState);
+                    m_invalidateHoming.ValueChanged.RemoveHandler(UpdatePrecisionHomingCalibrated);
+                    m_invalidateHoming.ValueChanged.RemoveHandler(UpdatePrecisionString);
 
                     if (FirmwareVersion2OrHigher)
                     {
@@ -560,6 +564,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     XpsInputBNot.Dispose();
                     m_isHoming.Dispose();
                     m_opMode.Dispose();
+                    HomingExtended.Dispose();
                     ((IDisposable)SetShaftHomePositionCommand).Dispose();
                     ((IDisposable)EnableShaftHomingCommand).Dispose();
                     ((IDisposable)DisableShaftHomingCommand).Dispose();
