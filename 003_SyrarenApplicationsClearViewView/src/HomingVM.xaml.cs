@@ -215,6 +215,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             HomingExtended.ValueChanged.AddHandler(PrecisionHomingEnabled_ValueChanged);
             HomingExtended.ValueChanged.AddHandler(PrecisionHomingAllowed_ValueChanged);
             m_isHoming.ValueChanged.AddHandler(UpdateEnabledState);
+            m_invalidateHoming.ValueChanged.AddHandler(PrecisionHomeTarget_ValueChanged);
+            m_invalidateHoming.ValueChanged.AddHandler(PrecisionString_ValueChanged);
             
             // Only hooked when the parameter exists; Dispose uses the same ?. guard.
             m_precisionHomeTarget?.ValueChanged.AddHandler(PrecisionHomeTarget_ValueChanged);
@@ -736,6 +738,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_precisionHomeTarget?.ValueChanged.RemoveHandler(PrecisionString_ValueChanged);
 
                     m_isHoming.ValueChanged.RemoveHandler(UpdateEnabledState);
+                    m_invalidateHoming.ValueChanged.RemoveHandler(PrecisionHomeTarget_ValueChanged);
+                    m_invalidateHoming.ValueChanged.RemoveHandler(PrecisionString_ValueChanged);
                     
                     // Re-evaluates the firmware check so that exactly the handlers attached under
                     // it are removed.
@@ -815,6 +819,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     DistIntoSwitch.Dispose();
                     m_disablePrecisionHoming.Dispose();
                     m_invalidateHoming.Dispose();
+                    HomingExtended.Dispose();
                     XpsInputB.Dispose();
                     XpsInputBNot.Dispose();
                     m_isHoming.Dispose();
