@@ -234,6 +234,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     PosnCapConfigItem.Dispose();
                     BrakeConfigItem.Dispose();
                     VelocityMode?.Dispose();
+                    MotorConnected?.Dispose();
                     SoftLim0?.Dispose();
                     SoftLim1?.Dispose();
                 }
