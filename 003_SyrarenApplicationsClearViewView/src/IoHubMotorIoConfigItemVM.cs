@@ -442,6 +442,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     MotorConfigPolarity.ValueChanged.RemoveHandler(FieldStatus_ValueChanged);
                     m_usageManager.IoPointConflictsChanged.RemoveHandler(IoPointConflicts_Changed);
                     IoPoint.ValueChanged.RemoveHandler(FieldStatus_ValueChanged);
+                    IoPoint.ConfigChanged.RemoveHandler(IoPointConfig_ValueChanged);
                     MotorConfigIoPoint.Dispose();
                     MotorConfigPolarity.Dispose();
                 }
