@@ -140,26 +140,32 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
 
             // Add the other groupings that are not part of the AssemblyO(2)TEntries.
-            displayT2O.Insert(1, new AssemblyEntry() { Size = 13, Label = "x6La:I/O Config Read Only", IsInR = false });
-            // These indices are positions in a list that grows with each insert, so each one
-            // already counts the headers inserted before it. List.Insert throws when the index
-            // exceeds the count, so these positions assume the whole table was parsed.
-            displayT2O.Insert(17, new AssemblyEntry() { Size = 13, Label = "x6La:Analog Inputs", IsInR = false });
-            displayT2O.Insert(31, new AssemblyEntry() { Size = 13, Label = "x6La:M0" });
-            displayT2O.Insert(46, new AssemblyEntry() { Size = 13, Label = "x6La:M1" });
-            displayT2O.Insert(61, new AssemblyEntry() { Size = 13, Label = "x6La:M2", IsIn2 = false });
-            displayT2O.Insert(76, new AssemblyEntry() { Size = 13, Label = "x6La:M3", IsIn2 = false });
-            displayT2O.Insert(91, new AssemblyEntry() { Size = 5, Label = "x6La:External Encoder", IsInR = false });
+            if (displayT2O.Count == IpHubAssembly.AssemblyT2OEntries.Length)
+            {
+                displayT2O.Insert(1, new AssemblyEntry() { Size = 13, Label = "x6La:I/O Config Read Only", IsInR = false });
+                // These indices are positions in a list that grows with each insert, so each one
+                // already counts the headers inserted before it. List.Insert throws when the index
+                // exceeds the count, so these positions assume the whole table was parsed.
+                displayT2O.Insert(17, new AssemblyEntry() { Size = 13, Label = "x6La:Analog Inputs", IsInR = false });
+                displayT2O.Insert(31, new AssemblyEntry() { Size = 13, Label = "x6La:M0" });
+                displayT2O.Insert(46, new AssemblyEntry() { Size = 13, Label = "x6La:M1" });
+                displayT2O.Insert(61, new AssemblyEntry() { Size = 13, Label = "x6La:M2", IsIn2 = false });
+                displayT2O.Insert(76, new AssemblyEntry() { Size = 13, Label = "x6La:M3", IsIn2 = false });
+                displayT2O.Insert(91, new AssemblyEntry() { Size = 5, Label = "x6La:External Encoder", IsInR = false });
+            }
 
             // The O2T group entries follow the same rule: each index counts earlier inserts and
             // assumes the full O2T table is present.
-            displayO2T.Insert(1, new AssemblyEntry() { Size = 1, Label = "x6La:Analog Output", IsInR = false });
-            displayO2T.Insert(3, new AssemblyEntry() { Size = 12, Label = "x6La:PWM Duty Cycles", IsInR = false });
-            displayO2T.Insert(16, new AssemblyEntry() { Size = 10, Label = "x6La:M0" });
-            displayO2T.Insert(28, new AssemblyEntry() { Size = 10, Label = "x6La:M1" });
-            displayO2T.Insert(40, new AssemblyEntry() { Size = 10, Label = "x6La:M2", IsIn2 = false });
-            displayO2T.Insert(52, new AssemblyEntry() { Size = 10, Label = "x6La:M3", IsIn2 = false });
-            displayO2T.Insert(64, new AssemblyEntry() { Size = 1, Label = "x6La:Encoder", IsInR = false });
+            if (displayO2T.Count == IpHubAssembly.AssemblyO2TEntries.Length)
+            {
+                displayO2T.Insert(1, new AssemblyEntry() { Size = 1, Label = "x6La:Analog Output", IsInR = false });
+                displayO2T.Insert(3, new AssemblyEntry() { Size = 12, Label = "x6La:PWM Duty Cycles", IsInR = false });
+                displayO2T.Insert(16, new AssemblyEntry() { Size = 10, Label = "x6La:M0" });
+                displayO2T.Insert(28, new AssemblyEntry() { Size = 10, Label = "x6La:M1" });
+                displayO2T.Insert(40, new AssemblyEntry() { Size = 10, Label = "x6La:M2", IsIn2 = false });
+                displayO2T.Insert(52, new AssemblyEntry() { Size = 10, Label = "x6La:M3", IsIn2 = false });
+                displayO2T.Insert(64, new AssemblyEntry() { Size = 1, Label = "x6La:Encoder", IsInR = false });
+            }
 
             return (displayT2O, displayO2T);
         }
