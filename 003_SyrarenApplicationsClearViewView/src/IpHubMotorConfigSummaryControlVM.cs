@@ -130,12 +130,17 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_softLim1?.ValueChanged.RemoveHandler(SoftLimit_ValueChanged);
 			VelocityMode?.ValueChanged.RemoveHandler(VelocityMode_ConfigChanged);
 			MotorConnected?.ValueChanged.RemoveHandler(VelocityMode_ConfigChanged);
+			m_softLim0?.Dispose();
+			m_softLim1?.Dispose();
+			VelocityMode?.Dispose();
+			MotorConnected?.Dispose();
 			if (motor == MotorNum.Unknown)
 			{
 				SelectedMotor = null;
 				m_softLim0 = null;
 				m_softLim1 = null;
 				VelocityMode = null;
+				MotorConnected = null;
 				NameString = "No Motor Selected";
 			}
 			else
@@ -254,6 +259,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 				m_softLim1?.Dispose();
 				VelocityMode?.Dispose();
 				MotorConnected?.Dispose();
+				SelectedMotor?.Dispose();
 			}
 			m_disposed = true;
 		}
