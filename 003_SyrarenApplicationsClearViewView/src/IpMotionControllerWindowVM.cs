@@ -213,6 +213,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     Controlword.Dispose();
                     Statusword.Dispose();
                     OpModeReq.Dispose();
+                    OpMode.Dispose();
                     ProfiledAccel.Dispose();
                     ProfiledDecel.Dispose();
                     PpTargetPosition.Dispose();
