@@ -50,6 +50,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			m_rasType.ValueChanged.AddHandler(UpdateRASTypeProperties);
 			var (_, hwPlatform) = fieldFactory.TryCreate(node, ParameterKeys.PK_HW_PLATFORM, "HwPlatform");
 			IsEtherCat = (hwPlatform.ValueUInt == 3);
+			hwPlatform.Dispose();
 		}
 
 		private void AccessLevelChanged(object s, EventArgs e)
