@@ -104,6 +104,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			// Mark that the jog has stopped
 			m_jogPressed = false;
+			UpdateJogIndicator();
 		}
 
 		private void JogStartCommand_Executed(object sender, EventArgs args)
