@@ -154,6 +154,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         private void JogStopCommand_Executed(object sender, EventArgs args)
         {
             m_jogPressed = false;
+            UpdateJogIndicator();
         }
 
         private void JogStartCommand_Executed(object sender, EventArgs args)
