@@ -272,6 +272,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 		private void OnFeatPosLimAChanged(object sender, EventArgs args)
 		{
+			UpdateInputAInverted();
 			UpdateInputADirection();
 			UpdateWarningTriangleVisible();
 		}
@@ -284,8 +285,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 			UpdateWarningTriangleVisible();
 		}
 
-		private void OnFeatNegLimAChanged(object sender, EventArgs args) =>
+		private void OnFeatNegLimAChanged(object sender, EventArgs args)
+		{
+			UpdateInputAInverted();
 			UpdateInputADirection();
+		}
 
 		private void OnFeatNegLimANotChanged(object sender, EventArgs args)
 		{
@@ -295,6 +299,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 		private void OnFeatPosLimBChanged(object sender, EventArgs args)
 		{
+			UpdateInputBInverted();
 			UpdateInputBDirection();
 			UpdateWarningTriangleVisible();
 		}
@@ -307,8 +312,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 			UpdateWarningTriangleVisible();
 		}
 
-		private void OnFeatNegLimBChanged(object sender, EventArgs args) =>
+		private void OnFeatNegLimBChanged(object sender, EventArgs args)
+		{
+			UpdateInputBInverted();
 			UpdateInputBDirection();
+		}
 
 		private void OnFeatNegLimBNotChanged(object sender, EventArgs args)
 		{
@@ -560,6 +568,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 					m_outSrcPosLim.Dispose();
 					m_outSrcNegLim.Dispose();
+					m_limitSwitchMode.Dispose();
 
 					InputAEnabled.Dispose();
 					InputBEnabled.Dispose();
