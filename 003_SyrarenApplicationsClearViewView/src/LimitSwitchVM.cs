@@ -355,11 +355,12 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
 
         /// <summary>
-        /// A plain register change cannot alter polarity, which is true whenever any "Not" register
-        /// is set, so only direction and warning are recomputed.
+        /// A plain register change can move polarity from unset to not inverted, so polarity is
+        /// recomputed before direction and warning.
         /// </summary>
         private void FeatPosLimA_ValueChanged(object sender, EventArgs args)
         {
+            UpdateInputAInverted();
             UpdateInputADirection();
             UpdateWarningTriangleVisible();
         }
@@ -381,6 +382,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private void FeatNegLimA_ValueChanged(object sender, EventArgs args)
         {
+            UpdateInputAInverted();
             UpdateInputADirection();
         }
 
@@ -392,6 +394,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void FeatPosLimB_ValueChanged(object sender, EventArgs args)
         {
+            UpdateInputBInverted();
             UpdateInputBDirection();
             UpdateWarningTriangleVisible();
         }
@@ -405,6 +408,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void FeatNegLimB_ValueChanged(object sender, EventArgs args)
         {
+            UpdateInputBInverted();
             UpdateInputBDirection();
         }
 
@@ -705,6 +709,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                     m_outSrcPosLim.Dispose();
                     m_outSrcNegLim.Dispose();
+                    m_limitSwitchMode.Dispose();
 
                     InputAEnabled.Dispose();
                     InputBEnabled.Dispose();

@@ -4,7 +4,8 @@
  * Enabled by the port's polling alone, an input action written to the node and taken back by
  * Cancel, the input-actions dialog opening for editing once the node is in software-command mode
  * (its OK path names WPF types, so it is not run here), the limit-switch dialog and the input status
- * control reading the polarity and direction the node holds, the tracking-error dialog's Cancel
+ * control reading the polarity and direction the node holds, the limit-switch dialog taking up a
+ * limit the node gets while it is open, the tracking-error dialog's Cancel
  * leaving the node's value, a rename
  * becoming the node's name, the auto-tune progress page following a run, the torque-limit control
  * showing the override, the polling statistics' toggle cancelling the port's poller, a homing
@@ -106,6 +107,24 @@ namespace ViewModel.Tests
             Assert.Equal(LimitSwitchDirection.Ccw, vm.InputADirection);
             using var status = new InputStatusControl(standIn.Node, StandIn.ParamFactory(new PersistentAppSettings()), FieldVMFactory.Instance);
             Assert.Equal("Limit CCW motion when Input turns off", status.IoAMessage);
+        }
+
+        [Fact]
+        public void LimitSwitchDialogTakesUpAPlainLimitTheNodeGetsWhileItIsOpen()
+        {
+            using var standIn = new StandIn();
+            Assert.True(standIn.Node.TryGetField(ParameterKeys.InputActions, "Input A as Limit Sensor", out IParamField limitSensorA));
+            Assert.True(standIn.Node.TryGetField(ParameterKeys.XpsFeatInNegLimit, "Input A", out IParamField negLimitA));
+            limitSensorA.ValueSetRequest(1);
+            var vm = new LimitSwitchVM(standIn.Node, FieldVMFactory.Instance);
+            Assert.Null(vm.InputAInverted);
+
+            // Input A stops negative motion when it turns on.
+            negLimitA.ValueSetRequest(1);
+
+            Assert.False(vm.InputAInverted);
+            Assert.Equal(LimitSwitchDirection.Cw, vm.InputADirection);
+            Assert.NotNull(vm.SummaryA);
         }
 
         [Fact]
