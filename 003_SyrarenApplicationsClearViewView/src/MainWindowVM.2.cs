@@ -134,11 +134,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             IsEtherCat = node.HardwarePlatform == cliMNOptionReg._hwPlatforms.ETHERCAT;
 
             IParamField field;
+            IsAdvanced = false;
             if (node.TryGetField(ParameterKeys.PUBLIC_STATUS_AMP, "Advanced", out field))
             {
                 IsAdvanced = field.Value != 0 || IsEtherCat;
             }
+            OnPropertyChanged(nameof(IsAdvanced));
 
+            DontAskAboutLoad?.Dispose();
+            DontAskAboutLoad = null;
             node.NodeAccessLevel.Refresh();
             if (node.NodeAccessLevel.Current >= AccessLevelEnum.FULL)
             {
@@ -147,6 +151,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     DontAskAboutLoad = FieldVMFactory.Instance.Create(field2);
                 }
             }
+            OnPropertyChanged(nameof(DontAskAboutLoad));
 
             FirmwareManager.CheckFirmware(node);
         }
@@ -271,6 +276,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             INode node = m_networkTree.ActiveNode;
             IsConnected = node != null;
+            IsEtherCat = node?.HardwarePlatform == cliMNOptionReg._hwPlatforms.ETHERCAT;
+            IsACGreen = node?.HardwarePlatform == cliMNOptionReg._hwPlatforms.CONNECT_334;
+            IsMicroLoop = node?.HardwarePlatform == cliMNOptionReg._hwPlatforms.MICROLOOP;
             if (IsConnected && node != null)
             {
                 NodePresentSetup(node);
