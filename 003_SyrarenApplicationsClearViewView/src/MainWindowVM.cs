@@ -196,6 +196,14 @@ namespace Syraren.Applications.ClearView.ViewModel
             // follow node changes. A missing node or scope makes the call do nothing.
             StartDataAcq = new RelayCommandWrapper(() => m_networkTree.ActiveNode?.Scope?.StartDataAcquisition());
             StopDataAcq = new RelayCommandWrapper(() => m_networkTree.ActiveNode?.Scope?.StopDataAcquisition());
+            // The cast assumes the parameter found under FirmwareVersion implements
+            // IFirmwareVersionParam. If lookup fails, fwVersion is null and the cast yields null.
+            if(node0 != null)
+            {
+                ((IParameterTable) node0).TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase fwVersion);
+                m_fwVersion = (IFirmwareVersionParam) fwVersion;
+            }
+
             // Runs the same connection setup as the ActiveNodeChanging handler, for the initial
             // node.
             HandleConnection(node0);
@@ -224,14 +232,6 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_networkTree.NetworkChanged.AddHandler(NetworkTree_ActiveNetworkChanged);
             RuntimeAppSettings.Instance.ExpertModeChanged.AddHandler(App_ExpertModeChanged);
             m_networkTree.NetworkTreeChanged.AddHandler(NetworkTree_ActiveNetworkChanged);
-
-            // The cast assumes the parameter found under FirmwareVersion implements
-            // IFirmwareVersionParam. If lookup fails, fwVersion is null and the cast yields null.
-            if(node0 != null)
-            {
-                ((IParameterTable) node0).TryGetParamBase(ParameterKeys.FirmwareVersion, out IParameterBase fwVersion);
-                m_fwVersion = (IFirmwareVersionParam) fwVersion;
-            }
         }
 
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => NodeAllowLists.AllNodes;
@@ -274,7 +274,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (node.NodeAccessLevel.Current >= cliNodeAccessLevel.FACTORY 
              && ((IParameterTable) node).TryGetField(ParameterKeys.ConfigTune,
                  "DontAskAboutLoad", out var dontAskField))
+            {
+                DontAskAboutLoad?.Dispose();
                 DontAskAboutLoad = FieldVMFactory.Instance.Create(dontAskField);
+            }
 
             // Runs for every non-null node that becomes active, including the initial one.
             FirmwareManager.CheckFirmware(node);
