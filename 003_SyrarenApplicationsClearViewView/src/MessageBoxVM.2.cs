@@ -16,6 +16,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             switch (Buttons)
             {
                 case MessageBoxButton.YesNo:
+                case MessageBoxButton.YesNoCancel:
                     LeftButton = "Yes";
                     RightButton = "No";
                     break;
