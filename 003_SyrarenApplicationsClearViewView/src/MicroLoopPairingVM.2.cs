@@ -132,6 +132,7 @@ public class MicroLoopPairingVM : ObservableObject, IRebindToActiveNode
 			AccuracyEnahancementPairedState = PairedState.Unpaired;
 		OnPropertyChanged(nameof(AccuracyEnahancementPairedState));
 
+		m_roPaired = m_indexRefinement.ValueBool && !m_roSetup.Running;
 		if (m_roSetup.Running)
 			RORefinementPairedState = PairedState.Pairing;
 		else if (m_roPaired)
