@@ -50,7 +50,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         private          bool                          m_accEnhPaired;
         /// <summary>
         /// True only when the refinement field is true and its setup is not running. It is
-        /// recomputed only in IndexRefinement_ValueChanged.
+        /// recomputed in IndexRefinement_ValueChanged and UpdatePairing.
         /// </summary>
         private          bool                          m_roPaired;
         /// <summary>
@@ -120,8 +120,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_indexRefinement = fieldVmFactory.Create(indexRefinement);
             m_roSetup = roSetup;
             m_indexRefinement.ValueChanged.AddHandler(IndexRefinement_ValueChanged);
-            // A start or stop of index tuning also goes to UpdatePairing. That method reuses
-            // m_roPaired as last computed by IndexRefinement_ValueChanged.
+            // A start or stop of index tuning also goes to UpdatePairing. That method recomputes
+            // m_roPaired from the field's current value.
             m_roSetup.RunningStateChanged.AddHandler(UpdatePairing);
             m_roSetup.InitialMoveComplete.AddHandler(RoSetup_InitalMoveComplete);
 
@@ -259,7 +259,8 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
             base.OnPropertyChanged(nameof(AccuracyEnahancementPairedState));
 
-            // The refinement state uses the stored m_roPaired rather than reading the field again.
+            // The refinement state reads the field again to recompute m_roPaired.
+            m_roPaired = m_indexRefinement.ValueBool && !m_roSetup.Running;
             if (m_roSetup.Running)
             {
                 RORefinementPairedState = PairedState.Pairing;
