@@ -174,6 +174,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
 
             EncoderDensityOptions = encoderDensityOptions;
+            OnPropertyChanged(nameof(EncoderDensityOptions));
         }
 
         public IReadOnlyCollection<int> EncoderDensityOptions { get; private set; }
