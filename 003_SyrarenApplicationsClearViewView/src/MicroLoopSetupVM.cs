@@ -221,6 +221,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Each call assigns a fresh list rather than changing the previous one.
             EncoderDensityOptions = vals;
+            OnPropertyChanged(nameof(EncoderDensityOptions));
         }
 
         public IReadOnlyCollection<int> EncoderDensityOptions { get; private set; }
