@@ -126,8 +126,14 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
                 if (IsManuallyRefreshing) { return; }
 
                 IsManuallyRefreshing = true;
-                m_networkPoller.RefreshAll();
-                IsManuallyRefreshing = false;
+                try
+                {
+                    m_networkPoller.RefreshAll();
+                }
+                finally
+                {
+                    IsManuallyRefreshing = false;
+                }
             });
         }
     }
