@@ -25,6 +25,7 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
         private readonly INetworkPoller m_networkPoller;
         private readonly System.Timers.Timer m_timer;
         private bool m_isManuallyRefreshing;
+        private readonly object m_manualRefreshLock = new object();
 
         private bool m_disposed;
 
@@ -52,8 +53,14 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
             ManualRefresh = new RelayCommandWrapper(async () =>
             {
                 IsManuallyRefreshing = true;
-                await Task.Run(m_networkPoller.RefreshAll);
-                IsManuallyRefreshing = false;
+                try
+                {
+                    await Task.Run(m_networkPoller.RefreshAll);
+                }
+                finally
+                {
+                    IsManuallyRefreshing = false;
+                }
             });
 
             m_networkPoller.IsCancelledChanged.AddHandler(NetworkPoller_CancelledChanged);
@@ -210,14 +217,24 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
             // another.
             Task.Run(() =>
             {
-                if (IsManuallyRefreshing)
+                lock (m_manualRefreshLock)
                 {
-                    return;
+                    if (IsManuallyRefreshing)
+                    {
+                        return;
+                    }
+
+                    IsManuallyRefreshing = true;
                 }
 
-                IsManuallyRefreshing = true;
-                m_networkPoller.RefreshAll();
-                IsManuallyRefreshing = false;
+                try
+                {
+                    m_networkPoller.RefreshAll();
+                }
+                finally
+                {
+                    IsManuallyRefreshing = false;
+                }
             });
         }
     }
