@@ -48,10 +48,21 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
                 return;
             }
 
+            if (!Application.Current.Dispatcher.CheckAccess())
+            {
+                Application.Current.Dispatcher.Invoke(CreatePollers);
+                return;
+            }
+
             // Serializes rebuilds triggered from different threads so that two events cannot
             // interleave their clear and add steps.
             lock (m_createLock)
             {
+                if (m_disposed)
+                {
+                    return;
+                }
+
                 ClearPollers();
 
                 // Dispatcher.Invoke is synchronous, so the lock stays held until the new entries
@@ -96,15 +107,24 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
 
         protected virtual void Dispose(bool disposing)
         {
-            if (!m_disposed)
+            if (disposing && !Application.Current.Dispatcher.CheckAccess())
             {
-                if (disposing)
-                {
-                    ClearPollers();
-                    m_networkTree.NetworkChanged.RemoveHandler(Poller_NetworkChanged);
-                }
+                Application.Current.Dispatcher.Invoke(() => Dispose(disposing));
+                return;
+            }
 
-                m_disposed = true;
+            lock (m_createLock)
+            {
+                if (!m_disposed)
+                {
+                    if (disposing)
+                    {
+                        m_networkTree.NetworkChanged.RemoveHandler(Poller_NetworkChanged);
+                        ClearPollers();
+                    }
+
+                    m_disposed = true;
+                }
             }
         }
 
