@@ -99,12 +99,16 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
                 // disposed.
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    Networks.Clear();
-                    foreach (INetwork network in m_networkTree.Networks)
+                    lock (m_lock)
                     {
-                        Networks.Add(new NetworkVM(m_networkTree, network));
-                    }
+                        Networks.Clear();
+                        foreach (INetwork network in m_networkTree.Networks)
+                        {
+                            Networks.Add(new NetworkVM(m_networkTree, network));
+                        }
 
+                        SetActiveNode(m_networkTree.ActiveNode?.Address);
+                    }
                 }));
             }
         }
