@@ -118,6 +118,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 m_events.Add(new UnknownNodeEvent("Cannot Execute Command", EventSeverity.Error));
                 return;
             }
+            INetworkPoller network_poller = null;
+            bool cancelPollEntered = false;
             try
             {
                 // Check if the node state is in INIT or PREOPERATIONAL
@@ -157,8 +159,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 // Get Portcat and Network Poller
                 // Pause polling while this is updated.
                 INetwork network = m_networkTree[m_node.Address.Network];
-                INetworkPoller network_poller = network.Poller;
-                bool cancelPollEntered = network_poller.IsCancelled;
+                network_poller = network.Poller;
+                cancelPollEntered = network_poller.IsCancelled;
                 network_poller.Cancel();
 
                 // Updates will take some time
@@ -256,6 +258,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             catch (Exception e)
             {
                 m_events.Add(new ExceptionEvent(e, m_node));
+                if (network_poller != null && !cancelPollEntered && network_poller.IsCancelled)
+                {
+                    network_poller.Restart();
+                }
             }
             Application.Current.Dispatcher.Invoke(() => { Mouse.OverrideCursor = null; });
         }
