@@ -18,6 +18,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
         readonly Dispatcher m_dispatcher;
         readonly IRelayCommand m_relayCommand;
         readonly INetworkTree m_networkTree;
+        bool m_notifying;
 
         public RestoreTuningDefaults(IEventCollection eventCollection, INode node, INetworkTree networkTree)
         {
@@ -50,7 +51,22 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 
         private void CommandCanExecuteChanged(object sender, EventArgs e)
         {
-            m_dispatcher.BeginInvoke((Action)m_relayCommand.NotifyCanExecuteChanged);
+            if (m_notifying)
+            {
+                return;
+            }
+            m_dispatcher.BeginInvoke((Action)(() =>
+            {
+                m_notifying = true;
+                try
+                {
+                    m_relayCommand.NotifyCanExecuteChanged();
+                }
+                finally
+                {
+                    m_notifying = false;
+                }
+            }));
         }
 
         public event EventHandler CanExecuteChanged
@@ -95,20 +111,25 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 m_events.Add(new ExceptionEvent(e, m_node.Address));
             }
 
-            // Get CliPort reference and reset alerts
-            sFndCLIWrapper.cliINode cnode = network.GetCliIPort().Nodes(m_node.Address.Node);
-            cnode.Adv.Attn.ClearAttn(cnode.Status.Accum.Value());
-
-            network_poller.Restart();  // Restart the poller (re-initialize if necessary).
-            network_poller.RefreshAll();      // Refresh all nodes now.
-
-            if (cancelPollEntered)
+            try
             {
-                network_poller.Cancel();
+                // Get CliPort reference and reset alerts
+                sFndCLIWrapper.cliINode cnode = network.GetCliIPort().Nodes(m_node.Address.Node);
+                cnode.Adv.Attn.ClearAttn(cnode.Status.Accum.Value());
             }
+            finally
+            {
+                network_poller.Restart();  // Restart the poller (re-initialize if necessary).
+                network_poller.RefreshAll();      // Refresh all nodes now.
 
-            // Return Cursor to normal
-            Application.Current.Dispatcher.Invoke(() => { Mouse.OverrideCursor = null; });
+                if (cancelPollEntered)
+                {
+                    network_poller.Cancel();
+                }
+
+                // Return Cursor to normal
+                Application.Current.Dispatcher.Invoke(() => { Mouse.OverrideCursor = null; });
+            }
         }
         public void NotifyCanExecuteChanged() => m_relayCommand.NotifyCanExecuteChanged();
     }
