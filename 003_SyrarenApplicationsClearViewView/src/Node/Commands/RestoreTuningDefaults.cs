@@ -52,9 +52,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 
             m_relayCommand = new RelayCommandWrapper(m_cmd.Execute, m_cmd.CanExecute);
 
-            // Subscribes to the wrapper's own event rather than to the node command; Dispose(bool)
-            // removes this handler.
-            m_relayCommand.CanExecuteChanged += Command_CanExecuteChanged;
+            // Subscribes to the node command's event; Dispose(bool) removes this handler.
+            m_cmd.CanExecuteChanged.AddHandler(Command_CanExecuteChanged);
         }
 
         /// <summary>
@@ -110,8 +109,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 System.Windows.Input.Mouse.OverrideCursor = Cursors.Wait;
             });
 
-            // Only the command itself is guarded: a failure is logged, and the attention clear and
-            // polling restart below still run.
+            // The command and the attention clear are each guarded: a failure is logged, and the
+            // steps after it still run.
             try
             {
                 //try to execute the command, catching a potential error
@@ -122,11 +121,18 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 MessageWindowLogger.LogMessage(ex, m_node.Address);
             }
 
-            // clear potential attentions after the reset
-            sFndCLIWrapper.cliINode cliNode = node.GetCliIPort().Nodes(m_node.Address.Node);
-            // Passes the node's accumulated status value as the mask to ClearAttn after the tuning
-            // restore.
-            cliNode.Adv.Attn.ClearAttn(cliNode.Status.Accum.Value());
+            try
+            {
+                // clear potential attentions after the reset
+                sFndCLIWrapper.cliINode cliNode = node.GetCliIPort().Nodes(m_node.Address.Node);
+                // Passes the node's accumulated status value as the mask to ClearAttn after the tuning
+                // restore.
+                cliNode.Adv.Attn.ClearAttn(cliNode.Status.Accum.Value());
+            }
+            catch (Exception ex)
+            {
+                MessageWindowLogger.LogMessage(ex, m_node.Address);
+            }
 
             // Start polling again...
             poller.Restart();
@@ -157,7 +163,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 // created; otherwise only the flag is set.
                 if (disposing && m_relayCommand != null)
                 {
-                    m_relayCommand.CanExecuteChanged -= Command_CanExecuteChanged;
+                    m_cmd.CanExecuteChanged.RemoveHandler(Command_CanExecuteChanged);
                     m_cmd?.Dispose();
                 }
                 m_disposed = true;
