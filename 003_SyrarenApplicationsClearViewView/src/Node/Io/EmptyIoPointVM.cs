@@ -146,6 +146,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
                 {
                     m_dummyConfigChangedEvent.Dispose();
                     m_dummyValueChangedEvent.Dispose();
+                    m_dummyOverloadedValueChangedEvent.Dispose();
                     m_dummyHasSupportingParamChangedEvent.Dispose();
                 }
                 m_disposed = true;
