@@ -182,12 +182,15 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Io
             }
             set
             {
-                // The setter compares against Value > 0 and only ever writes 1 or 0. For example,
-                // with Value 7, setting true writes nothing and just refreshes the binding, while
-                // setting false writes 0.
-                if (ValueWriteAccess && (value != (m_ioPoint.Value > 0)))
+                // The setter compares against the getter and writes 0 for off, or for on the
+                // smallest value the getter reads as on: 301 for analog, 1 otherwise. For example,
+                // with Value 7 on a digital point, setting true writes nothing and just refreshes
+                // the binding, while setting false writes 0.
+                if (ValueWriteAccess && (value != OnOffValue))
                 {
-                    m_ioPoint.Value = value ? 1u : 0;
+                    m_ioPoint.Value = value
+                        ? (m_ioPoint.Config == IoPointConfig.AnalogIn ? 301u : 1u)
+                        : 0;
                 }
                 else
                 {
