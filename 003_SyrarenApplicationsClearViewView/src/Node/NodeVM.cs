@@ -221,9 +221,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
         protected void UpdateNodeState()
         {
             // Each flag is true when its field's value is non-zero.
-            bool enabled = m_enabledField?.Value != 0U;
-            bool eStopEnabled = m_eStopEnabledField?.Value != 0U;
-            bool ehshut = m_shutdownField?.Value != 0U;
+            bool enabled = m_enabledField != null && m_enabledField.Value != 0U;
+            bool eStopEnabled = m_eStopEnabledField != null && m_eStopEnabledField.Value != 0U;
+            bool ehshut = m_shutdownField != null && m_shutdownField.Value != 0U;
 
             // && binds tighter than ||, so a shutdown wins outright, and e-stop alone also counts
             // as shutdown only on the three listed node IDs. For example, shutdown 0, e-stop 1 and
