@@ -25,6 +25,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         public void RebindViews(IDataContextFactory dataContextFactory, bool onChanged)
         {
+            var rebindThreads = new List<System.Windows.Threading.DispatcherOperation>();
             lock (Lock)
             {
                 Application.Current.Dispatcher.BeginInvoke(() =>
@@ -33,7 +34,6 @@ namespace Syraren.Applications.ClearView.ViewModel
                     DialogCloser.Execute();
                 });
 
-                var rebindThreads = new List<System.Windows.Threading.DispatcherOperation>();
                 foreach (var view in Rebindables)
                 {
                     rebindThreads.Add(view.Dispatcher.BeginInvoke(() =>
@@ -58,30 +58,31 @@ namespace Syraren.Applications.ClearView.ViewModel
                     }));
                 }
 
-                bool modalOpen = false;
+            }
 
-                Application.Current.Dispatcher.Invoke(new Action(() =>
-                {
-                    modalOpen = Win32Helper.IsModalWindowOpen();
-                }));
+            bool modalOpen = false;
 
-                if (modalOpen)
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                modalOpen = Win32Helper.IsModalWindowOpen();
+            }));
+
+            if (modalOpen)
+            {
+                var task = Task.Run(() =>
                 {
-                    var task = Task.Run(() =>
+                    foreach (var rebindDispatcher in rebindThreads)
                     {
-                        foreach (var rebindDispatcher in rebindThreads)
+                        rebindDispatcher.Wait();
+                    }
+                    if (!m_allNodesOffline)
+                    {
+                        Application.Current.Dispatcher.BeginInvoke(() =>
                         {
-                            rebindDispatcher.Wait();
-                        }
-                        if (!m_allNodesOffline)
-                        {
-                            Application.Current.Dispatcher.BeginInvoke(() =>
-                            {
-                                Win32Helper.TryReactivateModalWindow();
-                            });
-                        }
-                    });
-                }
+                            Win32Helper.TryReactivateModalWindow();
+                        });
+                    }
+                });
             }
         }
 
@@ -159,7 +160,13 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (sender is FrameworkElement element)
             {
                 var window = Window.GetWindow(element);
-                window.Closed += View_Closed;
+                EventHandler onClosed = null;
+                onClosed = (s, args) =>
+                {
+                    window.Closed -= onClosed;
+                    View_Closed(element, args);
+                };
+                window.Closed += onClosed;
                 element.Loaded -= View_Loaded;
             }
             else
