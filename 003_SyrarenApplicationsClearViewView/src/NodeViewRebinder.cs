@@ -60,6 +60,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         public void RebindViews(IDataContextFactory dataContextFactory, bool onChanged, INode node)
         {
+            var modalOpen = false;
+            // Invoke blocks this thread until the UI dispatcher has evaluated the check,
+            // so modalOpen is set before it is read; no lock is held while it waits.
+            Application.Current.Dispatcher.Invoke(() => modalOpen = WindowHelper.IsModalWindowOpen());
+
             lock (Lock)
             {
                 s_rebinding = true;
@@ -146,14 +151,6 @@ namespace Syraren.Applications.ClearView.ViewModel
                     })));
                 }
 
-                var modalOpen = false;
-                lock (ActionRequestLock)
-                {
-                    // Invoke blocks this thread until the UI dispatcher has evaluated the check,
-                    // so modalOpen is set before it is read.
-                    Application.Current.Dispatcher.Invoke(() => modalOpen = WindowHelper.IsModalWindowOpen());
-                }
-
                 if (modalOpen)
                 {
                     // Runs off the UI thread so that waiting on the queued operations cannot block
@@ -175,18 +172,26 @@ namespace Syraren.Applications.ClearView.ViewModel
             }
 
             // Cleared outside Lock; requests queued during the rebind are replayed next.
-            s_rebinding = false;
-
             lock (ActionRequestLock)
             {
-                // Stops early if another rebind has started, and the remaining requests wait for
-                // that rebind's own drain. Each request takes Lock itself when it runs.
-                while (UiActionRequests.Count > 0 && !s_rebinding)
+                s_rebinding = false;
+            }
+
+            // Stops early if another rebind has started, and the remaining requests wait for
+            // that rebind's own drain. Each request takes Lock itself when it runs.
+            while (true)
+            {
+                Action actionRequest;
+                lock (ActionRequestLock)
                 {
-                    var actionRequest = UiActionRequests[0];
+                    if (UiActionRequests.Count == 0 || s_rebinding)
+                    {
+                        break;
+                    }
+                    actionRequest = UiActionRequests[0];
                     UiActionRequests.RemoveAt(0);
-                    Application.Current.Dispatcher.Invoke(() => actionRequest());
                 }
+                Application.Current.Dispatcher.Invoke(() => actionRequest());
             }
         }
 
@@ -255,20 +260,24 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             if (Dispatcher.CurrentDispatcher == Application.Current.Dispatcher && s_rebinding)
             {
-                UiActionRequests.Add(() =>
+                lock (ActionRequestLock)
                 {
-                    lock (Lock)
+                    if (s_rebinding)
                     {
-                        Rebindables.Add(frameworkElement);
+                        UiActionRequests.Add(() =>
+                        {
+                            lock (Lock)
+                            {
+                                Rebindables.Add(frameworkElement);
+                            }
+                        });
+                        return;
                     }
-                });
-            }
-            else
-            {
-                lock (Lock)
-                {
-                    Rebindables.Add(frameworkElement);
                 }
+            }
+            lock (Lock)
+            {
+                Rebindables.Add(frameworkElement);
             }
         }
 
@@ -276,20 +285,24 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             if (Dispatcher.CurrentDispatcher == Application.Current.Dispatcher && s_rebinding)
             {
-                UiActionRequests.Add(() =>
+                lock (ActionRequestLock)
                 {
-                    lock (Lock)
+                    if (s_rebinding)
                     {
-                        Rebindables.Remove(frameworkElement);
+                        UiActionRequests.Add(() =>
+                        {
+                            lock (Lock)
+                            {
+                                Rebindables.Remove(frameworkElement);
+                            }
+                        });
+                        return;
                     }
-                });
-            }
-            else
-            {
-                lock (Lock)
-                {
-                    Rebindables.Remove(frameworkElement);
                 }
+            }
+            lock (Lock)
+            {
+                Rebindables.Remove(frameworkElement);
             }
         }
 
