@@ -265,6 +265,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         private void OkCommand()
         {
+            Boolean committed = false;
             try
             {
                 m_currentOpMode.CommitValue();
@@ -275,13 +276,14 @@ namespace Syraren.Applications.ClearView.ViewModel
                     PulsesPerRev.Value = MINIMUM_STEPS_PER_REV.ToString();
                 }
                 PulsesPerRev.CommitValue();
+                committed = true;
             }
             catch (Exception)
             {
             }
             finally
             {
-                DialogResult = true;
+                DialogResult = committed;
             }
         }
 
@@ -310,6 +312,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                     PulsesPerRev.Dispose();
                     InverseDirection.Dispose();
                     IsDriveDisabled.Dispose();
+                    m_currentOpMode.Dispose();
+                    m_hWPlatform.Dispose();
                     m_okCmd.Dispose();
                     m_cancelCmd.Dispose();
                 }
