@@ -169,7 +169,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // kHz, so 500000 gives 500kHz.
                 WarningMessage = "The selected resolution of " + PulsesPerRev.Value + " " +
                                  (SelectedMode == OperatingMode.StepAndDirection ? "pulses" : "quad counts") +
-                                 " / rev, along with the input" +
+                                 " / rev, along with the input " +
                                  $"frequency of {m_maxStepRate.Value / 1000}kHz will limit the maximum speed to {maxLimitingRpm} RPM";
             }
             else
@@ -355,6 +355,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 PulsesPerRev.Dispose();
                 InverseDirection.Dispose();
                 IsDriveDisabled.Dispose();
+                m_currentOpMode.Dispose();
+                m_hWPlatform.Dispose();
             }
 
             m_disposed = true;
