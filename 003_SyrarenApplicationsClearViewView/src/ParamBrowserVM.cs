@@ -147,7 +147,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Positive values get an explicit sign and every value gets thousands separators. For
 			// example, 12345 shows as "+12,345", -500 as "-500" and 0 as "0".
 			PositionParamViewModel.FormatString = "{0:+#,##0;-#,##0;#,##0}";
-			IsPositional = PositionParamViewModel is ParamEmptyVM;
+			IsPositional = !(PositionParamViewModel is ParamEmptyVM);
 		}
 
 		public IReadOnlyCollection<cliNodeIds> AllowedNodes => NodeAllowLists.AllNodes;
