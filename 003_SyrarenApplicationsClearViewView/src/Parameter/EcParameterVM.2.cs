@@ -471,7 +471,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                 {
                     OnPropertyChanged(nameof(Value));
                     OnPropertyChanged(nameof(ValueRaw));
-                    m_valueChanged.Invoke(this, new ValueChangedEventArgs<string>(value, null));
+                    m_valueChanged.Invoke(this, new ValueChangedEventArgs<string>(Value, null));
                 }
             }
         }
