@@ -244,6 +244,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                 {
                     // Parse error. Inform the view that the text is now wrong
                     OnValueChanged();
+                    OnPropertyChanged(nameof(Value));
                 }
             }
         }
@@ -265,12 +266,20 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             // whatever that converter accepts; a missing converter or invalid text returns false.
             var converter = TypeDescriptor.GetConverter(typeof(T));
 
-            if (converter?.IsValid(value) != true)
+            if (converter == null)
             {
                 return false;
             }
 
-            var valueT_Value = (T)converter.ConvertFromString(value);
+            T valueT_Value;
+            try
+            {
+                valueT_Value = (T)converter.ConvertFromString(null, CultureInfo.CurrentCulture, value);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
 
             // Text typed in Application mode is in application units and is converted back; in
             // Drive mode it is already in parameter units. Example: if ToParamUnits multiplies by
