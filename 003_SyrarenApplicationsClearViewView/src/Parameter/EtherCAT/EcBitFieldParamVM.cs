@@ -301,10 +301,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter.EtherCAT
             {
                 if (disposing)
                 {
-                    // Removes the value and write-access handlers, and the expert-mode handler
+                    // Removes the value, write-access and streaming handlers, and the expert-mode handler
                     // when one was added, then disposes the weak event.
                     m_parameter.ValueChanged.RemoveHandler(EcParam_ValueChanged);
                     m_parameter.WriteAccessChanged.RemoveHandler(Param_WriteAccessChanged);
+                    m_parameter.IsStreamingChanged.RemoveHandler(Param_IsStreamingChanged);
                     if(m_writeInExpertOnly == true)
                         RuntimeAppSettings.Instance.ExpertModeChanged.RemoveHandler(Param_WriteAccessChanged);
 
