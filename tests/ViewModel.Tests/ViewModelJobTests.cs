@@ -1,6 +1,7 @@
 /*
  * View-model jobs driven as the View drives them, over the first motor of the device stand-in: a
- * parameter edit committed to the node, the drive status following the node from Disabled into
+ * parameter edit committed to the node (also typed with the decimal comma of the culture it is
+ * shown in, and shown in the drive format in the drive view), the drive status following the node from Disabled into
  * Enabled by the port's polling alone, an input action written to the node and taken back by
  * Cancel, the input-actions dialog opening for editing once the node is in software-command mode
  * (its OK path names WPF types, so it is not run here), the limit-switch dialog and the input status
@@ -12,6 +13,7 @@
  * request homing the drive, the motion panel's setup on the motor and its move, and the soft-limits
  * warning for limits written with group separators.
  */
+using System.Globalization;
 using System.Threading;
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.MotionGen;
@@ -22,6 +24,7 @@ using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Applications.ClearView.ViewModel.Field;
 using Syraren.Applications.ClearView.ViewModel.NetworkTree;
+using Syraren.Applications.ClearView.ViewModel.Parameter;
 using Syraren.Applications.ClearView.ViewModel.Settings;
 using Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune;
 using Xunit;
@@ -43,6 +46,42 @@ namespace ViewModel.Tests
             parameter.Refresh();
 
             Assert.Equal(250, parameter.Value);
+        }
+
+        [Fact]
+        public void ParameterEditTypedWithTheCultureDecimalCommaIsWrittenToTheNode()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using var standIn = new StandIn();
+                Assert.True(standIn.Node.TryGetParam(ParameterKeys.TorqueBias, out INodeParameter<double> parameter));
+                var edit = StandIn.ParamFactory(new PersistentAppSettings()).CreateShadow(standIn.Node, parameter);
+
+                edit.Value = "2,5";
+                edit.CommitValue();
+                parameter.Refresh();
+
+                Assert.Equal(2.5, parameter.Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ParameterEditInTheDriveViewShowsTheDriveFormat()
+        {
+            using var standIn = new StandIn();
+            Assert.True(standIn.Node.TryGetParam(ParameterKeys.TorqueBias, out INodeParameter<double> parameter));
+            var edit = StandIn.ParamFactory(new PersistentAppSettings()).CreateShadow(standIn.Node, parameter);
+            edit.ParamViewMode = ParamViewMode.Drive;
+
+            edit.Value = "1250.5";
+
+            Assert.Equal(string.Format(CultureInfo.CurrentCulture, "{0:#,##0.####}", 1250.5), edit.Value);
         }
 
         [Fact]

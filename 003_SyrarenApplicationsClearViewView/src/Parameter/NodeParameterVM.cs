@@ -444,7 +444,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 				{
 					result = m_unitConverter.ToAppUnits(result);
 				}
-				return m_appValueFormatter(result);
+				return ParamViewMode == ParamViewMode.Drive
+					? string.Format(CultureInfo.CurrentCulture, ParamFormatStringProvider.GetDriveFormatString(m_parameter.ParamKey), result)
+					: m_appValueFormatter(result);
 			}
 			else
 			{
