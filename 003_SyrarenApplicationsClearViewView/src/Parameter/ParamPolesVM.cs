@@ -211,8 +211,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
               }
               else
               {
-                // Doubles before truncating, so 1.8 gives 100 and 7 gives 25.
-                validVal = ((int)(360.0 / (valueDouble * 4.0) * 2.0)).ToString(CultureInfo.CurrentCulture);
+                // Truncates before doubling, as the write does, so 1.8 gives 100 and 7 gives 24.
+                validVal = ((int)(360.0 / (valueDouble * 4.0)) * 2).ToString(CultureInfo.CurrentCulture);
               }
             }
             else
