@@ -80,8 +80,6 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             if (!AccumulateMode)
             {
 
-                OnPropertyChanged(nameof(CurrentValue));
-
                 // Prevent the counter from overflowing. Reduces count by 0.0001% each iteration once close to overflowing.
                 if (m_samples > uint.MaxValue)
                 {
@@ -110,6 +108,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 
             m_value =
                 Convert.ToDouble(m_param.Value, CultureInfo.InvariantCulture);
+            OnPropertyChanged(nameof(CurrentValue));
 
             if (AccumulateMode)
             {
