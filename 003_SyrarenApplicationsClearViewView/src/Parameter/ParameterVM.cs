@@ -308,6 +308,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             if (GetAsT(value, out T? valueT))
             {
                 T tryValueT = m_parameter.ValueValidate(valueT);
+                if (ParamViewMode.Equals(ParamViewModeEnum.Drive))
+                {
+                    return string.Format(ParamFormatStringProvider.GetDriveFormatString(this.ParameterKey), tryValueT);
+                }
                 if (ParamViewMode.Equals(ParamViewModeEnum.Application))
                 {
                     tryValueT = m_unitConverter.ToAppUnits(tryValueT);
