@@ -1078,6 +1078,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
         {
             if (m_swScope.TriggerLevel is not null)
             {
+                TriggerLevel?.Dispose();
                 TriggerLevel = m_paramVmFactory.TryCreate(m_node, m_swScope.TriggerLevel).Item2;
 
                 if (m_monVar1 is not null)
