@@ -42,7 +42,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 var fvm = m_limitModeShadow;
                 return fvm is null || (fvm.ValueUInt & SOFT_LIMITS_MASK) != 0;
             }
-            set { m_limitModeShadow.ValueUInt ^= SOFT_LIMITS_MASK; }
+            set { m_limitModeShadow.ValueUInt = value ? (m_limitModeShadow.ValueUInt | SOFT_LIMITS_MASK) : (m_limitModeShadow.ValueUInt & ~SOFT_LIMITS_MASK); }
         }
 
         public bool EnableSoftLimits
@@ -52,7 +52,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 var fvm = m_limitMode;
                 return fvm is null || (fvm.ValueUInt & SOFT_LIMITS_MASK) != 0;
             }
-            set { m_limitMode.ValueUInt ^= SOFT_LIMITS_MASK; }
+            set { m_limitMode.ValueUInt = value ? (m_limitMode.ValueUInt | SOFT_LIMITS_MASK) : (m_limitMode.ValueUInt & ~SOFT_LIMITS_MASK); }
         }
 
         private void LimitMode_ValueChanged(object sender, EventArgs e)
