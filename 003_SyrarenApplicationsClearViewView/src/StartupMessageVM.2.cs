@@ -44,6 +44,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_networkTree = networkTree;
             m_networkTree.NetworkChanged.AddHandler(NetworkTree_NetworkChanged);
             m_networkTree.NetworkTreeChanged.AddHandler(NetworkTree_NetworkTreeChanged);
+            m_token = m_networkTree.CancelTokenSource.Token;
 
             Task.Run(() =>
                 {
@@ -53,7 +54,6 @@ namespace Syraren.Applications.ClearView.ViewModel
                                     ? message : DEFAULT_MESSAGE;
                     }
                 }, m_token);
-            m_token = m_networkTree.CancelTokenSource.Token;
         }
 
         private void NetworkTree_NetworkChanged(object sender, NetworkChangedEventArgs e)
@@ -84,6 +84,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (disposing)
             {
                 m_networkTree.NetworkChanged.RemoveHandler(NetworkTree_NetworkChanged);
+                m_networkTree.NetworkTreeChanged.RemoveHandler(NetworkTree_NetworkTreeChanged);
             }
         }
     }
