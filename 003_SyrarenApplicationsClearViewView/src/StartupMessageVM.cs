@@ -131,6 +131,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // construction still reaches the banner.
             m_networkTree.NetworkChanged.AddHandler(NetworkTree_NetworkChanged);
             m_networkTree.NetworkTreeChanged.AddHandler(NetworkTree_NetworkTreeChanged);
+            m_token = m_networkTree.CancelTokenSource.Token;
 
             // on load, the page bindings are re-created (thus calling this constructor) but the
             // port isn't changed (or if no prior port was selected at all), so we should
@@ -138,15 +139,14 @@ namespace Syraren.Applications.ClearView.ViewModel
             _= Task.Run(() =>
             {
                 // With no active network the message stays at DEFAULT_MESSAGE.
-                if (m_networkTree.ActiveNetwork != null)
+                var activeNetwork = m_networkTree.ActiveNetwork;
+                if (activeNetwork != null)
                 {
                     // Runs on the thread pool, so the constructor returns without waiting for the
                     // state lookup.
-                    Message = m_networkStateToMessage.TryGetValue(m_networkTree.ActiveNetwork.NetState, out string? m) ? m : DEFAULT_MESSAGE;
+                    Message = m_networkStateToMessage.TryGetValue(activeNetwork.NetState, out string? m) ? m : DEFAULT_MESSAGE;
                 }
             }, m_token);
-
-            m_token = m_networkTree.CancelTokenSource.Token;
         }
         #endregion //Constructors
 
@@ -161,8 +161,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 if (disposing)
                 {
-                    // Removes the NetworkChanged handler.
+                    // Removes the NetworkChanged and NetworkTreeChanged handlers.
                     m_networkTree.NetworkChanged.RemoveHandler(NetworkTree_NetworkChanged);
+                    m_networkTree.NetworkTreeChanged.RemoveHandler(NetworkTree_NetworkTreeChanged);
                 }
 
                 // Set on every first call, so repeat calls do nothing.
