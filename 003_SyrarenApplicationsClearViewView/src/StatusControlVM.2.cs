@@ -140,6 +140,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (m_node != null && m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.ClearPathMC && m_powerType != null)
             {
                 PowerSourceTooltip = "Power Source: " + m_powerType.State;
+                OnPropertyChanged(nameof(PowerSourceTooltip));
             }
         }
 
