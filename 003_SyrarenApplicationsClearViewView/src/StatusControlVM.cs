@@ -323,6 +323,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             if (m_node is not null && m_node.HardwarePlatform == cliMNOptionReg._hwPlatforms.HW_AC_GREEN && m_powerType is not null)
             {
                 PowerSourceTooltip = $"Power Source: {m_powerType.State}";
+                OnPropertyChanged(nameof(PowerSourceTooltip));
             }
         }
 
