@@ -123,7 +123,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
                     if (File.Exists(dumpFile))
                     {
-                        LoggerFactorySingleton.Instance.CreateLogger<SupportPackageVM>().LogDebug(nameof(SupportPackageVM), "Adding dump file '" + dumpFile + "'");
+                        LoggerFactorySingleton.Instance.CreateLogger<SupportPackageVM>().LogDebug("Adding dump file '{DumpFile}'", dumpFile);
                         AddItemToArchive(archive, dumpFile, dumpName);
                     }
                 }
@@ -166,7 +166,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             foreach (var node in m_nodes)
             {
                 node.TryGetParam(ParameterKeys.FIRMWARE_PARTNUM, out IParameter<string>? firmware);
-                string nameBase = $"{node.Address.MultiAddress}-{firmware?.Value ?? "Old FW P/N"}-" + "{0}";
+                string nameBase = $"{node.Address.MultiAddress}-{string.Concat((firmware?.Value ?? "Old FW P/N").Split(Path.GetInvalidFileNameChars()))}-" + "{0}";
 
                 // Get platform serial number to put in the .mtr file name if it exists
                 node.TryGetParam(ParameterKeys.PLATFORM_SERIAL_NUMBER, out IParameter<string>? serialNum);
@@ -190,7 +190,6 @@ namespace Syraren.Applications.ClearView.ViewModel
                     hwCommport.ValueSetRequest((uint)tmp);
                 }
                 AddItemToArchive(archive, mtrFile, nodeSaveName);
-                serialNum?.ValueSetRequest(modelSerial);
 
                 // Add .csv of the parameter audit information
                 var auditName = string.Format(nameBase, "ParamAudit.csv");
@@ -309,7 +308,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // Add the general information (date/time, etc)
             CreateSectionTitle(stream, "GENERAL INFORMATION");
-            stream.WriteLine($"Report Date\t{DateTime.Now:MM/dd/yyyy hh:mm}");
+            stream.WriteLine($"Report Date\t{DateTime.Now:MM/dd/yyyy hh:mm tt}");
             var (_, modelPartNumVM) = vmFactory.TryCreate(node, ParameterKeys.FIRMWARE_PARTNUM, ParamNameFormatEnum.Long);
             stream.WriteLine("Model\t" + modelPartNumVM.Value);
             stream.WriteLine("Firmware\t" + new FirmwareStringVM(node, vmFactory, "Firmware").Value);
@@ -374,9 +373,11 @@ namespace Syraren.Applications.ClearView.ViewModel
             writer.WriteLine();
 
             // Use management object searcher to rip through a class for any required hardware information
-            var mos = new ManagementObjectSearcher(@"root\CIMV2", $"SELECT * FROM {wmiClassName}");
-            foreach (var moItem in mos.Get())
+            using var mos = new ManagementObjectSearcher(@"root\CIMV2", $"SELECT * FROM {wmiClassName}");
+            using var moResults = mos.Get();
+            foreach (var moItem in moResults)
             {
+                using var moObject = moItem;
                 CreateSectionTitle(writer, moItem["Name"]?.ToString() ?? wmiClassName + " Property Name Not Found");
                 foreach (PropertyData prop in moItem.Properties)
                 {
