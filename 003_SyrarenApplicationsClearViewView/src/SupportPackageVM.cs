@@ -255,7 +255,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
                 // The doubled braces keep a literal {0} placeholder; for address 2 and model
                 // string M the template is "2-M-{0}", later filled with a suffix such as
                 // "ParamAudit.csv".
-                string fileTemplate = $"{node.Address.MultiAddress}-{(scldParam?.Value ?? "Old FW P/N")}-{{0}}";
+                string fileTemplate = $"{node.Address.MultiAddress}-{string.Concat((scldParam?.Value ?? "Old FW P/N").Split(Path.GetInvalidFileNameChars()))}-{{0}}";
 
                 node.TryGetParam<string>(sFndCLIWrapper.ParameterKeys.PARAM_SAVE_DESCRIPTION, out IParameter<string> saveDescParam);
                 string description = saveDescParam?.Value ?? string.Empty;
@@ -392,7 +392,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
                                     }
                                 }
                             }
-                            groupDict[param.ParamGroup] += stringBuilder;
+                            groupDict[param.ParamGroup] += stringBuilder + Environment.NewLine;
                         }
                     }
                    paramVM.Dispose();
@@ -434,7 +434,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
             }
             
             CreateSectionTitle(stream, "GENERAL INFORMATION");
-            stream.WriteLine($"Report Date\t{DateTime.Now:MM/dd/yyyy hh:mm}");
+            stream.WriteLine($"Report Date\t{DateTime.Now:MM/dd/yyyy hh:mm tt}");
 
             // Item2 is the view model from TryCreate, used here without checking the created flag.
             IParameterVM modelParam = factory.TryCreate(node, sFndCLIWrapper.ParameterKeys.PartNumber, ParamNameFormat.DisplayLong).Item2;
@@ -516,8 +516,9 @@ namespace Syraren.Applications.ClearView.ViewModel {
 
             // Queries every instance of the class in the root\CIMV2 namespace; each instance gets
             // a section titled by its Name property, or a fallback title when Name is null.
-            var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM " + wmiClassName);
-            foreach (var queryObj in searcher.Get()) {
+            using var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM " + wmiClassName);
+            using ManagementObjectCollection results = searcher.Get();
+            foreach (var queryObj in results) {
                 CreateSectionTitle(writer, queryObj["Name"]?.ToString() ?? wmiClassName + " Property Name Not Found");
 
                 foreach (PropertyData prop in queryObj.Properties) {
@@ -543,6 +544,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
                 }
 
                 writer.WriteLine();
+                queryObj.Dispose();
             }
 
             writer.WriteLine();
