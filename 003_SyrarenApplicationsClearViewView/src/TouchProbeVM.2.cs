@@ -26,8 +26,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         public TouchProbeVM(INode node)
         {
-            if (node == null || node.HardwarePlatform != sFndCLIWrapper.cliMNOptionReg._hwPlatforms.DTEtherCAT)
+            if (node == null)
                 throw new ArgumentNullException(nameof(node));
+            if (node.HardwarePlatform != sFndCLIWrapper.cliMNOptionReg._hwPlatforms.DTEtherCAT)
+                throw new ArgumentException("The node is not an EtherCAT node.", nameof(node));
 
             if (!((IEcParamCollection)node).TryGetParam(ParameterKeys.TouchProbeFunction, 0, out IEcParameter<double> pTouchProbeFunction))
                 TouchProbeFunction = new EcParamEmptyVM();
