@@ -39,6 +39,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 		private double m_jogMaxVel;
 		private double m_voltCmdBase;
 		private readonly Stopwatch m_jogTimer;
+		private bool m_jogLoopRunning;
 		private readonly DriveStatusVM m_driveStatusVM;
 
 		internal AreaSetupVM(INode node, IAutoTuner autoTuner, DriveStatusVM driveStatus)
@@ -210,8 +211,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 											   m_fldVoltQMode.ValueSetRequest(1);
 											   m_voltCmdBase = m_voltCmd.Value;
 											   m_jogStop = true;
-											   if (!m_jogTimer.IsRunning)
-												   PoweredJog();
+											   PoweredJog();
 										   }
 									   }, () => MotorEnabled);
 		}
@@ -247,10 +247,17 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
 		internal void StopAreaSetup()
 		{
-			m_voltCmd.ValueSetRequest(0);
-			m_fldVoltQMode.ValueSetRequest(0);
-			m_fldVoltQModeStopWhenPos.ValueSetRequest(0);
-			m_fldVoltQModeStopWhenNeg.ValueSetRequest(0);
+			lock (m_lock)
+			{
+				m_jogTimer.Stop();
+				m_jogPositive = false;
+				m_jogNegative = false;
+				m_jogStop = false;
+				m_voltCmd.ValueSetRequest(0);
+				m_fldVoltQMode.ValueSetRequest(0);
+				m_fldVoltQModeStopWhenPos.ValueSetRequest(0);
+				m_fldVoltQModeStopWhenNeg.ValueSetRequest(0);
+			}
 			m_posnMeasParam.ValueChanged.RemoveHandler(AreaSetupProgress_PropertyChanged);
 		}
 
@@ -300,19 +307,29 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
 		private void PoweredJog()
 		{
-			if (m_jogTimer.IsRunning)
+			lock (m_lock)
 			{
-				m_jogTimer.Restart();
-				return;
-			}
+				if (m_jogLoopRunning)
+				{
+					m_jogTimer.Restart();
+					return;
+				}
 
-			m_jogTimer.Restart();
+				m_jogLoopRunning = true;
+				m_jogTimer.Restart();
+			}
 			Task.Run(() =>
 				{
-					while (m_jogTimer.IsRunning)
+					while (true)
 					{
 						lock (m_lock)
 						{
+							if (!m_jogTimer.IsRunning)
+							{
+								m_jogLoopRunning = false;
+								break;
+							}
+
 							if (m_fldVoltQMode.Value == 1)
 							{
 								var ruleLimit = Math.Min(100.0f, (1.5f * m_rmsLimit.Value * m_motorOhms.Value) /
@@ -463,8 +480,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
 		public int MaxSpeed
 		{
-			get { return (int)((m_jogMaxVel / m_encDensity.Value)*60); }
-			set { SetProperty(ref m_jogMaxVel, value*m_encDensity.Value/60); }
+			get { return (int)Math.Round((m_jogMaxVel / m_encDensity.Value)*60); }
+			set { SetProperty(ref m_jogMaxVel, value*m_encDensity.Value/60.0); }
 		}
 
 		public bool AreaSetupComplete { get; private set; }
