@@ -74,6 +74,12 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 		/// ramp.
 		/// </summary>
 		private readonly Stopwatch m_jogTimer;
+		/// <summary>
+		/// True from the start of a jog loop until it sees the timer stopped, under m_lock, so a
+		/// jog that begins while the loop is still sleeping keeps that loop instead of starting a
+		/// second one.
+		/// </summary>
+		private bool m_jogLoopRunning;
 
 		/// <summary>
 		/// Jog speed limit in the units of VelocityMeas, which the jog loop compares it against;
@@ -250,6 +256,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 						{
 							PoweredJog();
 						}
+						else
+						{
+							m_jogTimer.Restart();
+						}
 					}
 				},
 				() => MotorEnabled);
@@ -312,11 +322,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 		/// </summary>
 		public int MaxSpeed
 		{
-			get => (int)(m_jogMaxVel / m_encDensity.Value * 60);
-			// value * m_encDensity.Value / 60 is integer arithmetic before it is stored, so 50 RPM
-			// with a density of 4000 stores 3333; the getter reverses the conversion and truncates
-			// to int.
-			set => SetProperty(ref m_jogMaxVel, value * m_encDensity.Value / 60,
+			get => (int)Math.Round(m_jogMaxVel / m_encDensity.Value * 60);
+			// value * m_encDensity.Value / 60.0 is computed in floating point before it is stored, so
+			// 50 RPM with a density of 4000 stores about 3333.33; the getter reverses the conversion
+			// and rounds to int.
+			set => SetProperty(ref m_jogMaxVel, value * m_encDensity.Value / 60.0,
 				nameof(MaxSpeed));
 		}
 
@@ -345,15 +355,19 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 			DisableMotor.Execute(this);
 		}
 		/// <summary>
-		/// Zeroes the voltage command and the three Volts-Q fields and detaches the position
-		/// handler, so later position changes no longer widen the stroke range.
+		/// Ends any jog loop, zeroes the voltage command and the three Volts-Q fields and detaches
+		/// the position handler, so later position changes no longer widen the stroke range.
 		/// </summary>
 		internal void StopAreaSetup()
 		{
-			m_voltCmd.ValueSetRequest(0);
-			m_fldVoltQMode.ValueSetRequest(0);
-			m_fldVoltQModeStopWhenPos.ValueSetRequest(0);
-			m_fldVoltQModeStopWhenNeg.ValueSetRequest(0);
+			lock (m_lock)
+			{
+				m_jogTimer.Stop();
+				m_voltCmd.ValueSetRequest(0);
+				m_fldVoltQMode.ValueSetRequest(0);
+				m_fldVoltQModeStopWhenPos.ValueSetRequest(0);
+				m_fldVoltQModeStopWhenNeg.ValueSetRequest(0);
+			}
 			m_posnMeasParam.ValueChanged.RemoveHandler(AreaSetupProgress_PropertyChanged);
 		}
 
@@ -432,7 +446,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 		private void PoweredJog()
 		{
 			//Start the timer if is not already running, other enter and collect time in case of captured stop
-			if (m_jogTimer.IsRunning)
+			if (m_jogLoopRunning)
 			{
 				// A running loop keeps its task; restarting the timer only resets the elapsed
 				// time, so the ramp begins again from the newly captured base.
@@ -442,6 +456,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 			{
 				// The timer starts before the task, so the loop's IsRunning check passes on its
 				// first pass.
+				m_jogLoopRunning = true;
 				m_jogTimer.Restart();
 
 				//Start up a new task to do the voltage command
@@ -449,10 +464,16 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 				{
 					// Each pass takes m_lock, acts only while the Volts-Q mode field reads 1, then
 					// sleeps 10 ms outside the lock so the UI commands can get in.
-					while (m_jogTimer.IsRunning)
+					while (true)
 					{
 						lock (m_lock)
 						{
+							if (!m_jogTimer.IsRunning)
+							{
+								m_jogLoopRunning = false;
+								break;
+							}
+
 							// The ramp is clamped to peakLimit = min(100, 1.5 × m_rmsLimit ×
 							// m_motorOhms ÷ m_busAtEnable × 100); values 2, 3 and 24 give 37.5.
 							if (m_fldVoltQMode.Value == 1)
@@ -640,8 +661,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 		private bool m_disposed;
 
 		/// <summary>
-		/// Only the drive-status subscription is released here; StopAreaSetup releases the position
-		/// handler.
+		/// The drive-status subscription is released and any jog loop is ended here; StopAreaSetup
+		/// releases the position handler.
 		/// </summary>
 		protected virtual void Dispose(bool disposing)
 		{
@@ -650,6 +671,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 				if (disposing)
 				{
 					m_driveStatusVM.PropertyChanged -= DriveStatusViewModel_PropertyChanged;
+					lock (m_lock)
+					{
+						m_jogTimer.Stop();
+					}
 				}
 
 				m_disposed = true;
