@@ -104,6 +104,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
     internal void Reset()
     {
       ProgressPercent = 0;
+      OnPropertyChanged("ProgressPercent");
       AutoTuneAborted = false;
       TuningComplete = false;
       LeaveTuning = false;
