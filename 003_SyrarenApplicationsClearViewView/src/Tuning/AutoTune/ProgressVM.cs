@@ -151,6 +151,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
       internal void Reset()
       {
          ProgressPercent = 0;
+         OnPropertyChanged(nameof(ProgressPercent));
          AutoTuneAborted = false;
          TuningComplete = false;
          LeaveTuning = false;
