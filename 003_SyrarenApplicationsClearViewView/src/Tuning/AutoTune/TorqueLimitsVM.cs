@@ -55,6 +55,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
          // before any handler is attached.
          if (!(isSuccess & maxTorqueCreated) || keParam == null || iMaxParam == null)
          {
+            torqueLimit?.Dispose();
+            maxTorque?.Dispose();
             throw new InvalidOperationException(
                "Error initializing AutoTune - TorqueLimitsVM: Node Parameter or Field missing.");
          }
