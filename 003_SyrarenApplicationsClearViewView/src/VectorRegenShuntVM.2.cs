@@ -61,6 +61,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                !node.TryGetParam(ParameterKeys.kParmKey_ECVRSOnThreshold, out IParameter<double> vrsOnLevelParam) ||
                !node.TryGetParam(ParameterKeys.kParmKey_ECMeasuredBusV, out IParameter<double> busVoltsParam))
             {
+                m_vrsEnabled?.Dispose();
                 throw new NullReferenceException("VectorRegenShuntVM.Required parameters are not available");
             }
             m_isDisabled = isDisabledField;
@@ -70,7 +71,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             m_vrsOnLevel = vrsOnLevelParam;
             m_busVolts = busVoltsParam;
             this.m_vrsEnabled.ValueChanged.AddHandler(VrsEnabled_Changed);
-            m_vrsEnabled.WriteAccessChanged.AddHandler(VrsEnabled_Changed);
+            m_vrsEnabled.WriteAccessChanged.AddHandler(AccessChangedHandler);
             m_hwPlatform.ValueChanged.AddHandler(AccessChangedHandler);
             m_isDisabled.ValueChanged.AddHandler(AccessChangedHandler);
             m_lpb.ValueChanged.AddHandler(AccessChangedHandler);
@@ -170,7 +171,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (disposing)
                 {
                     m_vrsEnabled.ValueChanged.RemoveHandler(VrsEnabled_Changed);
-                    m_vrsEnabled.WriteAccessChanged.RemoveHandler(VrsEnabled_Changed);
+                    m_vrsEnabled.WriteAccessChanged.RemoveHandler(AccessChangedHandler);
                     m_hwPlatform.ValueChanged.RemoveHandler(AccessChangedHandler);
                     m_isDisabled.ValueChanged.RemoveHandler(AccessChangedHandler);
                     m_lpb.ValueChanged.RemoveHandler(AccessChangedHandler);
