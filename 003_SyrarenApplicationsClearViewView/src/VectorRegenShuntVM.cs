@@ -95,12 +95,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             // fields without null checks.
             if (!successCreateShadow || !vrsEnableFieldAssigned || !paramDisabledAssigned || !paramHwPlatformAssigned ||
                  !paramLpbAssigned || !vrsOffLevelAssigned || !vrsOnLevelAssigned || !busVoltsAssigned)
+            {
+                m_vrsEnabled?.Dispose();
                 throw new InvalidOperationException(nameof(VectorRegenShuntVM) + ".Required parameters are not available");
+            }
 
-            // Write-access changes share the value handler, so CanModify is re-evaluated when the
+            // Write-access changes use the access handler, so CanModify is re-evaluated when the
             // shadow becomes writable or read-only.
             m_vrsEnabled.ValueChanged.AddHandler(VrsEnabled_Changed);
-            m_vrsEnabled.WriteAccessChanged.AddHandler(VrsEnabled_Changed);
+            m_vrsEnabled.WriteAccessChanged.AddHandler(Access_ValueChanged);
             m_hwPlatform.ValueChanged.AddHandler(Access_ValueChanged);
             m_isDisabled.ValueChanged.AddHandler(Access_ValueChanged);
             m_lpb.ValueChanged.AddHandler(Access_ValueChanged);
@@ -242,7 +245,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (disposing)
                 {
                     m_vrsEnabled.ValueChanged.RemoveHandler(VrsEnabled_Changed);
-                    m_vrsEnabled.WriteAccessChanged.RemoveHandler(VrsEnabled_Changed);
+                    m_vrsEnabled.WriteAccessChanged.RemoveHandler(Access_ValueChanged);
                     m_hwPlatform.ValueChanged.RemoveHandler(Access_ValueChanged);
                     m_isDisabled.ValueChanged.RemoveHandler(Access_ValueChanged);
                     m_lpb.ValueChanged.RemoveHandler(Access_ValueChanged);

@@ -10,8 +10,9 @@
  * leaving the node's value, a rename
  * becoming the node's name, the auto-tune progress page following a run, the torque-limit control
  * showing the override, the polling statistics' toggle cancelling the port's poller, a homing
- * request homing the drive, the motion panel's setup on the motor and its move, and the soft-limits
- * warning for limits written with group separators.
+ * request homing the drive, the motion panel's setup on the motor and its move, the soft-limits
+ * warning for limits written with group separators, soft limits turned on in the dialog reaching
+ * the node, and the regen-shunt dialog's OK leaving the thresholds when only write access changed.
  */
 using System.Globalization;
 using System.Threading;
@@ -307,6 +308,44 @@ namespace ViewModel.Tests
             vm.SoftLimitPosn2Shadow.Value = "20000";
 
             Assert.Equal(SoftLimitsVM.SOFT_LIMIT_MSG_WARN, vm.SoftLimitMessage);
+        }
+
+        [Fact]
+        public void RegenShuntOkAfterAnAccessChangeLeavesTheThresholds()
+        {
+            using var standIn = new StandIn();
+            INode node = standIn.Node;
+            Assert.True(node.TryGetField(ParameterKeys.ConfigHardware, "VRSEnable", out IParamField vrsEnable));
+            vrsEnable.ValueSetRequest(1);
+            using var vm = new VectorRegenShuntVM(node, FieldVMFactory.Instance);
+            Assert.True(node.TryGetParam(ParameterKeys.RegenTripVoltage, out INodeParameter<double> onLevel));
+            onLevel.ValueSetRequest(60);
+            onLevel.Refresh();
+            var before = onLevel.Value;
+
+            // Write access goes and comes back; the user changes nothing and presses OK.
+            node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.READ_ONLY);
+            node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FULL);
+            vm.OkClick.Execute(null);
+            onLevel.Refresh();
+
+            Assert.Equal(before, onLevel.Value);
+        }
+
+        [Fact]
+        public void SoftLimitsTurnedOnInTheDialogAreOnInTheNode()
+        {
+            using var standIn = new StandIn();
+            var vm = new SoftLimitsVM(standIn.Node, StandIn.ParamFactory(new PersistentAppSettings()), FieldVMFactory.Instance);
+            Assert.True(standIn.Node.TryGetField(ParameterKeys.ConfigApp, "LimitMode", out IParamField limitMode));
+
+            // The second set finds the bit already on and must leave it on.
+            vm.EnableSoftLimitsShadow = true;
+            vm.EnableSoftLimitsShadow = true;
+            vm.OkClick.Execute(null);
+            limitMode.Refresh();
+
+            Assert.Equal(SoftLimitsVM.SOFT_LIMITS_MASK, limitMode.Value & SoftLimitsVM.SOFT_LIMITS_MASK);
         }
     }
 }
