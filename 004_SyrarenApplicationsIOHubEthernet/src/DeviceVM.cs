@@ -380,7 +380,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
             if (e.Hub != null)
             {
                 var name = e.Hub.GetDeviceName(true).Result;
-                lock (m_deviceName) m_deviceName = name;
+                lock (m_fieldLock) m_deviceName = name;
             }
 
             // Runs whether or not the event carried a hub, so the connection state shown is
@@ -660,7 +660,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
             string specificDirectory = null;
 
             // If we don't have a config file, start from the common application data folder
-            if (FileManager.ActiveFile == null) specificDirectory = Environment.SpecialFolder.CommonApplicationData.ToString();
+            if (FileManager.ActiveFile == null) specificDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
             FileManager.Browse(out _, specificDirectory);
         }
@@ -688,6 +688,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                 // Marks the load as failed without contacting a device.
                 ConfigLoadFailed = true;
                 NotifyConfigLoadPropertiesChanged();
+                ConfigApplication.Instance.RemoveCursor();
                 return;
             }
             // Run
@@ -844,6 +845,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                     // The null checks allow disposal with no hub selected.
                     Hub?.HubConnected?.RemoveHandler(Hub_Connected);
                     Hub?.HubDisconnected?.RemoveHandler(Hub_Disconnected);
+                    Hub?.Assembly.MotorAssemblyTabs.ForEach(x => x.WarningReg.ValueChanged.RemoveHandler(OnAssemblyChanged));
 
                     m_deviceManager.DeviceSelected.RemoveHandler(OnDeviceSelected);
                     m_deviceManager.DeviceUnSelected.RemoveHandler(OnDeviceUnSelected);
