@@ -481,6 +481,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                         // reconnect chain, which finds the hub again by hardware address.
                         if (!m_deviceManager.SetSelectedDeviceNetworkSettings(m_ipAddress, m_networkMask, m_gatewayAddress, true).Result || !hub.IsConnected)
                         {
+                            ConfigApplication.Instance.RemoveCursor();
                             ReattemptConnection();
                             return;
                         }
@@ -516,6 +517,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                 {
                     // Result wraps task failures in an exception, so a failed read or write ends
                     // up here.
+                    ConfigApplication.Instance.RemoveCursor();
                     ReattemptConnection();
                 }
                 finally
