@@ -331,10 +331,10 @@ namespace Syraren.Controls.Scope.ExtendedControls
         {
             var initialRange = m_initialZoom[axis];
 
-            var initialMin = Math.Abs((double)initialRange.Min);
-            var initialMax = Math.Abs((double)initialRange.Max);
-            var min = Math.Abs((double)range.Min);
-            var max = Math.Abs((double)range.Max);
+            var initialMin = (double)initialRange.Min;
+            var initialMax = (double)initialRange.Max;
+            var min = (double)range.Min;
+            var max = (double)range.Max;
 
             return initialMin <= min && initialMin >= min && initialMax <= max && initialMax >= max;
         }
