@@ -267,7 +267,7 @@ namespace Syraren.Controls.Scope
         /// Gets the remaining size of the post trigger window in determned by the total TimeBase and the percent the
         /// trigger appears (i.e. TriggerPosnPercent)
         /// </summary>
-        public double PostTriggerSize => this.TimeBase * (10 - (this.TriggerPosnPercent / 10));
+        public double PostTriggerSize => this.TimeBase * (10 - (this.TriggerPosnPercent / 10d));
 
         /// <summary>
         /// Gets the post trigger count. This is the number of samples we expect to receive after a trigger is seen.
@@ -1033,9 +1033,6 @@ namespace Syraren.Controls.Scope
                     {
                         // Set value to x value with one less offset since we're in this state
                         xValue = (preCount - this.PreTriggerCount) * this.AcqSampleTimeMs;
-
-                        // Plot the data point
-                        lineData.Append(xValue, point.Y, new MoveStateMetaData(moveState));
                     }
                     else
                     {
