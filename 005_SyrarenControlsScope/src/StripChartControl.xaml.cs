@@ -613,7 +613,6 @@ namespace Syraren.Controls.Scope
                     if (point.X == lastXValue)
                     {
                         xValue = (index - PreTriggerCount) * AcqSampleTimeMs;
-                        lineData.Append(xValue, point.Y, new MoveStateMetaData(moveState));
                     }
                     else
                     {
