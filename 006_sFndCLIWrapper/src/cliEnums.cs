@@ -89,9 +89,9 @@ namespace sFndCLIWrapper
         MicroLoopCfg = 0x1000,
         Tune = 0x2000,
         /// <summary>
-        /// VolatileRealTime is 3, the bits ReadOnly (1) and Volatile (2).
+        /// VolatileRealTime is 10, the bits Volatile (2) and RealTime (8).
         /// </summary>
-        VolatileRealTime = 3,
+        VolatileRealTime = 10,
         ReadOnlyRealTime = 9,
         ReadOnlyRealTimeClear = 0x19,
         /// <summary>
