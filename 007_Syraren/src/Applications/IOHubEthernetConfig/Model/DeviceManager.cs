@@ -94,6 +94,9 @@ public class DeviceManager : IDeviceManager, IDisposable
             // A zero session handle means registration failed, so that responder is skipped.
             if (success == 0) continue;
 
+            EipDeviceInfo info;
+            try
+            {
             // These attribute bytes become the MAC string used for sorting and by
             // ConnectToDeviceFromMac.
             var macAddress = EIPUtil.ConvertBytesToMacAddress(eipClient.GetAttributeSingle(0xF6, 1, 3));
@@ -109,9 +112,13 @@ public class DeviceManager : IDeviceManager, IDisposable
             {
                 str = "";
             }
-            eipClient.UnRegisterSession();
 
-            var info = new EipDeviceInfo(identity, macAddress, str);
+            info = new EipDeviceInfo(identity, macAddress, str);
+            }
+            finally
+            {
+                eipClient.UnRegisterSession();
+            }
 
             // The lock is taken per identity and released at the end of each loop pass, so other
             // callers can read the list between network reads.
@@ -158,11 +165,15 @@ public class DeviceManager : IDeviceManager, IDisposable
     }
 
     /// <summary>
-    /// The index is found under the lock and the connect runs later. ConnectToDeviceNow rechecks
-    /// the count because the list can change in between.
+    /// Unless immediate, the index is found and the connect runs in one queued task, so a refresh
+    /// cannot reorder the list in between. ConnectToDeviceNow still rechecks the count.
     /// </summary>
     public async Task<bool> ConnectToDeviceFromMac(string macAddress, bool immediate)
     {
+        if (!immediate)
+            return await TaskRunner.QueueAndAwaitResult(
+                () => ConnectToDeviceFromMac(macAddress, true).Result, TaskCategory.NETWORK, ValidState);
+
         int index;
         using (m_deviceLock.EnterScope())
         {
@@ -176,6 +187,10 @@ public class DeviceManager : IDeviceManager, IDisposable
 
     public async Task<bool> ConnectToDeviceFromIp(string ip, bool immediate)
     {
+        if (!immediate)
+            return await TaskRunner.QueueAndAwaitResult(
+                () => ConnectToDeviceFromIp(ip, true).Result, TaskCategory.NETWORK, ValidState);
+
         int index;
         using (m_deviceLock.EnterScope())
         {
@@ -233,10 +248,15 @@ public class DeviceManager : IDeviceManager, IDisposable
                 eipClient.TargetUDPPort = info.Port;
                 eipClient.RegisterSession();
 
-                info = info.With(eipClient.IdentityObject.ProductName, null, null, null,
-                    eipClient.IdentityObject.ProductCode, null, null, null, null);
-
-                eipClient.UnRegisterSession();
+                try
+                {
+                    info = info.With(eipClient.IdentityObject.ProductName, null, null, null,
+                        eipClient.IdentityObject.ProductCode, null, null, null, null);
+                }
+                finally
+                {
+                    eipClient.UnRegisterSession();
+                }
             }
 
             if (info.IpAddress != "0.0.0.0")
