@@ -22,6 +22,7 @@ public class CIPIdentityItem
     public ushort ItemTypeCode { get; private set; }
     public SocketAddress SocketAddress { get; } = new();
     public ushort VendorID1 { get; private set; }
+    public ushort DeviceType1 { get; private set; }
     public ushort ProductCode1 { get; private set; }
     public uint SerialNumber1 { get; private set; }
     public string ProductName1 { get; private set; } = "";
@@ -48,7 +49,7 @@ public class CIPIdentityItem
         item.SocketAddress.SIN_Address = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(p)); p += 4;
         p += 8; // sin_zero
         item.VendorID1 = BinaryPrimitives.ReadUInt16LittleEndian(data.AsSpan(p)); p += 2;
-        p += 2; // device type
+        item.DeviceType1 = BinaryPrimitives.ReadUInt16LittleEndian(data.AsSpan(p)); p += 2;
         item.ProductCode1 = BinaryPrimitives.ReadUInt16LittleEndian(data.AsSpan(p)); p += 2;
         p += 2; // revision major, minor
         p += 2; // status

@@ -49,7 +49,7 @@ public class EipDeviceInfo
         Port = identityItem.SocketAddress.SIN_port;
         Vendor = identityItem.VendorID1;
         ProductCode = identityItem.ProductCode1;
-        TypeCode = identityItem.ItemTypeCode;
+        TypeCode = identityItem.DeviceType1;
         SerialNumber = identityItem.SerialNumber1;
         MacAddress = macAddress;
         HubName = hubName;
