@@ -40,15 +40,19 @@ public interface IHub : IDisposable
             client.IPAddress = info.IpAddress;
             client.TargetUDPPort = info.Port;
             client.RegisterSession();
+            try
+            {
+                var productCode = client.IdentityObject.ProductCode;
+                var productName = client.IdentityObject.ProductName;
 
-            var productCode = client.IdentityObject.ProductCode;
-            var productName = client.IdentityObject.ProductName;
-
-            // EipDeviceInfo is immutable, so With builds a copy carrying the looked-up name and
-            // code. Only that code is used below to choose the hub class.
-            info = info.With(productName: productName, productCode: productCode);
-
-            client.UnRegisterSession();
+                // EipDeviceInfo is immutable, so With builds a copy carrying the looked-up name and
+                // code. Only that code is used below to choose the hub class.
+                info = info.With(productName: productName, productCode: productCode);
+            }
+            finally
+            {
+                client.UnRegisterSession();
+            }
         }
 
         // For example, a device reporting product code 12 becomes a Hub2R, while a looked-up code
