@@ -142,7 +142,7 @@ public class AsyncTaskRunner : IAsyncTaskRunner, ITaskRunner
             await Task.Delay(delay);
         
         //If ran: true and R result.  If ran: false and null for failing validStateCheck
-        var tcs = new TaskCompletionSource<(bool Ran, object? Result)?>();
+        var tcs = new TaskCompletionSource<(bool Ran, object? Result)?>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         // The result is stored as object so one QueuedTask type serves every R.
         var queuedTask = new QueuedTask(() => action.Invoke(), 
@@ -199,6 +199,10 @@ public class AsyncTaskRunner : IAsyncTaskRunner, ITaskRunner
         {
             runResult = cast;
         }
+        else if (resultData is null)
+        {
+            runResult = default!;
+        }
         else
         {
             // Reached when the stored object fails the type test, for example a task returning a
@@ -224,7 +228,7 @@ public class AsyncTaskRunner : IAsyncTaskRunner, ITaskRunner
         if (delay > 0) 
             await Task.Delay(delay);
         
-        var tcs = new TaskCompletionSource<(bool Ran, object? Result)?>();
+        var tcs = new TaskCompletionSource<(bool Ran, object? Result)?>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         var queuedTask = new QueuedTask(() =>
                                         {
@@ -347,6 +351,7 @@ public class AsyncTaskRunner : IAsyncTaskRunner, ITaskRunner
         public bool HandleError(Exception exception)
         {
             // With no errorHandler this returns false, so the error goes to the shared handler.
+            taskCompletionSource.TrySetException(exception);
             return errorHandler?.Invoke(exception) ?? false;
         }
     }
