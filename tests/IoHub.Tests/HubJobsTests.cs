@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using IoHubStandIn;
 using Syraren.Applications.IOHubEthernetConfig.Model;
+using Syraren.Applications.IOHubEthernetConfig.Model.Events;
 using Syraren.Applications.IOHubEthernetConfig.Model.Hub;
 using Syraren.Applications.IOHubEthernetConfig.Model.Locking;
 using Syraren.Applications.IOHubEthernetConfig.Model.Threading;
@@ -223,6 +224,9 @@ public class HubJobsTests : IDisposable
             "[01-Motor Info]", "UnknownKey = 1",
         ]);
         var tracker = new ProgressTracker(-1, 100, "Starting...");
+        var stages = new List<string>();
+        IWeakEvent<ValueChangedEventArgs<string>>.EventHandler onStage = (_, e) => stages.Add(e.NewValue);
+        tracker.TrackerStageChanged.AddHandler(onStage);
 
         var (name, error) = hub.SendConfig(file, false, tracker);
         File.Delete(file);
@@ -231,6 +235,7 @@ public class HubJobsTests : IDisposable
         Assert.Equal("Press 7", name);
         Assert.Equal("Press 7", device.Name);
         Assert.Equal(100, tracker.CurrentProgress);
+        Assert.Equal(["Sending...", "Saving..."], stages);
 
         var messages = device.ConfigMessages.Select(m => Convert.ToHexString(m)).ToList();
         Assert.Contains("00013505", messages);                                                   // hub KeepAliveTimeout = 5

@@ -19,7 +19,17 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
 
         public int MinProgress { get; } = minProgress;
         public int MaxProgress { get; } = maxProgress;
-        public string TrackerStage { get; set; } = trackerStage;
+        private string m_trackerStage = trackerStage;
+        public string TrackerStage
+        {
+            get => m_trackerStage;
+            set
+            {
+                var oldValue = m_trackerStage;
+                m_trackerStage = value;
+                m_trackerStageChanged.Invoke(this, new ValueChangedEventArgs<string>(m_trackerStage, oldValue));
+            }
+        }
         public int CurrentProgress => m_currentProgress;
         /// <summary>
         /// With a range of 0 to 100, a value of 130 is stored as 100. The event fires even when the
@@ -44,14 +54,14 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
         }
 
         /// <summary>
-        /// With min 0, max 10, initial 4 and progress 3, this gives 3/6 + 4/10 = 0.9, which is 90
-        /// on a 0 to 100 tracker. Progress 6 gives 1.4, which is clamped to 100.
+        /// With min 0, max 10, initial 4 and progress 3, this gives 3/6 * 6/10 + 4/10 = 0.7, which is 70
+        /// on a 0 to 100 tracker. Progress 6 gives 1.0, which is 100.
         /// </summary>
         public void SetScaledProgress(int progress, int min, int max, int initial)
         {
             var totalWork = max - min;
             // percentage is computed as previous progress (initial / progScale) plus remaining progress (progScale - initial) * calculated progress
-            var progPercent = ((double)(progress - min) / (totalWork - initial)) + ((double)initial / totalWork);
+            var progPercent = ((double)(progress - min) / (totalWork - initial)) * ((double)(totalWork - initial) / totalWork) + ((double)initial / totalWork);
             SetCurrentProgress((int)(progPercent * (MaxProgress - MinProgress) + MinProgress));
         }
 
