@@ -49,6 +49,7 @@ public class EipAssembly
 
     public void Read(EEIPClient from)
     {
+        bool changed = false;
         m_lock.EnterWriteLock();
         try
         {
@@ -66,14 +67,16 @@ public class EipAssembly
             foreach (EipMotorAssemblyTab assembly in MotorAssemblyTabs)
                 assembly.PopulateSections(t2O);
             
-            // Listeners run while the write lock is still held, and this lock allows no recursion,
-            // so a handler that reads T2O on the same thread throws.
-            m_t20Changed.Invoke(this, EventArgs.Empty);
+            changed = true;
         }
         finally
         {
             m_lock.ExitWriteLock();
         }
+
+        // Listeners run after the write lock is released, so a handler may read T2O.
+        if (changed)
+            m_t20Changed.Invoke(this, EventArgs.Empty);
     }
 
     public IWeakEvent<EventArgs> T2OChanged => m_t20Changed;
