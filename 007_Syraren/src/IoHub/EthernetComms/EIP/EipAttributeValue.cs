@@ -62,13 +62,14 @@ public class EipAttributeValue<T>
             try
             {
                 Value           = EipType.ConvertBytesToData<T>(value);
-
-                m_valueChanged.Invoke(this, new EipAttributeValueChangedEventArgs<T>(oldBytes, oldValue, value, Value)); 
             }
             catch
             {
                 Value = m_defaultValue;
+                return;
             }
+
+            m_valueChanged.Invoke(this, new EipAttributeValueChangedEventArgs<T>(oldBytes, oldValue, value, Value)); 
         }
     }
 
