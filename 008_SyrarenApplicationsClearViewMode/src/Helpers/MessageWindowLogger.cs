@@ -69,7 +69,10 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         {
             // Entries are joined by Environment.NewLine with no trailing newline, so an empty log
             // gives an empty string.
-            return string.Join(Environment.NewLine, Messages.Select(m => m.Text));
+            lock (MessageLock)
+            {
+                return string.Join(Environment.NewLine, Messages.Select(m => m.Text));
+            }
         }
 
 
@@ -95,16 +98,18 @@ namespace Syraren.Applications.ClearView.Model.Helpers
             // With source Net1 and isError true the entry reads "<local time> Net1[Error]: text";
             // DateTime.Now is printed in the current culture's default format.
             string messageText = $"{DateTime.Now} {source}{(isError ? "[Error]" : string.Empty)}: {message}";
+            Message newMessage;
             lock (MessageLock)
             {
                 // Each entry carries two times: the one written into its text here and the one
                 // Message's constructor records separately.
-                Messages.Add(new Message(messageText, isError));
+                newMessage = new Message(messageText, isError);
+                Messages.Add(newMessage);
             }
 
-            // The event receives the Messages collection as sender and the newest entry in its
+            // The event receives the Messages collection as sender and the entry just added in its
             // arguments.
-            NewMessage?.Invoke(Messages, new NewMessageEventArgs(Messages.Last()));
+            NewMessage?.Invoke(Messages, new NewMessageEventArgs(newMessage));
         }
 
         /// <summary>
@@ -122,12 +127,14 @@ namespace Syraren.Applications.ClearView.Model.Helpers
             // exception message.
             string parsedMessage = ExceptionToMessage(exception);
             string messageText = $"{DateTime.Now} {source}[Error]: {parsedMessage}";
+            Message newMessage;
             lock (MessageLock)
             {
-                Messages.Add(new Message(messageText, true));
+                newMessage = new Message(messageText, true);
+                Messages.Add(newMessage);
             }
 
-            NewMessage?.Invoke(Messages, new NewMessageEventArgs(Messages.Last()));
+            NewMessage?.Invoke(Messages, new NewMessageEventArgs(newMessage));
 
             // The drive event comes after the general one, so subscribers see the same failure
             // both as a message entry and as the cnException itself.
