@@ -22,7 +22,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
 
         public static int GetPowerLevel(string[] partNum, bool isHV)
         {
-            if (partNum.Length < 2)
+            if (partNum.Length < 3)
                 return 0;  // These are intentionally not exception cases, as there are instances where nodes don't support part number
 
             // The power digit is at index 4 of the core for high-voltage parts and at index 3
@@ -102,7 +102,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
             var idx = (int)PartNumberParts.Core;
             // The four-character length check keeps the Substring(0, 4) calls below from throwing
             // on a short core.
-            if (partNum.Length < idx || partNum[idx].Length < 4) { return false; }
+            if (partNum.Length <= idx || partNum[idx].Length < 4) { return false; }
             var part = partNum[idx];
 
             // Individual comparisons for 0-3 (inclusive).
@@ -190,7 +190,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
 
         public static bool IsSealed(string[] partNum)
         {
-            if (partNum.Length < 2)
+            if (partNum.Length < 3)
                 return false;
 
             // The pattern is not anchored, so three digits, any one character and then J, F or H
@@ -200,7 +200,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
 
         public static string ShaftSize(string[] partNum)
         {
-            if (partNum.Length < 3 || partNum[3].Length < 2)
+            if (partNum.Length < 4 || partNum[3].Length < 2)
                 return null;
 
             // Returns the second character of the options segment, so options "ABCD" give "B".
@@ -237,7 +237,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         public static string EncResKey(string[] pn)
         {
             // Assumes "AKM21-SD05K-F360-SRQ2G"
-            if (pn.Length < 3)
+            if (pn.Length < 4)
                 return null;
 
             // Built from the model's first two characters and the options' first character: model
@@ -249,7 +249,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         {
             // Same as above but returns without 'CPOpt_' prefix
             // Assumes "AKM21-SD05K-F360-SRQ2G"
-            if (pn.Length < 3)
+            if (pn.Length < 4)
                 return null;
 
             return pn[1].Substring(0, 2) + pn[3].Substring(0, 1);
@@ -257,7 +257,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         public static string SwLevelKey(string[] pn)
         {
             // Assumes "AKM21-SD05K-F360-SRQ2G"
-            if (pn.Length < 3)
+            if (pn.Length < 4)
                 return null;
 
             // SK is added only when the whole model equals "SDSK", which is stricter than the
