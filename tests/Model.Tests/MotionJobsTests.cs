@@ -2,7 +2,7 @@
  * Tests of the model's motion jobs on the device stand-in, through the commands the node's
  * command factory gives, on the first motor as the program builds it: jog, jog velocity under
  * the velocity limit, absolute move, node and network e-stop, setting the position (zero, home),
- * and a test motion of the motion generator.
+ * a test motion of the motion generator and its position stimulus.
  */
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.MotionGen;
@@ -123,6 +123,23 @@ namespace Model.Tests
 
             m_net.CliNode.Motion.PosnCommanded.Refresh();
             Assert.Equal(400, Math.Abs(m_net.CliNode.Motion.PosnCommanded.Value()), 3);
+        }
+
+        [Fact]
+        public void MotionGenerator_PositionStimulusReversedWhileRunning_PutsTheTrackingErrorLimitBack()
+        {
+            MotionGenerator generator = m_net.Node.MotionGenerator;
+            Assert.True(m_net.Node.TryGetParam(ParameterKeys.TrackingErrorLimit, out INodeParameter<int> limit));
+            limit.Refresh();
+            int userLimit = limit.Value;
+            generator.MotionType = MotionTypes.Position;
+
+            generator.Execute(1);
+            generator.Execute(-1);
+            generator.Execute(0);
+
+            limit.Refresh();
+            Assert.Equal(userLimit, limit.Value);
         }
     }
 }

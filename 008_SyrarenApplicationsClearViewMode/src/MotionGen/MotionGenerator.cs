@@ -163,7 +163,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
             m_alertPresent = alertPresent;
 
             // The first baseline for restoring the tracking error limit. Execute takes a new
-            // baseline before each position or velocity stimulus.
+            // baseline before each position or velocity stimulus started from rest.
             m_initialTrackingErrLimit = m_paramTrackingErrLimit.Value;
 
             // A local setting, not a node parameter, capped at MAX_DISTANCE_LIMIT.
@@ -653,10 +653,13 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
                     // The sign comes only from the direction, since the stored amplitude is kept
                     // non-negative.
                     double amplitude = m_posnAmplitude.Value * directionModifier;
-                    m_paramTrackingErrLimit.Refresh();
-                    // Refreshes first so that the baseline used by SetStimStateOff is the node's
-                    // current limit, not a stale cached one.
-                    m_initialTrackingErrLimit = m_paramTrackingErrLimit.Value;
+                    if (!Moving)
+                    {
+                        m_paramTrackingErrLimit.Refresh();
+                        // Refreshes first so that the baseline used by SetStimStateOff is the node's
+                        // current limit, not a stale cached one.
+                        m_initialTrackingErrLimit = m_paramTrackingErrLimit.Value;
+                    }
                     // Must run before the stimulus starts, so the widened limit is already in
                     // place when motion begins.
                     CalculateAndSetPosnTrkErrLimit();
@@ -667,8 +670,11 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
                 case MotionTypes.Velocity:
                 {
                     double amplitude = m_velAmplitude.Value * directionModifier;
-                    m_paramTrackingErrLimit.Refresh();
-                    m_initialTrackingErrLimit = m_paramTrackingErrLimit.Value;
+                    if (!Moving)
+                    {
+                        m_paramTrackingErrLimit.Refresh();
+                        m_initialTrackingErrLimit = m_paramTrackingErrLimit.Value;
+                    }
                     // Same refresh-and-save step as position. The limit is then set to -1 on one
                     // model and 0 on all others, and SetStimStateOff later writes the saved value
                     // back.
@@ -1047,7 +1053,7 @@ namespace Syraren.Applications.ClearView.Model.MotionGen
         private MotionTypes m_motionType;
         /// <summary>
         /// Baseline that SetStimStateOff writes back after a position or velocity stimulus. It is
-        /// refreshed from the node just before each such stimulus.
+        /// refreshed from the node just before each such stimulus started from rest.
         /// </summary>
         private int m_initialTrackingErrLimit;
         private bool m_singleMoveDir;
