@@ -40,6 +40,7 @@ namespace Syraren.Applications.ClearView.Model.Networks.Commands
         public void NotifyCanExecuteChanged()
         {
             m_canExecuteChanged.Invoke(this, EventArgs.Empty);
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public IWeakEvent<EventArgs> Executing => m_executing;
@@ -113,7 +114,7 @@ namespace Syraren.Applications.ClearView.Model.Networks.Commands
             // restart. A call made while a run is still going is dropped, not queued.
             lock (m_lock)
             {
-                if ((m_task != null) && !m_task.IsCompleted)
+                if (m_disposed || ((m_task != null) && !m_task.IsCompleted))
                 {
                     return;
                 }
