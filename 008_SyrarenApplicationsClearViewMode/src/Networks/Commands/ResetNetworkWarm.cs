@@ -119,7 +119,7 @@ namespace Syraren.Applications.ClearView.Model.Networks.Commands
             {
                 // A call made while the previous task is still running is dropped, not queued, and
                 // the call returns at once in every case.
-                if (m_task == null || m_task.IsCompleted)
+                if (!m_disposed && (m_task == null || m_task.IsCompleted))
                 {
                     m_task = Task.Run(() =>
                     {
@@ -153,6 +153,7 @@ namespace Syraren.Applications.ClearView.Model.Networks.Commands
         /// <summary>Releases unmanaged and - optionally - managed resources.</summary>
         protected virtual void Dispose(bool disposing)
         {
+            lock (m_lock)
             if (!m_disposed)
             {
                 if (disposing)
