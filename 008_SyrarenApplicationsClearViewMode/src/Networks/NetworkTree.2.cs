@@ -273,10 +273,20 @@ namespace Syraren.Applications.ClearView.Model.Networks
             {
                 if (ReferenceEquals(m_activeNode, node))
                 {
+                    m_activeNetworkIndex = networkIndex;
+                    m_activeNodeIndex = nodeIndex;
                     return;
                 }
 
                 OnActiveNodeChanging(EventArgs.Empty);
+
+                if (m_activeNode != null)
+                {
+                    m_activeNode?.CommandShepherd?.TryGetCommand(CommandKeysEnum.ResetNode)?.Executing.RemoveHandler(ActiveNodeResetting);
+                    m_activeNode?.CommandShepherd?.TryGetCommand(CommandKeysEnum.ResetNode)?.Executed.RemoveHandler(ActiveNodeReset);
+                    m_activeNode?.CommandShepherd?.TryGetCommand(CommandKeysEnum.ResetNet)?.Executing.RemoveHandler(ActiveNodeResetting);
+                    m_activeNode?.CommandShepherd?.TryGetCommand(CommandKeysEnum.ResetNet)?.Executed.RemoveHandler(ActiveNodeReset);
+                }
 
                 m_activeNetworkIndex = networkIndex;
                 m_activeNodeIndex = nodeIndex;
@@ -306,8 +316,8 @@ namespace Syraren.Applications.ClearView.Model.Networks
             if (ActiveNode != null)
             {
                 ActiveNodeSetOrDefault(ActiveNetworkIndex, ActiveNodeIndex);
-                Application.Current.Dispatcher.Invoke(() => Mouse.OverrideCursor = null);
             }
+            Application.Current.Dispatcher.Invoke(() => Mouse.OverrideCursor = null);
         }
 
         private bool TryFindNode(int networkIndex, int nodeIndex, out INode outNode)
@@ -418,7 +428,10 @@ namespace Syraren.Applications.ClearView.Model.Networks
                 }
             });
             
-            m_networks = networks.ToList();
+            using (m_lockFactory.WriteLock())
+            {
+                m_networks = networks.ToList();
+            }
 
             OnNetworkTreeChanged(EventArgs.Empty);
 
