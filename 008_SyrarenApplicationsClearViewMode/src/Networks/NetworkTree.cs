@@ -90,6 +90,10 @@ namespace Syraren.Applications.ClearView.Model.Networks
         /// select.
         /// </summary>
         private NodeAddress m_expectedNodeAddr;
+        /// <summary>
+        /// Counts ExpectedNodesSet calls, so only the latest window's task runs the cleanup.
+        /// </summary>
+        private int m_expectedWindow;
 
         private readonly WeakEvent<EventArgs> m_networkTreeChanged = new WeakEvent<EventArgs>();
         private readonly WeakEvent<NetworkChangedEventArgs> m_networkChanged = new WeakEvent<NetworkChangedEventArgs>();
@@ -521,7 +525,7 @@ namespace Syraren.Applications.ClearView.Model.Networks
         }
 
         /// <summary>
-        /// If a reset is still marked as in progress when a selection change lands, the after-reset
+        /// If a reset is still marked as in progress when a node is selected, the after-reset
         /// steps run here under m_lock. The Application.Current check skips this when no WPF
         /// application exists, because those steps use its Dispatcher.
         /// </summary>
@@ -530,7 +534,7 @@ namespace Syraren.Applications.ClearView.Model.Networks
             m_activeNodeChanged.Invoke(this, e);
             lock (m_lock)
             {
-                if (NodeResetting && Application.Current != null) ActiveNodeReset_Executed(new object(), new EventArgs());  // Run after reset stuff.
+                if (NodeResetting && e.NewValue != null && Application.Current != null) ActiveNodeReset_Executed(new object(), new EventArgs());  // Run after reset stuff.
             }
         }
 
@@ -646,9 +650,17 @@ namespace Syraren.Applications.ClearView.Model.Networks
         {
             using (m_lockFactory.WriteLock())
             {
-                // Returns before touching the indices, so calling with the same node and a
-                // different address leaves ActiveNetworkIndex and ActiveNodeIndex unchanged.
-                if (ReferenceEquals(m_activeNode, node)) return;
+                // Calling with the same non-null node and a different address only moves
+                // ActiveNetworkIndex and ActiveNodeIndex to that address.
+                if (ReferenceEquals(m_activeNode, node))
+                {
+                    if (node != null)
+                    {
+                        ActiveNetworkIndex = addr.Network;
+                        ActiveNodeIndex = addr.Node;
+                    }
+                    return;
+                }
 
                 ActiveNodeRemoveHandlers();
 
@@ -676,7 +688,7 @@ namespace Syraren.Applications.ClearView.Model.Networks
         /// <summary>
         /// Opens a five-second window in which default selection is suppressed and, when nodes are
         /// expected, ExpectedNodeOnlineHandler follows NetworkChanged. A background task closes the
-        /// window through ExpectedNodeHandlerCleanup however it ended.
+        /// window through ExpectedNodeHandlerCleanup however it ended, unless a later call opened a new one.
         /// </summary>
         public void ExpectedNodesSet(int numberOfNodesExpected, NodeAddress activeAddr = null)
         {
@@ -688,10 +700,14 @@ namespace Syraren.Applications.ClearView.Model.Networks
             {
                 NetworkChanged.AddHandler(ExpectedNodeOnlineHandler);
             }
+            int window = Interlocked.Increment(ref m_expectedWindow);
             Task.Run(() =>
             {
                 Thread.Sleep(5000);
-                ExpectedNodeHandlerCleanup();
+                lock (m_lock)
+                {
+                    if (window == m_expectedWindow) ExpectedNodeHandlerCleanup();
+                }
             });
         }
 
@@ -727,7 +743,7 @@ namespace Syraren.Applications.ClearView.Model.Networks
                 if (TryFindNode(m_expectedNodeAddr, out INode newNode))
                 {
                     ActiveNodeSet(m_expectedNodeAddr, newNode);
-                    m_expectedNodeAddr = null;
+                    if (m_expectedNodes == 0) m_expectedNodeAddr = null;
                 }
             }
             else if (m_expectedNodeAddr == null)
