@@ -134,9 +134,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Brakes
                             switch (brakeControl)
                             {
                                 case _BrakeControls.OutputOn: digOut[2] |= 0x01; break;
-                                // The AND with 0x0E clears bit 0 and keeps bits 1 to 3. For
+                                // The AND with 0xFE clears bit 0 and keeps bits 1 to 7. For
                                 // example, 0x03 becomes 0x02.
-                                case _BrakeControls.OutputOff: digOut[2] &= 0x0E; break;
+                                case _BrakeControls.OutputOff: digOut[2] &= 0xFE; break;
                             }
                             break;
 
@@ -160,9 +160,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Brakes
 
                                 case _BrakeControls.Disengage:
                                     m_autoBrakeField.ValueSetRequest(0U);
-                                    // The AND with 0x0D clears bit 1 and keeps bits 0, 2 and 3.
+                                    // The AND with 0xFD clears bit 1 and keeps bits 0 and 2 to 7.
                                     // For example, 0x03 becomes 0x01.
-                                    digOut[2] &= 0x0D;
+                                    digOut[2] &= 0xFD;
                                     break;
                             }
                             break;
