@@ -57,7 +57,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         /// <inheritdoc />
         public void Execute(double distance)
         {
-            if (m_disposed)
+            if (!CanExecute())
             {
                 return;
             }
