@@ -49,7 +49,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         /// <inheritdoc />
         public void Execute()
         {
-            if (m_disposed)
+            if (!CanExecute())
                 return;
 
             m_cliStatus.AlertsClear();
