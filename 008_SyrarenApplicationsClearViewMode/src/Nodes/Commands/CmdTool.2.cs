@@ -71,6 +71,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
                         responseString.AppendFormat("{0:X2} ", b);
                     }
                     OnResponse(responseString.ToString());
+                    OnExecuted();
                 }
                 else
                 {
