@@ -48,7 +48,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         /// <inheritdoc />
         public void Execute()
         {
-            if (m_disposed)
+            if (!CanExecute())
                 return;
 
             m_cliNode.AlertLogClear();
