@@ -175,6 +175,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
                 {
                     // Remove handlers
                     Field.WriteAccessChanged.RemoveHandler(ParamField_WriteAccessChanged);
+                    m_access?.AccessLevelChanged.RemoveHandler(ParamField_WriteAccessChanged);
 
                     // Dispose of events
                     m_canExecuteChanged.Dispose();
