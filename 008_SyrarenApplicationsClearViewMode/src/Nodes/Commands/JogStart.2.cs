@@ -106,7 +106,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
 		public void Execute(int jogMultiplier)
 		{
-			if (m_disposed) return;
+			if (!CanExecute()) return;
 
 			// Ensure we're in sim mode 0, if we have that field
 			m_simOpMode?.ValueSetRequest((uint)0);
