@@ -61,7 +61,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
         public void Dispose()
         {
+            if (m_disposed)
+                return;
             m_disposed = true;
+            m_accessLevel.AccessLevelChanged.RemoveHandler(NodeAccessLevel_AccessLevelChanged);
         }
 
         public void Execute()
