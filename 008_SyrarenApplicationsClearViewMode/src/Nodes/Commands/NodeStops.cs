@@ -45,11 +45,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
         [Description("Disable - Ramp")]
         [Obsolete]
-        DisableRamp = 128,
+        DisableRamp = 129,
 
         [Description("Disable - Ramped at\nDecel Limit")]
         [Obsolete]
-        DisableRampAtDecel = 128,
+        DisableRampAtDecel = 132,
 
         [Description("EStop - Disable Ramp")]
         [Obsolete]
