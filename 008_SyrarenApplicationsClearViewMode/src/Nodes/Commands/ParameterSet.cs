@@ -179,6 +179,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
                     // Dispose state (managed) objects.
                     Parameter?.WriteAccessChanged.RemoveHandler(ParamField_WriteAccessChanged);
                     BitField?.WriteAccessChanged.RemoveHandler(ParamField_WriteAccessChanged);
+                    m_access?.AccessLevelChanged.RemoveHandler(ParamField_WriteAccessChanged);
                     m_canExecuteChanged.Dispose();
                     m_executed.Dispose();
                 }
