@@ -67,7 +67,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
         public void Execute(int distance)
         {
-            if (m_disposed)
+            if (!CanExecute())
                 return;
 
             m_simpleMotion.RelativePositionMoveRequest(distance, false, false, false);
