@@ -119,6 +119,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT {
 
 			IEnumerable<cliIParamInfo> cliParamInfoIter = node.Info.Ex.ParamInfo;
 			uint nEcParamCount = node.Info.Ex.GetEtherCatParamCount();   // Number of Ethercat parameters to attempt to retrieve.
+			long lastAddedIndex = -1;
 
 			// Retrieve all of the Ethercat parameters from the node.
 			for (uint iEc = 0; iEc < nEcParamCount; iEc++) {
@@ -149,7 +150,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT {
 
 				cliNodeAccessLevel? nodeAccessLevelParent = null;
 				if (cliEtParm.Subindex != 0) {
-					parentDesc = parameters[parameters.Count - 1].ParentDesc;
+					if (lastAddedIndex == cliEtParm.Index)
+						parentDesc = parameters[parameters.Count - 1].ParentDesc;
 				} else if ((cliEtParm.Index & 0xF000) == 0x2000) {
 					nodeAccessLevelParent = cliParamInfoIter.FirstOrDefault(x => x.ParamNum == (cliEtParm.Index & 0xFFF))?.WriteAccessLevel;
 				}
@@ -168,6 +170,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT {
 				} else {
 					parameters.Add(CreateParamDouble(cliEtParm, writeAccess, humanReadableName, parentDesc, unit));
 				}
+				lastAddedIndex = cliEtParm.Index;
 			}
 
 			return parameters;
