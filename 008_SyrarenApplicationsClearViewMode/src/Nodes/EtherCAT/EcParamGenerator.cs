@@ -114,8 +114,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT
 				// Reads subindexes 2 and 3 of 0x1018 and adds a "#x" prefix so the text can be
 				// compared with the ProductCode and RevisionNo attributes as they are written in
 				// the XML.
-				productCode = "#x" + node.Info.Ex.GetEtherCatParamValue((ushort)0x1018, (byte)2).ToString();
-				revNumber = "#x" + node.Info.Ex.GetEtherCatParamValue((ushort)0x1018, (byte)3).ToString();
+				productCode = "#x" + Convert.ToUInt64(node.Info.Ex.GetEtherCatParamValue((ushort)0x1018, (byte)2), CultureInfo.InvariantCulture).ToString("X", CultureInfo.InvariantCulture);
+				revNumber = "#x" + Convert.ToUInt64(node.Info.Ex.GetEtherCatParamValue((ushort)0x1018, (byte)3), CultureInfo.InvariantCulture).ToString("X", CultureInfo.InvariantCulture);
 			}
 			catch (Exception e)
 			{
