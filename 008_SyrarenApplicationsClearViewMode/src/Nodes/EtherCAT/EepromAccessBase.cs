@@ -73,6 +73,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT
 
 					m_canExecuteChanged.Dispose();
 					m_executed.Dispose();
+					m_executing.Dispose();
 				}
 				m_disposed = true;
 			}
