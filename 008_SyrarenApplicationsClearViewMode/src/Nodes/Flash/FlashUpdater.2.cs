@@ -99,7 +99,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash {
 			CliSystemManager.Instance.EnterFlashMode();
 
 			#region Flash Utility
-			var p = new Process();
+			var succeeded = false;
+			using (var p = new Process()) {
 
 			//Redirect the output stream of the child process
 			p.EnableRaisingEvents = true;
@@ -107,7 +108,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash {
 			p.ErrorDataReceived += Flash_ErrorDataReceived;
 			p.Exited += Flash_Exited;
 			p.StartInfo.FileName = flashUtilPath;
-			p.StartInfo.Arguments = $"-t 1 -q -a \"{imageLocation}\" -p {networkNames[nodeAddress.Network]} -v {extraFlags}";
+			p.StartInfo.Arguments = $"-t 1 -q -a \"{imageLocation}\" -p {network.Name} -v {extraFlags}";
 
 			p.StartInfo.UseShellExecute = false;
 			p.StartInfo.RedirectStandardOutput = true;
@@ -119,7 +120,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash {
 			p.BeginOutputReadLine();
 			p.BeginErrorReadLine();
 
-			p.WaitForExit((int)TimeSpan.FromMinutes(5).TotalMilliseconds);
+			succeeded = p.WaitForExit((int)TimeSpan.FromMinutes(5).TotalMilliseconds);
+			if (!succeeded) {
+				p.Kill();
+				p.WaitForExit();
+			} else
+				succeeded = p.ExitCode == 0;
+			}
 			#endregion
 
 			OnProgress("Exiting flash mode");
@@ -131,6 +138,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash {
 			networkTree[nodeAddress.Network].KeepAlivePolling = true;
 			OnProgress(null, RESUME_POLLING_PERCENT);
 			networkPoller.Restart();
+
+			if (!succeeded) {
+				OnProgress("Flashing...", didFail: true);
+				throw new InvalidOperationException("Flash Failed");
+			}
 		}
 
 		private void Flash_Exited(object sender, EventArgs e) {
