@@ -179,7 +179,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
         private void Config_ValueChanged(object sender, ValueChangedEventArgs<uint> args)
         {
             // Maps the raw selector value carried by the event instead of reading the field again.
-            var config = m_configValueMap[args.NewValue];
+            IoPointConfig config;
+            try
+            {
+                config = m_configValueMap[args.NewValue];
+            }
+            catch (Exception)
+            {
+                // An unmapped raw value falls back to Brake, as in the Config getter.
+                config = IoPointConfig.Brake;
+            }
 
             // Repeated notices of the same mode do nothing, so handlers are never attached twice.
             if (!config.Equals(m_lastConfig))
@@ -199,10 +208,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                 m_supportingParamWriteAccessChanged.Invoke(this, new EventArgs());
 
                 // Set the last configuration
+                var previousConfig = m_lastConfig;
                 m_lastConfig = config;
 
                 // Update the configuration
-                m_configChanged.Invoke(sender, new ValueChangedEventArgs<IoPointConfig>(config, IoPointConfig.Brake));
+                m_configChanged.Invoke(sender, new ValueChangedEventArgs<IoPointConfig>(config, previousConfig));
             }
         }
 
@@ -510,7 +520,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                 m_valueParams[config].WriteAccessChanged.AddHandler(ValueWriteAccess_ValueChanged);
 
                 // Initialize the value
-                m_valueChanged.Invoke(this, new ValueChangedEventArgs<uint>(BitConverter.ToUInt32(m_valueParams[config].ValueRaw)));
+                m_valueChanged.Invoke(this, new ValueChangedEventArgs<uint>(m_valueParams[config] is IParameter<double> doubleParam ? (uint)doubleParam.Value : BitConverter.ToUInt32(m_valueParams[config].ValueRaw)));
             }
             else if (m_valueFields?.ContainsKey(config) ?? false)
             {
@@ -528,7 +538,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                 m_filterParams[config].WriteAccessChanged.AddHandler(SupportingParamWriteAccess_ValueChanged);
 
                 // Initialize the value
-                m_valueChanged.Invoke(this, new ValueChangedEventArgs<uint>((uint)m_filterParams[config].Value));
+                m_supportingParamChanged.Invoke(this, new ValueChangedEventArgs<uint>((uint)Math.Round(m_filterParams[config].Value, 0, MidpointRounding.AwayFromZero)));
             }
 
             // Add event handlers to the PWM frequency registers
@@ -538,7 +548,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
                 m_pwmFreqFields[config].WriteAccessChanged.AddHandler(SupportingParamWriteAccess_ValueChanged);
 
                 // Initialize the value
-                m_valueChanged.Invoke(this, new ValueChangedEventArgs<uint>(m_pwmFreqFields[config].Value));
+                m_supportingParamChanged.Invoke(this, new ValueChangedEventArgs<uint>(m_pwmFreqFields[config].Value));
             }
 
             // Add event handlers to the overload registers
