@@ -113,11 +113,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
 
         /// <summary>
         /// Converts the raw bytes to uint. When the bytes are null it reports the current
-        /// supporting parameter value instead, and the old value is always passed as 0.
+        /// point value instead, and the old value is always passed as 0.
         /// </summary>
         protected void ValueParam_ValueChanged(object sender, ValueChangedEventArgs<byte[]> args)
         {
-            var newVal = args.NewValue == null ? SupportingParam : TConverter.GetAsT<uint>(args.NewValue);
+            var newVal = args.NewValue == null ? Value : TConverter.GetAsT<uint>(args.NewValue);
             var oldVal = 0U;
             m_valueChanged.Invoke(sender, new ValueChangedEventArgs<uint>(newVal, oldVal));
         }
