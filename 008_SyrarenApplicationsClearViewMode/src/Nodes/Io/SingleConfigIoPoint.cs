@@ -18,10 +18,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
         private readonly Action<uint>? m_valueValidation;
 
         /// <summary>
-        /// Only the value field's write access is checked here; the supporting parameter does not
-        /// enter this result.
+        /// The value field's write access is checked here, and the supporting parameter's write access
+        /// also enters this result when one is present.
         /// </summary>
-        public override bool ValueWriteAccess => m_isField && m_valueField != null && m_valueField.WriteAccess;
+        public override bool ValueWriteAccess => m_isField && m_valueField != null && m_valueField.WriteAccess
+            && (m_supportingParam == null || m_supportingParam.WriteAccess);
 
         /// <summary>
         /// IO Point constructor that accepts an field value and an optional supporting parameter whose
