@@ -32,6 +32,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 		private readonly IList<(IParameter<int> Param, IWeakEvent<ValueChangedEventArgs<int>>.EventHandler Handler)> m_hookedIntParamEvents = new List<(IParameter<int> Param, IWeakEvent<ValueChangedEventArgs<int>>.EventHandler Handler)>();
 		private readonly IList<(IParameter<double> Param, IWeakEvent<ValueChangedEventArgs<double>>.EventHandler Handler)> m_hookedDoubleParamEvents = new List<(IParameter<double> Param, IWeakEvent<ValueChangedEventArgs<double>>.EventHandler Handler)>();
 		private readonly IList<(IParamField Field, IWeakEvent<ValueChangedEventArgs<uint>>.EventHandler Handler)> m_hookedFieldEvents = new List<(IParamField Field, IWeakEvent<ValueChangedEventArgs<uint>>.EventHandler Handler)>();
+		private readonly IList<Action> m_ecUnhookActions = new List<Action>();
 		private readonly IParameter<string>? m_motorFilename;
 		private const string FirmwareNameFallback = "UNKNOWN";
 		private const uint MN_PART_NUM_SIZE = 25u;
@@ -339,6 +340,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 			{
 				hookedEvent.Field.ValueChanged.RemoveHandler(hookedEvent.Handler);
 			}
+
+			foreach (var unhook in m_ecUnhookActions)
+			{
+				unhook();
+			}
 		}
 
 		public void ConfigurationSave(string filePath)
@@ -411,6 +417,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 					if (HardwarePlatform == cliMNOptionReg._hwPlatforms.EtherCat && this.TryGetParam(0x6080, 0x00, out IEcParameter<double>? ecVelMax))
 					{
 						ecVelMax.ValueChanged.AddHandler(UpdateVelParams_ValueChanged);
+						m_ecUnhookActions.Add(() => ecVelMax.ValueChanged.RemoveHandler(UpdateVelParams_ValueChanged));
 					}
 				}
 
