@@ -282,9 +282,9 @@ namespace sFndCLIWrapper
 			// status word of 0x36 gives 1 and 3.
 			m_appAccess = (Enum)(cliNodeAccessLevel)(*(uint*)netStatus >> 2 & 3);
 			m_diagAccess = (Enum)(cliNodeAccessLevel)(*(uint*)netStatus >> 4 & 3);
-			// Shifting left then arithmetically right by 30 sign-extends bits 0–1, so 0x36, whose
-			// low bits are 10, yields -2 rather than 2.
-			m_networkSource = (Enum)(cliNodeNetSource)((*(int*)netStatus << 30) >> 30);
+			// Bits 0–1 give the network source, read unsigned, so 0x36, whose low bits are 10,
+			// yields 2.
+			m_networkSource = (Enum)(cliNodeNetSource)((*(uint*)netStatus << 30) >> 30);
 			m_disposeLock = new object();
 		}
 
