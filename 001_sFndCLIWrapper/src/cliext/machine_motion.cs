@@ -1074,7 +1074,7 @@ namespace sFndCLIWrapper
         ResetShutdownRisk = 2048,
         MicroLoopCfg = 4096,
         Tune = 8192,
-        VolatileRealTime = 3,
+        VolatileRealTime = 10,
         ReadOnlyRealTime = 9,
         ReadOnlyRealTimeClear = 25,
         ReadWriteRealTime = 8,
