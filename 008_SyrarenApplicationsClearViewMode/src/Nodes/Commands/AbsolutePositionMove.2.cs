@@ -60,7 +60,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         /// <inheritdoc />
         public void Execute(int position)
         {
-            if (m_disposed)
+            if (!CanExecute())
             {
                 return;
             }
