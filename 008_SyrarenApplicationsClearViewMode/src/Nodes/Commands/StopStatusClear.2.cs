@@ -59,7 +59,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         /// <inheritdoc/>
         public void Execute()
         {
-            if (m_disposed)
+            if (!CanExecute())
             {
                 return;
             }
