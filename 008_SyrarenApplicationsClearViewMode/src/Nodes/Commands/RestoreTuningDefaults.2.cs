@@ -61,7 +61,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 
         public void Execute()
         {
-            if (m_disposed)
+            if (!CanExecute())
                 return;
 
             m_cliNode.RestoreTuningDefaults();
