@@ -68,7 +68,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         }
         public void Execute()
         {
-            if (m_disposed || m_disableDelay == null)
+            if (!CanExecute() || m_disableDelay == null)
                 return;
 
             m_cliNode.Status.RT.Refresh();
