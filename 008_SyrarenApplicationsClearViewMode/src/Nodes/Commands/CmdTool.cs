@@ -88,9 +88,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 					{
 						sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0:X2} ", b);
 					}
-					// This method never raises Executed; ResponseReceived is the only report of
-					// the outcome.
 					this.OnResponse(sb.ToString());
+					this.OnExecuted();
 				}
 				else
 				{
