@@ -307,10 +307,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT
 				sFndCLIWrapper.cliNodeAccessLevel? subParamWriteAccessLevel = null;
 				if (parameter.Subindex != 0)
 				{
-					// Takes the parent description from the previously added parameter, so the
-					// node must list each object's subindex 0 before its other subindexes, and the
-					// first parameter must have subindex 0.
-					parentDesc = ecParams[^1].ParentDesc;
+					// Takes the parent description from the previously added parameter when it
+					// belongs to the same object; otherwise it stays null.
+					if (ecParams.Count > 0 && ecParams[^1].Index == parameter.Index)
+						parentDesc = ecParams[^1].ParentDesc;
 				}
 				else if(((uint)parameter.Index & 0xF000) == 0x2000)
 					subParamWriteAccessLevel = accessLevels.FirstOrDefault(x => x.ParamNum == ((uint)parameter.Index & 0x0FFF))?.WriteAccessLevel;
