@@ -112,12 +112,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
         public IWeakEvent<ValueChangedEventArgs<uint>> ValueChanged => m_valueChanged;
 
         /// <summary>
-        /// Converts the raw bytes to uint. When the bytes are null it reports the current
-        /// point value instead, and the old value is always passed as 0.
+        /// Converts the raw bytes to uint, truncating a double parameter's value. When the bytes
+        /// are null it reports the current point value instead, and the old value is always
+        /// passed as 0.
         /// </summary>
         protected void ValueParam_ValueChanged(object sender, ValueChangedEventArgs<byte[]> args)
         {
-            var newVal = args.NewValue == null ? Value : TConverter.GetAsT<uint>(args.NewValue);
+            var newVal = args.NewValue == null ? Value
+                : sender is IParameter<double> ? (uint)TConverter.GetAsT<double>(args.NewValue) : TConverter.GetAsT<uint>(args.NewValue);
             var oldVal = 0U;
             m_valueChanged.Invoke(sender, new ValueChangedEventArgs<uint>(newVal, oldVal));
         }
