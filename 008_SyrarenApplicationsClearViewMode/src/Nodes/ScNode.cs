@@ -229,10 +229,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         && ecNode.TryGetParam(EC_MAX_MOTOR_SPEED_INDEX, 0, out IParameter<double>? cycleTime))
                     {
                         cycleTime.ValueChanged.AddHandler(UpdateVelParams_ValueChanged);
+                        m_hookedParams.Add((cycleTime, UpdateVelParams_ValueChanged));
                     }
                     else if (this is IIpNativeNode && this.TryGetParam((ParameterKeys)ParameterKeys.CYCLETIME, out cycleTime))
                     {
                         cycleTime.ValueChanged.AddHandler(UpdateVelParams_ValueChanged);
+                        m_hookedParams.Add((cycleTime, UpdateVelParams_ValueChanged));
                     }
                 }
                 // The distance limits and the in-range window both need COUNTS_PER_REV as well as
