@@ -34,6 +34,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 		public void Dispose()
 		{
 			m_disposed = true;
+			m_accessLevel.AccessLevelChanged.RemoveHandler(NodeAccessLevel_AccessLevelChanged);
 		}
 
 		public void Execute()
