@@ -37,6 +37,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 		public void Dispose()
 		{
 			m_disposed = true;
+			m_field.WriteAccessChanged.RemoveHandler(ParamField_WriteAccessChanged);
 		}
 
 		/// <inheritdoc />
