@@ -274,7 +274,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
                     throw new FileNotFoundException("Could not locate Serial Flash Programmer.");
                 }
             }
-            var flashProcess = new Process();
+            using var flashProcess = new Process();
             // Without EnableRaisingEvents, Exited would not fire, and nothing here would complete
             // the task with false when the tool ends on its own.
             flashProcess.EnableRaisingEvents = true;
@@ -359,7 +359,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             OnProgress("Entering flash mode");
             CliSystemManager.Instance.EnterFlashMode();
 
-            var flashProcess = new Process();
+            using var flashProcess = new Process();
             flashProcess.EnableRaisingEvents = true;
             flashProcess.OutputDataReceived += Flash_OutputDataReceived;
             flashProcess.ErrorDataReceived += Flash_ErrorDataReceived;
@@ -378,11 +378,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             flashProcess.Start();
             flashProcess.BeginOutputReadLine();
             flashProcess.BeginErrorReadLine();
-            // Blocks up to 300000 ms (five minutes). On timeout it only logs and carries on to
-            // leave flash mode.
+            // Blocks up to 300000 ms (five minutes). On timeout it logs, stops the tool and carries
+            // on to leave flash mode.
             if (!flashProcess.WaitForExit(300000))
             {
                 TekLogger.LogError("Timed out waiting for flash to complete");
+                flashProcess.Kill();
             }
 
             // Detaching the handlers means later output from this process raises no more progress
@@ -418,7 +419,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             OnProgress("Entering flash mode");
             CliSystemManager.Instance.EnterFlashMode();
 
-            var flashProcess = new Process();
+            using var flashProcess = new Process();
             flashProcess.EnableRaisingEvents = true;
             flashProcess.OutputDataReceived += Flash_OutputDataReceived;
             flashProcess.ErrorDataReceived += Flash_ErrorDataReceived;
@@ -439,6 +440,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             if (!flashProcess.WaitForExit(45000))
             {
                 TekLogger.LogError("Timed out waiting for flash to complete");
+                flashProcess.Kill();
             }
 
             flashProcess.OutputDataReceived -= Flash_OutputDataReceived;
@@ -472,7 +474,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             OnProgress("Entering flash mode");
             CliSystemManager.Instance.EnterFlashMode();
 
-            var flashProcess = new Process();
+            using var flashProcess = new Process();
             flashProcess.EnableRaisingEvents = true;
             flashProcess.OutputDataReceived += Flash_OutputDataReceived;
             flashProcess.ErrorDataReceived += Flash_ErrorDataReceived;
@@ -491,6 +493,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             if (!flashProcess.WaitForExit(300000))
             {
                 TekLogger.LogError("Timed out waiting for flash to complete");
+                flashProcess.Kill();
             }
 
             flashProcess.OutputDataReceived -= Flash_OutputDataReceived;
