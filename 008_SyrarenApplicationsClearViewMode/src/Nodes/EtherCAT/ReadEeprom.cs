@@ -49,6 +49,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT
 			m_response.Invoke(this, value);
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				m_response.Dispose();
+			base.Dispose(disposing);
+		}
+
 		#region INodeCommand<object> implementation
 		public void Execute(object input) {
 			throw new NotSupportedException();
