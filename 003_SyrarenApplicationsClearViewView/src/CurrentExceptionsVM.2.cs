@@ -171,7 +171,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
         private void HideTorqueSat(object sender, EventArgs args)
         {
-            TorqueSatVisible = false;
+            if (!TorqueSatActive)
+                TorqueSatVisible = false;
             UpdateDetailedExceptionsAlert();
         }
         #endregion
@@ -209,7 +210,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
         private void HideVoltSat(object sender, EventArgs args)
         {
-            VoltSatVisible = false;
+            if (!VoltSatActive)
+                VoltSatVisible = false;
             UpdateDetailedExceptionsAlert();
         }
         #endregion
@@ -248,7 +250,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
         private void HideHighTemp(object sender, EventArgs args)
         {
-            HighTempVisible = false;
+            if (!HighTempActive)
+                HighTempVisible = false;
             UpdateDetailedExceptionsAlert();
         }
         #endregion
@@ -286,7 +289,8 @@ namespace Syraren.Applications.ClearView.ViewModel
         }
         private void HideOverSpeed(object sender, EventArgs args)
         {
-            OverSpeedVisible = false;
+            if (!OverSpeedActive)
+                OverSpeedVisible = false;
             UpdateDetailedExceptionsAlert();
         }
 
