@@ -322,8 +322,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 								// Watchdog is set (1). Set the Clear Watchdog bit in Set Flags.
 								var accessLevel = node.NodeAccessLevel.Current;
 								node.NodeAccessLevel.RequestSetDiagnosticAccessLevel( cliNodeAccessLevel.FULL );
-								prStatus?.ValueSetRequest( new byte[] { 32 } );
-								node.NodeAccessLevel.RequestSetDiagnosticAccessLevel( accessLevel );
+								try
+								{
+									prStatus?.ValueSetRequest( new byte[] { 32 } );
+								}
+								finally
+								{
+									node.NodeAccessLevel.RequestSetDiagnosticAccessLevel( accessLevel );
+								}
 							}
 							else
 							{
