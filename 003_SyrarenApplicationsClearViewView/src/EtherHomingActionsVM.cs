@@ -635,6 +635,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_ogOpMode = (EcOperatingMode)m_opMode.Value;
                     // Attached before any write, so the end of this run is observed; the handler
                     // removes itself once HomingActive reads false.
+                    HomingActive.ValueChanged.RemoveHandler(HomingActive_ValueChanged);
                     HomingActive.ValueChanged.AddHandler(HomingActive_ValueChanged);
                     // The mode is written before the bit pulse, so the drive is already in homing
                     // mode when the rising edge arrives.
