@@ -516,8 +516,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 		private bool m_fwTooOld;
 		private bool m_fwTooNew;
 		/// <summary>
-		/// Starts true and is only updated when a check finds the version in range, so otherwise it
-		/// keeps its earlier value.
+		/// Reset to true for each node checked and only cleared when a check finds the version in
+		/// range but not the newest.
 		/// </summary>
 		private bool m_fwUpToDate = true;
 		private bool m_hwRevInvalid;
@@ -540,16 +540,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 		public void NetworkTree_ActiveNodeChanged( object? sender, EventArgs e )
 		{
-			// The node is read from the singleton's tree, not from the tree passed to the
-			// constructor.
-			var node = ClearView.Instance.NetworkTree.ActiveNode;
+			var node = m_networkTree.ActiveNode;
 			CheckFirmware( node );
 		}
 
 		/// <summary>
-		/// A null node clears both range flags and sets the no-node message. Otherwise the check
-		/// only runs when the FW_VERSIONS parameter exists and implements IFirmwareVersionParam.
-		/// Node types not listed hit default, keep their earlier flags and still get a message. A
+		/// A null node clears both range flags and sets the no-node message. Otherwise the flags
+		/// are reset, and the check only runs when the FW_VERSIONS parameter exists and implements
+		/// IFirmwareVersionParam. Node types not listed hit default and still get a message. A
 		/// message is written whenever the check runs, even for an in-range version, so FwValid,
 		/// not Message, tells whether there is a problem.
 		/// </summary>
@@ -557,6 +555,10 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			if ( node is object )
 			{
+				FwTooNew = false;
+				FwTooOld = false;
+				FwUpToDate = true;
+				HwRevInvalid = false;
 				if ( node.TryGetParamBase( ParameterKeys.FirmwareVersion, out IParameterBase p ) )
 				{
 					if ( p is IFirmwareVersionParam fwVersionParam )
@@ -631,8 +633,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 		}
 
 		/// <summary>
-		/// Only the IP sync node type runs this check, so for other types HwRevInvalid keeps its
-		/// earlier value.
+		/// Only the IP sync node type runs this check; for other types HwRevInvalid stays as
+		/// CheckFirmware reset it.
 		/// </summary>
 		private void CheckHwRev( INode? node )
 		{
