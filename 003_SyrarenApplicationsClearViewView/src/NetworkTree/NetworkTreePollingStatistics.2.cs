@@ -26,6 +26,12 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
         {
             if (IsDisposed) { return; }
 
+            if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
+            {
+                System.Windows.Application.Current.Dispatcher.Invoke(CreatePollers);
+                return;
+            }
+
             lock (m_createLock)
             {
                 ClearPollers();
