@@ -366,15 +366,17 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 			// Get type converter for the wanted type.
 			var cast = TypeDescriptor.GetConverter(typeof(T));
 
-			// If invalid conversion, return null
-			if(cast?.IsValid(value) != true)
+			// Parsed in the current culture, the one the value is shown in; text the converter
+			// rejects returns false. The parsed number is still in the units the user sees.
+			T tVal;
+			try
+			{
+				tVal = (T)cast.ConvertFromString(value);
+			}
+			catch(Exception)
 			{
 				return false;
 			}
-
-			// IsValid has already passed, so the string can be converted. The parsed number is
-			// still in the units the user sees.
-			T tVal = (T)cast.ConvertFromString(value);
 			
 			// Convert from application units to parameter units, if Application.
 			if(ParamViewMode == ParamViewMode.Application)
