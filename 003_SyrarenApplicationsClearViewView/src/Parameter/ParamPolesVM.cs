@@ -72,11 +72,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
         {
           bool parseSucceeded = false;
 
-          TypeConverter converter = TypeDescriptor.GetConverter(typeof(double));
-          if ((converter != null) && converter.IsValid(value))
+          // Parsed in the current culture, the one the value is shown in.
+          if (double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out double setRequestDouble))
           {
-            double setRequestDouble = (double)converter.ConvertFromString(value);
-
             // convert the step angle to poles
             if (m_motorType.ValueUInt == 1) // StepAngle = 1
             {
@@ -199,10 +197,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
         {
           bool parseSucceeded = false;
           string validVal = "N/A";
-          TypeConverter converter = TypeDescriptor.GetConverter(typeof(double));
-          if ((converter != null) && converter.IsValid(value))
+          // Parsed in the current culture, the one the value is shown in.
+          if (double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out double valueDouble))
           {
-            double valueDouble = (double)converter.ConvertFromString(value);
             if (m_motorType.ValueUInt == 1)  // StepAngle = 1
             {
               if (valueDouble == 0)
