@@ -776,6 +776,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 		{
 			if (m_swScope.TriggerLevel != null)
 			{
+				TriggerLevel?.Dispose();
 				TriggerLevel = m_paramVmFactory.TryCreate(m_node, m_swScope.TriggerLevel).vm;
 
 				if (m_monVar1 != null)
