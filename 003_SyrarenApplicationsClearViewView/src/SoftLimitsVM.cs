@@ -130,14 +130,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// enabled.
 			get => ((m_limitModeShadow?.ValueUInt ?? SOFT_LIMITS_MASK)
 				   & SOFT_LIMITS_MASK) != 0;
-			set => m_limitModeShadow.ValueUInt ^= SOFT_LIMITS_MASK;
+			set => m_limitModeShadow.ValueUInt = value ? m_limitModeShadow.ValueUInt | SOFT_LIMITS_MASK : m_limitModeShadow.ValueUInt & ~SOFT_LIMITS_MASK;
 		}
 
 		public bool EnableSoftLimits
 		{
 			get => ((m_limitMode?.ValueUInt ?? SOFT_LIMITS_MASK)
 				   & SOFT_LIMITS_MASK) != 0;
-			set => m_limitMode.ValueUInt ^= SOFT_LIMITS_MASK;
+			set => m_limitMode.ValueUInt = value ? m_limitMode.ValueUInt | SOFT_LIMITS_MASK : m_limitMode.ValueUInt & ~SOFT_LIMITS_MASK;
 		}
 
 		private void LimitMode_ValueChanged(object sender, EventArgs e)
