@@ -40,6 +40,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
       if (!bSuccess || ke == null || iMax == null)
       {
+        torqueVM?.Dispose();
+        atTorqueLimitVM?.Dispose();
         throw new Exception();
       }
       m_keParam = ke;
