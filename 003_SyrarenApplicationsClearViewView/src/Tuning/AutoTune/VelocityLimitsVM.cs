@@ -45,6 +45,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
          // pattern also binds autoTuner for use below.
          if (!isSuccess || !(node.AutoTuner is {} autoTuner))
          {
+            maxVelocity.Dispose();
             throw new InvalidOperationException(
             "Error initializing AutoTune - VelocityLimitsVM: AutoTuner, Parameter, or Field missing.");
          }
