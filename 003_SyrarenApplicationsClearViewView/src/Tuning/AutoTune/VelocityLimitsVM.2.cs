@@ -26,6 +26,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
       MaxVelocity.FormatString = "{0:N1}";
       if (!bSuccess)
       {
+        velocityVM.Dispose();
         throw new Exception();
       }
       m_atMaxVel?.ValueSetRequest(node.AutoTuner.DefaultMaxSpeed());
