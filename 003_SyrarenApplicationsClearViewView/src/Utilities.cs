@@ -478,10 +478,13 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// Each read projects the shared log into a new list, so changes to the returned list don't
 		/// affect the log. Only ClearMessages empties the log itself.
 		/// </summary>
-		public static List<(string Text, DateTime Timestamp, bool IsError)> Messages { get => MessageWindowLogger.Messages.Select( ( m ) => ( m.Text, m.Timestamp, m.IsError ) ).ToList(); }
+		public static List<(string Text, DateTime Timestamp, bool IsError)> Messages { get { lock ( MessageWindowLogger.MessageLock ) { return MessageWindowLogger.Messages.Select( ( m ) => ( m.Text, m.Timestamp, m.IsError ) ).ToList(); } } }
 		public static void ClearMessages()
 		{
-			MessageWindowLogger.Messages.Clear();
+			lock ( MessageWindowLogger.MessageLock )
+			{
+				MessageWindowLogger.Messages.Clear();
+			}
 		}
 
 		protected virtual void Dispose( bool disposing )

@@ -35,10 +35,10 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         private static readonly WeakEvent<NewMessageEventArgs> NewMessage = new WeakEvent<NewMessageEventArgs>();
         private static readonly WeakEvent<NewDriveMessageEventArgs> NewDriveMessage = new WeakEvent<NewDriveMessageEventArgs>();
         /// <summary>
-        /// Guards the Add to Messages, which several threads can log into, for example the
-        /// background task started by ResetNetworkWarm.
+        /// Guards Messages, which several threads can log into, for example the background task
+        /// started by ResetNetworkWarm.
         /// </summary>
-        private static readonly object MessageLock = new object();
+        public static readonly object MessageLock = new object();
         /// <summary>
         /// Gets the messages.
         /// </summary>
