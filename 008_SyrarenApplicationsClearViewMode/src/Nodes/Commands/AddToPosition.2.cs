@@ -12,13 +12,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         private bool m_disposed;
         private readonly WeakEvent<EventArgs> m_canExecuteChanged = new WeakEvent<EventArgs>();
         private readonly WeakEvent<EventArgs> m_executed = new WeakEvent<EventArgs>();
+        private readonly IWeakEvent<EventArgs>.EventHandler m_accessLevelChangedHandler;
 
         public AddToPosition(ISimpleMotion simpleMotion, INodeAccessLevel accessLevel)
         {
             m_simpleMotion = simpleMotion;
             m_nodeAccessLevel = accessLevel;
 
-            m_nodeAccessLevel.AccessLevelChanged.AddHandler((s, e) => OnCanExecuteChanged());
+            m_accessLevelChangedHandler = (s, e) => OnCanExecuteChanged();
+            m_nodeAccessLevel.AccessLevelChanged.AddHandler(m_accessLevelChangedHandler);
         }
 
         #region Implementation of INodeCommand<in double>
@@ -44,6 +46,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         public void Dispose()
         {
             m_disposed = true;
+            m_nodeAccessLevel.AccessLevelChanged.RemoveHandler(m_accessLevelChangedHandler);
         }
 
         #region Implementation of INodeCommand
