@@ -20,6 +20,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         private readonly WeakEvent<EventArgs>						    m_executed					= new WeakEvent<EventArgs>();
 
         private bool                                                    m_disposed;
+        private readonly IWeakEvent<EventArgs>.EventHandler             m_accessLevelChangedHandler;
 
         //------------------------------------------------------------------------
         // Constructors
@@ -31,7 +32,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             paramCollection.TryGetParamBase(ParameterKeys.PersonalityWasModified, out m_nvModified);
             m_accessLevel                       = accessLevel;
 
-            m_accessLevel.AccessLevelChanged.AddHandler((s, e) => OnCanExecuteChanged());
+            m_accessLevelChangedHandler         = (s, e) => OnCanExecuteChanged();
+            m_accessLevel.AccessLevelChanged.AddHandler(m_accessLevelChangedHandler);
         }
 
         //------------------------------------------------------------------------
@@ -65,6 +67,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         public void Dispose()
         {
             m_disposed = true;
+            m_accessLevel.AccessLevelChanged.RemoveHandler(m_accessLevelChangedHandler);
         }
         public void Execute()
         {
