@@ -17,6 +17,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         private readonly cliIMotion m_cliMotion;
         private readonly INodeAccessLevel m_accessLevel;
         private bool m_disposed;
+        private readonly IWeakEvent<EventArgs>.EventHandler m_accessLevelChangedHandler;
 
         #region Constructor
         internal StopStatusClear(cliIMotion iCliMotion, INodeAccessLevel accessLevel)
@@ -24,7 +25,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             m_cliMotion = iCliMotion;
             m_accessLevel = accessLevel;
 
-            m_accessLevel.AccessLevelChanged.AddHandler((s, e) => OnCanExecuteChanged());
+            m_accessLevelChangedHandler = (s, e) => OnCanExecuteChanged();
+            m_accessLevel.AccessLevelChanged.AddHandler(m_accessLevelChangedHandler);
         }
         #endregion
 
@@ -54,6 +56,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         public void Dispose()
         {
             m_disposed = true;
+            m_accessLevel.AccessLevelChanged.RemoveHandler(m_accessLevelChangedHandler);
         }
 
         /// <inheritdoc/>
