@@ -15,6 +15,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         private readonly WeakEvent<EventArgs>						            m_executed					        = new WeakEvent<EventArgs>();
 
         private bool                                                            m_disposed;
+        private readonly IWeakEvent<EventArgs>.EventHandler                     m_accessLevelChangedHandler;
 
         //------------------------------------------------------------------------
         // Constructors
@@ -24,7 +25,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         {
             m_simpleMotion = simpleMotion;
             m_nodeAccessLevel = accessLevel;
-            m_nodeAccessLevel.AccessLevelChanged.AddHandler((s, e) => OnCanExecuteChanged());
+            m_accessLevelChangedHandler = (s, e) => OnCanExecuteChanged();
+            m_nodeAccessLevel.AccessLevelChanged.AddHandler(m_accessLevelChangedHandler);
         }
 
         //------------------------------------------------------------------------
@@ -63,6 +65,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         public void Dispose()
         {
             m_disposed = true;
+            m_nodeAccessLevel.AccessLevelChanged.RemoveHandler(m_accessLevelChangedHandler);
         }
 
         public void Execute(int distance)
