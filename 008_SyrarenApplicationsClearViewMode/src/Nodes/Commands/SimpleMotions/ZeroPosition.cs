@@ -19,6 +19,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands.SimpleMotions
         private readonly INodeAccessLevel m_nodeAccessLevel;
         private readonly bool m_isEc;
         private bool m_disposed;
+        private readonly IWeakEvent<ValueChangedEventArgs<uint>>.EventHandler m_opModeChangedHandler;
+        private readonly IWeakEvent<EventArgs>.EventHandler m_accessLevelChangedHandler;
         
         public ZeroPosition(IParamCollection paramCollection, ISimpleMotion simpleMotion, INodeAccessLevel accessLevel)
         {
@@ -26,11 +28,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands.SimpleMotions
             m_nodeAccessLevel = accessLevel;
 
             paramCollection.TryGetField(ParameterKeys.OpModeSelection, "Mode", out m_opMode);
-            m_opMode?.ValueChanged.AddHandler((s, e) => OnCanExecuteChanged());
+            m_opModeChangedHandler = (s, e) => OnCanExecuteChanged();
+            m_opMode?.ValueChanged.AddHandler(m_opModeChangedHandler);
 
             paramCollection.TryGetParam(ParameterKeys.PosnMeasured_counts, out m_posnMeasured);
 
-            m_nodeAccessLevel.AccessLevelChanged.AddHandler((s, e) => OnCanExecuteChanged());
+            m_accessLevelChangedHandler = (s, e) => OnCanExecuteChanged();
+            m_nodeAccessLevel.AccessLevelChanged.AddHandler(m_accessLevelChangedHandler);
 
             m_isEc = paramCollection.TryGetField(ParameterKeys.HwPlaformRegister, "HwPlatform", out var platformField)
                      && platformField.Value == (uint)cliNodePlatforms.ClearLinkEc; // Some HW doesn't have op mode
@@ -66,6 +70,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands.SimpleMotions
         public void Dispose()
         {
             m_disposed = true;
+            m_opMode?.ValueChanged.RemoveHandler(m_opModeChangedHandler);
+            m_nodeAccessLevel.AccessLevelChanged.RemoveHandler(m_accessLevelChangedHandler);
         }
 
         /// <inheritdoc/>
