@@ -11,13 +11,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         private bool m_disposed;
         private readonly WeakEvent<EventArgs> m_canExecuteChanged = new WeakEvent<EventArgs>();
         private readonly WeakEvent<EventArgs> m_executed = new WeakEvent<EventArgs>();
+        private readonly IWeakEvent<EventArgs>.EventHandler m_accessLevelChangedHandler;
 
         internal AlertsClear(sFndCLIWrapper.cliIStatus status, INodeAccessLevel accessLevel)
         {
             m_cliStatus = status;
             m_accessLevel = accessLevel;
 
-            m_accessLevel.AccessLevelChanged.AddHandler((s, e) => OnCanExecuteChanged());
+            m_accessLevelChangedHandler = (s, e) => OnCanExecuteChanged();
+            m_accessLevel.AccessLevelChanged.AddHandler(m_accessLevelChangedHandler);
         }
 
         #region INodeCommand implementation
@@ -44,6 +46,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         public void Dispose()
         {
             m_disposed = true;
+            m_accessLevel.AccessLevelChanged.RemoveHandler(m_accessLevelChangedHandler);
         }
 
         /// <inheritdoc />
