@@ -14,6 +14,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         private readonly WeakEvent<EventArgs>						    m_executed					= new WeakEvent<EventArgs>();
 
         private bool                                                    m_disposed;
+        private readonly IWeakEvent<EventArgs>.EventHandler             m_accessLevelChangedHandler;
 
         //------------------------------------------------------------------------
         // Constructors
@@ -23,7 +24,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             m_cliNode                           = node;
             m_accessLevel                       = accessLevel;
 
-            m_accessLevel.AccessLevelChanged.AddHandler((s, e) => OnCanExecuteChanged());
+            m_accessLevelChangedHandler         = (s, e) => OnCanExecuteChanged();
+            m_accessLevel.AccessLevelChanged.AddHandler(m_accessLevelChangedHandler);
         }
 
         //------------------------------------------------------------------------
@@ -57,6 +59,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
         public void Dispose()
         {
             m_disposed = true;
+            m_accessLevel.AccessLevelChanged.RemoveHandler(m_accessLevelChangedHandler);
         }
 
         public void Execute()
