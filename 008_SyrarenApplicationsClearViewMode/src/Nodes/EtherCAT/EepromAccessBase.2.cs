@@ -21,6 +21,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT {
 		protected readonly WeakEvent<EventArgs> m_canExecuteChanged = new WeakEvent<EventArgs>();
 		protected readonly WeakEvent<EventArgs> m_executed = new WeakEvent<EventArgs>();
 		private readonly WeakEvent<EventArgs> m_executing = new WeakEvent<EventArgs>();
+		private readonly IWeakEvent<EventArgs>.EventHandler m_accessLevelChangedHandler;
 
 		/// <summary>
 		/// Constructor for the Ethercat Eeprom Access class
@@ -31,7 +32,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT {
 			m_node = node;
 			m_accessLevel = accessLevel;
 
-			m_accessLevel.AccessLevelChanged.AddHandler((s, e) => OnCanExecuteChanged());
+			m_accessLevelChangedHandler = (s, e) => OnCanExecuteChanged();
+			m_accessLevel.AccessLevelChanged.AddHandler(m_accessLevelChangedHandler);
 		}
 
 		/// <summary>
@@ -55,6 +57,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT {
 		/// </summary>
 		public void Dispose() {
 			m_disposed = true;
+			m_accessLevel.AccessLevelChanged.RemoveHandler(m_accessLevelChangedHandler);
 			OnCanExecuteChanged();
 		}
 
