@@ -252,14 +252,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 						m_voltCmdBase = m_voltCmd.Value;
 						m_jogStop = true;
 
-						if (!m_jogTimer.IsRunning)
-						{
-							PoweredJog();
-						}
-						else
-						{
-							m_jogTimer.Restart();
-						}
+						PoweredJog();
 					}
 				},
 				() => MotorEnabled);
@@ -311,8 +304,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 				m_fldVoltQModeStopWhenNeg.ValueSetRequest(0);
 				m_fldVoltQMode.ValueSetRequest(1);
 				m_voltCmdBase = m_voltCmd.Value;
+				PoweredJog();
 			}
-			PoweredJog();
 		}
 
 		#endregion
@@ -441,7 +434,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 		#region Powered Jogging
 
 		/// <summary>
-		/// Command the motor to jog at a specific speed for powered travel beyond mechanical limits
+		/// Command the motor to jog at a specific speed for powered travel beyond mechanical limits.
+		/// Callers hold m_lock, so a loop that is ending can't clear m_jogLoopRunning between the
+		/// check and the restart.
 		/// </summary>
 		private void PoweredJog()
 		{
