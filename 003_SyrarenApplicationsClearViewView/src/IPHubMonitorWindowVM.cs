@@ -1189,11 +1189,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 				{
 					// The hub-level parameter view models go first; the packet info, ISR and MPI
 					// values and the Ethernet bits are released after the four motor blocks.
-					OptionReg?.Dispose();
-					MotorRPI?.Dispose();
-					KeepAliveTimeout?.Dispose();
-					BaudRate?.Dispose();
-					CyclesPerInterrupt?.Dispose();
+					OptionReg.Dispose();
+					MotorRPI.Dispose();
+					KeepAliveTimeout.Dispose();
+					BaudRate.Dispose();
+					CyclesPerInterrupt.Dispose();
 
 					// Motor 0
 					{
@@ -1207,7 +1207,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 						// Clearing after disposal leaves the bound list empty rather than holding
 						// disposed items.
 						M0CommErrInfoFields.Clear();
-						M0CommErrInfo?.Dispose();
+						M0CommErrInfo.Dispose();
 
 						// Receive info bits, then their parent, in the same order as above.
 						foreach (IFieldVM ipHubFieldVm in M0RecvInfoFields)
@@ -1216,7 +1216,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 						}
 
 						M0RecvInfoFields.Clear();
-						M0RecvInfo?.Dispose();
+						M0RecvInfo.Dispose();
 
 						// Send info bits, then their parent.
 						foreach (IFieldVM ipHubFieldVm in M0SendInfoFields)
@@ -1224,7 +1224,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 							ipHubFieldVm.Dispose();
 						}
 						M0SendInfoFields.Clear();
-						M0SendInfo?.Dispose();
+						M0SendInfo.Dispose();
 
 						// Serial error info bits, then their parent.
 						foreach (IFieldVM ipHubFieldVm in M0SerialErrInfoFields)
@@ -1232,12 +1232,12 @@ namespace Syraren.Applications.ClearView.ViewModel
 							ipHubFieldVm.Dispose();
 						}
 						M0SerialErrInfoFields.Clear();
-						M0SerialErrInfo?.Dispose();
+						M0SerialErrInfo.Dispose();
 
 						// The statistics and remaining parameter view models for motor 0 have no
 						// bit list, so each is disposed directly.
 						M0UpdateTime.Dispose();
-						M0BaudRate?.Dispose();
+						M0BaudRate.Dispose();
 						M0TxUtilization.Dispose();
 						M0RxUtilization.Dispose();
 						M0SendQueueMax.Dispose();
@@ -1246,8 +1246,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 						// The null-conditional call covers the case where the constructor left the
 						// recovery flags unset.
 						M0ErrorRecoveryEnabled?.Dispose();
-						M0ErrorRecoveryRxCount?.Dispose();
-						M0ErrorRecoveryTxCount?.Dispose();
+						M0ErrorRecoveryRxCount.Dispose();
+						M0ErrorRecoveryTxCount.Dispose();
 						// The status-word items are disposed here, inside the motor block,
 						// although the constructor built the status words after all four motor
 						// blocks.
@@ -1265,14 +1265,14 @@ namespace Syraren.Applications.ClearView.ViewModel
 							ipHubFieldVm.Dispose();
 						}
 						M1CommErrInfoFields.Clear();
-						M1CommErrInfo?.Dispose();
+						M1CommErrInfo.Dispose();
 
 						foreach (IFieldVM ipHubFieldVm in M1RecvInfoFields)
 						{
 							ipHubFieldVm.Dispose();
 						}
 						M1RecvInfoFields.Clear();
-						M1RecvInfo?.Dispose();
+						M1RecvInfo.Dispose();
 
 						foreach (IFieldVM ipHubFieldVm in M1SendInfoFields)
 						{
@@ -1280,17 +1280,17 @@ namespace Syraren.Applications.ClearView.ViewModel
 						}
 
 						M1SendInfoFields.Clear();
-						M1SendInfo?.Dispose();
+						M1SendInfo.Dispose();
 
 						foreach (IFieldVM ipHubFieldVm in M1SerialErrInfoFields)
 						{
 							ipHubFieldVm.Dispose();
 						}
 						M1SerialErrInfoFields.Clear();
-						M1SerialErrInfo?.Dispose();
+						M1SerialErrInfo.Dispose();
 
 						M1UpdateTime.Dispose();
-						M1BaudRate?.Dispose();
+						M1BaudRate.Dispose();
 						M1TxUtilization.Dispose();
 						M1RxUtilization.Dispose();
 						M1SendQueueMax.Dispose();
@@ -1298,8 +1298,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 						M1RecvQueueLowMax.Dispose();
 						// Same null case as M0ErrorRecoveryEnabled.
 						M1ErrorRecoveryEnabled?.Dispose();
-						M1ErrorRecoveryRxCount?.Dispose();
-						M1ErrorRecoveryTxCount?.Dispose();
+						M1ErrorRecoveryRxCount.Dispose();
+						M1ErrorRecoveryTxCount.Dispose();
 						foreach (IFieldVM field in M1Statusword)
 						{
 							field.Dispose();
@@ -1315,7 +1315,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 							ipHubFieldVm.Dispose();
 						}
 						M2CommErrInfoFields.Clear();
-						M2CommErrInfo?.Dispose();
+						M2CommErrInfo.Dispose();
 
 						foreach (IFieldVM ipHubFieldVm in M2RecvInfoFields)
 						{
@@ -1323,24 +1323,24 @@ namespace Syraren.Applications.ClearView.ViewModel
 						}
 
 						M2RecvInfoFields.Clear();
-						M2RecvInfo?.Dispose();
+						M2RecvInfo.Dispose();
 
 						foreach (IFieldVM ipHubFieldVm in M2SendInfoFields)
 						{
 							ipHubFieldVm.Dispose();
 						}
 						M2SendInfoFields.Clear();
-						M2SendInfo?.Dispose();
+						M2SendInfo.Dispose();
 
 						foreach (IFieldVM ipHubFieldVm in M2SerialErrInfoFields)
 						{
 							ipHubFieldVm.Dispose();
 						}
 						M2SerialErrInfoFields.Clear();
-						M2SerialErrInfo?.Dispose();
+						M2SerialErrInfo.Dispose();
 
 						M2UpdateTime.Dispose();
-						M2BaudRate?.Dispose();
+						M2BaudRate.Dispose();
 						M2TxUtilization.Dispose();
 						M2RxUtilization.Dispose();
 						M2SendQueueMax.Dispose();
@@ -1348,8 +1348,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 						M2RecvQueueLowMax.Dispose();
 						// Same null case as the other recovery flags.
 						M2ErrorRecoveryEnabled?.Dispose();
-						M2ErrorRecoveryRxCount?.Dispose();
-						M2ErrorRecoveryTxCount?.Dispose();
+						M2ErrorRecoveryRxCount.Dispose();
+						M2ErrorRecoveryTxCount.Dispose();
 						foreach (IFieldVM field in M2Statusword)
 						{
 							field.Dispose();
@@ -1364,31 +1364,31 @@ namespace Syraren.Applications.ClearView.ViewModel
 							ipHubFieldVm.Dispose();
 						}
 						M3CommErrInfoFields.Clear();
-						M3CommErrInfo?.Dispose();
+						M3CommErrInfo.Dispose();
 
 						foreach (IFieldVM ipHubFieldVm in M3RecvInfoFields)
 						{
 							ipHubFieldVm.Dispose();
 						}
 						M3RecvInfoFields.Clear();
-						M3RecvInfo?.Dispose();
+						M3RecvInfo.Dispose();
 
 						foreach (IFieldVM ipHubFieldVm in M3SendInfoFields)
 						{
 							ipHubFieldVm.Dispose();
 						}
 						M3SendInfoFields.Clear();
-						M3SendInfo?.Dispose();
+						M3SendInfo.Dispose();
 
 						foreach (IFieldVM ipHubFieldVm in M3SerialErrInfoFields)
 						{
 							ipHubFieldVm.Dispose();
 						}
 						M3SerialErrInfoFields.Clear();
-						M3SerialErrInfo?.Dispose();
+						M3SerialErrInfo.Dispose();
 
 						M3UpdateTime.Dispose();
-						M3BaudRate?.Dispose();
+						M3BaudRate.Dispose();
 						M3TxUtilization.Dispose();
 						M3RxUtilization.Dispose();
 						M3SendQueueMax.Dispose();
@@ -1396,8 +1396,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 						M3RecvQueueLowMax.Dispose();
 						// Same null case as the other recovery flags.
 						M3ErrorRecoveryEnabled?.Dispose();
-						M3ErrorRecoveryRxCount?.Dispose();
-						M3ErrorRecoveryTxCount?.Dispose();
+						M3ErrorRecoveryRxCount.Dispose();
+						M3ErrorRecoveryTxCount.Dispose();
 						foreach (IFieldVM field in M3Statusword)
 						{
 							field.Dispose();
@@ -1411,17 +1411,17 @@ namespace Syraren.Applications.ClearView.ViewModel
 						ipHubFieldVm.Dispose();
 					}
 					IPHubPacketInfoFields.Clear();
-					IPHubPacketInfo?.Dispose();
+					IPHubPacketInfo.Dispose();
 
 					// The ISR, foreground-time and MPI view models have no bit lists and are
 					// disposed directly.
-					IsrOverruns?.Dispose();
+					IsrOverruns.Dispose();
 					IsrMaxCycles.Dispose();
 					FgTime.Dispose();
-					IoMpiMeas?.Dispose();
-					IoMpiStdDev?.Dispose();
-					IoMpiMin?.Dispose();
-					IoMpiMax?.Dispose();
+					IoMpiMeas.Dispose();
+					IoMpiStdDev.Dispose();
+					IoMpiMin.Dispose();
+					IoMpiMax.Dispose();
 					
 					// The Ethernet error bits have no whole-parameter view model, so only the list
 					// items are released and the list is cleared.
