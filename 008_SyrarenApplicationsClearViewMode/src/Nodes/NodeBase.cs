@@ -666,9 +666,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         }
                     }
                     catch (ArgumentException) { }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        TekLogger.LogWarn($"{nameof(CreatNodeParamCollection)} could not create parameter {tempCliParamInfo.ParamKey}: {ex.Message}");
                     }
                 });
 
