@@ -762,7 +762,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
                     // Setting amplitude on the scope requires the state be set with full width of 8 divisions.
                     // 8 per division is the conversion on the scope screen. Hence updating the ampl per div also.
                     var stateSetAmplVal = monAmplitude.Value;
-                    if (ScopeVariableRescaling.TryGetValue((ScopeVariablesEnum) m_monState[index].MonitorVariable, out var scaling))
+                    if (ScopeVariableRescaling.TryGetValue((ScopeVariablesEnum) monVar.Value, out var scaling))
                     {
                         stateSetAmplVal /= scaling;
                     }
@@ -823,7 +823,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
         {
             CancelDataAcqTask();
 
-            m_dataAcqTaskCompletionSource = new TaskCompletionSource<List<IDataAcqPoint>>();
+            var completionSource = m_dataAcqTaskCompletionSource = new TaskCompletionSource<List<IDataAcqPoint>>();
 
             var targetSamples = (Int32) (captureTimeMs / SampleTimeMs);
             var points = new List<IDataAcqPoint>(targetSamples);
@@ -843,7 +843,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
             {
                 try
                 {
-                    if (m_dataAcqTaskCompletionSource.Task.IsCompleted)
+                    if (completionSource.Task.IsCompleted)
                     {
                         DataPointEvent -= NewDataPointForTask;
                         return;
@@ -879,14 +879,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
                             {
                                 DataPointEvent -= NewDataPointForTask;
                                 StopDataAcquisition();
-                                m_dataAcqTaskCompletionSource.TrySetResult(points);
+                                completionSource.TrySetResult(points);
                             }
                         }
                     }
                 }
                 catch (Exception e)
                 {
-                    m_dataAcqTaskCompletionSource.SetException(e);
+                    completionSource.SetException(e);
                     DataPointEvent -= NewDataPointForTask;
                     StopDataAcquisition();
                 }
@@ -951,9 +951,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
                             {
                                 m_dataAcquisition.GetDataAcqPoints(m_dataPoints);
                             }
-                            catch (Exception)
+                            catch (Exception e)
                             {
-
+                                EventCollection.Instance.Add(new ExceptionEvent(e));
+                                Thread.Sleep(10);
                             }
                         }
                         else
