@@ -913,7 +913,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 				if (monitorFilterParam != null && monitorVariableParam != null && monitorAmplitudeParam != null)
 				{
 					double newGain = monitorAmplitudeParam.Value;
-					if (ScopeVariableRescaling.TryGetValue((ScopeVariable)m_monState[index].MonitorVariable, out var rescaling))
+					if (ScopeVariableRescaling.TryGetValue((ScopeVariable)monitorVariableParam.Value, out var rescaling))
 					{
 						newGain /= rescaling;
 					}
@@ -1004,6 +1004,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			// Cancels any pending capture so the completion source field can be replaced.
 			CancelDataAcqTask();
 			m_dataAcqTaskCompletionSource = new TaskCompletionSource<List<IDataAcqPoint>>();
+			TaskCompletionSource<List<IDataAcqPoint>> completionSource = m_dataAcqTaskCompletionSource;
 			// A capture shorter than one sample gives a target of 0; the first point collected
 			// then meets the target, so the result holds one point.
 			int targetSamples = (int)(captureTimeMs / SampleTimeMs);
@@ -1024,7 +1025,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			{
 				try
 				{
-					if (m_dataAcqTaskCompletionSource.Task.IsCompleted)
+					if (completionSource.Task.IsCompleted)
 					{
 						DataPointReceived -= handler;
 					}
@@ -1067,7 +1068,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 								// the finished list.
 								DataPointReceived -= handler;
 								StopDataAcquisition();
-								m_dataAcqTaskCompletionSource.TrySetResult(points);
+								completionSource.TrySetResult(points);
 							}
 						}
 					}
@@ -1077,7 +1078,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 					// Any error in the handler faults the capture task and stops acquisition, so
 					// the caller sees the exception when awaiting.
 					TekLogger.LogWarn(e, "GetDataAcqPoints", "C:\\GIT\\Customer Applications\\ClearView3\\clearview-3.0\\Model\\Nodes\\Scope\\SwScope.cs", 754);
-					m_dataAcqTaskCompletionSource.SetException(e);
+					completionSource.SetException(e);
 					DataPointReceived -= handler;
 					StopDataAcquisition();
 				}
