@@ -214,6 +214,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
         private readonly object m_atVelocityLock = new object();
 
+        private readonly object m_updateLock = new object();
+
         private bool m_atTargetVelocity;
 
         #region Commands
@@ -685,6 +687,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
                 m_node.Motion.VelCommanded.Refresh();
 
+                lock( m_updateLock )
                 if( !m_waitForScope )
                 {
                     switch( m_runState )
@@ -759,6 +762,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                         RestoreScopeState();
                         m_disableCommand.Execute();
                         SetRunState( AccEnhStates.Idle );
+                        m_setupComplete.Invoke( this, EventArgs.Empty );
                         break;
                     }
                 }
@@ -811,6 +815,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
         public void AbortSetup()
         {
+            lock( m_updateLock )
             if( SetupResult == AccEnhResults.Running )
             {
                 RestoreScopeState();
