@@ -280,6 +280,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
         // for thread safety
         private readonly object m_atVelocityLock = new object();
+        private readonly object m_runStateLock = new object();
+        private bool m_abortRequested;
         #endregion
 
         #region Scope Plot Fields
@@ -577,9 +579,18 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         {
             // A repeated request for the current state raises nothing, so RunningStateChanged
             // fires once per real transition.
-            if (m_runState != state)
+            bool changed = false;
+            lock (m_runStateLock)
             {
-                m_runState = state;
+                // After an abort only Idle may be written, so the loop cannot resume the run.
+                if ((!m_abortRequested || state == AccEnhStates.Idle) && m_runState != state)
+                {
+                    m_runState = state;
+                    changed = true;
+                }
+            }
+            if (changed)
+            {
                 m_runningStateChanged.Invoke(this, EventArgs.Empty);
             }
         }
@@ -708,6 +719,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             // background loop exit on its next check, and -1 is written to both tuning parameters.
             if (SetupResult == AccEnhResults.Running)
             {
+                lock (m_runStateLock)
+                {
+                    m_abortRequested = true;
+                }
                 RestoreScopeState();
 
                 // stop the motion
@@ -1289,7 +1304,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                         {
                             StartMotion();
                             SetRunState(AccEnhStates.StartingMotion);
-                            m_stateTimer.Start(); // reset the timer to watch for timeout for starting motion to finish
+                            m_stateTimer.Restart(); // reset the timer to watch for timeout for starting motion to finish
                         }
                         break;
 
@@ -1457,6 +1472,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             m_scope.ChangeMonState(0, ScopeVariable.VoltsD, 100.0, 0.0);
 
             m_waitForScope = false;
+            m_dataAcqTask = null;
+            m_abortRequested = false;
             LastErrString = string.Empty;
 
             // Both must be set before the task starts: the loop exits at once while the state is
