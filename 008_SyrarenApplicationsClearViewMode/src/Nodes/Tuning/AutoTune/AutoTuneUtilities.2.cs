@@ -535,9 +535,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune {
                 StartPosnStim(m_inputs.PosnStepSize, trqResponse);
             }
 
-            // StartPosnStim sets WaitForScope; only the end of ProcessScopeData clears it.
+            // StartPosnStim sets WaitForScope; the end of ProcessScopeData clears it, and so does
+            // a faulted or cancelled capture, after which the step throws.
             if (m_inputs.WaitForScope) {
                 return;
+            }
+            if (m_dataAcqTask != null && m_dataAcqTask.IsCompleted && !m_dataAcqTask.IsCompletedSuccessfully) {
+                m_atLogger.LogStatus("PosnStep Error", "Scope data capture did not complete.");
+                throw new Exception("Scope data capture did not complete.", m_dataAcqTask.Exception);
             }
 
             if (m_logStepResults) {
@@ -811,10 +816,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune {
             m_lastCaptureTime = captureTimeMs;
             m_dataAcqTask = m_scope.StartDataAcqTask(m_lastCaptureTime, m_taskReadyToTrigger, waitForMotion);
             // The continuation runs ProcessScopeData only when the capture succeeded; a faulted or
-            // cancelled capture leaves WaitForScope set.
+            // cancelled capture only clears WaitForScope.
             m_dataAcqTask.GetAwaiter().OnCompleted(() => {
                 if (m_dataAcqTask.IsCompletedSuccessfully) {
                     ProcessScopeData();
+                } else {
+                    m_inputs.WaitForScope = false;
                 }
             });
         }
@@ -1129,6 +1136,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune {
                 }
             }
 
+            bool refined = false;
             try {
                 // The wider window is at least one such period and at least ten base filter
                 // lengths, so the oscillation averages out in m_filteredFftPts.
@@ -1139,11 +1147,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune {
                 for (int i = m_filteredFftPts.Length - 1; i >= 0; i--) {
                     if (Math.Abs(m_filteredFftPts[i] - m_filteredPts[i]) < 5e-3) {
                         m_inputs.RefPosition = m_filteredFftPts[i];
+                        refined = true;
                         return;
                     }
                 }
             } finally {
-                m_inputs.RefPosition = m_filteredPts.Last();
+                if (!refined)
+                    m_inputs.RefPosition = m_filteredPts.Last();
             }
         }
 
