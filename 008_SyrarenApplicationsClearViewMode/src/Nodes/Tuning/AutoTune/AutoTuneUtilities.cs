@@ -616,10 +616,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 StartPosnStim(m_inputs.PosnStepSize, trqResponse);
             }
 
-            // WaitForScope is set by StartPosnStim and cleared only at the end of
-            // ProcessScopeData. Nothing below runs until the capture has been analysed.
+            // WaitForScope is set by StartPosnStim and cleared at the end of ProcessScopeData,
+            // or when the capture fails. Nothing below runs until the capture has finished.
             if (m_inputs.WaitForScope) {
                 return;
+            }
+
+            // A faulted or canceled capture has no step response to use, so the step ends with
+            // an error.
+            if (m_dataAcqTask != null && m_dataAcqTask.IsCompleted && !m_dataAcqTask.IsCompletedSuccessfully) {
+                m_atLogger?.LogStatus("PosnStep Error", "Scope data capture did not complete.");
+                throw new InvalidOperationException("Scope data capture did not complete.", m_dataAcqTask.Exception);
             }
 
             if (m_logStepResults) {
@@ -924,13 +931,18 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_dataAcqTask = m_scope.StartDataAcqTask(m_lastCaptureTime, m_taskReadyToTrigger, waitForMotion);
             
 			// ProcessScopeData runs as a continuation, and only when the capture succeeded. A
-			// faulted or canceled capture leaves every flag that ProcessScopeData would clear as
-			// it was.
+			// faulted or canceled capture is logged and only clears WaitForScope, so the states
+			// waiting on it go on.
 			m_dataAcqTask.GetAwaiter().OnCompleted(() =>
 			{
 				if (m_dataAcqTask.IsCompletedSuccessfully)
 				{
                     ProcessScopeData();
+				}
+				else
+				{
+					m_atLogger?.LogStatus("ScopeCapture Error", m_dataAcqTask.Exception?.GetBaseException().Message ?? "Canceled");
+					m_inputs.WaitForScope = false;
 				}
 			});
         }
