@@ -1365,9 +1365,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                         Inputs.WaitForScope = true;
                         m_autoTuneUtils.StartDataAcqTask(ContinuousScopeProcessingTime, ContinuousScopeProcessingWaitForMove);
 
-                        // Waits only while something else has cleared WaitForScope after it was
-                        // set above.
-                        while (!Inputs.WaitForScope)
+                        // Waits until something else clears WaitForScope after it was set
+                        // above.
+                        while (Inputs.WaitForScope)
                         {
                             Thread.Sleep(100);
                         }
