@@ -172,6 +172,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 			}
 			else
 			{
+				absoluteMove?.Dispose();
+				enableCommand?.Dispose();
+				syncPosition?.Dispose();
 				throw new InvalidOperationException("Error initializing AutoTune - Init: Node Parameter or Command missing.");
 			}
 
