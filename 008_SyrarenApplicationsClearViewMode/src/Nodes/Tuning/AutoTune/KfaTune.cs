@@ -206,6 +206,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 if (m_kfa.Value >= m_kfa.MaxValue)
                 {
                     TekLogger.LogError("Max Tuning Value");
+                    m_kfa.ValueSetRequest(m_initKfa);
                     m_kfaState = KfaTuneState.Idle;
                     m_status = StateStatus.Failed;
                     return;
