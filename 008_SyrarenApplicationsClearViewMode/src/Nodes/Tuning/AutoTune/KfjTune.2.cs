@@ -296,6 +296,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 this.m_kfaFactor = 0;
                 this.m_bestKfaFactor = 0;
                 this.m_bestTracking = 0;
+                this.m_kfj.ValueSetRequest(0);
             }
 
             if (!this.m_moveSent)
