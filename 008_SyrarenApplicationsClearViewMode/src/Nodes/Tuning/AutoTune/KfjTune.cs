@@ -365,6 +365,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_kfaFactor = 0;
                 m_bestKfaFactor = 0;
                 m_bestTracking = 0;
+                m_kfj.ValueSetRequest(0);
             }
 
             if (!m_moveSent)
