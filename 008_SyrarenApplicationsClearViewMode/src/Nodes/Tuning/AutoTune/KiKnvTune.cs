@@ -424,6 +424,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     {
                         m_atLogger.LogStatus("Transition", inputs.NumOvershoots == 0 ? "No OS seen" : "No OS improvement seen");
                         inputs.MinorStateComplete = true;
+                        return;
                     }
                     else
                     {
