@@ -1741,8 +1741,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
         }
 
         /// <summary>
-        /// Disposes the absolute-move command on the first explicit disposal; repeated calls do
-        /// nothing.
+        /// Disposes the absolute-move command and the nested resonance-move machine on the first
+        /// explicit disposal; repeated calls do nothing.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -1751,6 +1751,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 if (disposing)
                 {
                     m_absoluteMove.Dispose();
+                    m_resonanceMoveSM.Dispose();
                 }
 
                 m_disposed = true;
