@@ -490,9 +490,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 return;
             }
 
-            // Once inputs.TotalTime / 1000.0 passes TriggerDeadline, a capture still waiting on
+            // Once inputs.TotalTime passes TriggerDeadline, a capture still waiting on
             // its trigger is started untriggered, so a missing edge cannot stall the sweep.
-            if (inputs.WaitForTrigger && inputs.WaitForScope && inputs.TotalTime / 1000.0 > inputs.TriggerDeadline)
+            if (inputs.WaitForTrigger && inputs.WaitForScope && inputs.TotalTime > inputs.TriggerDeadline)
             {
                 // Can't see a rising edge of REM_OK - trigger anyway.
                 // This will probably show up on the FFT as a resonance, which will then be eliminated.
