@@ -80,6 +80,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         private readonly bool m_logging = true;
 
         private readonly System.Timers.Timer m_updateTimer;
+        private readonly object m_updateLock = new object();
+        private bool m_moveParamsSaved;
         private double m_speedFactor;
         private readonly bool m_stateComplete;
         private readonly int m_iterRemaining;
@@ -225,9 +227,20 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
         private void updateTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (m_runState != RO_SETUP_STATES.RO_SETUP_STATE_IDLE)
+            if (!System.Threading.Monitor.TryEnter(m_updateLock))
             {
-                Update();
+                return;
+            }
+            try
+            {
+                if (m_runState != RO_SETUP_STATES.RO_SETUP_STATE_IDLE)
+                {
+                    Update();
+                }
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(m_updateLock);
             }
         }
         
@@ -363,7 +376,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
             for( int i = 0; i <= points.Count - 1; i++ )
             {
-                if( points[ i ].Valid && points[ i ].get_TraceValue( 2 ) < uBound)
+                if( points[ i ].Valid && points[ i ].get_TraceValue( 2 ) > uBound)
                 {
                     uBound = points[ i ].get_TraceValue( 2 );
                 }
@@ -450,8 +463,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
                 var finalVelocityLimit = motorSpeedLim * m_velRes;
 
-                m_originalVelocity = m_node.Motion.VelLimit.Value();
-                m_originalAccel = m_node.Motion.AccLimit.Value();
+                if (!m_moveParamsSaved)
+                {
+                    m_originalVelocity = m_node.Motion.VelLimit.Value();
+                    m_originalAccel = m_node.Motion.AccLimit.Value();
+                    m_moveParamsSaved = true;
+                }
 
                 m_node.Motion.VelLimit.Value( finalVelocityLimit );
 
@@ -467,6 +484,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
         private void RestoreMoveParams()
         {
+            if (m_moveParamsSaved)
+            {
+                m_node.Motion.VelLimit.Value(m_originalVelocity);
+                m_node.Motion.AccLimit.Value(m_originalAccel);
+                m_moveParamsSaved = false;
+            }
             m_restoreScope.Invoke(this, EventArgs.Empty);
         }
 
@@ -483,7 +506,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         private void StartDataAcq()
         {
             LogMsg("Starting DataAqc");
-            if (m_scope.DataAcqRunning)
+            if (!m_scope.DataAcqRunning)
             {
                 m_scope.StartDataAcquisition();   
             }                
@@ -507,6 +530,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 if (IsDriveShutDown())
                 {
                     FailSetup("Drive is in a Shutdown State");
+                    return;
                 }
 
                 m_node.Motion.VelCommanded.Refresh();                
@@ -563,7 +587,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                             if (!(0 >= runningValue) || !stepsDone)
                             { 
 
-                                double encDensMech = m_encDens.Value * 2 / m_poles.Value;
+                                double encDensMech = m_encDens.Value * 2.0 / m_poles.Value;
                                 m_roPrev = (((m_mechanicalAngle.Value - (m_motorPosition.Value - m_positionMotorIndex.Value) * 360 / encDensMech) % 360));
                                             
                                 if (m_roPrev < -180)
@@ -586,6 +610,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
                         case RO_SETUP_STATES.RO_START_POS_MOVE:
                         {
+                            if (!m_moveParamsSaved)
+                            {
+                                SetupMoveParams( m_speedFactor );
+                            }
                             m_waitForScope = true;
                             SetRunState(RO_SETUP_STATES.RO_WAIT_FOR_POS_MOVE);
                             m_node.Motion.MoveVelStart( m_moveDist );
@@ -597,7 +625,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                         case RO_SETUP_STATES.RO_WAIT_FOR_POS_MOVE:
                         {
                             var stepsDone = m_stateTimer.ElapsedMilliseconds <= MOVE_DONE_TIMEOUT;
-                            if ( ( GetDataSaturated(m_varPts) && m_speedFactor > MIN_SPEED_FACTOR ) || stepsDone )
+                            if ( ( GetDataSaturated(m_varPts) && m_speedFactor > MIN_SPEED_FACTOR ) || !stepsDone )
                             {                              
                                 m_speedFactor = Max( 0.5 * m_speedFactor, MIN_SPEED_FACTOR );
                                 SetupMoveParams( m_speedFactor );
@@ -625,7 +653,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                         {
                             var stepsDone = m_stateTimer.ElapsedMilliseconds <= MOVE_DONE_TIMEOUT; 
 
-                            if ( (GetDataSaturated(m_varPts) && m_speedFactor > MIN_SPEED_FACTOR) || stepsDone )
+                            if ( (GetDataSaturated(m_varPts) && m_speedFactor > MIN_SPEED_FACTOR) || !stepsDone )
                             {                              
                                 m_speedFactor = Max( 0.5 * m_speedFactor, MIN_SPEED_FACTOR );
                                 SetupMoveParams( m_speedFactor );
@@ -657,6 +685,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                                 {
                                     roNext = m_ro.Value - INIT_RO_ADJ;
                                 }
+                                m_roPrev = m_ro.Value;
+                                m_avgDVoltsDiffPrev = m_avgDVoltsDiff;
                             }
                             else
                             {
@@ -698,9 +728,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                             }
                             else if( m_refinementNum >= MAX_REFINEMENTS )                  // for whatever reason, we're not converging, so quit
                             {
+                                FailSetup("Max Refinements Reached");
                                 SetRunState(RO_SETUP_STATES.RO_SETUP_STATE_CLEANUP);
                                 m_result = RO_SETUP_RESULT.RO_SETUP_RESULT_FAIL;
-                                FailSetup("Max Refinements Reached");
                             }
                             else
                             {
@@ -785,6 +815,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             }
             
             m_result = RO_SETUP_RESULT.RO_SETUP_RESULT_RUNNING;
+            m_updateTimer.Enabled = true;
 
         }
 
