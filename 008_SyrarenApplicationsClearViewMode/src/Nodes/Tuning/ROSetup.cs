@@ -178,8 +178,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         private IList<IDataAcqPoint> m_varPts = new List<IDataAcqPoint>();
 
         /// <summary>
-        /// Velocity and acceleration limits read by SetupMoveParams just before it writes its own;
-        /// RestoreMoveParams writes them back.
+        /// Velocity and acceleration limits read by the first SetupMoveParams call of a run, just
+        /// before it writes its own; RestoreMoveParams writes them back.
         /// </summary>
         private double m_velocityOriginal;
 
@@ -190,6 +190,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         /// the capture task has completed and motion has stopped.
         /// </summary>
         private bool m_waitForScope;
+
+        /// <summary>
+        /// True once SetupMoveParams has saved the scope state and motion limits for the current
+        /// run; StartSetup clears it.
+        /// </summary>
+        private bool m_originalsSaved;
+
+        /// <summary>
+        /// Held by the polling loop around each Update tick and by AbortSetup.
+        /// </summary>
+        private readonly object m_updateLock = new object();
 
         /// <summary>
         /// the RO setup state enum
@@ -534,10 +545,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         {
             if (m_node != null && m_scope != null)
             {
-                // Saves the scope state as it stands at this call, then applies the capture
+                // On the first call of a run, saves the scope state, then applies the capture
                 // settings; TimeBase must be TARGET_TIMEBASE before the acceleration and distance
                 // lines below read it.
-                SaveScopeState();
+                if (!m_originalsSaved)
+                {
+                    SaveScopeState();
+                }
                 SetScopeVariables();
                 m_motionGen.MotionType = MotionTypes.SingleProfiled;
                 // Single profiled moves with zero dwell, so each Execute makes exactly one move.
@@ -563,10 +577,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 // candidate 75 and velocity 750, and acceleration is 750·1000/(100·4) = 1875. With
                 // MFD still 10 and CTD 50, the distance is 75·10·(600−50)/1000 = 412.5 counts.
                 double moveVelocity = moveVelocityCalc * m_velRes;
-                // Each call overwrites the saved pair with the limits in force at that moment,
-                // before writing new ones.
-                m_velocityOriginal = m_motionGen.VelLimit.Value;
-                m_accelOriginal = m_motionGen.AccelLimit.Value;
+                // The first call of a run saves the limits in force at that moment, before
+                // writing new ones.
+                if (!m_originalsSaved)
+                {
+                    m_velocityOriginal = m_motionGen.VelLimit.Value;
+                    m_accelOriginal = m_motionGen.AccelLimit.Value;
+                    m_originalsSaved = true;
+                }
                 m_motionGen.VelLimit.ValueSetRequest(moveVelocity);
                 // ACCEL_DIVS determines how many subdivisions of the scope timebase each acceleration should take
                 m_motionGen.AccelLimit.ValueSetRequest((moveVelocity * 1000.0) / (Settings.TimeBase * ACCEL_DIVS));
@@ -581,7 +599,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
         private void RestoreMoveParams()
         {
-            // Writes back the pair saved by the most recent SetupMoveParams call.
+            // Writes back the pair saved by the first SetupMoveParams call of the run.
             m_motionGen.VelLimit.ValueSetRequest(m_velocityOriginal);
             m_motionGen.AccelLimit.ValueSetRequest(m_accelOriginal);
         }
@@ -962,11 +980,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                             }
                             else if (m_refinementNum >= MAX_REFINEMENTS)
                             {
-                                // FailSetup then sets Idle, records the message and disables the
-                                // motor, so the loop stops after this tick.
+                                // Cleanup then logs the message, disables the motor and restores
+                                // the saved settings; the best RO seen is written instead.
                                 SetRunState(ROSetupState.Cleanup);
                                 m_result = ROSetupResult.Fail;
-                                FailSetup("Max Refinements Reached");
+                                m_lastErr = "Max Refinements Reached";
+                                roNext = m_roPrev;
                             }
                             else
                             {
@@ -1078,6 +1097,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             }
 
             m_lastErr = string.Empty;
+            m_originalsSaved = false;
             if (m_initROSet)
             {
                 // There is no bias to estimate, so start the refining process
@@ -1110,7 +1130,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             {
                 while (m_runState != ROSetupState.Idle)
                 {
-                    Update();
+                    lock (m_updateLock)
+                    {
+                        if (m_runState != ROSetupState.Idle)
+                        {
+                            Update();
+                        }
+                    }
                     await Task.Delay(10);
                 }
             });
@@ -1123,16 +1149,19 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         {
             // Only a Running result can be aborted; after a pass, failure or earlier abort this
             // does nothing.
-            if (m_result == ROSetupResult.Running)
+            lock (m_updateLock)
             {
-                m_disableMotor.Execute();
-                m_result = ROSetupResult.Cancelled;
-                SetRunState(ROSetupState.Idle);
-                // Cleared so a later start does not begin by waiting on this run's capture.
-                m_waitForScope = false;
-                LogMsg("AbortSetup");
-                RestoreMoveParams();
-                RestoreScopeState();
+                if (m_result == ROSetupResult.Running)
+                {
+                    m_disableMotor.Execute();
+                    m_result = ROSetupResult.Cancelled;
+                    SetRunState(ROSetupState.Idle);
+                    // Cleared so a later start does not begin by waiting on this run's capture.
+                    m_waitForScope = false;
+                    LogMsg("AbortSetup");
+                    RestoreMoveParams();
+                    RestoreScopeState();
+                }
             }
         }
 
