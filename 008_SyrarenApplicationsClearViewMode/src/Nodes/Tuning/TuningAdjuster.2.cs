@@ -410,7 +410,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
             // Runs last because FindTrqTableIndex reads m_kip and the table, and both must already
             // be set.
-            NodeTypeSpecificSetup();
+            try
+            {
+                NodeTypeSpecificSetup();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         /// <summary>
@@ -486,7 +494,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                     }
                     else
                     {
-                        this.TryToSetParam(m_kpzFactor, 1 + ((m_driveFineTune.Value - DEFAULT_FINE_TUNING_VALUE) * kpDelt * TARGET_KPZERO_DECR_SLOPE / m_kpZero.Value));  // Adjust KpZero Factor
+                        this.TryToSetParam(m_kpzFactor, 1 + (((long)m_driveFineTune.Value - DEFAULT_FINE_TUNING_VALUE) * kpDelt * TARGET_KPZERO_DECR_SLOPE / m_kpZero.Value));  // Adjust KpZero Factor
                     }
 
                     // Limit KPout Factor values to be no less than 40% [0.4] of target values, See - WO113395
@@ -499,7 +507,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                     }
                     else
                     {
-                        this.TryToSetParam(m_kpFactor, 1 + ((m_driveFineTune.Value - DEFAULT_FINE_TUNING_VALUE) * kpDelt * TARGET_KPOUT_DECR_SLOPE / m_kp.Value));        // Adjust Kp Factor
+                        this.TryToSetParam(m_kpFactor, 1 + (((long)m_driveFineTune.Value - DEFAULT_FINE_TUNING_VALUE) * kpDelt * TARGET_KPOUT_DECR_SLOPE / m_kp.Value));        // Adjust Kp Factor
                     }
 
                     // Limit KIout Factor values to be no less than 25% [0.25] of target values, See - WO113395
@@ -512,7 +520,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                     }
                     else
                     {
-                        this.TryToSetParam(m_kiFactor, 1 + ((m_driveFineTune.Value - DEFAULT_FINE_TUNING_VALUE) * kiDelt * TARGET_KIOUT_DECR_SLOPE / m_ki.Value));        // Adjust Ki Factor
+                        this.TryToSetParam(m_kiFactor, 1 + (((long)m_driveFineTune.Value - DEFAULT_FINE_TUNING_VALUE) * kiDelt * TARGET_KIOUT_DECR_SLOPE / m_ki.Value));        // Adjust Ki Factor
                     }
 
                     // Below the default, the torque loop is detuned by moving to a later table row
