@@ -231,7 +231,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
                         return;
                     m_isStreaming = value;
                 }
-                OnIsStreamingChanged(m_isStreaming);
+                OnIsStreamingChanged(value);
             }
         }
 
