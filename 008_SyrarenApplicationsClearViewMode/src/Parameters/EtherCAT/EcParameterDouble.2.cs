@@ -186,7 +186,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
             get
             {
                 if (double.IsNaN(m_parameter.ValueDouble))
-                    return Value.ToString();
+                    return HexHelper.BufferToString(ValueRaw, true, "0x");
 
                 return HexHelper.BufferToString(ValueRaw, true, "0x") + " " + $"({m_parameter.ValueDouble})";
             }
