@@ -155,7 +155,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
                 .AddState(5, "Inductive;Mag No Damping")
                 .AddState(6, "Indx Srch;Mag No Damping")
                 .AddState(7, "Inductive;Indx Srch;Mag No Damping")
-                .AddState(9, "Inductive;Indx Srch")
+                .AddState(9, "Inductive;Mag/Damping")
                 .AddState(10, "Indx Srch;Mag/Damping")
                 .AddState(11, "Inductive;Indx Srch;Mag/Damping")
                 .AddState(12, "Mag No Damping;Mag/Damping")
