@@ -20,7 +20,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
 
             m_node.Info.NodeType();
 
-            bool isHp = m_node.Info.Ex.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.MNHardwareVersion_LowPower;
+            bool isHp = m_node.Info.Ex.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.MNHardwareVersion_HighPower;
 
             return new List<FieldDefinition>
             {
