@@ -110,7 +110,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
             lock (m_valueLock)
             {
-                byte[] packedValue = BitConverter.GetBytes((ushort)StringToDriveValue(value));
+                byte[] packedValue = BitConverter.GetBytes(checked((ushort)StringToDriveValue(value)));
                 m_dataProvider.ParameterRaw(packedValue);
             }
             Refresh();
