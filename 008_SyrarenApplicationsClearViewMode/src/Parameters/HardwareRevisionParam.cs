@@ -168,7 +168,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 {
                     m_writeNonVolatile = value;
                     // If we're setting to true, write the NVM value to match
-                    this.SyncNvmValue(ValueRaw);
+                    this.SyncNvmValue(BitConverter.GetBytes((UInt16)m_valueRaw));
                 }
             }
         }
@@ -250,6 +250,10 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 // Throws for a malformed string; nothing in this overload catches it, so a direct
                 // caller sees the exception.
                 var code = StringToDriveValue(value);
+                if (code > UInt16.MaxValue)
+                {
+                    throw new ArgumentOutOfRangeException(nameof(value), "Hardware revision does not fit the drive parameter. Supplied: " + value);
+                }
                 var data = BitConverter.GetBytes((UInt16)code);
                 m_cliIInfoEx.ParameterRaw(m_paramIndex, data);
                 SyncNvmValue(data);
@@ -351,6 +355,14 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 throw new ArgumentOutOfRangeException(string.Format("Hardware minor version cannot be larger than {0}. Supplied: {1}", byte.MaxValue, codeStr));
             }
 
+
+            foreach (char c in major)
+            {
+                if (c < 'A' || c > 'Z')
+                {
+                    throw new ArgumentException("Could not convert " + codeStr + " to a hardware revision, invalid format");
+                }
+            }
 
             int majorNum = 0;
             switch (major.Length)
