@@ -128,6 +128,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
             // Set up update behavior
             m_enable?.ValueChanged.AddHandler(PopulateRegisterEnabled);
+            m_enable?.WriteAccessChanged.AddHandler(EnableWriteAccessChanged);
             m_enableEnabled?.ValueChanged.AddHandler(PopulateRegisterEnabled);
             PopulateRegisterEnabled(this, EventArgs.Empty);
 
@@ -264,6 +265,13 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         protected virtual void OnWriteAccessChanged()
         {
             m_writeAccessChanged.Invoke(this, EventArgs.Empty);
+        }
+        /// <summary>   Forwards a write access change of the enable feature register. </summary>
+        /// <param name="sender">   Source of the event. </param>
+        /// <param name="e">        Event information. </param>
+        private void EnableWriteAccessChanged(object sender, EventArgs e)
+        {
+            OnWriteAccessChanged();
         }
         /// <summary>   
         /// Reads and return the bit field represented by the index and section bit vector.
