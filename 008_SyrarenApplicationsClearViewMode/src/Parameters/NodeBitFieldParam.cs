@@ -53,8 +53,8 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             // Array.Resize pads a short reply with zeros or trims a long one to the declared Size,
             // so m_valueRaw always has exactly Size bytes.
             Array.Resize(ref m_valueRaw, (int)this.Size);
-            // Assigns the same array, not a copy.
-            m_fakeNvmValue = m_valueRaw;
+            // Keeps a separate copy of the buffer.
+            m_fakeNvmValue = m_valueRaw.ToArray();
 
             m_fieldDictionary = fieldDictionary;
             // This parameter implicitly syncs to NVM on all value changes
@@ -204,7 +204,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 // Update the fake NVM value first to avoid reentrancy when value changed events are raised.
                 if (WriteNonVolatile)
                 {
-                    m_fakeNvmValue = this.m_valueRaw;
+                    m_fakeNvmValue = newValue.ToArray();
                 }
                 // Copies into the existing array, so its length stays Size.
                 Array.Copy(newValue, this.m_valueRaw, m_valueRaw.Length);
@@ -235,6 +235,10 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                     m_writeNonVolatile = value;
                     // If we're setting to true, write the NVM value to match
                     this.SyncNvmValue(this.ValueRaw);
+                    if (value)
+                    {
+                        m_fakeNvmValue = this.ValueRaw;
+                    }
                 }
             }
         }
