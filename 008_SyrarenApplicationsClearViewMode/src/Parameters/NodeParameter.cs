@@ -112,22 +112,24 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// <param name="value">New value to set</param>
         public override void ValueSetRequest(byte[] value)
         {
-            lock (m_valueLock)
+            try
             {
-                try
+                T typedValue;
+                lock (m_valueLock)
                 {
                     // The bytes pass through the byte-form ValueValidate and are converted to T;
                     // the typed overload then clamps again, writes and refreshes.
                     value = ValueValidate(value);
-                    ValueSetRequest(TConverter.GetAsT<T>(value));
+                    typedValue = TConverter.GetAsT<T>(value);
                 }
-                catch (Exception e)
-                {
-                    // A conversion or write failure is logged and shown to the user, never
-                    // rethrown to the caller.
-                    TekLogger.LogWarn($"Failed to write to parameter {m_paramIndex}({Description}) with exception: {e.Message}");
-                    MessageWindowLogger.LogMessage(e);
-                }
+                ValueSetRequest(typedValue);
+            }
+            catch (Exception e)
+            {
+                // A conversion or write failure is logged and shown to the user, never
+                // rethrown to the caller.
+                TekLogger.LogWarn($"Failed to write to parameter {m_paramIndex}({Description}) with exception: {e.Message}");
+                MessageWindowLogger.LogMessage(e);
             }
 
             // Runs even after a failure, so Value matches the device again.
