@@ -57,22 +57,22 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         public override void ValueSetRequest(byte[] value)
         {
-            lock (m_valueLock)
+            try
             {
-                try
+                string valString;
+                lock (m_valueLock)
                 {
                     // Resize encoded value
                     value = ValueValidate(value);
-                    var valString = Encoding.UTF8.GetString(ValueRaw);
+                    valString = Encoding.UTF8.GetString(value);
                     valString = this.ValueValidate(valString);
-                    this.Value = valString;
-
                 }
-                catch (Exception e)
-                {
-                    TekLogger.LogWarn($"Failed to write to parameter {m_paramIndex}({this.Description}) with exception: {e.Message}");
-                    MessageWindowLogger.LogMessage(e);
-                }
+                this.ValueSetRequest(valString);
+            }
+            catch (Exception e)
+            {
+                TekLogger.LogWarn($"Failed to write to parameter {m_paramIndex}({this.Description}) with exception: {e.Message}");
+                MessageWindowLogger.LogMessage(e);
             }
             this.Refresh();
         }
