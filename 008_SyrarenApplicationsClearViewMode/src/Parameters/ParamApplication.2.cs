@@ -148,7 +148,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             {
                 lock (m_valueLock)
                 {
-                    if (m_minValue.Equals(value))
+                    if (object.Equals(m_minValue, value))
                     {
                         return;
                     }
@@ -173,7 +173,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             {
                 lock (m_valueLock)
                 {
-                    if (m_maxValue.Equals(value))
+                    if (object.Equals(m_maxValue, value))
                     {
                         return;
                     }
