@@ -40,7 +40,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         private void UpdateRecommendedSpeedLimit()
         {
-            if (m_speedLimit != null && m_encoderDensity != null && m_poles != null)
+            if (m_speedLimit != null && m_encoderDensity != null && m_poles != null && m_poles.Value != 0)
             {
                 int doubleEncoderDensity = m_encoderDensity.Value / m_poles.Value;
                 ValueInitialize(MlInternalSpeedLimit * doubleEncoderDensity);
