@@ -86,6 +86,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             {
                 if (value == "0")
                 {
+                    string newValue;
                     lock (m_valueLock)
                     {
                         if (m_statusAccumReg == null)
@@ -98,9 +99,10 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                             m_valueStr = m_statusAccumReg.Value;
                             Array.Copy(m_valueStr.HexToByteArray(), m_value, m_value.Length);
                         }
+                        newValue = m_valueStr;
                     }
+                    OnValueChanged(newValue);
                 }
-                OnValueChanged(value);
             }
         }
 
