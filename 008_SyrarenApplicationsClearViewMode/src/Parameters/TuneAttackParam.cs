@@ -179,12 +179,12 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             // handler runs while m_valueLock is held.
             protected set
             {
-                if (m_value == value)
-
-                    return;
-
                 lock (m_valueLock)
+                {
+                    if (m_value == value)
+                        return;
                     m_value = value;
+                }
 
                 OnValueChanged(BitConverter.GetBytes(value));
 
