@@ -61,7 +61,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         public void ValueSetRequest(byte[] value)
         {
             lock (m_valueLock)
-                Value = BitConverter.ToInt32(value);
+                ValueSetRequest(BitConverter.ToDouble(value, 0));
         }
 
         /// <summary>
