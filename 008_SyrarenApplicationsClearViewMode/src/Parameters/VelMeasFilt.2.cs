@@ -55,9 +55,9 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 var lastCommanded = m_velCmd.Value;
                 m_velCmd.Refresh();
                 if (Math.Abs(averageVel - m_velCmd.Value) >
-                    (m_activeCmdRes.Value / 20) ||
+                    (m_activeCmdRes.Value / 20.0) ||
                     Math.Abs(lastCommanded - m_velCmd.Value) >
-                    (m_activeCmdRes.Value / 20))
+                    (m_activeCmdRes.Value / 20.0))
                 {
                     averageVel = m_velMeas.Value;
                     m_velIndex = 0;
