@@ -39,6 +39,7 @@ namespace Syraren.Applications.ClearView.Model.Polling
         {
             lock (m_lock)
             {
+                m_cancellationTokenSource?.Dispose();
                 m_cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(m_parentCancellationToken);
                 m_refresher = new NetworkRefresher(m_network, m_cancellationTokenSource.Token);
                 m_pollTask = new Task(
