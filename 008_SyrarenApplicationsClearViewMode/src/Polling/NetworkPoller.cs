@@ -76,6 +76,7 @@ namespace Syraren.Applications.ClearView.Model.Polling
 				m_disablePolling = false;
 				// Linked, so cancelling the parent also cancels this source, while Cancel here
 				// leaves the parent untouched.
+				m_cancellationTokenSource?.Dispose();
 				m_cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(m_parentCancellationToken);
 				m_refresher = new NetworkRefresher(m_network, m_cancellationTokenSource.Token);
 
