@@ -107,6 +107,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                 NetworkStateEnum prevState = NetState;
                 while (m_cliPort.Adv.GetNextNetChange(ref netChange))
                 {
+                    bool wasFlashMode = NetState == NetworkStateEnum.FlashMode;
                     if (NetCountInvalid)
                     {
                         NetState = NetworkStateEnum.NetOverload;
@@ -124,7 +125,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                     {
                         Online = true;
                     }
-                    else if (m_isOnline != (NetState == NetworkStateEnum.Online))
+                    else if (wasFlashMode || m_isOnline != (NetState == NetworkStateEnum.Online))
                     {
                         UpdateNodes();
 
