@@ -275,7 +275,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                 INode[] nodes = new INode[m_cliPort.NodeCount()];
 
                 // At most three nodes are set up at the same time.
-                Parallel.ForEach(GetCliINodes(), new ParallelOptions { MaxDegreeOfParallelism = 3 }, value =>
+                Parallel.ForEach(GetCliINodes().Take(nodes.Length), new ParallelOptions { MaxDegreeOfParallelism = 3 }, value =>
                 {
                     (int index, cliINode cliNode) = value;
 
@@ -321,7 +321,12 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                 });
 
                 // Remove nulls
+                IEnumerable<INode> oldNodes = Nodes;
                 Nodes = nodes.Where(node => node != null).ToList();
+                foreach (INode oldNode in oldNodes)
+                {
+                    oldNode.Dispose();
+                }
 
                 // Check if no nodes were created
                 if (!Nodes.Any())
