@@ -175,6 +175,10 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                     {
                         TekLogger.LogInfo($"ConfigureNetworkPorts: Error {((Exception)ex).Message}");
                     }
+                    else
+                    {
+                        TekLogger.LogError($"ConfigureNetworkPorts: Error {((Exception)ex).Message}");
+                    }
                 }
                 catch (Exception ex1)
                 {
@@ -308,6 +312,10 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                     if (((int)ex.ErrorCode & unchecked((int)0xFFFFFF00)) == unchecked((int)0x80040700))
                     {
                         TekLogger.LogInfo($"ConfigureNetworkPorts: Error {((Exception)ex).Message}");
+                    }
+                    else
+                    {
+                        TekLogger.LogError($"ConfigureNetworkPorts: Error {((Exception)ex).Message}");
                     }
                 }
                 catch (Exception ex1)
