@@ -13,7 +13,7 @@ namespace Syraren.Utilities.Units
         {
             Prefix = prefix ?? Prefix.None;
 
-            if (unit is PrefixedUnit prefixedUnit)
+            if (unit is PrefixedUnit prefixedUnit && prefixedUnit.Prefix.Equals(Prefix.None))
             {
                 unit = prefixedUnit.Unit;
             }
@@ -58,6 +58,11 @@ namespace Syraren.Utilities.Units
 
         public override int GetHashCode()
         {
+            if (Prefix.Equals(Prefix.None))
+            {
+                return Unit.GetHashCode();
+            }
+
             return HashCode.Combine(Prefix, Unit);
         }
 
