@@ -48,7 +48,7 @@ namespace Syraren.Utilities.Units
             var prefixMultiplier = ConverterPrefixAdjuster.Adjust(toPrefix);
             if (m_unit == toTime.m_unit)
             {
-                return value;
+                return prefixMultiplier * value;
             }
 
             if (m_unit == Units.SampleTime || toTime.m_unit == Units.SampleTime)
