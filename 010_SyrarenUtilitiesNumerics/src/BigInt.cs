@@ -426,7 +426,7 @@ namespace Syraren.Utilities.Numerics
             BigInteger parsed;
             if ((value.StartsWith("0x", StringComparison.InvariantCultureIgnoreCase)) || value.StartsWith("&h", StringComparison.InvariantCultureIgnoreCase))
             {
-                value = value.Remove(0, "0x".Length);
+                value = "0" + value.Remove(0, "0x".Length);
                 parsed = BigInteger.Parse(value, NumberStyles.HexNumber);
             }
             else
@@ -626,6 +626,11 @@ namespace Syraren.Utilities.Numerics
 
         public int CompareTo(object obj)
         {
+            if (obj is BigInt bigInt)
+            {
+                return m_bigInt.CompareTo(bigInt.m_bigInt);
+            }
+
             return m_bigInt.CompareTo(obj);
         }
 
