@@ -68,7 +68,7 @@ namespace Syraren.Utilities.Numerics
         private static int GetHexVal(char hex)
         {
             var val = hex - ((hex < ':') ? '0' : (hex < 'a') ? '7' : 'W');
-            if (val < 0 || val > 15)
+            if (val < 0 || val > 15 || (hex > '9' && val < 10))
             {
                 throw new FormatException($"Invalid hex character {hex}");
             }
