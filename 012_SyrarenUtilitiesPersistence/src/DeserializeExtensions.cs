@@ -130,9 +130,9 @@ namespace Syraren.Utilities.Persistence
             {
                 return null;
             }
-            // NumberStyles.Number leaves out AllowExponent, so text in exponent form such as
-            // "1E-05" does not parse and gives null; the float reader below behaves the same way.
-            if (!double.TryParse(data, NumberStyles.Number, CultureInfo.InvariantCulture, out double n))
+            // AllowExponent is added to NumberStyles.Number, so text in exponent form such as
+            // "1E-05" also parses; the float reader below behaves the same way.
+            if (!double.TryParse(data, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out double n))
             {
                 return null;
             }
@@ -148,7 +148,7 @@ namespace Syraren.Utilities.Persistence
             {
                 return null;
             }
-            if (!float.TryParse(data, NumberStyles.Number, CultureInfo.InvariantCulture, out float n))
+            if (!float.TryParse(data, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out float n))
             {
                 return null;
             }
@@ -362,7 +362,7 @@ namespace Syraren.Utilities.Persistence
             {
                 return 0;
             }
-            if (!double.TryParse(data, NumberStyles.Number, CultureInfo.InvariantCulture, out double n))
+            if (!double.TryParse(data, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out double n))
             {
                 return 0;
             }
@@ -378,7 +378,7 @@ namespace Syraren.Utilities.Persistence
             {
                 return 0;
             }
-            if (!float.TryParse(data, NumberStyles.Number, CultureInfo.InvariantCulture, out float n))
+            if (!float.TryParse(data, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out float n))
             {
                 return 0;
             }
@@ -668,7 +668,7 @@ namespace Syraren.Utilities.Persistence
 
             // For int? the underlying type is int, so type becomes int and the nullable readers
             // are tried first; a nullable enum finds no nullable reader and falls through to the
-            // enum branch, which never yields null.
+            // enum branch, which yields null only for the stored text "null".
             if (Nullable.GetUnderlyingType(type) != null)
             {
                 type = Nullable.GetUnderlyingType(type);
@@ -791,6 +791,11 @@ namespace Syraren.Utilities.Persistence
             }
             else if (type.IsEnum)
             {
+                if (isNullable && DeserializeValueType(node) == "null")
+                {
+                    return default!;
+                }
+
                 // The enum type is only known at run time, so DeserializeEnum is bound to it
                 // through reflection and the boxed result unboxes to T.
                 var method = typeof(DeserializeExtensions).GetMethod(nameof(DeserializeEnum));

@@ -2,7 +2,7 @@
  * Reads and writes one object as an XML file. Deserialize hands the root element to
  * DeserializeExtensions, or gives a new default object when the file does not exist yet; a file
  * that is not well-formed XML throws XmlException. Serialize writes the mirror image of what the
- * reader takes: values as invariant text (no exponent, since the reader accepts none), a stored
+ * reader takes: values as invariant text (no exponent, which older readers reject), a stored
  * null as the text "null", ISerializable objects as one child element per public read/write
  * property, arrays, lists and enumerables as children named after the item type's Type.Name, and
  * dictionaries as <Pair><Key/><Value/></Pair> children. A null reference is left out, so the
@@ -154,7 +154,7 @@ namespace Syraren.Utilities.Persistence
 
         /// <summary>
         /// Turns round-trip text such as "1.5E-07" into plain decimal text such as "0.00000015",
-        /// keeping every digit, since the reader parses without AllowExponent.
+        /// keeping every digit, so that readers parsing without AllowExponent still read it.
         /// </summary>
         private static string WithoutExponent(string roundTrip)
         {
