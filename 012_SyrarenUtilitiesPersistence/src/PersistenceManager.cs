@@ -32,6 +32,7 @@ namespace Syraren.Utilities.Persistence
 
         public void Dispose()
         {
+            m_persisted.PropertyChanged -= PropertyChanged;
             m_serializer.Serialize(m_persisted);
         }
 
