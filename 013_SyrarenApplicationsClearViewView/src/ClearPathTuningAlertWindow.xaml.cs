@@ -113,7 +113,7 @@ namespace Syraren.Applications.ClearView.View
                     default:
                         Dispatcher.Invoke(() =>
                             LoggerFactorySingleton.Instance.CreateLogger<MainWindow>()
-                                .LogDebug("MainWindow", $"Unknown tuning option: {Result}"));
+                                .LogDebug("Unknown tuning option: {TuningOption}", Result));
                         break;
                 }
             }
