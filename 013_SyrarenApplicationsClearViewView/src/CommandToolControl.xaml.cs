@@ -31,9 +31,6 @@ namespace Syraren.Applications.ClearView.View
             {
                 vm.SaveCommand();
             }
-
-            Loaded -= CommandToolControl_Loaded;
-            Unloaded -= CommandToolControl_Unloaded;
         }
         /// <summary>
         /// This method sets the command index value of the VM to correspond to what command this view corresponds to.
