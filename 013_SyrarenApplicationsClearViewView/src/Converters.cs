@@ -121,7 +121,7 @@ namespace Syraren.Applications.ClearView.View
 
 			//the range is variable on the scope via timebase.
 			int positionsOfDigits = (int)Math.Round(Math.Log10(range * System.Convert.ToDouble(TOTAL_SCOPE_DIVISIONS)), FRACTIONAL_DIGITS) + 1 - digits;
-			return Math.Round(Math.Round(value / Math.Pow(10, positionsOfDigits)) * Math.Pow(10, positionsOfDigits));
+			return Math.Round(Math.Round(value / Math.Pow(10, positionsOfDigits)) * Math.Pow(10, positionsOfDigits), Math.Max(0, Math.Min(15, -positionsOfDigits)));
 		}
 
 
@@ -263,7 +263,15 @@ namespace Syraren.Applications.ClearView.View
 			if (double.IsNaN(doubleMonitorValue) || values[1] == null || values.Length < 3 || !(values[1] is string))
 				return "N/A";
 
-			double sigFigItem = SetSigFigs(doubleMonitorValue, System.Convert.ToDouble(values[2]), SIGNIFICANT_DIGITS);
+			double sigFigItem;
+			try
+			{
+				sigFigItem = SetSigFigs(doubleMonitorValue, System.Convert.ToDouble(values[2]), SIGNIFICANT_DIGITS);
+			}
+			catch(Exception ex)
+			{
+				return "N/A";
+			}
 
 			return string.Format((string)values[1], sigFigItem);
 		}
@@ -288,7 +296,7 @@ namespace Syraren.Applications.ClearView.View
 
 			//the range is variable on the scope via timebase.
 			int positionsOfDigits = (int)Math.Round(Math.Log10(range * System.Convert.ToDouble(TOTAL_SCOPE_DIVISIONS)), FRACTIONAL_DIGITS) + 1 - digits;
-			return Math.Round(Math.Round(value / Math.Pow(10, positionsOfDigits)) * Math.Pow(10, positionsOfDigits));
+			return Math.Round(Math.Round(value / Math.Pow(10, positionsOfDigits)) * Math.Pow(10, positionsOfDigits), Math.Max(0, Math.Min(15, -positionsOfDigits)));
 		}
 	}
 
