@@ -94,6 +94,8 @@ namespace Syraren.Applications.ClearView.View
 			{
 				Dispatcher.Invoke(() =>
 				{
+					EcReportListView.Items.Clear();
+
 					// Add the title of the page
 					EcReportListView.Items.Add(new TextBlock() { Text = ecReportItems.Title });
 
