@@ -3,7 +3,7 @@
  * waiting for the binding's own trigger: when the drop-down closes, when Enter is pressed, and
  * after each keyboard step. Page Up and Page Down parse the current text as a number, add or
  * subtract a step chosen from the held modifier keys, write the result back to Text and commit it
- * at once. Ctrl+Z writes m_lastValue into Text and commits that. The text OFF, in any letter case,
+ * at once. Ctrl+Z reloads Text from the bound source. The text OFF, in any letter case,
  * counts as zero so stepping can start from it.
  */
 using System;
@@ -21,7 +21,7 @@ namespace Syraren.Applications.ClearView.View
         #region Fields
 
         /// <summary>
-        /// Value that Ctrl+Z writes into Text; being readonly, it keeps this initial value for the
+        /// Last value placeholder; being readonly, it keeps this initial value for the
         /// life of the control.
         /// </summary>
         readonly string m_lastValue = string.Empty;
@@ -179,9 +179,8 @@ namespace Syraren.Applications.ClearView.View
                         // Revert to the original backing value
                         if (Keyboard.Modifiers == ModifierKeys.Control)
                         {
-                            // Text receives m_lastValue and the change is committed straight away,
-                            // as with the page keys.
-                            Text = m_lastValue;
+                            // Text is reloaded from the bound source, discarding uncommitted edits.
+                            binding.UpdateTarget();
 
                             // Update this value immediately
                             if (binding.IsDirty)
