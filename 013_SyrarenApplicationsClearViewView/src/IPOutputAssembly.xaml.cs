@@ -88,26 +88,31 @@ namespace Syraren.Applications.ClearView.View
             if (dataContext is null)
                 return;
 
-            foreach (var data in dataContext.MakeDisplayItems(m_displayParams))
+            lock (m_lock)
             {
-                // This loop runs on a pool thread, so each item's controls are created on the UI
-                // thread, with one dispatcher call per item.
-                Dispatcher.Invoke(() =>
+                Dispatcher.Invoke(() => IpOutputListView.Items.Clear());
+
+                foreach (var data in dataContext.MakeDisplayItems(m_displayParams))
                 {
-                    IpOutputListView.Items.Add(new IpReportItem(data));
+                    // This loop runs on a pool thread, so each item's controls are created on the UI
+                    // thread, with one dispatcher call per item.
+                    Dispatcher.Invoke(() =>
+                    {
+                        IpOutputListView.Items.Add(new IpReportItem(data));
 
-                    // Items without fields get only their row; this return leaves the lambda, not
-                    // the loop.
-                    if (data.Fields == null)
-                        return;
+                        // Items without fields get only their row; this return leaves the lambda, not
+                        // the loop.
+                        if (data.Fields == null)
+                            return;
 
-                    var panel = new StackPanel { Orientation = Orientation.Vertical };
+                        var panel = new StackPanel { Orientation = Orientation.Vertical };
 
-                    foreach (var field in data.Fields)
-                        panel.Children.Add(new IpReportFieldItem(field));
+                        foreach (var field in data.Fields)
+                            panel.Children.Add(new IpReportFieldItem(field));
 
-                    IpOutputListView.Items.Add(HelperFunctions.CreateExpander(panel, "ControlWord Fields"));
-                });
+                        IpOutputListView.Items.Add(HelperFunctions.CreateExpander(panel, "ControlWord Fields"));
+                    });
+                }
             }
         }
 
