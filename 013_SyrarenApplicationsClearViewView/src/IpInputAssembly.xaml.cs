@@ -95,24 +95,28 @@ namespace Syraren.Applications.ClearView.View
                 return;
             }
 
-            foreach (var item in dataContext.MakeDisplayItems(m_displayParams))
+            lock (m_lock)
             {
-                // Each item's row and its field expander are added in one Invoke, so they stay
-                // next to each other in the list.
-                Dispatcher.Invoke(() =>
+                Dispatcher.Invoke(() => IpInputListView.Items.Clear());
+                foreach (var item in dataContext.MakeDisplayItems(m_displayParams))
                 {
-                    IpInputListView.Items.Add(new IpReportItem(item));
-                    if (item.Fields != null)
+                    // Each item's row and its field expander are added in one Invoke, so they stay
+                    // next to each other in the list.
+                    Dispatcher.Invoke(() =>
                     {
-                        StackPanel statusPanel = new StackPanel();
-                        statusPanel.Orientation = System.Windows.Controls.Orientation.Vertical;
-                        foreach (var field in item.Fields)
+                        IpInputListView.Items.Add(new IpReportItem(item));
+                        if (item.Fields != null)
                         {
-                            statusPanel.Children.Add(new IpReportFieldItem(field));
+                            StackPanel statusPanel = new StackPanel();
+                            statusPanel.Orientation = System.Windows.Controls.Orientation.Vertical;
+                            foreach (var field in item.Fields)
+                            {
+                                statusPanel.Children.Add(new IpReportFieldItem(field));
+                            }
+                            IpInputListView.Items.Add(HelperFunctions.CreateExpander(statusPanel, "StatusWord Fields"));
                         }
-                        IpInputListView.Items.Add(HelperFunctions.CreateExpander(statusPanel, "StatusWord Fields"));
-                    }
-                });
+                    });
+                }
             }
         }
 
