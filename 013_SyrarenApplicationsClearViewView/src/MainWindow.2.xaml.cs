@@ -406,8 +406,8 @@ namespace Syraren.Applications.ClearView.View
 
         private BmpBitmapEncoder GetWindowScreenShot(Window window)
         {
-            var width = (int)window.Width;
-            var height = (int)window.Height;
+            var width = (int)window.ActualWidth;
+            var height = (int)window.ActualHeight;
 
             RenderTargetBitmap bmp = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
 
