@@ -560,7 +560,7 @@ namespace Syraren.Applications.ClearView.View
                 FileName = fileName,
                 UseShellExecute = true
             };
-            var p = new Process { StartInfo = psi };
+            using var p = new Process { StartInfo = psi };
             p.Start();
         }
 
@@ -642,7 +642,7 @@ namespace Syraren.Applications.ClearView.View
         {
             // The trailing underscore separates the timestamp from the window class name in each
             // file name.
-            var timestamp = DateTime.Now.ToString("yyyy_MM_dd_hhmmss_", CultureInfo.InvariantCulture);
+            var timestamp = DateTime.Now.ToString("yyyy_MM_dd_HHmmss_", CultureInfo.InvariantCulture);
             IDictionary<string, BmpBitmapEncoder> windowImages = new Dictionary<string, BmpBitmapEncoder>();
             // Windows with zero ActualWidth have never been laid out and would give empty images,
             // so they are left out.
@@ -683,8 +683,8 @@ namespace Syraren.Applications.ClearView.View
         {
             // The casts truncate the window size, and at 96 DPI one bitmap pixel equals one
             // device-independent unit.
-            var bitmapWidth = (int)window.Width;
-            var bitmapHeight = (int)window.Height;
+            var bitmapWidth = (int)window.ActualWidth;
+            var bitmapHeight = (int)window.ActualHeight;
 
             var renderTargetBitmap = new RenderTargetBitmap(bitmapWidth, bitmapHeight, 96, 96, PixelFormats.Pbgra32);
             // Drawing the window through a VisualBrush into a rectangle starting at 0,0 captures
