@@ -254,7 +254,7 @@ namespace Syraren.Applications.ClearView.View
 
                     // Revert to the original backing value
                     case Key.Z:
-                        if (Keyboard.Modifiers == ModifierKeys.Control)
+                        if (Keyboard.Modifiers == ModifierKeys.Control && m_parameterVM != null)
                         {
                             Text = m_lastValue;
                             SelectionStart = Text.Length;
