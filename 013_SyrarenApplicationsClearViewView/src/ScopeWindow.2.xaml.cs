@@ -726,7 +726,7 @@ namespace Syraren.Applications.ClearView.View
             // file's contents.
             try
             {
-                var file = new StreamWriter(saveDialog.FileName);
+                using var file = new StreamWriter(saveDialog.FileName);
                 file.Write(traceData);
                 file.Close();
             }
