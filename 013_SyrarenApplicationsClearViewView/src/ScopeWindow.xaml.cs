@@ -574,9 +574,10 @@ public class ScopeWindow : PersistedLocationWindow, System.Windows.Markup.ICompo
 		}
 		try
 		{
-			StreamWriter streamWriter = new StreamWriter(saveFileDialog.FileName);
-			streamWriter.Write(scopeData);
-			streamWriter.Close();
+			using (StreamWriter streamWriter = new StreamWriter(saveFileDialog.FileName))
+			{
+				streamWriter.Write(scopeData);
+			}
 		}
 		catch (Exception ex2)
 		{
