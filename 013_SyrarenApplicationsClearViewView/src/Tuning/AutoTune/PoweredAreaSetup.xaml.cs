@@ -25,6 +25,11 @@ namespace Syraren.Applications.ClearView.View.Tuning.AutoTune
         /// </summary>
         private Window m_parentWindow;
 
+        /// <summary>
+        /// Set once the brake note is in the notes list, so later loads do not add it again.
+        /// </summary>
+        private bool m_brakeNoteAdded;
+
         public PoweredAreaSetup(AutoTuneVM autoTuneVM)
         {
             InitializeComponent();
@@ -48,8 +53,9 @@ namespace Syraren.Applications.ClearView.View.Tuning.AutoTune
             var autoTuneVM = DataContext as AutoTuneVM;
             // The as cast with a null check means a page without an AutoTuneVM context skips the
             // brake note instead of throwing.
-            if (autoTuneVM != null && autoTuneVM.IsIP)
+            if (autoTuneVM != null && autoTuneVM.IsIP && !m_brakeNoteAdded)
             {
+                m_brakeNoteAdded = true;
                 InportantNotesList.ListItems.Add(new ListItem(new Paragraph(new Run("Power-off brakes will not release during the auto-tune process. If this axis has a brake installed, manually override the brake before moving the motor."))));
             }
         }
