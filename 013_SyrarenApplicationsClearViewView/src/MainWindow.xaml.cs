@@ -465,7 +465,7 @@ namespace Syraren.Applications.ClearView.View
                 FileName = Properties.Resources.AutoTuneVideo,
                 UseShellExecute = true
             };
-            var p = new Process { StartInfo = psi };
+            using var p = new Process { StartInfo = psi };
             p.Start();
         }
 
@@ -478,7 +478,7 @@ namespace Syraren.Applications.ClearView.View
                 FileName = Properties.Resources.TuningTwoMotorAxis,
                 UseShellExecute = true
             };
-            var p = new Process { StartInfo = psi };
+            using var p = new Process { StartInfo = psi };
             p.Start();
         }
 
@@ -494,7 +494,7 @@ namespace Syraren.Applications.ClearView.View
             }
             var pdfPath = Path.Combine(folderPath, "Resources\\S-FoundationRef.chm");
 
-            var proc = new Process { StartInfo = { FileName = pdfPath, UseShellExecute = true } };
+            using var proc = new Process { StartInfo = { FileName = pdfPath, UseShellExecute = true } };
             proc.Start();
         }
 
@@ -571,7 +571,7 @@ namespace Syraren.Applications.ClearView.View
                 FileName = Properties.Resources.ClearPathECSoftwareReference,
                 UseShellExecute = true
             };
-            var p = new Process { StartInfo = psi };
+            using var p = new Process { StartInfo = psi };
             p.Start();
         }
 
@@ -590,7 +590,7 @@ namespace Syraren.Applications.ClearView.View
                 FileName = Properties.Resources.GettingStartedAndDiagnosticTools,
                 UseShellExecute = true
             };
-            var p = new Process { StartInfo = psi };
+            using var p = new Process { StartInfo = psi };
             p.Start();
         }
 
@@ -601,7 +601,7 @@ namespace Syraren.Applications.ClearView.View
                 FileName = Properties.Resources.ClearPathIPSoftwareReference,
                 UseShellExecute = true
             };
-            var p = new Process { StartInfo = psi };
+            using var p = new Process { StartInfo = psi };
             p.Start();
         }
 
@@ -612,7 +612,7 @@ namespace Syraren.Applications.ClearView.View
                 FileName = Properties.Resources.DownloadEDSFiles,
                 UseShellExecute = true
             };
-            var p = new Process { StartInfo = psi };
+            using var p = new Process { StartInfo = psi };
             p.Start();
         }
 
@@ -623,7 +623,7 @@ namespace Syraren.Applications.ClearView.View
                 FileName = Properties.Resources.TekTipsVideos,
                 UseShellExecute = true
             };
-            var p = new Process { StartInfo = psi };
+            using var p = new Process { StartInfo = psi };
             p.Start();
         }
 
@@ -634,7 +634,7 @@ namespace Syraren.Applications.ClearView.View
                 FileName = Properties.Resources.GStopCommandTuning,
                 UseShellExecute = true
             };
-            var p = new Process { StartInfo = psi };
+            using var p = new Process { StartInfo = psi };
             p.Start();
         }
 
