@@ -1121,8 +1121,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 
 		/// <summary>
 		/// Polls the device and moves every available point into the shared queue, sleeping 10 ms
-		/// when none are waiting. Device read errors are swallowed so the loop keeps polling until
-		/// its token is cancelled.
+		/// when none are waiting or a read fails. Device read errors are swallowed so the loop keeps
+		/// polling until its token is cancelled.
 		/// </summary>
 		private void ReadDataPoints(CancellationToken token)
 		{
@@ -1141,6 +1141,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 							}
 							catch (Exception)
 							{
+								Thread.Sleep(10);
 							}
 						}
 						else
