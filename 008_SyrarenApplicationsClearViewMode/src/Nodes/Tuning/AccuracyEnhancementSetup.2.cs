@@ -701,7 +701,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                         {
                             StartMotion();
                             SetRunState( AccEnhStates.StartingMotion );
-                            m_stateTimer.Start();
+                            m_stateTimer.Restart();
                         }
                         break;
 
@@ -806,6 +806,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
             m_scope.ChangeMonState( 0, ScopeVariablesEnum.VoltsD, 100, 0 );
             m_waitForScope = false;
+            m_dataAcqTask = null;
             LastErrString = string.Empty;
             SetupResult = AccEnhResults.Running;
             SetRunState( AccEnhStates.Enabling );
