@@ -264,8 +264,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         /// </summary>
         private readonly WeakEvent<EventArgs> m_runningStateChanged = new WeakEvent<EventArgs>();       // runningState changed event
         /// <summary>
-        /// Raised only from FailSetup; a passing run ends through Cleanup and the
-        /// RunningStateChanged event instead.
+        /// Raised when a run ends, from FailSetup and from the Cleanup state; an abort does not
+        /// raise it.
         /// </summary>
         private readonly WeakEvent<EventArgs> m_setupComplete = new WeakEvent<EventArgs>();             // need to notify that setup is complete
         /// <summary>
@@ -1409,6 +1409,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                         m_disableCommand.Execute();
                         // Idle ends the RunAccEnhTask loop after this pass.
                         SetRunState(AccEnhStates.Idle);
+                        m_setupComplete.Invoke(this, EventArgs.Empty);
                         break;
 
                     //
