@@ -32,6 +32,22 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void Scope_NewCaptureGetsItsOwnPoints_AfterAnEarlierOneIsReplaced()
+        {
+            ISwScope scope = m_net.Node.Scope;
+            scope.ChangeMonState(0, ScopeVariable.PosnMeas, 1000);
+
+            // The second capture cancels the first; the first capture's handler must not fill or
+            // complete the second one.
+            Task<List<IDataAcqPoint>> first = scope.StartDataAcqTask(20, new Progress<bool>(), false);
+            Task<List<IDataAcqPoint>> second = scope.StartDataAcqTask(60, new Progress<bool>(), false);
+
+            Assert.True(second.Wait(10000));
+            Assert.True(first.IsCanceled);
+            Assert.Equal((int)(60 / scope.SampleTimeMs), second.Result.Count);
+        }
+
+        [Fact]
         public void Scope_SecondChannelTakesItsVariable()
         {
             ISwScope scope = m_net.Node.Scope;
