@@ -969,7 +969,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune {
                     while(m_continuousScopeProcessing) {
                         Inputs.WaitForScope = true;
                         m_autoTuneUtils.StartDataAcqTask(ContinuousScopeProcessingTime, ContinuousScopeProcessingWaitForMove);
-                        while(!Inputs.WaitForScope) {
+                        while(Inputs.WaitForScope) {
                             System.Threading.Tasks.Task.Delay(100).Wait();
                         }
                     }
