@@ -392,6 +392,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 || m_torqueBias == null
                 || m_trackingErrLim == null)
             {
+                m_relativeMove?.Dispose();
+                m_nodeStop?.Dispose();
+                m_syncPosition?.Dispose();
                 throw new InvalidOperationException("Error initializing AutoTuneUtilities: Node Parameter or Command missing.");
             }
 
