@@ -146,7 +146,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_cmdTuneReg = tempCmdTuneReg;
             }
             else
+            {
+                tempRelativeMove?.Dispose();
                 throw new InvalidOperationException("Error initializing AutoTune - KfaTune: Node Parameter or Command missing.");
+            }
         }
 
         #region IAutoTuneState Implementation
