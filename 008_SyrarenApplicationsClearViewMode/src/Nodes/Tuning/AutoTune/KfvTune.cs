@@ -265,6 +265,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 // A missing parameter, field or relative move command stops construction.
                 // ExpertRAS is looked up before this check and is the only optional item; when it
                 // is absent it stays null and every use of it is skipped.
+                relativeMove?.Dispose();
                 throw new InvalidOperationException("Error initializing AutoTune - KfvTune: Node Parameter or Command missing.");
             }
 
