@@ -364,9 +364,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 if (m_kfv.Value >= m_kfv.MaxValue)
                 {
                     // When Kfv reaches the parameter's maximum, for example after repeated
-                    // doubling in fine tuning, the tune is marked Failed and Kfv is left at its
-                    // current value.
+                    // doubling in fine tuning, the tune is marked Failed and Kfv is written back
+                    // to its entry value.
                     TekLogger.LogError("Max Tuning Value");
+                    m_kfv.ValueSetRequest(m_initKfv);
                     m_kfvState = KfvTuneState.Idle;
                     m_status = StateStatus.Failed;
                     return;
