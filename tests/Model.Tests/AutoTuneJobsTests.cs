@@ -75,5 +75,21 @@ namespace Model.Tests
             m_velLimit.Refresh();
             Assert.Equal(velLimitBefore, m_velLimit.Value);
         }
+
+        [Fact]
+        public void StopTuning_CancelsAContinuousCapture_AndReleasesTheScopeWait()
+        {
+            m_tuner.ContinuousScopeProcessingTime = 1000;
+            m_tuner.ContinuousScopeProcessingWaitForMove = true;
+            // On, then off: the loop ends once its pending capture is over.
+            m_tuner.ContinuouslyProcessScopeData();
+            Assert.True(SpinWait.SpinUntil(() => m_net.Node.Scope.DataAcqRunning, 5000));
+            m_tuner.ContinuouslyProcessScopeData();
+
+            // The motor stays still, so the capture waits for its trigger until the stop cancels it.
+            m_tuner.StopTuning();
+
+            Assert.True(SpinWait.SpinUntil(() => !m_tuner.Inputs.WaitForScope, 5000));
+        }
     }
 }
