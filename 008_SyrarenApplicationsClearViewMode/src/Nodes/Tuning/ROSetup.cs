@@ -780,7 +780,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                             m_mechanicalAngle.Refresh();
 
                             // Calc
-                            double drivePosPerRev = m_encDens.Value * 2 / m_poles.Value;
+                            double drivePosPerRev = m_encDens.Value * 2.0 / m_poles.Value;
                             // RO is the mechanical angle minus the electrical angle travelled
                             // since the index, with drivePosPerRev = ED·2/MP counts per electrical
                             // cycle. For example, ED 4000 and MP 8 give 1000 counts. MA 10 with
