@@ -445,7 +445,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
         {
             if( m_node != null && m_scope != null )
             {
-                SaveScopeState();
+                if (!m_moveParamsSaved)
+                {
+                    SaveScopeState();
+                }
                 SetScopeVariables();
                 m_node.Motion.MoveWentDone();                   // Just in case a move attempt wasn't "cleared" w/ MoveClear()
 
@@ -731,6 +734,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                                 FailSetup("Max Refinements Reached");
                                 SetRunState(RO_SETUP_STATES.RO_SETUP_STATE_CLEANUP);
                                 m_result = RO_SETUP_RESULT.RO_SETUP_RESULT_FAIL;
+                                roNext = m_roPrev;
                             }
                             else
                             {
@@ -821,15 +825,18 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
 
         public void AbortSetup()
         {
-            if( m_result == RO_SETUP_RESULT.RO_SETUP_RESULT_RUNNING )
+            lock (m_updateLock)
             {
-                m_disableMotor.Execute();
-                m_result = RO_SETUP_RESULT.RO_SETUP_RESULT_CANCELLED;
-                SetRunState(RO_SETUP_STATES.RO_SETUP_STATE_IDLE);
-                m_waitForScope = false;
-                LogMsg("AbortSetup");
-                RestoreMoveParams();
-                RestoreScopeState();
+                if( m_result == RO_SETUP_RESULT.RO_SETUP_RESULT_RUNNING )
+                {
+                    m_disableMotor.Execute();
+                    m_result = RO_SETUP_RESULT.RO_SETUP_RESULT_CANCELLED;
+                    SetRunState(RO_SETUP_STATES.RO_SETUP_STATE_IDLE);
+                    m_waitForScope = false;
+                    LogMsg("AbortSetup");
+                    RestoreMoveParams();
+                    RestoreScopeState();
+                }
             }
         }
 
