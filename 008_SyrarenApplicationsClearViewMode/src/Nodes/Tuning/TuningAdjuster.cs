@@ -209,8 +209,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             m_kipAdj.ValueChanged.AddHandler(EffKip_ValueChanged);
 
             // Must follow the parameter lookups because it reads m_hwPlatform and m_kip; it loads
-            // m_xmlSection and sets TrqTableIndex.
-            NodeTypeSpecificSetup();
+            // m_xmlSection and sets TrqTableIndex. If it throws, the handlers added above are
+            // removed before the exception leaves the constructor.
+            try
+            {
+                NodeTypeSpecificSetup();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
 
             // Clearing the flag does not start an evaluation; the factors keep their stored values
             // until an input changes.
