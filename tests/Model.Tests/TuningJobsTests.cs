@@ -70,6 +70,44 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void RoSetup_AbortAfterASlowerRetry_PutsBackTheUsersLimits()
+        {
+            var setup = (ROSetup)m_net.Node.RORefinementSetup;
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+            MethodInfo update = setup.GetType().GetMethod("Update", hidden);
+            FieldInfo runState = setup.GetType().GetField("m_runState", hidden);
+            Assert.True(m_net.Node.TryGetBitFieldParam(ParameterKeys.Status1Rt, out INodeBitFieldParam status));
+            m_net.Node.MotionGenerator.VelLimit.ValueSetRequest(500);
+            double velLimitBefore = m_net.Node.MotionGenerator.VelLimit.Value;
+            // StartSetup's result, which AbortSetup requires.
+            setup.GetType().GetField("m_result", hidden).SetValue(setup, ROSetup.ROSetupResult.Running);
+
+            void TickWhile(Func<bool> condition)
+            {
+                Stopwatch time = Stopwatch.StartNew();
+                while (condition() && time.ElapsedMilliseconds < 15000)
+                {
+                    status.Refresh();
+                    update.Invoke(setup, null);
+                    Thread.Sleep(10);
+                }
+            }
+
+            // The forward move outlasts its 3 s timeout, so the setup retries at half speed.
+            TickWhile(() => (ROSetup.ROSetupState)runState.GetValue(setup) != ROSetup.ROSetupState.WaitForPosMove);
+            Thread.Sleep(3100);
+            TickWhile(() => (ROSetup.ROSetupState)runState.GetValue(setup) == ROSetup.ROSetupState.WaitForPosMove);
+            Assert.Equal(ROSetup.ROSetupState.StartPosMove, (ROSetup.ROSetupState)runState.GetValue(setup));
+            Assert.NotEqual(velLimitBefore, m_net.Node.MotionGenerator.VelLimit.Value);
+
+            setup.AbortSetup();
+
+            Assert.False(setup.Running);
+            Assert.Equal(velLimitBefore, m_net.Node.MotionGenerator.VelLimit.Value);
+            Assert.NotEqual((ushort)ScopeVariable.VoltsD, m_net.Node.Scope.GetMonitorState(0).MonitorVariable);
+        }
+
+        [Fact]
         public void AeSetup_SpinsTheMotor_StartsTheCoarseSweep_AndAbortDisables()
         {
             var setup = (AccuracyEnhancementSetup)m_net.Node.AccuracyEnhancementSetup;
