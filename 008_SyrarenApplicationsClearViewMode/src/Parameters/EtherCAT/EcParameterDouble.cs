@@ -177,12 +177,12 @@ namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
         {
             get
             {
-                // When the wrapper's double is NaN, the report falls back to Value formatted in
-                // the current culture; otherwise it takes the form of the hex bytes followed by
-                // the double in parentheses.
+                // When the wrapper's double is NaN, the report shows only the hex bytes;
+                // otherwise it takes the form of the hex bytes followed by the double in
+                // parentheses.
                 if (double.IsNaN(m_parameter.ValueDouble))
                 {
-                    return Value.ToString(CultureInfo.CurrentCulture);
+                    return HexHelper.BufferToString(ValueRaw, true, "0x");
                 }
 
                 return $"{HexHelper.BufferToString(ValueRaw, true, "0x")} {$"({m_parameter.ValueDouble})"}";
