@@ -83,6 +83,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 			// either recomputes that feature's A and B bits. The direct call seeds the bits from
 			// values already loaded.
 			m_enable?.ValueChanged.AddHandler(Enabled_ValueChanged);
+			m_enable?.WriteAccessChanged.AddHandler(Enable_WriteAccessChanged);
 			m_enableEnabled?.ValueChanged.AddHandler(Enabled_ValueChanged);
 			Enabled_ValueChanged(this, EventArgs.Empty);
 
@@ -130,6 +131,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 		~InputActionsBitFieldParam()
 		{
 			m_enable?.ValueChanged.RemoveHandler(Enabled_ValueChanged);
+			m_enable?.WriteAccessChanged.RemoveHandler(Enable_WriteAccessChanged);
 			m_enableEnabled?.ValueChanged.RemoveHandler(Enabled_ValueChanged);
 
 			m_trigger?.ValueChanged.RemoveHandler(Trigger_ValueChanged);
@@ -240,6 +242,14 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 		protected virtual void OnWriteAccessChanged()
 		{
 			m_writeAccessChanged.Invoke(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// WriteAccess follows the enable register, so its change is forwarded as this register's.
+		/// </summary>
+		private void Enable_WriteAccessChanged(object sender, EventArgs e)
+		{
+			OnWriteAccessChanged();
 		}
 
 		public bool WriteAccess
