@@ -255,6 +255,10 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 throw new ArgumentOutOfRangeException(
                     $"Hardware minor version cannot be larger than {Byte.MaxValue}. Supplied: {codeStr}");
 
+            foreach (char c in majorPart)
+                if (c < 'A' || c > 'Z')
+                    throw new ArgumentException("Could not convert " + codeStr + " to a hardware revision, invalid format");
+
             // Convert majorPart (A-ZZ) to a number set
             switch (majorPart.Length)
             {
