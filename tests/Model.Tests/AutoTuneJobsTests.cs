@@ -3,7 +3,8 @@
  * node builds it, prepared and started as the tuning wizard does (the drive enabled by the user).
  * Every tuning stage analyses its scope captures and then plots them with WPF colours, which do not
  * load here, so the runs below choose no stage: the first state positions the axis with its offset
- * and home moves, and the run then completes, or is stopped.
+ * and home moves, and the run then completes, or is stopped. Saving the tuning puts back the
+ * other settings changed while tuning writes were volatile.
  */
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
 using Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune;
@@ -90,6 +91,22 @@ namespace Model.Tests
             m_tuner.StopTuning();
 
             Assert.True(SpinWait.SpinUntil(() => !m_tuner.Inputs.WaitForScope, 5000));
+        }
+
+        [Fact]
+        public void SaveTuning_PutsBackARegisterChangedDuringTuning()
+        {
+            // A register the drive keeps no stored copy of, changed while tuning writes are volatile.
+            Assert.True(m_net.Node.TryGetBitFieldParam(ParameterKeys.XpsUserOutRegister, out INodeBitFieldParam userOut));
+            byte[] before = userOut.ValueRaw;
+            byte[] changed = userOut.ValueRaw;
+            changed[0] ^= 1;
+            userOut.ValueSetRequest(changed);
+            Assert.Equal(changed, userOut.ValueRaw);
+
+            m_tuner.SaveTuning();
+
+            Assert.Equal(before, userOut.ValueRaw);
         }
     }
 }
