@@ -165,11 +165,12 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             // released.
             protected set
             {
-                if (m_value == value)
-                    return;
-
                 lock (m_valueLock)
+                {
+                    if (m_value == value)
+                        return;
                     m_value = value;
+                }
 
                 OnValueChanged(BitConverter.GetBytes(value));
             }
