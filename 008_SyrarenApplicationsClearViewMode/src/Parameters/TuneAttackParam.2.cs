@@ -52,13 +52,13 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             }
             protected set
             {
-                if (m_value == value)
-                {
-                    return;
-                }
-
                 lock (m_valueLock)
                 {
+                    if (m_value == value)
+                    {
+                        return;
+                    }
+
                     m_value = value;
                 }
 
