@@ -59,10 +59,10 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             get { lock (m_valueLock) { return m_value; } }
             protected set
             {
-                if (m_value.Equals(value))
-                    return;
                 lock (m_valueLock)
                 {
+                    if (m_value.Equals(value))
+                        return;
                     m_value = value;
                 }
 
