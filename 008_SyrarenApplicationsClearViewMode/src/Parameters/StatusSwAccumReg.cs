@@ -185,8 +185,9 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                         Array.Copy(m_statusAccumReg.ValueRaw, m_valueRaw, m_valueRaw.Length);
                     }
                 }
-                // Runs outside the lock and passes on the value given by the caller.
-                OnValueChanged(value);
+                // Runs outside the lock and passes on the bytes now held, as the accumulate
+                // handler does.
+                OnValueChanged(m_valueRaw);
             }
         }
 
