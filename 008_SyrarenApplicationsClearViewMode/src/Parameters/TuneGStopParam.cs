@@ -60,8 +60,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         public void ValueSetRequest(byte[] value)
         {
-            lock (m_valueLock)
-                ValueSetRequest(BitConverter.ToDouble(value, 0));
+            ValueSetRequest(BitConverter.ToDouble(value, 0));
         }
 
         /// <summary>
