@@ -66,13 +66,12 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         /// <summary>
         /// Reads the first four bytes as an Int32 and assigns Value directly, without the clamping
-        /// and step snapping of the int overload. The Value setter takes the same lock again, which
-        /// Monitor allows on the same thread.
+        /// and step snapping of the int overload. The Value setter takes the lock itself, so
+        /// ValueChanged is raised outside it.
         /// </summary>
         public void ValueSetRequest(byte[] value)
         {
-            lock (m_valueLock)
-                Value = BitConverter.ToInt32(value);
+            Value = BitConverter.ToInt32(value);
         }
 
         /// <summary>
