@@ -3,8 +3,8 @@
  * it: clearing alerts, reading and clearing the alert history, restoring the tuning and factory defaults,
  * changing the diagnostic access level, and the raw command tool; the EtherCAT drive's EEPROM
  * written from a file and read back; a warm reset of the first port's network; the RAS time
- * chosen through the node's RAS manager; and the I/O hub's alert time, which its hardware platform
- * gives in whole seconds.
+ * chosen through the node's RAS manager; the I/O hub's alert time, which its hardware platform
+ * gives in whole seconds; and the user description written as raw bytes.
  */
 extern alias sFndNative;
 using sFndCLIWrapper;
@@ -12,6 +12,7 @@ using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Networks.Commands;
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
 using Syraren.Applications.ClearView.Model.Nodes.EtherCAT;
+using Syraren.Applications.ClearView.Model.Parameters;
 using Xunit;
 
 namespace Model.Tests
@@ -149,6 +150,17 @@ namespace Model.Tests
             var alert = new ErrorObject(hub, 0, 10, 100);
 
             Assert.Equal("0d 00:01:30 ago", alert.ErrorTime);
+        }
+
+        [Fact]
+        public void UserDescription_WrittenAsBytes_ReachesTheDrive()
+        {
+            Assert.True(m_net.Node.TryGetParam(ParameterKeys.UserDesc, out INodeParameter<string> desc));
+
+            desc.ValueSetRequest(System.Text.Encoding.UTF8.GetBytes("Axis 1"));
+
+            Assert.Equal("Axis 1", m_net.CliNode.Info.UserDesc.Value());
+            Assert.Equal("Axis 1", desc.Value);
         }
     }
 }
