@@ -92,6 +92,8 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                 {
                     if (((uint)e.ErrorCode & 0xFFFFFF00) == 0x80040700)
                         m_logger.LogInformation("ConfigureNetworkPorts: Error " + e.Message);
+                    else
+                        m_logger.LogError("ConfigureNetworkPorts: Error " + e.Message);
                 }
                 catch (Exception e)
                 {
@@ -133,6 +135,8 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                 {
                     if (((uint)e.ErrorCode & 0xFFFFFF00) == 0x80040700)
                         m_logger.LogInformation("ConfigureNetworkPorts: Error " + e.Message);
+                    else
+                        m_logger.LogError("ConfigureNetworkPorts: Error " + e.Message);
                 }
                 
                 catch (Exception e)
