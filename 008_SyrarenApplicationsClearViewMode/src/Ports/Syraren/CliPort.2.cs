@@ -150,7 +150,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                 var cliNodes = new INode[m_cliPort.NodeCount()];
                 var taskOptions = new ParallelOptions { MaxDegreeOfParallelism = 3 };
 
-                Parallel.ForEach(GetCliINodes(), taskOptions, (value) =>
+                Parallel.ForEach(GetCliINodes().Take(cliNodes.Length), taskOptions, (value) =>
                 {
                     int index = value.Item1;
                     cliINode cliNode = value.Item2;
@@ -181,7 +181,12 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                 });
 
                 // Remove null nodes
+                var oldNodes = Nodes;
                 Nodes = cliNodes.Where((INode node)=>node != null);
+                foreach (var oldNode in oldNodes)
+                {
+                    oldNode.Dispose();
+                }
 
                 // Restart up network poller
                 if (!m_networkPoller.IsCancelled)
