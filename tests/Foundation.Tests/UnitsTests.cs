@@ -16,6 +16,12 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void ConvertsTimeToTheSameUnitWithAPrefix()
+        {
+            Assert.Equal(2500, Time.Seconds.Convert(new PrefixedUnit(Prefix.Milli, Time.Seconds), 2.5), 9);
+        }
+
+        [Fact]
         public void PositionNeedsCountsPerRevolution()
         {
             Assert.ThrowsAny<ArgumentException>(() => Position.Revolutions.Convert(Position.Counts, 2, null));
