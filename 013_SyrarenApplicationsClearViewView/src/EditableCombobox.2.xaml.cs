@@ -112,10 +112,9 @@ namespace Syraren.Applications.ClearView.View
                 }
                 else if (key == Key.Z && Keyboard.Modifiers == ModifierKeys.Control)
                 {
-                    // revert the toolbox text to the last entered value and update.
-                    Text = m_lastValue;
+                    // revert the toolbox text to the bound source value.
                     var expression2 = BindingOperations.GetBindingExpressionBase(this, ComboBox.TextProperty);
-                    expression2.UpdateSource();
+                    expression2.UpdateTarget();
                     e.Handled = true;
                 }
             }
