@@ -379,7 +379,7 @@ namespace Syraren.Applications.ClearView.View
 
         private void CreateSupportPackageMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var sessionPrefix = DateTime.Now.ToString("yyyy_MM_dd_hhmmss_");
+            var sessionPrefix = DateTime.Now.ToString("yyyy_MM_dd_HHmmss_");
             IDictionary<string, BmpBitmapEncoder> windowImages = new Dictionary<string, BmpBitmapEncoder>();
             foreach (var window in Application.Current.Windows.OfType<Window>()
                 .Where(w => w.ActualWidth > 0))
