@@ -235,7 +235,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
             if (m_scopeData != null) {
                 string scopeName = "ScopeData.csv";
                 string tempFilePath = Path.Join(tempDir, scopeName);
-                StreamWriter w = new StreamWriter(tempFilePath);
+                using StreamWriter w = new StreamWriter(tempFilePath);
                 w.Write(m_scopeData);
                 w.Close();
                 AddItemToArchive(archive, tempFilePath, scopeName);
