@@ -150,6 +150,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     // Checked on every call before the switch, so a gain that reaches its maximum
                     // during any sub-step fails the step on the following call.
                     TekLogger.LogError("Max Tuning Value");
+                    m_ki.ValueSetRequest(m_initKi);
+                    m_knv.ValueSetRequest(m_initKnv);
                     m_kiknvState = KiKnvTuneState.Idle;
                     m_status = StateStatus.Failed;
                 }
