@@ -137,6 +137,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             }
             else
             {
+                posnMoveCommand?.Dispose();
                 throw new InvalidOperationException("Error initializing AutoTune - KfjTune: Node Parameter or Command missing.");
             }
         }
