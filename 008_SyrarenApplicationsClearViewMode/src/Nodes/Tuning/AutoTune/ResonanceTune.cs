@@ -171,6 +171,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             // Reached when either command, both gain keys, or any other parameter or field is
             // missing.
+            absoluteMove?.Dispose();
+            relativeMove?.Dispose();
             throw new InvalidOperationException("Error initializing AutoTune - ResonanceTune: Node Parameter or Command missing.");
         }
 
