@@ -230,7 +230,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_cmdTuneReg = tuneReg;
             }
             else
+            {
+                absoluteMove?.Dispose();
                 throw new InvalidOperationException("Error initializing AutoTune - KvKpTune: Node Parameter or Command missing.");
+            }
             // The nested resonance-move machine shares this instance's table, utilities, adjuster
             // and logger, and resolves its own relative-move and sync commands.
             m_resonanceMoveSM = new ResonanceMoveStateMachine(m_paramTable, m_autoTuneUtils, commandFactory, m_tuningAdjuster, m_atLogger);
@@ -1412,7 +1415,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     m_accelLimit = acc;
                 }
                 else
+                {
+                    relativeMove?.Dispose();
+                    syncPosn?.Dispose();
                     throw new InvalidOperationException("Error initializing AutoTune - ResonanceMoveStateMachine: Node Parameter or Command missing.");
+                }
             }
 
             /// <summary>
