@@ -22,7 +22,7 @@ namespace sFndCLIWrapper
         cliIValue<cliMNHwConfigReg> m_HW;
 
         private System.Object m_disposeLock;
-        private bool m_isDispsoed;
+        private bool m_isDisposed;
 
         public unsafe cliSetupEx(sFnd.ISetupEx* val)
         {
@@ -45,9 +45,9 @@ namespace sFndCLIWrapper
                 // at once; nothing native is freed here.
                 lock (m_disposeLock)
                 {
-                    if (!m_isDispsoed)
+                    if (!m_isDisposed)
                     {
-                        this.m_isDispsoed = true;
+                        this.m_isDisposed = true;
                     }
                 }
             }

@@ -22,7 +22,7 @@ namespace sFndCLIWrapper
 
 		private object m_disposeLock;
 
-		private bool m_isDispsoed;
+		private bool m_isDisposed;
 
 		unsafe public cliSetupEx(sFnd.ISetupEx* val)
 		{
