@@ -36,7 +36,7 @@ namespace sFndCLIWrapper
         }
 
         /// <summary>Copy-constructs an output register object into dst.</summary>
-        public static ValueOutReg* bpr(ValueOutReg* dst, ValueOutReg* src)
+        public static ValueOutReg* CopyConstruct(ValueOutReg* dst, ValueOutReg* src)
         {
             *dst = *src;
             return dst;

@@ -1,5 +1,5 @@
 /*
- * Exposes a native ValueOutReg as a cliIValue of cliMNOutReg, keeping the result of Module1.bpr
+ * Exposes a native ValueOutReg as a cliIValue of cliMNOutReg, keeping the result of Module1.CopyConstruct
  * applied to a block the constructor allocates. Dispose(true) runs ReleaseManaged, and
  * Dispose(false) runs ReleaseNative.
  */
@@ -19,7 +19,7 @@ namespace sFndCLIWrapper
       ValueOutReg* s = (ValueOutReg*)Module1.@new((uint)sizeof(ValueOutReg));
       // If the allocation fails, myVal ends up null.
       if ((IntPtr)s != (IntPtr)0) {
-        p = Module1.bpr(s, val);
+        p = Module1.CopyConstruct(s, val);
       } else {
         p = (ValueOutReg*)0;
       }
