@@ -1633,7 +1633,7 @@ namespace sFnd
             // drive's commanded position and velocity, tracking error and velocity limit come from
             // its object dictionary.
             if (nodeId is Sim.IdEc or Sim.IdIpNative or Sim.IdIp) t[528].Held = 0;
-            if (nodeId == Sim.IdEc) foreach (int p in new[] { 67, 69, 161, 216 }) t[p].Held = 0;
+            if (nodeId == Sim.IdEc) foreach (int p in new[] { Sim.PPositionCmd, Sim.PVelocityCmd, Sim.PVelocityLimit, Sim.PPosnTracking }) t[p].Held = 0;
             // An I/O hub has no motor: its status accumulation is the program's.
             if (nodeId == Sim.IdIpHub) t[1040].Held = 0;
             return t;
