@@ -83,18 +83,18 @@ namespace sFndCLIWrapper
         /// <param name="filePath">File location to save</param>
         public virtual unsafe void EtherCatEepromSave(string filePath)
         {
-            _cnErrCode errLoadEcatEeprom;
+            _cnErrCode errSaveEcatEeprom;
             IntPtr temp = Marshal.StringToHGlobalAnsi(filePath);
 
             try
             {
                 // This mirrors the load routine, but the native call writes the EEPROM contents to
-                // the file; the result variable keeps the name used in the load method.
-                errLoadEcatEeprom = infcSaveECatEepromToFile(NodeOf(myInfoEx), (sbyte*)temp);
+                // the file.
+                errSaveEcatEeprom = infcSaveECatEepromToFile(NodeOf(myInfoEx), (sbyte*)temp);
 
-                if (errLoadEcatEeprom != 0)
+                if (errSaveEcatEeprom != 0)
                 {
-                    new cliExceptionForwarder(errLoadEcatEeprom);
+                    new cliExceptionForwarder(errSaveEcatEeprom);
                 }
             }
             finally
