@@ -23,7 +23,7 @@ namespace sFndCLIWrapper
                                         bool isTriggered, bool hasHead, bool hasTail, bool hasDwell);
         UInt32 MovePosnAsymStart(Int32 targetPosn, bool targetIsAbsolute,
                                         bool isTriggered, bool hasDwell);
-        UInt32 MoveVelStart(double targetPosn, bool isTriggered);
+        UInt32 MoveVelStart(double targetCountsPerSec, bool isTriggered);
         void TriggerMove();
         void TriggerMovesInMyGroup();
         void TriggerGroup(UInt32 groupNumber);

@@ -153,10 +153,10 @@ namespace sFndCLIWrapper
             return ms;
         }
 
-        public virtual unsafe UInt32 MoveVelStart(double targetPosn, bool isTriggered)
+        public virtual unsafe UInt32 MoveVelStart(double targetCountsPerSec, bool isTriggered)
         {
             uint moveNum;
-            _cnErrCode err = myMotionAdv->Node->Motion->MoveVelStart(targetPosn, isTriggered, &moveNum);
+            _cnErrCode err = myMotionAdv->Node->Motion->MoveVelStart(targetCountsPerSec, isTriggered, &moveNum);
             GC.KeepAlive(this);
             if (err != 0)
             {
