@@ -1,5 +1,5 @@
 /*
- * Tests of the wrapper over the stand-in's third port, which holds one node of each kind other
+ * Tests of the wrapper over the simulated library's third port, which holds one node of each kind other
  * than the ClearPath-SC motors: an EtherNet/IP hub, an EtherCAT drive, an EtherNet/IP native drive
  * and an EtherNet/IP drive. The three ports are hubbed by name and opened together, as
  * CliSystemManager.ConfigureNetworkPorts does; the EtherCAT drive's dictionary is used as

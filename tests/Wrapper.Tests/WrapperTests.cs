@@ -2,7 +2,7 @@
  * Tests of the motor library wrapper, called as the model calls it: a cliSystemManager with the
  * model's network-changed handler, each port hubbed by name and wrapped, then opened; nodes taken
  * from the port, their units set, then a refused parameter write, enable, moves and status used
- * through the node's sections. The simulated device of the library stand-in answers.
+ * through the node's sections. The library's simulated device answers.
  */
 using sFndCLIWrapper;
 using Xunit;
