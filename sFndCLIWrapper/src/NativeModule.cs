@@ -27,7 +27,7 @@ namespace sFndCLIWrapper
         }
     }
 
-    internal static unsafe class Module1
+    internal static unsafe class NativeAllocation
     {
         /// <summary>Native operator new: a block that does not move.</summary>
         public static void* @new(uint size)

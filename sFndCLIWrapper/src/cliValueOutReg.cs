@@ -1,7 +1,7 @@
 /*
- * Exposes a native ValueOutReg as a cliIValue of cliMNOutReg, keeping the result of Module1.CopyConstruct
- * applied to a block the constructor allocates. Dispose(true) runs ReleaseManaged, and
- * Dispose(false) runs ReleaseNative.
+ * Exposes a native ValueOutReg as a cliIValue of cliMNOutReg, keeping the result of
+ * NativeAllocation.CopyConstruct applied to a block the constructor allocates. Dispose(true) runs
+ * ReleaseManaged, and Dispose(false) runs ReleaseNative.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -16,10 +16,10 @@ namespace sFndCLIWrapper
     public unsafe cliValueOutReg(ValueOutReg* val)
     {
       ValueOutReg* p;
-      ValueOutReg* s = (ValueOutReg*)Module1.@new((uint)sizeof(ValueOutReg));
+      ValueOutReg* s = (ValueOutReg*)NativeAllocation.@new((uint)sizeof(ValueOutReg));
       // If the allocation fails, myVal ends up null.
       if ((IntPtr)s != (IntPtr)0) {
-        p = Module1.CopyConstruct(s, val);
+        p = NativeAllocation.CopyConstruct(s, val);
       } else {
         p = (ValueOutReg*)0;
       }
