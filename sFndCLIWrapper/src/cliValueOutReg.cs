@@ -15,15 +15,15 @@ namespace sFndCLIWrapper
     bool m_isDisposed;
     public unsafe cliValueOutReg(ValueOutReg* val)
     {
-      ValueOutReg* p;
-      ValueOutReg* s = (ValueOutReg*)NativeAllocation.@new((uint)sizeof(ValueOutReg));
+      ValueOutReg* copy;
+      ValueOutReg* block = (ValueOutReg*)NativeAllocation.@new((uint)sizeof(ValueOutReg));
       // If the allocation fails, myVal ends up null.
-      if ((IntPtr)s != (IntPtr)0) {
-        p = NativeAllocation.CopyConstruct(s, val);
+      if ((IntPtr)block != (IntPtr)0) {
+        copy = NativeAllocation.CopyConstruct(block, val);
       } else {
-        p = (ValueOutReg*)0;
+        copy = (ValueOutReg*)0;
       }
-      myVal = p;
+      myVal = copy;
       m_disposeLock = new object();
       // This keeps the wrapper reachable until its fields are set.
       GC.KeepAlive(this);
