@@ -19,12 +19,12 @@ namespace Wrapper.Tests
         public MixedPortTests()
         {
             m_mgr = new cliSystemManager();
-            for (uint port = 0; port < 3; port++)
+            for (uint port = 0; port < sFnd.Sim.PortMax; port++)
             {
                 m_mgr.ComPortHub(port, "COM" + (3 + port), cliNetworkRates.MN_BAUD_12X);
             }
             m_port = m_mgr.Ports(2);
-            m_mgr.PortsOpen(3);
+            m_mgr.PortsOpen(sFnd.Sim.PortMax);
         }
 
         public void Dispose()
