@@ -709,7 +709,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 					{
 						// In case we do not get a done (e.g., sine vibe scenario), keep looking for done 
 						// for some random amount of small time beyond the reported overshoot time.  
-						// Issue in CW-1760
 						m_moveWentIdleTimer.Restart();
 						m_stopwatch.Reset();
 						return;
@@ -1098,7 +1097,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 return;
             }
 
-            //CW-1738, acknowledging and compensating for Viper ringing fix.  
+            //Acknowledging and compensating for Viper ringing fix.  
             double initLevelUnits = OS_EXIT_LEVEL * Math.Abs(m_inputs.PosnStepSize) / m_monAmp.Value;
 
             // The settle band is 1% of the step in trace units. The scan runs backward over the
@@ -1113,7 +1112,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             {
                 if (Math.Abs(m_filteredPts[i] - m_inputs.RefPosition) > initLevelUnits)
                 {
-                    //account for fractional time stamp offset in CW-2198
+                    //account for fractional time stamp offset
                     double fraction;
                     if (i == m_filteredPts.Length - 1)
                     {
@@ -1172,7 +1171,6 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
                             // Try to keep time to compare against zero in settling time
                             // calcs to avoid divide by zero.  Little impact to OS1 ampl.
-                            // Issue in CW-2199
                             os = m_inputs.RefPosition + (m_inputs.NumOvershoots > 1
                                                              ? OS_EXIT_LEVEL
                                                              : OS_ENTRY_LEVEL) + m_inputs.Os2Tare;
@@ -1738,7 +1736,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             double minResonFreqHz = MIN_RESON_FREQ;
             if (m_inputs.StopStimAfterAcq && m_motionGen.MotionType == MotionTypes.Position) {
                 // Find avg over the step response wst when we started
-                // Start at index 2 to eliminate bad data - CW-2239
+                // Start at index 2 to eliminate bad data
                 double dataAvg = GetDataAverage(points, 2, points.Count) / m_monAmp.Value;
                 double searchDiff = points[2][0] - dataAvg;
                 for (int i = 2; i < points.Count; ++i) {
