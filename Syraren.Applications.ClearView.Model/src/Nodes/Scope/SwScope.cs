@@ -789,9 +789,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			}
 			else
 			{
-				double? num = newMonAmpl1Value;
-				double? num2 = trigLevelScaler;
-				newTrigLevel = ((num.HasValue && num2.HasValue) ? new double?(num.GetValueOrDefault() * num2.GetValueOrDefault()) : ((double?)null));
+				newTrigLevel = ((newMonAmpl1Value.HasValue && trigLevelScaler.HasValue) ? new double?(newMonAmpl1Value.GetValueOrDefault() * trigLevelScaler.GetValueOrDefault()) : ((double?)null));
 				param.ValueSetRequest(newTrigLevel.Value);
 			}
 			m_oldMonAmpl1Value = newMonAmpl1Value;
@@ -1289,20 +1287,19 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 		{
 			get
 			{
-				int num;
+				int numSignals;
 				switch (AcquisitionMode)
 				{
 				case AcqMode.DualChannel:
-					num = 4;
+					numSignals = 4;
 					break;
 				default:
-					num = 1;
+					numSignals = 1;
 					break;
 				case AcqMode.SingleChannel:
-					num = ((m_overSamplingFld != null && m_overSamplingFld.Value == 1) ? 1 : 2);
+					numSignals = ((m_overSamplingFld != null && m_overSamplingFld.Value == 1) ? 1 : 2);
 					break;
 				}
-				int numSignals = num;
 				if (m_sampleRate != null)
 				{
 					return 1000.0 * (double)numSignals * (double)m_sampleRate.Value / 1000000.0;
@@ -1329,8 +1326,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			double? normalizedTriggerLevel;
 			if (!(num.HasValue && num2.HasValue))
 			{
-				double? num3 = default(double?);
-				normalizedTriggerLevel = num3;
+				normalizedTriggerLevel = default(double?);
 			}
 			else
 			{
@@ -1355,8 +1351,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			double? normalizedTriggerLevel;
 			if (!(num.HasValue && num2.HasValue))
 			{
-				double? num3 = default(double?);
-				normalizedTriggerLevel = num3;
+				normalizedTriggerLevel = default(double?);
 			}
 			else
 			{
