@@ -1321,16 +1321,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 		public bool IsBelowTriggerLevel(IDataAcqPoint point)
 		{
 			double trace1Value = point[2];
-			double? num = TriggerLevel?.Value;
-			double? num2 = m_monAmplitude[1]?.Value;
+			double? triggerLevel = TriggerLevel?.Value;
+			double? monAmpl1Value = m_monAmplitude[1]?.Value;
 			double? normalizedTriggerLevel;
-			if (!(num.HasValue && num2.HasValue))
+			if (!(triggerLevel.HasValue && monAmpl1Value.HasValue))
 			{
 				normalizedTriggerLevel = default(double?);
 			}
 			else
 			{
-				normalizedTriggerLevel = new double?(num.GetValueOrDefault() / num2.GetValueOrDefault());
+				normalizedTriggerLevel = new double?(triggerLevel.GetValueOrDefault() / monAmpl1Value.GetValueOrDefault());
 			}
 			if (normalizedTriggerLevel.HasValue)
 			{
@@ -1346,16 +1346,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 		public bool IsAboveTriggerLevel(IDataAcqPoint point)
 		{
 			double trace1Value = point[2];
-			double? num = TriggerLevel?.Value;
-			double? num2 = m_monAmplitude[1]?.Value;
+			double? triggerLevel = TriggerLevel?.Value;
+			double? monAmpl1Value = m_monAmplitude[1]?.Value;
 			double? normalizedTriggerLevel;
-			if (!(num.HasValue && num2.HasValue))
+			if (!(triggerLevel.HasValue && monAmpl1Value.HasValue))
 			{
 				normalizedTriggerLevel = default(double?);
 			}
 			else
 			{
-				normalizedTriggerLevel = new double?(num.GetValueOrDefault() / num2.GetValueOrDefault());
+				normalizedTriggerLevel = new double?(triggerLevel.GetValueOrDefault() / monAmpl1Value.GetValueOrDefault());
 			}
 			if (normalizedTriggerLevel.HasValue)
 			{
