@@ -1302,7 +1302,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 				}
 				if (m_sampleRate != null)
 				{
-					return 1000.0 * (double)numSignals * (double)m_sampleRate.Value / 1000000.0;
+					return 1000.0 * (double)numSignals * m_sampleRate.Value / 1000000.0;
 				}
 				return 1.0;
 			}
