@@ -785,15 +785,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_timeBase = m_autoTuneUtils.CalculateFftTimebase(250.0);
                 m_entryKvSSR = m_kv.Value;
                 m_kvDetuneStepsSSR = 1.0;
-                var val = (int)(m_entryKvSSR / Math.Pow(1.2, m_kvDetuneStepsSSR));
-                if (val < 10000.0 * m_autoTuneUtils.ResolutionGainAdj)
+                var detunedKv = (int)(m_entryKvSSR / Math.Pow(1.2, m_kvDetuneStepsSSR));
+                if (detunedKv < 10000.0 * m_autoTuneUtils.ResolutionGainAdj)
                 {
                     m_atLogger.LogStatus("Debug", "Kv too low on entrance. Detune");
                     m_autoTuneUtils.AdjustTorqueGains(1);
                     detuneTrq = false;
                 }
                 else
-                    m_kv.ValueSetRequest(val);
+                    m_kv.ValueSetRequest(detunedKv);
                 // A torque detune is also owed when Kv is already at or below the last pass.
                 m_trqDetuneNeeded = detuneTrq || m_kv.Value <= m_lastKv;
                 m_position = inputs.PosnStepStart;
@@ -1620,7 +1620,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_avgTrq += m_autoTuneUtils.GetDataAverage(m_autoTuneUtils.ScopeData, 0, m_autoTuneUtils.ScopeData.Count);
                 if (inputs.ResonanceDetected)
                 {
-                    bool flag = false;
+                    bool torqueDetuned = false;
                     if (!inputs.KvAtMax && m_tuningAdjuster != null)
                     {
                         // With room left in the torque table and a low Kv (at most 12000 × adj, or
@@ -1640,7 +1640,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                             }
                             m_autoTuneUtils.AdjustTorqueGains(1);
                             ++m_detuneCount;
-                            flag = true;
+                            torqueDetuned = true;
                         }
                         else
                         {
@@ -1651,10 +1651,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     }
                     // Treats KvDetuneMargin as a decibel margin over ResonMinAmplThresh: a margin
                     // of 6 raises the threshold by about 2×.
-                    double num = inputs.Settings.ResonMinAmplThresh * Math.Pow(10.0, inputs.Settings.KvDetuneMargin / 20.0);
+                    double kvDetuneThresh = inputs.Settings.ResonMinAmplThresh * Math.Pow(10.0, inputs.Settings.KvDetuneMargin / 20.0);
                     // && binds tighter than ||. Kv is lowered when no torque detune happened, or
                     // when strong resonance below 400 persists despite one.
-                    if (!flag || inputs.ResonFrequency < 400.0 && inputs.ResonLevel > num)
+                    if (!torqueDetuned || inputs.ResonFrequency < 400.0 && inputs.ResonLevel > kvDetuneThresh)
                     {
                         ++m_kvDetuneStepsResMv;
                         m_kv.ValueSetRequest((int)(m_entryKvResMv / Math.Pow(1.2, m_kvDetuneStepsResMv)));
