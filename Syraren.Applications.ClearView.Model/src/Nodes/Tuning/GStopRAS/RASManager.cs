@@ -89,8 +89,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
 
         public RASManager(sFndCLIWrapper.cliINode node, IParameterTable paramTable)
         {
-            var temp = TestAndGetParam<double>(paramTable, ParameterKeys.SampleRate);
-            m_sampleRate = temp.Value / 1000;
+            m_sampleRate = TestAndGetParam<double>(paramTable, ParameterKeys.SampleRate).Value / 1000;
 
             m_cmdTuneRegister = TestAndGetBitFieldParam(paramTable, ParameterKeys.CmdTuneRegister);
             m_rasType = TestAndGetField(m_cmdTuneRegister, "RASType");
