@@ -266,11 +266,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
                 // ValueRaw is padded or cut to four bytes before conversion. The type bit, which
                 // lies inside the classic mask, is then cleared so the same lookup key serves both
                 // types.
-                byte[] temp = m_cmdTuneRegister.ValueRaw;
-                Array.Resize(ref temp, 4);
-                int val = BitConverter.ToInt32(temp) & RAS_CLASSIC_MASK;
-                val &= ~(1 << 4); //clear type lsb
-                if (GStopConstants.RasconToSamples.TryGetValue(val, out int samples))
+                byte[] regBytes = m_cmdTuneRegister.ValueRaw;
+                Array.Resize(ref regBytes, 4);
+                int rasRASCon = BitConverter.ToInt32(regBytes) & RAS_CLASSIC_MASK;
+                rasRASCon &= ~(1 << 4); //clear type lsb
+                if (GStopConstants.RasconToSamples.TryGetValue(rasRASCon, out int samples))
                 {
                     // Maps the register code to samples and then back to the first label with that
                     // sample count; "N/A" is returned when the code is unknown.
@@ -373,9 +373,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
                     rasRASCon |= 1 << 4;
                 }
 
-                byte[] temp = m_cmdTuneRegister.ValueRaw;
-                Array.Resize(ref temp, 4);
-                byte[] newVal = BitConverter.GetBytes((BitConverter.ToInt32(temp) & ~RAS_CLASSIC_MASK) | rasRASCon);
+                byte[] regBytes = m_cmdTuneRegister.ValueRaw;
+                Array.Resize(ref regBytes, 4);
+                byte[] newVal = BitConverter.GetBytes((BitConverter.ToInt32(regBytes) & ~RAS_CLASSIC_MASK) | rasRASCon);
                 // The write is requested only when the bytes actually change. This avoids a set
                 // request, and the ValueChanged round trip it causes, when nothing differs.
                 if (!newVal.SequenceEqual(m_cmdTuneRegister.ValueRaw))
@@ -404,9 +404,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
             // such as GStopModeLookup therefore change nothing while the classic type is selected.
             if (m_rasType.Value == 1u && m_cmdTuneRegister.WriteAccess)
             {
-                byte[] temp = m_cmdTuneRegister.ValueRaw;
-                Array.Resize(ref temp, 4);
-                byte[] newVal = BitConverter.GetBytes((BitConverter.ToInt32(temp) & ~GSTOP_MASK) | gStopRASCon);
+                byte[] regBytes = m_cmdTuneRegister.ValueRaw;
+                Array.Resize(ref regBytes, 4);
+                byte[] newVal = BitConverter.GetBytes((BitConverter.ToInt32(regBytes) & ~GSTOP_MASK) | gStopRASCon);
                 if (!newVal.SequenceEqual(m_cmdTuneRegister.ValueRaw))
                 {
                     m_cmdTuneRegister.ValueSetRequest(newVal);
