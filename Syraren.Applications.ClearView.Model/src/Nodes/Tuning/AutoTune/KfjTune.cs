@@ -106,34 +106,34 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
             bool success = posnMoveCommand != null;
 
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.Kfa, out INodeParameter<Int32> param);
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.Kfj, out INodeParameter<Int32> param1);
-            success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "EnableFineTuning", out var param2);
-            success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "AntiHunt", out var param3);
-            success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out var param4);
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.TrackingErrorLimit, out INodeParameter<Int32> param5);
-            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.StepResActive, out INodeParameter<Int32> param6);
-            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.VelocityLimit, out INodeParameter<Double> param7);
-            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.AccelLimit, out INodeParameter<Double> param8);
-            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.CmdTuneDelay, out INodeParameter<Double> param9);
-            success &= m_paramTable.TryGetBitFieldParam(ParameterKeys.CmdTuneRegister, out INodeBitFieldParam param10);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.Kfa, out INodeParameter<Int32> kfa);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.Kfj, out INodeParameter<Int32> kfj);
+            success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "EnableFineTuning", out var enableFineTuningField);
+            success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "AntiHunt", out var antiHuntField);
+            success &= m_paramTable.TryGetField(ParameterKeys.ConfigTune, "DisableNonLinearGains", out var disableNonlinearField);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.TrackingErrorLimit, out INodeParameter<Int32> trackingErrLim);
+            success &= m_paramTable.TryGetParam<Int32>(ParameterKeys.StepResActive, out INodeParameter<Int32> stepResActive);
+            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.VelocityLimit, out INodeParameter<Double> velLim);
+            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.AccelLimit, out INodeParameter<Double> accLim);
+            success &= m_paramTable.TryGetParam<Double>(ParameterKeys.CmdTuneDelay, out INodeParameter<Double> cmdTuneDelay);
+            success &= m_paramTable.TryGetBitFieldParam(ParameterKeys.CmdTuneRegister, out INodeBitFieldParam cmdTuneReg);
 
             // Assigns the fields only when every lookup succeeded; otherwise it throws, so an
             // instance never exists partly wired.
             if (success)
             {
                 m_relativeMove = posnMoveCommand;
-                m_kfa = param;
-                m_kfj = param1;
-                m_fineTuneField = param2;
-                m_configAntiHunt = param3;
-                m_disableNonLinear = param4;
-                m_trackingErrLim = param5;
-                m_stepResActive = param6;
-                m_velLim = param7;
-                m_accLim = param8;
-                m_cmdTuneDelay = param9;
-                m_cmdTuneReg = param10;
+                m_kfa = kfa;
+                m_kfj = kfj;
+                m_fineTuneField = enableFineTuningField;
+                m_configAntiHunt = antiHuntField;
+                m_disableNonLinear = disableNonlinearField;
+                m_trackingErrLim = trackingErrLim;
+                m_stepResActive = stepResActive;
+                m_velLim = velLim;
+                m_accLim = accLim;
+                m_cmdTuneDelay = cmdTuneDelay;
+                m_cmdTuneReg = cmdTuneReg;
             }
             else
             {
