@@ -120,7 +120,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.StepResActive, out IParameter<int> tempStepResActive) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.VelocityLimit, out IParameter<double> tempMaxVelocity) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.AccelLimit, out IParameter<double> tempMaxAccel) &&
-                m_paramTable.TryGetParam(sFnd.ParameterKeys.CmdTuneDelay, out IParameter<double> tempTuneReg) &&
+                m_paramTable.TryGetParam(sFnd.ParameterKeys.CmdTuneDelay, out IParameter<double> tempTuneDelay) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.EstopDecel, out IParameter<double> tempEStopDecel) &&
                 m_paramTable.TryGetParam(sFnd.ParameterKeys.Kv, out IParameter<int> tempKv) &&
                 (m_paramTable.TryGetParam(sFnd.ParameterKeys.Kp, out IParameter<int> tempKp) || m_paramTable.TryGetParam(sFnd.ParameterKeys.KpOut, out tempKp)) &&
@@ -137,7 +137,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_stepResActive = tempStepResActive;
                 m_velLim = tempMaxVelocity;
                 m_accLim = tempMaxAccel;
-                m_cmdTuneDelay = tempTuneReg;
+                m_cmdTuneDelay = tempTuneDelay;
                 m_eStopDecel = tempEStopDecel;
                 m_kv = tempKv;
                 m_kp = tempKp;
