@@ -319,12 +319,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			{
 				m_hwPlatform.ValueChanged.AddHandler(MonitorParam_ValueChanged);
 			}
-			IParameterBase paramBase2;
-			IParameterBase paramBase3;
-			IParameterBase paramBase4;
+			IParameterBase monAmplitude0Base;
+			IParameterBase monFilter0Base;
+			IParameterBase monVariable0Base;
 			// All three channel 0 parameters must exist with the expected types; if any is missing
 			// or of another type, construction fails with ArgumentNullException.
-			if (!paramTable.TryGetParamBase(ParameterKeys.MonitorAmplitude, out paramBase2) || !(paramBase2 is ParamApplication<double> monAmplitude0) || !paramTable.TryGetParamBase(ParameterKeys.MonitorFiltered, out paramBase3) || !(paramBase3 is ParamApplication<double> monFilter0) || !paramTable.TryGetParamBase(ParameterKeys.MonitorVariable, out paramBase4) || !(paramBase4 is ParamApplication<ushort> monVariable0))
+			if (!paramTable.TryGetParamBase(ParameterKeys.MonitorAmplitude, out monAmplitude0Base) || !(monAmplitude0Base is ParamApplication<double> monAmplitude0) || !paramTable.TryGetParamBase(ParameterKeys.MonitorFiltered, out monFilter0Base) || !(monFilter0Base is ParamApplication<double> monFilter0) || !paramTable.TryGetParamBase(ParameterKeys.MonitorVariable, out monVariable0Base) || !(monVariable0Base is ParamApplication<ushort> monVariable0))
 			{
 				throw new ArgumentNullException("paramTable", "No available monitor channels");
 			}
@@ -348,15 +348,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			m_monVariable[0]?.ValueChanged.AddHandler(Monitor0Variable_Changed);
 			m_monAmplitude[0]?.ValueChanged.AddHandler(Monitor0Amplitude_Changed);
 			m_monFilter[0]?.ValueChanged.AddHandler(Monitor0Filter_Changed);
-			IParameterBase paramBase5;
-			IParameterBase paramBase6;
-			IParameterBase paramBase7;
-			if (paramTable.TryGetParamBase(ParameterKeys.MonitorAmplitude1, out paramBase5) && paramBase5 is ParamApplication<double> monAmplitude1 && paramTable.TryGetParamBase(ParameterKeys.MonitorFiltered1, out paramBase6) && paramBase6 is ParamApplication<double> monFilter1 && paramTable.TryGetParamBase(ParameterKeys.MonitorVariable1, out paramBase7) && paramBase7 is ParamApplication<ushort> monVariable)
+			IParameterBase monAmplitude1Base;
+			IParameterBase monFilter1Base;
+			IParameterBase monVariable1Base;
+			if (paramTable.TryGetParamBase(ParameterKeys.MonitorAmplitude1, out monAmplitude1Base) && monAmplitude1Base is ParamApplication<double> monAmplitude1 && paramTable.TryGetParamBase(ParameterKeys.MonitorFiltered1, out monFilter1Base) && monFilter1Base is ParamApplication<double> monFilter1 && paramTable.TryGetParamBase(ParameterKeys.MonitorVariable1, out monVariable1Base) && monVariable1Base is ParamApplication<ushort> monVariable1)
 			{
 				m_monState[1] = new MonitorState();
 				m_monAmplitude[1] = monAmplitude1;
 				m_monFilter[1] = monFilter1;
-				m_monVariable[1] = monVariable;
+				m_monVariable[1] = monVariable1;
 				m_monAmplitude[1].MinValueChanged.AddHandler(MonitorAmplitude1_MinChanged);
 				m_monAmplitude[1].MaxValueChanged.AddHandler(MonitorAmplitude1_MaxChanged);
 				MonitorAmplPerDiv[1] = new ParamApplication<double>(ParameterKeys.MonitorAmplitude1, monAmplitude1.Size, monAmplitude1.CliUnitTypes, ParamGroups.MiscellaneousInfo, null, writeAccess: true)
