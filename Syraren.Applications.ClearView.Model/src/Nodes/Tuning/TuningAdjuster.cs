@@ -646,13 +646,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             set
             {
                 m_initializing = value;
-                if (m_kp is TrackGainsParameter param)
+                if (m_kp is TrackGainsParameter kpTrackGains)
                 {
-                    param.Initializing = value;
+                    kpTrackGains.Initializing = value;
                 }
-                if (m_ki is TrackGainsParameter param2)
+                if (m_ki is TrackGainsParameter kiTrackGains)
                 {
-                    param2.Initializing = value;
+                    kiTrackGains.Initializing = value;
                 }
             }
         }
