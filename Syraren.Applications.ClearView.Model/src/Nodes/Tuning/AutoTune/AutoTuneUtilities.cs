@@ -471,8 +471,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             int aNewTrqTableInd = Math.Min(Math.Max(m_inputs.TorqueTableIndex + adjSteps, 0), m_tuningAdjuster.TorqueTableSize() - 1);
             // Adjust gains for all nodes if the new torque table index is valid.
             if (aNewTrqTableInd >= 0) {
-                m_kip.ValueSetRequest((int)m_tuningAdjuster.DefaultKip(aNewTrqTableInd));
-                m_kii.ValueSetRequest((int)m_tuningAdjuster.DefaultKii(aNewTrqTableInd));
+                m_kip.ValueSetRequest(m_tuningAdjuster.DefaultKip(aNewTrqTableInd));
+                m_kii.ValueSetRequest(m_tuningAdjuster.DefaultKii(aNewTrqTableInd));
                 m_kr.ValueSetRequest(m_tuningAdjuster.DefaultKr(aNewTrqTableInd));
             }
             m_inputs.TorqueTableIndex = aNewTrqTableInd;
@@ -843,8 +843,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             }
             if (m_atMaxVel != null)
             {
-                maxVel = Math.Min(maxVel, ((double)m_atMaxVel.MaxValue) * 0.99);
-                double atMaxVel = ((double)m_atMaxVel.Value);
+                maxVel = Math.Min(maxVel, m_atMaxVel.MaxValue * 0.99);
+                double atMaxVel = m_atMaxVel.Value;
                 if (atMaxVel > 0)
                 {
                     maxVel = Math.Min(maxVel, atMaxVel);
