@@ -386,7 +386,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 // move.
                 m_eStopDecel.ValueSetRequest(m_accLim.Value);
                 // A fine pass cannot scale a zero gain, so it finishes at once.
-                if (refinement && ((int)m_kfa.Value == 0))
+                if (refinement && (m_kfa.Value == 0))
                 {
                     inputs.MinorStateComplete = true;
                     return;
