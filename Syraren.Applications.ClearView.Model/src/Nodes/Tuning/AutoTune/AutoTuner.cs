@@ -290,7 +290,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             // 6400, StrokeMin becomes 0 - 8000 = -8000 and StrokeMax -8000 + 176000 = 168000. A
             // missing StrokeMin counts as 0.
             Inputs.StrokeMin = (strokeMin?.Value ?? 0) - (int)(m_stepResActive.Value * 1.25);
-            Inputs.StrokeMax = (int)Inputs.StrokeMin + (int)(m_stepResActive.Value * 27.5);
+            Inputs.StrokeMax = Inputs.StrokeMin + (int)(m_stepResActive.Value * 27.5);
 
             m_eStop = new EStop();
             m_error = new Error();
