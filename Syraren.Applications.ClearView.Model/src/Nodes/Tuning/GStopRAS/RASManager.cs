@@ -269,7 +269,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
                 byte[] regBytes = m_cmdTuneRegister.ValueRaw;
                 Array.Resize(ref regBytes, 4);
                 int rasRASCon = BitConverter.ToInt32(regBytes) & RAS_CLASSIC_MASK;
-                rasRASCon &= ~(1 << 4); //clear type lsb
+                rasRASCon &= ~TYPE_LSB; //clear type lsb
                 if (GStopConstants.RasconToSamples.TryGetValue(rasRASCon, out int samples))
                 {
                     // Maps the register code to samples and then back to the first label with that
@@ -370,7 +370,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.GStopRAS
             {
                 if (m_rasType.Value == 1u)
                 {
-                    rasRASCon |= 1 << 4;
+                    rasRASCon |= TYPE_LSB;
                 }
 
                 byte[] regBytes = m_cmdTuneRegister.ValueRaw;
