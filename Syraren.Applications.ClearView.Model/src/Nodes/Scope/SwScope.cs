@@ -84,7 +84,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 		/// Hand-off queue between the reader task, which fills it from the device, and the notifier
 		/// task, which empties it; it holds at most 1024 points.
 		/// </summary>
-		private readonly BlockingCollection<IDataAcqPoint> m_dataPoints = new BlockingCollection<IDataAcqPoint>(1024);
+		private readonly BlockingCollection<IDataAcqPoint> m_dataPoints = new BlockingCollection<IDataAcqPoint>(DATAPOINT_BUFFER_SIZE);
 
 		private Task m_readDataPointsTask;
 
