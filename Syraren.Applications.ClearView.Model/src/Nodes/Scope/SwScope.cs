@@ -424,7 +424,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			ParamApplication<double> param = MonitorAmplPerDiv[index];
 			if (param?.Initializing == false)
 			{
-				m_monAmplitude[index]?.ValueSetRequest(param.Value * 8.0);
+				m_monAmplitude[index]?.ValueSetRequest(param.Value * DIVISIONS_PER_FULL_SCALE);
 			}
 		}
 
@@ -448,7 +448,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			double? monAmplMin = m_monAmplitude[index]?.MinValue;
 			if (monAmplMin.HasValue && monAmplPerDiv != null)
 			{
-				monAmplPerDiv.MinValue = monAmplMin.Value / 8.0;
+				monAmplPerDiv.MinValue = monAmplMin.Value / DIVISIONS_PER_FULL_SCALE;
 			}
 		}
 
@@ -472,7 +472,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 			double? monAmplMax = m_monAmplitude[index]?.MaxValue;
 			if (monAmplMax.HasValue && monAmplPerDiv != null)
 			{
-				monAmplPerDiv.MaxValue = monAmplMax.Value / 8.0;
+				monAmplPerDiv.MaxValue = monAmplMax.Value / DIVISIONS_PER_FULL_SCALE;
 			}
 		}
 
@@ -499,7 +499,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 					m_monState[index].Gain *= rescaling;
 				}
 				m_monAmplitude[index]?.ValueInitialize(m_monState[index].Gain);
-				MonitorAmplPerDiv[index]?.ValueInitialize(m_monState[index].Gain / 8.0);
+				MonitorAmplPerDiv[index]?.ValueInitialize(m_monState[index].Gain / DIVISIONS_PER_FULL_SCALE);
 				m_monFilter[index]?.ValueInitialize(m_monState[index].FilterTC);
 				m_monVariable[index]?.ValueInitialize(m_monState[index].MonitorVariable);
 			}
@@ -917,7 +917,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
 					}
 					// The per-division mirror is set with ValueInitialize, so its change handler
 					// does not issue a second amplitude request.
-					MonitorAmplPerDiv[index]?.ValueInitialize(monitorAmplitudeParam.Value / 8.0);
+					MonitorAmplPerDiv[index]?.ValueInitialize(monitorAmplitudeParam.Value / DIVISIONS_PER_FULL_SCALE);
 					m_monState[index].FilterTC = monitorFilterParam.Value;
 					m_monState[index].Gain = newGain;
 					m_monState[index].MonitorVariable = monitorVariableParam.Value;
