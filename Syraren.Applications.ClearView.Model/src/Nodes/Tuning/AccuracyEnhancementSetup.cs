@@ -337,7 +337,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             m_taskReadyToTrigger = new Progress<bool>();
 
             // fill in parameter pointers to member variables
-            m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.EncoderResolution, out IParameter<int>? encRes);
+            m_paramTable.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? encRes);
 
             /////For ClearPath-SC nodes
             if ((m_node.Info.NodeType() == cliIInfo._nodeTypes.CLEARPATH_SC) || ((m_node.Info.NodeType() == cliIInfo._nodeTypes.CLEARPATH_SC_ADV)))
@@ -347,13 +347,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 {
                     // A missing resolution falls back to encoder density only on ClearPath-SC and
                     // ClearPath-SC advanced nodes; on other nodes it makes the check below throw.
-                    m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.EncoderDensity, out encRes);
+                    m_paramTable.TryGetParam(ParameterKeys.EncoderDensity, out encRes);
                 }
             }
 
             // Optional parameter, so its lookup result is left out of the required-parameter
             // check.
-            m_paramTable.TryGetParam((sFndCLIWrapper.ParameterKeys)ParameterKeys.MlRecSpeedLimit, out m_mlRecSpeedLimit);
+            m_paramTable.TryGetParam(ParameterKeys.MlRecSpeedLimit, out m_mlRecSpeedLimit);
 
             // get command objects out of command service
             INodeCommand? enableCommand = m_commandFactory.TryGetCommand(CommandKey.EnableRequestSet);
@@ -363,9 +363,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             INodeCommand? alertsClear = m_commandFactory.TryGetCommand(CommandKey.AlertsClear);
             // AlertPresent is tried first and MotionBlocked second; if both are absent, the field
             // stays null.
-            if (!m_paramTable.TryGetField((ParameterKeys)ParameterKeys.Status1Rt, "AlertPresent", out m_alertPresentField))
+            if (!m_paramTable.TryGetField(ParameterKeys.Status1Rt, "AlertPresent", out m_alertPresentField))
             {
-                m_paramTable.TryGetField((ParameterKeys)ParameterKeys.Status1Rt, "MotionBlocked", out m_alertPresentField);
+                m_paramTable.TryGetField(ParameterKeys.Status1Rt, "MotionBlocked", out m_alertPresentField);
             }
             // check for NULL before setting class variables to retrieved values
             if (scope != null &&
