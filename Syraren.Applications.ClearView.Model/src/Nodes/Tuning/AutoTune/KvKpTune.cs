@@ -724,9 +724,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     switch (inputs.NumOvershoots)
                     {
                         case 0:
-                            double s = m_kp.Value * (1.0 + inputs.KpIncrPct);
-                            s = Math.Clamp(s, int.MinValue, int.MaxValue); // Bound to that of a 32-bit int
-                            m_kp.ValueSetRequest((int)s);
+                            double newKp = m_kp.Value * (1.0 + inputs.KpIncrPct);
+                            newKp = Math.Clamp(newKp, int.MinValue, int.MaxValue); // Bound to that of a 32-bit int
+                            m_kp.ValueSetRequest((int)newKp);
                             break;
 
                         case 1:
@@ -971,9 +971,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 switch (inputs.NumOvershoots)
                 {
                     case 0:
-                        double d = param.Value * (1.0 + incrPct);
-                        d = Math.Clamp(d, int.MinValue, int.MaxValue); // Clamp value to be within the range of a 32-bit int
-                        param.ValueSetRequest((int)d);
+                        double newGain = param.Value * (1.0 + incrPct);
+                        newGain = Math.Clamp(newGain, int.MinValue, int.MaxValue); // Clamp value to be within the range of a 32-bit int
+                        param.ValueSetRequest((int)newGain);
                         break;
 
                     case 1:
@@ -1018,9 +1018,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                         }
                         // For example, with incrPct 0.1 and stepFactor 1, Kp 8000 rises by 2.5% to
                         // 8200; with stepFactor 2 the rise is 1.25%.
-                        double d = param.Value * (1.0 + incrPct / (4 * m_stepFactor));
-                        d = Math.Clamp(d, int.MinValue, int.MaxValue); // Clamp value to be within the range of a 32-bit int
-                        param.ValueSetRequest((int)d);
+                        double newGain = param.Value * (1.0 + incrPct / (4 * m_stepFactor));
+                        newGain = Math.Clamp(newGain, int.MinValue, int.MaxValue); // Clamp value to be within the range of a 32-bit int
+                        param.ValueSetRequest((int)newGain);
                         m_increasedVal = true;
                     }
                     break;
@@ -1119,9 +1119,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     inputs.NumOvershoots = 2;
                     // A raise uses half the current fraction: with 0.1 and factor 0.5, Kp grows by
                     // 1.1^0.25, about 2.4%.
-                    double d = m_kp.Value * Math.Pow(1.0 + inputs.KpIncrPct, m_kpIncrFactor / 2.0);
-                    d = Math.Clamp(d, int.MinValue, int.MaxValue); // Bound to within the 32-bit int range
-                    m_kp.ValueSetRequest((int)d);
+                    double newKp = m_kp.Value * Math.Pow(1.0 + inputs.KpIncrPct, m_kpIncrFactor / 2.0);
+                    newKp = Math.Clamp(newKp, int.MinValue, int.MaxValue); // Bound to within the 32-bit int range
+                    m_kp.ValueSetRequest((int)newKp);
                     m_reduceKpIncr = true;
                     break;
 
@@ -1445,10 +1445,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                 m_autoTuneUtils.ChangeMonState(ScopeVariable.TrqMeas, SETTLING_SLOWER_PCT_ALLOWED, 0.0);
                 m_timeBase = m_autoTuneUtils.CalculateFftTimebase(250.0);
                 m_autoTuneUtils.SetupOverSampleMode(inputs.UseOverSampling);
-                double s = Math.Abs(inputs.PosnStepSize) * inputs.ScaleVelAccFactor / (m_timeBase - m_cmdTuneDelay.Value) * 1000.0 / 0.9;
-                s = Math.Min(s, m_speedLimit.Value * 0.75);
-                s = Math.Min(s, m_autoTuneUtils.SpeedMax(1.0));
-                m_velLimit.ValueSetRequest(s);
+                double velLimit = Math.Abs(inputs.PosnStepSize) * inputs.ScaleVelAccFactor / (m_timeBase - m_cmdTuneDelay.Value) * 1000.0 / 0.9;
+                velLimit = Math.Min(velLimit, m_speedLimit.Value * 0.75);
+                velLimit = Math.Min(velLimit, m_autoTuneUtils.SpeedMax(1.0));
+                m_velLimit.ValueSetRequest(velLimit);
                 // m_timeBase / 10 is integer division (255 becomes 25), so a velocity of 22222
                 // over 25 gives 888880 for the acceleration limit.
                 m_accelLimit.ValueSetRequest(m_velLimit.Value / (m_timeBase / 10) * 1000.0);
