@@ -495,16 +495,16 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     // and t = 20 give ×1.25, while t = 60 gives 2.5, capped to ×2.
                     if ((m_ffTrackingErr - m_tracking) <= 0)
                     {
-                        var tempKvscale = 2.0 * m_kfa.Value;
+                        var newKfa = 2.0 * m_kfa.Value;
                         // Clamping before the int cast keeps the requested value inside int range.
-                        tempKvscale = Math.Clamp(tempKvscale, int.MinValue, int.MaxValue);
-                        m_kfa.ValueSetRequest((int)tempKvscale);
+                        newKfa = Math.Clamp(newKfa, int.MinValue, int.MaxValue);
+                        m_kfa.ValueSetRequest((int)newKfa);
                     }
                     else
                     {
-                        var tempKvscale = Math.Min(2, m_ffTrackingErr / (m_ffTrackingErr - m_tracking)) * m_kfa.Value;
-                        tempKvscale = Math.Clamp(tempKvscale, int.MinValue, int.MaxValue);
-                        m_kfa.ValueSetRequest((int)tempKvscale);
+                        var newKfa = Math.Min(2, m_ffTrackingErr / (m_ffTrackingErr - m_tracking)) * m_kfa.Value;
+                        newKfa = Math.Clamp(newKfa, int.MinValue, int.MaxValue);
+                        m_kfa.ValueSetRequest((int)newKfa);
                     }
                 }
                 else if (m_tracking > 0)
@@ -517,9 +517,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     // Adds to the current gain, which the setup pass has set to 0, a correction
                     // proportional to the measured error over the acceleration, using a 2^24
                     // scale.
-                    double newKvScale = m_kfa.Value + (m_ffTrackingErr * m_kv.Value * m_kp.Value / (ffAccLimctsus * Math.Pow(2, 24)));
-                    newKvScale = Math.Clamp(newKvScale, int.MinValue, int.MaxValue);
-                    m_kfa.ValueSetRequest((int)newKvScale);
+                    double newKfa = m_kfa.Value + (m_ffTrackingErr * m_kv.Value * m_kp.Value / (ffAccLimctsus * Math.Pow(2, 24)));
+                    newKfa = Math.Clamp(newKfa, int.MinValue, int.MaxValue);
+                    m_kfa.ValueSetRequest((int)newKfa);
                 }
                 else
                 {
