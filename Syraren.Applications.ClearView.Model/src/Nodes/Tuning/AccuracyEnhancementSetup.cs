@@ -884,14 +884,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                 fftTargetData.Append(i * freqInc, m_fftMagPts[i]);
             }
 
-            var lineSettings2 = new[]
+            var targetLineSettings = new[]
             {
                 new LineSettings(fftTargetData, default)
             };
 
             m_updateFftTargetDataPlotEvent.Invoke(
                this,
-               new ScopeDataEventArgs(lineSettings2, new DoubleRange(0, MaxY)));
+               new ScopeDataEventArgs(targetLineSettings, new DoubleRange(0, MaxY)));
         }
 
         //!
