@@ -340,9 +340,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                         {
                             // Quarter step: with incrPct 0.2 the gain is multiplied by 1.05, so
                             // 100 becomes 105. The clamp keeps the cast to int in range.
-                            var tempVal = param.Value * (1 + incrPct / 4);
-                            tempVal = Math.Clamp(tempVal, Int32.MinValue, Int32.MaxValue);
-                            param.ValueSetRequest((int)tempVal);
+                            var newGain = param.Value * (1 + incrPct / 4);
+                            newGain = Math.Clamp(newGain, Int32.MinValue, Int32.MaxValue);
+                            param.ValueSetRequest((int)newGain);
                             m_increasedVal = true;
                         }
                         break;
@@ -430,18 +430,18 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
                     }
                     else
                     {
-                        var tempVal = param.Value * (1 + incrPct / 2);
-                        tempVal = Math.Clamp(tempVal, Int32.MinValue, Int32.MaxValue);
-                        param.ValueSetRequest((int)tempVal);
+                        var newGain = param.Value * (1 + incrPct / 2);
+                        newGain = Math.Clamp(newGain, Int32.MinValue, Int32.MaxValue);
+                        param.ValueSetRequest((int)newGain);
                         m_finalAdjustment = true;
                     }
                 }
                 else
                 {
                     // Normal increase: with 0.25, a knv of 1000 becomes 1250.
-                    var tempVal = param.Value * (1 + incrPct);
-                    tempVal = Math.Clamp(tempVal, Int32.MinValue, Int32.MaxValue);
-                    param.ValueSetRequest((int)tempVal);
+                    var newGain = param.Value * (1 + incrPct);
+                    newGain = Math.Clamp(newGain, Int32.MinValue, Int32.MaxValue);
+                    param.ValueSetRequest((int)newGain);
                 }
                 inputs.NumOvershoots = 2;
                 m_autoTuneUtils.PosnStep(false, false);
