@@ -16,7 +16,6 @@ namespace Syraren.Applications.ClearView.ViewModel
     /// Class that manages internal exception windows for nodes
     /// being shown in windows that allow for node switching.
     /// </summary>
-    // class is to help fix issue #855
     internal static class IoHubExceptionManager
     {
         /// <summary>
