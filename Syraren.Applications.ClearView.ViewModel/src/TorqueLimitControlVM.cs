@@ -309,7 +309,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Parsing uses the invariant culture, so text such as "12.5" reads the same under any
             // UI locale. A string that fails to parse leaves 0 in the out variable, and that 0
             // then takes part in the comparisons below like any real value.
-            _ = double.TryParse(globalTorqueLimit, NumberStyles.Float, CultureInfo.InvariantCulture, out double globalLimit); // Cannot parse is a pass through see issue #928
+            _ = double.TryParse(globalTorqueLimit, NumberStyles.Float, CultureInfo.InvariantCulture, out double globalLimit); // Cannot parse is a pass through
             _ = double.TryParse(positiveTorqueLimit, NumberStyles.Float, CultureInfo.InvariantCulture, out double posLimit);
             _ = double.TryParse(negativeTorqueLimit, NumberStyles.Float, CultureInfo.InvariantCulture, out double negLimit);
 
