@@ -39,7 +39,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// A .NET custom format with positive, negative and zero sections, which always shows a
         /// sign on nonzero values: 1234 gives "+1,234", -1234 gives "-1,234" and 0 gives "0".
         /// </summary>
-        private const string FORMAT_SIGN_INDICATED_COMMA_SEPERATED_NO_DECIAML_PLACES = "{0:+#,##0;-#,##0;#,##0}";
+        private const string FORMAT_SIGN_INDICATED_COMMA_SEPARATED_NO_DECIMAL_PLACES = "{0:+#,##0;-#,##0;#,##0}";
         /// <summary>
         /// One decimal place with group separators, so 230.46 is shown as "230.5".
         /// </summary>
@@ -169,9 +169,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 if (m_node.NodeID != cliNodeIds.NODEID_IP_HUB)
                 {
                     (_, m_positionParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.PositionMeas, ParamNameFormat.DisplayLong,
-                        FORMAT_SIGN_INDICATED_COMMA_SEPERATED_NO_DECIAML_PLACES, LABEL_NAME_POSITION);
+                        FORMAT_SIGN_INDICATED_COMMA_SEPARATED_NO_DECIMAL_PLACES, LABEL_NAME_POSITION);
                     (_, m_velocityParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.VelocityMeas, ParamNameFormat.DisplayLong,
-                        FORMAT_SIGN_INDICATED_COMMA_SEPERATED_NO_DECIAML_PLACES, LABEL_NAME_VELOCITY, LABEL_NAME_VELOCITY_CNTS_UNITS, LABEL_NAME_VELOCITY_RPM_UNITS);
+                        FORMAT_SIGN_INDICATED_COMMA_SEPARATED_NO_DECIMAL_PLACES, LABEL_NAME_VELOCITY, LABEL_NAME_VELOCITY_CNTS_UNITS, LABEL_NAME_VELOCITY_RPM_UNITS);
                     (_, m_rmsPeakParamViewModel) = paramVmFactory.TryCreate(m_node, ParameterKeys.RmsPeak, ParamNameFormat.DisplayLong);
                     // TryGetParam leaves the field null when the node lacks the parameter; the
                     // null-conditional subscriptions below then do nothing.
