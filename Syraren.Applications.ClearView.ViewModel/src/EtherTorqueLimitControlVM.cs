@@ -27,7 +27,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// group separators with up to three decimals.
         /// </summary>
         private const string FORMAT_ONE_DECIMAL_PLACE = "{0:F1}";
-        private const string FORMAT_COMMA_SEPERATED_ZERO_MIN_THREE_MAX_DECIMAL_PLACES = "{0:#,##0.###}";
+        private const string FORMAT_COMMA_SEPARATED_ZERO_MIN_THREE_MAX_DECIMAL_PLACES = "{0:#,##0.###}";
 
         /// <summary>
         /// These four are set only in the EtherCAT branch and stay null otherwise, which is why the
@@ -117,7 +117,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             MaxTorque = paramVmFactory.TryCreate(node, maxTorqueKey, ParamNameFormat.DisplayLong, FORMAT_ONE_DECIMAL_PLACE, "Max Torque", GENERIC_TORQUE_UNITS, GENERIC_TORQUE_UNITS).Item2;
             PosTorqueLimit = paramVmFactory.TryCreate(node, posTorqueLimitKey, ParamNameFormat.DisplayLong, FORMAT_ONE_DECIMAL_PLACE, string.Empty, GENERIC_TORQUE_UNITS, GENERIC_TORQUE_UNITS).Item2;
             NegTorqueLimit = paramVmFactory.TryCreate(node, negTorqueLimitKey, ParamNameFormat.DisplayLong, FORMAT_ONE_DECIMAL_PLACE, string.Empty, GENERIC_TORQUE_UNITS, GENERIC_TORQUE_UNITS).Item2;
-            MaxMotorSpeed = paramVmFactory.TryCreate(node, maxMotorSpeedKey, ParamNameFormat.DisplayLong, FORMAT_COMMA_SEPERATED_ZERO_MIN_THREE_MAX_DECIMAL_PLACES, null, null, null).Item2;
+            MaxMotorSpeed = paramVmFactory.TryCreate(node, maxMotorSpeedKey, ParamNameFormat.DisplayLong, FORMAT_COMMA_SEPARATED_ZERO_MIN_THREE_MAX_DECIMAL_PLACES, null, null, null).Item2;
 
             // Max torque feeds both effective limits, but each directional limit feeds only its
             // own, so a max torque change refreshes both sides.
