@@ -47,7 +47,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         static MainWindowVM()
         {
-            VersionString = GetAppVerison();
+            VersionString = GetAppVersion();
         }
         public MainWindowVM()
             : this(ClearView.Instance.Settings, ClearView.Instance.NetworkTree, UnitDisplayStyleDefault.Selector)
@@ -298,7 +298,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             return builder.ToString();
         }
 
-        private static string GetAppVerison()
+        private static string GetAppVersion()
         {
             Assembly codeAssembly = Assembly.GetExecutingAssembly();
             return FileVersionInfo.GetVersionInfo(codeAssembly.Location).ProductVersion;

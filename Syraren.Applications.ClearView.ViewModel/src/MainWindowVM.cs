@@ -100,7 +100,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         static MainWindowVM()
         {
-            VersionString = GetAppVerison();
+            VersionString = GetAppVersion();
         }
 
         /// <summary>
@@ -531,7 +531,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// Returns the executing assembly's file version resource; it can be null if that resource
         /// has none.
         /// </summary>
-        private static string GetAppVerison()
+        private static string GetAppVersion()
         {
             return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
         }
