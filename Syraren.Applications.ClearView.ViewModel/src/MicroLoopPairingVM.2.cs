@@ -56,7 +56,7 @@ public class MicroLoopPairingVM : ObservableObject, IRebindToActiveNode
 		m_roSetup = m_node.RORefinementSetup;
 		m_indexRefinement.ValueChanged.AddHandler(IndexRefinement_ValueChanged);
 		m_roSetup.RunningStateChanged.AddHandler(UpdatePairing);
-		m_roSetup.InitialMoveComplete.AddHandler(RoSetup_InitalMoveComplete);
+		m_roSetup.InitialMoveComplete.AddHandler(RoSetup_InitialMoveComplete);
 
 		UpdatePairing(this, EventArgs.Empty);
 		IndexRefinement_ValueChanged(this, EventArgs.Empty);
@@ -116,7 +116,7 @@ public class MicroLoopPairingVM : ObservableObject, IRebindToActiveNode
 		OnPropertyChanged(nameof(PairingAvailable));
 		OnPropertyChanged(nameof(UnpairingAvailable));
 	}
-	private void RoSetup_InitalMoveComplete(object sender, EventArgs e) { m_indexRefinement.ValueBool = true; }
+	private void RoSetup_InitialMoveComplete(object sender, EventArgs e) { m_indexRefinement.ValueBool = true; }
 	public IRelayCommand TuneIndexRefinementClick { get; }
 
 
@@ -193,7 +193,7 @@ public class MicroLoopPairingVM : ObservableObject, IRebindToActiveNode
 		m_accEnhSetup.RunningStateChanged.RemoveHandler(UpdatePairing);
 		m_indexRefinement.ValueChanged.RemoveHandler(IndexRefinement_ValueChanged);
 		m_roSetup.RunningStateChanged.RemoveHandler(UpdatePairing);
-		m_roSetup.InitialMoveComplete.RemoveHandler(RoSetup_InitalMoveComplete);
+		m_roSetup.InitialMoveComplete.RemoveHandler(RoSetup_InitialMoveComplete);
 		m_indexRefinement.Dispose();
 
 		TuneAccuracyEnhancementClick.Dispose();

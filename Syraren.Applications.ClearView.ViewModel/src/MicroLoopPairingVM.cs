@@ -123,7 +123,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // A start or stop of index tuning also goes to UpdatePairing. That method recomputes
             // m_roPaired from the field's current value.
             m_roSetup.RunningStateChanged.AddHandler(UpdatePairing);
-            m_roSetup.InitialMoveComplete.AddHandler(RoSetup_InitalMoveComplete);
+            m_roSetup.InitialMoveComplete.AddHandler(RoSetup_InitialMoveComplete);
 
             // Sets both states before any command exists. The second call then recomputes
             // m_roPaired and the refinement state from the field's current value.
@@ -232,7 +232,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// After this the field reads true, so once tuning stops IndexRefinement_ValueChanged can
         /// report Paired.
         /// </summary>
-        private void RoSetup_InitalMoveComplete(object sender, EventArgs e)
+        private void RoSetup_InitialMoveComplete(object sender, EventArgs e)
         {
             // Set value here. Changed event is raised regardless of value changing.
             m_indexRefinement.ValueBool = true;
@@ -363,7 +363,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                     m_accEnhSetup.RunningStateChanged.RemoveHandler(UpdatePairing);
                     m_indexRefinement.ValueChanged.RemoveHandler(IndexRefinement_ValueChanged);
                     m_roSetup.RunningStateChanged.RemoveHandler(UpdatePairing);
-                    m_roSetup.InitialMoveComplete.RemoveHandler(RoSetup_InitalMoveComplete);
+                    m_roSetup.InitialMoveComplete.RemoveHandler(RoSetup_InitialMoveComplete);
                     // Only the field view model created here is disposed. The parameter and setups
                     // are only unsubscribed.
                     m_indexRefinement.Dispose();
