@@ -41,7 +41,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
 
         public TuningSetupVM() : this(ClearView.Instance.NetworkTree.ActiveNode, ParamVMFactory.Instance, FieldVMFactory.Instance, ClearView.Instance.Settings, new MotionGeneratorVM(), ClearView.Instance.NetworkTree) { }
 
-        internal TuningSetupVM(INode node, IParamVMFactory paramViewModelFactory, IFieldVMFactory fieldViewModelFactory, PersistentAppSettings settings, MotionGeneratorVM motionGeneratorVM, INetworkTree newtorkTree) {
+        internal TuningSetupVM(INode node, IParamVMFactory paramViewModelFactory, IFieldVMFactory fieldViewModelFactory, PersistentAppSettings settings, MotionGeneratorVM motionGeneratorVM, INetworkTree networkTree) {
             if (node == null) {
                 throw new ArgumentNullException("node");
             }
@@ -76,7 +76,7 @@ namespace Syraren.Applications.ClearView.ViewModel {
             m_settings = settings;
             // agregate observer pattern
             m_nodeAccessLevel = m_node.NodeAccessLevel; // save
-            m_networkTree = newtorkTree;
+            m_networkTree = networkTree;
             m_networkTree.NetworkTreeChanged.AddHandler(AccessLevelChanged);
             m_node.NodeAccessLevel.AccessLevelChanged.AddHandler(AccessLevelChanged);
 

@@ -51,7 +51,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// checks run before any parameter is read or any handler is added, so a rejected node
 		/// leaves nothing subscribed.
 		/// </summary>
-		internal TuningSetupVM(Model.Nodes.INode node, IParamVMFactory paramVmFactory, Field.IFieldVMFactory fieldVmFactory, PersistentAppSettings settings, MotionGeneratorVM motionGeneratorVM, Model.Networks.INetworkTree newtorkTree)
+		internal TuningSetupVM(Model.Nodes.INode node, IParamVMFactory paramVmFactory, Field.IFieldVMFactory fieldVmFactory, PersistentAppSettings settings, MotionGeneratorVM motionGeneratorVM, Model.Networks.INetworkTree networkTree)
 		{
 			m_node = node ?? throw new ArgumentNullException(nameof(node));
 			
@@ -110,7 +110,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// and an access level change are treated alike.
 			m_settings = settings;
 			m_accessLevel = m_node.NodeAccessLevel;
-			m_networkTree = newtorkTree;
+			m_networkTree = networkTree;
 			m_networkTree.NetworkTreeChanged.AddHandler(Node_AccessLevelChanged);
 			m_node.NodeAccessLevel.AccessLevelChanged.AddHandler(Node_AccessLevelChanged);
 			
