@@ -49,7 +49,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         public InputActionsVM() : this(ClearView.Instance.NetworkTree.ActiveNode, ParamVMFactory.Instance,
             FieldVMFactory.Instance) { }
         #endregion
-        #region InputCapturePolorityDictionary
+        #region InputCapturePolarityDictionary
 
         /// <summary>
         /// Display text for the two capture polarity choices, keyed by the boolean value the

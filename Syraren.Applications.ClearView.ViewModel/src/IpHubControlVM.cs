@@ -345,7 +345,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             Update_ShowAccessWarning(this, EventArgs.Empty);
         }
 
-        #region HubAccessWarninig
+        #region HubAccessWarning
         public bool ShowAccessWarning { get; private set; }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             MotorDescription.ValueChanged.AddHandler(MotorDescription_ValueChanged);
         }
 
-        #region IPrameterInfo
+        #region IParameterInfo
 
         public IReadOnlyCollection<cliNodeIds> AllowedNodes => NodeAllowLists.AllNodes;
 
