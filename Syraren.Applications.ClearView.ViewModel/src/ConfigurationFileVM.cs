@@ -544,15 +544,15 @@ namespace Syraren.Applications.ClearView.ViewModel
             var list = new ObservableCollection<RecentConfigFileVM>();
 
             int i = 0;
-            foreach (string var in m_recentFileManager.RecentFiles)
+            foreach (string recentFile in m_recentFileManager.RecentFiles)
             {
                 // Each command closes over its own path, so a click loads that entry and not the
                 // last one in the list.
-                string fileToLoad = var;
+                string fileToLoad = recentFile;
                 IRelayCommand loadCmd = new RelayCommandWrapper(() => { Load(fileToLoad); }, HasNode);
 
                 // The index starts at 0; RecentConfigFileVM shows it 1-based.
-                list.Add(new RecentConfigFileVM(loadCmd, i, var));
+                list.Add(new RecentConfigFileVM(loadCmd, i, recentFile));
                 i++;
             }
 
