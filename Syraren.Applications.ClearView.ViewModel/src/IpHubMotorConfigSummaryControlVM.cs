@@ -191,19 +191,19 @@ namespace Syraren.Applications.ClearView.ViewModel
 		private void UpdateIoUsageString()
 		{
 			// With no motor selected, each role falls back to -1, so every line reads "None".
-			string text = "Positive Limit:\t" + GetPointName((uint)((int?)SelectedMotor?.PosLim.Value ?? (-1)));
-			text = text + "\nNegative Limit:\t" + GetPointName((uint)((int?)SelectedMotor?.NegLim.Value ?? (-1)));
+			string ioUsage = "Positive Limit:\t" + GetPointName((uint)((int?)SelectedMotor?.PosLim.Value ?? (-1)));
+			ioUsage = ioUsage + "\nNegative Limit:\t" + GetPointName((uint)((int?)SelectedMotor?.NegLim.Value ?? (-1)));
 			if (!VelOnly)
 			{
-				text = text + "\nHome Switch:\t" + GetPointName((uint)((int?)SelectedMotor?.HomeSwitch.Value ?? (-1)));
+				ioUsage = ioUsage + "\nHome Switch:\t" + GetPointName((uint)((int?)SelectedMotor?.HomeSwitch.Value ?? (-1)));
 			}
-			text = text + "\nStop Switch:\t" + GetPointName((uint)((int?)SelectedMotor?.StopSwitch.Value ?? (-1)));
+			ioUsage = ioUsage + "\nStop Switch:\t" + GetPointName((uint)((int?)SelectedMotor?.StopSwitch.Value ?? (-1)));
 			if (!VelOnly)
 			{
-				text = text + "\nPosition Capture:\t" + GetPointName((uint)((int?)SelectedMotor?.PosnCapture.Value ?? (-1)));
+				ioUsage = ioUsage + "\nPosition Capture:\t" + GetPointName((uint)((int?)SelectedMotor?.PosnCapture.Value ?? (-1)));
 			}
-			text = text + "\nBrake Output:\t" + GetPointName((uint)((int?)SelectedMotor?.Brake.Value ?? (-1)));
-			IoUsageString = text;
+			ioUsage = ioUsage + "\nBrake Output:\t" + GetPointName((uint)((int?)SelectedMotor?.Brake.Value ?? (-1)));
+			IoUsageString = ioUsage;
 			OnPropertyChanged("IoUsageString");
 		}
 
@@ -216,11 +216,11 @@ namespace Syraren.Applications.ClearView.ViewModel
 		{
 			// With no motor selected, or with no view model created for a limit, that limit shows
 			// "N/A".
-			string text = m_softLim0?.Value ?? "N/A";
-			string text2 = m_softLim1?.Value ?? "N/A";
-			string text3 = "Limit 0:\t" + text;
-			text3 = text3 + "\nLimit 1:\t" + text2 + "\n\n";
-			SoftLimitUsageString = text3;
+			string limit0 = m_softLim0?.Value ?? "N/A";
+			string limit1 = m_softLim1?.Value ?? "N/A";
+			string softLimitUsage = "Limit 0:\t" + limit0;
+			softLimitUsage = softLimitUsage + "\nLimit 1:\t" + limit1 + "\n\n";
+			SoftLimitUsageString = softLimitUsage;
 			OnPropertyChanged("SoftLimitUsageString");
 		}
 
@@ -229,8 +229,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Input -1 arrives as uint.MaxValue, casts back to -1 and gives 99; point 3 gives 103.
 			// Only a value the enum defines is used as a key. Any other value becomes -1, which
 			// maps to "None".
-			int num = 100 + (int)point;
-			IoPointName key = (IoPointName)(Enum.IsDefined(typeof(IoPointName), num) ? num : (-1));
+			int pointNameValue = 100 + (int)point;
+			IoPointName key = (IoPointName)(Enum.IsDefined(typeof(IoPointName), pointNameValue) ? pointNameValue : (-1));
 			if (m_allIoPoints.TryGetValue(key, out var value))
 			{
 				return value;
