@@ -192,12 +192,12 @@ namespace Syraren.Applications.ClearView.ViewModel
 			}
 			else
 			{
-				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.RmsSlowLimit, out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase param1);
-				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.RmsSlowTc,            out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase param2);
+				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.RmsSlowLimit, out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase rmsSlowLimit);
+				((IParameterTable)m_node).TryGetParamBase(ParameterKeys.RmsSlowTc,            out Syraren.Applications.ClearView.Model.Parameters.INodeParameterBase rmsSlowTc);
 
 				// The null-conditional skips any parameter the node's table does not contain.
-				param1?.ReloadDefault();
-				param2?.ReloadDefault();
+				rmsSlowLimit?.ReloadDefault();
+				rmsSlowTc?.ReloadDefault();
 			}
 		}
 
