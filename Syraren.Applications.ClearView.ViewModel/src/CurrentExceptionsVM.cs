@@ -583,8 +583,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                         exceptions.Add(alert.AlertBit, $"[{alert.AlertBit}] {alert.FullDescription}");
                     }
 
-                    var fields2 = m_warningAccumReg.GetAllFields();
-                    foreach (var field in fields2)
+                    var warningFields = m_warningAccumReg.GetAllFields();
+                    foreach (var field in warningFields)
                     {
                         if (SkipWarning(field.LeastSignificantBit))
                             continue;
