@@ -399,9 +399,9 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // User ID is added only if the node has that parameter, and a null value is written as
             // an empty string.
-            if (this.m_node != null && this.m_node.TryGetParam(ParameterKeys.MotorName, out IParameter<string> param2))
+            if (this.m_node != null && this.m_node.TryGetParam(ParameterKeys.MotorName, out IParameter<string> motorName))
             {
-                sec.ReportItems.Add(new ReportItem("User ID", param2.Value ?? string.Empty));
+                sec.ReportItems.Add(new ReportItem("User ID", motorName.Value ?? string.Empty));
             }
 
 
