@@ -284,11 +284,11 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             get
             {
-                double val;
+                double maxRmsCurrent;
                 // Parsing uses the current culture, so the decimal separator in the text has to
                 // match it.
-                if (double.TryParse(MaxRmsCurrentLimit.Value, out val))
-                    return $"{3 * val} amperes";
+                if (double.TryParse(MaxRmsCurrentLimit.Value, out maxRmsCurrent))
+                    return $"{3 * maxRmsCurrent} amperes";
                 return "3x RMS Current Limit";
             }
         }   
