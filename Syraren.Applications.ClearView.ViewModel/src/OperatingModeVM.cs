@@ -121,9 +121,9 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private int? PulsesPerRevValue()
         {
-            if (int.TryParse(PulsesPerRev.Value.Replace(",", string.Empty), out int val))
+            if (int.TryParse(PulsesPerRev.Value.Replace(",", string.Empty), out int pulsesPerRev))
             {
-                return val;
+                return pulsesPerRev;
             }
 
             return null;
