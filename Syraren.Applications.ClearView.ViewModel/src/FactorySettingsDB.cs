@@ -398,8 +398,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                                     ParameterKeys.SpeedLimit,
                                     out IParameter<int> parCy1))
                                 {
-                                    var tmp = (double)(newDbl * parCy1.Value / 60);
-                                    doubleParam.ValueSetRequest(tmp);
+                                    doubleParam.ValueSetRequest(newDbl * parCy1.Value / 60);
                                 }
                                 else
                                 {
