@@ -149,9 +149,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             IParameterBase opModeDisplay = null;
             IParameter<double> fastHomingVel,
                 slowHomingVel,
-                trqLim = (IParameter<double>) null,
-                posTrqLim = (IParameter<double>) null,
-                negTrqLim = (IParameter<double>) null;
+                trqLim = null,
+                posTrqLim = null,
+                negTrqLim = null;
             IParameter<uint> homeSensorInverted;
 
             bool hasHomingClearance;
@@ -831,7 +831,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public bool UseShaftWarning => (m_shaftHomeTarget != null &&
                                         m_homingMethodEnum == EcHomingMethod.ShaftAngle &&
-                                        (int) m_shaftHomeTarget.Value < 0);
+                                        m_shaftHomeTarget.Value < 0);
 
         /// <summary>
         /// One handler serves method, index count, target value and target write-access changes,
