@@ -171,7 +171,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             // if we aren't currently disabled, save the last thing to not be disabled
             if (this.GetFollowingErrorWindow() != this.FollowingErrorOffValue)
             {
-                m_windowValueBeforeDisabled = (double)(this.GetFollowingErrorWindow() ?? m_windowValueBeforeDisabled);
+                m_windowValueBeforeDisabled = this.GetFollowingErrorWindow() ?? m_windowValueBeforeDisabled;
             }
         }
 
