@@ -396,9 +396,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                                 // message box is shown.
                                 if (node.TryGetParam(
                                     ParameterKeys.SpeedLimit,
-                                    out IParameter<int> parCy1))
+                                    out IParameter<int> speedLimit))
                                 {
-                                    doubleParam.ValueSetRequest(newDbl * parCy1.Value / 60);
+                                    doubleParam.ValueSetRequest(newDbl * speedLimit.Value / 60);
                                 }
                                 else
                                 {
