@@ -1935,11 +1935,11 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         private static string VersStrFromCode16(int versionCode)
         {
-            double vJ = (double)versionCode / 0x1000;
-            int vM = (versionCode >> 8) & 0x0f;
-            int vP = (versionCode >> 0) & 0xff;
+            double major = (double)versionCode / 0x1000;
+            int minor = (versionCode >> 8) & 0x0f;
+            int patch = (versionCode >> 0) & 0xff;
 
-            return string.Format("{0}.{1}.{2}", (int)vJ, vM, vP);
+            return string.Format("{0}.{1}.{2}", (int)major, minor, patch);
         }
 
         /// <summary>
