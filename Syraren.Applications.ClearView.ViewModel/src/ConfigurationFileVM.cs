@@ -431,10 +431,10 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // Uses the low-level port object for this node to clear attention bits with its
                 // accumulated status value; hubs skip this step.
-                var n = network.GetCliIPort().Nodes(node.Address.Node);
+                var cliNode = network.GetCliIPort().Nodes(node.Address.Node);
                 if (node.NodeID != cliNodeIds.NODEID_IP_HUB)
                 {
-                    n.Adv.Attn.ClearAttn(n.Status.Accum.Value());
+                    cliNode.Adv.Attn.ClearAttn(cliNode.Status.Accum.Value());
                 }
                 // Restart and refresh always run, and Cancel then stops polling again if it was
                 // stopped on entry, so the poller ends in its prior state with fresh values.
