@@ -110,8 +110,8 @@ namespace Syraren.Applications.ClearView.ViewModel
 
 			// Settings live under the all-users application data folder. deleteFileOnError makes a
 			// fresh settings file when the saved one cannot be read.
-			var f = PersistenceManagerFactory.Instance( Environment.SpecialFolder.CommonApplicationData );
-			m_persistence = f.Create<PersistentAppSettings>( "Syraren.Applications.ClearView", "", deleteFileOnError: true );
+			var factory = PersistenceManagerFactory.Instance( Environment.SpecialFolder.CommonApplicationData );
+			m_persistence = factory.Create<PersistentAppSettings>( "Syraren.Applications.ClearView", "", deleteFileOnError: true );
 
 			// Set RuntimeAppSettings mode
 			RuntimeAppSettings.Instance.ExpertMode = Settings.SoftwareDeveloper() || Settings.SalesMode();
