@@ -1360,25 +1360,25 @@ namespace Syraren.Applications.ClearView.ViewModel
                 // keeps at most one decimal, so 1.234 × 3 gives "3.7". Without a RmsLimit
                 // parameter, the generic text is used.
                 case ParameterKeys.RmsTc:
-                    string pcurrentdesc = "Max Time @ 3x RMS Current Limit";
+                    string rmsTcLabel = "Max Time @ 3x RMS Current Limit";
                     if (m_node.TryGetParam(ParameterKeys.RmsLimit, out IParameter<double> currentLimit))
                     {
-                        pcurrentdesc = $"Max. Time @ {(3 * currentLimit.Value):0.#} amperes";
+                        rmsTcLabel = $"Max. Time @ {(3 * currentLimit.Value):0.#} amperes";
                     }
 
-                    param = m_paramViewModelFactory.TryCreate(m_node, key, ParamNameFormat.DisplayLong, null, pcurrentdesc).Item2;
+                    param = m_paramViewModelFactory.TryCreate(m_node, key, ParamNameFormat.DisplayLong, null, rmsTcLabel).Item2;
                     break;
 
                 // This works the same way as the case above, but reads RmsLimitMsp for the
                 // RmsTcMsp parameter.
                 case ParameterKeys.RmsTcMsp:
-                    string ncurrentdesc = "Max Time @ 3x RMS Current Limit";
-                    if (m_node.TryGetParam(ParameterKeys.RmsLimitMsp, out IParameter<double> NOTcurrentLimit))
+                    string rmsTcMspLabel = "Max Time @ 3x RMS Current Limit";
+                    if (m_node.TryGetParam(ParameterKeys.RmsLimitMsp, out IParameter<double> mspCurrentLimit))
                     {
-                        ncurrentdesc = $"Max. Time @ {(3 * NOTcurrentLimit.Value):0.#} amperes";
+                        rmsTcMspLabel = $"Max. Time @ {(3 * mspCurrentLimit.Value):0.#} amperes";
                     }
 
-                    param = m_paramViewModelFactory.TryCreate(m_node, key, ParamNameFormat.DisplayLong, null, ncurrentdesc).Item2;
+                    param = m_paramViewModelFactory.TryCreate(m_node, key, ParamNameFormat.DisplayLong, null, rmsTcMspLabel).Item2;
                     break;
 
                 // The I/O configuration display is switched to the application view mode before it
