@@ -37,7 +37,7 @@ namespace Syraren.Applications.ClearView.ViewModel
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private static readonly string[] FileFiler = new[] { "Configuration Files (*.mtr)|*.mtr", "All files (*.*)|*.*" };
+        private static readonly string[] FileFilter = new[] { "Configuration Files (*.mtr)|*.mtr", "All files (*.*)|*.*" };
         private const string FileExtension = ".mtr";
         /// <summary>
         /// For "CPM-ABCD-1234-XY-1-0-D" this captures family CPM, series ABCD, type AB (the first
@@ -81,7 +81,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         {
             // History is capped at 10 entries and stored under the common application data folder,
             // using the file filter shown in the open and save dialogs.
-            m_recentFileManager = new RecentFileManager(FileFiler, "Syraren.Applications.ClearView", nameof(RecentConfigurationFiles),
+            m_recentFileManager = new RecentFileManager(FileFilter, "Syraren.Applications.ClearView", nameof(RecentConfigurationFiles),
                 10, Environment.SpecialFolder.CommonApplicationData, true);
             m_node = node;
             // Either parameter may stay unset when the node lacks it. IsModified and LoadToNode

@@ -27,7 +27,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// Initializes a new instance of the <see cref="Messages"/> class.
         /// </summary>
         public Messages()
-            : this(Model.Events.EventCollection.Instance, new RecentFileManager(FileFiler, "Syraren.Applications.ClearView", "RecentMessagesFiles", 1, Environment.SpecialFolder.CommonApplicationData, true))
+            : this(Model.Events.EventCollection.Instance, new RecentFileManager(FileFilter, "Syraren.Applications.ClearView", "RecentMessagesFiles", 1, Environment.SpecialFolder.CommonApplicationData, true))
         {
         }
 
@@ -154,7 +154,7 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// Each entry uses the description|pattern form of file-dialog filters.
         /// </summary>
-        private static readonly string[] FileFiler = new[] { "Text Files (*.txt)|*.txt", "All files (*.*)|*.*" };
+        private static readonly string[] FileFilter = new[] { "Text Files (*.txt)|*.txt", "All files (*.*)|*.*" };
         private const string TextFileExtension = ".txt";
         private readonly EventCollection m_eventCollection;
         private readonly IRecentFileManager m_recentFileManager;

@@ -444,7 +444,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		/// <summary>
 		/// These are the file-type filter strings handed to RecentFileManager for its save dialog.
 		/// </summary>
-		static readonly string[] FileFiler =
+		static readonly string[] FileFilter =
 		{
 			"Text Files (*.txt)|*.txt",
 			"All files (*.*)|*.*",
@@ -455,7 +455,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		private readonly IRecentFileManager m_recentFileManager;
 		private bool m_disposed;
 
-		public MessageWindowVM() : this( new RecentFileManager( FileFiler, "Syraren.Applications.ClearView", "RecentMessagesFiles", createIfNew: true ) ) { }
+		public MessageWindowVM() : this( new RecentFileManager( FileFilter, "Syraren.Applications.ClearView", "RecentMessagesFiles", createIfNew: true ) ) { }
 
 		/// <summary>
 		/// The internal constructor accepts any IRecentFileManager, while the public one builds the
