@@ -251,11 +251,11 @@ namespace Syraren.Applications.ClearView.ViewModel {
             // prefix.
             foreach (var node in m_nodes) {
                 // Save Persisted Params
-                node.TryGetParam<string>(sFndCLIWrapper.ParameterKeys.PartNumber, out IParameter<string> scldParam);
+                node.TryGetParam<string>(sFndCLIWrapper.ParameterKeys.PartNumber, out IParameter<string> partNumberParam);
                 // The doubled braces keep a literal {0} placeholder; for address 2 and model
                 // string M the template is "2-M-{0}", later filled with a suffix such as
                 // "ParamAudit.csv".
-                string fileTemplate = $"{node.Address.MultiAddress}-{string.Concat((scldParam?.Value ?? "Old FW P/N").Split(Path.GetInvalidFileNameChars()))}-{{0}}";
+                string fileTemplate = $"{node.Address.MultiAddress}-{string.Concat((partNumberParam?.Value ?? "Old FW P/N").Split(Path.GetInvalidFileNameChars()))}-{{0}}";
 
                 node.TryGetParam<string>(sFndCLIWrapper.ParameterKeys.PARAM_SAVE_DESCRIPTION, out IParameter<string> saveDescParam);
                 string description = saveDescParam?.Value ?? string.Empty;
@@ -311,8 +311,8 @@ namespace Syraren.Applications.ClearView.ViewModel {
                 {
                     string ecReportName = string.Format(CultureInfo.InvariantCulture, fileTemplate, "ecatParameterReport.txt");
                     string ecReportPath = Path.Join(tempDir, ecReportName);
-                    using EcReportVM ecCreport = new EcReportVM(node);
-                    ecCreport.SaveEcParamReport(ecReportPath);
+                    using EcReportVM ecReport = new EcReportVM(node);
+                    ecReport.SaveEcParamReport(ecReportPath);
                     AddItemToArchive(archive, ecReportPath, ecReportName);
                 }
             }
