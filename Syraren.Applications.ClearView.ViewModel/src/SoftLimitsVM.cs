@@ -154,7 +154,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 		protected void UpdateSoftLimitMessage()
 		{
 			//Check whether the home position (0) lies outside the software limits
-			bool ret;
+			bool homeOutsideLimits;
 
 			// The texts carry group separators ("1,000"). A value that is null or not an integer
 			// leaves the limit at 0, which takes the note branch.
@@ -166,18 +166,18 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// the note.
 			if (limit1 == 0 || limit2 == 0)
 			{
-				ret = false;
+				homeOutsideLimits = false;
 			}
 			else if ((limit1 > 0) ^ (limit2 > 0)) //ensure they're in the same direction
 			{
-				ret = false;
+				homeOutsideLimits = false;
 			}
 			else
 			{
-				ret = true;
+				homeOutsideLimits = true;
 			}
 
-			if (ret)
+			if (homeOutsideLimits)
 			{
 				SoftLimitMessage = SOFT_LIMIT_MSG_WARN;
 				SoftLimitMessageColor = SOFT_LIMIT_MSG_COLOR_WARN;
