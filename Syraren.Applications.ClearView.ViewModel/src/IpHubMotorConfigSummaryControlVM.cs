@@ -229,7 +229,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			// Input -1 arrives as uint.MaxValue, casts back to -1 and gives 99; point 3 gives 103.
 			// Only a value the enum defines is used as a key. Any other value becomes -1, which
 			// maps to "None".
-			int pointNameValue = 100 + (int)point;
+			int pointNameValue = (int)IoPointName.Io0 + (int)point;
 			IoPointName key = (IoPointName)(Enum.IsDefined(typeof(IoPointName), pointNameValue) ? pointNameValue : (-1));
 			if (m_allIoPoints.TryGetValue(key, out var value))
 			{
