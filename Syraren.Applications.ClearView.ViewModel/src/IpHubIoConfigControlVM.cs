@@ -339,7 +339,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 			SubscribeToPoint(point);
 			SelectedIoPoint = point;
 			// The label is the point's enum value minus 100; a value of 103 shows as "I/O 3".
-			NameString = IsPointSelected ? $"I/O {(int)SelectedIoPoint.Name - 100}" : IO_POINT_NOT_ONLINE;
+			NameString = IsPointSelected ? $"I/O {(int)SelectedIoPoint.Name - (int)IoPointName.Io0}" : IO_POINT_NOT_ONLINE;
 			// The mode choices are rebuilt before UpdateDisplayConfig raises SelectedConfig, so
 			// the selector already lists the new point's modes when it rereads.
 			RebuildConfigDict();
