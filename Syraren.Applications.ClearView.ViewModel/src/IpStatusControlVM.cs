@@ -51,8 +51,8 @@ namespace Syraren.Applications.ClearView.ViewModel
                 ((IParameterTable)m_node).TryGetParam(ParameterKeys.peCurrentOpMode, out m_opModeDisplay);
                 ((IParameterBase)m_opModeDisplay)?.ValueChanged.AddHandler(OpMode_ValueChanged);
 
-                (bool IPresult, var ipAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.TestPointIo1, ParamNameFormat.DisplayLong);
-                TPIO1 = ipAddressVM;
+                (bool IPresult, var testPointIo1VM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.TestPointIo1, ParamNameFormat.DisplayLong);
+                TPIO1 = testPointIo1VM;
                 TPIO1.ValueChanged.AddHandler(LinkActivity_ValueChanged);
 
                 // Both link fields read the same TestPointIo1 parameter as TPIO1, so the single
@@ -60,7 +60,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 PortALinkActivity = fieldViewModelFactory.Create((INode)m_node, ParameterKeys.TestPointIo1, "Port A Link Activity");
                 PortBLinkActivity = fieldViewModelFactory.Create((INode)m_node, ParameterKeys.TestPointIo1, "Port B Link Activity");
 
-                (IPresult, ipAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.IP_ADDRESS_DFU, ParamNameFormat.DisplayLong);
+                (IPresult, var ipAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.IP_ADDRESS_DFU, ParamNameFormat.DisplayLong);
                 IPAddress = ipAddressVM;
                 (IPresult, var macAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.MAC_ADDRESS_STR, ParamNameFormat.DisplayLong);
                 MacAddress = macAddressVM;
