@@ -51,7 +51,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 ((IParameterTable)m_node).TryGetParam(ParameterKeys.peCurrentOpMode, out m_opModeDisplay);
                 ((IParameterBase)m_opModeDisplay)?.ValueChanged.AddHandler(OpMode_ValueChanged);
 
-                (bool IPresult, var testPointIo1VM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.TestPointIo1, ParamNameFormat.DisplayLong);
+                (bool result, var testPointIo1VM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.TestPointIo1, ParamNameFormat.DisplayLong);
                 TPIO1 = testPointIo1VM;
                 TPIO1.ValueChanged.AddHandler(LinkActivity_ValueChanged);
 
@@ -60,9 +60,9 @@ namespace Syraren.Applications.ClearView.ViewModel
                 PortALinkActivity = fieldViewModelFactory.Create((INode)m_node, ParameterKeys.TestPointIo1, "Port A Link Activity");
                 PortBLinkActivity = fieldViewModelFactory.Create((INode)m_node, ParameterKeys.TestPointIo1, "Port B Link Activity");
 
-                (IPresult, var ipAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.IP_ADDRESS_DFU, ParamNameFormat.DisplayLong);
+                (result, var ipAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.IP_ADDRESS_DFU, ParamNameFormat.DisplayLong);
                 IPAddress = ipAddressVM;
-                (IPresult, var macAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.MAC_ADDRESS_STR, ParamNameFormat.DisplayLong);
+                (result, var macAddressVM) = paramViewModelFactory.TryCreate((INode)m_node, ParameterKeys.MAC_ADDRESS_STR, ParamNameFormat.DisplayLong);
                 MacAddress = macAddressVM;
                 if (IPAddress != null)
                     IPAddress.ValueChanged.AddHandler(IPAddress_ValueChanged);
