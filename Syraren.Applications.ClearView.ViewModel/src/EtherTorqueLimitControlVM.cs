@@ -160,21 +160,21 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// </summary>
         public bool MaxTorqueStreaming => m_isEC && (m_maxTorqueEc?.IsStreaming ?? false);
 
-        private void MaxTorqueStreamingChanged_Handler(object o, ValueChangedEventArgs<bool> e)
+        private void MaxTorqueStreamingChanged_Handler(object sender, ValueChangedEventArgs<bool> e)
         {
             OnPropertyChanged(nameof(MaxTorqueStreaming));
         }
 
         public bool PosTorqueStreaming => m_isEC && (m_posTorqueEc?.IsStreaming ?? false);
 
-        private void PosTorqueStreamingChanged_Handler(object o, ValueChangedEventArgs<bool> e)
+        private void PosTorqueStreamingChanged_Handler(object sender, ValueChangedEventArgs<bool> e)
         {
             OnPropertyChanged(nameof(PosTorqueStreaming));
         }
 
         public bool NegTorqueStreaming => m_isEC && (m_negTorqueEc?.IsStreaming ?? false);
 
-        private void NegTorqueStreamingChanged_Handler(object o, ValueChangedEventArgs<bool> e)
+        private void NegTorqueStreamingChanged_Handler(object sender, ValueChangedEventArgs<bool> e)
         {
             OnPropertyChanged(nameof(NegTorqueStreaming));
         }
@@ -204,7 +204,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
         public bool MaxMotorSpeedStreaming => m_isEC && (m_maxMotorSpeedEc?.IsStreaming ?? false);
 
-        private void MaxMotorSpeedStreamingChanged_Handler(object o, ValueChangedEventArgs<bool> e)
+        private void MaxMotorSpeedStreamingChanged_Handler(object sender, ValueChangedEventArgs<bool> e)
         {
             OnPropertyChanged(nameof(MaxMotorSpeedStreaming));
         }
