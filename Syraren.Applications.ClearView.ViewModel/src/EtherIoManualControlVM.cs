@@ -142,9 +142,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 // For example, a raw value of 1 gives 4 - 1 = 3, which is returned only if the
                 // enum defines 3; a null point or an undefined number yields Undefined.
-                int? val = GPO_OFFSET - (int?) m_outputA?.Value;
-                return val.HasValue && Enum.IsDefined(typeof(cliIBrakeControl._BrakeControls), val.Value)
-                ? (cliIBrakeControl._BrakeControls) val
+                int? brakeCode = GPO_OFFSET - (int?) m_outputA?.Value;
+                return brakeCode.HasValue && Enum.IsDefined(typeof(cliIBrakeControl._BrakeControls), brakeCode.Value)
+                ? (cliIBrakeControl._BrakeControls) brakeCode
                 : cliIBrakeControl._BrakeControls.Undefined;
             }
             set
@@ -166,9 +166,9 @@ namespace Syraren.Applications.ClearView.ViewModel
             get
             {
                 // Output B uses the raw point value directly, with no offset.
-                int? val = (int?) m_outputB?.Value;
-                return val.HasValue && Enum.IsDefined(typeof(cliIBrakeControl._BrakeControls), val.Value)
-                    ? (cliIBrakeControl._BrakeControls) val
+                int? brakeCode = (int?) m_outputB?.Value;
+                return brakeCode.HasValue && Enum.IsDefined(typeof(cliIBrakeControl._BrakeControls), brakeCode.Value)
+                    ? (cliIBrakeControl._BrakeControls) brakeCode
                     : cliIBrakeControl._BrakeControls.Undefined;
             }
             set
