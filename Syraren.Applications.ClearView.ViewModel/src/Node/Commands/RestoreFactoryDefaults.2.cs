@@ -29,7 +29,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 
         readonly IParamField m_fwMisMatch;
         readonly IParamField m_enableRequest;
-        readonly IParameter<double> m_delayToDiable;
+        readonly IParameter<double> m_delayToDisable;
 
         public RestoreFactoryDefaults(IEventCollection eventCollection, INode node, INetworkTree networkTree, bool noConfirmation = false)
         {
@@ -83,7 +83,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             m_disableCommand = disableCommand;
 
             m_enableRequest = enableRequest;
-            m_delayToDiable = delayToDisable;
+            m_delayToDisable = delayToDisable;
         }
 
         private void CommandExecuted(object sender, EventArgs args)
@@ -194,19 +194,19 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                     }
 
                     // Delay is changed to 0 to stop the motor right away
-                    if (m_delayToDiable != null)
+                    if (m_delayToDisable != null)
                     {
-                        m_delayToDiable.WriteNonVolatile = false; // Make sure we don't write this to non-volatile as it's just for this session
-                        m_delayToDiable.ValueSetRequest(0);
+                        m_delayToDisable.WriteNonVolatile = false; // Make sure we don't write this to non-volatile as it's just for this session
+                        m_delayToDisable.ValueSetRequest(0);
                     }
 
                     m_disableCommand?.Execute(null);
 
                     // Once this is disabled the above 'while' loop
                     // will be broken so that configuration can be cleared.
-                    if (m_delayToDiable != null)
+                    if (m_delayToDisable != null)
                     {
-                        m_delayToDiable.WriteNonVolatile = true;
+                        m_delayToDisable.WriteNonVolatile = true;
                     }
                 }
 

@@ -56,7 +56,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
         /// Disable-delay parameter that is zeroed before the drive is disabled; only resolved for
         /// non-hub nodes.
         /// </summary>
-        private readonly INodeParameter<double> m_delayToDiable;
+        private readonly INodeParameter<double> m_delayToDisable;
         private readonly IBitFieldParam m_hubStatus;
 
         private bool m_disposed;
@@ -69,7 +69,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             m_dispatcher = Dispatcher.CurrentDispatcher;
 
             IParamField enableRequest = default(IParamField);
-            INodeParameter<double> delayToDiable = default(INodeParameter<double>);
+            INodeParameter<double> delayToDisable = default(INodeParameter<double>);
 
             IBitFieldParam hubStatus = default(IBitFieldParam);
 
@@ -79,7 +79,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             // with m_cmd and m_relayCommand left null, so CanExecute reports false and no handlers
             // are attached.
             if (node == null ||
-                (node.NodeID != cliNodeIds.NODEID_IP_HUB && (!(node.TryGetField(ParameterKeys.OutputRegister, "EnableReq", out enableRequest) || node.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request", out enableRequest)) || !node.TryGetParam(ParameterKeys.DelayToDisable, out delayToDiable))) || 
+                (node.NodeID != cliNodeIds.NODEID_IP_HUB && (!(node.TryGetField(ParameterKeys.OutputRegister, "EnableReq", out enableRequest) || node.TryGetField(ParameterKeys.PNID_IP_CONTROLWORD, "Enable Request", out enableRequest)) || !node.TryGetParam(ParameterKeys.DelayToDisable, out delayToDisable))) || 
                 (node.NodeID == cliNodeIds.NODEID_IP_HUB && !node.TryGetBitFieldParam(ParameterKeys.StatusRegister, out hubStatus))) 
             {
                 return;
@@ -106,7 +106,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 
             m_disableCommand = m_node.CommandFactory.TryGetCommand(CommandKey.EnableRequestClear);
             m_enableRequest = enableRequest;
-            m_delayToDiable = delayToDiable;
+            m_delayToDisable = delayToDisable;
             m_hubStatus = hubStatus;
         }
 
@@ -171,7 +171,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 // For EtherCAT nodes the ESM state must be PreOp, Init or Reset; any other value stops
                 // here with an information box. If the state parameter can't be read, the check is
                 // skipped.
-                if (m_node.NodeID == cliNodeIds.NODEID_EC && m_node.TryGetParam(ParameterKeys.EsmState, out IParameter<uint> networktState) && networktState.Value != (uint)NwkNodeState.PreOp && networktState.Value != (uint)NwkNodeState.Init && networktState.Value != (uint)NwkNodeState.Reset)
+                if (m_node.NodeID == cliNodeIds.NODEID_EC && m_node.TryGetParam(ParameterKeys.EsmState, out IParameter<uint> networkState) && networkState.Value != (uint)NwkNodeState.PreOp && networkState.Value != (uint)NwkNodeState.Init && networkState.Value != (uint)NwkNodeState.Reset)
                 {
                     App.ShowMessageBox(new MessageBoxParamGroup("Reset to Factory Defaults is only available in INIT and PREOP ESM states.", "ESM State Issue", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK));
                     return;
@@ -228,17 +228,17 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                         // still restore polling and the cursor.
                         if (result != MessageBoxResult.OK)
                             return;
-                        if (m_delayToDiable != null)
+                        if (m_delayToDisable != null)
                         {
                             // WriteNonVolatile is switched off only for the zero write and
                             // switched on again after Disable is issued.
-                            m_delayToDiable.WriteNonVolatile = false;
-                            m_delayToDiable.ValueSetRequest(0);
+                            m_delayToDisable.WriteNonVolatile = false;
+                            m_delayToDisable.ValueSetRequest(0);
                         }
                         m_disableCommand?.Execute();
 
-                        if (m_delayToDiable != null)
-                            m_delayToDiable.WriteNonVolatile = true;
+                        if (m_delayToDisable != null)
+                            m_delayToDisable.WriteNonVolatile = true;
                     }
 
                     // Runs the node's reset command; IPHUB nodes then re-apply their network
