@@ -184,8 +184,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
 
                 // Looks up the node's network to reach its poller; isPollerPaused records whether
                 // polling was already cancelled, so the finally block can leave it that way.
-                INetwork node = m_networkTree[m_node.Address.Network];
-                INetworkPoller poller = node.Poller;
+                INetwork network = m_networkTree[m_node.Address.Network];
+                INetworkPoller poller = network.Poller;
                 bool isPollerPaused = poller.IsCancelled;
                 cliINode cliNode;
 
@@ -258,7 +258,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 {
 
                     // clear potential attentions after the reset
-                    cliNode = node.GetCliIPort().Nodes(m_node.Address.Node);
+                    cliNode = network.GetCliIPort().Nodes(m_node.Address.Node);
                     // Passes the node's accumulated status value, read through the CLI port node,
                     // as the mask to ClearAttn.
                     cliNode.Adv.Attn.ClearAttn(cliNode.Status.Accum.Value());
