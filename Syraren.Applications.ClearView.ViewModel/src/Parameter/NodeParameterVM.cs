@@ -364,14 +364,14 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 			}
 
 			// Get type converter for the wanted type.
-			var cast = TypeDescriptor.GetConverter(typeof(T));
+			var converter = TypeDescriptor.GetConverter(typeof(T));
 
 			// Parsed in the current culture, the one the value is shown in; text the converter
 			// rejects returns false. The parsed number is still in the units the user sees.
 			T tVal;
 			try
 			{
-				tVal = (T)cast.ConvertFromString(value);
+				tVal = (T)converter.ConvertFromString(value);
 			}
 			catch(Exception)
 			{
