@@ -266,9 +266,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             }
 
             // value is in AppUnits and needs to be validated.
-            if (GetAsT(value, out int num))
+            if (GetAsT(value, out int parsedValue))
             {
-                int drvNum = m_parameter.ValueValidate(num); // drvNum should be in drive units, which is what is expected in ValueValididate()
+                int drvNum = m_parameter.ValueValidate(parsedValue); // drvNum should be in drive units, which is what is expected in ValueValididate()
                 drvNum = m_unitConverter.ToAppUnits(drvNum); // return as AppUnits
                 
                 return m_appValueFormatter(drvNum);
@@ -285,11 +285,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                 return;
             }
 
-            if (GetAsT(value, out int num))
+            if (GetAsT(value, out int parsedValue))
             {
                 //* apply minimum check when setting.
-                num = MinDistanceCheck(num);
-                m_parameter.ValueSetRequest(num);
+                parsedValue = MinDistanceCheck(parsedValue);
+                m_parameter.ValueSetRequest(parsedValue);
             }
             else
             {
@@ -423,9 +423,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                 return base.ValueValidate(value);
             }
             // value is in AppUnits and needs to be validated.
-            if (GetAsT(value, out int num))
+            if (GetAsT(value, out int parsedValue))
             {
-                int drvNum = m_parameter.ValueValidate(num); // drvNum should be in drive units, which is what is expected in ValueValididate()
+                int drvNum = m_parameter.ValueValidate(parsedValue); // drvNum should be in drive units, which is what is expected in ValueValididate()
                 drvNum = m_unitConverter.ToAppUnits(drvNum); // return as AppUnits
 
                 return m_appValueFormatter(drvNum);
@@ -442,11 +442,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
                 return;
             }
 
-            if (GetAsT(value, out int num))
+            if (GetAsT(value, out int parsedValue))
             {
                 //* apply minimum check when setting.
-                num = MinDistanceCheck(num);
-                m_parameter.ValueSetRequest(num);
+                parsedValue = MinDistanceCheck(parsedValue);
+                m_parameter.ValueSetRequest(parsedValue);
             }
             else
             {
