@@ -530,7 +530,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			// (mask 8) is input B. For example, 12 sets both and 4 sets A only.
 			var ecIo = (int)point[1];
 
-			var inASTate = Convert.ToBoolean(ecIo & (int)Math.Pow(2, 2));
+			var inAState = Convert.ToBoolean(ecIo & (int)Math.Pow(2, 2));
 			var inBState = Convert.ToBoolean(ecIo & (int)Math.Pow(2, 3));
 
 			// On the first sample after construction or ClearBuffer, the previous values equal the
@@ -538,7 +538,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			if (m_lastDataPoint == null)
 			{
 				m_lastDataPoint = point;
-				m_lastInAState = inASTate;
+				m_lastInAState = inAState;
 				m_lastInBState = inBState;
 			}
 
@@ -678,10 +678,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 					// Input edges use the bits decoded above, so these fire on the sample where
 					// the bit changes, whether the line is configured as an input or an output.
 					case ScopeDataAcqTrigger.InAOn:
-						trigger = !m_lastInAState && inASTate;
+						trigger = !m_lastInAState && inAState;
 						break;
 					case ScopeDataAcqTrigger.InAOff:
-						trigger = m_lastInAState && !inASTate;
+						trigger = m_lastInAState && !inAState;
 						break;
 					case ScopeDataAcqTrigger.InBOn:
 						trigger = !m_lastInBState && inBState;
@@ -697,7 +697,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			m_lastInMotion = m_inMotion;
 
 			m_lastDataPoint = point;
-			m_lastInAState = inASTate;
+			m_lastInAState = inAState;
 			m_lastInBState = inBState;
 			return trigger;
 		}
@@ -1150,9 +1150,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 			get => Settings.TimeBase.ToString(CultureInfo.CurrentCulture);
 			set
 			{
-				if (GetAsInt(value, out var valueD))
+				if (GetAsInt(value, out var timeBase))
 				{
-					Settings.TimeBase = valueD.Value;
+					Settings.TimeBase = timeBase.Value;
 				}
 				OnPropertyChanged(nameof(TimeBase));
 			}
@@ -1165,16 +1165,16 @@ namespace Syraren.Applications.ClearView.ViewModel.Scope
 		/// Validates with the type converter for int before converting, so text that is not an
 		/// integer, such as "2.5", returns false with a null result instead of throwing.
 		/// </summary>
-		private static bool GetAsInt(string value, [NotNullWhen(true)] out int? valueD)
+		private static bool GetAsInt(string value, [NotNullWhen(true)] out int? intValue)
 		{
-			valueD = null;
+			intValue = null;
 			var converter = TypeDescriptor.GetConverter(typeof(int));
 
 			if (converter?.IsValid(value) != true)
 			{
 				return false;
 			}
-			valueD = (int)converter.ConvertFromString(value);
+			intValue = (int)converter.ConvertFromString(value);
 			return true;
 		}
 
