@@ -94,8 +94,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
          {
             // The first figure is the product of KE_TO_KV, Ke, IMax and COS_30_DEG, and the second
             // is that product scaled by OZ_IN_TO_NM; both are recomputed on every read.
-            double Nm = KE_TO_KV * m_keParam.Value * m_iMaxParam.Value * COS_30_DEG;
-            double ozIn = Nm * OZ_IN_TO_NM;            return $"{Nm:#,###} (oz-in); {ozIn:#,###.00} (N-m)";
+            double ozIn = KE_TO_KV * m_keParam.Value * m_iMaxParam.Value * COS_30_DEG;
+            double nm = ozIn * OZ_IN_TO_NM;            return $"{ozIn:#,###} (oz-in); {nm:#,###.00} (N-m)";
          }
       }
 
