@@ -14,7 +14,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 {
 	public class AreaSetupVM : ObservableObject
 	{
-		private AreaSetupType m_manualAreaSetup;
+		private AreaSetupType m_areaSetupStyle;
 		private readonly IParameter<int> m_posnMeasParam;
 		private readonly IAutoTuner m_autoTuner;
 
@@ -220,8 +220,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
 		public AreaSetupType AreaSetupStyle
 		{
-			get { return m_manualAreaSetup; }
-			set { SetProperty(ref m_manualAreaSetup, value); }
+			get { return m_areaSetupStyle; }
+			set { SetProperty(ref m_areaSetupStyle, value); }
 		}
 
 		internal void StartAreaSetup()

@@ -39,7 +39,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 		private readonly object m_lock = new();
 
 		private readonly DriveStatusVM m_driveStatusVM;
-		private AreaSetupType m_manualAreaSetup;
+		private AreaSetupType m_areaSetupStyle;
 		private readonly IParameter<int> m_posnMeasParam;
 
 		// Auto Tuner for passing values 
@@ -146,10 +146,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 			{
 				// Runs the ClearAlerts node command and blocks the calling thread until it
 				// finishes.
-				var motorEnableCmd = new NodeCommand(node, Model.Nodes.Commands.CommandKey.AlertsClear);
-				motorEnableCmd.Execute(this);
-				motorEnableCmd.WaitForExecution();
-				motorEnableCmd.Dispose();
+				var alertsClearCmd = new NodeCommand(node, Model.Nodes.Commands.CommandKey.AlertsClear);
+				alertsClearCmd.Execute(this);
+				alertsClearCmd.WaitForExecution();
+				alertsClearCmd.Dispose();
 
 				// In powered mode the command and its base start at zero; Reset also stops the
 				// timer, which ends any running jog loop at its next check.
@@ -266,8 +266,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 		/// </summary>
 		public AreaSetupType AreaSetupStyle
 		{
-			get => m_manualAreaSetup;
-			set => SetProperty(ref m_manualAreaSetup, value);
+			get => m_areaSetupStyle;
+			set => SetProperty(ref m_areaSetupStyle, value);
 		}
 
 		#endregion
