@@ -34,7 +34,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         private readonly INode m_node;
         private readonly cliNodeNetSource m_networkSource;
         private readonly INodeAccessLevel m_nodeAccessLevel;
-        private readonly cliNodeAccessLevel m_itemAccesslevel;
+        private readonly cliNodeAccessLevel m_itemAccessLevel;
 
 
         private string m_display;
@@ -60,7 +60,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             m_node = node;
             m_networkSource = node.NetworkSource;
             m_nodeAccessLevel = node.NodeAccessLevel;
-            m_itemAccesslevel = itemAccessLevel;
+            m_itemAccessLevel = itemAccessLevel;
 
             SetAccessLevelCommand = new RelayCommand(SetAccessLevel, CanSetAccessLevel);
 
@@ -82,7 +82,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             {
                 if (enableStateField.Value == 1 &&
 					fsoeDeviceType.Value == 8 &&
-                    m_itemAccesslevel >= cliNodeAccessLevel.cliNodeAccessLevel_Full &&
+                    m_itemAccessLevel >= cliNodeAccessLevel.cliNodeAccessLevel_Full &&
                     m_nodeAccessLevel.Current < cliNodeAccessLevel.cliNodeAccessLevel_Full)
                 {
                     const string message = "EtherCAT currently has this drive enabled.\n" +
@@ -113,7 +113,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             }
 #endregion
 
-            m_node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(m_itemAccesslevel);
+            m_node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(m_itemAccessLevel);
         }
 
         private static string GetMenuItemDisplay(cliNodeNetSource networkSource, cliNodeAccessLevel FirstAccessLevel, cliNodeAccessLevel SecondAccessLevel)
@@ -134,9 +134,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             {
                 return GetMenuItemDisplay(m_networkSource, m_nodeAccessLevel.Application, m_nodeAccessLevel.Diagnostic);
             }
-            else if (m_networkSource == cliNodeNetSource.cliNodeNetSource_Diagnostics && m_itemAccesslevel != cliNodeAccessLevel.cliNodeAccessLevel_Factory)
+            else if (m_networkSource == cliNodeNetSource.cliNodeNetSource_Diagnostics && m_itemAccessLevel != cliNodeAccessLevel.cliNodeAccessLevel_Factory)
             {
-                return DIAGNOSTIC_MENU_ITEM_DISPLAYS[m_itemAccesslevel];
+                return DIAGNOSTIC_MENU_ITEM_DISPLAYS[m_itemAccessLevel];
             }
             else
             {
@@ -147,7 +147,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         [MemberNotNull(nameof(m_display))]
         private void UpdateProperties()
         {
-            IsChecked = m_nodeAccessLevel.Current == m_itemAccesslevel;
+            IsChecked = m_nodeAccessLevel.Current == m_itemAccessLevel;
             Display = GetDisplay();
         }
 

@@ -72,7 +72,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         /// The level this item requests when chosen. It is compared with the node's current level
         /// for IsChecked and with FULL in each safety check.
         /// </summary>
-        private readonly cliNodeAccessLevel m_itemAccesslevel;
+        private readonly cliNodeAccessLevel m_itemAccessLevel;
         /// <summary>
         /// Field view model for the node's I/O Hub connection parameter. The second safety check
         /// reads its ValueBool, and this item disposes it.
@@ -107,7 +107,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             m_networkSource = node.NetworkSource;
 
             m_accessLevel = node.NodeAccessLevel;
-            m_itemAccesslevel = itemAccessLevel;
+            m_itemAccessLevel = itemAccessLevel;
 
             // The command is executable only when CanSetAccessLevel holds, that is, for nodes
             // reached over the application channel.
@@ -143,9 +143,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             if (m_node.NodeID == cliNodeIds.NODEID_EC &&
                 m_node.TryGetField(ParameterKeys.StatusRegister, "Enabled", out var field) &&
                 field.Value == 1 &&
-                m_node.TryGetParam<uint>(ParameterKeys.EsmState, out Syraren.Applications.ClearView.Model.Parameters.IParameter<uint> viewOnlyParam) &&
-                viewOnlyParam.Value == 8 &&
-                m_itemAccesslevel >= cliNodeAccessLevel.FULL &&
+                m_node.TryGetParam<uint>(ParameterKeys.EsmState, out Syraren.Applications.ClearView.Model.Parameters.IParameter<uint> esmState) &&
+                esmState.Value == 8 &&
+                m_itemAccessLevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
             {
                 // Users in expert, software-developer or sales mode may proceed after an OK/Cancel
@@ -185,7 +185,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
                 m_ioHubConn.ValueBool &&
                 m_node.TryGetField(ParameterKeys.StatusRegister, "Enabled", out field) &&
                 field.Value == 1 &&
-                m_itemAccesslevel >= cliNodeAccessLevel.FULL &&
+                m_itemAccessLevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
             {
                 // Same privilege split as the EtherCAT check. This block applies to the NODEID_IP
@@ -221,7 +221,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
             if (m_node.NodeID == cliNodeIds.NODEID_IP_HUB &&
                 m_node.TryGetField(ParameterKeys.StatusRegister, "CommandActive", out field) &&
                 field.Value == 1 &&
-                m_itemAccesslevel >= cliNodeAccessLevel.FULL &&
+                m_itemAccessLevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
             {
                 // Third check, for the I/O Hub node. It triggers on the CommandActive bit
@@ -247,7 +247,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
 
             // Reached only when no check blocked. The item does not update IsChecked here; that
             // happens when the node raises its access-level change event.
-            m_node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(m_itemAccesslevel);
+            m_node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(m_itemAccessLevel);
         }
 
         /// <summary>
@@ -277,9 +277,9 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
                 return GetMenuItemDisplay(m_networkSource, m_accessLevel.Application, m_accessLevel.Diagnostic);
             }
 
-            if (m_networkSource == cliNodeNetSource.APP_NET && m_itemAccesslevel != cliNodeAccessLevel.FACTORY)
+            if (m_networkSource == cliNodeNetSource.APP_NET && m_itemAccessLevel != cliNodeAccessLevel.FACTORY)
             {
-                return DIAGNOSTIC_MENU_ITEM_DISPLAYS[m_itemAccesslevel];
+                return DIAGNOSTIC_MENU_ITEM_DISPLAYS[m_itemAccessLevel];
             }
 
             return "Unknown";
@@ -290,7 +290,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
         {
             // SetProperty compares before assigning, so each of these raises a change notification
             // only when its value actually differs.
-            IsChecked = m_accessLevel.Current == m_itemAccesslevel;
+            IsChecked = m_accessLevel.Current == m_itemAccessLevel;
             Display = GetDisplay();
         }
 
