@@ -28,9 +28,9 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
 			: this(ClearView.Instance.NetworkTree)
 		{ }
 
-		public NetworkTreeVM(INetworkTree app)
+		public NetworkTreeVM(INetworkTree networkTree)
         {
-            m_networkTree = app;
+            m_networkTree = networkTree;
 
             lock (m_lock)
             {

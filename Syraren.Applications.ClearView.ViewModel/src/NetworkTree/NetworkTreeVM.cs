@@ -44,9 +44,9 @@ namespace Syraren.Applications.ClearView.ViewModel.NetworkTree
 
         private readonly INetworkTree m_networkTree;
 
-        public NetworkTreeVM(INetworkTree app)
+        public NetworkTreeVM(INetworkTree networkTree)
         {
-            m_networkTree = app;
+            m_networkTree = networkTree;
 
             lock (m_lock)
             {
