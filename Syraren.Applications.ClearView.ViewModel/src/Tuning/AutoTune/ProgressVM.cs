@@ -92,7 +92,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
                {
                   if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP)
                   {
-                     m_fldOpMode?.ValueSetRequest(20u);
+                     m_fldOpMode?.ValueSetRequest((uint)DriveOperationMode.GeneralTuning);
                   }
                   TuningComplete = true;
                   ProgressPercent = 100;
