@@ -94,8 +94,8 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 return;
             }
 
-            INetwork node = m_networkTree[m_node.Address.Network];
-            INetworkPoller poller = node.Poller;
+            INetwork network = m_networkTree[m_node.Address.Network];
+            INetworkPoller poller = network.Poller;
             // Records whether polling was already cancelled, so it can be left that way at the
             // end.
             bool isPollerPaused = poller.IsCancelled;
@@ -124,7 +124,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
             try
             {
                 // clear potential attentions after the reset
-                sFndCLIWrapper.cliINode cliNode = node.GetCliIPort().Nodes(m_node.Address.Node);
+                sFndCLIWrapper.cliINode cliNode = network.GetCliIPort().Nodes(m_node.Address.Node);
                 // Passes the node's accumulated status value as the mask to ClearAttn after the tuning
                 // restore.
                 cliNode.Adv.Attn.ClearAttn(cliNode.Status.Accum.Value());
