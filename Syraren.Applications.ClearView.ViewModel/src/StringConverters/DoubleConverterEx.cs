@@ -39,7 +39,7 @@ namespace Syraren.Applications.ClearView.ViewModel.StringConverters
 
       public override bool IsValid(ITypeDescriptorContext context, object value)
       {
-         bool useBaseVersion = true;
+         bool isValid = true;
          try
          {
             // A value is valid when the conversion runs without throwing; null or an unsupported
@@ -50,14 +50,14 @@ namespace Syraren.Applications.ClearView.ViewModel.StringConverters
             }
             else
             {
-               useBaseVersion = false;
+               isValid = false;
             }
          }
          catch
          {
-            useBaseVersion = false;
+            isValid = false;
          }
-         return useBaseVersion;
+         return isValid;
       }
    }
 }

@@ -67,7 +67,7 @@ namespace Syraren.Applications.ClearView.ViewModel.StringConverters
 
       public override bool IsValid(ITypeDescriptorContext context, object value)
       {
-         bool useBaseVersion = true;
+         bool isValid = true;
          try
          {
             if (value != null && CanConvertFrom(context, value.GetType()))
@@ -76,14 +76,14 @@ namespace Syraren.Applications.ClearView.ViewModel.StringConverters
             }
             else
             {
-               useBaseVersion = false;
+               isValid = false;
             }
          }
          catch
          {
-            useBaseVersion = false;
+            isValid = false;
          }
-         return useBaseVersion;
+         return isValid;
       }
    }
 }
