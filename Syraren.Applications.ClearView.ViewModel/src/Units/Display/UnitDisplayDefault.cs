@@ -62,21 +62,21 @@ namespace Syraren.Applications.ClearView.ViewModel.Units.Display
 		{
 			// The selected unit is looked up even when overrides will replace it, so a missing
 			// selection throws here in either case.
-			var u = GetCurrentUnit();
+			var currentUnit = GetCurrentUnit();
 			string? units;
-			var showOverride = m_settings.UnitDisplayStyle;
+			var unitStyle = m_settings.UnitDisplayStyle;
 			// With both overrides, Counts picks the counts label and any other stored style picks
 			// the RPM label. With one override, that one is used whatever the style. With none,
 			// the selected unit's mathematical name is shown.
 			if (m_unitOverrideCnts != null && m_unitOverrideRPM != null)
 			{
-				units = showOverride.Equals(UnitStyle.Counts)
+				units = unitStyle.Equals(UnitStyle.Counts)
 						? m_unitOverrideCnts
 						: m_unitOverrideRPM;
 			}
 			else if (m_unitOverrideCnts == null && m_unitOverrideRPM == null)
 			{
-				units = u.ToString(IUnit.NameFormat.Short);
+				units = currentUnit.ToString(IUnit.NameFormat.Short);
 			}
 			else
 			{
