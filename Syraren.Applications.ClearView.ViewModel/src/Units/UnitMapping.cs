@@ -97,7 +97,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Units
 
 			// Stall
 			// ---------------------------------------
-			{ cliUnitTypes.CNTS_PER_REV, new CountsPerRevolution(Position.Counts, Position.Revolutions) }, // This is for a unit switch stat in ehternet, not for ehter cat.
+			{ cliUnitTypes.CNTS_PER_REV, new CountsPerRevolution(Position.Counts, Position.Revolutions) }, // This is for a unit switch stat in Ethernet, not for EtherCAT.
 
 			// Electrical Resistance
 			// ---------------------------------------
