@@ -60,14 +60,14 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
         /// </summary>
         private static readonly IDictionary<cliUnitTypes, ParameterKeys> UnitTypeDictionary = new Dictionary<cliUnitTypes, ParameterKeys>
         {
-            { (cliUnitTypes)5, (ParameterKeys)267 },
-            { (cliUnitTypes)16, (ParameterKeys)267 },
-            { (cliUnitTypes)17, (ParameterKeys)267 },
-            { (cliUnitTypes)12, (ParameterKeys)267 },
-            { (cliUnitTypes)32, (ParameterKeys)267 },
-            { (cliUnitTypes)33, (ParameterKeys)267 },
-            { (cliUnitTypes)13, (ParameterKeys)267 },
-            { (cliUnitTypes)36, (ParameterKeys)40 }
+            { cliUnitTypes.DX_REV, ParameterKeys.StepResActive },
+            { cliUnitTypes.VEL_RPM, ParameterKeys.StepResActive },
+            { cliUnitTypes.VEL_RPS, ParameterKeys.StepResActive },
+            { cliUnitTypes.VEL_TICK_MSEC, ParameterKeys.StepResActive },
+            { cliUnitTypes.VEL_TICKS_S, ParameterKeys.StepResActive },
+            { cliUnitTypes.VEL_TICKS_S2, ParameterKeys.StepResActive },
+            { cliUnitTypes.VEL_TICK_MSEC2, ParameterKeys.StepResActive },
+            { cliUnitTypes.TORQUE_LIMIT, ParameterKeys.IMax }
         };
 
         /// <summary>
@@ -75,10 +75,10 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
         /// </summary>
         private static readonly IDictionary<ParameterKeys, ParameterKeys> ParamKeyDictionary = new Dictionary<ParameterKeys, ParameterKeys>
         {
-            { (ParameterKeys)23, (ParameterKeys)267 },
-            { (ParameterKeys)283, (ParameterKeys)17 },
-            { (ParameterKeys)29, (ParameterKeys)267 },
-            { (ParameterKeys)501, (ParameterKeys)267 },
+            { ParameterKeys.TrackingErrorLimit, ParameterKeys.StepResActive },
+            { ParameterKeys.PulseVelocityAdj, ParameterKeys.StepResolution },
+            { ParameterKeys.MonitorAmplitude, ParameterKeys.StepResActive },
+            { ParameterKeys.MonitorAmplitude1, ParameterKeys.StepResActive },
             { (ParameterKeys)709, (ParameterKeys)814 },
             { (ParameterKeys)713, (ParameterKeys)815 },
             { (ParameterKeys)717, (ParameterKeys)816 },
@@ -93,7 +93,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             { (ParameterKeys)705, (ParameterKeys)817 },
 
             /* no required parameter */
-            { (ParameterKeys)804, default(ParameterKeys) }
+            { ParameterKeys.IP_ENCODER_CURRENT_VELOCITY, default(ParameterKeys) }
         };
 
         /// <summary>
@@ -102,11 +102,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
         /// </summary>
         private static readonly Dictionary<IUnit, ParameterKeys> UnitDictionary = new Dictionary<IUnit, ParameterKeys>()
         {
-            { Velocity.CountsPerSecond, (ParameterKeys)267 },
-            { Velocity.RPM, (ParameterKeys)267 },
+            { Velocity.CountsPerSecond, ParameterKeys.StepResActive },
+            { Velocity.RPM, ParameterKeys.StepResActive },
 
-            { Acceleration.CountsPerSecondSquared, (ParameterKeys)267 },
-            { Acceleration.RpmPerSecond, (ParameterKeys)267 }
+            { Acceleration.CountsPerSecondSquared, ParameterKeys.StepResActive },
+            { Acceleration.RpmPerSecond, ParameterKeys.StepResActive }
         };
 
         #endregion
