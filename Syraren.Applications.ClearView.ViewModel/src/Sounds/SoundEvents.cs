@@ -157,7 +157,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Sounds
         {
             // Plays only when the value is exactly 3; every other value, including other nonzero
             // ones, stays silent.
-            if (m_shutdown != null && m_shutdown.Value == 3 && m_soundSettings.ShutdownSoundEnabled)
+            if (m_shutdown != null && m_shutdown.Value == (uint)cliMotorStatusOperationShutdownState.Fault && m_soundSettings.ShutdownSoundEnabled)
             {
                 ResetAndPlay(ShutdownSound);
             }
