@@ -19,6 +19,7 @@ using sFndCLIWrapper;
 
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.AccessLevel;
+using Syraren.Applications.ClearView.Model.Nodes.EtherCAT;
 using Syraren.Applications.ClearView.ViewModel.Field;
 using Syraren.Applications.ClearView.ViewModel.Settings;
 using Syraren.Utilities.MvvmToolKit;
@@ -144,7 +145,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.AccessLevel
                 m_node.TryGetField(ParameterKeys.StatusRegister, "Enabled", out var field) &&
                 field.Value == 1 &&
                 m_node.TryGetParam<uint>(ParameterKeys.EsmState, out Syraren.Applications.ClearView.Model.Parameters.IParameter<uint> esmState) &&
-                esmState.Value == 8 &&
+                esmState.Value == (uint)EsmState.Op &&
                 m_itemAccessLevel >= cliNodeAccessLevel.FULL &&
                 m_accessLevel.Current < cliNodeAccessLevel.FULL)
             {
