@@ -18,6 +18,7 @@ using Syraren.Applications.ClearView.Model.Networks;
 using Syraren.Applications.ClearView.Model.Nodes;
 using Syraren.Applications.ClearView.Model.Nodes.AccessLevel;
 using Syraren.Applications.ClearView.Model.Nodes.Commands;
+using Syraren.Applications.ClearView.Model.Nodes.Tuning;
 using Syraren.Applications.ClearView.Model.Parameters;
 using Syraren.Applications.ClearView.Model.Polling;
 using Syraren.Utilities.MvvmToolKit;
@@ -280,7 +281,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Node.Commands
                 {
                     if (configFileSource != null && configFileSource.WriteAccess)
                     {
-                        configFileSource.ValueSetRequest(0u); // 0 == CONFIG_SRC_ROM
+                        configFileSource.ValueSetRequest((uint)TuningConfigSourceEnum.FactoryTuned); // 0 == CONFIG_SRC_ROM
                     }
                 }
 
