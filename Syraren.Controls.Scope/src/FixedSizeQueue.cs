@@ -26,11 +26,11 @@ namespace Syraren.Controls.Scope
 		/// Hides Queue&lt;T&gt;.Enqueue rather than overriding it, so the limit applies only
 		/// through a FixedSizeQueue reference.
 		/// </summary>
-		public new void Enqueue(T obj)
+		public new void Enqueue(T item)
 		{
 			lock (m_lock)
 			{
-				base.Enqueue(obj);
+				base.Enqueue(item);
 				// With Size 3 and three items held, a fourth Enqueue drops the oldest; a Size of
 				// zero or less leaves the queue empty.
 				while (Count > Size)
