@@ -1133,11 +1133,11 @@ namespace Syraren.Controls.Scope
         public void ClearBuffers()
         {
             // Clear out the data and let somebody decide what to do next
-            foreach (FixedSizeQueue<Point> die in this.m_lineDataIoPreTriggerBuffers)
+            foreach (FixedSizeQueue<Point> queue in this.m_lineDataIoPreTriggerBuffers)
             {
                 // Every queue is emptied but keeps its capacity. The metadata queues are cleared
                 // too, so old entries are never paired with new points.
-                die.Clear();
+                queue.Clear();
             }
 
             this.m_exceptionBuffer.Clear();
