@@ -1158,8 +1158,6 @@ namespace Syraren.Controls.Scope
                 // Nothing happens until OnLoaded has built the axis dictionary.
                 foreach (KeyValuePair<XAxesKeys, NumericAxis> kvp in this.m_xAxesDict)
                 {
-                    NumericAxis xAxis = kvp.Value;
-
                     // Outside continuous mode, panning and zooming are clamped to four window
                     // widths on each side of 0. Example: a -100 to 900 window (width 1000) gets
                     // limits of -4000 to 4000.
