@@ -421,8 +421,7 @@ namespace Syraren.Applications.ClearView.View
                             // only open the alert window if Node is supported
                             if (mainVM.NodeSupported)
                             {
-                                object[] array = { this, "ClearPathTuningAlertWindow" };
-                                WindowManager.OpenModal.Execute(array);
+                                WindowManager.OpenModal.Execute(new object[] { this, "ClearPathTuningAlertWindow" });
                                 // RunAutoTune is read after OpenModal returns and cleared before
                                 // the wizard opens, so one request opens it once: non-modal when
                                 // DeveloperEnabled is set, otherwise modal and owned by this
@@ -439,8 +438,7 @@ namespace Syraren.Applications.ClearView.View
                                         }
                                         else
                                         {
-                                            object[] arr = { this, "AutoTuneWizard" };
-                                            WindowManager.OpenModal.Execute(arr);
+                                            WindowManager.OpenModal.Execute(new object[] { this, "AutoTuneWizard" });
                                         }
                                     });
                                 }
