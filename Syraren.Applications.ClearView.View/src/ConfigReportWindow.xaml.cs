@@ -329,7 +329,7 @@ namespace Syraren.Applications.ClearView.View
             }).ContinueWith(t => Dispatcher.Invoke(() => Mouse.OverrideCursor = null));
         }
 
-        private void Refresh_Click(object send, RoutedEventArgs e)
+        private void Refresh_Click(object sender, RoutedEventArgs e)
         {
             RefreshAsync();
         }

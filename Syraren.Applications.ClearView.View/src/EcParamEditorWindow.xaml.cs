@@ -41,7 +41,7 @@ namespace Syraren.Applications.ClearView.View
 
 		#region UI Handlers
 
-		private void Refresh_Click(object send, RoutedEventArgs e)
+		private void Refresh_Click(object sender, RoutedEventArgs e)
 		{
 			var ecParamEditorVM = GetDataContext();
 			if (ecParamEditorVM is null) return;

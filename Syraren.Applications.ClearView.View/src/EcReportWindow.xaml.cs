@@ -156,7 +156,7 @@ namespace Syraren.Applications.ClearView.View
 
 		#region UI Handlers
 
-		private void Refresh_Click(object send, RoutedEventArgs e)
+		private void Refresh_Click(object sender, RoutedEventArgs e)
 		{
 			var ecReportViewModel = GetDataContext();
 			if (ecReportViewModel is null) return;

@@ -72,7 +72,7 @@ namespace Syraren.Applications.ClearView.View
             }
         }
 
-        private void Refresh_Click(object send, RoutedEventArgs e)
+        private void Refresh_Click(object sender, RoutedEventArgs e)
         {
             RefreshAsync();
         }
