@@ -302,8 +302,8 @@ namespace Syraren.Applications.ClearView.View
                             if (true == (item as Expander)?.IsExpanded)
                                 continue;
 
-                            if ((item as Expander)?.Header is string temp)
-                                savedCollapsedExpanders.Add(temp);
+                            if ((item as Expander)?.Header is string header)
+                                savedCollapsedExpanders.Add(header);
                         }
 
                         // Shows the wait cursor during the rebuild; the continuation below clears
