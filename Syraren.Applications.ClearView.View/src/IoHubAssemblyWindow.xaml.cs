@@ -374,8 +374,7 @@ namespace Syraren.Applications.ClearView.View
 
             Dispatcher.Invoke(() => dataContext = DataContext);
 
-            var vm = dataContext as IpHubAssemblyVM;
-            return vm;
+            return dataContext as IpHubAssemblyVM;
         }
         private void IoHubAssemblyWindow_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {

@@ -131,8 +131,7 @@ namespace Syraren.Applications.ClearView.View
             // context of another type gives null.
             Dispatcher.Invoke(() => dataContext = DataContext);
 
-            var vm = dataContext as IpAssemblyVM;
-            return vm;
+            return dataContext as IpAssemblyVM;
         }
     }
 }
