@@ -27,10 +27,10 @@ namespace Syraren.Applications.ClearView.View
             if (!m_loaded)
             {
                 m_loaded = true;
-                var temp = MotorDescTextBox.Text;
+                var savedText = MotorDescTextBox.Text;
                 MotorDescTextBox.Text = "Hack";
                 MotorDescTextBox.UpdateLayout();
-                MotorDescTextBox.Text = temp;
+                MotorDescTextBox.Text = savedText;
             }
         }
     }
