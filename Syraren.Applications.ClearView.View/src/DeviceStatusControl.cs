@@ -207,7 +207,7 @@ namespace Syraren.Applications.ClearView.View
         /// </summary>
         public void NodeVM_PropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            var property = args.PropertyName as string;
+            var property = args.PropertyName;
             // Only these two properties change the icon. Any other property the node raises is
             // ignored until one of these two changes.
             switch (property)
