@@ -106,22 +106,22 @@ namespace Syraren.Applications.ClearView.View
 		/// frame sits at the 5 s mark. So a message that is 2 s old when drawn dims 3 s later, and
 		/// one older than 5 s shows dimmed at once. The dimmed colour holds afterwards.
 		/// </summary>
-		private static Inline CreateInlineFromString(string m, DateTime t, bool e)
+		private static Inline CreateInlineFromString(string message, DateTime timestamp, bool isError)
 		{
-			var run = new Run(m);
-			Color c = Colors.Black;
-			if (e)
-				c = Colors.Red;
-			Brush b = new SolidColorBrush(c);
+			var run = new Run(message);
+			Color color = Colors.Black;
+			if (isError)
+				color = Colors.Red;
+			Brush brush = new SolidColorBrush(color);
 			var animation = new ColorAnimationUsingKeyFrames()
 			{
 				Duration = new Duration(new TimeSpan(0, 0, 5)),
-				BeginTime = t - DateTime.Now
+				BeginTime = timestamp - DateTime.Now
 			};
-			var key = new DiscreteColorKeyFrame(Color.Multiply(c, 0.8f));
+			var key = new DiscreteColorKeyFrame(Color.Multiply(color, 0.8f));
 			animation.KeyFrames.Add(key);
-			b.BeginAnimation(SolidColorBrush.ColorProperty, animation);
-			run.Foreground = b;
+			brush.BeginAnimation(SolidColorBrush.ColorProperty, animation);
+			run.Foreground = brush;
 			return run;
 		}
 
