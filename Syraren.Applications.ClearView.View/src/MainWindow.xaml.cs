@@ -234,11 +234,11 @@ namespace Syraren.Applications.ClearView.View
                 {
                     if (mainWindowVM.AccessLevelMenuVM.AccessLevel == cliNodeAccessLevel.READ_ONLY)
                     {
-                        var brush1 = (SolidColorBrush)(new BrushConverter().ConvertFrom("#F7F75E"));
+                        var brush = (SolidColorBrush)(new BrushConverter().ConvertFrom("#F7F75E"));
                         // A frozen brush cannot change and can be used from any thread, which lets
                         // the VM hand it to bindings.
-                        brush1?.Freeze();
-                        mainWindowVM.AccessLevelMenuVM.DisplayColor = brush1;
+                        brush?.Freeze();
+                        mainWindowVM.AccessLevelMenuVM.DisplayColor = brush;
                     }
                 }
             }
@@ -248,9 +248,9 @@ namespace Syraren.Applications.ClearView.View
                 {
                     if(mainWindowVM.AccessLevelMenuVM.AccessLevel == cliNodeAccessLevel.READ_ONLY)
                     {
-                        var brush1 = (SolidColorBrush)(new BrushConverter().ConvertFrom("#F0F0F0"));
-                        brush1?.Freeze();
-                        mainWindowVM.AccessLevelMenuVM.DisplayColor = brush1;
+                        var brush = (SolidColorBrush)(new BrushConverter().ConvertFrom("#F0F0F0"));
+                        brush?.Freeze();
+                        mainWindowVM.AccessLevelMenuVM.DisplayColor = brush;
                     }
                 }
             }
