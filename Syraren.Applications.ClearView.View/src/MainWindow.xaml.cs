@@ -490,9 +490,9 @@ namespace Syraren.Applications.ClearView.View
             {
                 throw new DirectoryNotFoundException("Could not find the directory path of the executing assembly for " + thisExePath);
             }
-            var pdfPath = Path.Combine(folderPath, "Resources\\S-FoundationRef.chm");
+            var helpPath = Path.Combine(folderPath, "Resources\\S-FoundationRef.chm");
 
-            using var proc = new Process { StartInfo = { FileName = pdfPath, UseShellExecute = true } };
+            using var proc = new Process { StartInfo = { FileName = helpPath, UseShellExecute = true } };
             proc.Start();
         }
 
