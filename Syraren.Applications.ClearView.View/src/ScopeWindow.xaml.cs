@@ -710,8 +710,8 @@ namespace Syraren.Applications.ClearView.View
             {
                 // Opening the StreamWriter creates the file, or empties an existing one, before
                 // any data is written.
-                var fooStream = new StreamWriter(saveDialog.FileName);
-                fooStream.Close();
+                var probeStream = new StreamWriter(saveDialog.FileName);
+                probeStream.Close();
             }
             catch (Exception e)
             {
