@@ -312,18 +312,18 @@ namespace Syraren.Applications.ClearView.View
                 // The chart's stored series is cleared before loading, so a view model with no
                 // stored points leaves the stored trace empty rather than showing the previous
                 // model's trace.
-                var points = m_scopeVM.Settings.StoredCh1Info.Points;
+                var ch1Points = m_scopeVM.Settings.StoredCh1Info.Points;
                 ScopeCtl.StoredCh1Points.Clear();
                 if (m_scopeVM.Settings.StoredCh1Info.Points.Any())
                 {
-                    ScopeCtl.StoredCh1Points.Append(points.Keys.ToArray(), points.Values.ToArray());
+                    ScopeCtl.StoredCh1Points.Append(ch1Points.Keys.ToArray(), ch1Points.Values.ToArray());
                 }
 
-                var points2 = m_scopeVM.Settings.StoredCh2Info.Points;
+                var ch2Points = m_scopeVM.Settings.StoredCh2Info.Points;
                 ScopeCtl.StoredCh2Points.Clear();
                 if (m_scopeVM.Settings.StoredCh2Info.Points.Any())
                 {
-                    ScopeCtl.StoredCh2Points.Append(points2.Keys.ToArray(), points2.Values.ToArray());
+                    ScopeCtl.StoredCh2Points.Append(ch2Points.Keys.ToArray(), ch2Points.Values.ToArray());
                 }
 
                 // Attached last, and followed by one direct refresh, so the buttons match the new
