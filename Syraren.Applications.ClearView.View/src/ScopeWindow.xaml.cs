@@ -220,11 +220,11 @@ namespace Syraren.Applications.ClearView.View
         /// </summary>
         private void FireZoomChanged()
         {
-            IDictionary<SciChart.Charting.HistoryManagers.AxisKey, SciChart.Data.Model.IRange> range =
+            IDictionary<SciChart.Charting.HistoryManagers.AxisKey, SciChart.Data.Model.IRange> ranges =
                 ScopeCtl.Surface.ZoomHistoryManager.GetCurrent();
             ZoomChanged(this,
                 new HistoryChangedEventArgs(null,
-                    range,
+                    ranges,
                     0
                 ));
         }
