@@ -65,13 +65,13 @@ namespace Syraren.Applications.ClearView.View
 			try
 			{
 				double answer = double.NaN;
-				int cIdx = 0;
-				foreach(object vIdx in values)
+				int usedCount = 0;
+				foreach(object value in values)
 				{
-					if (vIdx is double && cIdx <= 1)
+					if (value is double && usedCount <= 1)
 					{
-						cIdx++;
-						var param = System.Convert.ToDouble(vIdx);
+						usedCount++;
+						var param = System.Convert.ToDouble(value);
 
 						if (double.IsNaN(param) || values.Length < 4)
 							return "N/A";
@@ -133,16 +133,16 @@ namespace Syraren.Applications.ClearView.View
 		object parameter, System.Globalization.CultureInfo culture)
 		{
 			// Get the type code of the parameter
-			var actualType = Type.GetTypeCode(parameter.GetType());
+			var parameterTypeCode = Type.GetTypeCode(parameter.GetType());
 
-			object answer = Type.GetTypeCode(parameter.GetType());
+			object boxedTypeCode = Type.GetTypeCode(parameter.GetType());
 
 			// Convert our parameter and value to the parameter's type code
-			var arg_1 = System.Convert.ChangeType(parameter, (TypeCode)answer);
-			var arg_2 = System.Convert.ChangeType(value, (TypeCode)actualType);
+			var convertedParameter = System.Convert.ChangeType(parameter, (TypeCode)boxedTypeCode);
+			var convertedValue = System.Convert.ChangeType(value, (TypeCode)parameterTypeCode);
 
 			// Return true if both converted values are equal.
-			return arg_2.Equals(arg_1);
+			return convertedValue.Equals(convertedParameter);
 
 		}
 
@@ -324,10 +324,10 @@ namespace Syraren.Applications.ClearView.View
 			//our return value is the string of the max value in the field, unless it's unacceptable, then do "N/A"
 			object[] converted = new object[] { "N/A" };
 
-			if (value is string maybe && parameter is string param && !string.IsNullOrEmpty(maybe) && !string.IsNullOrEmpty(param))
+			if (value is string text && parameter is string param && !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(param))
 			{
 				//return the max value string.
-				converted[0] = maybe.Equals(param as string) ? m_maxValue : maybe;
+				converted[0] = text.Equals(param as string) ? m_maxValue : text;
 			}
             return converted;
 		}
