@@ -139,7 +139,7 @@ namespace Syraren.Applications.ClearView.View
 
 			// Convert our parameter and value to the parameter's type code
 			var convertedParameter = System.Convert.ChangeType(parameter, (TypeCode)boxedTypeCode);
-			var convertedValue = System.Convert.ChangeType(value, (TypeCode)parameterTypeCode);
+			var convertedValue = System.Convert.ChangeType(value, parameterTypeCode);
 
 			// Return true if both converted values are equal.
 			return convertedValue.Equals(convertedParameter);
@@ -327,7 +327,7 @@ namespace Syraren.Applications.ClearView.View
 			if (value is string text && parameter is string param && !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(param))
 			{
 				//return the max value string.
-				converted[0] = text.Equals(param as string) ? m_maxValue : text;
+				converted[0] = text.Equals(param) ? m_maxValue : text;
 			}
             return converted;
 		}
