@@ -17,7 +17,7 @@ namespace Syraren.Applications.ClearView.View
     /// </summary>
     public class UpdateOnReleaseSlider: Slider
     {
-        BindingBase SupressedBinding { get; set; }
+        BindingBase SuppressedBinding { get; set; }
 
         protected override void OnThumbDragStarted(DragStartedEventArgs e)
         {
@@ -25,7 +25,7 @@ namespace Syraren.Applications.ClearView.View
             var expr = BindingOperations.GetBindingExpressionBase(this, Slider.ValueProperty);
             if (expr != null)
             {
-                SupressedBinding = expr.ParentBindingBase;
+                SuppressedBinding = expr.ParentBindingBase;
                 double v = Value;
                 // The value is captured first and set locally after ClearBinding, so the thumb
                 // stays where it was instead of falling back to the default.
@@ -36,14 +36,14 @@ namespace Syraren.Applications.ClearView.View
 
         protected override void OnThumbDragCompleted(DragCompletedEventArgs e)
         {
-            if (SupressedBinding != null)
+            if (SuppressedBinding != null)
             {
                 double v = Value;
                 // Restoring the binding can pull in the source's older value, so the saved value
                 // is reapplied with SetCurrentValue, which keeps the binding attached.
-                BindingOperations.SetBinding(this, Slider.ValueProperty, SupressedBinding);
+                BindingOperations.SetBinding(this, Slider.ValueProperty, SuppressedBinding);
                 SetCurrentValue(Slider.ValueProperty, v);
-                SupressedBinding = null;
+                SuppressedBinding = null;
             }
             base.OnThumbDragCompleted(e);
         }

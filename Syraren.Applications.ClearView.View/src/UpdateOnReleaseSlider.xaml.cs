@@ -7,7 +7,7 @@ namespace Syraren.Applications.ClearView.View
 {
 	public class UpdateOnReleaseSlider : Slider
     {
-        private BindingBase SupressedBinding { get; set; }
+        private BindingBase SuppressedBinding { get; set; }
 
 		protected override void OnThumbDragStarted(DragStartedEventArgs e)
         {
@@ -17,7 +17,7 @@ namespace Syraren.Applications.ClearView.View
             if (expression != null)
             {
                 // store the binding for later
-                SupressedBinding = expression.ParentBindingBase;
+                SuppressedBinding = expression.ParentBindingBase;
 
                 // store the value for later
                 var value = this.Value;
@@ -32,19 +32,19 @@ namespace Syraren.Applications.ClearView.View
 
 		protected override void OnThumbDragCompleted(DragCompletedEventArgs e)
 		{
-            if (SupressedBinding != null)
+            if (SuppressedBinding != null)
             {
                 // store the value
                 var value = this.Value;
 
 				// restore binding
-                BindingOperations.SetBinding(this, Slider.ValueProperty, SupressedBinding);
+                BindingOperations.SetBinding(this, Slider.ValueProperty, SuppressedBinding);
 
                 // update target with stored value
                 SetCurrentValue(Slider.ValueProperty, value);
 
                 // reset
-                SupressedBinding = null;
+                SuppressedBinding = null;
             }
             base.OnThumbDragCompleted(e);
         }
