@@ -23,20 +23,20 @@ namespace Syraren.Applications.ClearView.View
             var vm = (TrackingErrorLimitVM)DataContext;
             if (e.Key == Key.Enter)
             {
-                var t = ((ParamEditableControl)sender).ElementControl.TextBox;
-                var be = t.GetBindingExpression(TextBox.TextProperty);
-                var index = t.CaretIndex;
+                var textBox = ((ParamEditableControl)sender).ElementControl.TextBox;
+                var binding = textBox.GetBindingExpression(TextBox.TextProperty);
+                var index = textBox.CaretIndex;
                 // Grouped digits such as 1,500 parse as 1500 under en-US; text that does not parse
-                // leaves old at 0, which is still validated.
-                int.TryParse(t?.Text, NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out var old);
+                // leaves entered at 0, which is still validated.
+                int.TryParse(textBox?.Text, NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out var entered);
 
-                if (t != null)
+                if (textBox != null)
                 {
-                    t.Text = vm.ValidateTrackingError(old).ToString(CultureInfo.CurrentCulture);
-                    t.CaretIndex = index;
+                    textBox.Text = vm.ValidateTrackingError(entered).ToString(CultureInfo.CurrentCulture);
+                    textBox.CaretIndex = index;
                 }
-                be.UpdateSource();
-                be.UpdateTarget();
+                binding.UpdateSource();
+                binding.UpdateTarget();
                 // Marking the key handled stops Enter from reaching the text box itself.
                 e.Handled = true;
             }
