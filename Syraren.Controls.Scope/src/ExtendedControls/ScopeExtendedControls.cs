@@ -309,18 +309,18 @@ namespace Syraren.Controls.Scope.ExtendedControls
         {
             if (ZoomChanging != null && noEvent == false) ZoomChanging(this, EventArgs.Empty);
 
-            foreach (var k in m_initialZoom)
+            foreach (var entry in m_initialZoom)
             {
-                if (k.Key.IsXAxis)
+                if (entry.Key.IsXAxis)
                 {
-                    ParentSurface.XAxes.GetAxisById(k.Key.Id).AnimateVisibleRangeTo(k.Value, ParentSurface.ZoomHistoryManager.AnimationDuration);
+                    ParentSurface.XAxes.GetAxisById(entry.Key.Id).AnimateVisibleRangeTo(entry.Value, ParentSurface.ZoomHistoryManager.AnimationDuration);
                 }
                 else
                 {
-                    ParentSurface.YAxes.GetAxisById(k.Key.Id).AnimateVisibleRangeTo(k.Value, ParentSurface.ZoomHistoryManager.AnimationDuration);
+                    ParentSurface.YAxes.GetAxisById(entry.Key.Id).AnimateVisibleRangeTo(entry.Value, ParentSurface.ZoomHistoryManager.AnimationDuration);
                 }
 
-                ParentSurface.ZoomHistoryManager.SaveLatestRange(k.Key, k.Value);
+                ParentSurface.ZoomHistoryManager.SaveLatestRange(entry.Key, entry.Value);
             }
 
             ParentSurface.ZoomHistoryManager.PushAll();
