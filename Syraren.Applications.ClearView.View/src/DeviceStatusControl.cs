@@ -265,7 +265,7 @@ namespace Syraren.Applications.ClearView.View
         /// </summary>
         public void UpdateContent()
         {
-            // ENHC-5644: All UI calls should be done asynchronously on the main thread to prevent lock-ups.
+            // All UI calls should be done asynchronously on the main thread to prevent lock-ups.
             Dispatcher.InvokeAsync(() =>
             {
                 // Calculate all the drawing data.
