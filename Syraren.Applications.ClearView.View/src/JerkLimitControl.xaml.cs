@@ -37,8 +37,7 @@ namespace Syraren.Applications.ClearView.View
             }
 
             // Make sure our DataContext is a JerkLimitVM
-            object dataContext = DataContext;
-            JerkLimitVM viewModel = dataContext as JerkLimitVM;
+            JerkLimitVM viewModel = DataContext as JerkLimitVM;
             if( viewModel == null )
             {
                 throw new InvalidCastException($"DataContext {DataContext} is not a {typeof(JerkLimitVM).Name}");
@@ -88,8 +87,7 @@ namespace Syraren.Applications.ClearView.View
             }
 
             // Make sure our DataContext is a JerkLimitVM
-            object dataContext = DataContext;
-            JerkLimitVM viewModel = dataContext as JerkLimitVM;
+            JerkLimitVM viewModel = DataContext as JerkLimitVM;
             if (viewModel == null)
             {
                 throw new InvalidCastException($"DataContext {DataContext} is not a {typeof(JerkLimitVM).Name}");
