@@ -36,8 +36,7 @@ namespace Syraren.Applications.ClearView.View.Tuning.AutoTune
                     // OpenModal takes the wizard window and the registered name of the target
                     // window as a two-element array. If the wizard window is not found, nothing
                     // opens, but the host window still closes.
-                    object[] args = new object[2] { autotuneWindow, "MotorIdWindow" };
-                    WindowManager.Instance.OpenModal.Execute(args);
+                    WindowManager.Instance.OpenModal.Execute(new object[2] { autotuneWindow, "MotorIdWindow" });
                 }
             }
             window.Close();
