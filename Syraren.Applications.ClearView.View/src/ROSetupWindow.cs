@@ -47,7 +47,7 @@ namespace Syraren.Applications.ClearView.View
         {
             if (m_roVM != null)
             {
-                (m_roVM.AbortClick as ICommand)?.Execute(sender);
+                m_roVM.AbortClick?.Execute(sender);
                 m_roVM.PropertyChanged -= RoVM_PropertyChanged;
             }
 
@@ -131,7 +131,7 @@ namespace Syraren.Applications.ClearView.View
             // Runs the same abort that closing runs, but the window stays open.
             if (m_roVM != null)
             {
-                (m_roVM.AbortClick as ICommand)?.Execute(sender);
+                m_roVM.AbortClick?.Execute(sender);
             }
         }
     }
