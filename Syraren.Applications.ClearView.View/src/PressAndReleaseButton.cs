@@ -126,11 +126,11 @@ namespace Syraren.Applications.ClearView.View
 				return;
 			}
 
-			var foo = true;
-			foo &= PressCommand.CanExecute(CommandParameter);
-			foo &= ReleaseCommand.CanExecute(CommandParameter);
+			var canExecute = true;
+			canExecute &= PressCommand.CanExecute(CommandParameter);
+			canExecute &= ReleaseCommand.CanExecute(CommandParameter);
 
-			IsEnabled = foo;
+			IsEnabled = canExecute;
 		}
 
 		#endregion
