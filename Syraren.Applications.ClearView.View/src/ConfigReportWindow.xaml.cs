@@ -154,11 +154,11 @@ namespace Syraren.Applications.ClearView.View
                 // are not indented by depth.
                 if (item is DisplayReportItem)
                 {
-                    var listParent1 = new StackPanel
+                    var labelRow = new StackPanel
                     {
                         Orientation = Orientation.Horizontal,
                     };
-                    var children1 = listParent1.Children;
+                    var labelChildren = labelRow.Children;
 
                     var reportItemLabel = new TextBox
                     {
@@ -167,14 +167,14 @@ namespace Syraren.Applications.ClearView.View
                         FontWeight = FontWeights.Bold,
                         Width = 570
                     };
-                    children1.Add(reportItemLabel);
-                    returnList.Add(listParent1);
+                    labelChildren.Add(reportItemLabel);
+                    returnList.Add(labelRow);
 
-                    var listParent2 = new StackPanel
+                    var valueRow = new StackPanel
                     {
                         Orientation = Orientation.Horizontal,
                     };
-                    var children2 = listParent2.Children;
+                    var valueChildren = valueRow.Children;
 
                     var reportItemValue = new TextBox
                     {
@@ -182,8 +182,8 @@ namespace Syraren.Applications.ClearView.View
                         FontFamily = new FontFamily("Courier New"),
                         Width = 570
                     };
-                    children2.Add(reportItemValue);
-                    returnList.Add(listParent2);
+                    valueChildren.Add(reportItemValue);
+                    returnList.Add(valueRow);
                 }
                 else
                 {
@@ -192,7 +192,7 @@ namespace Syraren.Applications.ClearView.View
                         Orientation = Orientation.Horizontal
                     };
 
-                    var children1 = listParent.Children;
+                    var children = listParent.Children;
 
                     // Indents eight spaces per level, so depth 2 gives 16 leading spaces; advanced
                     // info, if any, goes on a second line of the label box.
@@ -201,7 +201,7 @@ namespace Syraren.Applications.ClearView.View
                         Text = new string(' ', depth * 8) + (item.AdvancedInfo == null ? item.Label : item.Label + "\n" + item.AdvancedInfo),
                         IsTabStop = false
                     };
-                    children1.Add(reportItemLabel);
+                    children.Add(reportItemLabel);
 
                     var reportItemValue = new TextBox
                     {
