@@ -15,12 +15,12 @@ namespace ClearView
             var instance = Syraren.Applications.ClearView.ViewModel.App.Instance;
 
             // Force all windows to honor the application-level resources for themes
-            var ncs = typeof(Window);
+            var windowType = typeof(Window);
             // Windows are derived types, so an implicit style keyed on Window would not reach
             // them. Overriding the default style metadata applies it to all windows. FindResource
             // throws if App.xaml has no Window style.
-            FrameworkElement.StyleProperty.OverrideMetadata(ncs,
-                new FrameworkPropertyMetadata { DefaultValue = FindResource(ncs) });
+            FrameworkElement.StyleProperty.OverrideMetadata(windowType,
+                new FrameworkPropertyMetadata { DefaultValue = FindResource(windowType) });
         }
 
         protected override void OnExit(ExitEventArgs e)
