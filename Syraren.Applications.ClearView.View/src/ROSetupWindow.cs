@@ -10,7 +10,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Interop;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Syraren.Applications.ClearView.ViewModel;
@@ -122,7 +121,7 @@ namespace Syraren.Applications.ClearView.View
                 // whether to reopen it.
                 m_roVM.ScopeWasOpen = WindowManager.IsOpen("ScopeWindow");
                 WindowManager.Close.Execute("ScopeWindow");
-                (m_roVM.ConfigureClick as ICommand)?.Execute(sender);
+                m_roVM.ConfigureClick?.Execute(sender);
             }
         }
 
