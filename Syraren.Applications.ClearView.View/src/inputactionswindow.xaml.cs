@@ -6,7 +6,6 @@
 using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Windows;
-using System.Windows.Input;
 using Syraren.Applications.ClearView.ViewModel;
 using Syraren.Utilities.MvvmToolKit;
 
@@ -42,7 +41,7 @@ namespace Syraren.Applications.ClearView.View
             // DialogResult stays null only when nothing set it, e.g. a title-bar close, so cancel
             // then runs.
             if (!DialogResult.HasValue)
-                ((ICommand)m_inputActionsWindowViewModel.CancelClick)?.Execute(null);
+                m_inputActionsWindowViewModel.CancelClick?.Execute(null);
         }
 
         private void LimitSwitchNotSetUp(object sender, EventArgs e)
