@@ -42,9 +42,9 @@ namespace Syraren.Applications.ClearView.View
 			// their auto-repeats.
 			ApplicationCommands.Find.InputGestures.Clear();
 			m_gestures = new List<KeyGesture>();
-			m_gestures.AddRange(((RoutedCommand)ApplicationCommands.Print).InputGestures.Cast<KeyGesture>());
-			m_gestures.AddRange(((RoutedCommand)NavigationCommands.Refresh).InputGestures.Cast<KeyGesture>());
-			m_gestures.AddRange(((RoutedCommand)ApplicationCommands.Save).InputGestures.Cast<KeyGesture>());
+			m_gestures.AddRange(ApplicationCommands.Print.InputGestures.Cast<KeyGesture>());
+			m_gestures.AddRange(NavigationCommands.Refresh.InputGestures.Cast<KeyGesture>());
+			m_gestures.AddRange(ApplicationCommands.Save.InputGestures.Cast<KeyGesture>());
 		}
 		private void Reader_Loaded(object sender, RoutedEventArgs e)
 		{
