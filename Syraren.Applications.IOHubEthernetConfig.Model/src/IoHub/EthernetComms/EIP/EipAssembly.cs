@@ -20,7 +20,7 @@ public class EipAssembly
 {
     private readonly int                       m_instanceT2O;
     private readonly EipAttributeCache         m_t2O               = new(3, 4);
-    private readonly WeakEvent<EventArgs>      m_t20Changed        = new();
+    private readonly WeakEvent<EventArgs>      m_t2OChanged        = new();
     private readonly ReaderWriterLockSlim      m_lock              = new();
 
     public EipAssembly(string name, int assemblyT2O, 
@@ -55,15 +55,15 @@ public class EipAssembly
         {
             // GetValue overwrites the cache, so the old bytes must be captured before it is
             // called.
-            ImmutableArray<byte> t20Old     = m_t2O.CachedBytes;
-            ImmutableArray<byte> t20New     = m_t2O.GetValue(@from, m_instanceT2O);
+            ImmutableArray<byte> t2OOld     = m_t2O.CachedBytes;
+            ImmutableArray<byte> t2ONew     = m_t2O.GetValue(@from, m_instanceT2O);
 
             // if they are equal, nothing changed -- we for sure don't need to update.
-            if (t20Old.SequenceEqual(t20New))
+            if (t2OOld.SequenceEqual(t2ONew))
                 return;
 
             // if there are different, interpret, and fire a t2o changed event.
-            byte[] t2O = t20New.ToArray();
+            byte[] t2O = t2ONew.ToArray();
             foreach (EipMotorAssemblyTab assembly in MotorAssemblyTabs)
                 assembly.PopulateSections(t2O);
             
@@ -76,10 +76,10 @@ public class EipAssembly
 
         // Listeners run after the write lock is released, so a handler may read T2O.
         if (changed)
-            m_t20Changed.Invoke(this, EventArgs.Empty);
+            m_t2OChanged.Invoke(this, EventArgs.Empty);
     }
 
-    public IWeakEvent<EventArgs> T2OChanged => m_t20Changed;
+    public IWeakEvent<EventArgs> T2OChanged => m_t2OChanged;
 
     public List<EipMotorAssemblyTab> MotorAssemblyTabs { get; }
     public string         Name { get; }
