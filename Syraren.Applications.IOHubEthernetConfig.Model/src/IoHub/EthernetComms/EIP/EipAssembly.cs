@@ -64,8 +64,8 @@ public class EipAssembly
 
             // if there are different, interpret, and fire a t2o changed event.
             byte[] t2O = t2ONew.ToArray();
-            foreach (EipMotorAssemblyTab assembly in MotorAssemblyTabs)
-                assembly.PopulateSections(t2O);
+            foreach (EipMotorAssemblyTab tab in MotorAssemblyTabs)
+                tab.PopulateSections(t2O);
             
             changed = true;
         }
