@@ -153,20 +153,20 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Parameter
 			// Get...ByName methods match regardless of the caller's casing.
 			var key = paramName.ToLowerInvariant();
 			// Offset the param num by NVM_OFFSET for NVM parameters
-			var driveParamenter = new Utils.DriveParameter<T>(paramName, bank, (byte)(paramNum + (nvm? NVM_OFFSET: 0)), scale);
+			var driveParameter = new Utils.DriveParameter<T>(paramName, bank, (byte)(paramNum + (nvm? NVM_OFFSET: 0)), scale);
 
 			// This is an indexer assignment, not Add, so a second parameter with the same
 			// lowercase name in one registry silently replaces the first for name lookups. The
 			// first stays reachable through its field and keeps its entry in the settings table.
-			registry[key] = driveParamenter; // Store by name
+			registry[key] = driveParameter; // Store by name
 			// One settings table is shared by hub and motor and keyed per instance, so identically
 			// named hub and motor parameters can carry different settings. GetModificationSetting
 			// reads this table.
-			MODIFICATION_SETTINGS[driveParamenter] = modificationSetting; // Store by parameter reference
+			MODIFICATION_SETTINGS[driveParameter] = modificationSetting; // Store by parameter reference
 
 			// Returning the new instance makes each public field hold the same object that sits in
 			// the registries, so a field and a name lookup give the same parameter.
-			return driveParamenter;
+			return driveParameter;
 		}
 
 
