@@ -75,15 +75,15 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Parameter
 			// The flat number carries the bank in bits 8 and up: 282 (0x11A) gives bank 1, 512
 			// gives bank 2 and 1024 gives bank 4. Flat numbers must stay below 65536 for the bank
 			// to fit in a byte.
-			byte offset = (byte)(paramNum >> 8);
+			byte bank = (byte)(paramNum >> 8);
 			// The low eight bits are the number within the bank: 282 gives 0x1A (26), 375 gives
 			// 119 and 512 gives 0. A flat number of -1, as used for UserDesc, becomes 255 here and
 			// 255 for the bank under default unchecked conversion.
-			byte bit = (byte)(paramNum & 0xff);
+			byte num = (byte)(paramNum & 0xff);
 
 			// Hub registrations never pass a scale, so every hub parameter gets Register's default
 			// of 1.0.
-			return Register<T>(HUB_PARAMETERS, paramName, offset, bit, modificationSetting, nvm);
+			return Register<T>(HUB_PARAMETERS, paramName, bank, num, modificationSetting, nvm);
 		}
 
 		// Internal registration helper for Hub parameters
@@ -116,12 +116,12 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Parameter
 			s_currentMotorParamNum = paramNum; // Automatically track the last number for sequential registration
 			// Same packing as the hub side: ADCMax at 256 is bank 1 number 0, ShutdownMask at 517
 			// is bank 2 number 5, and MaxMotorSpeed at 785 is bank 3 number 17.
-			byte offset = (byte)(paramNum >> 8);
-			byte bit = (byte)(paramNum & 0xff);
+			byte bank = (byte)(paramNum >> 8);
+			byte num = (byte)(paramNum & 0xff);
 
 			// The caller's scale is passed through unchanged; only ClampTrq supplies a value other
 			// than 1.0.
-			return Register<T>(MOTOR_PARAMETERS, paramName, offset, bit, modificationSetting, nvm, scale);
+			return Register<T>(MOTOR_PARAMETERS, paramName, bank, num, modificationSetting, nvm, scale);
 		}
 
 		// Internal registration helper for Motor parameters
