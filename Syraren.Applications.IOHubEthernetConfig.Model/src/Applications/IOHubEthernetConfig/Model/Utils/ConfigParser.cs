@@ -27,30 +27,30 @@ public static class ConfigParser
     private static void LoadSection(ref IDictionary<IDriveParameter, string> results,
         IConfigSection parent, NodeType type)
     {
-        foreach (var i in parent)
+        foreach (var entry in parent)
         {
-            var configParam = i.Key;
-            var type1 = type == NodeType.Motor
+            var configParam = entry.Key;
+            var driveParam = type == NodeType.Motor
                 ? DriveParams.GetMotorParameterByName(configParam)
                 : DriveParams.GetHubParameterByName(configParam);
 
-            if (type1 == null)
+            if (driveParam == null)
             {
                 TekLogger.LogWarn($"Unknown parameter {configParam} in section {parent.Name}");
                 continue;
             }
 
-            var val = i.Value;
-            if (val == null)
+            var value = entry.Value;
+            if (value == null)
             {
                 TekLogger.LogWarn($"{configParam} has no associated value in section {parent.Name}");
                 continue;
             }
 
-            if (type1.Type != typeof(string))
-                val = val.Split('\t')[0];
+            if (driveParam.Type != typeof(string))
+                value = value.Split('\t')[0];
 
-            results[type1] = val;
+            results[driveParam] = value;
         }
     }
 
@@ -106,7 +106,7 @@ public static class ConfigParser
             string motorInfoSectionName = "";
 
             // Save current node id since we might increment it when parsing singleNodeConfig
-            var numNode = curNodeId;
+            var nodeId = curNodeId;
             // Incremented before any of the continues below, so a missing node skips only its own
             // id instead of looping forever.
             curNodeId += 1;
@@ -118,7 +118,7 @@ public static class ConfigParser
             {
                 // For node 3 this builds the key "Node03". If its value is "Axis", the node
                 // section is "Node03-Axis" and the motor-info section is "03-Motor Info".
-                var nodeKey = string.Format(CultureInfo.InvariantCulture, NODE_KEY_FORMAT, numNode);
+                var nodeKey = string.Format(CultureInfo.InvariantCulture, NODE_KEY_FORMAT, nodeId);
                 systemConfig.GetValue(nodeKey, out var nodeSectionName);
                 if (nodeSectionName is null) continue;
                 var nodeSectionKey = string.Format(CultureInfo.InvariantCulture,
@@ -130,7 +130,7 @@ public static class ConfigParser
                     continue;
                 }
 
-                motorInfoSectionName = string.Format(CultureInfo.InvariantCulture, MOTOR_INFO_SECTION_FORMAT, numNode);
+                motorInfoSectionName = string.Format(CultureInfo.InvariantCulture, MOTOR_INFO_SECTION_FORMAT, nodeId);
             }
             else
             {
@@ -150,7 +150,7 @@ public static class ConfigParser
 
             // A node is parsed as a motor only when its motor-info section was found; otherwise
             // its keys are looked up as hub parameters.
-            results[numNode] = LoadNodeSection(singleNodeConfig, motorInfoSection,
+            results[nodeId] = LoadNodeSection(singleNodeConfig, motorInfoSection,
                 motorInfoSection is not null ? NodeType.Motor : NodeType.Hub);
         }
 
