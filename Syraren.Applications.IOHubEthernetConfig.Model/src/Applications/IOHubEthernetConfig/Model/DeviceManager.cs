@@ -78,21 +78,21 @@ public class DeviceManager : IDeviceManager, IDisposable
     /// name contains "IO-HUB" and a session to it can be registered. Its MAC and name are then read
     /// and the session is closed.
     /// </summary>
-    private void Refresher_DoWork(object? i, EventArgs e)
+    private void Refresher_DoWork(object? sender, EventArgs e)
     {
         ClearDevicesNow();
 
-        var ids = Client.ListIdentity();
-        foreach (var identity in ids)
+        var identities = Client.ListIdentity();
+        foreach (var identity in identities)
         {
             if (!identity.ProductName1.Contains("IO-HUB")) continue;
             
             var eipClient = new EEIPClient();
             eipClient.IPAddress = CIPIdentityItem.getIPAddress(identity.SocketAddress.SIN_Address);
             eipClient.TargetUDPPort = identity.SocketAddress.SIN_port;
-            var success = eipClient.RegisterSession();
+            var sessionHandle = eipClient.RegisterSession();
             // A zero session handle means registration failed, so that responder is skipped.
-            if (success == 0) continue;
+            if (sessionHandle == 0) continue;
 
             EipDeviceInfo info;
             try
@@ -100,20 +100,20 @@ public class DeviceManager : IDeviceManager, IDisposable
             // These attribute bytes become the MAC string used for sorting and by
             // ConnectToDeviceFromMac.
             var macAddress = EIPUtil.ConvertBytesToMacAddress(eipClient.GetAttributeSingle(0xF6, 1, 3));
-            string str;
+            string hubName;
             // If the name read fails, the name stays empty, and ordinal sorting then puts that hub
             // before all named ones.
             try
             {
                 var nameBytes = eipClient.GetAttributeSingle(0x69, 1, 10);
-                str = StringUtils.SanitizeString(Encoding.UTF8.GetString(nameBytes));
+                hubName = StringUtils.SanitizeString(Encoding.UTF8.GetString(nameBytes));
             }
             catch (Exception)
             {
-                str = "";
+                hubName = "";
             }
 
-            info = new EipDeviceInfo(identity, macAddress, str);
+            info = new EipDeviceInfo(identity, macAddress, hubName);
             }
             finally
             {
@@ -140,10 +140,10 @@ public class DeviceManager : IDeviceManager, IDisposable
         // with MACs ending 02 and 01 are ordered with the 01 hub first.
         m_devices.Sort((x, y) =>
         {
-            var i1 = string.Compare(x.Info.HubName, y.Info.HubName, StringComparison.Ordinal);
+            var nameOrder = string.Compare(x.Info.HubName, y.Info.HubName, StringComparison.Ordinal);
 
-            if (i1 != 0)
-                return i1;
+            if (nameOrder != 0)
+                return nameOrder;
 
             return string.Compare(x.Info.MacAddress,
                 y.Info.MacAddress, StringComparison.Ordinal);
@@ -154,7 +154,7 @@ public class DeviceManager : IDeviceManager, IDisposable
     /// Clearing happens on the begin event, which Refresh raises synchronously, so listeners see an
     /// empty list and no selection while discovery runs.
     /// </summary>
-    private void OnRefreshBegin(object? e, EventArgs args)
+    private void OnRefreshBegin(object? sender, EventArgs args)
     {
         ClearDevicesNow();
     }
@@ -297,18 +297,18 @@ public class DeviceManager : IDeviceManager, IDisposable
     /// </summary>
     public async Task<bool> DisconnectFromDevice(bool immediate = false)
     {
-        GetSelectedDevice(out var res);
+        GetSelectedDevice(out var selected);
 
         using (m_deviceLock.EnterScope())
         {
             SelectedDeviceIndex = -1;
-            if (res is null)
+            if (selected is null)
             {
                 m_deviceUnSelected.Invoke(this, new(null, null));
                 return true;
             }
         }
-        var (hub, deviceInfo) = res.Value;
+        var (hub, deviceInfo) = selected.Value;
         // A null info in the stored tuple is replaced with EipDeviceInfo.Empty before being set on
         // the hub.
         deviceInfo ??= EipDeviceInfo.Empty;
