@@ -18,6 +18,7 @@ using Syraren.Applications.IOHubEthernetConfig.Model.EIP;
 using Syraren.Applications.IOHubEthernetConfig.Model.Events;
 using Syraren.Applications.IOHubEthernetConfig.Model.Hub;
 using Syraren.Applications.IOHubEthernetConfig.Model.Locking;
+using Syraren.Applications.IOHubEthernetConfig.Model.Protocol;
 using Syraren.Applications.IOHubEthernetConfig.Model.Utils;
 using Syraren.Applications.IOHubEthernetConfig.Model.Threading;
 using Syraren.Utilities.WeakEvents;
@@ -99,13 +100,13 @@ public class DeviceManager : IDeviceManager, IDisposable
             {
             // These attribute bytes become the MAC string used for sorting and by
             // ConnectToDeviceFromMac.
-            var macAddress = EIPUtil.ConvertBytesToMacAddress(eipClient.GetAttributeSingle(0xF6, 1, 3));
+            var macAddress = EIPUtil.ConvertBytesToMacAddress(eipClient.GetAttributeSingle((int)ClassIds.EthernetLinkObject, 1, 3));
             string hubName;
             // If the name read fails, the name stays empty, and ordinal sorting then puts that hub
             // before all named ones.
             try
             {
-                var nameBytes = eipClient.GetAttributeSingle(0x69, 1, 10);
+                var nameBytes = eipClient.GetAttributeSingle((int)ClassIds.BoardObject, 1, (int)AttributeIds.BoardObject.UserId);
                 hubName = StringUtils.SanitizeString(Encoding.UTF8.GetString(nameBytes));
             }
             catch (Exception)
@@ -301,7 +302,7 @@ public class DeviceManager : IDeviceManager, IDisposable
 
         using (m_deviceLock.EnterScope())
         {
-            SelectedDeviceIndex = -1;
+            SelectedDeviceIndex = NO_SELECTION_INDEX;
             if (selected is null)
             {
                 m_deviceUnSelected.Invoke(this, new(null, null));
