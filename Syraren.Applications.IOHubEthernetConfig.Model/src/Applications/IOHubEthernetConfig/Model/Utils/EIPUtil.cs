@@ -241,7 +241,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
         public static async Task<byte[]> SendConfig(EEIPClient client, byte[] paramData, int queryInterval = 10)
         {
             bool firstQuery = true;
-            byte[] res;
+            byte[] reply;
             do
             {
                 if (!firstQuery)
@@ -252,10 +252,10 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
                 {
                     firstQuery = false;
                 }
-                res = client.RunService((byte)MotorParameterService.SetParameter, 1, 1, 0, paramData);
-            } while (res.Length > 0 && res[0] == (byte)HubResponseCodes.RESPV_CFG_RETRY);
+                reply = client.RunService((byte)MotorParameterService.SetParameter, 1, 1, 0, paramData);
+            } while (reply.Length > 0 && reply[0] == (byte)HubResponseCodes.RESPV_CFG_RETRY);
 
-            return res;
+            return reply;
         }
 
         // converts mac address to human-readable string
@@ -264,15 +264,15 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
             // Array.Resize pads a shorter input with zero bytes or cuts a longer one to 6, and it
             // rebinds only the local parameter, so the caller's array is not changed.
             Array.Resize(ref macAddress, 6);
-            string str = Syraren.Utilities.Numerics.HexHelper.BufferToString(macAddress, true, "0x");
+            string hexText = Syraren.Utilities.Numerics.HexHelper.BufferToString(macAddress, true, "0x");
             StringBuilder stringBuilder = new StringBuilder();
             // Skips the first two characters, then inserts each two-character pair at the front
             // with ':' between pairs, which reverses pair order: "0xA1B2C3" becomes "C3:B2:A1".
-            for (int i = 2; i <= str.Length - 1; i++)
+            for (int i = 2; i <= hexText.Length - 1; i++)
             {
                 if (i % 2 == 1)
                 {
-                    stringBuilder.Insert(1, str[i]);
+                    stringBuilder.Insert(1, hexText[i]);
                     if (i != 3)
                     {
                         stringBuilder.Insert(2, ':');
@@ -280,7 +280,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
                 }
                 else
                 {
-                    stringBuilder.Insert(0, str[i]);
+                    stringBuilder.Insert(0, hexText[i]);
                 }
             }
             return stringBuilder.ToString();
