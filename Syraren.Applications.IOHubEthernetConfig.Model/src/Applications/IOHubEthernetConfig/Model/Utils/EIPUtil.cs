@@ -24,7 +24,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
         {
             // only ran very rarely, create new array each time
             byte[] msgData = [Math.Max((byte)MotorOutputService.MinLedCycleTimeMs, requestedPeriod)]; // clamp to minimum allowed period
-            return client.RunService((byte)MotorAssemblyService.BlinkLeds, 1, 1, 0, msgData);
+            return client.RunService((byte)MotorAssemblyService.BlinkLeds, (int)ClassIds.IdentityObject, 1, 0, msgData);
         }
         /// <summary>
         /// The parameter's declared Type picks the encoding: ASCII text as given, hex text for
@@ -252,7 +252,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
                 {
                     firstQuery = false;
                 }
-                reply = client.RunService((byte)MotorParameterService.SetParameter, 1, 1, 0, paramData);
+                reply = client.RunService((byte)MotorParameterService.SetParameter, (int)ClassIds.IdentityObject, 1, 0, paramData);
             } while (reply.Length > 0 && reply[0] == (byte)HubResponseCodes.RESPV_CFG_RETRY);
 
             return reply;
