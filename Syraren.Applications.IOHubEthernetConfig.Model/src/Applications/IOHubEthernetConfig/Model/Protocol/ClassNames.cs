@@ -7,7 +7,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Protocol;
 public static class ClassNames
 {
     public static readonly string IdentityObject = "Identity Object";
-    public static readonly string AsssemblyObject = "Assembly Object";
+    public static readonly string AssemblyObject = "Assembly Object";
     public static readonly string TcpObject = "TCP Object";
     public static readonly string EthernetLinkObject = "Ethernet Link Object";
     public static readonly string IoObject = "I/O Object";
