@@ -195,9 +195,9 @@ public class AsyncTaskRunner : IAsyncTaskRunner, ITaskRunner
         R runResult;
         
         //We need to convert the result to the type specified
-        if (resultData is R cast)
+        if (resultData is R typedResult)
         {
-            runResult = cast;
+            runResult = typedResult;
         }
         else if (resultData is null)
         {
