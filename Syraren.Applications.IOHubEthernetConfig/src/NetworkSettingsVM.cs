@@ -151,9 +151,9 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                 }
 
                 var deviceInfo = optionalDeviceInfo.Value;
-                var hubs = deviceInfo.Item1;
+                var selectedHub = deviceInfo.Item1;
 
-                IPAddress ipAddress = hubs.GetIpAddress(immediate: true).Result;
+                IPAddress ipAddress = selectedHub.GetIpAddress(immediate: true).Result;
                 int attemptCounter = 0;
                 // A freshly leased address may not be reported yet. With the counter starting at
                 // 0, the hub is re-read six more times 100 ms apart, seven reads in about 600 ms,
@@ -166,13 +166,13 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                         return;
                     }
                     Task.Delay(100).Wait();
-                    ipAddress = hubs.GetIpAddress(immediate: true).Result;
+                    ipAddress = selectedHub.GetIpAddress(immediate: true).Result;
                     attemptCounter++;
                 }
 
-                IPAddress networkMask = hubs.GetNetworkMask(immediate: true).Result;
-                IPAddress gatewayAddress = hubs.GetGatewayAddress(immediate: true).Result;
-                bool isDhcpUsed = hubs.GetDhcpUsed(immediate: true).Result;
+                IPAddress networkMask = selectedHub.GetNetworkMask(immediate: true).Result;
+                IPAddress gatewayAddress = selectedHub.GetGatewayAddress(immediate: true).Result;
+                bool isDhcpUsed = selectedHub.GetDhcpUsed(immediate: true).Result;
                 using (Lock.Scope scope = m_lock.EnterScope())
                 {
                     IpAddress = ipAddress.ToString();
@@ -216,7 +216,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
             }
         }
 
-        private void OnDeviceUnSelected(object? x, HubEventArgs e)
+        private void OnDeviceUnSelected(object? sender, HubEventArgs e)
         {
             DhcpSuccess = false;
             DhcpUsed = false;
