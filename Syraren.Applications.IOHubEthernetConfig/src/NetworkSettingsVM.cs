@@ -150,8 +150,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
                     return;
                 }
 
-                var deviceInfo = optionalDeviceInfo.Value;
-                var selectedHub = deviceInfo.Item1;
+                var selectedHub = optionalDeviceInfo.Value.Item1;
 
                 IPAddress ipAddress = selectedHub.GetIpAddress(immediate: true).Result;
                 int attemptCounter = 0;
