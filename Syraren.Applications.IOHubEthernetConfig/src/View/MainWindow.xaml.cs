@@ -17,13 +17,13 @@ namespace Syraren.Applications.IOHubEthernetConfig.View
         {
             m_deviceManager = deviceManager;
             InitializeComponent();
-            m_deviceManager.DevicesRefreshEnd.AddHandler(OnDevicesRefreshEnd);
-            m_deviceManager.SelectedDeviceUpdated.AddHandler(OnDevicesRefreshEnd);
-            Closed += (_, _) => m_deviceManager.DevicesRefreshEnd.RemoveHandler(OnDevicesRefreshEnd);
-            Closed += (_, _) => m_deviceManager.SelectedDeviceUpdated.RemoveHandler(OnDevicesRefreshEnd);
+            m_deviceManager.DevicesRefreshEnd.AddHandler(OnDevicesChanged);
+            m_deviceManager.SelectedDeviceUpdated.AddHandler(OnDevicesChanged);
+            Closed += (_, _) => m_deviceManager.DevicesRefreshEnd.RemoveHandler(OnDevicesChanged);
+            Closed += (_, _) => m_deviceManager.SelectedDeviceUpdated.RemoveHandler(OnDevicesChanged);
         }
 
-        private void OnDevicesRefreshEnd(object sender, EventArgs e)
+        private void OnDevicesChanged(object sender, EventArgs e)
         {
             Dispatcher.BeginInvoke(() =>
             {
