@@ -320,7 +320,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.ViewModel
         public bool MaintainNetworkSettings { get; set; }
         #endregion
 
-        #region PortVM Events
+        #region Construction
         /// <summary>
         /// Subscriptions are made here and released in Dispose. The hub's own events are attached
         /// later, one hub at a time, through AddHubHandlers.
