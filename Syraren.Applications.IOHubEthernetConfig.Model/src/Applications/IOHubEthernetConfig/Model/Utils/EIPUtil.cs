@@ -102,7 +102,7 @@ namespace Syraren.Applications.IOHubEthernetConfig.Model.Utils
                 }
                 else if (param.Type == typeof(double))
                 {
-                    paramData = BitConverter.GetBytes((double)pVal);
+                    paramData = BitConverter.GetBytes(pVal);
                 }
                 else
                 {
