@@ -353,8 +353,7 @@ public class DeviceManager : IDeviceManager, IDisposable
                 return false;
             }
             finalResult = editor(oldDevice.Value.deviceInfo);
-            var device = oldDevice.Value.hub;
-            m_devices[SelectedDeviceIndex] = (device, finalResult);
+            m_devices[SelectedDeviceIndex] = (oldDevice.Value.hub, finalResult);
             oldDevice.Value.hub.DeviceInfo = finalResult;
             m_selectedDeviceUpdated.Invoke(this, EventArgs.Empty);
         }
