@@ -23,9 +23,9 @@ namespace Syraren.Proprietary.CommandProtocol
         {
             var accessLevel = (Byte)responseBytes[2];
             var diagAccessLevel = (AccessLevel)GetField(accessLevel, NET_DIAGNOSTIC_FIELD_OFFSET, NET_DIAGNOSTIC_FIELD_LENGTH);
-            var appAccesLevel = (AccessLevel)GetField(accessLevel, NET_APPLICATION_FIELD_OFFSET, NET_APPLICATION_FIELD_LENGTH);
+            var appAccessLevel = (AccessLevel)GetField(accessLevel, NET_APPLICATION_FIELD_OFFSET, NET_APPLICATION_FIELD_LENGTH);
 
-            return new GetAccessLevelResponse(appAccesLevel, diagAccessLevel);
+            return new GetAccessLevelResponse(appAccessLevel, diagAccessLevel);
         }
     }
 }
