@@ -21,7 +21,7 @@ namespace Syraren.Proprietary.CommandProtocol
 
         public GetAccessLevelResponse GetResponse(List<Byte> responseBytes)
         {
-            var accessLevel = (Byte)responseBytes[2];
+            var accessLevel = responseBytes[2];
             var diagAccessLevel = (AccessLevel)GetField(accessLevel, NET_DIAGNOSTIC_FIELD_OFFSET, NET_DIAGNOSTIC_FIELD_LENGTH);
             var appAccessLevel = (AccessLevel)GetField(accessLevel, NET_APPLICATION_FIELD_OFFSET, NET_APPLICATION_FIELD_LENGTH);
 
