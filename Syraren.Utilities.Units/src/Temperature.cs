@@ -14,7 +14,7 @@ namespace Syraren.Utilities.Units
             Celsius
         }
 
-        private const double CelciusOffset = 273.15;
+        private const double CelsiusOffset = 273.15;
 
         public static Temperature Kelvin => new Temperature(Units.Kelvin);
 
@@ -122,12 +122,12 @@ namespace Syraren.Utilities.Units
 
         private static double CelsiusToKelvin(double value)
         {
-            return value + CelciusOffset;
+            return value + CelsiusOffset;
         }
 
         private static double KelvinToCelsius(double value)
         {
-            return value - CelciusOffset;
+            return value - CelsiusOffset;
         }
 
         private static double FahrenheitToCelsius(double value)
