@@ -29,11 +29,11 @@ namespace Syraren.Utilities.Units
 
         public double Convert(IUnit to, double value, double? additionalValue = null)
         {
-            ConverterArgumentValidator.AssertType<Acceleration>(to, out var toValue, out var prefix);
+            ConverterArgumentValidator.AssertType<Acceleration>(to, out var toUnit, out var prefix);
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
-            var velocityValue = m_velocity.Convert(toValue.m_velocity, value, additionalValue);
-            var timeValue = m_time.Convert(toValue.m_time, 1);
+            var velocityValue = m_velocity.Convert(toUnit.m_velocity, value, additionalValue);
+            var timeValue = m_time.Convert(toUnit.m_time, 1);
             return prefixConversion * velocityValue / timeValue;
         }
 

@@ -17,11 +17,11 @@ namespace Syraren.Utilities.Units
 
         public double Convert(IUnit to, double value, double? additionalValue = null)
         {
-            ConverterArgumentValidator.AssertType<CountsPerRevolution>(to, out var toValue, out var prefix);
+            ConverterArgumentValidator.AssertType<CountsPerRevolution>(to, out var toUnit, out var prefix);
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
-            var countsValue = m_counts.Convert(toValue.m_counts, value, additionalValue);
-            var revsValue = m_revs.Convert(toValue.m_revs, 1, additionalValue); // additionalValue necessary in case m_rev is a position itself. 
+            var countsValue = m_counts.Convert(toUnit.m_counts, value, additionalValue);
+            var revsValue = m_revs.Convert(toUnit.m_revs, 1, additionalValue); // additionalValue necessary in case m_rev is a position itself. 
             return prefixConversion * countsValue / revsValue;
         }
 

@@ -30,7 +30,7 @@ namespace Syraren.Utilities.Units
 
         public double Convert(IUnit to, double value, double? additionalValue = null)
         {
-            ConverterArgumentValidator.AssertType<ElectricalPotential>(to, out var toValue, out var prefix);
+            ConverterArgumentValidator.AssertType<ElectricalPotential>(to, out var toUnit, out var prefix);
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
             return prefixConversion * value;

@@ -17,11 +17,11 @@ namespace Syraren.Utilities.Units
 
         public double Convert(IUnit to, double value, double? additionalValue = null)
         {
-            ConverterArgumentValidator.AssertType<ElectricalPower>(to, out var toValue, out var prefix);
+            ConverterArgumentValidator.AssertType<ElectricalPower>(to, out var toUnit, out var prefix);
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
-            var potentialValue = m_potential.Convert(toValue.m_potential, value, additionalValue);
-            var velocityValue = m_velocity.Convert(toValue.m_velocity, 1, additionalValue);
+            var potentialValue = m_potential.Convert(toUnit.m_potential, value, additionalValue);
+            var velocityValue = m_velocity.Convert(toUnit.m_velocity, 1, additionalValue);
             return prefixConversion * potentialValue / velocityValue;
         }
 

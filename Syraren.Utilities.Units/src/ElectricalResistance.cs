@@ -19,11 +19,11 @@ namespace Syraren.Utilities.Units
 
         public double Convert(IUnit to, double value, double? additionalValue = null)
         {
-            ConverterArgumentValidator.AssertType<ElectricalResistance>(to, out var toValue, out var prefix);
+            ConverterArgumentValidator.AssertType<ElectricalResistance>(to, out var toUnit, out var prefix);
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
-            var potentialValue = m_potential.Convert(toValue.m_potential, value, additionalValue);
-            var currentValue = m_current.Convert(toValue.m_current, 1);
+            var potentialValue = m_potential.Convert(toUnit.m_potential, value, additionalValue);
+            var currentValue = m_current.Convert(toUnit.m_current, 1);
             return prefixConversion * potentialValue / currentValue;
         }
 

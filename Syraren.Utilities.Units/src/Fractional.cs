@@ -46,7 +46,7 @@ namespace Syraren.Utilities.Units
 
         public double Convert(IUnit to, double value, double? additionalValue = null)
         {
-            ConverterArgumentValidator.AssertType<Fractional>(to, out var toValue, out var prefix);
+            ConverterArgumentValidator.AssertType<Fractional>(to, out var toUnit, out var prefix);
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
             if(additionalValue != null)
@@ -54,7 +54,7 @@ namespace Syraren.Utilities.Units
                 value /= (double)additionalValue;
             }
 
-            return prefixConversion * value * Scale[m_unit] / Scale[toValue.m_unit];
+            return prefixConversion * value * Scale[m_unit] / Scale[toUnit.m_unit];
         }
 
         public override bool Equals(object other)

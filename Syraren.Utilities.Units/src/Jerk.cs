@@ -28,11 +28,11 @@ namespace Syraren.Utilities.Units
 
         public double Convert(IUnit to, double value, double? additionalValue = null)
         {
-            ConverterArgumentValidator.AssertType<Jerk>(to, out var toValue, out var prefix);
+            ConverterArgumentValidator.AssertType<Jerk>(to, out var toUnit, out var prefix);
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
-            var accelerationValue = m_acceleration.Convert(toValue.m_acceleration, value, additionalValue);
-            var timeValue = m_time.Convert(toValue.m_time, 1);
+            var accelerationValue = m_acceleration.Convert(toUnit.m_acceleration, value, additionalValue);
+            var timeValue = m_time.Convert(toUnit.m_time, 1);
             return prefixConversion * accelerationValue / timeValue;
         }
 

@@ -32,24 +32,24 @@ namespace Syraren.Utilities.Units
 
         public double Convert(IUnit to, double value, double? additionalValue)
         {
-            ConverterArgumentValidator.AssertTypeAndParam<Position>(to, additionalValue, out var toValue, out var prefix, out var parameter);
+            ConverterArgumentValidator.AssertTypeAndParam<Position>(to, additionalValue, out var toUnit, out var prefix, out var parameter);
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
-            if (m_unit == toValue.m_unit)
+            if (m_unit == toUnit.m_unit)
             {
                 return prefixConversion * value;
             }
-            else if (m_unit == Units.Counts && toValue.m_unit == Units.Revolutions)
+            else if (m_unit == Units.Counts && toUnit.m_unit == Units.Revolutions)
             {
                 return prefixConversion * value / parameter;
             }
-            else if (m_unit == Units.Revolutions && toValue.m_unit == Units.Counts)
+            else if (m_unit == Units.Revolutions && toUnit.m_unit == Units.Counts)
             {
                 return prefixConversion * value * parameter;
             }
             else
             {
-                throw new NotImplementedException($"From units: {m_unit}. To units: {toValue.m_unit}");
+                throw new NotImplementedException($"From units: {m_unit}. To units: {toUnit.m_unit}");
             }
         }
 
