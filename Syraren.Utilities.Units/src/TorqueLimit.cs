@@ -123,14 +123,12 @@ namespace Syraren.Utilities.Units
 
         private static double PercentToAmp(double percent, double max)
         {
-            var conversion = max * percent / 100;
-            return conversion;
+            return max * percent / 100;
         }
 
         private static double AmpToPercent(double value, double max)
         {
-            var conversion = value / max * 100;
-            return conversion;
+            return value / max * 100;
         }
         #endregion
 
