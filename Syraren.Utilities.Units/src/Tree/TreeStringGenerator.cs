@@ -19,8 +19,7 @@ namespace Syraren.Utilities.Units.Tree
             var visitor = new VisitorCollectionCreator();
             visitor.Visit(tree);
 
-            var itemCollection = visitor.UnitCollection;
-            return Generate(itemCollection, nameFormat);
+            return Generate(visitor.UnitCollection, nameFormat);
         }
 
         internal string Generate(
@@ -98,8 +97,7 @@ namespace Syraren.Utilities.Units.Tree
             UnitCollectionItem item,
             IUnit.NameFormat nameFormat
         ) {
-            var valueString = AddPowerToValue((item.Value.ToString(nameFormat)), item.Power);
-            stringBuilder.Append(valueString);
+            stringBuilder.Append(AddPowerToValue(item.Value.ToString(nameFormat), item.Power));
         }
         
         internal static string AddPowerToValue(string value, int power)

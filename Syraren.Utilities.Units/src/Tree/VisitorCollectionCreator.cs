@@ -26,9 +26,7 @@ namespace Syraren.Utilities.Units.Tree {
             }
 
             if (tree.Node != null) {
-                UnitCollectionItem item = new UnitCollectionItem(tree.Node, m_power);
-
-                m_unitCollection.Add(item);
+                m_unitCollection.Add(new UnitCollectionItem(tree.Node, m_power));
             }
         }
     }
