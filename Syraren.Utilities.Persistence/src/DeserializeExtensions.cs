@@ -521,7 +521,7 @@ namespace Syraren.Utilities.Persistence
             return output;
         }
 
-        public static IEnumerable<T> DeserailizeEnumerable<T>(XmlNode node)
+        public static IEnumerable<T> DeserializeEnumerable<T>(XmlNode node)
         {
             var type = typeof(T);
             // Same element-name rule as DeserializeList; the List<T> built here is handed back
