@@ -560,17 +560,17 @@ namespace Syraren.Utilities.Persistence
 
             // Each entry must be a <Pair> child holding <Key> and <Value> elements; children with
             // another name, or pairs missing either element, are skipped without error.
-            foreach (XmlNode? pairs in node.ChildNodes)
+            foreach (XmlNode? pair in node.ChildNodes)
             {
-                if (pairs == null || pairs.Name != "Pair")
+                if (pair == null || pair.Name != "Pair")
                 {
                     continue;
                 }
 
                 // The XmlNode indexer returns the first child element with that name, so any extra
                 // Key or Value elements in the same pair are ignored.
-                var key = pairs["Key"];
-                var value = pairs["Value"];
+                var key = pair["Key"];
+                var value = pair["Value"];
 
                 if (key == null || value == null)
                 {
