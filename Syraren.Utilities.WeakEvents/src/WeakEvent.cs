@@ -3,7 +3,7 @@
  * target object is alive (a table keyed weakly by the target holds the delegate), so subscribing
  * does not keep a listener from being collected; a handler whose target was collected is dropped
  * from the list on the next pass. Static handlers are held strongly. Handlers run in the order
- * they were added, outside the lock, over a snapshot of the list. InvokeAggrigateExceptions runs
+ * they were added, outside the lock, over a snapshot of the list. InvokeAggregateExceptions runs
  * every handler even when some throw and then throws their exceptions together.
  */
 using System.Collections;
@@ -131,7 +131,7 @@ namespace Syraren.Utilities.WeakEvents
         /// Calls every live handler in order, even when some throw; afterwards throws an
         /// AggregateException holding all the exceptions raised, if any.
         /// </summary>
-        public void InvokeAggrigateExceptions(object sender, T args)
+        public void InvokeAggregateExceptions(object sender, T args)
         {
             List<Exception> exceptions = null;
 

@@ -1,6 +1,6 @@
 /*
  * A weak event reaches a live subscriber, drops one whose target was collected, and with
- * InvokeAggrigateExceptions still runs the later handlers after one throws.
+ * InvokeAggregateExceptions still runs the later handlers after one throws.
  */
 using System.Runtime.CompilerServices;
 using Syraren.Utilities.WeakEvents;
@@ -57,14 +57,14 @@ namespace Utilities.Tests
         }
 
         [Fact]
-        public void InvokeAggrigateExceptionsRunsEveryHandlerThenThrows()
+        public void InvokeAggregateExceptionsRunsEveryHandlerThenThrows()
         {
             var weakEvent = new WeakEvent<EventArgs>();
             var order = new List<string>();
             weakEvent.AddHandler((s, e) => { order.Add("first"); throw new InvalidOperationException(); });
             weakEvent.AddHandler((s, e) => order.Add("second"));
 
-            var thrown = Assert.Throws<AggregateException>(() => weakEvent.InvokeAggrigateExceptions(this, EventArgs.Empty));
+            var thrown = Assert.Throws<AggregateException>(() => weakEvent.InvokeAggregateExceptions(this, EventArgs.Empty));
 
             Assert.Equal(new[] { "first", "second" }, order);
             Assert.IsType<InvalidOperationException>(Assert.Single(thrown.InnerExceptions));

@@ -605,7 +605,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 {
                     try
                     {
-                        m_disposing.InvokeAggrigateExceptions(this, EventArgs.Empty);
+                        m_disposing.InvokeAggregateExceptions(this, EventArgs.Empty);
                     }
                     catch { }
 
