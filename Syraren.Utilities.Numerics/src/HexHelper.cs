@@ -13,14 +13,14 @@ namespace Syraren.Utilities.Numerics
             var hex = new char[buffer.Length * 2];
 
             var ten = capitalize ? 'A' : 'a';
-            byte val;
+            byte nibble;
             for (int x = buffer.Length - 1, i = 0; x >= 0; x--, i++)
             {
                 // this is significantly faster than using BitConverter.ToString
-                val = (byte) (buffer[x] >> 4);
-                hex[i] = (char) (val > 9 ? (val - 10 + ten) : (val + 48));
-                val = (byte) (buffer[x] & 0xF);
-                hex[++i] = (char) (val > 9 ? (val - 10 + ten) : (val + 48));
+                nibble = (byte) (buffer[x] >> 4);
+                hex[i] = (char) (nibble > 9 ? (nibble - 10 + ten) : (nibble + 48));
+                nibble = (byte) (buffer[x] & 0xF);
+                hex[++i] = (char) (nibble > 9 ? (nibble - 10 + ten) : (nibble + 48));
             }
             return $"{startSequence}{new string(hex)}";
         }
@@ -67,13 +67,13 @@ namespace Syraren.Utilities.Numerics
 
         private static int GetHexVal(char hex)
         {
-            var val = hex - ((hex < ':') ? '0' : (hex < 'a') ? '7' : 'W');
-            if (val < 0 || val > 15 || (hex > '9' && val < 10))
+            var digit = hex - ((hex < ':') ? '0' : (hex < 'a') ? '7' : 'W');
+            if (digit < 0 || digit > 15 || (hex > '9' && digit < 10))
             {
                 throw new FormatException($"Invalid hex character {hex}");
             }
 
-            return val;
+            return digit;
         }
     }
 }
