@@ -219,29 +219,29 @@ namespace Syraren.Utilities.Numerics
             return new BigInt(left.m_bigInt >> right);
         }
 
-        public static BigInt operator ~(BigInt obj)
+        public static BigInt operator ~(BigInt value)
         {
-            return new BigInt(~obj.m_bigInt);
+            return new BigInt(~value.m_bigInt);
         }
 
-        public static BigInt operator -(BigInt obj)
+        public static BigInt operator -(BigInt value)
         {
-            return new BigInt(-obj.m_bigInt);
+            return new BigInt(-value.m_bigInt);
         }
 
-        public static BigInt operator +(BigInt obj)
+        public static BigInt operator +(BigInt value)
         {
-            return new BigInt(+obj.m_bigInt);
+            return new BigInt(+value.m_bigInt);
         }
 
-        public static BigInt operator ++(BigInt obj)
+        public static BigInt operator ++(BigInt value)
         {
-            return new BigInt(++obj.m_bigInt);
+            return new BigInt(++value.m_bigInt);
         }
 
-        public static BigInt operator --(BigInt obj)
+        public static BigInt operator --(BigInt value)
         {
-            return new BigInt(--obj.m_bigInt);
+            return new BigInt(--value.m_bigInt);
         }
 
         public static BigInt operator +(BigInt left, BigInt right)
@@ -696,10 +696,10 @@ namespace Syraren.Utilities.Numerics
 
         public char ToChar(IFormatProvider provider)
         {
-            var num = this.ToInt32(provider);
-            if (num > 65535 || num < 0)
+            var code = this.ToInt32(provider);
+            if (code > 65535 || code < 0)
                 throw new OverflowException("Value too large or too small to fit in a char");
-            return (char)num;
+            return (char)code;
         }
 
         public DateTime ToDateTime(IFormatProvider provider)
