@@ -697,7 +697,7 @@ namespace Syraren.Utilities.Numerics
         public char ToChar(IFormatProvider provider)
         {
             var code = this.ToInt32(provider);
-            if (code > 65535 || code < 0)
+            if (code > char.MaxValue || code < 0)
                 throw new OverflowException("Value too large or too small to fit in a char");
             return (char)code;
         }
