@@ -83,7 +83,7 @@ namespace Syraren.Utilities.Numerics
         public int Sign => m_bigInt.Sign;
         #endregion
 
-        #region Operatos
+        #region Operators
         public static explicit operator BigInt(double value)
         {
             return new BigInt(new BigInteger(value));
