@@ -19,14 +19,14 @@ namespace Syraren.Utilities.Persistence
         private const string SYRAREN = "Syraren";
         private readonly string m_rootPath;
 
-        public static PersistenceManagerFactory Instance(Environment.SpecialFolder? path = null)
+        public static PersistenceManagerFactory Instance(Environment.SpecialFolder? folder = null)
         {
-            return s_instance ??= new PersistenceManagerFactory(path ?? Environment.SpecialFolder.LocalApplicationData);
+            return s_instance ??= new PersistenceManagerFactory(folder ?? Environment.SpecialFolder.LocalApplicationData);
         }
 
-        private PersistenceManagerFactory(Environment.SpecialFolder path)
+        private PersistenceManagerFactory(Environment.SpecialFolder folder)
         {
-            m_rootPath = Path.Combine(Environment.GetFolderPath(path), SYRAREN);
+            m_rootPath = Path.Combine(Environment.GetFolderPath(folder), SYRAREN);
         }
 
         public IPersistenceManager<T> Create<T>(string context = "", string name = "", bool deleteFileOnError = false)
