@@ -95,8 +95,7 @@ namespace Syraren.Utilities.Units
 
         public string ToString(IUnit.NameFormat nameFormat = IUnit.NameFormat.Long)
         {
-            var generator = new TreeStringGenerator();
-            return generator.Generate(GenerateTree(), nameFormat);
+            return new TreeStringGenerator().Generate(GenerateTree(), nameFormat);
         }
 
         public override string ToString()

@@ -81,8 +81,7 @@ namespace Syraren.Utilities.Units
             {
                 return "RPM";
             }
-            var generator = new TreeStringGenerator();
-            return generator.Generate(GenerateTree(), nameFormat);
+            return new TreeStringGenerator().Generate(GenerateTree(), nameFormat);
         }
 
         public override string ToString()
