@@ -21,7 +21,7 @@ namespace Syraren.Utilities.Units
             var prefixConversion = ConverterPrefixAdjuster.Adjust(prefix);
 
             var countsValue = m_counts.Convert(toUnit.m_counts, value, additionalValue);
-            var revsValue = m_revs.Convert(toUnit.m_revs, 1, additionalValue); // additionalValue necessary in case m_rev is a position itself. 
+            var revsValue = m_revs.Convert(toUnit.m_revs, 1, additionalValue); // additionalValue necessary in case m_revs is a position itself. 
             return prefixConversion * countsValue / revsValue;
         }
 
