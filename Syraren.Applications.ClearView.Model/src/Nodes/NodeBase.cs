@@ -392,11 +392,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 }
 
                 uint time = 0;
-                int num = 0;
+                int alertBit = 0;
                 // The first argument is true only while nothing has been collected, including
                 // after an E_BUSY clears the list. isReadingLogs comes back false once the log is
                 // exhausted, which ends the loop, and that final call adds no entry.
-                error = m_node.AlertLogGet(exceptions.Count == 0, ref isReadingLogs, ref time, ref num);
+                error = m_node.AlertLogGet(exceptions.Count == 0, ref isReadingLogs, ref time, ref alertBit);
                 if (error == cliCNErrCode.MN_ERR_RESOURCE_BUSY) //Log changed while reading break out and start over
                 {
                     isReadingLogs = true;
@@ -411,7 +411,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 }
                 if (isReadingLogs)
                 {
-                    exceptions.Add(new ErrorObject(this, num, time, runTimePerHour));
+                    exceptions.Add(new ErrorObject(this, alertBit, time, runTimePerHour));
                 }
             }
 
@@ -423,15 +423,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // and hides B, the first Restart and A.
             for (int i = exceptions.Count - 1; i >= 0; i--)
             {
-                ErrorObject error1 = exceptions[i];
-                if (error1.ShortDescription.Equals("Node Restart", StringComparison.OrdinalIgnoreCase))
+                ErrorObject entry = exceptions[i];
+                if (entry.ShortDescription.Equals("Node Restart", StringComparison.OrdinalIgnoreCase))
                 {
-                    error1.Visible = !hasVisibleNodeRestart;
+                    entry.Visible = !hasVisibleNodeRestart;
                     hasVisibleNodeRestart = true;
                 }
                 else
                 {
-                    error1.Visible = !hasVisibleNodeRestart;
+                    entry.Visible = !hasVisibleNodeRestart;
                 }
             }
 
