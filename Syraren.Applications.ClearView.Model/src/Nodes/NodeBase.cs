@@ -654,8 +654,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 
                 Parallel.ForEach(paramsInfo, parallelOptions, tempCliParamInfo =>
                 {
-                    var x = tempCliParamInfo.WriteAccessLevel;
-                    IWriteAccessProvider writeAccessProvider = new ScWriteAccessProvider(nodeAccessLevel, x);
+                    IWriteAccessProvider writeAccessProvider = new ScWriteAccessProvider(nodeAccessLevel, tempCliParamInfo.WriteAccessLevel);
                     try
                     {
                         INodeParameterBase param = this.m_nodeParamGenerator.CreateParam(node, tempCliParamInfo, writeAccessProvider);
