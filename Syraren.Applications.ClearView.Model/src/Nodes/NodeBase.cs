@@ -66,7 +66,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         #region Abstract Functions
         public abstract string GetFirmwareNameString();
         /// <summary>
-        /// Called from the base constructor through CreatNodeParamCollection, after the generated
+        /// Called from the base constructor through CreateNodeParamCollection, after the generated
         /// parameters are collected and before the table is built. It therefore runs before the
         /// derived constructor's body, so an override can't rely on fields that body assigns.
         /// </summary>
@@ -95,11 +95,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // the user's locale.
             Address = new NodeAddress(Convert.ToInt32(node.Info.Ex.Addr, CultureInfo.InvariantCulture));
 
-            // Created before the parameter table because CreatNodeParamCollection hands it to
+            // Created before the parameter table because CreateNodeParamCollection hands it to
             // every parameter's ScWriteAccessProvider.
             NodeAccessLevel = new AccessLevel.NodeAccessLevel(m_node, this.Address);
 
-            m_paramTable = CreatNodeParamCollection(node, NodeAccessLevel);
+            m_paramTable = CreateNodeParamCollection(node, NodeAccessLevel);
             this.CommandFactory = new Commands.CommandFactory(NodeAccessLevel, this, m_node);
 
             m_eventListener = new EventListener(Address, this, NodeID);
@@ -636,7 +636,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         /// Only STEP and IP node types get parameters; any other type logs a warning and gets an
         /// empty table.
         /// </summary>
-        private IParameterTable CreatNodeParamCollection(cliINode node, INodeAccessLevel nodeAccessLevel)
+        private IParameterTable CreateNodeParamCollection(cliINode node, INodeAccessLevel nodeAccessLevel)
         {
             cliIInfo._nodeTypes type = node.Info.NodeType();
             if (type == cliIInfo._nodeTypes.CLEARPATH_SC || type == cliIInfo._nodeTypes.CLEARPATH_SC_ADV || type == cliIInfo._nodeTypes.ntIP)
@@ -667,7 +667,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                     catch (ArgumentException) { }
                     catch (Exception ex)
                     {
-                        TekLogger.LogWarn($"{nameof(CreatNodeParamCollection)} could not create parameter {tempCliParamInfo.ParamKey}: {ex.Message}");
+                        TekLogger.LogWarn($"{nameof(CreateNodeParamCollection)} could not create parameter {tempCliParamInfo.ParamKey}: {ex.Message}");
                     }
                 });
 
@@ -679,7 +679,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             }
             else
             {
-                TekLogger.LogWarn($"{nameof(CreatNodeParamCollection)} Does not support node type {type}");
+                TekLogger.LogWarn($"{nameof(CreateNodeParamCollection)} Does not support node type {type}");
             }
 
             return new ParameterTable(Array.Empty<INodeParameterBase>());
