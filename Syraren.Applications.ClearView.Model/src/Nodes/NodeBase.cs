@@ -652,12 +652,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                     MaxDegreeOfParallelism = 3
                 };
 
-                Parallel.ForEach(paramsInfo, parallelOptions, tempCliParamInfo =>
+                Parallel.ForEach(paramsInfo, parallelOptions, cliParamInfo =>
                 {
-                    IWriteAccessProvider writeAccessProvider = new ScWriteAccessProvider(nodeAccessLevel, tempCliParamInfo.WriteAccessLevel);
+                    IWriteAccessProvider writeAccessProvider = new ScWriteAccessProvider(nodeAccessLevel, cliParamInfo.WriteAccessLevel);
                     try
                     {
-                        INodeParameterBase param = this.m_nodeParamGenerator.CreateParam(node, tempCliParamInfo, writeAccessProvider);
+                        INodeParameterBase param = this.m_nodeParamGenerator.CreateParam(node, cliParamInfo, writeAccessProvider);
 
                         lock (parameters)
                         {
@@ -667,7 +667,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                     catch (ArgumentException) { }
                     catch (Exception ex)
                     {
-                        TekLogger.LogWarn($"{nameof(CreateNodeParamCollection)} could not create parameter {tempCliParamInfo.ParamKey}: {ex.Message}");
+                        TekLogger.LogWarn($"{nameof(CreateNodeParamCollection)} could not create parameter {cliParamInfo.ParamKey}: {ex.Message}");
                     }
                 });
 
