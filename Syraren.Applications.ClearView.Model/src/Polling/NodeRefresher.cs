@@ -43,13 +43,13 @@ namespace Syraren.Applications.ClearView.Model.Polling
 					if ((parameter.ParamType & sFnd.ParamTypes.RealTime) != 0
 					    || parameter.ParamType != sFnd.ParamTypes.Advanced)
 					{
-						var nopr = new NodeParamRefresher(Node, parameter, cancellationToken);
-						list.Add(nopr);
+						var paramRefresher = new NodeParamRefresher(Node, parameter, cancellationToken);
+						list.Add(paramRefresher);
 						// Only RealTime parameters are also polled on normal passes; the rest
 						// are read only on full passes.
 						if ((parameter.ParamType & sFnd.ParamTypes.RealTime) != 0)
 						{
-							rtList.Add(nopr);
+							rtList.Add(paramRefresher);
 						}
 					}
 				}
@@ -58,11 +58,11 @@ namespace Syraren.Applications.ClearView.Model.Polling
 				{
 					foreach (IEcParameterBase parameter in ecNode.EcParameters)
 					{
-						var eopr = new EcParamRefresher(parameter, cancellationToken);
-						list.Add(eopr);
+						var ecParamRefresher = new EcParamRefresher(parameter, cancellationToken);
+						list.Add(ecParamRefresher);
 						// EtherCAT parameters go into both lists; on normal passes
 						// EcParamRefresher still skips those that have no value watchers.
-						rtList.Add(eopr);
+						rtList.Add(ecParamRefresher);
 					}
 				}
 
