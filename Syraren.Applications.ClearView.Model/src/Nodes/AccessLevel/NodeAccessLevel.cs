@@ -119,11 +119,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.AccessLevel
                 return;
             }
 
-            var r = command.GetResponse(resp);
+            var result = command.GetResponse(resp);
 
             // A successful response triggers a fresh read; an error response is only logged and
             // leaves the cached levels as they were.
-            r.Match(
+            result.Match(
                 response => Refresh(),
                 error => TekLogger.LogWarn($"{nameof(NodeAccessLevel)}: Failed to set the diagnostic access level to the given value {accessLevel}."));
         }
