@@ -39,9 +39,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Parameters.EtherCAT
 
         protected override void OnValueChanged(byte[] newValue)
         {
-            foreach (var f in m_fieldDictionary)
+            foreach (var entry in m_fieldDictionary)
             {
-                f.Value.Refresh();
+                entry.Value.Refresh();
             }
 
             base.OnValueChanged(newValue);
@@ -65,19 +65,19 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Parameters.EtherCAT
 
             lock (m_valueLock)
             {
-                uint temp = 0;
+                uint word = 0;
 
                 // Builds a word from up to four bytes starting at wordIndex*4. For a 6-byte
                 // register with wordIndex 1, only bytes 4 and 5 exist, so the upper half of the
                 // word reads as zero.
                 for (int i = 0, j = wordIndex * 4; j < m_valueRaw.Length && i < 4; ++i, ++j)
                 {
-                    temp |= (uint)m_valueRaw[j] << (i * 8);
+                    word |= (uint)m_valueRaw[j] << (i * 8);
                 }
 
                 // Example: mask 0x7 at offset 4 gives mask 0x70. A word of 0xA5 then yields (0xA5
                 // & 0x70) >> 4 = 2.
-                return (temp & mask) >> section.Offset;
+                return (word & mask) >> section.Offset;
             }
         }
 
