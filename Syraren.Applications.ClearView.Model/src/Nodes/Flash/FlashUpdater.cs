@@ -302,8 +302,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             // branch run.
             var timeout = Task.Delay(2000);
 
-            var tsk = await Task.WhenAny(headerParsedTcs.Task, timeout).ConfigureAwait(false);
-            if (tsk != headerParsedTcs.Task)
+            var finished = await Task.WhenAny(headerParsedTcs.Task, timeout).ConfigureAwait(false);
+            if (finished != headerParsedTcs.Task)
             {
                 TekLogger.LogError("Timed out waiting for header info");
                 // On timeout, listeners still receive a Processor item, with empty Data.
@@ -348,11 +348,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             // port-bearing networks; otherwise ArgumentOutOfRangeException is thrown.
             var portsFound = new System.Collections.Generic.List<string>(); // list of ports on this system
 
-            foreach (var n in networkTree.Networks)
+            foreach (var network in networkTree.Networks)
             {
-                if (n.GetCliIPort() != null)
+                if (network.GetCliIPort() != null)
                 {
-                    portsFound.Add(n.Name);
+                    portsFound.Add(network.Name);
                 }
             }
 
@@ -408,11 +408,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
 
             var portsFound = new System.Collections.Generic.List<string>(); // list of ports on this system
 
-            foreach (var n in networkTree.Networks)
+            foreach (var network in networkTree.Networks)
             {
-                if (n.GetCliIPort() != null)
+                if (network.GetCliIPort() != null)
                 {
-                    portsFound.Add(n.Name);
+                    portsFound.Add(network.Name);
                 }
             }
 
@@ -463,11 +463,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
 
             var portsFound = new System.Collections.Generic.List<string>(); // list of ports on this system
 
-            foreach (var n in networkTree.Networks)
+            foreach (var network in networkTree.Networks)
             {
-                if (n.GetCliIPort() != null)
+                if (network.GetCliIPort() != null)
                 {
-                    portsFound.Add(n.Name);
+                    portsFound.Add(network.Name);
                 }
             }
 
