@@ -339,9 +339,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
         /// </summary>
         private void DoFwFlash(INetworkTree networkTree, NodeAddress nodeAddress, string imageLocation, string flashUtilPath, string extraFlags)
         {
-            var _ = networkTree[nodeAddress.Network];
+            _ = networkTree[nodeAddress.Network];
 
-            var _2 = networkTree.Networks.Count;
+            _ = networkTree.Networks.Count;
 
             // Holds names of the networks that have a CLI port, in network order. Indexing it by
             // nodeAddress.Network requires that number to equal the network's position among
@@ -402,9 +402,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
         /// </summary>
         private void DoEf2FwFlash(INetworkTree networkTree, NodeAddress nodeAddress, string imageLocation, string flashUtilPath, string extraFlags)
         {
-            var _ = networkTree[nodeAddress.Network];
+            _ = networkTree[nodeAddress.Network];
 
-            var _2 = networkTree.Networks.Count;
+            _ = networkTree.Networks.Count;
 
             var portsFound = new System.Collections.Generic.List<string>(); // list of ports on this system
 
@@ -457,9 +457,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
         /// </summary>
         private void DoLegacyFwFlash(INetworkTree networkTree, NodeAddress nodeAddress, string imageLocation, string flashUtilPath, string extraFlags)
         {
-            var _ = networkTree[nodeAddress.Network];
+            _ = networkTree[nodeAddress.Network];
 
-            var _2 = networkTree.Networks.Count;
+            _ = networkTree.Networks.Count;
 
             var portsFound = new System.Collections.Generic.List<string>(); // list of ports on this system
 
