@@ -134,12 +134,12 @@ namespace Syraren.Applications.ClearView.Model.Helpers
             {
                 // The high-voltage key is the core's first four characters plus its last
                 // character, so "N1435A" becomes "N143A".
-                var t1 = partNum[(int)PartNumberParts.Core].Substring(0, 4);
-                var t2 = partNum[(int)PartNumberParts.Core];
-                var pnLen = t2.Length;
+                var corePrefix = partNum[(int)PartNumberParts.Core].Substring(0, 4);
+                var core = partNum[(int)PartNumberParts.Core];
+                var pnLen = core.Length;
                 var startIndex = pnLen - 1;
                 var count = pnLen - startIndex;
-                key = t1 + t2.Substring(startIndex, count);
+                key = corePrefix + core.Substring(startIndex, count);
 
                 // A five-character key made of any character, three digits and then A or P is
                 // changed to end in P. So "N143A" and "N143P" both give "N143P".
@@ -152,13 +152,13 @@ namespace Syraren.Applications.ClearView.Model.Helpers
             {
                 // Other parts keep the first three characters, then X, then the last character:
                 // "F360" becomes "F36X0".
-                var t1 = partNum[(int)PartNumberParts.Core].Substring(0, 3);
-                var t2 = "X";
-                var t3 = partNum[(int) PartNumberParts.Core];
-                var pnLen = t3.Length;
+                var corePrefix = partNum[(int)PartNumberParts.Core].Substring(0, 3);
+                var wildcard = "X";
+                var core = partNum[(int) PartNumberParts.Core];
+                var pnLen = core.Length;
                 var startIndex = pnLen - 1;
                 var count = pnLen - startIndex;
-                key = t1 + t2 + t3.Substring(startIndex, count);
+                key = corePrefix + wildcard + core.Substring(startIndex, count);
             }
             return key;
         }
