@@ -200,12 +200,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         void INode.ConfigureBounds()
         {
             // Min and Max Velocity -> Max Accel
-            this.TrySetMax((ParameterKeys)ParameterKeys.VelocityLimit, out INodeParameter<double>? _, NodeID == cliNodeIds.NODEID_CP ? 2000000 : 13_000_000);
+            this.TrySetMax(ParameterKeys.VelocityLimit, out INodeParameter<double>? _, NodeID == cliNodeIds.NODEID_CP ? 2000000 : 13_000_000);
             // Everything that depends on VELOCITY_MAX is hooked only when that parameter exists.
             // Each Update method runs once here to set the first bounds, and its handler is
             // attached only if that run bounded something. The MOVE_VELMAX cap set just above is
             // 2,000,000 on MC nodes and 13,000,000 on all others.
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
+            if (this.TryGetParam(ParameterKeys.VELOCITY_MAX, out IParameter<int>? velMax))
             {
                 // VELOCITY_MAX is the only input of the accel bounds, so it is the only parameter
                 // hooked for them.
@@ -216,7 +216,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 }
                 // The velocity bounds depend on both VELOCITY_MAX and MOVE_VELMAX, so both get the
                 // handler and both pairs are recorded.
-                if (UpdateVelocityParameters() && this.TryGetParam((ParameterKeys)ParameterKeys.VelocityLimit, out IParameter<double>? moveVelMax))
+                if (UpdateVelocityParameters() && this.TryGetParam(ParameterKeys.VelocityLimit, out IParameter<double>? moveVelMax))
                 {
                     moveVelMax.ValueChanged.AddHandler(UpdateVelParams_ValueChanged);
                     velMax.ValueChanged.AddHandler(UpdateVelParams_ValueChanged);
@@ -231,7 +231,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                         cycleTime.ValueChanged.AddHandler(UpdateVelParams_ValueChanged);
                         m_hookedParams.Add((cycleTime, UpdateVelParams_ValueChanged));
                     }
-                    else if (this is IIpNativeNode && this.TryGetParam((ParameterKeys)ParameterKeys.CYCLETIME, out cycleTime))
+                    else if (this is IIpNativeNode && this.TryGetParam(ParameterKeys.CYCLETIME, out cycleTime))
                     {
                         cycleTime.ValueChanged.AddHandler(UpdateVelParams_ValueChanged);
                         m_hookedParams.Add((cycleTime, UpdateVelParams_ValueChanged));
@@ -239,7 +239,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 }
                 // The distance limits and the in-range window both need COUNTS_PER_REV as well as
                 // VELOCITY_MAX, so they are set up only when the drive has that parameter.
-                if (this.TryGetParam((ParameterKeys)ParameterKeys.EncoderResolution, out IParameter<int>? cpr))
+                if (this.TryGetParam(ParameterKeys.EncoderResolution, out IParameter<int>? cpr))
                 {
                     if (UpdateDistanceParameters())
                     {
@@ -288,21 +288,21 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 }
                 // UsingBlower is a field of ConfigHardware, so its handler goes into the field
                 // list and uses the uint event signature.
-                if (TryGetField((ParameterKeys)ParameterKeys.ConfigHardware, "UsingBlower", out IParamField? usingBlower))
+                if (TryGetField(ParameterKeys.ConfigHardware, "UsingBlower", out IParamField? usingBlower))
                 {
                     usingBlower.ValueChanged.AddHandler(OverTempValue_ValueChanged);
                     m_hookedFieldEvents.Add((usingBlower, OverTempValue_ValueChanged));
                 }
             }
 
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.CURRENT_LIMIT, out IParameter<double>? cLimit))
+            if (this.TryGetParam(ParameterKeys.CURRENT_LIMIT, out IParameter<double>? cLimit))
             {
                 // This bound is set once and is not hooked. Example: CURRENT_LIMIT 100 caps
                 // ILIMIT_SETTING at 95, and a later change to CURRENT_LIMIT leaves that cap as it
                 // is.
-                this.TrySetMax((ParameterKeys)ParameterKeys.ILIMIT_SETTING, out INodeParameter<double>? _, cLimit.Value - 5);
+                this.TrySetMax(ParameterKeys.ILIMIT_SETTING, out INodeParameter<double>? _, cLimit.Value - 5);
             }
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.IMax, out IParameter<double>? iMax))
+            if (this.TryGetParam(ParameterKeys.IMax, out IParameter<double>? iMax))
             {
                 // Unlike the Update methods, these handlers return nothing, so they are called
                 // directly once to set the first bounds and then always hooked.
@@ -310,8 +310,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 iMax.ValueChanged.AddHandler(IMax_ValueChanged);
                 m_hookedParams.Add((iMax, IMax_ValueChanged));
             }
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.IbTrip, out IParameter<double>? tripLevel)
-                && TryGetParamBase((ParameterKeys)ParameterKeys.ITrip, out IParameterBase? iTrip))
+            if (this.TryGetParam(ParameterKeys.IbTrip, out IParameter<double>? tripLevel)
+                && TryGetParamBase(ParameterKeys.ITrip, out IParameterBase? iTrip))
             {
                 // iTrip is checked only as an IParameterBase here. IbTrip_ValueChanged fetches it
                 // again as INodeParameter<double> and does nothing if that lookup fails.
@@ -414,12 +414,12 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 retVal |= this.TrySetMinMax(EC_HOMING_SPEEDS_INDEX, 2, out _, velocityMin, velocityMax);
             }
             else if (this is IIpNativeNode
-                && this.TryGetParam((ParameterKeys)ParameterKeys.CYCLETIME, out IParameter<double>? ipCycleTime))
+                && this.TryGetParam(ParameterKeys.CYCLETIME, out IParameter<double>? ipCycleTime))
             {
                 // On IP-native nodes CYCLETIME is compared with MOVE_VELMAX directly, without the
                 // 60 / VELOCITY_MAX scaling used on EC nodes. It is capped at MOVE_VELMAX and then
                 // caps velocityMax.
-                TrySetMax((ParameterKeys)ParameterKeys.CYCLETIME, out _, moveVelMax.Value);
+                TrySetMax(ParameterKeys.CYCLETIME, out _, moveVelMax.Value);
                 if (ipCycleTime.Value > moveVelMax.Value) { ipCycleTime.ValueSetRequest(moveVelMax.Value); }
 
                 velocityMax = Math.Min(velocityMax, ipCycleTime.Value);
@@ -429,7 +429,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 }
                 // CYCLETIME_MIN gets a range symmetric about zero, from -velocityMax to
                 // +velocityMax.
-                retVal |= this.TrySetMinMax((ParameterKeys)ParameterKeys.CYCLETIME_MIN, out _, -velocityMax, velocityMax);
+                retVal |= this.TrySetMinMax(ParameterKeys.CYCLETIME_MIN, out _, -velocityMax, velocityMax);
             }
 
             // These keys get the final [velocityMin, velocityMax] range after any cycle-time limit
@@ -588,7 +588,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 // CPA_POSERRMAX gets the same cap except on EC nodes.
                 if (NodeID != cliNodeIds.NODEID_EC)
                 {
-                    retVal |= this.TrySetMax((ParameterKeys)ParameterKeys.CPA_POSERRMAX, out _, maxTravel);
+                    retVal |= this.TrySetMax(ParameterKeys.CPA_POSERRMAX, out _, maxTravel);
                 }
                 return retVal;
             }
@@ -642,7 +642,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // Both the user value and THERMISTOR_TRIP must exist. Otherwise nothing is bounded and
             // ConfigureBounds hooks neither handler.
-            if (!this.TryGetParam((ParameterKeys)ParameterKeys.TempLimitUser, out INodeParameter<double>? textOverTempValue))
+            if (!this.TryGetParam(ParameterKeys.TempLimitUser, out INodeParameter<double>? textOverTempValue))
             {
                 return false;
             }
@@ -685,14 +685,14 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // Keeps break current, break dead time and several current limits within IMAX. It runs
             // once from ConfigureBounds and again on each IMAX change.
-            if (!this.TryGetParam((ParameterKeys)ParameterKeys.IMax, out IParameter<double>? iMax))
+            if (!this.TryGetParam(ParameterKeys.IMax, out IParameter<double>? iMax))
             {
                 return;
             }
             // Example: IMAX 20 gives IBREAK the range -20 to 20 and IBREAK_DEADTIME the range 0.02
             // to 20.
-            this.TrySetMinMax((ParameterKeys)ParameterKeys.IBREAK, out INodeParameter<double>? _, -1 * iMax.Value, iMax.Value);
-            this.TrySetMinMax((ParameterKeys)ParameterKeys.IBREAK_DEADTIME, out _, 0.001 * iMax.Value, iMax.Value);
+            this.TrySetMinMax(ParameterKeys.IBREAK, out INodeParameter<double>? _, -1 * iMax.Value, iMax.Value);
+            this.TrySetMinMax(ParameterKeys.IBREAK_DEADTIME, out _, 0.001 * iMax.Value, iMax.Value);
 
             // These keys get only a new maximum of IMAX. Their minimum stays as it was, and
             // missing keys are skipped.
@@ -715,8 +715,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // ITRIP_SETTING is capped at the current TRIP_LEVEL value. If either parameter is
             // missing or has another value type, nothing changes.
-            if (this.TryGetParam((ParameterKeys)ParameterKeys.IbTrip, out IParameter<double>? tripLevel)
-                && this.TryGetParam((ParameterKeys)ParameterKeys.ITrip, out INodeParameter<double>? iTrip))
+            if (this.TryGetParam(ParameterKeys.IbTrip, out IParameter<double>? tripLevel)
+                && this.TryGetParam(ParameterKeys.ITrip, out INodeParameter<double>? iTrip))
             {
                 iTrip.MaxValue = tripLevel.Value;
                 iTrip.UseMinMax = true;
@@ -802,7 +802,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // Several of the added parameters receive the parameter list itself, so they can see
             // every entry added before them. StatusSwAccumReg is added only when the drive already
             // provides STATUS_SW_ACCUM.
-            if (parameters.FirstOrDefault(x => x.ParamKey == (ParameterKeys)ParameterKeys.Status1SwAccum) != null)
+            if (parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.Status1SwAccum) != null)
             {
                 parameters.Add(new StatusSwAccumReg(node, parameters));
             }
