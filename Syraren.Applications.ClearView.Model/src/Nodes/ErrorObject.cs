@@ -98,7 +98,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 				// such as ", [ML3]: Encoder overload - ...".
 				foreach (var field in mlStatus.GetAllFields())
 				{
-					if (field.Value != 0 && mlStatusStrings.TryGetValue((int)field.LeastSignificantBit, out var status))
+					if (field.Value != 0 && mlStatusStrings.TryGetValue(field.LeastSignificantBit, out var status))
 					{
 						FullDescription += $", [ML{field.LeastSignificantBit}]: {status}";
 					}

@@ -78,7 +78,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
 				// get an enumerable of the descriptions of active alerts
 				var alerts = fields.
 					Where(x => x.Value != 0).
-					Select(x => alertStrings[(int)x.LeastSignificantBit]);
+					Select(x => alertStrings[x.LeastSignificantBit]);
 
 				// only log a message if one or more alerts are set to active
 				if (alerts.Any())
