@@ -155,7 +155,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         public void ReloadDefault()
         {
-            Value = (int)GStopConstants.AttackValues[GStopConstants.AttackValues.Length - 2]; // Default to the second-largest value
+            Value = GStopConstants.AttackValues[GStopConstants.AttackValues.Length - 2]; // Default to the second-largest value
         }
 
         public void RestoreNvmValue()
@@ -288,8 +288,8 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
             for (int i = 0; i < GStopConstants.AttackValues.Length - 1; ++i)
             {
-                int val = (int)GStopConstants.AttackValues[i];
-                greaterVal = (int)GStopConstants.AttackValues[i + 1];
+                int val = GStopConstants.AttackValues[i];
+                greaterVal = GStopConstants.AttackValues[i + 1];
 
                 // See if the new value is between the two, it gets closest value
                 if (newValue > (lesserVal + val) / 2 && newValue <= (val + greaterVal) / 2)
@@ -327,8 +327,8 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
             for (int i = 0; i < GStopConstants.AttackValues.Length - 1; ++i)
             {
-                int val = (int)GStopConstants.AttackValues[i];
-                greaterVal = (int)GStopConstants.AttackValues[i + 1];
+                int val = GStopConstants.AttackValues[i];
+                greaterVal = GStopConstants.AttackValues[i + 1];
 
                 // See if the new value is between the two, it gets closest value
                 if (newValue > (lesserVal + val) / 2 && newValue <= (val + greaterVal) / 2)
