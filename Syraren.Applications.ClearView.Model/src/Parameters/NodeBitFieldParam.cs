@@ -335,7 +335,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 uint value = 0;
                 // Assembles up to four bytes little-endian from byte wordIndex*4. A word cut off
                 // by the buffer end reads its missing high bytes as zero.
-                for (int i = 0, j = (wordIndex*(int)4); j < m_valueRaw.Length && i < 4; i++, j++)
+                for (int i = 0, j = (wordIndex*4); j < m_valueRaw.Length && i < 4; i++, j++)
                 {
                     value |= (((uint)m_valueRaw[j]) << (i * 8));
                 }
