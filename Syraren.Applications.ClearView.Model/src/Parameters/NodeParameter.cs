@@ -177,7 +177,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 {
                     // The NVM copy of a parameter sits at its index plus 128, so parameter 5 is
                     // mirrored at 133; failures are logged and swallowed.
-                    m_cliIInfoEx.Parameter((UInt32) (m_paramIndex + 128), value);
+                    m_cliIInfoEx.Parameter(m_paramIndex + 128, value);
                 }
                 catch (Exception e)
                 {
