@@ -63,7 +63,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
             // Takes the first parameter with the accumulating key; one that exists but is not an
             // INodeBitFieldParam makes the cast throw InvalidCastException.
             m_statusAccumReg = (INodeBitFieldParam) parameters.FirstOrDefault(x => x.ParamKey == ParameterKeys.Status1SwAccum);
-            Size = (uint)(m_statusAccumReg?.Size ?? 0);
+            Size = m_statusAccumReg?.Size ?? 0;
             m_valueRaw = new byte[Size];
 
             var fieldDefinitions = new StatusRegFields(node);
