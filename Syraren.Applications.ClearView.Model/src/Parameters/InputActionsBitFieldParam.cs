@@ -279,7 +279,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
 		public string Description => "InputActions";
 
-		public sFndCLIWrapper.ParameterKeys ParamKey => (sFndCLIWrapper.ParameterKeys)413;
+		public sFndCLIWrapper.ParameterKeys ParamKey => sFndCLIWrapper.ParameterKeys.InputActions;
 
 		public sFndCLIWrapper.ParamGroups ParamGroup => sFndCLIWrapper.ParamGroups.IOInfo;
 
