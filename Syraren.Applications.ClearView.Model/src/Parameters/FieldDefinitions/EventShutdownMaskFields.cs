@@ -49,10 +49,10 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
         /// </summary>
         public IReadOnlyList<FieldDefinition> GetFields()
         {
-            // True only when the node's HardwarePlatform equals the enum value cast from 1.
+            // True only when the node's HardwarePlatform is HW_AC_GREEN.
             // Together with is526OrLater, it gates only the names of bits 52 and 53. When it is
             // false, those bits keep generated names.
-            var hardwarePlatformEqualsEtherCAT = m_node.Info.Ex.HardwarePlatform == (_hwPlatforms)1;
+            var isAcGreenPlatform = m_node.Info.Ex.HardwarePlatform == _hwPlatforms.HW_AC_GREEN;
             // Compares the node's firmware version code, as a number, against 5639; any code of
             // 5639 or more passes. On its own it gates the name of bit 88, and together with the
             // platform check it gates the names of bits 52 and 53. When the check fails, bit 88's
@@ -111,8 +111,8 @@ namespace Syraren.Applications.ClearView.Model.Parameters.FieldDefinitions
                 IRegisterFields.CreateField(ref section, null, 49, 1, AlwaysFalse(), FieldState.WarningShutdown), // Bridge Temp
                 IRegisterFields.CreateField(ref section, null, 50, 1, AlwaysFalse(), FieldState.WarningShutdown), // Bridge Short
                 IRegisterFields.CreateField(ref section, null, 51, 1, AlwaysFalse(), FieldState.WarningShutdown), // Position Limit
-                IRegisterFields.CreateField(ref section, hardwarePlatformEqualsEtherCAT && is526OrLater ? "ACPowerLost" : null, 52, 1, null, FieldState.WarningShutdown), // AC Power Missing on EtherCAT
-                IRegisterFields.CreateField(ref section, hardwarePlatformEqualsEtherCAT && is526OrLater ? "ACPhaseLost" : null, 53, 1, null, FieldState.WarningShutdown), // Possible AC loss of a phase
+                IRegisterFields.CreateField(ref section, isAcGreenPlatform && is526OrLater ? "ACPowerLost" : null, 52, 1, null, FieldState.WarningShutdown), // AC Power Missing on EtherCAT
+                IRegisterFields.CreateField(ref section, isAcGreenPlatform && is526OrLater ? "ACPhaseLost" : null, 53, 1, null, FieldState.WarningShutdown), // Possible AC loss of a phase
                 IRegisterFields.CreateField(ref section, null, 54, 1, AlwaysFalse(), FieldState.WarningShutdown), // Brake Current Fault
                 IRegisterFields.CreateField(ref section, null, 55, 1, AlwaysFalse(), FieldState.WarningShutdown), // Motor Configuration Fault
                 IRegisterFields.CreateField(ref section, null, 56, 1, AlwaysFalse(), FieldState.WarningShutdown), // Post-Move Position Error
