@@ -349,7 +349,7 @@ namespace Syraren.Applications.ClearView.Model.Networks
             var targetAddr = new NodeAddress(ActiveNetworkIndex, ActiveNodeIndex);
             // sameNode is true when no node was found, which enables the default fallback below.
             // When a node was found, TryGetTargetNode has already selected it.
-            bool sameNode = !TryGetTargetNode(targetAddr, 5000, out INode target);
+            bool sameNode = !TryGetTargetNode(targetAddr, 5000, out INode _);
             ActiveNodeSetOrDefault(targetAddr, sameNode);
         }
 
