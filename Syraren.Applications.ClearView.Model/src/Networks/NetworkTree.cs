@@ -347,10 +347,10 @@ namespace Syraren.Applications.ClearView.Model.Networks
         private void FindAndRestoreActiveNodeAfterReset()
         {
             var targetAddr = new NodeAddress(ActiveNetworkIndex, ActiveNodeIndex);
-            // sameNode is true when no node was found, which enables the default fallback below.
+            // useDefault is true when no node was found, which enables the default fallback below.
             // When a node was found, TryGetTargetNode has already selected it.
-            bool sameNode = !TryGetTargetNode(targetAddr, 5000, out INode _);
-            ActiveNodeSetOrDefault(targetAddr, sameNode);
+            bool useDefault = !TryGetTargetNode(targetAddr, 5000, out INode _);
+            ActiveNodeSetOrDefault(targetAddr, useDefault);
         }
 
         private void ActiveNodeSetToDefault()
@@ -734,9 +734,9 @@ namespace Syraren.Applications.ClearView.Model.Networks
         /// </summary>
         public void ExpectedNodeOnlineHandler(object sender, EventArgs e)
         {
-            var curr = NumberOfOnlineNodes();
-            int newlyConnectedNodes = curr - m_lastNodesOnline;
-            m_lastNodesOnline = curr;
+            var onlineNodes = NumberOfOnlineNodes();
+            int newlyConnectedNodes = onlineNodes - m_lastNodesOnline;
+            m_lastNodesOnline = onlineNodes;
             if (newlyConnectedNodes > 0 && m_expectedNodeAddr != null)
             {
                 m_expectedNodes -= newlyConnectedNodes;
