@@ -365,15 +365,15 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 				bool dirty = false;
 
 				// There should only ever be one word index, but to be safe we are including word-index logic.
-				for (int l = wordIndex * 4, i = 0; i < maskedValueBytes.Length & l < newValueRaw.Length; ++l, ++i)
+				for (int byteIndex = wordIndex * 4, i = 0; i < maskedValueBytes.Length & byteIndex < newValueRaw.Length; ++byteIndex, ++i)
 				{
 					// Clearing first means writing 0 removes a set bit rather than only adding
 					// bits.
-					newValueRaw[l] &= (byte)~maskBytes[i];
-					newValueRaw[l] |= maskedValueBytes[i];
+					newValueRaw[byteIndex] &= (byte)~maskBytes[i];
+					newValueRaw[byteIndex] |= maskedValueBytes[i];
 					// Compares with the untouched m_value, so dirty means a byte really differs
 					// from what was stored.
-					dirty |= newValueRaw[l] != m_value[l];
+					dirty |= newValueRaw[byteIndex] != m_value[byteIndex];
 				}
 
 				// Writing a bit with the value it already has, e.g. 1 over 1, raises no event.
