@@ -642,7 +642,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
         {
             // Both the user value and THERMISTOR_TRIP must exist. Otherwise nothing is bounded and
             // ConfigureBounds hooks neither handler.
-            if (!this.TryGetParam(ParameterKeys.TempLimitUser, out INodeParameter<double>? textOverTempValue))
+            if (!this.TryGetParam(ParameterKeys.TempLimitUser, out INodeParameter<double>? userOverTempValue))
             {
                 return false;
             }
@@ -656,10 +656,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes
             // value unchanged.
             if (BlowerKitHelper.CanHaveBlower(this) && BlowerKitHelper.UsingBlower(this))
             {
-                textOverTempValue.MaxValue = BlowerKitHelper.MaxTempWithBlower(this);
-                if (textOverTempValue.Value > textOverTempValue.MaxValue)
+                userOverTempValue.MaxValue = BlowerKitHelper.MaxTempWithBlower(this);
+                if (userOverTempValue.Value > userOverTempValue.MaxValue)
                 {
-                    textOverTempValue.ValueSetRequest(textOverTempValue.MaxValue);
+                    userOverTempValue.ValueSetRequest(userOverTempValue.MaxValue);
                 }
             }
             else
@@ -669,15 +669,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 double? noBlowerTemp = BlowerKitHelper.MaxTempWithoutBlower(this);
                 if (noBlowerTemp.HasValue)
                 {
-                    textOverTempValue.MaxValue = noBlowerTemp.Value;
+                    userOverTempValue.MaxValue = noBlowerTemp.Value;
                 }
                 else
                 {
-                    textOverTempValue.MaxValue = overTempValue.Value;
+                    userOverTempValue.MaxValue = overTempValue.Value;
                 }
             }
 
-            textOverTempValue.UseMinMax = true;
+            userOverTempValue.UseMinMax = true;
             return true;
         }
 
