@@ -149,30 +149,30 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT
 
 			if (objects != null)
 			{
-				foreach (XmlNode node1 in objects.ChildNodes)
+				foreach (XmlNode objectNode in objects.ChildNodes)
 				{
-					if (node1 == null)
+					if (objectNode == null)
 						continue;
-					string index = node1.SelectSingleNode("Index")!.InnerText;
+					string index = objectNode.SelectSingleNode("Index")!.InnerText;
 					int hexLength = index.Length;
 					// Keeps the last four characters of the index text, so "#x6040" gives "6040".
 					// Keys built from the node use uppercase X4 hex, so they match only text
 					// written the same way.
 					string hexIndex = index.Substring(hexLength - 4, 4);
 
-					string paramName = node1.SelectSingleNode("Name")!.InnerText;
-					string paramType = node1.SelectSingleNode("Type")!.InnerText;
+					string paramName = objectNode.SelectSingleNode("Name")!.InnerText;
+					string paramType = objectNode.SelectSingleNode("Type")!.InnerText;
 					// Finds the object's type definition in the DataTypes section; only objects
 					// with subitems use it, because their subindex names and flags are stored
 					// there.
 					XmlNode? containerDataType = dataTypes?.SelectSingleNode($"descendant::DataType[Name='{paramType}']");
 					// An object with no Info/SubItem entries is treated as a single value at
 					// subindex 0.
-					if (node1.SelectSingleNode("Info")!.SelectNodes("SubItem")!.Count == 0)
+					if (objectNode.SelectSingleNode("Info")!.SelectNodes("SubItem")!.Count == 0)
 					{
 						indexToName.Add($"{hexIndex} 0", paramName);
 
-						var esiInfo = GetEsiInfo(node1.SelectSingleNode("Info"), node1.SelectSingleNode("Flags")!);
+						var esiInfo = GetEsiInfo(objectNode.SelectSingleNode("Info"), objectNode.SelectSingleNode("Flags")!);
 						// For a single-value object, the info is kept only when a unit or a limit
 						// is present, so a PdoMapping flag on its own does not reach AddParam.
 						if (!string.IsNullOrWhiteSpace(esiInfo.Unit)
@@ -207,9 +207,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.EtherCAT
 							 // Info/SubItem supplies the limits for subindex subIdx. When subIdx
 							 // equals the count, the indexer returns null and the continue below
 							 // skips that entry.
-							 if (node1.SelectSingleNode("Info").SelectNodes("SubItem").Count >= subIdx)
+							 if (objectNode.SelectSingleNode("Info").SelectNodes("SubItem").Count >= subIdx)
 							{
-								var subItemNode = node1.SelectSingleNode("Info").SelectNodes("SubItem")[subIdx];
+								var subItemNode = objectNode.SelectSingleNode("Info").SelectNodes("SubItem")[subIdx];
 								if (subItemNode == null)
 									continue;
 								// Unit and limits come from the object's Info subitem, while
