@@ -173,11 +173,11 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                     // Check for 0x800407xx errors
                     if (((int)ex.ErrorCode & unchecked((int)0xFFFFFF00)) == unchecked((int)0x80040700))
                     {
-                        TekLogger.LogInfo($"ConfigureNetworkPorts: Error {((Exception)ex).Message}");
+                        TekLogger.LogInfo($"ConfigureNetworkPorts: Error {ex.Message}");
                     }
                     else
                     {
-                        TekLogger.LogError($"ConfigureNetworkPorts: Error {((Exception)ex).Message}");
+                        TekLogger.LogError($"ConfigureNetworkPorts: Error {ex.Message}");
                     }
                 }
                 catch (Exception ex1)
@@ -311,11 +311,11 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                     // Check for 0x800407xx errors
                     if (((int)ex.ErrorCode & unchecked((int)0xFFFFFF00)) == unchecked((int)0x80040700))
                     {
-                        TekLogger.LogInfo($"ConfigureNetworkPorts: Error {((Exception)ex).Message}");
+                        TekLogger.LogInfo($"ConfigureNetworkPorts: Error {ex.Message}");
                     }
                     else
                     {
-                        TekLogger.LogError($"ConfigureNetworkPorts: Error {((Exception)ex).Message}");
+                        TekLogger.LogError($"ConfigureNetworkPorts: Error {ex.Message}");
                     }
                 }
                 catch (Exception ex1)
