@@ -180,10 +180,10 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                         TekLogger.LogError($"ConfigureNetworkPorts: Error {ex.Message}");
                     }
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     // Open failures are logged and not rethrown, so the caller gets no exception.
-                    TekLogger.LogInfo($"ConfigureNetworkPorts: Error {ex1.Message}");
+                    TekLogger.LogInfo($"ConfigureNetworkPorts: Error {ex.Message}");
                 }
             }
         }
@@ -318,9 +318,9 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                         TekLogger.LogError($"ConfigureNetworkPorts: Error {ex.Message}");
                     }
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    TekLogger.LogInfo($"ConfigureNetworkPorts: Error {ex1.Message}");
+                    TekLogger.LogInfo($"ConfigureNetworkPorts: Error {ex.Message}");
                 }
             }
         }
