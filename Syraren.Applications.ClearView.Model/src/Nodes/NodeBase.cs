@@ -147,8 +147,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 if (IsDisposed)
                 {
                     // A fresh empty list lets callers still enumerate a disposed node.
-                    IEnumerable<INodeParameterBase> r = new List<INodeParameterBase>();
-                    return r;
+                    return new List<INodeParameterBase>();
                 }
 
                 return this.m_paramTable.NodeParameters;
