@@ -55,7 +55,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
 
             // Set through the property so that the mapping walk runs at once when the first result
             // is true; a false result matches the default and does nothing.
-            IsStreaming = IsMasterConnected && (m_esmState?.Value == 8 || m_esmState?.Value == 4);
+            IsStreaming = IsMasterConnected && (m_esmState?.Value == (uint)EsmState.Op || m_esmState?.Value == (uint)EsmState.SafeOp);
         }
 
         private bool IsMasterConnected => m_masterConnected.Value == 1;
@@ -79,7 +79,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters.EtherCAT
         {
             // Both events share this handler, so the flag always depends on both inputs: the field
             // must equal 1 and the state must be 8 or 4.
-            IsStreaming = IsMasterConnected && (m_esmState?.Value == 8 || m_esmState?.Value == 4);
+            IsStreaming = IsMasterConnected && (m_esmState?.Value == (uint)EsmState.Op || m_esmState?.Value == (uint)EsmState.SafeOp);
         }
 
         /// <summary>
