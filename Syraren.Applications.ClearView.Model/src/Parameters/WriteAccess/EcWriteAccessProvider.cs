@@ -7,6 +7,7 @@
 using System;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Nodes.AccessLevel;
+using Syraren.Applications.ClearView.Model.Nodes.EtherCAT;
 using Syraren.Utilities.WeakEvents;
 using sFndCLIWrapper;
 
@@ -119,11 +120,11 @@ namespace Syraren.Applications.ClearView.Model.Parameters.WriteAccess
                           curAccessLevel >= m_paramAccessLevel &&
                           m_parameter.IsWriteable &&
                           m_esmState != null && (
-                              m_esmState.Value == 1u ||
-                              m_esmState.Value == 0u ||
-                              (m_parameter.IsWriteablePreOp && m_esmState.Value == 2u) ||
-                              (m_parameter.IsWriteableSafeOp && m_esmState.Value == 4u) ||
-                              (m_parameter.IsWriteableOp && m_esmState.Value == 8u)
+                              m_esmState.Value == (uint)EsmState.Init ||
+                              m_esmState.Value == (uint)EsmState.Unknown ||
+                              (m_parameter.IsWriteablePreOp && m_esmState.Value == (uint)EsmState.PreOp) ||
+                              (m_parameter.IsWriteableSafeOp && m_esmState.Value == (uint)EsmState.SafeOp) ||
+                              (m_parameter.IsWriteableOp && m_esmState.Value == (uint)EsmState.Op)
                           );
         }
         #endregion
