@@ -64,24 +64,24 @@ namespace Syraren.Applications.ClearView.Model.Parameters
                 // turns 20 into 21 and 22 into 19. Any other method is left alone.
                 if (Value == 1)
                 {
-                    if ((int)m_homingMethod.Value == 21)
+                    if ((int)m_homingMethod.Value == (int)SupportedEcHomingMethods.HomeSensorNegHigh)
                     {
-                        m_homingMethod.ValueSetRequest(20);
+                        m_homingMethod.ValueSetRequest((int)SupportedEcHomingMethods.HomeSensorNegLow);
                     }
-                    else if ((int)m_homingMethod.Value == 19)
+                    else if ((int)m_homingMethod.Value == (int)SupportedEcHomingMethods.HomeSensorPosHigh)
                     {
-                        m_homingMethod.ValueSetRequest(22);
+                        m_homingMethod.ValueSetRequest((int)SupportedEcHomingMethods.HomeSensorPosLow);
                     }
                 }
                 else
                 {
-                    if ((int)m_homingMethod.Value == 20)
+                    if ((int)m_homingMethod.Value == (int)SupportedEcHomingMethods.HomeSensorNegLow)
                     {
-                        m_homingMethod.ValueSetRequest(21);
+                        m_homingMethod.ValueSetRequest((int)SupportedEcHomingMethods.HomeSensorNegHigh);
                     }
-                    else if ((int)m_homingMethod.Value == 22)
+                    else if ((int)m_homingMethod.Value == (int)SupportedEcHomingMethods.HomeSensorPosLow)
                     {
-                        m_homingMethod.ValueSetRequest(19);
+                        m_homingMethod.ValueSetRequest((int)SupportedEcHomingMethods.HomeSensorPosHigh);
                     }
                 }
             }
