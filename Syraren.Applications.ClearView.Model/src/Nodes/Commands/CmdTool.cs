@@ -76,9 +76,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 			try
 			{
 				// On success the out list holds the encoded bytes that are sent on the port next.
-				if (Syraren.Proprietary.CommandProtocol.CommandFactory.TryFromString(this.m_address, command, out List<byte> responses))
+				if (Syraren.Proprietary.CommandProtocol.CommandFactory.TryFromString(this.m_address, command, out List<byte> commandBytes))
 				{
-					List<byte> result = this.m_port.RunCommand(responses);
+					List<byte> result = this.m_port.RunCommand(commandBytes);
 
 					// Each byte takes two hex digits plus a space, hence three characters per
 					// byte; for example a reply of 0x0A then 0xFF becomes "0A FF " with a trailing
