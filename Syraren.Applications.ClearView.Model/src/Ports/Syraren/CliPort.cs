@@ -172,7 +172,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
         {
             // Filled by GetNextNetChange with each queued state code, which is cast straight to
             // NetworkState.
-            ushort postBuffer = 0;
+            ushort netChange = 0;
             bool netStateChanged = false;
 
             lock (m_netChangeLock)
@@ -185,7 +185,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                 // state, while netStateChanged remembers whether any step crossed the online
                 // boundary. Example: if the old state was ChangingNetController and the code is
                 // Unknown, no branch assigns NetState and the old state stays.
-                while (m_cliPort.Adv.GetNextNetChange(ref postBuffer))
+                while (m_cliPort.Adv.GetNextNetChange(ref netChange))
                 {
                     // A port flagged as overloaded always reports NetOverload, whatever code
                     // arrived.
@@ -193,7 +193,7 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                     {
                         NetState = NetworkState.NetOverload;
                     }
-                    else if (postBuffer == (ushort)NetworkState.Online &&
+                    else if (netChange == (ushort)NetworkState.Online &&
                         (ContainsClearPathMotor() || IsIPHub()))
                     {
                         // As of v3.0, cliMSP sends NODES_FOUND even if no ClearPath found on network, so additionally check if ClearPath exists
@@ -204,10 +204,10 @@ namespace Syraren.Applications.ClearView.Model.Ports.Syraren
                         netStateChanged = true;
                     }
                     else if (oldNetState != NetworkState.ChangingNetController ||
-                        postBuffer != unchecked((ushort)NetworkState.Unknown))
+                        netChange != unchecked((ushort)NetworkState.Unknown))
                     {
                         // Ignore unknown net state during net changing sequence
-                        NetState = (NetworkState)postBuffer;
+                        NetState = (NetworkState)netChange;
                     }
 
                     // Flash mode marks the port online without rebuilding nodes; the Online setter
