@@ -47,12 +47,12 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
         private IParamField SetupParamField(in FieldDefinition fieldDefinition)
         {
-            IParamField param = new ParamField(this, fieldDefinition.Name, fieldDefinition.WordIndex, fieldDefinition.Section, fieldDefinition.States);
+            IParamField field = new ParamField(this, fieldDefinition.Name, fieldDefinition.WordIndex, fieldDefinition.Section, fieldDefinition.States);
 
             // Dictionary.Add throws on a repeated name, so each definition can be set up only once
             // per instance.
-            m_fieldDictionary.Add(fieldDefinition.Name, param);
-            return param;
+            m_fieldDictionary.Add(fieldDefinition.Name, field);
+            return field;
         }
 
         public uint FwMajor => m_fwMajorParam.Value;
