@@ -326,18 +326,18 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
             lock (m_valueLock)
             {
-                uint longValue = 0;
+                uint word = 0;
                 // Builds the word little-endian from the four bytes at wordIndex * 4, stopping at
                 // the end of the buffer so missing bytes read as zero; word 1 of a 6-byte buffer
                 // uses bytes 4 and 5 only.
                 for (int i = 0, j = wordIndex * 4; j < m_valueRaw.Length && i < 4; i++, j++)
                 {
-                    longValue |= (uint)m_valueRaw[j] << (i * 8);
+                    word |= (uint)m_valueRaw[j] << (i * 8);
                 }
 
                 // With Mask 0x3 and Offset 4 the mask is 0x30, so a word of 0x25 gives (0x25 &
                 // 0x30) >> 4 = 2.
-                return (longValue & mask) >> section.Offset;
+                return (word & mask) >> section.Offset;
             }
         }
 
