@@ -597,8 +597,7 @@ namespace Syraren.Applications.ClearView.Model.Networks
                 int index = value.index;
                 if (index < 3)
                 {
-                    var network = value.network;
-                    networks[index] = network;
+                    networks[index] = value.network;
                 }
             });
 
