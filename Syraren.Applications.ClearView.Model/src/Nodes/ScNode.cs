@@ -166,23 +166,23 @@ namespace Syraren.Applications.ClearView.Model.Nodes
                 // prefix and the low byte is the revision.
                 ushort fwCode = BitConverter.ToUInt16(m_node.Info.Ex.ParameterRaw(0u));
                 int fwRev = fwCode & 0xFF;
-                // Example: fwCode 0x0F07 gives high byte 15, which selects the case 15 prefix, and
+                // Example: fwCode 0x0F07 gives high byte 15, which selects the NODEID_EC prefix, and
                 // revision 7, which the :00 format prints as "07".
                 switch (fwCode >> 8)
                 {
-                    case 8:
+                    case (int)cliNodeIds.NODEID_MD:
                         return $"TEK32MD{fwRev:00}";
-                    case 11:
+                    case (int)cliNodeIds.NODEID_CP:
                         return $"TEK32CP{fwRev:00}";
-                    case 12:
+                    case (int)cliNodeIds.NODEID_CS:
                         return $"TEK32CS{fwRev:00}";
-                    case 14:
+                    case (int)cliNodeIds.NODEID_GS:
                         return $"TEK32GS{fwRev:00}";
-                    case 15:
+                    case (int)cliNodeIds.NODEID_EC:
                         return $"TEK32EC{fwRev:00}";
-                    case 16:
+                    case (int)cliNodeIds.NODEID_IP_NATIVE:
                         return $"TEK32IN{fwRev:00}";
-                    case 18:
+                    case (int)cliNodeIds.NODEID_IP:
                         return $"TEK32IP{fwRev:00}";
                     default:
                         return FW_NAME_FALLBACK;
