@@ -50,7 +50,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
                 // Only the bits above the low eight are compared. For example, 0x1005 shifts to
                 // 0x10 and sets the flag; if the type parameter is missing, the flag keeps its
                 // default of false.
-                m_isEtherDrive = (motorType >> 8) == 0x0F || (motorType >> 8) == 0x10 || (motorType >> 8) == 0x12;
+                m_isEtherDrive = (motorType >> 8) == (uint)sFndCLIWrapper.cliNodeIds.NODEID_EC || (motorType >> 8) == (uint)sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE || (motorType >> 8) == (uint)sFndCLIWrapper.cliNodeIds.NODEID_IP;
             }
         }
 

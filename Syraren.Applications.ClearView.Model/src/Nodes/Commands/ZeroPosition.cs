@@ -43,10 +43,10 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
             if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.DEV_ID, out IParameter<double> motorTypeParam))
             {
                 var motorType = (uint)motorTypeParam.Value;
-                m_isEtherDrive = (motorType >> 8) == 0x0F || (motorType >> 8) == 0x10;
+                m_isEtherDrive = (motorType >> 8) == (uint)sFndCLIWrapper.cliNodeIds.NODEID_EC || (motorType >> 8) == (uint)sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE;
                 // Both flags come from the bits above the low eight. A type of 0x1203 gives 0x12
                 // and sets only m_isIpDrive, while 0x0F or 0x10 set only m_isEtherDrive.
-                m_isIpDrive = (motorType >> 8) == 0x12;
+                m_isIpDrive = (motorType >> 8) == (uint)sFndCLIWrapper.cliNodeIds.NODEID_IP;
             }
             else
             {
