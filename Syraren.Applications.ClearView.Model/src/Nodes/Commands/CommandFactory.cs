@@ -168,17 +168,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 			{
 				// JogStart receives null for this register on any node ID other than the EtherCAT
 				// and EtherNet/IP native drives checked below.
-				IParameter<uint>? eCATStatusReg = null;
+				IParameter<uint>? simOpMode = null;
 				if (nodeID == cliNodeIds.NODEID_EC)
 				{
-					paramTable.TryGetParam<uint>(ParameterKeys.SimulatedOpMode, out eCATStatusReg);
+					paramTable.TryGetParam<uint>(ParameterKeys.SimulatedOpMode, out simOpMode);
 				} else if (nodeID == cliNodeIds.NODEID_IP_NATIVE)
 				{
-					paramTable.TryGetParam<uint>(ParameterKeys.SimulatedOpMode, out eCATStatusReg);
+					paramTable.TryGetParam<uint>(ParameterKeys.SimulatedOpMode, out simOpMode);
 				}
 
 				return new JogStart(accessLevel, simpleMotion, readyField, homingField, moveBufAvailField,
-					accelLimitParam, jogAccelParam, jogVelocityParam, velocityCmdParam, eCATStatusReg);
+					accelLimitParam, jogAccelParam, jogVelocityParam, velocityCmdParam, simOpMode);
 			}
 			return null;
 		}
