@@ -191,15 +191,15 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 				// null; a parameter that is not a bit field, or lacks the named field, also gives
 				// null.
 				if (paramTable[reg] is IBitFieldParam bitField
-					&& bitField.TryGetField(fieldKey, out IParamField? param))
+					&& bitField.TryGetField(fieldKey, out IParamField? field))
 				{
 					// With a restriction level the command also gets the access level to check
 					// against it; without one it is built from the field alone.
 					if (restrictedAccess != null)
 					{
-						return new FieldToggle(param, this.m_accessLevel, restrictedAccess.Value);
+						return new FieldToggle(field, this.m_accessLevel, restrictedAccess.Value);
 					}
-					return new FieldToggle(param);
+					return new FieldToggle(field);
 				}
 			}
 			catch
@@ -213,13 +213,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 		{
 			try
 			{
-				if (paramTable[reg] is IBitFieldParam bitField && bitField.TryGetField(fieldKey, out IParamField? param))
+				if (paramTable[reg] is IBitFieldParam bitField && bitField.TryGetField(fieldKey, out IParamField? field))
 				{
 					if (restrictedAccess != null)
 					{
-						return new FieldSet(param, this.m_accessLevel, restrictedAccess.Value);
+						return new FieldSet(field, this.m_accessLevel, restrictedAccess.Value);
 					}
-					return new FieldSet(param);
+					return new FieldSet(field);
 				}
 			}
 			catch
@@ -235,13 +235,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Commands
 			{
 				// Looks the field up in one table call instead of through the indexer and a
 				// bit-field cast as the toggle and set builders do.
-				if (paramTable.TryGetField(reg, fieldKey, out IParamField? param))
+				if (paramTable.TryGetField(reg, fieldKey, out IParamField? field))
 				{
 					if (restrictedAccess != null)
 					{
-						return new FieldClear(param, this.m_accessLevel, restrictedAccess.Value);
+						return new FieldClear(field, this.m_accessLevel, restrictedAccess.Value);
 					}
-					return new FieldClear(param);
+					return new FieldClear(field);
 				}
 			}
 			catch
