@@ -74,7 +74,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.AccessLevel
             CommandAccessLevel diag;
 
             // Every requested level becomes an application and diagnostic pair; any level other
-            // than ACCESS_NONE and Application falls into the last branch.
+            // than READ_ONLY and FULL falls into the last branch.
             if (accessLevel == cliNodeAccessLevel.READ_ONLY)
             {
                 app = CommandAccessLevel.TUNE;
