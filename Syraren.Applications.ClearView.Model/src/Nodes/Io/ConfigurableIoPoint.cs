@@ -357,11 +357,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
 
                 if (m_pwmFreqFields?.ContainsKey(Config) ?? false)
                 {
-                    var param = m_pwmFreqFields[Config];
+                    var pwmFreqField = m_pwmFreqFields[Config];
 
-                    if (param != null)
+                    if (pwmFreqField != null)
                     {
-                        return param.WriteAccess;
+                        return pwmFreqField.WriteAccess;
                     }
                 }
 
@@ -391,11 +391,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
 
                 if (m_pwmFreqFields?.ContainsKey(Config) ?? false)
                 {
-                    var param = m_pwmFreqFields[Config];
+                    var pwmFreqField = m_pwmFreqFields[Config];
 
-                    if (param != null)
+                    if (pwmFreqField != null)
                     {
-                        return param.Value;
+                        return pwmFreqField.Value;
                     }
                 }
 
@@ -421,11 +421,11 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Io
 
                 if (m_pwmFreqFields?.ContainsKey(Config) ?? false)
                 {
-                    var param = m_pwmFreqFields[Config];
+                    var pwmFreqField = m_pwmFreqFields[Config];
 
-                    if (param != null)
+                    if (pwmFreqField != null)
                     {
-                        param.ValueSetRequest(value);
+                        pwmFreqField.ValueSetRequest(value);
                     }
                 }
             }
