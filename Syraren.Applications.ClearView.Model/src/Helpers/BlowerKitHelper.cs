@@ -462,7 +462,7 @@ namespace Syraren.Applications.ClearView.Model.Helpers
                 return 0d;
             }
 
-            return RmsSlowLimit.TryGetValue(PartNumberParser.CoreAndPowerKey(cmn.Value) ?? "", out double maxTemp) ? maxTemp : 0d;
+            return RmsSlowLimit.TryGetValue(PartNumberParser.CoreAndPowerKey(cmn.Value) ?? "", out double rmsSlowLimit) ? rmsSlowLimit : 0d;
         }
 
         /// <summary>
