@@ -416,8 +416,8 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// </summary>
         public static bool CanHaveBlower(INode node)
         {
-            return node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cusModel) &&
-                   CanHaveBlower(cusModel.Value ?? "");
+            return node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> partNumber) &&
+                   CanHaveBlower(partNumber.Value ?? "");
         }
 
         /// <summary>
@@ -426,12 +426,12 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// </summary>
         public static double MaxTempWithBlower(INode node)
         {
-            if (!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cmn))
+            if (!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> partNumber))
             {
                 return 0d;
             }
 
-            return OverTempMaxWithBlower.TryGetValue(PartNumberParser.CoreAndPowerKey(cmn.Value) ?? "", out double maxTemp) ? maxTemp : 0d;
+            return OverTempMaxWithBlower.TryGetValue(PartNumberParser.CoreAndPowerKey(partNumber.Value) ?? "", out double maxTemp) ? maxTemp : 0d;
         }
 
         /// <summary>
@@ -440,14 +440,14 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// </summary>
         public static double? MaxTempWithoutBlower(INode node)
         {
-            if(!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cmn))
+            if(!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> partNumber))
             {
                 return null;
             }
 
             // Keyed by Core, not CoreAndPowerKey; a null key becomes the empty string, which is
             // never a key, so the result is null.
-            return OverTempMaxWithoutBlower.TryGetValue(PartNumberParser.Core(cmn.Value) ?? "", out double maxTemp) ? maxTemp : (double?)null;
+            return OverTempMaxWithoutBlower.TryGetValue(PartNumberParser.Core(partNumber.Value) ?? "", out double maxTemp) ? maxTemp : (double?)null;
         }
 
         /// <summary>
@@ -457,12 +457,12 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// </summary>
         public static double RmsSlowLimitWithBlower(INode node)
         {
-            if (!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cmn))
+            if (!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> partNumber))
             {
                 return 0d;
             }
 
-            return RmsSlowLimit.TryGetValue(PartNumberParser.CoreAndPowerKey(cmn.Value) ?? "", out double rmsSlowLimit) ? rmsSlowLimit : 0d;
+            return RmsSlowLimit.TryGetValue(PartNumberParser.CoreAndPowerKey(partNumber.Value) ?? "", out double rmsSlowLimit) ? rmsSlowLimit : 0d;
         }
 
         /// <summary>
@@ -471,12 +471,12 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         /// </summary>
         public static double? RmsSlowTcWithBlower(INode node)
         {
-            if(!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> cmn))
+            if(!node.TryGetParam(ParameterKeys.PartNumber, out INodeParameter<string> partNumber))
             {
                 return null;
             }
 
-            return RmsSlowTc.TryGetValue(PartNumberParser.CoreAndPowerKey(cmn.Value) ?? "", out double value) ? value : (double?)null;
+            return RmsSlowTc.TryGetValue(PartNumberParser.CoreAndPowerKey(partNumber.Value) ?? "", out double value) ? value : (double?)null;
         }
     }
 }
