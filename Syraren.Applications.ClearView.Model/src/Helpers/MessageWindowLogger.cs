@@ -283,8 +283,8 @@ namespace Syraren.Applications.ClearView.Model.Helpers
             string networkName = sourceNetworkTree[sourceNode.Address.Network].Name;
             // When the MotorName parameter is missing or its value is null, the name falls back to
             // Node, giving for example Line1->Node[3].
-            sourceNode.TryGetParam<string>(ParameterKeys.MotorName, out IParameter<string> userID);
-            string nodeName = userID?.Value ?? "Node";
+            sourceNode.TryGetParam<string>(ParameterKeys.MotorName, out IParameter<string> motorName);
+            string nodeName = motorName?.Value ?? "Node";
             return $"{networkName}->{nodeName}[{sourceNode.Address.Node}]";
         }
 
@@ -292,8 +292,8 @@ namespace Syraren.Applications.ClearView.Model.Helpers
         {
             // Same fallback to Node as the network-tree form, but the label carries both the
             // network and node numbers, as in Axis1[0,2].
-            sourceTable.TryGetParam<string>(ParameterKeys.MotorName, out IParameter<string> userID);
-            string nodeName = userID?.Value ?? "Node";
+            sourceTable.TryGetParam<string>(ParameterKeys.MotorName, out IParameter<string> motorName);
+            string nodeName = motorName?.Value ?? "Node";
             return $"{nodeName}[{sourceNodeAddress.Network},{sourceNodeAddress.Node}]";
         }
 
