@@ -72,12 +72,11 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 
 
         /// <summary>
-        /// ParamKey is cast to the wrapper's ParameterKeys enum. Keys that are not listed fall to
-        /// default, which for a tuple of nullables is (null, null).
+        /// Keys that are not listed fall to default, which for a tuple of nullables is (null, null).
         /// </summary>
         private static bool SetBounds(INodeParameter<Int32> parameter)
         {
-            (Int32? min, Int32? max) = ((Int32?, Int32?))(((sFndCLIWrapper.ParameterKeys)parameter.ParamKey) switch
+            (Int32? min, Int32? max) = ((Int32?, Int32?))(parameter.ParamKey switch
             {
                 sFndCLIWrapper.ParameterKeys.CP_AMP_VOLTAGE => (min: 200, null),
                 sFndCLIWrapper.ParameterKeys.CP_PWM_DT => (min: 12, null),
@@ -135,7 +134,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// </summary>
         private static bool SetBounds(INodeParameter<double> parameter)
         {
-            (double? min, double? max) = ((double?, double?))(((sFndCLIWrapper.ParameterKeys)parameter.ParamKey) switch
+            (double? min, double? max) = ((double?, double?))(parameter.ParamKey switch
             {
                 sFndCLIWrapper.ParameterKeys.RmsTc => (min: CP_RMS_TC_MIN, max: CP_RMS_TC_MAX),
                 sFndCLIWrapper.ParameterKeys.DF_GTG_MOVE_VMIN => (min:1, null),
@@ -227,7 +226,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
         /// </summary>
         private static bool SetBounds(INodeParameter<UInt32> parameter)
         {
-            (UInt32? min, UInt32? max) = ((UInt32?, UInt32?))(((sFndCLIWrapper.ParameterKeys)parameter.ParamKey) switch
+            (UInt32? min, UInt32? max) = ((UInt32?, UInt32?))(parameter.ParamKey switch
             {
                 sFndCLIWrapper.ParameterKeys.EX_DEVICE_TYPE => (1, null),
                 
