@@ -13,7 +13,7 @@ namespace Syraren.Applications.ClearView.Model.Parameters
 {
     public static class ParamDefaultBounds
     {
-        //These are based on sample rates CPAM-4500
+        //These are based on sample rates
         private const double SAMPLE_TIME_MS = 0.296;
 
         private const double CP_RMS_TC_MIN = 0.01;

@@ -19,7 +19,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Scope
         private const Int32 DATAPOINT_BUFFER_SIZE = 1024;
         private const Int32 MAX_NUM_MONITORS = 2;
 
-        // These are temporary units until RMP #106 explicitly defines min/max values
+        // These are temporary units until min/max values are explicitly defined
         private const Double ISC_MONITOR_MAX_VEL = 0x2000; // 8192
         private const Double ISC_MONITOR_MIN_VEL = 4.0;
         private const Double CP_MONITOR_MAX_POSN = 0x8000; // 32768
