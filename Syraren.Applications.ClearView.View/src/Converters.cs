@@ -135,10 +135,8 @@ namespace Syraren.Applications.ClearView.View
 			// Get the type code of the parameter
 			var parameterTypeCode = Type.GetTypeCode(parameter.GetType());
 
-			object boxedTypeCode = Type.GetTypeCode(parameter.GetType());
-
 			// Convert our parameter and value to the parameter's type code
-			var convertedParameter = System.Convert.ChangeType(parameter, (TypeCode)boxedTypeCode);
+			var convertedParameter = System.Convert.ChangeType(parameter, parameterTypeCode);
 			var convertedValue = System.Convert.ChangeType(value, parameterTypeCode);
 
 			// Return true if both converted values are equal.
