@@ -37,7 +37,7 @@ namespace Syraren.Applications.ClearView.ViewModel
 
             // The command is bound to the node here. ToggleEnable exposes it, and Dispose releases
             // it.
-            m_toggleEnableCommand = new NodeCommand(node, CommandKey.AlertsClear);
+            m_toggleEnableCommand = new NodeCommand(node, CommandKey.EnableRequestToggle);
 
             // ClearPath EC nodes take the request from the controlword parameter. Every
             // other model uses the enable-request bit of the output register.
