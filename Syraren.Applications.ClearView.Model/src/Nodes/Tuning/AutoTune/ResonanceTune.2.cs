@@ -69,8 +69,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
 
 
             //get params
-            if (!paramCollection.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.KP, out var kp) &&
-                !paramCollection.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.FE_KP, out kp))
+            if (!paramCollection.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.Ki, out var ki) &&
+                !paramCollection.TryGetParam<int>(sFndCLIWrapper.ParameterKeys.KiOut, out ki))
             {
                 throw new Exception();
             }
@@ -122,7 +122,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             m_absolutePositionMove = absPosnMove;
             m_relativeMove = relPosnMove;
 
-            m_ki = kp;
+            m_ki = ki;
             m_knv = knv;
             m_disableNonLinear = disableNonLinear;
             m_cmdTuneReg = cmdTuneReg;

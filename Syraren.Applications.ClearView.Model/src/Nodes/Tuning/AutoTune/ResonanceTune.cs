@@ -136,9 +136,9 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning.AutoTune
             var relativeMove = commandFactory.TryGetCommand<int>(CommandKey.RelativePositionMove);
             if (absoluteMove != null && relativeMove != null)
             {
-                // Kp is tried first and KpOut is the fallback; either one fills m_ki.
-                if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Kp, out Model.Parameters.IParameter<int>? ki) ||
-                    paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.KpOut, out ki))
+                // Ki is tried first and KiOut is the fallback; either one fills m_ki.
+                if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Ki, out Model.Parameters.IParameter<int>? ki) ||
+                    paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.KiOut, out ki))
                 {
                     if (paramTable.TryGetParam(sFndCLIWrapper.ParameterKeys.Knv, out Model.Parameters.IParameter<int>? knv) &&
                         paramTable.TryGetField(sFndCLIWrapper.ParameterKeys.ConfigTune, "DisableNonLinearGains", out Model.Parameters.IParamField? disableNonLinear) &&
