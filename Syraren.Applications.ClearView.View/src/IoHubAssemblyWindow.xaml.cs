@@ -205,10 +205,11 @@ namespace Syraren.Applications.ClearView.View
                 // An entry is dropped when hidden, when it lacks IsIn2 and MotorsAvail is not 3,
                 // or when it lacks IsInR and RestrictedIO is not 0; a field that was not found
                 // compares as not equal, so it drops those entries too. A dropped entry still
-                // takes one place of the open group's size.
-                if (entry.Hidden ||
+                // takes one place of the open group's size, and may be the one that completes it.
+                bool omitted = entry.Hidden ||
                     (!entry.IsIn2 && m_motorsAvail?.Value != 3) ||
-                    (!entry.IsInR && m_restrictedIO?.Value != 0))
+                    (!entry.IsInR && m_restrictedIO?.Value != 0);
+                if (omitted && inputSize <= 0)
                 {
                     // Item is omitted via configuration
                     --inputSize;
@@ -219,7 +220,7 @@ namespace Syraren.Applications.ClearView.View
                 // how many following entries belong to it and the rest of the label becomes the
                 // header. For example a header of Size 3 followed by three shown entries gives one
                 // expander holding three rows.
-                if (entry.Label.StartsWith("x6La:", StringComparison.InvariantCultureIgnoreCase))
+                if (!omitted && entry.Label.StartsWith("x6La:", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // We have a new assembly
                     inputSize = entry.Size;
@@ -231,11 +232,11 @@ namespace Syraren.Applications.ClearView.View
 
                 if (inputSize > 0)
                 {
-                    if (entry.Fields == null)
+                    if (!omitted && entry.Fields == null)
                     {
                         assembly.Children.Add(new IpHubReportItem(entry, true));
                     }
-                    if (entry.Fields != null)
+                    if (!omitted && entry.Fields != null)
                     {
                         StackPanel statusPanel = new StackPanel();
                         statusPanel.Orientation = System.Windows.Controls.Orientation.Vertical;
@@ -285,9 +286,9 @@ namespace Syraren.Applications.ClearView.View
                         assembly.Children.Add(statusExp);
                     }
                     // Counts this entry against the group; reaching zero means the group is
-                    // complete.
+                    // complete, and it is added when it holds a shown entry.
                     --inputSize;
-                    if (inputSize == 0)
+                    if (inputSize == 0 && assembly.Children.Count > 0)
                     {
                         // Completed input assembly, add to list
                         Expander exp = new Expander();
