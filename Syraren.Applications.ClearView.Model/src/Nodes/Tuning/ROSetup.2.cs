@@ -636,7 +636,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                             }
                             else
                             {
-                                m_avgDVoltsPos = GetDataAverage( m_varPts, (int)LBound(m_varPts), (int)UBound(m_varPts) );
+                                m_avgDVoltsPos = GetDataAverage( m_varPts, 0, m_varPts.Count - 1 );
                                 SetRunState(RO_SETUP_STATES.RO_START_NEG_MOVE);
                                 m_stateTimer.Reset();
                             }
@@ -664,7 +664,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
                             }
                             else
                             {                             
-                                m_avgDVoltsNeg = GetDataAverage( m_varPts, (int)LBound(m_varPts), (int)UBound(m_varPts)) ; 
+                                m_avgDVoltsNeg = GetDataAverage( m_varPts, 0, m_varPts.Count - 1) ; 
                                 SetRunState(RO_SETUP_STATES.RO_CALC_REFINED_ANGLE);
                                 m_stateTimer.Reset();
                             }
