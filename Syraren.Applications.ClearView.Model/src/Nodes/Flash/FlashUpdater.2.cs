@@ -49,35 +49,39 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash {
 
 			// Send "Seize" command to the node with specified node ID
 			var niSeize = new sFndCLIWrapper.cliNetAccess((ushort)nodeAddress.Node);
-			var thisNode = System.Linq.Enumerable.First(network.Nodes, x => x.Address == nodeAddress);
-			var nodeAccessLevel = thisNode.NodeAccessLevel.Current;
+			INode thisNode = null;
+			var nodeAccessLevel = default(sFndCLIWrapper.cliNodeAccessLevel);
+			try {
+				thisNode = System.Linq.Enumerable.First(network.Nodes, x => x.Address == nodeAddress);
+				nodeAccessLevel = thisNode.NodeAccessLevel.Current;
 
-			var extraFlags = string.Empty;
+				var extraFlags = string.Empty;
 
-			switch (thisNode.HardwarePlatform) {
-			case sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_PLATFORM_ECAT_G2: {
-					var flashUtilPath = INSTALLED_EC_FLASH_PROGRAMMER;
-					if (!File.Exists(flashUtilPath)) {
-						flashUtilPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_EC_FLASH_PROGRAMMER));
-						if (!File.Exists(flashUtilPath))
-							throw new FileNotFoundException();
+				switch (thisNode.HardwarePlatform) {
+				case sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_PLATFORM_ECAT_G2: {
+						var flashUtilPath = INSTALLED_EC_FLASH_PROGRAMMER;
+						if (!File.Exists(flashUtilPath)) {
+							flashUtilPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_EC_FLASH_PROGRAMMER));
+							if (!File.Exists(flashUtilPath))
+								throw new FileNotFoundException();
+						}
+
+						if (((IParamCollection)thisNode).TryGetParamBase(sFndCLIWrapper.ParameterKeys.PK_FIRMWARE_VERSION, out Parameters.IParameterBase fwVersion) && fwVersion is Parameters.FirmwareVersionParam fw && (fw.Complete >= 0x2102))
+							extraFlags = " -c 1";
+
+						DoEtherCatFwFlash(networkTree, networkPoller, nodeAddress, imageLocation, flashUtilPath, extraFlags);
 					}
-
-					if (((IParamCollection)thisNode).TryGetParamBase(sFndCLIWrapper.ParameterKeys.PK_FIRMWARE_VERSION, out Parameters.IParameterBase fwVersion) && fwVersion is Parameters.FirmwareVersionParam fw && (fw.Complete >= 0x2102))
-						extraFlags = " -c 1";
-
-					DoEtherCatFwFlash(networkTree, networkPoller, nodeAddress, imageLocation, flashUtilPath, extraFlags);
+					break;
+				default:
+					throw new NotSupportedException();
 				}
-				break;
-			default:
-				throw new NotSupportedException();
+			} finally {
+				network.GetCliIPort().Adv.SetBackgroundPolling(true);
+				OnProgress(null, RESUME_KEEP_ALIVE_POLLING_PERCENT);
+				networkTree[nodeAddress.Network].KeepAlivePolling = true;
+				OnProgress(null, RESUME_POLLING_PERCENT);
+				networkPoller.Restart();
 			}
-
-			network.GetCliIPort().Adv.SetBackgroundPolling(true);
-			OnProgress(null, RESUME_KEEP_ALIVE_POLLING_PERCENT);
-			networkTree[nodeAddress.Network].KeepAlivePolling = true;
-			OnProgress(null, RESUME_POLLING_PERCENT);
-			networkPoller.Restart();
 
 			if (thisNode.HardwarePlatform == sFndCLIWrapper.cliMNOptionReg._hwPlatforms.HW_PLATFORM_ECAT_G2)
 				thisNode.NodeAccessLevel.RequestSetDiagnosticAccessLevel(nodeAccessLevel);

@@ -3,9 +3,10 @@
  * reads image header fields by running the legacy tool under a short timeout. Flash checks the
  * image and the tool, and quiets the node's network. It then hands off to one of three private
  * runners that wrap the tool run in EnterFlashMode and ExitFlashMode, and finally restores
- * keep-alive polling and the access level. Handlers on the child process's redirected output turn
- * tool lines into Progress or HeaderInfo weak events. All percentages share one scale: fixed steps
- * for setup and teardown, and tool output mapped into the 10 to 90 band.
+ * keep-alive polling (also when a step throws) and the access level. Handlers on the child
+ * process's redirected output turn tool lines into Progress or HeaderInfo weak events. All
+ * percentages share one scale: fixed steps for setup and teardown, and tool output mapped into
+ * the 10 to 90 band.
  */
 using System;
 using System.Diagnostics;
@@ -154,87 +155,95 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             // Built from the node number cast to ushort and used only for the StartBootLoader call
             // in the NODEID_CS, NODEID_CP and NODEID_IP branch.
             var cliNetAccess = new sFndCLIWrapper.cliNetAccess((ushort)nodeAddress.Node);
-            // First throws InvalidOperationException when no node on the network has this address,
-            // by which point polling has already been stopped.
-            var node = network.Nodes.First(x => x.Address == nodeAddress);
-
-            // Read before flashing so the same level can be requested again for NODEID_EC and
-            // NODEID_IP_NATIVE at the end.
-            var level = node.NodeAccessLevel.Current;
-
-            // The leading space is needed because the runners append extraFlags directly. The
-            // NODEID_IP_HUB branch replaces this value and the bootloader branch clears it.
-            var deviceArgs = " -c 1"; // Defaulting to Peripheral Tester channel 1
-            var flashUtilityPath = "";
-
-            switch (node.NodeID)
+            INode node = null;
+            var level = default(sFndCLIWrapper.cliNodeAccessLevel);
+            try
             {
-                case sFndCLIWrapper.cliNodeIds.NODEID_EC:
-                case sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE:
-                    flashUtilityPath = INSTALLED_EC_IP_FLASH_PROGRAMMER;
-                    if (!File.Exists(flashUtilityPath))
-                    {
-                        flashUtilityPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_EC_IP_FLASH_PROGRAMMER));
+                // First throws InvalidOperationException when no node on the network has this
+                // address, by which point polling has already been stopped; the finally below
+                // still turns keep-alive polling back on.
+                node = network.Nodes.First(x => x.Address == nodeAddress);
+
+                // Read before flashing so the same level can be requested again for NODEID_EC and
+                // NODEID_IP_NATIVE at the end.
+                level = node.NodeAccessLevel.Current;
+
+                // The leading space is needed because the runners append extraFlags directly. The
+                // NODEID_IP_HUB branch replaces this value and the bootloader branch clears it.
+                var deviceArgs = " -c 1"; // Defaulting to Peripheral Tester channel 1
+                var flashUtilityPath = "";
+
+                switch (node.NodeID)
+                {
+                    case sFndCLIWrapper.cliNodeIds.NODEID_EC:
+                    case sFndCLIWrapper.cliNodeIds.NODEID_IP_NATIVE:
+                        flashUtilityPath = INSTALLED_EC_IP_FLASH_PROGRAMMER;
                         if (!File.Exists(flashUtilityPath))
                         {
-                            throw new FileNotFoundException("Could not locate Serial Flash Programmer.");
+                            flashUtilityPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_EC_IP_FLASH_PROGRAMMER));
+                            if (!File.Exists(flashUtilityPath))
+                            {
+                                throw new FileNotFoundException("Could not locate Serial Flash Programmer.");
+                            }
                         }
-                    }
-                    DoFwFlash(networkTree, nodeAddress, imageLocation, flashUtilityPath, deviceArgs);
-                    break;
+                        DoFwFlash(networkTree, nodeAddress, imageLocation, flashUtilityPath, deviceArgs);
+                        break;
 
-                case sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB:
-                    flashUtilityPath = INSTALLED_IO_HUB_FLASH_PROGRAMMER;
-                    if (!File.Exists(flashUtilityPath))
-                    {
-                        flashUtilityPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_IO_HUB_FLASH_PROGRAMMER));
+                    case sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB:
+                        flashUtilityPath = INSTALLED_IO_HUB_FLASH_PROGRAMMER;
                         if (!File.Exists(flashUtilityPath))
                         {
-                            throw new FileNotFoundException("Could not locate EF2 Programmer.");
+                            flashUtilityPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_IO_HUB_FLASH_PROGRAMMER));
+                            if (!File.Exists(flashUtilityPath))
+                            {
+                                throw new FileNotFoundException("Could not locate EF2 Programmer.");
+                            }
                         }
-                    }
 
-                    deviceArgs = " -v 1"; // Default to Formatter0
+                        deviceArgs = " -v 1"; // Default to Formatter0
 
-                    DoEf2FwFlash(networkTree, nodeAddress, imageLocation, flashUtilityPath, deviceArgs);
-                    break;
+                        DoEf2FwFlash(networkTree, nodeAddress, imageLocation, flashUtilityPath, deviceArgs);
+                        break;
 
-                case sFndCLIWrapper.cliNodeIds.NODEID_CS:
-                case sFndCLIWrapper.cliNodeIds.NODEID_CP:
-                case sFndCLIWrapper.cliNodeIds.NODEID_IP:
-                 flashUtilityPath = INSTALLED_SC_MC_FLASH_PROGRAMMER;
-                    if (!File.Exists(flashUtilityPath))
-                    {
-                        flashUtilityPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_SC_MC_FLASH_PROGRAMMER));
+                    case sFndCLIWrapper.cliNodeIds.NODEID_CS:
+                    case sFndCLIWrapper.cliNodeIds.NODEID_CP:
+                    case sFndCLIWrapper.cliNodeIds.NODEID_IP:
+                     flashUtilityPath = INSTALLED_SC_MC_FLASH_PROGRAMMER;
                         if (!File.Exists(flashUtilityPath))
                         {
-                            throw new FileNotFoundException("Could not locate Serial Flash Programmer.");
+                            flashUtilityPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, DEBUG_SC_MC_FLASH_PROGRAMMER));
+                            if (!File.Exists(flashUtilityPath))
+                            {
+                                throw new FileNotFoundException("Could not locate Serial Flash Programmer.");
+                            }
                         }
-                    }
-                    // The tool runs only when StartBootLoader returns eCliSuccess. Any other code
-                    // skips the flash with no failure report and falls through to resuming
-                    // keep-alive polling.
-                    if (cliNetAccess.StartBootLoader() == sFndCLIWrapper.cliCNErrCode.MN_OK)
-                    {
-                        deviceArgs = ""; // Start bootloader puts Node 1 in the flash mode
+                        // The tool runs only when StartBootLoader returns eCliSuccess. Any other code
+                        // skips the flash with no failure report and falls through to resuming
+                        // keep-alive polling.
+                        if (cliNetAccess.StartBootLoader() == sFndCLIWrapper.cliCNErrCode.MN_OK)
+                        {
+                            deviceArgs = ""; // Start bootloader puts Node 1 in the flash mode
 
-                        DoLegacyFwFlash(networkTree, nodeAddress, imageLocation, flashUtilityPath, deviceArgs);
-                    }
-                    break;
+                            DoLegacyFwFlash(networkTree, nodeAddress, imageLocation, flashUtilityPath, deviceArgs);
+                        }
+                        break;
 
-                // Unlisted node IDs throw here, after scope, keep-alive polling and the poller
-                // have already been stopped.
-                default:
-                    throw new NotImplementedException(string.Format(
-                        "Flash is not currently supported for Node ID: {0}", node.NodeID));
+                    // Unlisted node IDs throw here, after scope, keep-alive polling and the poller
+                    // have already been stopped; the finally below turns keep-alive polling back on.
+                    default:
+                        throw new NotImplementedException(string.Format(
+                            "Flash is not currently supported for Node ID: {0}", node.NodeID));
+                }
             }
-
-            // Only need the node not in alert to start polling, because it will already be stopped polling for the EF2
-            if (node.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB)
+            finally
             {
-                // Keep-alive polling is switched back on for every family except NODEID_IP_HUB.
-                OnProgress(null, RESUME_KEEP_ALIVE_POLLING_PERCENT);
-                networkTree[nodeAddress.Network].KeepAlivePolling = true;
+                // Only need the node not in alert to start polling, because it will already be stopped polling for the EF2
+                if (node?.NodeID != sFndCLIWrapper.cliNodeIds.NODEID_IP_HUB)
+                {
+                    // Keep-alive polling is switched back on for every family except NODEID_IP_HUB.
+                    OnProgress(null, RESUME_KEEP_ALIVE_POLLING_PERCENT);
+                    networkTree[nodeAddress.Network].KeepAlivePolling = true;
+                }
             }
 
             // Reported for every family, whichever branch ran, including when the bootloader did
