@@ -1274,8 +1274,18 @@ namespace Syraren.Applications.ClearView.ViewModel
             // Records the image in the recent-file list before writing it.
             m_fileManager.CommitActiveFile();
             // Synchronous call that reports through the Progress and HeaderInfo handlers attached
-            // in the constructor; a null active file is passed as an empty string.
-            m_updater.Flash(m_networkTree, poller, node.Address, m_fileManager.ActiveFile ?? string.Empty);
+            // in the constructor; a null active file is passed as an empty string. A flash that
+            // throws is reported and returned as failed, so FlashProcess still restores the ports
+            // and polling.
+            try
+            {
+                m_updater.Flash(m_networkTree, poller, node.Address, m_fileManager.ActiveFile ?? string.Empty);
+            }
+            catch (Exception e)
+            {
+                Updater_Progress(this, new ProgressEventArgs("Flashing failed: " + e.Message, 90, true));
+                return FLASH_RESULTS.FLASH_FAILED;
+            }
 
             // A hub's serial port must reappear under the flash port's name after flashing; if it
             // does not, the user is told to press the hub's reset button.

@@ -344,7 +344,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
         }
         /// <summary>
         /// Puts the shared CliSystemManager into flash mode, runs the tool, and waits for it.
-        /// ExitFlashMode runs after the wait whether the tool finished or timed out.
+        /// ExitFlashMode runs after the wait whether the tool finished or timed out; a tool that
+        /// timed out or ended with an error code then makes it throw.
         /// </summary>
         private void DoFwFlash(INetworkTree networkTree, NodeAddress nodeAddress, string imageLocation, string flashUtilPath, string extraFlags)
         {
@@ -387,12 +388,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             flashProcess.Start();
             flashProcess.BeginOutputReadLine();
             flashProcess.BeginErrorReadLine();
-            // Blocks up to 300000 ms (five minutes). On timeout it logs, stops the tool and carries
-            // on to leave flash mode.
+            // Blocks up to 300000 ms (five minutes). On timeout it logs, stops the tool, waits for
+            // it to end and carries on to leave flash mode.
             if (!flashProcess.WaitForExit(300000))
             {
                 TekLogger.LogError("Timed out waiting for flash to complete");
                 flashProcess.Kill();
+                flashProcess.WaitForExit();
             }
 
             // Detaching the handlers means later output from this process raises no more progress
@@ -404,6 +406,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
 
             OnProgress("Exiting flash mode");
             CliSystemManager.Instance.ExitFlashMode();
+
+            // A killed tool or one that ends with an error code has not flashed the node.
+            if (flashProcess.ExitCode != 0)
+            {
+                OnProgress("Flashing...", didFail: true);
+                throw new InvalidOperationException("Flash Failed");
+            }
         }
         /// <summary>
         /// Follows the same sequence as DoFwFlash, with its own argument layout and a 45000 ms
@@ -450,6 +459,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             {
                 TekLogger.LogError("Timed out waiting for flash to complete");
                 flashProcess.Kill();
+                flashProcess.WaitForExit();
             }
 
             flashProcess.OutputDataReceived -= Flash_OutputDataReceived;
@@ -458,6 +468,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
 
             OnProgress("Exiting flash mode");
             CliSystemManager.Instance.ExitFlashMode();
+
+            // A killed tool or one that ends with an error code has not flashed the node.
+            if (flashProcess.ExitCode != 0)
+            {
+                OnProgress("Flashing...", didFail: true);
+                throw new InvalidOperationException("Flash Failed");
+            }
         }
         /// <summary>
         /// Called only after StartBootLoader succeeded. extraFlags is empty here, so the arguments
@@ -503,6 +520,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
             {
                 TekLogger.LogError("Timed out waiting for flash to complete");
                 flashProcess.Kill();
+                flashProcess.WaitForExit();
             }
 
             flashProcess.OutputDataReceived -= Flash_OutputDataReceived;
@@ -512,6 +530,13 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
 
             OnProgress("Exiting flash mode");
             CliSystemManager.Instance.ExitFlashMode();
+
+            // A killed tool or one that ends with an error code has not flashed the node.
+            if (flashProcess.ExitCode != 0)
+            {
+                OnProgress("Flashing...", didFail: true);
+                throw new InvalidOperationException("Flash Failed");
+            }
         }
         /// <summary>
         /// The runners detect completion with WaitForExit, not through this handler.
