@@ -218,13 +218,17 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
                             }
                         }
                         // The tool runs only when StartBootLoader returns eCliSuccess. Any other code
-                        // skips the flash with no failure report and falls through to resuming
-                        // keep-alive polling.
+                        // is reported as a failed stage and thrown, as a failed tool run is.
                         if (cliNetAccess.StartBootLoader() == sFndCLIWrapper.cliCNErrCode.MN_OK)
                         {
                             deviceArgs = ""; // Start bootloader puts Node 1 in the flash mode
 
                             DoLegacyFwFlash(networkTree, nodeAddress, imageLocation, flashUtilityPath, deviceArgs);
+                        }
+                        else
+                        {
+                            OnProgress("Starting bootloader", didFail: true);
+                            throw new InvalidOperationException("Flash Failed");
                         }
                         break;
 
@@ -246,8 +250,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Flash
                 }
             }
 
-            // Reported for every family, whichever branch ran, including when the bootloader did
-            // not start.
+            // Reported for every family once its branch has run without throwing.
             OnProgress(null, RESUME_POLLING_PERCENT);
 
             if (node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_EC ||
