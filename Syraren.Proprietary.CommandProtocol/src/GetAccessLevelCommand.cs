@@ -19,13 +19,18 @@ namespace Syraren.Proprietary.CommandProtocol
             return cmd;
         }
 
-        public GetAccessLevelResponse GetResponse(List<Byte> responseBytes)
+        public IResult<GetAccessLevelResponse, ErrorResponse> GetResponse(List<Byte> responseBytes)
         {
+            if (ErrorResponse.IsErrorResponse(responseBytes) || responseBytes.Count < 3)
+            {
+                return new Error<GetAccessLevelResponse, ErrorResponse>(new ErrorResponse(responseBytes));
+            }
+
             var accessLevel = responseBytes[2];
             var diagAccessLevel = (AccessLevel)GetField(accessLevel, NET_DIAGNOSTIC_FIELD_OFFSET, NET_DIAGNOSTIC_FIELD_LENGTH);
             var appAccessLevel = (AccessLevel)GetField(accessLevel, NET_APPLICATION_FIELD_OFFSET, NET_APPLICATION_FIELD_LENGTH);
 
-            return new GetAccessLevelResponse(appAccessLevel, diagAccessLevel);
+            return new Ok<GetAccessLevelResponse, ErrorResponse>(new GetAccessLevelResponse(appAccessLevel, diagAccessLevel));
         }
     }
 }

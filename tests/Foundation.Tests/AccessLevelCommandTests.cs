@@ -15,9 +15,13 @@ namespace Foundation.Tests
             Assert.Equal(new List<byte> { 0x83, 0x01, 0x05 }, command.GetCommand(3));
 
             // Application level in bits 2-3, diagnostic level in bits 4-5.
-            var response = command.GetResponse(new List<byte> { 0x03, 0x01, 0b11_10_00 });
+            var response = command.GetResponse(new List<byte> { 0x03, 0x01, 0b11_10_00 }).Match(ok => ok, err => null);
             Assert.Equal(AccessLevel.FULL, response.AppAccessLevel);
             Assert.Equal(AccessLevel.FACTORY, response.DiagAccessLevel);
+
+            // An error reply carries its code, not levels; a reply without the access byte is no answer.
+            Assert.Equal(0x2A, command.GetResponse(new List<byte> { 0x23, 0x01, 0x2A }).Match(ok => -1, err => err.ErrorCode));
+            Assert.False(command.GetResponse(new List<byte> { 0x13, 0x00 }).IsOk());
         }
 
         [Fact]
