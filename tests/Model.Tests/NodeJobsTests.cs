@@ -80,6 +80,12 @@ namespace Model.Tests
 
             m_net.Node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FULL);
             Assert.Equal(cliNodeAccessLevel.FULL, m_net.Node.NodeAccessLevel.Current);
+
+            // An elevated level is taken on the diagnostic net; the application level is left as it was.
+            cliNodeAccessLevel application = m_net.Node.NodeAccessLevel.Application;
+            m_net.Node.NodeAccessLevel.RequestSetDiagnosticAccessLevel(cliNodeAccessLevel.FACTORY);
+            Assert.Equal(cliNodeAccessLevel.FACTORY, m_net.Node.NodeAccessLevel.Current);
+            Assert.Equal(application, m_net.Node.NodeAccessLevel.Application);
         }
 
         [Fact]

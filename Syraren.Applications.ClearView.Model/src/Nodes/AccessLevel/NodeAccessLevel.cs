@@ -87,8 +87,8 @@ namespace Syraren.Applications.ClearView.Model.Nodes.AccessLevel
             }
             else
             {
-                app = CommandAccessLevel.READ_ONLY;
-                diag = CommandAccessLevel.TUNE;
+                app = CommandAccessLevel.TUNE;
+                diag = (CommandAccessLevel)accessLevel;
             }
 
             return new SetAccessLevelCommand(app, diag);
