@@ -1,13 +1,14 @@
 /*
  * Keeps an editable copy of the parameter's raw hex value, so user edits are held locally until
  * CommitValue sends them to the parameter. Value and ValueRaw both read that copy, with Value
- * formatted from it by the parameter. Each parameter value change overwrites the copy and drops
- * any uncommitted edit. Edits are checked by converting the hex through the parameter before they
- * are stored.
+ * formatted from it by the parameter and, in Application mode, converted as the base class shows
+ * the value. Each parameter value change overwrites the copy and drops any uncommitted edit.
+ * Edits are checked by converting the hex through the parameter before they are stored.
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Parameters.EtherCAT;
 using Syraren.Applications.ClearView.ViewModel.Units.Conversion;
@@ -102,14 +103,22 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
         }
 
         /// <summary>
-        /// Formats the raw hex value according to the IParameter's ipositionformatter
+        /// Formats the raw hex value according to the IParameter's ipositionformatter, then in
+        /// Application mode converts it to application units and applies FormatString
         /// </summary>
         public override string Value
         {
             get
             {
-                // Derived from the shadow on every read, so it reflects uncommitted edits.
+                // Derived from the shadow on every read, so it reflects uncommitted edits. In
+                // Application mode it is converted and formatted as the base class shows the
+                // parameter's value, the reverse of what the setter does.
                 var formattedResult = m_parameter.ConvertHexToFormattedValue(ValueRaw);
+
+                if (formattedResult != null && ParamViewMode.Equals(ParamViewMode.Application))
+                {
+                    formattedResult = m_appValueFormatter(m_unitConverter.ToAppUnits((T)Convert.ChangeType(formattedResult, typeof(T), CultureInfo.InvariantCulture)));
+                }
 
                 return formattedResult ?? string.Empty;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using Syraren.Applications.ClearView.Model.Events;
 using Syraren.Applications.ClearView.Model.Logging;
 using Syraren.Applications.ClearView.Model.Nodes;
@@ -56,7 +57,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
         private readonly string m_name;
         private readonly IUnitDisplay m_unitDisplay;
 
-        private readonly IUnitConverter<T> m_unitConverter;
+        protected readonly IUnitConverter<T> m_unitConverter;
 
         private ParamViewModeEnum m_paramViewMode;
 
@@ -480,7 +481,12 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
         {
             get
             {
-                return m_parameter.ConvertHexToFormattedValue(ValueRaw) ?? string.Empty;
+                string formattedValue = m_parameter.ConvertHexToFormattedValue(ValueRaw);
+                if (formattedValue != null && ParamViewMode.Equals(ParamViewModeEnum.Application))
+                {
+                    formattedValue = m_appValueFormatter(m_unitConverter.ToAppUnits((T)Convert.ChangeType(formattedValue, typeof(T), CultureInfo.InvariantCulture)));
+                }
+                return formattedValue ?? string.Empty;
             }
             set
             {

@@ -67,7 +67,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
 
         private readonly string m_name;
         private readonly IUnitDisplay m_unitDisplay;
-        private readonly IUnitConverter<T> m_unitConverter;
+        protected readonly IUnitConverter<T> m_unitConverter;
         private ParamViewMode m_paramViewMode;
         private readonly bool m_writeInExpertOnly;
 
