@@ -4,8 +4,9 @@
  * view models for the editable values and hooks their change events and the node's access-level
  * event. It then calls each handler once so that bound properties start out consistent.
  * CheckMaxRPM reruns whenever the resolution or mode changes and updates ShowWarningTriangle and
- * WarningMessage. OkCommand commits mode, inversion and resolution to the node and then always
- * sets DialogResult to true. Dispose detaches every handler added in the constructor.
+ * WarningMessage. OkCommand commits mode, inversion and resolution to the node and then sets
+ * DialogResult to whether they all went through. Dispose detaches every handler added in the
+ * constructor.
  */
 using System;
 using System.Collections.Generic;
@@ -301,11 +302,12 @@ namespace Syraren.Applications.ClearView.ViewModel
         /// <summary>
         /// Both mode fields commit before the resolution. A parsed value below 200 is replaced
         /// first; a null parse result compares false and is committed as entered. Any exception
-        /// from a commit is caught and ignored, and the finally block still sets DialogResult to
-        /// true, so the dialog closes.
+        /// from a commit is caught, and the finally block sets DialogResult to true
+        /// only when every commit went through, so the dialog closes either way.
         /// </summary>
         private void OkCommand()
         {
+            bool committed = false;
             try
             {
                 // Commit to firmware.
@@ -320,6 +322,7 @@ namespace Syraren.Applications.ClearView.ViewModel
                 }
 
                 PulsesPerRev.CommitValue();
+                committed = true;
             }
             catch (Exception)
             {
@@ -327,7 +330,7 @@ namespace Syraren.Applications.ClearView.ViewModel
             finally
             {
                 // Now do a dialog close.
-                DialogResult = true;
+                DialogResult = committed;
             }
         }
 
