@@ -86,11 +86,11 @@ public class ClearPathTuningAlertVM : ObservableObject, IRebindToActiveNode, IDi
         m_hardwareEnableRequestField.ValueChanged.AddHandler( HardwareEnable_ValueChanged );
         m_softwareEnableRequestField.ValueChanged.AddHandler( SoftwareEnable_ValueChanged );
 
-        // The MC motor (NODEID_CP) cannot auto-tune, and only a preselected RunCurrentTuning is
-        // replaced by Cancel. A preselected AutoTune is left as it is.
+        // The MC motor (NODEID_CP) cannot auto-tune, and only a preselected AutoTune is replaced
+        // by Cancel. A preselected RunCurrentTuning is left as it is.
         if( node.NodeID == sFndCLIWrapper.cliNodeIds.NODEID_CP )
         {
-            if( TuningOption == TuningOptions.RunCurrentTuning )
+            if( TuningOption == TuningOptions.AutoTune )
                 TuningOption = TuningOptions.Cancel;
             AutoTuningEnabled = false;
         }

@@ -6,7 +6,8 @@
  * (the homing window on the EtherCAT and the EtherNet/IP drive),
  * and the flags the windows take from the node type (the plain IP drive's lower access in the
  * power dialog, the Ethernet layout of the torque-limit and move-done windows, the fan wording of
- * the cooling dialog on a motor that is not on the AC platform); the EtherCAT I/O setup reading
+ * the cooling dialog on a motor that is not on the AC platform, the tuning alert preselecting no
+ * auto-tune on the MicroLoop, which cannot auto-tune); the EtherCAT I/O setup reading
  * the input map the model writes, and the hub's motor I/O controls writing their soft limits.
  */
 using System;
@@ -128,6 +129,17 @@ namespace ViewModel.Tests
                 softLimit1.Refresh();
                 Assert.Equal(250, softLimit1.Value);
             }
+        }
+
+        [Fact]
+        public void TuningAlertOnTheMicroLoopOffersNoAutoTune()
+        {
+            using var standIn = new StandIn(3);
+
+            using var alert = new ClearPathTuningAlertVM(NodeOf(standIn, cliNodeIds.NODEID_CP), FieldVMFactory.Instance);
+
+            Assert.False(alert.AutoTuningEnabled);
+            Assert.Equal(TuningOptions.Cancel, alert.TuningOption);
         }
 
         [Fact]
