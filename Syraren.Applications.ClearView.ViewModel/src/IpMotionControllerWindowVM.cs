@@ -4,8 +4,8 @@
  * mode, profile acceleration and deceleration, and the position, velocity and torque targets. It
  * also builds field view models for the visible bits of the controlword and statusword. Everything
  * is created once in the constructor from the node and two factories, then exposed as get-only
- * properties for binding. Dispose calls Dispose on a listed set of the parameter view models, and
- * a flag makes repeated calls do nothing.
+ * properties for binding. Dispose calls Dispose on every parameter and field view model built
+ * here, and a flag makes repeated calls do nothing.
  */
 using System;
 using System.Collections.Generic;
@@ -208,8 +208,6 @@ namespace Syraren.Applications.ClearView.ViewModel
             {
                 if (disposing)
                 {
-                    // Only the parameter view models listed here are disposed; the field view
-                    // models and their lists are not touched by this method.
                     Controlword.Dispose();
                     Statusword.Dispose();
                     OpModeReq.Dispose();
@@ -219,6 +217,18 @@ namespace Syraren.Applications.ClearView.ViewModel
                     PpTargetPosition.Dispose();
                     TargetVelocity.Dispose();
                     PtTargetTorque.Dispose();
+                    foreach (var field in ControlwordFields)
+                    {
+                        field.Dispose();
+                    }
+                    foreach (var field in StatuswordFields)
+                    {
+                        field.Dispose();
+                    }
+                    PpProfileMoveType.Dispose();
+                    PpProfileMoveTypeMoveStyle.Dispose();
+                    PpImmediateMove.Dispose();
+                    PpNewSetPoint.Dispose();
                 }
 
                 m_disposed = true;
