@@ -8,7 +8,8 @@
  * control reading the polarity and direction the node holds, the limit-switch dialog taking up a
  * limit the node gets while it is open, the tracking-error dialog's Cancel
  * leaving the node's value, a rename
- * becoming the node's name, the auto-tune progress page following a run, the torque-limit control
+ * becoming the node's name, the auto-tune progress page following a run, the
+ * auto-tune velocity page setting the tuning maximum and not the velocity limit, the torque-limit control
  * showing the override, the polling statistics' toggle cancelling the port's poller, a homing
  * request homing the drive, the motion panel's setup on the motor and its move, the soft-limits
  * warning for limits written with group separators, soft limits turned on in the dialog reaching
@@ -221,6 +222,23 @@ namespace ViewModel.Tests
 
             Assert.True(progress.BackEnabled);
             Assert.True(progress.RunAutoTune.CanExecute(null));
+        }
+
+        [Fact]
+        public void AutoTuneVelocityPageSetsTheTuningMaximumAndLeavesTheVelocityLimit()
+        {
+            using var standIn = new StandIn();
+            Assert.True(standIn.Node.TryGetParam(ParameterKeys.VelocityLimit, out INodeParameter<double> velocityLimit));
+            Assert.True(standIn.Node.TryGetParam(ParameterKeys.AutoTuneMaxVelocity, out INodeParameter<double> tuningMaximum));
+            var before = velocityLimit.Value;
+            using var page = new VelocityLimitsVM(standIn.Node, StandIn.ParamFactory(new PersistentAppSettings()));
+
+            page.MaxVelocity.Value = "300";
+            velocityLimit.Refresh();
+            tuningMaximum.Refresh();
+
+            Assert.Equal(300, tuningMaximum.Value);
+            Assert.Equal(before, velocityLimit.Value);
         }
 
         [Fact]

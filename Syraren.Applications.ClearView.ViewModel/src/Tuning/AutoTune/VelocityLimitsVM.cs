@@ -29,13 +29,13 @@ namespace Syraren.Applications.ClearView.ViewModel.Tuning.AutoTune
 
       internal VelocityLimitsVM(INode node, IParamVMFactory parameterFactory)
       {
-         (bool isSuccess, IParameterVM maxVelocity) = parameterFactory.TryCreate(node, ParameterKeys.VelocityLimit, ParamNameFormat.DisplayLong);
+         (bool isSuccess, IParameterVM maxVelocity) = parameterFactory.TryCreate(node, ParameterKeys.AutoTuneMaxVelocity, ParamNameFormat.DisplayLong);
 
          MaxVelocity = maxVelocity;
 
          // Uses the same key as MaxVelocity: the view model is for display and editing, while this
          // raw parameter feeds the warning.
-         node.TryGetParam(ParameterKeys.VelocityLimit, out m_atMaxVel);
+         node.TryGetParam(ParameterKeys.AutoTuneMaxVelocity, out m_atMaxVel);
          node.TryGetParam(ParameterKeys.SpeedLimit, out m_speedLimit);
          node.TryGetParam(ParameterKeys.StepResolution, out m_stepResActive);
 
