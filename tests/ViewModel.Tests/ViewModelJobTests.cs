@@ -1,7 +1,8 @@
 /*
  * View-model jobs driven as the View drives them, over the first motor of the device stand-in: a
  * parameter edit committed to the node (also typed with the decimal comma of the culture it is
- * shown in, and shown in the drive format in the drive view), the drive status following the node from Disabled into
+ * shown in, and shown in the drive format in the drive view), the MicroLoop's stepper pole count typed in the
+ * drive view written as a count, the drive status following the node from Disabled into
  * Enabled by the port's polling alone, an input action written to the node and taken back by
  * Cancel, the input-actions dialog opening for editing once the node is in software-command mode
  * (its OK path names WPF types, so it is not run here), the limit-switch dialog and the input status
@@ -16,6 +17,7 @@
  * the node, and the regen-shunt dialog's OK leaving the thresholds when only write access changed.
  */
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using sFndCLIWrapper;
 using Syraren.Applications.ClearView.Model.MotionGen;
@@ -84,6 +86,23 @@ namespace ViewModel.Tests
             edit.Value = "1250.5";
 
             Assert.Equal(string.Format(CultureInfo.CurrentCulture, "{0:#,##0.####}", 1250.5), edit.Value);
+        }
+
+        [Fact]
+        public void PoleCountTypedInTheDriveViewOfTheStepperIsWrittenAsACount()
+        {
+            using var standIn = new StandIn(3);
+            INode node = standIn.Nodes.First(n => n.NodeID == cliNodeIds.NODEID_CP);
+            Assert.True(node.TryGetField(ParameterKeys.ConfigHardware, "MotorType", out IParamField motorType));
+            motorType.ValueSetRequest(1u);
+            Assert.True(node.TryGetParam(ParameterKeys.Poles, out INodeParameter<int> poles));
+            var edit = StandIn.ParamFactory(new PersistentAppSettings()).Create(node, poles);
+            edit.ParamViewMode = ParamViewMode.Drive;
+
+            edit.Value = "100";
+            poles.Refresh();
+
+            Assert.Equal(100, poles.Value);
         }
 
         [Fact]

@@ -69,7 +69,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             {
                 double valueAsDouble = (double)doubleTypeConverter.ConvertFromString(value);
 
-                if (m_motorType.ValueUInt == 1)
+                if (ParamViewMode != ParamViewModeEnum.Drive && m_motorType.ValueUInt == 1)
                 {
                     if (valueAsDouble == 0)
                     {
@@ -164,7 +164,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
             {
                 double valueAsDouble = (double)doubleTypeConverter.ConvertFromString(value);
 
-                if (m_motorType.ValueUInt == 1)
+                if (ParamViewMode != ParamViewModeEnum.Drive && m_motorType.ValueUInt == 1)
                 {
                     if (valueAsDouble == 0)
                     {

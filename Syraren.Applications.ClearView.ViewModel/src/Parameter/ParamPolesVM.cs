@@ -76,7 +76,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
           if (double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out double setRequestDouble))
           {
             // convert the step angle to poles
-            if (m_motorType.ValueUInt == 1) // StepAngle = 1
+            if (ParamViewMode != ParamViewMode.Drive && m_motorType.ValueUInt == 1) // StepAngle = 1
             {
               // A zero angle is sent as 100 poles instead of dividing by zero.
               if (setRequestDouble == 0.0)
@@ -200,7 +200,7 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter
           // Parsed in the current culture, the one the value is shown in.
           if (double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out double valueDouble))
           {
-            if (m_motorType.ValueUInt == 1)  // StepAngle = 1
+            if (ParamViewMode != ParamViewMode.Drive && m_motorType.ValueUInt == 1)  // StepAngle = 1
             {
               if (valueDouble == 0)
               {
