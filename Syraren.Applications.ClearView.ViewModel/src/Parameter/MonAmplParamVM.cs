@@ -33,11 +33,6 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter {
 
     public MonAmplParamVM(ParamApplication<double> parameter, string parameterName, IParameterBase requiredParam, IUnitDisplay unitDisplay, IUnitConverter<double> unitConverter, string formatString = null)
       : base(parameter, parameterName, unitDisplay, unitConverter, formatString, false) {
-      // All three are used by Units_Changed, so they are set before the call below.
-      m_displayFactory = new UnitDisplayFactoryDefault();
-      m_displayStyle = UnitDisplayStyleDefault.Instance;
-      m_converterFactory = new UnitConverterFactoryDefault();
-
       m_appParam = parameter;
       m_requiredParam = requiredParam;
       m_appParam.UnitsChanged.AddHandler(Units_Changed);
@@ -50,9 +45,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Parameter {
 
     #region | Event Handling |
 
-    private readonly IUnitDisplayFactory m_displayFactory;
-    private readonly IUnitDisplayStyle m_displayStyle;
-    private readonly IUnitConverterFactory m_converterFactory;
+    // All three are used by Units_Changed, which the base constructor's UnitsUpdate already runs,
+    // so they are set where they are declared.
+    private readonly IUnitDisplayFactory m_displayFactory = new UnitDisplayFactoryDefault();
+    private readonly IUnitDisplayStyle m_displayStyle = UnitDisplayStyleDefault.Instance;
+    private readonly IUnitConverterFactory m_converterFactory = new UnitConverterFactoryDefault();
 
     private void Units_Changed(object sender, EventArgs args) {
       // Both handler shapes end in the string overload, which does not read its argument.
