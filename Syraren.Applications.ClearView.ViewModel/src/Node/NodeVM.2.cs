@@ -224,11 +224,11 @@ namespace Syraren.Applications.ClearView.ViewModel.Node
             }
             else if (eStopEnabled)
             {
-                NodeState = enabled ? NodeStateEnum.EStopEnable : NodeStateEnum.EStopDisable;
+                NodeState = enabled ? NodeStateEnum.EStopAndEnabled : NodeStateEnum.EStopAndDisabled;
             }
             else
             {
-                NodeState = enabled ? NodeStateEnum.Enable : NodeStateEnum.Disable;
+                NodeState = enabled ? NodeStateEnum.Enabled : NodeStateEnum.Disabled;
             }
         }
 
