@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Syraren.Applications.ClearView.Model.Properties;
@@ -94,7 +95,7 @@ namespace Syraren.Applications.ClearView.Model.Nodes.Tuning
             if (node != null)
             {
                 XmlAttribute attr = node.Attributes[MTR_XML_AT_KR];
-                if (attr != null && double.TryParse(attr.Value, out double result))
+                if (attr != null && double.TryParse(attr.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
                     return result;
             }
 
